@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// Troop upgrade discount; rate is 0 when the key is missing.
+/// </summary>
+public class DiscountTroopUpgrade : BaseEvent
+{
+    public int rate;
+
+    public static BaseEvent CreateEvent(Dictionary<string, object> dic)
+    {
+        DiscountTroopUpgrade e = new DiscountTroopUpgrade();
+        e.Init (dic);
+        return e;
+    }
+
+    public override void Init(Dictionary<string, object> dic)
+    {
+        base.Init(dic);
+        if (dic.ContainsKey("rate"))
+        {
+            rate = dic.GetInt("rate");
+        }
+    }
+}

@@ -1,0 +1,76 @@
+using Player.Guild;
+using UnityEngine;
+
+/// <summary>
+/// A selectable guild member row whose check state is the visibility of the check image.
+/// </summary>
+public class GuildWarSelectedUserComponent : MonoBehaviour {
+  public delegate bool OnClickCheckboxHandler(bool isChecked);
+    
+  public UILabel rankLabel;
+  public UILabel levelLabel;
+  public UILabel nameLabel;
+  public UILabel positionLabel;
+  public UIImageButton imageButton;
+  public GameObject checkingObjectImage;
+  public OnClickCheckboxHandler onClickCheckboxHandler = null;
+
+  private GuildUserInfo _guildUserInfo;
+
+  public bool isChecked {
+    get { return checkingObjectImage.activeSelf; }
+    set { checkingObjectImage.SetActive(value); }
+  }
+
+  #region Public
+  /// <summary>
+  /// For the local player the level is read from live player data rather than the passed info,
+  /// which may be older.
+  /// </summary>
+  public void Init(GuildUserInfo info) {
+    _guildUserInfo = info;
+    if (info.uid == Main.instance.myPlayerDataManager.playerData.userId) {
+      levelLabel.text = Main.instance.myPlayerDataManager.playerData.basicData.level.ToString();
+    }
+    else {
+      levelLabel.text = info.level.ToString();
+    }
+
+    rankLabel.text = string.Empty;
+    // Names of 8 or more characters are cut to 8 plus "..."; this rewrites the nickname on the
+    // shared info object, so calling Init again with it appends another "...".
+    if (_guildUserInfo.nickName.Length >= 8) {      
+      _guildUserInfo.nickName = _guildUserInfo.nickName.Substring(0, 8) + "...";
+    }
+    nameLabel.text = _guildUserInfo.nickName;
+    positionLabel.text = _guildUserInfo.guildStatus;
+  }
+
+  /// <summary>
+  /// The handler gets the state being requested and the toggle only happens when it returns true,
+  /// letting the owner refuse a selection; with no handler the box never toggles.
+  /// </summary>
+  public void OnClickCheckBox() {
+    if (onClickCheckboxHandler != null && onClickCheckboxHandler(!isChecked)) {
+      isChecked = !isChecked;
+    }
+  }
+
+  private void OnClickVisitButtonInPopup(object arg) {
+    CancelInvoke("CheckTime");
+    StartCoroutine(Main.instance.currentController.OnClickFriendVisit((long)arg));
+    PopupManager.instance.Dequeue();
+  }
+
+  private void OnClickInfoButton() {
+    UserInfoPopup.InitArguments arg = new UserInfoPopup.InitArguments();
+    arg.visitUserButtonClickHandler = OnClickVisitButtonInPopup;
+    arg.visitButtonArg = _guildUserInfo.uid;
+    PopupManager.instance.Enqueue<UserInfoPopup>(arg);
+  }
+
+  public GuildUserInfo GetGuildUserInfo() {
+    return _guildUserInfo;
+  }
+  #endregion
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Face textures on the equipment prefab; pain is an array of several frames.
+/// </summary>
+public class HeroEquipResource_FaceTexture : MonoBehaviour {
+    public Texture texFaceMain;
+    public Texture texFaceBlink;
+    public Texture[] texFacePain;
+}

@@ -1,0 +1,10 @@
+using System;
+
+/// <summary>
+/// Reports the base class type the component is registered under, which may differ from its
+/// concrete type.
+/// </summary>
+public interface IRegisteredComponent
+{
+    Type GetRegisteredComponentBaseClassType();
+}

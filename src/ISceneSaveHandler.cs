@@ -1,0 +1,7 @@
+/// <summary>
+/// A single callback with no arguments and no return value.
+/// </summary>
+public interface ISceneSaveHandler
+{
+    void OnWillSaveAssets();
+}

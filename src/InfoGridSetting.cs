@@ -1,0 +1,27 @@
+using UnityEngine;
+using LocalizationSystem;
+
+public class InfoGridSetting : MonoBehaviour {
+
+    public UISlider bar;
+    public UILabel infoLabel;
+
+    public string infoType;
+
+    /// <summary>
+    /// The label gets only current, so the infoType string should use just {0}; a max of zero makes
+    /// the float division give infinity or NaN rather than throwing.
+    /// </summary>
+    public void SetInfoGridComponent(int current, int max){
+        bar.sliderValue = (float)current / (float)max;
+        infoLabel.text = string.Format(LocalizationTable.instance.GetString(infoType),current);
+    }
+
+    /// <summary>
+    /// The infoType string here takes {0} for current and {1} for capacity.
+    /// </summary>
+    public void SetGridCapacityComponent(int current, int capacity){
+        bar.sliderValue = (float)current / (float)capacity;
+        infoLabel.text = string.Format(LocalizationTable.instance.GetString(infoType), current, capacity);
+    }
+}

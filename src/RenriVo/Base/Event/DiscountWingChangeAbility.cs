@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+using RenriVo.Base;
+
+namespace RenriVo.Base.Event
+{
+	public class DiscountWingChangeAbility : BaseEvent
+	{
+		/// <summary>
+		/// Factory registered for DISCOUNT_ITEMSTATCHANGE; if rate is absent it stays 0.
+		/// </summary>
+		public static BaseEvent CreateEvent(Dictionary<string, object> dic)
+		{
+			DiscountWingChangeAbility d = new DiscountWingChangeAbility ();
+			d.Init (dic);
+			return d;
+		}
+		public int rate;
+
+		public override void Init(Dictionary<string, object> dic)
+		{
+			base.Init (dic);
+			if (dic.ContainsKey ("rate")) {
+				rate = dic.GetInt ("rate");
+			}
+		}
+	}
+}

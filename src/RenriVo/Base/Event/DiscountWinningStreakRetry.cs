@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+using RenriVo.Base;
+
+namespace RenriVo.Base.Event
+{
+	public class DiscountWinningStreakRetry : BaseEvent
+	{
+		/// <summary>
+		/// Factory for DISCOUNT_WINNINGSTREAKRETRY; if rate is absent it stays 0.
+		/// </summary>
+		public static BaseEvent CreateEvent(Dictionary<string, object> dic)
+		{
+			DiscountWinningStreakRetry d = new DiscountWinningStreakRetry ();
+			d.Init (dic);
+			return d;
+		}
+		public int rate;
+
+		public override void Init(Dictionary<string, object> dic)
+		{
+			base.Init (dic);
+			if (dic.ContainsKey ("rate")) {
+				rate = dic.GetInt ("rate");
+			}
+		}
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker attribute with no members; any handling lives in a property drawer.
+/// </summary>
+public class TextureWeakRefAttribute : PropertyAttribute
+{
+}
