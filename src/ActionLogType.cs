@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace RenriVo.Manager;
+
 // Tracking 관리(BM)
 public enum ActionLogType
 {

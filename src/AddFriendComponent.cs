@@ -2,6 +2,15 @@ using UnityEngine;
 using Player.Hero;
 using LocalizationSystem;
 using Player.Social;
+using RenriVo.AssistantSystem.J;
+using RenriVo.Base;
+using RenriVo.Controller;
+using RenriVo.GUI.BaseSystem;
+using RenriVo.GUI.Popup;
+using RenriVo.GUI.Windows;
+using RenriVo.Manager;
+
+namespace RenriVo.GUI.Components;
 
 /// <summary>
 /// A single row in the friend, recommend or waiting lists, used both for sending requests and for

@@ -1,5 +1,8 @@
 using UnityEngine;
 using Player.Common.Interface;
+using RenriVo.Manager;
+
+namespace RenriVo.GUI.Components.ListComponentUtility;
 
 /// <summary>
 /// Shows the icon of one hero enhancement material, either an experience stone or a hero.

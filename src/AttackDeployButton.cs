@@ -2,6 +2,9 @@ using UnityEngine;
 using Player.Troop;
 using Player.Hero;
 using LocalizationSystem;
+using RenriVo.Controller;
+
+namespace RenriVo.GUI.Components;
 
 /// <summary>
 /// A deploy button in the attack, training, defense or guild attack HUD for a troop type or for one

@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace Player.Component.Utilities;
+
 /// <summary>
 /// Sends functionName to target once, interval seconds after Send, and only while the target is
 /// active.

@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace RenriVo.Manager;
+
 public class CashSlideManager
 {
     /// <summary>

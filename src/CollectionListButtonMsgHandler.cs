@@ -1,4 +1,10 @@
 using UnityEngine;
+using Player.Hero;
+using RenriVo.Controller;
+using RenriVo.GUI.BaseSystem;
+using RenriVo.GUI.Windows;
+
+namespace RenriVo.GUI.Components.ListComponentUtility;
 
 /// <summary>
 /// Drives a hero collection entry: sets the face, grade, new badge and reward indicator on the
@@ -77,8 +83,8 @@ public class CollectionListButtonMsgHandler : MonoBehaviour
 		if (_buttonType == ButtonType.NormalListButton)
 		{
 			// The face is drawn in gray while the player's own entry reports the get reward as
-			// Invalid.
-			if (_heroCollectionObject.get == HeroCollectionObject.CompensateState.Invalid)
+			// Impossible.
+			if (_heroCollectionObject.get == HeroCollectionObject.CompensateState.Impossible)
 			{
 				_heroListComponent.mainTexture.mainTexture = _buttonHeroCollectionObject.heroCollectionTable.heroMaxLevelProductTable.heroResourceTable.heroFaceGrayTexture;
 				

@@ -1,6 +1,10 @@
 using UnityEngine;
 
 using Player.Hero;
+using RenriVo.GUI.BaseSystem;
+using RenriVo.GUI.Windows;
+
+namespace RenriVo.GUI.Components.ListComponentUtility;
 
 
 /// <summary>

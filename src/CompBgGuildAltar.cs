@@ -2,6 +2,8 @@ using UnityEngine;
 using Player.Bg;
 using Player.Bg.Interface;
 
+namespace Player.Bg;
+
 /// <summary>
 /// Information and repair are handed to helper objects built in Init; these methods must not be
 /// called before Init.

@@ -1,3 +1,8 @@
+using Player.Component;
+using RenriVo.AssistantSystem.J;
+
+namespace Player.Bg;
+
 /// <summary>
 /// Defence tower that fires from whichever effect point lies nearest the target's attackable
 /// position; the nearest point is recomputed only when that position changes.

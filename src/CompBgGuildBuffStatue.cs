@@ -1,3 +1,5 @@
+namespace Player.Bg;
+
 /// <summary>
 /// Statue that only adds repair handling; every repair call goes to the helper that Init creates.
 /// </summary>

@@ -1,3 +1,5 @@
+namespace Player.Bg;
+
 /// <summary>
 /// Builder's hut that sends its damage, destruction and info calls to helper objects built in Init.
 /// </summary>

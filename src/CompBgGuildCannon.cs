@@ -1,3 +1,8 @@
+using RenriVo.AssistantSystem.J;
+using Player.Component;
+
+namespace Player.Bg;
+
 /// <summary>
 /// Cannon that picks one of 30 facing sprites toward its target, fires from the matching effect
 /// point, and shakes the sprite after each shot.

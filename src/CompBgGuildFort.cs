@@ -1,3 +1,5 @@
+namespace Player.Bg;
+
 /// <summary>
 /// Fort that exposes a door position and sends its damage and info calls to helper objects.
 /// </summary>

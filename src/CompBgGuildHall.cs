@@ -1,3 +1,8 @@
+using RenriVo.GUI;
+using RenriVo.Controller;
+
+namespace Player.Bg;
+
 /// <summary>
 /// Guild hall that shows the guild and guild-war markers and sends donated defender troops the
 /// first time targets are registered.
@@ -360,6 +365,11 @@ public sealed class CompBgGuildHall : CompBgTileObject, Player.Common.Interface.
     #endregion
 
     #region ITargetable Methods
+
+    public void InitTarget()
+    {
+        this._targetList.Clear();
+    }
 
     /// <summary>
     /// 타겟(파괴 가능한 객체)을 넣는 함수

@@ -1,3 +1,5 @@
+namespace Player.Bg;
+
 /// <summary>
 /// Keeps only a typed reference to its object; all behaviour comes from CompBgBuilding.
 /// </summary>

@@ -1,3 +1,5 @@
+namespace Player.Bg;
+
 /// <summary>
 /// Altar that adds info and repair handling through helpers created in Init.
 /// </summary>

@@ -1,3 +1,8 @@
+using Player.Component;
+using RenriVo.AssistantSystem.J;
+
+namespace Player.Bg;
+
 /// <summary>
 /// Mortar that always fires from effect point 00 at the target's position and skips troops inside
 /// nearRange.

@@ -1,3 +1,8 @@
+using Player.Component;
+using RenriVo.AssistantSystem.J;
+
+namespace Player.Bg;
+
 /// <summary>
 /// Tower that fires from its nearest effect point; only point 00 is loaded, so every shot starts
 /// there or at zero.

@@ -1,6 +1,8 @@
 using Player.Bg;
 using UnityEngine;
 
+namespace Player.Bg;
+
 /// <summary>
 /// Town hall tile object that hands each interface call to a helper built from the same BgObject;
 /// the helpers exist only after Init, so no interface method may be called before it.

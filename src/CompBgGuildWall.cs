@@ -2,6 +2,10 @@ using System.Collections.Generic;
 using Player.Bg;
 using Player.Bg.Interface;
 using UnityEngine;
+using RenriVo.AssistantSystem.J;
+using RenriVo.Controller;
+
+namespace Player.Bg;
 
 /// <summary>
 /// Guild wall whose sprite joins live neighbouring guild walls, and whose path penalty grows with

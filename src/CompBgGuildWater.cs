@@ -4,6 +4,11 @@ using Player.Bg;
 using Player.Bg.Interface;
 using Player.Common.Interface;
 using UnityEngine;
+using RenriVo.AssistantSystem.J;
+using Player.Component.Utilities;
+using RenriVo.Controller;
+
+namespace Player.Bg;
 
 /// <summary>
 /// Guild water tile: it joins neighbouring water visually and, in battle modes, damages ground
@@ -209,9 +214,9 @@ public sealed class CompBgGuildWater : CompBgTileObject,
         SetArrangeSprite( false, false, false );
     }
 
-    protected override void Update()
+    protected override void UpdateMono()
     {
-        base.Update();
+        base.UpdateMono();
 
         if( _currentTrackMap == null )
         {
@@ -315,6 +320,11 @@ public sealed class CompBgGuildWater : CompBgTileObject,
     //------------------------------------------------------------------------------
     // ITargetable
     //------------------------------------------------------------------------------
+
+    public void InitTarget()
+    {
+        _targetList.Clear();
+    }
 
     public void AddTarget( IDestructible target )
     {

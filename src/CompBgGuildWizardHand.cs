@@ -2,6 +2,12 @@ using Player.Bg;
 using Player.Hero;
 using Player.Troop;
 using UnityEngine;
+using Player.Component;
+using RenriVo.AssistantSystem.J;
+using RenriVo.Base;
+using RenriVo.Controller;
+
+namespace Player.Bg;
 
 /// <summary>
 /// Guild defence tower that shows a charge effect while it has a target or an enemy comes within
@@ -153,7 +159,7 @@ public sealed class CompBgGuildWizardHand : CompBgDefense
         Vector3 attackStartPosition = GetAttackStartPosition();
 
         TroopObject troopObject = null;
-        HeroObject heroObject = null;
+        BaseHeroObject heroObject = null;
 
         if( isAttackGround && isAttackAir )
         {
@@ -161,19 +167,19 @@ public sealed class CompBgGuildWizardHand : CompBgDefense
             // reports an enemy in range.
             troopObject = enemyPlayerData.troopData.GetAliveDeployedTroopObjectOrderByDistance( attackStartPosition, range );
             if( troopObject == null )
-                heroObject = enemyPlayerData.heroData.GetAliveDeployedHeroObjectOrderByDistance( attackStartPosition, range );
+                heroObject = enemyPlayerData.heroData.GetAliveDeployedBaseHeroObjectOrderByDistance( attackStartPosition, range );
         }
         else if( isAttackGround && ( isAttackAir == false ) )
         {
             troopObject = enemyPlayerData.troopData.GetAliveDeployedGroundTroopObjectOrderByDistance( attackStartPosition, range );
             if( troopObject == null )
-                heroObject = enemyPlayerData.heroData.GetAliveDeployedGroundHeroObjectOrderByDistance( attackStartPosition, range );
+                heroObject = enemyPlayerData.heroData.GetAliveDeployedGroundBaseHeroObjectOrderByDistance( attackStartPosition, range );
         }
         else if( ( isAttackGround == false ) && isAttackAir )
         {
             troopObject = enemyPlayerData.troopData.GetAliveDeployedAirTroopObjectOrderByDistance( attackStartPosition, range );
             if( troopObject == null )
-                heroObject = enemyPlayerData.heroData.GetAliveDeployedAirHeroObjectOrderByDistance( attackStartPosition, range );
+                heroObject = enemyPlayerData.heroData.GetAliveDeployedAirBaseHeroObjectOrderByDistance( attackStartPosition, range );
         }
 
         if( ( troopObject != null ) || ( heroObject != null ) )

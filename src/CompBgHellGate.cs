@@ -1,5 +1,9 @@
 using Player.Bg;
 using Player.Bg.Interface;
+using RenriVo.Controller;
+using RenriVo.GUI;
+
+namespace Player.Bg;
 
 /// <summary>
 /// Gate that can be repaired and upgraded; once repaired, and while keys remain, touching it shows

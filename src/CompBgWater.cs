@@ -6,7 +6,11 @@ using Player.Bg;
 using Player.Bg.Interface;
 using Player.Common;
 using Player.Common.Interface;
-using Player.Data;
+using RenriVo.AssistantSystem.J;
+using Player.Component.Utilities;
+using RenriVo.Controller;
+
+namespace Player.Bg;
 
 // Component of the BgWater object.
 public sealed class CompBgWater : CompBgTileObject, ITargetable, ICompBgInformable, ICompBgUpgradable
@@ -222,9 +226,9 @@ public sealed class CompBgWater : CompBgTileObject, ITargetable, ICompBgInformab
 		SetArrangeSprite(false,false,false);
 	}
 	
-	protected override void Update()
+	protected override void UpdateMono()
 	{
-		base.Update();
+		base.UpdateMono();
 		
 		if(_currentTrackMap == null)
 		{
@@ -318,6 +322,11 @@ public sealed class CompBgWater : CompBgTileObject, ITargetable, ICompBgInformab
 	public void CheckBgUpgradableSign()
 	{
 		_compBgUpgradableObject.CheckBgUpgradableSign();
+	}
+	
+	public void InitTarget()
+	{
+		_targetList.Clear();
 	}
 	
 	/// <summary>

@@ -1,5 +1,11 @@
 using Player.Bg;
 using UnityEngine;
+using Player.Component;
+using RenriVo.AssistantSystem.J;
+using RenriVo.Base;
+using RenriVo.Controller;
+
+namespace Player.Bg;
 
 /// <summary>
 /// Defense building that shows a charge effect while a target is held or an enemy is slightly
@@ -173,24 +179,24 @@ public sealed class CompBgWizardHand : CompBgDefense
         Vector3 startPos = GetAttackStartPosition();
 
         Player.Troop.TroopObject targetATObject = null;
-        Player.Hero.HeroObject targetAHObject = null;
+        Player.Hero.BaseHeroObject targetAHObject = null;
         if (isAttackGround && isAttackAir)
         {
             targetATObject = enemy.troopData.GetAliveDeployedTroopObjectOrderByDistance(startPos, attackRange);
             if (targetATObject == null)
-                targetAHObject = enemy.heroData.GetAliveDeployedHeroObjectOrderByDistance(startPos, attackRange);
+                targetAHObject = enemy.heroData.GetAliveDeployedBaseHeroObjectOrderByDistance(startPos, attackRange);
         }
         else if (isAttackGround && !isAttackAir)
         {
             targetATObject = enemy.troopData.GetAliveDeployedGroundTroopObjectOrderByDistance(startPos, attackRange);
             if (targetATObject == null)
-                targetAHObject = enemy.heroData.GetAliveDeployedGroundHeroObjectOrderByDistance(startPos, attackRange);
+                targetAHObject = enemy.heroData.GetAliveDeployedGroundBaseHeroObjectOrderByDistance(startPos, attackRange);
         }
         else if (!isAttackGround && isAttackAir)
         {
             targetATObject = enemy.troopData.GetAliveDeployedAirTroopObjectOrderByDistance(startPos, attackRange);
             if (targetATObject == null)
-                targetAHObject = enemy.heroData.GetAliveDeployedAirHeroObjectOrderByDistance(startPos, attackRange);
+                targetAHObject = enemy.heroData.GetAliveDeployedAirBaseHeroObjectOrderByDistance(startPos, attackRange);
         }
 
         if (targetATObject != null || targetAHObject != null)

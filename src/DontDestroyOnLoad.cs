@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace RenriVo.Base;
+
 /// <summary>
 /// Keeps this object across scene loads, then turns the component off because it has nothing left
 /// to do.

@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace Player.Component.Effect;
+
 /// <summary>
 /// Shifts this object by a fraction of the camera's movement since Start, so it scrolls slower or
 /// faster than the scene and reads as a parallax layer.

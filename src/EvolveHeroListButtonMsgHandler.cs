@@ -1,6 +1,9 @@
 using UnityEngine;
 
 using Player.Hero;
+using RenriVo.GUI.Windows;
+
+namespace RenriVo.GUI.Components.ListComponentUtility;
 
 /// <summary>
 /// One node of the evolution tree; a tap marks it selected and shows its hero in

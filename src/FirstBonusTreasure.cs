@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 
+namespace RenriVo.Base.Event;
+
 /// <summary>
 /// First-purchase treasure bonus, keyed by upper-cased product id.
 /// </summary>

@@ -2,6 +2,13 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
+using RenriVo.AssistantSystem.J;
+using RenriVo.Base;
+using RenriVo.Controller;
+using RenriVo.GUI;
+using RenriVo.GUI.Hud;
+
+namespace RenriVo.Manager;
 
 public class FiveRocksManager : MonoBehaviour
 {

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 
+namespace RenriVo.Base.Event;
+
 /// <summary>
 /// Carries only the base fields; rate is never read from the definition and stays 0.
 /// </summary>

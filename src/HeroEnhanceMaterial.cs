@@ -8,6 +8,8 @@ using UnityEngine;
 using RenriVo.GUI.BaseSystem.Buttons;
 using Beebyte.Obfuscator;
 
+namespace RenriVo.GUI.Components;
+
 /// <summary>
 /// List entry for one enhancement material, either an experience stone with a stack count or a
 /// spare hero, shown with an image button or a checkbox that reports clicks back to the owner.

@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace Player.Hero;
+
 /// <summary>
 /// Part id lists held on a prefab; this class reads and writes neither.
 /// </summary>

@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace Player.Hero;
+
 /// <summary>
 /// Material ids for the equipment; -1 is the default for each named slot.
 /// </summary>

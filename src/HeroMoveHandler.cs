@@ -5,6 +5,13 @@ using RenriVo.Base;
 using Player.Bg;
 using Player.Hero;
 using Player.Replay;
+using RenriVo.AssistantSystem.J;
+using Player.Component;
+using Player.Component.Utilities;
+using RenriVo.Controller;
+using RenriVo.Manager;
+
+namespace Player.Hero.Handler;
 
 /// <summary>
 /// Moves the hero along a waypoint path. It slows on water, lifts the model onto walls and keeps
@@ -22,7 +29,7 @@ public class HeroMoveHandler : MonoBehaviour, Player.Component.Interface.ICompMo
     private int _lastWaypointIndex = -1;
     private CompHeroObject _compHeroObject;
 
-    protected HeroObject _heroObject;
+    protected BaseHeroObject _heroObject;
     protected BgObject _bgTarget;
 
     private int _currentWaypointIndex;
@@ -49,7 +56,7 @@ public class HeroMoveHandler : MonoBehaviour, Player.Component.Interface.ICompMo
     private TrackingMap _currentTrackMap;
     private float totalMoveTime = 0;
 
-    public void Init(HeroObject heroObject)
+    public void Init(BaseHeroObject heroObject)
     {
         _heroObject = heroObject;
         _compHeroObject = heroObject.compHeroObject;
@@ -96,12 +103,13 @@ public class HeroMoveHandler : MonoBehaviour, Player.Component.Interface.ICompMo
         }
     }
 
-    public Vector3 GetMoveDirection()
+    public Vector3 targetDirection
     {
-        return _targetDirection;
+        get { return _targetDirection; }
+        set { _targetDirection = value; }
     }
 
-    public void InitMove()
+    public void InitMove(IntVector2 tilePos)
     {
         // Tile coordinates use negated z, matching the path finder's flipped axis.
         _currentTilePos = new IntVector2((int)this._compHeroObject.transform.localPosition.x, (int)-this._compHeroObject.transform.localPosition.z);
@@ -292,7 +300,7 @@ public class HeroMoveHandler : MonoBehaviour, Player.Component.Interface.ICompMo
             }
         }
 
-        if (_compHeroObject.heroObject.playerData == Main.instance.myPlayerDataManager.playerData)
+        if (_compHeroObject.baseHeroObject.playerData == Main.instance.myPlayerDataManager.playerData)
         {
             Gizmos.color = Color.yellow;
         }
@@ -319,7 +327,7 @@ public class HeroMoveHandler : MonoBehaviour, Player.Component.Interface.ICompMo
     /// </summary>
     private void UpdateHeight()
     {
-        var position = _compHeroObject.rootBoneTransform.localPosition;
+        var position = _compHeroObject.animator.transform.localPosition;
         if (_path != null && _path.Count > (_currentWaypointIndex + 1))
         {
             var nextPoint = _path[_currentWaypointIndex];
@@ -482,16 +490,16 @@ public class HeroMoveHandler : MonoBehaviour, Player.Component.Interface.ICompMo
         while (time < distance)
         {
             time += Time.deltaTime * speed;	// 올라가는 텀 조정
-            if (_compHeroObject != null &&  _compHeroObject.rootBoneTransform != null)
+            if (_compHeroObject != null &&  _compHeroObject.animator != null)
             {
-                _compHeroObject.rootBoneTransform.localPosition = new Vector3(0f, EaseOutBack(start, end, time / distance), 0f);
+                _compHeroObject.animator.transform.localPosition = new Vector3(0f, EaseOutBack(start, end, time / distance), 0f);
             }
             yield return null;
         }
 
-        if (_compHeroObject != null && _compHeroObject.rootBoneTransform != null)
+        if (_compHeroObject != null && _compHeroObject.animator != null)
         {
-            _compHeroObject.rootBoneTransform.localPosition = new Vector3(0, end, 0);
+            _compHeroObject.animator.transform.localPosition = new Vector3(0, end, 0);
         }
     }
 
@@ -502,12 +510,12 @@ public class HeroMoveHandler : MonoBehaviour, Player.Component.Interface.ICompMo
         while (time < 1)
         {
             time += Time.deltaTime * 2; // 내려가는 텀 조정		
-            if (_compHeroObject != null && _compHeroObject.rootBoneTransform != null)
-                _compHeroObject.rootBoneTransform.localPosition = new Vector3(0f, EaseInBack(start, end, time), 0f);
+            if (_compHeroObject != null && _compHeroObject.animator != null)
+                _compHeroObject.animator.transform.localPosition = new Vector3(0f, EaseInBack(start, end, time), 0f);
             yield return null;
         }
-        if (_compHeroObject != null && _compHeroObject.rootBoneTransform != null)
-            _compHeroObject.rootBoneTransform.localPosition = new Vector3(0, end, 0);
+        if (_compHeroObject != null && _compHeroObject.animator != null)
+            _compHeroObject.animator.transform.localPosition = new Vector3(0, end, 0);
     }
 
     private float EaseInBack(float start, float end, float value)

@@ -1,3 +1,5 @@
+namespace RenriVo.GUI.BaseSystem;
+
 /// <summary>
 /// A single callback with no arguments and no return value.
 /// </summary>

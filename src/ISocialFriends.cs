@@ -1,5 +1,9 @@
 using UnityEngine;
 using System.Collections.Generic;
+using RenriVo.AssistantSystem.J;
+using RenriVo.Controller;
+
+namespace RenriVo.Manager.GameService;
 
 /// <summary>
 /// Every operation reports through one callback taking a success flag and a string, so failures

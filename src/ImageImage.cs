@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System;
 
+namespace RenriVo.Base.Event;
+
 /// <summary>
 /// Image banner event; trigger is upper-cased and is empty when the key is absent.
 /// </summary>

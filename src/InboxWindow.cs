@@ -1,6 +1,18 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using RenriVo.GUI.Components.ListComponent;
+using RenriVo.GUI.BaseSystem;
+using RenriVo.Manager;
+using RenriVo.Base.Event;
+using RenriVo.AssistantSystem.J;
+using RenriVo.Base;
+using RenriVo.Controller;
+using RenriVo.GUI.Components;
+using RenriVo.GUI.Hud;
+using RenriVo.GUI.Popup;
+
+namespace RenriVo.GUI.Windows;
 
 /// <summary>
 /// Mailbox window with three tabs: inbox rewards, event notices and referral progress. Each tab

@@ -1,6 +1,8 @@
 using UnityEngine;
 using LocalizationSystem;
 
+namespace RenriVo.GUI.BuildingMenu;
+
 public class InfoGridSetting : MonoBehaviour {
 
     public UISlider bar;

@@ -1,4 +1,7 @@
 using UnityEngine;
+using RenriVo.AssistantSystem.J;
+
+namespace Player.Component.Utilities;
 
 /// <summary>
 /// Moves the first JSprite's colour from "from" to "to" and back over "time" seconds, loopCount

@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace RenriVo.AssistantSystem.JTransform;
+
 public class JTransform_PositionYCurve : MonoBehaviour {
 	public AnimationCurve yCurve;
 	public float multiplyCurve = 1f;

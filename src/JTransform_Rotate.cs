@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace RenriVo.AssistantSystem.JTransform;
+
 public class JTransform_Rotate : MonoBehaviour {
 	Transform _transform;
 	public Vector3 axis = Vector3.up;

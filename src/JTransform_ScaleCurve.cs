@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace RenriVo.AssistantSystem.JTransform;
+
 public class JTransform_ScaleCurve : MonoBehaviour {
 	
 	public Vector3 applyScaleMask;

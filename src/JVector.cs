@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace RenriVo.AssistantSystem.J;
+
 public struct IntVector2 {
 	public int x, y;
 	public IntVector2(int p_x, int p_y) {

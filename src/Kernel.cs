@@ -1,5 +1,9 @@
 using UnityEngine;
 using System.Collections;
+using RenriVo.AssistantSystem.J;
+using RenriVo.Manager;
+
+namespace RenriVo.Base;
 
 /// <summary>
 /// Process-wide settings: frame rate, low-memory flags, periodic collection, FPS sampling and

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 
+namespace RenriVo.Base.Event;
+
 /// <summary>
 /// Hero sold in limited numbers. Product ids are lower-cased, unlike the other events, which
 /// upper-case theirs.

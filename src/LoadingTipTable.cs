@@ -1,6 +1,9 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
+using RenriVo.Manager;
+
+namespace RenriVo.Base;
 
 /// <summary>
 /// Loading tips and image paths grouped by town hall level; level 1 is the fallback.

@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace RenriVo.Manager;
+
 /// <summary>
 /// Holds prefab references assigned in the inspector; this class has no logic of its own.
 /// </summary>

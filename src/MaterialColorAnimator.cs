@@ -1,6 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
 
+namespace Player.Component.Utilities;
+
 /// <summary>
 /// Pulses a grey level on every material of the first renderer from "from" to "to" and back over
 /// "time" seconds, loopCount times, or forever when it is -1.

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System;
 
+namespace RenriVo.Base.Event;
+
 /// <summary>
 /// Defence mission event. closeTime defaults to long.MaxValue, meaning it never closes unless the
 /// server sets it.

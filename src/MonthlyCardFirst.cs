@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 
+namespace RenriVo.Base.Event;
+
 /// <summary>
 /// First monthly card purchase; count stays 0 and all stays null when absent.
 /// </summary>

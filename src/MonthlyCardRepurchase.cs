@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using RenriVo.Controller;
+
+namespace RenriVo.Base.Event;
 
 /// <summary>
 /// Monthly card repurchase window, measured around the player's current card end time in

@@ -1,6 +1,12 @@
 using System;
 using UnityEngine;
 using LocalizationSystem;
+using RenriVo.AssistantSystem.J;
+using RenriVo.Manager;
+using RenriVo.GUI.BaseSystem;
+using RenriVo.GUI.Popup;
+
+namespace RenriVo.GUI.Components.ListComponent;
 
 /// <summary>
 /// One row in the notice list; the notice type decides which sprite is used and whether the title

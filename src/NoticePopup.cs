@@ -1,5 +1,11 @@
 using UnityEngine;
 using System.Collections;
+using RenriVo.GUI.BaseSystem;
+using RenriVo.Manager;
+using RenriVo.AssistantSystem.J;
+using RenriVo.Controller;
+
+namespace RenriVo.GUI.Popup;
 
 public class NoticePopup : BasePopup
 {

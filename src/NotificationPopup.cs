@@ -1,4 +1,10 @@
 using UnityEngine;
+using RenriVo.GUI.BaseSystem;
+using RenriVo.AssistantSystem.J;
+using RenriVo.Base;
+using RenriVo.Manager;
+
+namespace RenriVo.GUI.Popup;
 
 /// <summary>
 /// Push notification settings. Toggles change Settings right away, and closing sends the

@@ -1,4 +1,7 @@
 using UnityEngine;
+using RenriVo.GUI.BaseSystem;
+
+namespace RenriVo.GUI.Popup;
 
 /// <summary>
 /// Generic one-button dialog with an optional resource icon and an optional close button.

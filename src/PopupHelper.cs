@@ -1,4 +1,12 @@
 using System.Collections.Generic;
+using RenriVo.AssistantSystem.J;
+using RenriVo.Base.Event;
+using RenriVo.Controller;
+using RenriVo.GUI.BaseSystem;
+using RenriVo.GUI.Windows;
+using RenriVo.Manager;
+
+namespace RenriVo.GUI.Popup;
 
 /// <summary>
 /// Lazily created singleton that shows the resource, builder, gem-shop and account-link popups. All
@@ -162,14 +170,14 @@ public class PopupHelper
 		
 		args.resourceType					= BasePopup.ResourceType.GEM;
 		args.firstButtonArg					= null;
-		args.firstButtonClickHandler		= new TwoButtonPopup.FirstButtonClickDelegate(BuyResourceInPopup);
+		args.firstButtonClickHandler		= new TwoButtonPopup.ButtonClickDelegate(BuyResourceInPopup);
 		
 		args.secondButtonText				= LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.Popup_Cancel);
-		args.secondButtonClickHandler		= new TwoButtonPopup.SecondButtonClickDelegate(CancelBuyResource);
+		args.secondButtonClickHandler		= new TwoButtonPopup.ButtonClickDelegate(CancelBuyResource);
 		
 		args.closeButtonArg					= null;
 		// Closing the popup runs the same handler as Cancel, so the second callback still fires.
-		args.closeButtonClilckHandler		= new TwoButtonPopup.CloseButtonClickDelegate(CancelBuyResource);
+		args.closeButtonClilckHandler		= new TwoButtonPopup.ButtonClickDelegate(CancelBuyResource);
 		
 		PopupManager.instance.Enqueue<TwoButtonPopup>(args, BasePopup.PopupType.NORMAL);
 	}
@@ -495,13 +503,13 @@ public class PopupHelper
 		args.resourceType					= BasePopup.ResourceType.NONE;
 		
 		args.firstButtonText				= LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.Popup_NeedGemButton);
-		args.firstButtonClickHandler		= new TwoButtonPopup.FirstButtonClickDelegate(OpenGemShopWindow);
+		args.firstButtonClickHandler		= new TwoButtonPopup.ButtonClickDelegate(OpenGemShopWindow);
 		
 		args.secondButtonText				= LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.Popup_Cancel);
-		args.secondButtonClickHandler		= new TwoButtonPopup.SecondButtonClickDelegate(CancelOpenGemShopWindow);
+		args.secondButtonClickHandler		= new TwoButtonPopup.ButtonClickDelegate(CancelOpenGemShopWindow);
 		
 		args.closeButtonArg					= null;
-		args.closeButtonClilckHandler		= new TwoButtonPopup.CloseButtonClickDelegate(CancelOpenGemShopWindow);
+		args.closeButtonClilckHandler		= new TwoButtonPopup.ButtonClickDelegate(CancelOpenGemShopWindow);
 		
 		PopupManager.instance.Enqueue<TwoButtonPopup>(args, BasePopup.PopupType.NORMAL);
 	}
@@ -531,15 +539,15 @@ public class PopupHelper
 		args.resourceType					= BasePopup.ResourceType.NONE;
 		
 		args.firstButtonText				= "승인";
-		args.firstButtonClickHandler		= new TwoButtonPopup.FirstButtonClickDelegate(LinkedServerData);
+		args.firstButtonClickHandler		= new TwoButtonPopup.ButtonClickDelegate(LinkedServerData);
 		
 		args.secondButtonText				= "취소";
-		args.secondButtonClickHandler		= new TwoButtonPopup.SecondButtonClickDelegate(LinkedCurrentData);
+		args.secondButtonClickHandler		= new TwoButtonPopup.ButtonClickDelegate(LinkedCurrentData);
 		
 		args.closeButtonArg					= null;
 		// Closing the popup counts as keeping the current data and reports false, the same as
 		// Cancel.
-		args.closeButtonClilckHandler		= new TwoButtonPopup.CloseButtonClickDelegate(LinkedCurrentData);
+		args.closeButtonClilckHandler		= new TwoButtonPopup.ButtonClickDelegate(LinkedCurrentData);
 		
 		PopupManager.instance.Enqueue<TwoButtonPopup>(args, BasePopup.PopupType.NORMAL);
 	}

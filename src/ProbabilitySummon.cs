@@ -2,6 +2,8 @@ using UnityEngine;
 using System.Collections.Generic;
 using LocalizationSystem;
 
+namespace RenriVo.Base.Event;
+
 /// <summary>
 /// Summon chance entry; rate keeps its default of 0 when the row has no "rate" key.
 /// </summary>

@@ -12,27 +12,10 @@ using Player.Replay;
 using Player;
 using Player.Guild;
 using Player.Hero;
+using Player.Component;
+using RenriVo.Controller;
 
-/// <summary>
-/// 리플레이에 저장되는 방식이 조금 달라서 따로 만듬 
-/// </summary>
-internal class ReplayRecordItemComparer : IComparer<ReplayRecordItem>
-{
-	public ReplayRecordItemComparer() { }
-
-	/// <summary>
-	/// Equal timestamps never return 0; the comparer always reports the first item as smaller, so
-	/// ties keep no defined order.
-	/// </summary>
-	public int Compare(ReplayRecordItem item1, ReplayRecordItem item2)
-	{
-		if (item1.timeStamp == item2.timeStamp)
-		{
-			return -1;
-		}
-		return item1.timeStamp.CompareTo(item2.timeStamp);
-	}
-}
+namespace RenriVo.Manager;
 
 public class ReplayManager
 {

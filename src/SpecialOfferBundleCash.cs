@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using LocalizationSystem;
 
+namespace RenriVo.Base.Event;
+
 public class SpecialOfferBundleCash : BaseEvent {
     #region Properties
     public Dictionary<string, object> products = new Dictionary<string, object>();

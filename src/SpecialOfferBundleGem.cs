@@ -2,6 +2,8 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 
+namespace RenriVo.Base.Event;
+
 public class SpecialOfferBundleGem : BaseEvent {
     #region Properties
     public Dictionary<string, object> products = new Dictionary<string, object>();

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using LocalizationSystem;
 
+namespace RenriVo.GUI;
+
 public class SystemMessage : MonoBehaviour
 {
     public AnimationCurve alphaCurve;

@@ -1,5 +1,8 @@
 using UnityEngine;
 using System.Collections;
+using RenriVo.GUI.BaseSystem;
+
+namespace RenriVo.GUI.Popup;
 
 /// <summary>
 /// General one-button message. An optional update delegate can rewrite the description once a

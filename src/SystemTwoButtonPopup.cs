@@ -1,5 +1,8 @@
 using System.Collections;
 using UnityEngine;
+using RenriVo.GUI.BaseSystem;
+
+namespace RenriVo.GUI.Popup;
 
 /// <summary>
 /// Dialog whose message can be refreshed once a second by a caller-supplied delegate; the Android

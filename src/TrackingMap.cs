@@ -2,6 +2,10 @@ using UnityEngine;
 using System.Collections.Generic;
 using Player.Common.Interface;
 using Player.Component.Interface;
+using RenriVo.AssistantSystem.J;
+using Player.Bg;
+
+namespace Player.Component.Utilities;
 
 /// <summary>
 /// A 44 by 44 tile grid listing, for each tile, the attackers, the defenders and the defensive
@@ -25,7 +29,7 @@ public class TrackingMap {
 				// Every list is created up front so that later code can use the lists without
 				// checking for null.
 				_trackingData[i][j] = new TrackingData();
-				_trackingData[i][j].compBgTileObjectList = new List<CompBgTileObject>();
+				_trackingData[i][j].compDefenderBgTileObjectList = new List<CompBgTileObject>();
 				_trackingData[i][j].compAttackerObjectList = new List<IDestructible>();
 				_trackingData[i][j].compDefenderObjectList = new List<IDestructible>();
 			}
@@ -38,7 +42,7 @@ public class TrackingMap {
 		{
 			for (int j = 0; j < mapSize; ++j)
 			{
-				_trackingData[i][j].compBgTileObjectList.Clear();
+				_trackingData[i][j].compDefenderBgTileObjectList.Clear();
 				_trackingData[i][j].compAttackerObjectList.Clear();
 				_trackingData[i][j].compDefenderObjectList.Clear();
 			}
@@ -53,14 +57,14 @@ public class TrackingMap {
 		pos.y = Mathf.Clamp(pos.y, 0, mapSize - 1);
 
 		if(compUnitObject is ICompMovable) {
-			(compUnitObject as ICompMovable).InitMove();
+			(compUnitObject as ICompMovable).InitMove(pos);
 		}
 		if(isAttacker)
 		{
 			_trackingData[pos.x][pos.y].compAttackerObjectList.Add(compUnitObject);
 
 			// Every defensive building covering the tile is told about the new attacker.
-			foreach(ITargetable target in _trackingData[pos.x][pos.y].compBgTileObjectList) {
+			foreach(ITargetable target in _trackingData[pos.x][pos.y].compDefenderBgTileObjectList) {
 				target.AddTarget(compUnitObject);
 			}
 		}
@@ -84,7 +88,7 @@ public class TrackingMap {
 		{
 			_trackingData[pos.x][pos.y].compAttackerObjectList.Remove(compUnitObject);
 
-			foreach(ITargetable target in _trackingData[pos.x][pos.y].compBgTileObjectList) {
+			foreach(ITargetable target in _trackingData[pos.x][pos.y].compDefenderBgTileObjectList) {
 				target.RemoveTarget(compUnitObject);
 			}
 		}
@@ -108,12 +112,12 @@ public class TrackingMap {
 		if(isAttacker)
 		{
 			_trackingData[oldPos.x][oldPos.y].compAttackerObjectList.Remove(compUnitObject);
-			foreach(ITargetable target in _trackingData[oldPos.x][oldPos.y].compBgTileObjectList) {
+			foreach(ITargetable target in _trackingData[oldPos.x][oldPos.y].compDefenderBgTileObjectList) {
 				target.RemoveTarget(compUnitObject);
 			}
 
 			_trackingData[newPos.x][newPos.y].compAttackerObjectList.Add(compUnitObject);
-			foreach(ITargetable target in _trackingData[newPos.x][newPos.y].compBgTileObjectList) {
+			foreach(ITargetable target in _trackingData[newPos.x][newPos.y].compDefenderBgTileObjectList) {
 				target.AddTarget(compUnitObject);
 			}
 		}
@@ -142,7 +146,7 @@ public class TrackingMap {
 					continue;
 				}
 				
-				_trackingData[pos.x][pos.y].compBgTileObjectList.Add(compBgTileObject);
+				_trackingData[pos.x][pos.y].compDefenderBgTileObjectList.Add(compBgTileObject);
 			}
 		}
 	}
@@ -155,7 +159,7 @@ public class TrackingMap {
 			// grid.
 			return new TrackingData() {
 				compAttackerObjectList = new List<IDestructible>(),
-				compBgTileObjectList = new List<CompBgTileObject>(),
+				compDefenderBgTileObjectList = new List<CompBgTileObject>(),
 				compDefenderObjectList = new List<IDestructible>()
 			};
 		}

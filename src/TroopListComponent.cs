@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace RenriVo.GUI.Components.ListComponent;
+
 /// <summary>
 /// Holds the labels and sprite for one troop entry; the fields are filled by other scripts.
 /// </summary>

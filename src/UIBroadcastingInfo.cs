@@ -2,6 +2,11 @@ using UnityEngine;
 using Player.Hero;
 using Player.Achievement;
 using LocalizationSystem;
+using RenriVo.Base;
+using RenriVo.Controller;
+using RenriVo.GUI.Hud;
+
+namespace RenriVo.GUI;
 
 public class UIBroadcastingInfo : MonoBehaviour {
 

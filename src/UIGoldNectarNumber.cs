@@ -1,6 +1,8 @@
 using UnityEngine;
 using Player.Bg;
 
+namespace RenriVo.GUI;
+
 public class UIGoldNectarNumber : MonoBehaviour {
 
     private float elapsedTime;

@@ -1,6 +1,8 @@
 using UnityEngine;
 using Player.Hero;
 
+namespace RenriVo.GUI;
+
 public class UIHeroSkillInfo : MonoBehaviour {
 
 		public UITexture textureSkill;

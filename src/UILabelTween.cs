@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace RenriVo.GUI;
+
 /// <summary>
 /// Counts the label's number from its current text to a target value, after a start delay, and
 /// fires animator triggers at start and end.

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using RenriVo.Manager;
+
+namespace RenriVo.GUI.BaseSystem;
 
 ///<summary>UI 로드 매니저. WindowManager 와 PopupManager 의 base 가 됨</summary>
 public class UILoadManager : MonoBehaviour, ISceneSaveHandler {

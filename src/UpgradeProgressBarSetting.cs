@@ -1,6 +1,8 @@
 using UnityEngine;
 using LocalizationSystem;
 
+namespace RenriVo.GUI.Windows;
+
 public class UpgradeProgressBarSetting : MonoBehaviour {
 
     public UISlider bar;

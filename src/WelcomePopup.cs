@@ -1,4 +1,9 @@
 using LocalizationSystem;
+using RenriVo.GUI.BaseSystem;
+using RenriVo.Controller;
+using RenriVo.Manager;
+
+namespace RenriVo.GUI.Popup;
 
 public class WelcomePopup : BasePopup
 {

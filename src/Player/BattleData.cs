@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using RenriVo;
 using RenriVo.AssistantSystem.J;
 using RenriVo.AssistantSystem.J.JInOut;
-using RenriVo.AssistantSystem.J.JMath;
-using RenriVo.AssistantSystem.J.Util;
 using RenriVo.Base;
 using RenriVo.Manager;
 using LocalizationSystem;

@@ -8,9 +8,6 @@ using RenriVo.Base;
 using RenriVo.Controller;
 using RenriVo.Controller.SubController;
 using RenriVo.GUI;
-using RenriVo.GUI.UIController;
-using RenriVo.GUI.UIController.UIPopup;
-using Player.Data;
 
 
 

@@ -4,7 +4,6 @@ using RenriVo.Base;
 using RenriVo.Controller;
 using RenriVo.GUI;
 using LocalizationSystem;
-using Player.Data;
 
 namespace Player
 {

@@ -7,7 +7,6 @@ using RenriVo.Base;
 using RenriVo.Controller;
 using RenriVo.Controller.SubController;
 using RenriVo.GUI;
-using RenriVo.Util;
 
 namespace Player
 {

@@ -1,10 +1,5 @@
 using Beebyte.Obfuscator;
-using Defines;
-using Game;
-using Packet;
 using UnityEngine;
-using RenriVo.AssistantSystem.ExcelData;
-using RenriVo.AssistantSystem.Systems;
 
 namespace Player
 {

@@ -1,18 +1,11 @@
 #region USING
 
 using Beebyte.Obfuscator;
-using Player.Bg.Spell;
 using Player.Common.Interface;
 using Player.Component.Utilities;
 using Player.Hero;
-using Player.Winning;
-using RenriVo.AssistantSystem.ExcelData;
-using RenriVo.AssistantSystem.Events;
 using RenriVo.AssistantSystem.FSM;
-using RenriVo.AssistantSystem.Handler;
 using RenriVo.AssistantSystem.J;
-using RenriVo.AssistantSystem.PevDFS;
-using RenriVo.AssistantSystem.Systems;
 
 #endregion
 

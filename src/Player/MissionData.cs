@@ -4,7 +4,6 @@ using System.Linq;
 using LitJson;
 using UnityEngine;
 using RenriVo.Controller;
-using RenriVo.SecuritySystem;
 using Player.Mission;
 
 namespace Player

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using RenriVo.SecuritySystem;
 using RenriVo.Base;
 using Player.Mission;
 

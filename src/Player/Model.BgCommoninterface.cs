@@ -2,17 +2,12 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 using Beebyte.Obfuscator;
-using RenriVo.AssistantSystem.ExcelData;
 using RenriVo.AssistantSystem.J;
-using RenriVo.AssistantSystem.Systems;
 using RenriVo.AssistantSystem.PathFinder;
 
-using Packet;
 using Player.Bg;
-using Player.Bg.Tower;
 using Player.Common.Interface;
 using Player.Hero;
-using Player.Hero.CombatSystem;
 using Player.Troop;
 
 namespace Player

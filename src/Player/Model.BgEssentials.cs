@@ -1,25 +1,14 @@
 using System.Collections.Concurrent;
 using Beebyte.Obfuscator;
-using Billing;
-using Defines;
-using Game;
-using Packet;
 using Player.Bg;
 using Player.Bg.Interface;
-using Player.Bg.Trap;
 using Player.Common;
 using Player.Common.Interface;
 using Player.Hero;
-using Player.Research;
-using Player.Scout;
 using Player.Troop;
-using Player.Utility.ActionManager;
 using RenriVo.AssistantSystem;
-using RenriVo.AssistantSystem.Actions;
 using RenriVo.AssistantSystem.J;
-using RenriVo.AssistantSystem.Systems;
 using UnityEngine;
-using RenriVo.AssistantSystem.ExcelData;
 
 namespace Player
 {

@@ -1,5 +1,4 @@
 using Beebyte.Obfuscator;
-using ExChartDatas = RenriVo.AssistantSystem.ExcelData.ExChartDatas;
 
 namespace Player
 {

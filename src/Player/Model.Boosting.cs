@@ -1,7 +1,4 @@
 using Beebyte.Obfuscator;
-using Defines;
-using Game;
-using Packet;
 using Player.Guild;
 using Player.Hero;
 

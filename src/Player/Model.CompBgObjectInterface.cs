@@ -1,19 +1,10 @@
 #region USING
 
-using RenriVo.AssistantSystem.ExcelData;
-using RenriVo.AssistantSystem.Events;
-using RenriVo.AssistantSystem.Handler;
 using RenriVo.AssistantSystem.J;
-using RenriVo.AssistantSystem.PevDFS;
-using RenriVo.AssistantSystem.Systems;
 using RenriVo.AssistantSystem.PathFinder;
 using Beebyte.Obfuscator;
 using Player.Common.Interface;
-using Player.Hero.CombatSystem;
-using Game;
 using UnityEngine;
-using Packet;
-using Defines;
 using Player.Guild;
 using Player.Hero;
 

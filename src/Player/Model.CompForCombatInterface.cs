@@ -2,20 +2,14 @@
 
 using System;
 using System.Collections.Generic;
-using RenriVo.AssistantSystem.ExcelData;
-using RenriVo.AssistantSystem.Events;
-using RenriVo.AssistantSystem.Handler;
 using RenriVo.AssistantSystem.J;
-using RenriVo.AssistantSystem.PevDFS;
 using RenriVo.AssistantSystem.PathFinder;
-using RenriVo.AssistantSystem.Systems;
 using Beebyte.Obfuscator;
 using Player.Component.Utilities;
 using Player.Hero;
 using UnityEngine;
 using RenriVo.AssistantSystem.FSM;
 using Player.Bg;
-using RenriVo.AssistantSystem.Components;
 using Player.Common.Interface;
 
 #endregion
@@ -65,15 +59,6 @@ namespace Player
                 /// </summary>
                 void SetGarrison(Dictionary<Player.Troop.TroopType, Dictionary<int, int>> troopInfo);
                 void DeployGarrison();
-            }
-
-            public interface IHeroEnhanceMaterial
-            {
-                /// <summary>
-                /// The value depends on the grade of the hero being enhanced, so one material can
-                /// be worth different amounts.
-                /// </summary>
-                int GetHeroEnhanceMaterialValue(int enhanceTargetGrade);
             }
 
             public interface IRecordable
@@ -182,7 +167,8 @@ namespace Player
         {
             void Init(CompTroopObject compTroopObject);
             void PlayIdle();
-            void PlayAttack(NotifyAnimationFinishedDelegate animFinishedCallback);
+            void PlayAttack(NotifyAnimationFinishedDelegate animFinishedCallback = null);
+            void CheerUp();
 
             void SetAnimationSpeed(float speed);
         }

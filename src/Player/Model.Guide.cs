@@ -1,7 +1,4 @@
-using Packet;
 using Beebyte.Obfuscator;
-using Defines;
-using Game;
 
 namespace Player
 {

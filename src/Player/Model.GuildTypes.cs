@@ -1,8 +1,4 @@
 using Beebyte.Obfuscator;
-using Defines;
-using Game;
-using Packet;
-using Backend;
 using UnityEngine;
 
 namespace Player

@@ -1,9 +1,6 @@
 using System.Collections.Concurrent;
 using Beebyte.Obfuscator;
 using UnityEngine;
-using Guild = Player.Guild.GuildModel;
-using Hero = Player.Hero.HeroModelOld;
-using War = Player.Guild.War;
 using Player.Hero;
 using Player.Achievement;
 

@@ -1,24 +1,14 @@
-using RenriVo.AssistantSystem.ExcelData;
 using Beebyte.Obfuscator;
-using Defines;
-using Game;
-using Packet;
-using Player.Bg.Guardian;
 using Player.Hero.FSM;
-using Player.Winning;
 using Player.Hero.Handler;
 using Player.Component.Utilities;
 using Player.Component.Interface;
 using UnityEngine;
-using Player.Bg.CombatSystem;
 using RenriVo.AssistantSystem.J;
 using Player.Component;
-using RenriVo.AssistantSystem.Systems;
 using PathFinder = RenriVo.AssistantSystem.PathFinder.PathFinder;
 using Player.Bg;
-using Player.Bg.Spell;
 using Player.Common.Interface;
-using Player.Item;
 using Player.Guardian;
 using Player.Guild;
 

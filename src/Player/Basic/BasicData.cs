@@ -2,21 +2,16 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using DG.Tweening;
 
 using LocalizationSystem;
 using Player.Bg;
-using Player.Cloud;
 using Player.Guild;
 using Player.Social;
 using RenriVo.Controller;
 using RenriVo.Base;
 using RenriVo.AssistantSystem.J;
 using RenriVo.GUI;
-using RenriVo.Soldier;
-using RenmevioTools.KiDa;
 
-using Player.Battle;
 using Player.BattleLog;
 
 namespace Player.Basic

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using RenriVo.AssistantSystem.J.Util;
 using RenriVo.Base;
 using RenriVo.Manager;
 using LocalizationSystem;

@@ -7,12 +7,9 @@ using System.Collections.Generic;
 using Beebyte.Obfuscator;
 using Player.Troop;
 using Player.Hero;
-using Player.Message;
 using RenriVo.Base;
 using RenriVo.Controller;
 using RenriVo.Controller.MainController;
-using RenriVo.Network;
-using RenriVo.UI;
 
 namespace Player.BattleLog
 {

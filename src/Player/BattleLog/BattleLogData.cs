@@ -7,11 +7,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 using RenriVo.Base;
-using RenriVo.UI.Interface;
 using RenriVo.Controller;
-using RenriVo.Resource;
-using RenriVo.UI;
-using RenriVo.Network;
 using RenriVo.Manager;
 
 namespace Player.BattleLog

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using RenriVo.Controller;
-using RenriVo.Data;
 using RenriVo.Base;
 using Player.Guild;
 

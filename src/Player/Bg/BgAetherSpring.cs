@@ -7,9 +7,7 @@ using RenriVo.GUI.BaseSystem;
 
 using RenriVo.GUI.Windows;
 
-using RenriVo.AssistantSystem.Table;
 
-using RenriVo.Database;
 
 using RenriVo.Manager;
 
@@ -17,7 +15,6 @@ using RenriVo.Controller;
 
 using RenriVo.Base;
 
-using RenriVo.Network;
 
 using RenriVo.AssistantSystem.J;
 

@@ -4,9 +4,7 @@ using RenriVo.GUI.BaseSystem;
 
 using RenriVo.GUI.Windows;
 
-using RenriVo.AssistantSystem.Table;
 
-using RenriVo.Database;
 
 using RenriVo.Manager;
 
@@ -14,7 +12,6 @@ using RenriVo.Controller;
 
 using RenriVo.Base;
 
-using RenriVo.Network;
 
 using RenriVo.AssistantSystem.J;
 

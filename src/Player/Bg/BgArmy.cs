@@ -6,21 +6,15 @@ using RenriVo.GUI.BaseSystem;
 
 using RenriVo.GUI.Windows;
 
-using RenriVo.AssistantSystem.Table;
 
 using RenriVo.AssistantSystem.J;
 
-using RenriVo.Database;
 
-using RenriVo.Network;
 
-using Player.AI;
 
-using Player.Base;
 
 using Player.Bg.Interface;
 
-using Player.Manager;
 
 using Player.Troop;
 
@@ -30,7 +24,6 @@ using RenriVo.Manager;
 
 using RenriVo.Base;
 
-using RenriVo.Network.Methods.Response;
 
 using LocalizationSystem;
 

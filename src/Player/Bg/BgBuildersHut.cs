@@ -2,7 +2,6 @@ using UnityEngine;
 using Player;
 using Player.Common.Interface;
 using Player.Bg.Interface;
-using GameConstants;
 using RenriVo.GUI.Windows;
 using RenriVo.GUI.BaseSystem;
 

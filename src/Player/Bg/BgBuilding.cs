@@ -4,8 +4,6 @@ using UnityEngine;
 using Player;
 using Player.Common.Interface;
 using Player.Bg.Interface;
-using Common.Utils;
-using GameConstants;
 using RenriVo.GUI.Windows;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.Base;

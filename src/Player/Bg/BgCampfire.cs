@@ -1,8 +1,6 @@
 using UnityEngine;
-using Common.Utils;
 using Player;
 using Player.Bg.Interface;
-using GameConstants;
 using RenriVo.Base;
 using RenriVo.GUI.Windows;
 using RenriVo.GUI.BaseSystem;

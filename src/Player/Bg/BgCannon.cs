@@ -1,7 +1,6 @@
 using UnityEngine;
 using Player;
 using Player.Bg.Interface;
-using GameConstants;
 using RenriVo.Base;
 using RenriVo.GUI.Windows;
 using RenriVo.GUI.BaseSystem;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Player;
 using Player.Bg.Interface;
-using GameConstants;
 using RenriVo.GUI.Windows;
 using RenriVo.GUI.BaseSystem;
 

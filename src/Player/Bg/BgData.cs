@@ -4592,12 +4592,12 @@ namespace Player.Bg
 			ClearTile();
 		}
 
-		public List<BgObject> ShowBgObject(List<MainController.BgObjectTileCoordData> list)
+		public List<BgObject> ShowBgObject(List<RenriVo.Controller.MainController.BgObjectTileCoordData> list)
 		{
 			List<BgObject> shownBgObjects = new List<BgObject>();
 			for (int i = 0; i < list.Count; i++)
 			{
-				MainController.BgObjectTileCoordData tileCoordData = list[i];
+				RenriVo.Controller.MainController.BgObjectTileCoordData tileCoordData = list[i];
 				BgObject shownBgObject = ShowBgObject(tileCoordData.uid.ToString(), list[i].tileCoord, false);
 				if (shownBgObject != null)
 				{

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using GameConstants;
 using Player;
 using Player.Common.Interface;
 using Player.Bg.Interface;

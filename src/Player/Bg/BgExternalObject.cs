@@ -8,7 +8,6 @@ namespace Player.Bg
     using RenriVo.Manager;
     using RenriVo.GUI;
     using RenriVo.Base;
-    using RenriVo.Preloader;
 
     /// <summary>
     /// Object placed at a dock slot, not on the tile grid; its positions come from the quarter map

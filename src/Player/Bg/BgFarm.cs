@@ -7,7 +7,6 @@ namespace Player.Bg
     using RenriVo.Controller;
     using RenriVo.GUI;
     using RenriVo.Manager;
-    using RenriVo.Quest;
     using RenriVo.GUI.BaseSystem;
     using RenriVo.GUI.Windows;
     using RenriVo.AssistantSystem.J;

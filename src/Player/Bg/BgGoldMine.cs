@@ -10,7 +10,6 @@ namespace Player.Bg
     using RenriVo.GUI.Windows;
     using RenriVo.GUI;
     using RenriVo.Manager;
-    using RenriVo.Quest;
     using RenriVo;
 
     /// <summary>

@@ -1,4 +1,3 @@
-using GameTable;
 using Player.Common.Interface;
 using UnityEngine;
 using RenriVo.GUI.BaseSystem;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Player.Common;
 using Player.Common.Interface;
 using Player.Bg.Interface;
-using Player.Player;
 using RenriVo.Controller;
 using RenriVo.GUI.Windows;
 using RenriVo.GUI.BaseSystem;

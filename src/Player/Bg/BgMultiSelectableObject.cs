@@ -5,14 +5,12 @@ using System.Collections.Generic;
 using RenriVo.Base;
 using RenriVo.Base.Event;
 
-using RenriVo.Base.Prefab;
 
 using RenriVo.AssistantSystem.J;
 using RenriVo.Controller;
 using RenriVo.Controller.SubController;
 using RenriVo.GUI;
 using RenriVo.Manager;
-using RenriVo.Struct;
 using Player.Bg.Interface;
 
 using Obfuscator = Beebyte.Obfuscator;

@@ -284,7 +284,7 @@ namespace Player.Bg
         /// </summary>
         public static Dictionary<int, BgProductTable> Parse(string tableName)
         {
-            Table table = new Table(tableName);
+            RenriVo.AssistantSystem.J.JInOut.Table table = new RenriVo.AssistantSystem.J.JInOut.Table(tableName);
             var bgProducts = new Dictionary<int, BgProductTable>(table.rowCount);
 
             int idKeyIndex = table.GetKeyIndex("id");

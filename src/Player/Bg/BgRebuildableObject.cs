@@ -1,14 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
-using RenriVo.AssistantSystem.J.JWWW;
-using RenriVo.AssistantSystem.J.JTable;
+using RenriVo.AssistantSystem.J;
 using RenriVo.Base;
 using RenriVo.Controller;
 using RenriVo.Manager;
 using RenriVo.GUI;
 using RenriVo.GUI.BaseSystem;
 using Player.Bg.Interface;
-using Player.Npc;
 using LocalizationSystem;
 using Player.Troop;
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using RenriVo.AssistantSystem.J.JWWW;
+using RenriVo.AssistantSystem.J;
 using RenriVo.GUI;
 using RenriVo.Controller;
 using Player.Bg.Interface;

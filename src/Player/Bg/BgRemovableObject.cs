@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using RenriVo.Manager;
+using RenriVo.Base;
 using UnityEngine;
 using RenriVo.Controller;
-using RenriVo.AssistantSystem.J.JWWW;
 using RenriVo.AssistantSystem.J;
 using RenriVo.GUI;
 using RenriVo.GUI.BaseSystem;

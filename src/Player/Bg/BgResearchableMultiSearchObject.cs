@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System;
 using Player;
-using RenriVo.Data;
-using Player.Bg.Building;
 using RenriVo.Controller;
 using RenriVo.GUI;
 using RenriVo.Base;
@@ -10,8 +8,6 @@ using RenriVo.AssistantSystem.J;
 using RenriVo.Manager;
 using Player.Bg.Interface;
 using RenriVo.Base.Event;
-using RenriVo.OldBg;
-using DataContainer.Bg;
 using LocalizationSystem;
 
 namespace Player.Bg

@@ -1,7 +1,6 @@
 namespace Player.Bg {
     using RenriVo;
     using RenriVo.AssistantSystem.J;
-    using RenriVo.AssistantSystem.S;
     using RenriVo.Base;
     using RenriVo.Base.Event;
     using RenriVo.Controller;
@@ -140,7 +139,7 @@ namespace Player.Bg {
                         // duplicate check matters because StopResearch and RestartResearch re-set
                         // this value after removing the timer.
                         if ((Main.instance.gameMode == Main.GameModeType.BUILD) && !TimerManager.instance.IsTimerExist(this.GetMainTimerID())) {
-                            TimerManager.instance.AddTimerItem(TimerManager.TimerType.ServerTime, this.GetMainTimerID(), new TimerManager.InvokeDelegate(this.ResearchMainSlotCompleteCallback), Player.Bg.ResearchType.TROOP, key);
+                            TimerManager.instance.AddTimerItem(TimerManager.TimerType.ServerTime, this.GetMainTimerID(), new TimerManager.InvokeDelegate(this.ResearchMainSlotCompleteCallback), Player.ResearchType.TROOP, key);
                         }
                     } else {
                         // When the research finished while no timer was running, the level is
@@ -183,7 +182,7 @@ namespace Player.Bg {
                     this.isResearching = (key > 0L) ? true : false;
                     if (this.isResearching) {
                         if ((Main.instance.gameMode == Main.GameModeType.BUILD) && !TimerManager.instance.IsTimerExist(this.GetSubTimerID())) {
-                            TimerManager.instance.AddTimerItem(TimerManager.TimerType.ServerTime, this.GetSubTimerID(), new TimerManager.InvokeDelegate(this.ResearchSubSlotCompleteCallback), Player.Bg.ResearchType.TROOP, key);
+                            TimerManager.instance.AddTimerItem(TimerManager.TimerType.ServerTime, this.GetSubTimerID(), new TimerManager.InvokeDelegate(this.ResearchSubSlotCompleteCallback), Player.ResearchType.TROOP, key);
                         }
                     } else {
                         this._subResearchTime = 0L;

@@ -93,7 +93,7 @@ namespace Player.Bg
         /// </summary>
         public static Dictionary<int, BgResourceTable> Parse(string tableText)
         {
-            Table table = new Table(tableText);
+            RenriVo.AssistantSystem.J.JInOut.Table table = new RenriVo.AssistantSystem.J.JInOut.Table(tableText);
             var bgResources = new Dictionary<int, BgResourceTable>(table.rowCount);
 
             int idKeyIndex = table.GetKeyIndex("id");

@@ -284,7 +284,7 @@ namespace Player.Bg {
         {            
             // Availability is checked against the local player's bgData, not this object's own
             // bgData.
-            PlayerData tempPlayerData = Controller.Main.instance.myPlayerDataManager.playerData;
+            PlayerData tempPlayerData = RenriVo.Controller.Main.instance.myPlayerDataManager.playerData;
 
             if (bgGo != null)
             {
@@ -298,7 +298,7 @@ namespace Player.Bg {
                         break;
                 }
 
-                bgGo.transform.position = new Vector3(destGridPos.x, 0f, -destGridPos.y) + SubController.QuarterMapSubController.QUATER_CAMERA_POS * tempQTVal;
+                bgGo.transform.position = new Vector3(destGridPos.x, 0f, -destGridPos.y) + RenriVo.Controller.SubController.QuarterMapSubController.QUATER_CAMERA_POS * tempQTVal;
             }
 
             // Only the visual moves here. _tileCoord and the grid cells stay unchanged whatever

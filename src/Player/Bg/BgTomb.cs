@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using RenriVo.Base;
 using Player.Common;
-using Player.GamePlay;
 using RenriVo.Manager;
 using LitJson;
 using RenriVo.Controller;
@@ -38,12 +37,12 @@ namespace Player.Bg
         {
             // A game object is created only in the listed modes. In any other mode compBgObject
             // and compBgTomb stay null, so Sell skips the visual part.
-            switch (Controller.Main.instance.gameMode)
+            switch (RenriVo.Controller.Main.instance.gameMode)
             {
-                case Controller.Main.GameModeType.BUILD:
-                case Controller.Main.GameModeType.EDIT:
-                case Controller.Main.GameModeType.EDIT_GUILD:
-                case Controller.Main.GameModeType.VISIT:
+                case RenriVo.Controller.Main.GameModeType.BUILD:
+                case RenriVo.Controller.Main.GameModeType.EDIT:
+                case RenriVo.Controller.Main.GameModeType.EDIT_GUILD:
+                case RenriVo.Controller.Main.GameModeType.VISIT:
             		//Object Pool에게 물어보고, 새로운 게임 오브젝트를 생성하거나 Pool에 있는 것을 재사용한다. (대신 다른 오브젝트 데이터로 변경하기 위해 component를 재컨펙스한다. 전체 initialize)
 		            base.CreateBgObjectGo();
             		this.compBgTomb = this.compBgObject as CompBgTomb;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using RenriVo.Base;
-using Player.GamePlay;
 using Player.Common;
 using RenriVo.Manager;
 using RenriVo.AssistantSystem.J;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using RenriVo.Base;
 using Player.Common;
-using Player.GamePlay;
 using RenriVo.Controller;
 using RenriVo.Manager;
 using RenriVo.GUI.Windows;

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Player.Bg.Collection;
 using Player.Bg.Interface;
 
 using RenriVo.AssistantSystem;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using Player.Bg.Collection;
 using Player.Bg.Interface;
 using Player.Troop;
 

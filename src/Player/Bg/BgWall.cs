@@ -1,13 +1,10 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using Player.Bg.Collection;
 using Player.Bg.Interface;
 
-using AssetBundles;
 using RenriVo.AssistantSystem;
 using RenriVo.GUI.BaseSystem;
-using RenriVo.GUI.Common;
 
 using RenriVo.GUI.Windows;
 using RenriVo.AssistantSystem.J;

@@ -1,11 +1,9 @@
 using UnityEngine;
 
-using Player.Bg.Collection;
 using Player.Bg.Interface;
 
 using RenriVo.AssistantSystem;
 using RenriVo.GUI.BaseSystem;
-using RenriVo.GUI.Common;
 
 using RenriVo.GUI.Windows;
 

@@ -4,14 +4,10 @@ using RenriVo.Controller;
 using RenriVo.Controller.SubController;
 using RenriVo.AssistantSystem;
 using RenriVo.AssistantSystem.J;
-using RenriVo.AssistantSystem.JMath;
 using RenriVo.AssistantSystem.JTransform;
-using RenriVo.AssistantSystem.Ngui;
-using RenriVo.AssistantSystem.Pattern;
 using RenriVo.Base;
 using RenriVo.GUI;
 using RenriVo.GUI.Components;
-using RenriVo.Hover;
 using RenriVo.Manager;
 
 namespace Player.Bg

@@ -1,7 +1,6 @@
 using RenriVo.AssistantSystem.J;
 using RenriVo.Base;
 using RenriVo.Controller;
-using RenriVo.Debug;
 using RenriVo.GUI;
 using RenriVo.GUI.Components;
 using RenriVo.Manager;

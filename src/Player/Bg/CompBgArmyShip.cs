@@ -1,12 +1,9 @@
 using UnityEngine;
 using RenriVo.Controller;
 using RenriVo.AssistantSystem.J;
-using RenriVo.AssistantSystem.Ngui;
-using RenriVo.AssistantSystem.Pattern;
 using RenriVo.Base;
 using RenriVo.GUI;
 using RenriVo.GUI.Components;
-using RenriVo.Hover;
 using RenriVo.Manager;
 using LocalizationSystem;
 

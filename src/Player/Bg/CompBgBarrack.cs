@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using RenriVo.Algorithm;
 using RenriVo.Base;
 using RenriVo.GUI;
 using RenriVo.GUI.Windows;
@@ -13,7 +12,6 @@ using Player.Troop;
 
 using RenriVo.AssistantSystem;
 using RenriVo.GUI.BaseSystem;
-using Player.Troop.Controller;
 
 namespace Player.Bg
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using RenriVo.Algorithm;
 using RenriVo.Base;
 using RenriVo.GUI;
 using RenriVo.Controller;

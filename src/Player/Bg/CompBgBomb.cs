@@ -1,5 +1,4 @@
 using UnityEngine;
-using RenriVo.Algorithm;
 using RenriVo.Base;
 using RenriVo.GUI;
 using RenriVo.Controller;

@@ -1,13 +1,8 @@
 using UnityEngine;
 using RenriVo.AssistantSystem;
-using RenriVo.Algorithm;
 using RenriVo.Base;
 using RenriVo.GUI;
 using RenriVo.Controller;
-using RenriVo.Controller.StateMachine;
-using RenriVo.GUI.Fx;
-using RenriVo.Data;
-using Player.Bg.DataTable;
 using Player.Bg.Interface;
 using Player.Common;
 using Player.Common.Interface;

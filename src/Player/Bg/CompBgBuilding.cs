@@ -1,18 +1,12 @@
 using UnityEngine;
 using RenriVo.AssistantSystem;
-using RenriVo.Algorithm;
 using RenriVo.Base;
 using RenriVo.GUI;
 using RenriVo.Controller;
-using RenriVo.Controller.StateMachine;
-using RenriVo.Data;
-using RenriVo.GUI.Fx;
-using Player.Bg.DataTable;
 using Player.Bg.Interface;
 using Player.Common;
 using Player.Common.Interface;
 using LocalizationSystem;
-using Player.Bg.Controller;
 using Player.Hero;
 using Player.Troop;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using RenriVo.Algorithm;
 using RenriVo.AssistantSystem;
 using RenriVo.Base;
 using RenriVo.GUI;

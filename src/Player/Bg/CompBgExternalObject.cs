@@ -1,7 +1,7 @@
 using UnityEngine;
 using Player;
 using Player.Bg;
-using RenriVo.AssistantSystem.J.JGUI;
+using static RenriVo.AssistantSystem.J.JGUI;
 using RenriVo.Base;
 using RenriVo.Controller;
 using RenriVo.Manager;

@@ -1,24 +1,9 @@
 using UnityEngine;
 using Player;
-using Player.Data;
-using Player.Bg.Data;
 using Player.Bg.Interface;
-using Player.GUI;
-using Player.GUI.Window;
-using Player.Manager;
-using Player.Property;
 using Player.Common;
 using Player.Common.Interface;
-using Player.Constant;
-using Player.Troop.Controller;
-using Player.Troop.Data;
-using Player.Controller;
-using Player.Scroll;
-using Player.Scroll.Window;
-using Player.Scroll.PreviewWindow;
-using Player.GUI.BaseSystem;
 using LocalizationSystem;
-using Player.Animation.Data;
 
 namespace Player.Bg
 {

@@ -7,18 +7,7 @@ using LocalizationSystem;
 using Player.Bg.Interface;
 using Player.Common;
 using Player.Common.Interface;
-using Player.Constant;
-using Player.Controller;
-using Player.Data;
-using Player.GUI;
-using Player.GUI.BaseSystem;
-using Player.GUI.Window;
-using Player.Manager;
 using Player.Mission;
-using Player.Particle.Controller;
-using Player.Property;
-using Player.Troop.Controller;
-using TableData;
 
 namespace Player.Bg
 {

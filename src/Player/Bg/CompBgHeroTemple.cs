@@ -1,5 +1,4 @@
 using UnityEngine;
-using Player.Troop.Data;
 
 namespace Player.Bg
 {

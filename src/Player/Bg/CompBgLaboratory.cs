@@ -4,13 +4,8 @@ using Player.Common.Interface;
 using RenriVo.GUI;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Windows;
-using Player.Manager;
 using RenriVo.AssistantSystem.J;
-using Player.Constant;
-using Player.Animation.Data;
 using LocalizationSystem;
-using Player.Troop.Data;
-using Player.UserFacebook;
 using Player.Bg.Interface;
 
 namespace Player.Bg

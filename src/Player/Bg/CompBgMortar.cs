@@ -1,19 +1,10 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Player.Constant;
 using RenriVo.AssistantSystem.J;
-using RenriVo.TableData;
-using Player.Controller;
-using Player.GUI.Window;
-using Player.GUI.BaseSystem;
-using Player.Manager;
-using Player.Property;
 using Player.Common.Interface;
 using Player.Component.Interface;
 using Player.Component;
 using Player.Common;
-using Player.Bg.Data;
-using RenriVo.GUI.Window;
 
 namespace Player.Bg
 {

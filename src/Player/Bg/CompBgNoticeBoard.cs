@@ -1,12 +1,6 @@
 using UnityEngine;
 using RenriVo.GUI;
-using Player.Controller;
-using Player.GUI.Window;
-using Player.GUI.BaseSystem;
-using Player.Manager;
 using Player.Common.Interface;
-using Player.Data;
-using Player.Constant;
 
 using LocalizationSystem;
 

@@ -4,10 +4,8 @@ namespace Player.Bg
     using Player.Bg.Interface;
     using UnityEngine;
     using RenriVo.Base;
-    using RenriVo.Map.Component;
     using J = RenriVo.AssistantSystem.J;
     using RenriVo.GUI;
-    using RenriVo.Data;
 
 
     /// <summary>

@@ -3,7 +3,6 @@ namespace Player.Bg
     using RenriVo.GUI;
     using Player.Common.Interface;
     using Player.Bg.Interface;
-    using Player.Scroll;
     using RenriVo.Controller;
     using UnityEngine;
     using RenriVo.Base;

@@ -1,9 +1,7 @@
 namespace Player.Bg
 {
     using Player.Bg.Interface;
-    using RenriVo.Scene.Load;
     using RenriVo.Base;
-    using Player.Unit;
     using Player.Common;
 
     /// <summary>

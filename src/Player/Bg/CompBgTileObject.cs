@@ -1,13 +1,9 @@
 using UnityEngine;
 using System.Collections.Generic;
 using RenriVo.AssistantSystem.J;
-using RenriVo.AssistantSystem.Photon;
 using RenriVo.Base;
-using RenriVo.AssistantSystem.Tutorial;
 using RenriVo.Controller;
 using RenriVo.Manager;
-using RenriVo.WindowSystem;
-using Hero.Menu;
 using RenriVo.AssistantSystem.PathFinder;
 using RenriVo.AssistantSystem.JTransform;
 

@@ -1,11 +1,7 @@
 using UnityEngine;
 using RenriVo.AssistantSystem.J;
-using RenriVo.AssistantSystem.Photon;
 using RenriVo.Base;
-using RenriVo.AssistantSystem.Tutorial;
 using RenriVo.Manager;
-using RenriVo.WindowSystem;
-using Hero.Menu;
 
 using Player.Bg.Interface;
 

@@ -1,12 +1,8 @@
 using UnityEngine;
 using RenriVo.AssistantSystem.J;
-using RenriVo.AssistantSystem.Photon;
 using RenriVo.Base;
-using RenriVo.AssistantSystem.Tutorial;
 using RenriVo.Controller;
 using RenriVo.Manager;
-using RenriVo.WindowSystem;
-using Hero.Menu;
 
 using Player.Bg.Interface;
 

@@ -1,12 +1,9 @@
-using RenriVo.AssistantSystem.C;
 using RenriVo.Controller;
 using RenriVo.Manager;
-using Player.Battle;
 using Player.Common.Interface;
 using Player.Component;
 using Player.Component.Interface;
 using Player.Replay;
-using Player.Squad;
 using Player.Troop;
 using Player.Troop.FSM;
 using System.Collections.Generic;

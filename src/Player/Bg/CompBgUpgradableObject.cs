@@ -4,11 +4,10 @@ namespace Player.Bg
     using Player.Common.Interface;
     using Player.Bg.Interface;
 
-    using Player.Scroll;
     using UnityEngine;
     using RenriVo.Base;
+    using RenriVo.Manager;
 
-    using RenriVo.Map.Resource;
     using J = RenriVo.AssistantSystem.J;
 	using RenriVo.Controller;
 

@@ -1,6 +1,5 @@
 using RenriVo.AssistantSystem.J;
 using RenriVo.Controller;
-using RenriVo.PathSystem;
 using System.Collections.Generic;
 using UnityEngine;
 

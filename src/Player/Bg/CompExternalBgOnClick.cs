@@ -2,7 +2,7 @@ using UnityEngine;
 using Player.Bg;
 using Player.Bg.Interface;
 using RenriVo.AssistantSystem.J;
-using RenriVo.AssistantSystem.J.JGUI;
+using static RenriVo.AssistantSystem.J.JGUI;
 using RenriVo.Base;
 using RenriVo.Controller;
 

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using RenriVo.Manager;
-using RenriVo.AssistantSystem.JMath;
 using RenriVo.Controller;
 using RenriVo.AssistantSystem.JTransform;
-using RenriVo.AssistantSystem.JTime;
 using System.Linq;
 using RenriVo.AssistantSystem.J;
 using RenriVo.Base;
@@ -13,7 +11,6 @@ using Player.Bg;
 using Player.Bg.Interface;
 using Player.Troop;
 using Player.Hero;
-using RenriVo.Base.Constant;
 
 namespace Player.Bg
 {

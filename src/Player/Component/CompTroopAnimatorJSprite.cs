@@ -3,7 +3,6 @@ namespace Player.Component
     using Beebyte.Obfuscator;
     using RenriVo.AssistantSystem.J;
     using Player.Component.Interface;
-    using Player.Type;
     using UnityEngine;
 
     /// <summary>
@@ -161,6 +160,12 @@ namespace Player.Component
             // replacing the attack clip with idle.
             _state = StateType.IDLE;
             jSpritePlane.Play("attackA_" + GetDirectionNumber(), animFinishedCallback, true);
+        }
+
+        public void CheerUp()
+        {
+            _state = StateType.IDLE;
+            jSpritePlane.Play("touch_3", false);
         }
 
         private int GetDirectionNumber()

@@ -3,7 +3,6 @@ namespace Player.Component
     using Beebyte.Obfuscator;
     using RenriVo.AssistantSystem.J;
     using Player.Component.Interface;
-    using Player.Type;
     using UnityEngine;
 
     public class CompTroopAnimatorNone : MonoBehaviour, ICompTroopAnimator
@@ -17,6 +16,10 @@ namespace Player.Component
         }
 
         public void PlayAttack(NotifyAnimationFinishedDelegate animFinishedCallback)
+        {
+        }
+
+        public void CheerUp()
         {
         }
 

@@ -481,7 +481,7 @@ namespace Player.Component {
 		}
 
 		/// <summary> DestinationRadius 값이 있을 경우, 도착지를 기준으로 그만큼 거리를 뗀 곳으로 목적지 갱신 
-		public int FindPath(RenriVo.AssistantSystem.PathFinder.PathFinder.FindPathFinished findPathComplete, bool ignoreWall, int DestinationRadius = -1)
+		public int FindPath(RenriVo.AssistantSystem.PathFinder.PathFinder.FindPathFinished findPathComplete, bool ignoreWall = true, int DestinationRadius = -1)
 		{
 			// The check is on moveHandler, but the call goes to findTargetHandler, so a null
 			// finder throws here. -1 means no path request was made.

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Map;
 
 namespace Player.DailyMission
 {

@@ -4,19 +4,9 @@ using System.Collections.Generic;
 
 namespace Player.Guardian
 {
-	/// <summary>
-	/// Waiting scans for a skill to fire. Executing holds until the fired skill's coolTime has
-	/// passed.
-	/// </summary>
-	public enum SkillExecutorState
-	{
-		Waiting,
-		Executing
-	}
-
 	public class SkillExecutor
 	{
-		SkillExecutorState _currentState;
+		SkillExecutorState _currentState = SkillExecutorState.Waiting;
 
 		Player.Hero.BaseHeroObject _bossHeroObject;
 		private float skillActiveTime;

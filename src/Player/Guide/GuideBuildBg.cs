@@ -6,7 +6,6 @@ using UnityEngine;
 
 using Player;
 using Player.Bg;
-using Player.User;
 
 
 namespace Player.Guide

@@ -4,14 +4,9 @@ using UnityEngine;
 using RenriVo.Base;
 using RenriVo.Controller;
 using RenriVo.Manager;
-using RenriVo.View;
-using RenriVo.Data;
 using RenriVo.GUI;
-using Utils;
 using Beebyte.Obfuscator;
 using Player.Troop;
-using Player.Trophy;
-using Player.GuildBuildingEffects;
 namespace Player.Guild
 {
 	public class GuildUserInfo

@@ -1458,7 +1458,7 @@ namespace Player.Hero
 			double num2 = (double)((float)heroEnhanceExp * num);
 			int num3 = (int)Math.Ceiling(num2);
 			int num4 = (!targetHeroObject.isTranscended) ? ConfigDataTable.instance.expStoneNectarRatio : ConfigDataTable.instance.expStoneAetherRatio;
-			NguiController.CostType costType = (!targetHeroObject.isTranscended) ? NguiController.CostType.COST_NECTAR : NguiController.CostType.COST_AETHER;
+			NguiController.CostType costType = (!targetHeroObject.isTranscended) ? NguiController.CostType.NECTAR : NguiController.CostType.AETHER;
 			// The stone part is rounded up on its own, then scaled by the config ratio in percent.
 			// Example: rate 1.5, 10 stone exp and ratio 50 give ceil(15) = 15, scaled to 7 after
 			// the int cast.
@@ -3038,6 +3038,57 @@ namespace Player.Hero
 					}
 				}
 			}
+		}
+
+		/// <summary>
+		/// Writes the hero state in the form Deserialize reads back.
+		/// </summary>
+		public override Dictionary<string, object> Serialize()
+		{
+			Dictionary<string, object> dictionary = new Dictionary<string, object>();
+			Dictionary<string, object> dictionary2 = new Dictionary<string, object>();
+			foreach (HeroObject current in this._heroObjects.Values)
+			{
+				dictionary2.Add(current.id, current.Serialize());
+			}
+			foreach (BossHeroObject current2 in this._bossHeroObjects.Values)
+			{
+				dictionary2.Add(current2.id, current2.Serialize());
+			}
+			List<object> list = new List<object>();
+			foreach (HeroCollectionObject current3 in this.heroCollectionObjects.Values)
+			{
+				Dictionary<string, object> dictionary3 = new Dictionary<string, object>();
+				dictionary3.Add("TYPE", current3.heroType);
+				dictionary3.Add("GET", (int)current3.get);
+				dictionary3.Add("MLV", (int)current3.isMaxLevel);
+				dictionary3.Add("FSET", (int)current3.fullMAXLevelEquipment);
+				dictionary3.Add("ASET", (int)current3.fullEquipment);
+				dictionary3.Add("TRS1", (int)current3.transcendList[0]);
+				dictionary3.Add("TRS2", (int)current3.transcendList[1]);
+				dictionary3.Add("TRS3", (int)current3.transcendList[2]);
+				list.Add(dictionary3);
+			}
+			Dictionary<string, object> dictionary4 = new Dictionary<string, object>();
+			foreach (EmblemTable current4 in HeroTable.instance.emblemTable.Values)
+			{
+				if (this._dragonSummonEmblemProgress.ContainsKey(current4.type))
+				{
+					dictionary4.Add(current4.id, this._dragonSummonEmblemProgress[current4.type]);
+				}
+			}
+			dictionary.Add("VER", this.version);
+			dictionary.Add("CREATED_HERO_COUNT", this.createdHeroCount);
+			dictionary.Add("PREMIUM_SUMMON_COUNT", this.premiumSummonCount);
+			dictionary.Add("NORMAL_SUMMON_BASETIME", this._summonBaseTime);
+			dictionary.Add("LIMIT_COUNT", this.heroSlotCount);
+			dictionary.Add("grade_5_fixed_summon_point", this.grade_5_fixed_summon_point);
+			dictionary.Add("grade_6_fixed_summon_point", this.grade_6_fixed_summon_point);
+			dictionary.Add("HERO_INFO_LIST", dictionary2);
+			dictionary.Add("HISTORY", list);
+			dictionary.Add("DRAGON_SUMMON_ALTER", dictionary4);
+			dictionary.Add("DRAGON_WAKE_COUNT", this._dragonSummonCount);
+			return dictionary;
 		}
 
 		/// <summary>

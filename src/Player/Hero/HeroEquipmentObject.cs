@@ -1,10 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Defines;
 using RenriVo.Base;
-using RenriVo.Message;
 using LocalizationSystem;
-using Protocol;
 namespace Player.Hero
 {
 	/// <summary>

@@ -186,7 +186,7 @@ namespace Player.Hero
         /// </summary>
         public static Dictionary<string, HeroEquipmentProductTable> Parse(string tableName)
         {
-            var table = new Table(tableName);
+            var table = new RenriVo.AssistantSystem.J.JInOut.Table(tableName);
 
             var data = new Dictionary<string, HeroEquipmentProductTable>(table.rowCount);
 

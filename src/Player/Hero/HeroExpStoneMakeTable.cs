@@ -1,5 +1,5 @@
 using RenriVo.AssistantSystem.J.JInOut;
-using RenriVo.GUI.NguiController;
+using static RenriVo.GUI.NguiController;
 using System;
 using System.Collections.Generic;
 

@@ -973,7 +973,7 @@ namespace Player.Hero
             else if (term_end_ts > RenriVo.AssistantSystem.J.JWWW.instance.serverTimestamp.GetCurrentServerTimestamp())
             {
                 var heroType = _heroProductTable.heroType;
-                HeroProductTable heroProduct = RenriVo.Base.HeroTable.instance.GetHeroProductTable(heroType, 1);
+                HeroProductTable heroProduct = HeroTable.instance.GetHeroProductTable(heroType, 1);
                 if (heroProduct.priceGem < 0)
                 {
                     RenriVo.GUI.NguiController.instance.SystemMessage(LocalizationTable.instance.GetString(LocalizationType.SystemMessage_CannotPurchase), 5f);

@@ -11,7 +11,6 @@ using RenriVo.Manager;
 using RenriVo.Controller;
 using RenriVo.AssistantSystem;
 using RenriVo.AssistantSystem.J;
-using RenriVo.AssistantSystem.J.JUnity;
 using RenriVo.AssistantSystem.J.JInOut;
 using RenriVo.GUI;
 using RenriVo.GUI.Windows;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Player.Inventory;
 using Player.Hero;
 using Player.Inbox;
-using Player.Hero.Tables;
 
 namespace Player.Inbox
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Player.Inventory;
 using Player.Hero;
 using Player.Inbox;
-using Player.Hero.Tables;
 
 namespace Player.Inbox
 {
@@ -75,7 +74,7 @@ namespace Player.Inbox
                     // invalid.
                     if (!string.IsNullOrEmpty(tmpTid))
                     {
-                        EquipmentProductTable table = Player.Hero.HeroTable.instance.GetEquipmentProductTable(tmpTid);
+                        HeroEquipmentProductTable table = Player.Hero.HeroTable.instance.GetEquipmentProductTable(tmpTid);
                         if (table == null)
                             isValid = false;
                     }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using RenriVo.Controller;
 using RenriVo.Manager;
-using Player.PlayerData;
+using static Player.PlayerData;
 
 namespace Player.Inbox
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using RenriVo.Controller;
-using Player.PlayerData;
+using static Player.PlayerData;
 
 
 namespace Player.Inbox

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using RenriVo.AssistantSystem.J.JWWW;
+using RenriVo.AssistantSystem.J;
 using RenriVo.Controller;
 using Player.Hero;
 using Player.Inventory;

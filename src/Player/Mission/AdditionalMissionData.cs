@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using TroopTable = Player.Troop.TroopTable;
 using TroopProductTable = Player.Troop.TroopProductTable;
-using DeploySector = Player.DeploySector;
-using DefenseWaveType = Player.DefenseWaveType;
+using DeploySector = Player.Mission.DeploySector;
+using DefenseWaveType = Player.Mission.DefenseWaveType;
 using RenriVo.Base;
 using RenriVo.Controller;
 using RenriVo.AssistantSystem.J.JInOut;
@@ -51,7 +51,7 @@ namespace Player.Mission
 		{
 			// Rows must be grouped by objectLineIndex. A new line table starts only when that
 			// index changes from the previous row, and the grouping never looks at missionId.
-			Table table = new Table(tableName);
+			RenriVo.AssistantSystem.J.JInOut.Table table = new RenriVo.AssistantSystem.J.JInOut.Table(tableName);
 			var resultList = new Dictionary<string, List<HadesMissionLineDeployTable>>(table.rowCount);
 			var stageKey = table.GetKeyIndex("missionId", true);
 			var stageGroupKey = table.GetKeyIndex("objectLineIndex", true);
@@ -167,7 +167,7 @@ namespace Player.Mission
 		/// <returns></returns>
 		public static Dictionary<string, List<HadesMissionTable>> Parse(string tableName)
 		{
-			Table table = new Table(tableName);
+			RenriVo.AssistantSystem.J.JInOut.Table table = new RenriVo.AssistantSystem.J.JInOut.Table(tableName);
 			var resultList = new Dictionary<string, List<HadesMissionTable>>(table.rowCount);
 			var missionIdKey = table.GetKeyIndex("missionId", true);
 			var attackTimeKey = table.GetKeyIndex("attackTime", true);

@@ -1,11 +1,9 @@
 namespace Player.Replay
 {
     using System.Collections.Generic;
-    using Player.Base;
     using Player.Bg;
     using Player.Common.Interface;
     using Player.Component;
-    using Player.Controller;
     using UnityEngine;
     using MiniJSON;
 

@@ -1,10 +1,8 @@
 namespace Player.Replay
 {
-    using Player.Base;
     using Player.Bg;
     using Player.Common.Interface;
     using Player.Component;
-    using Player.Controller;
     using UnityEngine;
 
     /// <summary>

@@ -1,12 +1,10 @@
 namespace Player.Replay
 {
     using System.Collections.Generic;
-    using Player.Base;
     using Player.Bg;
     using Player.Common.Interface;
     using Player.Component;
     using Player.Component.Interface;
-    using Player.Controller;
     using Player.Troop;
     using Player.Troop.FSM;
     using Player.Hero;

@@ -1,9 +1,7 @@
 namespace Player.Replay
 {
     using System.Collections.Generic;
-    using Player.Base;
     using Player.Common.Interface;
-    using Player.Controller;
 
     /// <summary>
     /// Base for playback commands. It resolves the host and target ids through the current replay

@@ -3,7 +3,6 @@ namespace Player.Replay
     using System.Collections.Generic;
     using System.Text;
     using UnityEngine;
-    using RenriVo.Data;
     using System;
 
     /// <summary>

@@ -5,7 +5,6 @@ using Player.Common.Interface;
 using Player.Component;
 using System.Collections.Generic;
 using Player.Hero;
-using Player.Projectile.Component;
 using Player.Hero.FSM;
 
 namespace Player.Skill

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Constants;
-using Constants.Skill;
 using Player.Common.Interface;
 using Player.Bg;
 using Player.Troop;
@@ -155,7 +153,7 @@ namespace Player.Skill
         /// given. The object is always returned inactive, so its Update does not run before
         /// UseSkill. Returns null if the prefab fails to load.
         /// </summary>
-        private static T CreateSkillAttachedDeactivatedGameObject<T>(string resourcePath = null) where T : Component
+        private static T CreateSkillAttachedDeactivatedGameObject<T>(string resourcePath = null) where T : UnityEngine.Component
         {
             T component = null;
             GameObject go = null;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using Constants;
 using Player.Bg;
 using Player.Common.Interface;
 using Player.Troop;

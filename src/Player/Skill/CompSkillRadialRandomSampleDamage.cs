@@ -2,7 +2,6 @@ using RenriVo.Base;
 using RenriVo.Controller;
 using Player.Bg;
 using Player.Common.Interface;
-using Player.DataTable;
 using Player.Hero;
 using Player.Troop;
 using System;

@@ -367,7 +367,7 @@ namespace Player.Skill
                 troopObject.isDeploy = true;
 
                 // Initiation FSM
-                troopObject.compTroopObject.fsm.PerformTransition(FSM.TroopTransitionType.LOST_TARGET, true);
+                troopObject.compTroopObject.fsm.PerformTransition(Troop.FSM.TroopTransitionType.LOST_TARGET, true);
 
                 // Play sound of deploying troop
                 if (RenriVo.Base.Settings.instance.sound)

@@ -10,7 +10,6 @@ using LocalizationSystem;
 using Player.Component.Utilities;
 using Player.Hero;
 using Player.Common.Interface;
-using Player.Common.Enum;
 
 namespace Player.Skill
 {

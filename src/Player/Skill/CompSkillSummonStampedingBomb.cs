@@ -210,7 +210,7 @@ namespace Player.Skill
                 troopObject.transformTroop.position = deployPos;
                 troopObject.isDeploy = true;
                 // Forces the troop to look for a new target from its spawn point.
-                troopObject.compTroopObject.fsm.PerformTransition(FSM.TroopTransitionType.LOST_TARGET, true);
+                troopObject.compTroopObject.fsm.PerformTransition(Troop.FSM.TroopTransitionType.LOST_TARGET, true);
                 if (Main.instance.myPlayerDataManager.playerData.basicData.feverMode && Main.instance.gameMode == Main.GameModeType.ATTACK)
                 {
                     JEffect.instance.Play("Troop_Spawn_fever", deployPos, Quaternion.identity, Vector3.one);

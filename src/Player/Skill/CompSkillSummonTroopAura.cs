@@ -247,7 +247,7 @@ namespace Player.Skill
                 troopObject.compTroopObject.gameObject.SetActive(true);
                 troopObject.compTroopObject.transform.position = deployPos;
                 troopObject.isDeploy = true;
-                troopObject.compTroopObject.fsm.PerformTransition(FSM.TroopTransitionType.LOST_TARGET, true);
+                troopObject.compTroopObject.fsm.PerformTransition(Troop.FSM.TroopTransitionType.LOST_TARGET, true);
                 if (Settings.instance.sound)
                 {
                     AudioController.Play(troopObject.troopProductTable.deploySoundId, Settings.instance.soundVolume, 0f, 0f);

@@ -139,7 +139,7 @@ namespace Player.Skill
 				return;
 			
 			SkillCommonTable	temp  = null;
-			Table				table = new Table(textAsset.text);
+			RenriVo.AssistantSystem.J.JInOut.Table				table = new RenriVo.AssistantSystem.J.JInOut.Table(textAsset.text);
 			
 			for (int j = 0; j < table.Rows.Count; j++)
 			{

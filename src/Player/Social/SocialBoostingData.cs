@@ -32,7 +32,7 @@ namespace Player.Social
 					return null;
 				
 				GuildLogoTable guildLogoTable = null;
-				Player.SocialTable.instance.guildLogoTables.TryGetValue(guildTextureId, out guildLogoTable);
+				Player.Social.SocialTable.instance.guildLogoTables.TryGetValue(guildTextureId, out guildLogoTable);
 
 				if (guildLogoTable != null)
 					return guildLogoTable.logoTexture;

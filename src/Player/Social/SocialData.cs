@@ -5,11 +5,8 @@ using System.Collections.Generic;
 
 using RenriVo.Controller;
 using RenriVo.Base;
-using RenriVo.UISystem;
-using RenriVo.UISystem.J.Popup;
 using RenriVo.Manager;
 using RenriVo.AssistantSystem.J;
-using Player.Battle;
 using Player.Inventory;
 using Player.Skill;
 using Player.Troop;

@@ -9,14 +9,6 @@ namespace Player.Troop
         TRAIN_COST
     }
 
-    public enum BalanceOpType
-    {
-        ADD,
-        MULTIPLY,
-        DIVIDE,
-        SUBTRACT
-    }
-
     /// <summary>
     /// One balance tweak: one operation applied to one attribute of one troop type.
     /// </summary>

@@ -181,7 +181,7 @@ public class TutorialActionOnDeployTroopAndEnterBuildMode : TutorialAction {
     private void OnUseSkill(SkillCommonTable skillTable) {
         _isSkillUsed = true;
         // turn off skillGuideEffect
-        if (skillTable.skillCategory == SkillCommonTable.SkillCategory.HERO_SKILL) {
+        if (skillTable.skillCategory == SkillCategoryType.ACTIVE) {
             if (skillGuideEffect != null && skillGuideEffect.activeSelf) {
                 skillGuideEffect.SetActive(false);
             } else {
@@ -201,8 +201,8 @@ public class TutorialActionOnDeployTroopAndEnterBuildMode : TutorialAction {
             switch (Main.instance.attackController.state) {
                 // On a finished battle the guides and arrow are cleared, but the step stays open
                 // until BUILD mode.
-                case MainController.BattleController.StateType.WIN:
-                case MainController.BattleController.StateType.LOSE:
+                case RenriVo.Controller.MainController.BattleController.StateType.WIN:
+                case RenriVo.Controller.MainController.BattleController.StateType.LOSE:
                     if (_troopDeployGuide != null && _troopDeployGuide.activeSelf) {
                         _troopDeployGuide.SetActive(false);
                     } else {

@@ -42,7 +42,7 @@ namespace Player.Tutorial
 
 		private void OnUseSkill(SkillCommonTable skillTable)
 		{
-			if(skillTable.skillCategory == SkillCommonTable.USERGROUND)
+			if(skillTable.skillCategory == SkillCategoryType.ACTIVE)
 			{
 				Main.instance.tutorialController.TutorialActionComplete();
 			}

@@ -7,7 +7,6 @@ using RenriVo.Controller.MainController;
 using RenriVo.GUI;
 using RenriVo.Manager;
 using LocalizationSystem;
-using Player.Build;
 
 namespace Player.Tutorial
 {

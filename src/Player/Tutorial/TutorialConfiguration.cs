@@ -5,6 +5,7 @@ using Beebyte.Obfuscator;
 using RenriVo.AssistantSystem.J;
 using RenriVo.Base;
 using RenriVo.Controller;
+using RenriVo.Controller.MainController;
 using RenriVo.GUI;
 using RenriVo.GUI.BaseSystem.Buttons;
 using RenriVo.Manager;

@@ -2,12 +2,8 @@ using System.Collections.Generic;
 
 using RenriVo.Base;
 using RenriVo.Controller;
-using RenriVo.Defines;
 using RenriVo.GUI;
 using RenriVo.GUI.Hud;
-using RenriVo.Missions;
-using RenriVo.MyModel.MyManager;
-using RenriVo.Utility;
 using Player;
 using UnityEngine;
 using MainController = RenriVo.Controller.Main;

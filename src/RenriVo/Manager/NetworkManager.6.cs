@@ -15,10 +15,8 @@ using Player.Skill;
 
 namespace RenriVo.Manager
 {
-    public class NetworkManager : MonoBehaviour
+    public partial class NetworkManager : MonoBehaviour
     {
-        public static NetworkManager instance;
-
         public void RequestAttackStart(JWWW.DelegateCallbackObjectData callbackFunction)
         {
             PlayerData playerData = Main.instance.myPlayerDataManager.playerData;

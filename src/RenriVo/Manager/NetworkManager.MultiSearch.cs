@@ -11,7 +11,6 @@ namespace RenriVo.Manager
 	public partial class NetworkManager : MonoBehaviour
 	{
 		public delegate void NoticeListDelegate (List<object> noticeList);
-		public delegate void AvailableTimeDelegate (long availableTime);
 		
 		/// <summary>
 		/// Parses the opponent list returned by the multi search request and resets the won and

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using RenriVo.Base;
 using RenriVo.Controller;
-using RenriVo.Global;
 using Player.Bg;
 
 namespace Player.Component.Utilities {

@@ -1,15 +1,13 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Player.Controller;
-using Player.Manager;
 using Player.Common.Interface;
 using Player.Component;
 using Player.Troop.FSM;
 using Player.Component.Interface;
 using Player.Component.Utilities;
 using Player.Hero;
-using Player.AI;
+using Player.Bg;
 using RenriVo.AssistantSystem.PathFinder;
 
 namespace Player.Hero.Handler

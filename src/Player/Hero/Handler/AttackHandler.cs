@@ -5,13 +5,9 @@ using Player.Component.Utilities;
 using Player.Hero;
 using Player.Hero.FSM;
 using Player.Common.Interface;
-using Player.Manager;
 using Player.Skill;
 using Player.Troop;
-using Player.Controller;
-using Player.Quest;
 using Player.Bg;
-using Player.AI;
 
 namespace Player.Hero.Handler
 {

@@ -4,8 +4,6 @@ using Player.Component.Interface;
 using Player.Component.Utilities;
 using Player.Hero;
 using Player.Hero.FSM;
-using Player.Controller;
-using Player.Manager;
 using Player.Common.Interface;
 using Player.Replay;
 using RenriVo.Controller;

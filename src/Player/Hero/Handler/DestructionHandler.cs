@@ -7,8 +7,6 @@ using Player.Component.Utilities;
 using Player.Hero;
 using Player.Hero.FSM;
 using Player.Bg;
-using Player.Controller;
-using Player.Manager;
 using Player.Common.Interface;
 using Player.Replay;
 using Player.Troop;
@@ -17,7 +15,6 @@ using RenriVo.AssistantSystem.J;
 using RenriVo.GUI;
 using System;
 using RenriVo.GUI.Hud;
-using Player.Quest;
 
 namespace Player.Hero.Handler
 {

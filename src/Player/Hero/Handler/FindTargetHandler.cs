@@ -9,7 +9,6 @@ using Player.Common.Interface;
 using System.Linq;
 using Player.Bg;
 using RenriVo.Controller;
-using Player.Character.Logic;
 using Player.Skill;
 
 namespace Player.Hero.Handler

@@ -4,7 +4,6 @@ using RenriVo.AssistantSystem.PathFinder;
 using UnityEngine;
 using System.Collections.Generic;
 using Player.Bg;
-using Player.Character.Logic;
 using RenriVo.Controller;
 using Player.Component;
 using Player.Component.Interface;

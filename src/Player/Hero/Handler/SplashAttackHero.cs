@@ -4,7 +4,6 @@ using Player.Common.Interface;
 using Player.Component;
 using Player.Component.Interface;
 using Player.Component.Utilities;
-using Player.Manager;
 using Player.Replay;
 using RenriVo.AssistantSystem.J;
 using RenriVo.Controller;

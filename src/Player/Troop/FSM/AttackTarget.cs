@@ -4,15 +4,11 @@ using System.Collections.Generic;
 using RenriVo.AssistantSystem.FSM;
 using RenriVo.Base;
 using RenriVo.Controller;
-using RenriVo.Game.Command;
 using Player.Component;
 using Player.Troop;
 using Player.Component.Interface;
 using Player.Common.Interface;
-using Player.Manager;
 using Player.Replay;
-using Player.Sound;
-using Player.Sound.FX;
 
 using RenriVo.AssistantSystem.J;
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Player.Component;
 
 namespace Player.Troop.FSM
 {

@@ -6,7 +6,6 @@ using Player.Troop;
 using Player.Component.Interface;
 using Player.Common.Interface;
 using Player.Bg;
-using Player.Manager;
 using RenriVo.Controller;
 using RenriVo.AssistantSystem.J;
 using RenriVo.AssistantSystem.PathFinder;

@@ -6,7 +6,6 @@ using RenriVo.Controller;
 using RenriVo.Manager;
 using Player.Bg;
 using Player.Component;
-using Player.Component.Handler;
 using Player.Replay;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using RenriVo.AssistantSystem.PathFinder;
 using RenriVo.Controller;
-using RenriVo.Utility.Tapjoy;
 using Player.Bg;
 using Player.Common.Interface;
 using Player.Component;

@@ -10,7 +10,6 @@ using Player.Component;
 using Player.Common.Interface;
 using Player.Replay;
 
-using Assets.Scripts.Controller;
 
 namespace Player.Troop.Handler
 {
