@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace RenriVo.GUI.BaseSystem;
+
 public class AutoPosition : MonoBehaviour
 {
     private Vector2 originalPosition;

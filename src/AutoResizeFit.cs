@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace RenriVo.GUI.BaseSystem;
+
 public class AutoResizeFit : MonoBehaviour
 {
     private float fOrginalSizeX;

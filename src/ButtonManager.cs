@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace Examples;
+
 public class ButtonManager : MonoBehaviour 
 {
     /// <summary>

@@ -1,5 +1,8 @@
 using UnityEngine;
 using Player.Bg;
+using RenriVo.AssistantSystem.J;
+
+namespace RenriVo.Controller.SubController;
 
 /// <summary>
 /// On enable, pans and zooms the quarter-map camera from a start pose to a fixed point or to a

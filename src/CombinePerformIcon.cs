@@ -2,6 +2,8 @@ using UnityEngine;
 
 using Player.Hero;
 
+namespace RenriVo.GUI.Components.ListComponentUtility;
+
 /// <summary>
 /// Display-only hero icon for the combine result; it sets no click target.
 /// </summary>

@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace Player.Component;
+
 /// <summary>
 /// Has no fields or callbacks, so attaching it adds no behaviour.
 /// </summary>

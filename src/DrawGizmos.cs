@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace RenriVo.AssistantSystem.J;
+
 /// <summary>
 /// Draws this object as a sphere or cube in the parent colour, then each child in the child colour.
 /// </summary>

@@ -1,3 +1,5 @@
+namespace RenriVo.GUI.BaseSystem;
+
 /// <summary>
 /// Values are explicit, so reordering members does not change their numbers.
 /// </summary>

@@ -1,3 +1,5 @@
+namespace RenriVo.Manager.GameService;
+
 /// <summary>
 /// Google Play Games achievement and leaderboard identifiers. Names ending in an underscore are
 /// separate entries with their own ids, for example achievement_good_job_ and achievement_good_job.

@@ -1,5 +1,7 @@
 using UnityEngine;
-using jsonson;
+using RenriVo.Manager;
+
+namespace RenriVo.Base;
 
 public class GuildWarConfigDataTable : RenriVo.Base.Table {
     private static GuildWarConfigDataTable _instance;

@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace Player.Hero;
+
 /// <summary>
 /// Face textures on the equipment prefab; pain is an array of several frames.
 /// </summary>

@@ -1,5 +1,7 @@
 using System;
 
+namespace RenriVo.Base;
+
 /// <summary>
 /// Reports the base class type the component is registered under, which may differ from its
 /// concrete type.

@@ -1,3 +1,5 @@
+namespace RenriVo.Base;
+
 /// <summary>
 /// Internal, so only code in this assembly can implement or check it.
 /// </summary>

@@ -329,14 +329,14 @@ public class InboxWindow : BaseWindow {
 
                 // The building boost text is used only when the current building boost has already
                 // expired. Otherwise the duplicate warning is shown.
-                if(boostingItem.boostingTable.type == Player.Boosting.Tables.BoostingCouponTable.BoostingCouponType.BG_QC 
-                    && Main.instance.myPlayerDataManager.playerData.boostingData.bgBoostingData.expiredTime < JWWW.instance.serverTimestamp.GetCurrentServerTimestamp())
+                if(boostingItem.boostingTable.type == Player.Boosting.BoostingCouponType.BG_QC 
+                    && Main.instance.myPlayerDataManager.playerData.boostingData.GetBoostingCouponExpiredTimeByType(Player.Boosting.BoostingCouponType.BG_QC) < JWWW.instance.serverTimestamp.GetCurrentServerTimestamp())
                 {
                     data1.titleText = LocalizationSystem.LocalizationTable.instance.GetString (LocalizationSystem.LocalizationType.VoucherPopup_Building_Title);
                     data1.descText = string.Format (LocalizationSystem.LocalizationTable.instance.GetString (LocalizationSystem.LocalizationType.VoucherPopup_Building_Desc), hms, boostingItem.boostingTable.rate);
                 }
-                else if(boostingItem.boostingTable.type == Player.Boosting.Tables.BoostingCouponTable.BoostingCouponType.TROOP_TRAINING_TIME_COST 
-                    && Main.instance.myPlayerDataManager.playerData.boostingData.troopBoostingData.expiredTime < JWWW.instance.serverTimestamp.GetCurrentServerTimestamp())
+                else if(boostingItem.boostingTable.type == Player.Boosting.BoostingCouponType.TROOP_QC 
+                    && Main.instance.myPlayerDataManager.playerData.boostingData.GetBoostingCouponExpiredTimeByType(Player.Boosting.BoostingCouponType.TROOP_QC) < JWWW.instance.serverTimestamp.GetCurrentServerTimestamp())
                 {
                     data1.titleText = LocalizationSystem.LocalizationTable.instance.GetString (LocalizationSystem.LocalizationType.VoucherPopup_Troop_Title);
                     data1.descText = string.Format (LocalizationSystem.LocalizationTable.instance.GetString (LocalizationSystem.LocalizationType.VoucherPopup_Troop_Desc), hms, boostingItem.boostingTable.rate);

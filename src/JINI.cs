@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace RenriVo.AssistantSystem.J;
+
 internal class JINI
 {
     public class ClientInfo

@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace RenriVo.AssistantSystem.JTransform;
+
 public class JTransform_PositionTo : MonoBehaviour {
 	public Vector3 to;
 	

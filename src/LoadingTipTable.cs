@@ -41,7 +41,7 @@ public class LoadingTipTable : RenriVo.Base.Table {
     }
 
     private void Parse(string tableText) {
-        JInOut.Table table = new JInOut.Table(tableText);
+        AssistantSystem.J.JInOut.Table table = new AssistantSystem.J.JInOut.Table(tableText);
 
         int townhallLevel = 0;
         string strTip = string.Empty;

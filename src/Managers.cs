@@ -17,4 +17,8 @@ public class Managers : MonoBehaviour {
     public GameObject baseSystemPrefab;
     public GameObject tileRefreshManagerPrefab;
     public GameObject gameServiceManagerPrefab;
+    public GameObject externalLoggerPrefab;
+    public GameObject appsFlyerTrackerCallbacksPrefab;
+    public GameObject adMobManagerPrefab;
+    public GameObject automationManagerPrefab;
 }

@@ -1,4 +1,8 @@
 using UnityEngine;
+using RenriVo.GUI.BaseSystem;
+using RenriVo.GUI.Windows;
+
+namespace RenriVo.GUI.Popup;
 
 /// <summary>
 /// Offer popup whose confirm button opens the shop at the hero tab.

@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace RenriVo.AssistantSystem.J;
+
 /// <summary>
 /// Replays the particle system once on each enable and whenever play is set from outside.
 /// </summary>

@@ -299,7 +299,7 @@ public class PopupHelper
 
 			// Only upgrades take the instant-complete discount. For removal and repair, info keeps
 			// its default and its rate is passed to CalcDiscountedValue.
-			info			= EventManager.instance.GetAppliedEvent(BaseEvent.EventType.DISCOUNT_BGINSTANTCOMPLETE, _shortTimeBgObject.bgType.ToString());
+			info			= EventManager.instance.GetAppliedEvent(BaseEvent.EventType.DISCOUNT_BGINSTANTCOMPLETE, false, _shortTimeBgObject.bgType.ToString());
 		}
 		else if( _shortTimeBgObject is Player.Bg.Interface.IBgRepairable &&
 			(_shortTimeBgObject as Player.Bg.Interface.IBgRepairable).isBeingRepaired == true )
@@ -342,7 +342,7 @@ public class PopupHelper
 					// The discount event is looked up again here so its id and boosting type go
 					// into the log. It should resolve to the same event that discounted
 					// _requireGem.
-					EventManager.appliedEventInfo info	= EventManager.instance.GetAppliedEvent(BaseEvent.EventType.DISCOUNT_BGINSTANTCOMPLETE, _shortTimeBgObject.bgType.ToString());
+					EventManager.appliedEventInfo info	= EventManager.instance.GetAppliedEvent(BaseEvent.EventType.DISCOUNT_BGINSTANTCOMPLETE, false, _shortTimeBgObject.bgType.ToString());
 					
 					NetworkManager.instance.RequestBuildingActionLog(_shortTimeBgObject, ActionLogType.BUILDING_UPGRADE_IMMEDIATE, info.eventId, null, info.boostingType);
 				}

@@ -152,9 +152,9 @@ public class ReplayManager
 		{
 			ReplayRecordItem item = new ReplayRecordItem();
 
-			if(type == ReplayCommand.COMMON && caller is CompHeroObject)
+			if(type == ReplayCommand.DEPLOY && caller is CompHeroObject)
 			{
-				// Only heroes that issue a COMMON command are kept, so StripHeroObjects can later
+				// Only heroes that issue a DEPLOY command are kept, so StripHeroObjects can later
 				// drop undeployed heroes.
 				_currentData.deployedHeroObjectIds.Add(caller.id); // 공격 시점에 배치된 HeroObject만 따로 저장합니다.
 			}

@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace RenriVo.AssistantSystem.JTransform;
+
 public class Shake : MonoBehaviour {
 
 	bool _isShaking = false;

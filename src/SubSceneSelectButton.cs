@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace RenriVo.GUI;
+
 /// <summary>
 /// Raises SubSceneSelectHandler with the configured sub-scene name when the button is clicked.
 /// </summary>

@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace RenriVo.AssistantSystem.J;
+
 /// <summary>
 /// Marker attribute with no members; any handling lives in a property drawer.
 /// </summary>

@@ -1,6 +1,9 @@
 using UnityEngine;
 
 using Player.Hero;
+using RenriVo.GUI.Windows;
+
+namespace RenriVo.GUI.Components.ListComponentUtility;
 
 /// <summary>
 /// Training roster checkbox; dead heroes are shown gray and cannot be checked.
@@ -74,7 +77,7 @@ public class TrainingHeroListButtonMsgHandler : MonoBehaviour {
 
 		if(_guildWarBattleWindow != null)
 		{
-			bool success = _guildWarBattleWindow.ChangeGuildWarHero(_heroObject, _checkBox.isChecked);
+			bool success = _guildWarBattleWindow.ChangeBattleHero(_heroObject, _checkBox.isChecked);
 			
 			// When the window refuses the change, the checkbox is turned back off so the UI
 			// matches the roster.

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using MiniJSON;
 
+namespace RenriVo.Manager;
+
 public class TstoreHistoryProductInfo
 {
     public string id;

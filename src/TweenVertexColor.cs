@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace RenriVo.AssistantSystem.J;
+
 [ExecuteInEditMode]
 public class TweenVertexColor : MonoBehaviour {
 	

@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace RenriVo.GUI;
+
 public class ButtonAudio : MonoBehaviour
 {
 	public enum Trigger

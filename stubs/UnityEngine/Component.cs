@@ -17,6 +17,10 @@ namespace UnityEngine
 
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
 
+        public Renderer renderer { get { return GetComponent<Renderer>(); } }
+
+        public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
+
         public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
 
         public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(); }

@@ -11,6 +11,7 @@ namespace UnityEngine
         public Vector2(float x, float y) { this.x = x; this.y = y; }
 
         public static Vector2 zero { get { return new Vector2(0f, 0f); } }
+
         public static float Distance(Vector2 a, Vector2 b)
         {
             Vector2 d = a - b;

@@ -8,6 +8,8 @@ namespace UnityEngine
     {
         internal bool awoken, started, enableSent;
 
+        public static void print(object message) { Debug.Log(message); }
+
         public Coroutine StartCoroutine(IEnumerator routine) { return EngineLoop.StartCoroutine(this, routine); }
 
         public void StopCoroutine(Coroutine routine)

@@ -47,7 +47,7 @@ namespace Player.Achievement
         /// </summary>
         public static Dictionary<string, AchievementItem> Parse(string tableName)
         {
-            JInOut.Table table = new JInOut.Table(tableName);
+            RenriVo.AssistantSystem.J.JInOut.Table table = new RenriVo.AssistantSystem.J.JInOut.Table(tableName);
             Dictionary<string, AchievementItem> info = new Dictionary<string, AchievementItem>(table.rowCount);
 
             //idx

@@ -5,14 +5,6 @@ using RenriVo.GUI.BaseSystem;
 
 using RenriVo.GUI.Windows;
 
-using RenriVo.AssistantSystem.Table;
-
-using RenriVo.Database;
-
-using Player.Unit;
-
-using Player.AI;
-
 using RenriVo.Manager;
 
 namespace Player.Bg

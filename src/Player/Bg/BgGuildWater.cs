@@ -1,4 +1,5 @@
 using RenriVo.AssistantSystem;
+using J = RenriVo.AssistantSystem.J;
 using RenriVo.GUI;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Windows;

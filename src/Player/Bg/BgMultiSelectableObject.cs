@@ -668,8 +668,8 @@ namespace Player.Bg
 				{
 					QuarterMapSubController.GuideTileType type = Main.instance.quarterMapSubController.IsPlaceableTile( (pos.x + x), (pos.y + y) );
 					
-					// Every cell of the piece's footprint must be a BLUE guide tile.
-					if( type != QuarterMapSubController.GuideTileType.BLUE )
+					// Every cell of the piece's footprint must be a PLACEABLE guide tile.
+					if( type != QuarterMapSubController.GuideTileType.PLACEABLE )
 						return false;
 				}
 			}

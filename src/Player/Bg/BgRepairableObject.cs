@@ -108,7 +108,7 @@ namespace Player.Bg
                                 if (remainingTime > 0)
                                 {
                                     TimerManager.instance.AddTimerItem(TimerManager.TimerType.ServerTime, GetTimerID(), this.RepairCompleteCallback, this, remainingTime);
-                                    this._bgObject.bgData.WorkBuilder(this._bgObject, isSetNextAssignTime: false);
+                                    this._bgObject.bgData.WorkBuilder(this._bgObject, false);
                                 }
                             }
                         }
@@ -256,7 +256,7 @@ namespace Player.Bg
             // above zero.
             if (currentBgProductTable.upgradeTime > 0)
             {
-                this._bgObject.bgData.FreeBuilder(this._bgObject, isSetNextAssignTime: false);
+                this._bgObject.bgData.FreeBuilder(this._bgObject, false);
             }
 
             // The refund is read from the table after the repair target unless that target is
@@ -337,7 +337,7 @@ namespace Player.Bg
                     this._bgObject.bgData.playerData.basicData.AddPlayerExp(currentBgProductTable.gainExp);
                     Main.instance.myPlayerDataManager.playerData.achievementData.IsAchieve();
                     this._bgObject.bgData.UpdateTotalTroopCapacity();
-                    Main.instance.myPlayerDataManager.playerData.bgData.RefreshTroopQueue(false, isChargeCost: true);
+                    Main.instance.myPlayerDataManager.playerData.bgData.RefreshTroopQueue(false, true);
                 }
 
                 this.nextRepairableBgProductTable = null;
@@ -359,7 +359,7 @@ namespace Player.Bg
             if (this._bgObject.bgProductTable.upgradeTime > 0)
             {                
 
-                this._bgObject.bgData.FreeBuilder(this._bgObject, isSetNextAssignTime: false);
+                this._bgObject.bgData.FreeBuilder(this._bgObject, false);
             }
         }
 

@@ -2,16 +2,11 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using Player.Common.Interface;
-using Player.Bg.Collection;
 using Player.Bg.Interface;
-using Player.Comparer;
 using Player.Component.Interface;
 
-using AssetBundles;
 using RenriVo.AssistantSystem;
 using RenriVo.GUI.BaseSystem;
-using RenriVo.GUI.Common;
-using Player.GamePlay;
 
 namespace Player.Bg
 {

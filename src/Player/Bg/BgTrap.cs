@@ -4,14 +4,6 @@ using RenriVo.GUI.BaseSystem;
 
 using RenriVo.GUI.Windows;
 
-using RenriVo.AssistantSystem.Table;
-
-using RenriVo.Database;
-
-using Player.Unit;
-
-using Player.AI;
-
 namespace Player.Bg
 {
 	/// <summary>

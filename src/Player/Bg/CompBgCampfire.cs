@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using RenriVo.AssistantSystem;
+using RenriVo.AssistantSystem.J;
 using RenriVo.Base;
 using RenriVo.GUI;
 using RenriVo.Controller;

@@ -68,8 +68,8 @@ namespace Player.Bg
 		public void SetHorseVisible(bool isVisible)
 		{
 			Transform horseTr = null;
-			Component[] components = this.resourceGo.transform.GetComponentsInChildren<Component>();
-			foreach (Component component in components)
+			UnityEngine.Component[] components = this.resourceGo.transform.GetComponentsInChildren<UnityEngine.Component>();
+			foreach (UnityEngine.Component component in components)
 			{
 				if (component.name == HORSE_RESOURCE)
 				{
@@ -87,8 +87,8 @@ namespace Player.Bg
 		public void SetRebuildHorseVisible(bool isVisible)
 		{
 			Transform horseTr = null;
-			Component[] components = this.resourceGo.transform.GetComponentsInChildren<Component>();
-			foreach (Component component in components)
+			UnityEngine.Component[] components = this.resourceGo.transform.GetComponentsInChildren<UnityEngine.Component>();
+			foreach (UnityEngine.Component component in components)
 			{
 				if (component.name == REBUILDING_HORSE_RESOURCE)
 				{

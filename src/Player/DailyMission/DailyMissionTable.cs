@@ -44,7 +44,7 @@ namespace Player.DailyMission
                 value = table.GetValue(i, "category", true);
                 // The category is upper-cased, so its case in the table does not matter. An
                 // unknown name makes Enum.Parse throw, and the whole parse stops.
-                row.missionType = !string.IsNullOrEmpty(value) ? (DailyMissionType)System.Enum.Parse(typeof(DailyMissionType), value.ToUpper()) : DailyMissionType.UNKNOWN;
+                row.missionType = !string.IsNullOrEmpty(value) ? (DailyMissionType)System.Enum.Parse(typeof(DailyMissionType), value.ToUpper()) : DailyMissionType.NONE;
 
                 value = table.GetValue(i, "order", true);
                 // An empty numeric cell gives 0. A non-numeric cell throws a FormatException.

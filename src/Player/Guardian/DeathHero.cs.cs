@@ -1,5 +1,4 @@
 using UnityEngine;
-using Player.Bg.Effect;
 
 namespace Player.Guardian
 {

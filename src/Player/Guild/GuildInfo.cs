@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Player.Social;
 using RenriVo.Controller;
+using RenriVo.AssistantSystem.J;
 
 namespace Player.Guild
 {
@@ -168,7 +169,7 @@ namespace Player.Guild
 						user.guildStatus = "member";
 
 						// check newbie by comparing joined date
-						long nowTimestamp = JWWW.instance.serverTimestamp;
+						JWWW.ServerTimestamp nowTimestamp = JWWW.instance.serverTimestamp;
 						int joinedDay = nowTimestamp.GetElapsedDayFromTimestamp(user.joinedTime);
 						
 						if (joinedDay < 7)		// 7 days

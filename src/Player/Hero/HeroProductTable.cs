@@ -96,7 +96,7 @@ namespace Player.Hero
 
 		public static Dictionary<string, HeroProductTable> Parse(string tableName)
 		{
-			JInOut.Table table = new JInOut.Table(tableName);
+			RenriVo.AssistantSystem.J.JInOut.Table table = new RenriVo.AssistantSystem.J.JInOut.Table(tableName);
 			
 			Dictionary<string, HeroProductTable> tables = new Dictionary<string, HeroProductTable>(table.rowCount);
 			

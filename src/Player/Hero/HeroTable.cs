@@ -863,7 +863,7 @@ namespace Player.Hero
                 HeroWingStatTable table = keyDataValuePair.Value;
 
                 HeroWing.StatFlag flag = HeroWing.GetStatFlagOnTable(table.group);
-                if (flag == HeroWing.StatFlag.NONE)
+                if (flag == HeroWing.StatFlag.None)
                 {
                     continue;
                 }
@@ -1062,13 +1062,13 @@ namespace Player.Hero
                     AddParts(orgHeroEquipmentResourceTableList, list, HeroEquipSlotType.RING);
                     AddParts(orgHeroEquipmentResourceTableList, list, HeroEquipSlotType.BACK);
                     break;
-                // Walks every slot index below SLOT_SIZE except FACEUP and SKINCOLOR, so the
+                // Walks every slot index below LENGTH except HAIRCOLOR and SKINCOLOR, so the
                 // result is ordered by slot enum value.
                 case HeroEquipPartsType.ALL:
                     {
-                        for (int i = 0; i < (int)HeroEquipSlotType.SLOT_SIZE; ++i)
+                        for (int i = 0; i < (int)HeroEquipSlotType.LENGTH; ++i)
                         {
-                            if (i == (int)HeroEquipSlotType.FACEUP || i == (int)HeroEquipSlotType.SKINCOLOR)
+                            if (i == (int)HeroEquipSlotType.HAIRCOLOR || i == (int)HeroEquipSlotType.SKINCOLOR)
                             {
                                 continue;
                             }

@@ -246,7 +246,7 @@ namespace Player.Hero
 		/// Returns true when the player can't pay. Being over capacity always shows a message;
 		/// being short only shows the buy popup when showPopup is set. Gems have no capacity check.
 		/// </summary>
-		public static bool CheckNotEnoughResource(CostType costType, int costValue, bool showPopup, System.Action popupCallback)
+		public static bool CheckNotEnoughResource(CostType costType, int costValue, bool showPopup, RenriVo.AssistantSystem.J.JWWW.DelegateCallbackNoParam popupCallback)
 		{
 			PlayerData playerData = RenriVo.Controller.Main.instance.myPlayerDataManager.playerData;
 			switch (costType) {

@@ -111,8 +111,8 @@ namespace Player.Hero
 				info.heroType = table.GetValue(i, heroTypeIndex);
 				valueString = table.GetValue(i, heroCategoryIndex);
 				// The category text is upper-cased before Enum.Parse, so "melee" and "MELEE" match
-				// the same member; an empty cell gives NONE and unknown text throws.
-				info.heroCategory = !string.IsNullOrEmpty(valueString) ? (HeroCategory)Enum.Parse(typeof(HeroCategory), valueString.ToUpper()) : HeroCategory.NONE;
+				// the same member; an empty cell gives NORMAL and unknown text throws.
+				info.heroCategory = !string.IsNullOrEmpty(valueString) ? (HeroCategory)Enum.Parse(typeof(HeroCategory), valueString.ToUpper()) : HeroCategory.NORMAL;
 				// Unlike the other numeric columns, grade and gender have no empty-cell default,
 				// so a blank cell makes Convert.ToInt32 fail or yield a value the rest of the row
 				// does not guard.

@@ -354,18 +354,18 @@ namespace Player.Inbox
 
         /// <summary>
         /// Matching ignores case by upper-casing first. Null, empty or unknown names map to
-        /// __INVALID__ instead of throwing.
+        /// NONE instead of throwing.
         /// </summary>
         public static InboxItemType ToInboxItemType(string value)
         {
             if (string.IsNullOrEmpty(value))
             {
-                return InboxItemType.__INVALID__;
+                return InboxItemType.NONE;
             }
             string value2 = value.ToUpper();
             if (!Enum.IsDefined(typeof(InboxItemType), value2))
             {
-                return InboxItemType.__INVALID__;
+                return InboxItemType.NONE;
             }
             return (InboxItemType)(int)Enum.Parse(typeof(InboxItemType), value2);
         }

@@ -21,7 +21,7 @@ namespace Player.Inbox
         {
             this.id = uniqueId;
             this.inboxData = inboxData;
-            this.type = InboxItem.InboxItemType.BOOSTING;
+            this.type = InboxItemType.BOOSTING;
             this.isServerInboxItem = isServerInboxItem;
         }
 

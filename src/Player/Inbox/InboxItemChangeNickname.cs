@@ -18,7 +18,7 @@ namespace Player.Inbox
         {
             this.id = uid;
             this.inboxData = inboxData;
-            this.type = InboxItem.InboxItemType.CHANGE_NICK;
+            this.type = InboxItemType.CHANGE_NICK;
             this.isServerInboxItem = isServerInboxItem;
         }
 

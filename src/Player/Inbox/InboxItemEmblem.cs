@@ -18,7 +18,7 @@ namespace Player.Inbox
         {
             this.id = uniqueId;
             this.inboxData = inboxData;
-            this.type = InboxItem.InboxItemType.EMBLEM;
+            this.type = InboxItemType.EMBLEM;
             this.isServerInboxItem = isServerInboxItem;
             this.count = count;
         }

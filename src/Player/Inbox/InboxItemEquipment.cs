@@ -17,7 +17,7 @@ namespace Player.Inbox
         {
             this.id = uniqueId;
             this.inboxData = inboxData;
-            this.type = InboxItem.InboxItemType.EQUIPMENT;
+            this.type = InboxItemType.EQUIPMENT;
             this.isServerInboxItem = isServerInboxItem;
         }
 

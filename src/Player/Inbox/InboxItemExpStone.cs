@@ -15,7 +15,7 @@ namespace Player.Inbox
         {
             this.id = uniqueId;
             this.inboxData = inboxData;
-            this.type = InboxItem.InboxItemType.EXP_STONE;
+            this.type = InboxItemType.EXP_STONE;
             this.count = count;
             this.isServerInboxItem = isServerInboxItem;
         }

@@ -17,7 +17,7 @@ namespace Player.Inbox
         {
             this.id = uniqueId;
             this.inboxData = inboxData;
-            this.type = InboxItem.InboxItemType.GEM;
+            this.type = InboxItemType.GEM;
             this.count = count;
             this.isServerInboxItem = isServerInboxItem;
         }

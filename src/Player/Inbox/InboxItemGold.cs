@@ -17,7 +17,7 @@ namespace Player.Inbox
         {
             this.id = uniqueId;
             this.inboxData = inboxData;
-            this.type = InboxItem.InboxItemType.GOLD;
+            this.type = InboxItemType.GOLD;
             this.count = count;
             this.isServerInboxItem = isServerInboxItem;
         }

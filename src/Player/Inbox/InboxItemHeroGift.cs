@@ -33,7 +33,7 @@ namespace Player.Inbox
         {
             this.id = uniqueId;
             this.inboxData = inboxData;
-            this.type = InboxItem.InboxItemType.HERO_GIFT;
+            this.type = InboxItemType.HERO_GIFT;
             this.isServerInboxItem = isServerInboxItem;
         }
 

@@ -266,10 +266,10 @@ namespace Player.Mission
 				defenseMissionWave.wave = System.Convert.ToInt32(table.GetValue(r, waveKey));
 
 				string tempValue = table.GetValue(r, computeType);
-				// A blank type column defaults to NORMAL; any other text must name a
+				// A blank type column defaults to TIME; any other text must name a
 				// DefenseWaveType after upper-casing.
 				defenseMissionWave.waveType = (string.IsNullOrEmpty(tempValue)
-											? DefenseWaveType.NORMAL
+											? DefenseWaveType.TIME
 											: (DefenseWaveType)System.Enum.Parse(typeof(DefenseWaveType), table.GetValue(r, computeType).ToUpper()));
 				
 				tempValue = table.GetValue(r, lifeTimeKey);

@@ -39,7 +39,7 @@ namespace Player.Mission
         public static Dictionary<string, Player.Mission.MissionResourceTable> Parse(string tableName)
         {
             // 테이블 인스턴스 생성
-            JInOut.Table table = new JInOut.Table(tableName);
+            RenriVo.AssistantSystem.J.JInOut.Table table = new RenriVo.AssistantSystem.J.JInOut.Table(tableName);
             Dictionary<string, MissionResourceTable> retList = new Dictionary<string, MissionResourceTable>(table.rowCount);
             
             // 칼럼 정보 인덱스

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using Player.Troop;
 using RenriVo.Manager;
-using Player.Bg.Effect;
 using Player.Bg.Interface;
 
 namespace Player.Skill

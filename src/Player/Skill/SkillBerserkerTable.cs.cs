@@ -9,7 +9,7 @@ namespace Player.Skill
 		public float speedIncreaseRate;
 		public float attackIntervalDecreaseRate;
 
-		public override void Parse(JInOut.Table table, int row)
+		public override void Parse(RenriVo.AssistantSystem.J.JInOut.Table table, int row)
 		{
 			base.Parse(table, row);
 

@@ -50,7 +50,7 @@ namespace Player.Skill
 			}
 		}
 
-		public virtual void Parse(JInOut.Table table, int row)
+		public virtual void Parse(RenriVo.AssistantSystem.J.JInOut.Table table, int row)
 		{
 			id = table.GetValue(row, "id", true);
 			iconResourceName = table.GetValue(row, "iconResourceName", true);

@@ -12,7 +12,7 @@ namespace Player.Skill
 		public float bloodSuckRate;
 		public float targetHeroDamage;
 
-		public override void Parse(JInOut.Table table, int row)
+		public override void Parse(RenriVo.AssistantSystem.J.JInOut.Table table, int row)
 		{
 			base.Parse(table, row);
 

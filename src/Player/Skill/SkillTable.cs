@@ -10,7 +10,7 @@ namespace Player.Skill
 	/// Singleton table that maps each skill id to its parsed definition. Every skill type's rows
 	/// land in one dictionary, so ids must be unique across all skill tables.
 	/// </summary>
-	public class SkillTable : Table
+	public class SkillTable : RenriVo.Base.Table
 	{
 		private static SkillTable			_instance;
 		private	Dictionary<string, SkillCommonTable>	_skillTableList = new Dictionary<string, SkillCommonTable>();

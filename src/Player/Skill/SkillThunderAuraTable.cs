@@ -14,7 +14,7 @@ namespace Player.Skill
 		/// <summary>
 		/// Empty or absent columns default to 0. Non-numeric text throws from Convert.ToSingle.
 		/// </summary>
-		public override void Parse(JInOut.Table table, int row)
+		public override void Parse(RenriVo.AssistantSystem.J.JInOut.Table table, int row)
 		{
 			base.Parse(table, row);
 			

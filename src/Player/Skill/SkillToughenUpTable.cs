@@ -17,7 +17,7 @@ namespace Player.Skill
 		/// <summary>
 		/// Every numeric column is optional and falls back to 0 when the cell is empty.
 		/// </summary>
-		public override void Parse(JInOut.Table table, int row)
+		public override void Parse(RenriVo.AssistantSystem.J.JInOut.Table table, int row)
 		{
 			base.Parse(table, row);
 			

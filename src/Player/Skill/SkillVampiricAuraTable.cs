@@ -11,7 +11,7 @@ namespace Player.Skill
 		public float	range;				// 사정거리
 		
 		#region Public Methods
-		public override void Parse(JInOut.Table table, int row)
+		public override void Parse(RenriVo.AssistantSystem.J.JInOut.Table table, int row)
 		{
 			base.Parse(table, row);
 			

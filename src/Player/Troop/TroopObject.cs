@@ -261,23 +261,23 @@ namespace Player.Troop
         }
         public static void Init()
         {
-            _createDelegates[(int)TroopType.CITIZEN] = CreateTroopObject;
+            _createDelegates[(int)TroopType.VILLAGER] = CreateTroopObject;
             
-            _createDelegates[(int)TroopType.HIT_NAN] = CreateTroopObject;
-            _createDelegates[(int)TroopType.KAMIKAZE] = CreateTroopObject;
-            _createDelegates[(int)TroopType.TREKO] = CreateTroopObject;
-            _createDelegates[(int)TroopType.HYPNO] = CreateTroopObject;
-            _createDelegates[(int)TroopType.ANTI_WALL] = CreateTroopObject;
+            _createDelegates[(int)TroopType.BUILDER] = CreateTroopObject;
+            _createDelegates[(int)TroopType.BOMBER] = CreateTroopObject;
+            _createDelegates[(int)TroopType.GIANT] = CreateTroopObject;
+            _createDelegates[(int)TroopType.CRAZYWITCH] = CreateTroopObject;
+            _createDelegates[(int)TroopType.WALLBREAKER] = CreateTroopObject;
             _createDelegates[(int)TroopType.BARBARIAN] = CreateTroopObject;
-            _createDelegates[(int)TroopType.ARROW] = CreateTroopObject;
-            _createDelegates[(int)TroopType.MOLE] = CreateTroopObject;
+            _createDelegates[(int)TroopType.ARCHER] = CreateTroopObject;
+            _createDelegates[(int)TroopType.GOBLIN] = CreateTroopObject;
             _createDelegates[(int)TroopType.TROJANHORSE] = CreateTroopObject;
             _createDelegates[(int)TroopType.DONATION] = CreateTroopObject;
-            _createDelegates[(int)TroopType.PEREA_SPARD] = CreateTroopObject;
-            _createDelegates[(int)TroopType.DRAGON] = CreateTroopObject;
-            _createDelegates[(int)TroopType.PEREA_HUMMER] = CreateTroopObject;
-            _createDelegates[(int)TroopType.JELLY] = CreateTroopObject;
-            _createDelegates[(int)TroopType.STAMPEDING_BOMB] = CreateTroopObject;
+            _createDelegates[(int)TroopType.BALLOON] = CreateTroopObject;
+            _createDelegates[(int)TroopType.GRIFFIN] = CreateTroopObject;
+            _createDelegates[(int)TroopType.GOLEM] = CreateTroopObject;
+            _createDelegates[(int)TroopType.FAIRY] = CreateTroopObject;
+            _createDelegates[(int)TroopType.BOMBER] = CreateTroopObject;
             _createDelegates[(int)TroopType.SLIME] = TroopObjectSlime.CreateTroopObject;
         }
         /// <summary>

@@ -38,9 +38,9 @@ namespace Player.Tutorial
 
         public void Init(Player.Mission.MissionInfoTable missionTable)
         {
-            // Only REGULAR and DEFENSE missions are accepted; other types leave any earlier table
+            // Only ATTACK and DEFENSE missions are accepted; other types leave any earlier table
             // in place.
-            if (missionTable.missionType != Player.Mission.MissionType.REGULAR && missionTable.missionType != Player.Mission.MissionType.DEFENSE)
+            if (missionTable.missionType != Player.Mission.MissionType.ATTACK && missionTable.missionType != Player.Mission.MissionType.DEFENSE)
             {
                 return;
             }
@@ -73,7 +73,7 @@ namespace Player.Tutorial
             battleParam.playerData = RenriVo.Controller.Main.instance.myPlayerDataManager.playerData.Serialize();
             battleParam.missionTable = _missionTable;
 
-            if (_missionTable.missionType == Player.Mission.MissionType.REGULAR)
+            if (_missionTable.missionType == Player.Mission.MissionType.ATTACK)
             {
                 RenriVo.Controller.Main.instance.attackController.Activate(battleParam);
             }

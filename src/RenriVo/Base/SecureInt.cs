@@ -23,13 +23,13 @@ namespace RenriVo.Base
                 // is also skipped whenever the value XOR sv happens to equal 0.
                 if (_crc != 0)
                 {
-                    int crc = _value ^ RenriVo.RenriVoUtility.sv;
+                    int crc = _value ^ RenriVoUtility.sv;
 
                     if (crc != _crc)
                     {
                         // Reports the mismatch but still returns the stored value.
-                        RenriVo.RenriVoUtility.SaveAttack("8");
-                        RenriVo.RenriVoUtility.SaveHp(8, _quit);
+                        RenriVoUtility.SaveAttack("8");
+                        RenriVoUtility.SaveHp(8, _quit);
                         return _value;
                     }              
                 }
@@ -38,7 +38,7 @@ namespace RenriVo.Base
             set
             {
                 _value = value;
-                _crc = _value ^ RenriVo.RenriVoUtility.sv;
+                _crc = _value ^ RenriVoUtility.sv;
             }
         }
     }
@@ -59,12 +59,12 @@ namespace RenriVo.Base
                 if (_crc != 0)
                 {
                     // The bool is encoded as 1 or 0 before the XOR.
-                    int crc = (_value ? 1 : 0) ^ RenriVo.RenriVoUtility.sv;
+                    int crc = (_value ? 1 : 0) ^ RenriVoUtility.sv;
 
                     if (crc != _crc)
                     {
-                        RenriVo.RenriVoUtility.SaveAttack("7");
-                        RenriVo.RenriVoUtility.SaveHp(7, _quit);
+                        RenriVoUtility.SaveAttack("7");
+                        RenriVoUtility.SaveHp(7, _quit);
                         return _value;
                     }
                 }
@@ -73,7 +73,7 @@ namespace RenriVo.Base
             set
             {
                 _value = value;
-                _crc = (_value ? 1 : 0) ^ RenriVo.RenriVoUtility.sv;
+                _crc = (_value ? 1 : 0) ^ RenriVoUtility.sv;
             }
         }
     }
@@ -95,12 +95,12 @@ namespace RenriVo.Base
                 {
                     // The value is scaled by 1000 and truncated, e.g. 1.2345 becomes 1234, so the
                     // check only sees three decimal places.
-                    int crc = (int)(_value * 1000) ^ RenriVo.RenriVoUtility.sv;
+                    int crc = (int)(_value * 1000) ^ RenriVoUtility.sv;
 
                     if (crc != _crc)
                     {
-                        RenriVo.RenriVoUtility.SaveAttack("9");
-                        RenriVo.RenriVoUtility.SaveHp(9, _quit);
+                        RenriVoUtility.SaveAttack("9");
+                        RenriVoUtility.SaveHp(9, _quit);
                         return _value;
                     }
                 }
@@ -109,7 +109,7 @@ namespace RenriVo.Base
             set
             {
                 _value = value;
-                _crc = (int)(_value * 1000) ^ RenriVo.RenriVoUtility.sv;
+                _crc = (int)(_value * 1000) ^ RenriVoUtility.sv;
             }
         }
     }

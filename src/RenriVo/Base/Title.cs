@@ -7,7 +7,6 @@ using MiniJSON;
 using GameAPIData;
 
 using RenriVo.AssistantSystem.J;
-using RenriVo.Utilities;
 using RenriVo.Manager;
 using RenriVo.GUI.BaseSystem;
 

@@ -89,7 +89,7 @@ public class UIButtonMessage : MonoBehaviour
             to.SendMessage(functionName, gameObject, SendMessageOptions.DontRequireReceiver);
             return;
         }
-        foreach (Transform t in to.GetComponentsInChildren<Transform>())
+        foreach (Transform t in to.GetComponentsInChildren<Transform>(false))
             t.gameObject.SendMessage(functionName, gameObject, SendMessageOptions.DontRequireReceiver);
     }
 }

@@ -29,7 +29,7 @@ public static class NGUITools
     {
         min = new Vector3(float.MaxValue, float.MaxValue, 0f);
         max = new Vector3(float.MinValue, float.MinValue, 0f);
-        UIWidget[] widgets = content.GetComponentsInChildren<UIWidget>();
+        UIWidget[] widgets = content.GetComponentsInChildren<UIWidget>(false);
         foreach (UIWidget w in widgets)
         {
             Vector2 size = w.relativeSize;

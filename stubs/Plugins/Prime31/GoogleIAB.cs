@@ -14,6 +14,9 @@ public class GooglePurchase
 
 public class GoogleSkuInfo
 {
+    public string productId;
+    public string price;
+    public string priceCurrencyCode;
 }
 
 public static class GoogleIABManager

@@ -5,6 +5,7 @@ using System;
 using Player.Hero;
 using Player.Troop;
 using RenriVo.AssistantSystem;
+using J = RenriVo.AssistantSystem.J;
 using RenriVo.AssistantSystem.PathFinder;
 using System.Collections.Generic;
 using Player.Component.Utilities;

@@ -23,8 +23,8 @@ namespace RenriVo.AssistantSystem.J
     /// "data": reply} with code 0 for success (see ServerErrorType); a "sid" in it becomes the session
     /// id sent from then on.
     /// Requests with USE_EXCLUSIVE_CHANNEL go one after another in the order they were added. A request
-    /// whose transfer fails is sent again, up to RETRY_COUNT times; then its callback gets the error
-    /// FAILED_CONNECTION, unless it has IGNORE_FAIL, which drops it at the first failure.
+    /// whose transfer fails is sent again, up to RETRY_COUNT times, a second apart; then its callback gets
+    /// the error code FAILED_CONNECTION (-1), unless it has IGNORE_FAIL, which drops it at the first failure.
     /// </summary>
     public partial class JWWW : MonoBehaviour
     {
@@ -134,9 +134,9 @@ namespace RenriVo.AssistantSystem.J
         /// The error code a request's callback gets when its transfer failed or its reply could not be
         /// read.
         /// </summary>
-        public const int FAILED_CONNECTION = -1;
-        public const int RETRY_COUNT = 3;
-        public const float RETRY_DELAY = 1f;
+        private const int FAILED_CONNECTION = -1;
+        private const int RETRY_COUNT = 3;
+        private const float RETRY_DELAY = 1f;
 
         private static JWWW _instance;
 
@@ -245,7 +245,7 @@ namespace RenriVo.AssistantSystem.J
                 Debug.Log("JWWW request " + item.url + " " + Json.Serialize(item.data));
             }
 
-            float startTime = Time.realtimeSinceStartup;
+            float startTime;
             for (int attempt = 0; ; attempt++)
             {
                 startTime = Time.realtimeSinceStartup;
@@ -324,7 +324,7 @@ namespace RenriVo.AssistantSystem.J
         {
             string statusLine;
             int code = 0;
-            if (www.responseHeaders != null && www.responseHeaders.TryGetValue("STATUS", out statusLine))
+            if (www.responseHeaders.TryGetValue("STATUS", out statusLine))
             {
                 string[] parts = statusLine.Split(' ');
                 if (parts.Length > 1)

@@ -5,7 +5,6 @@ using Beebyte.Obfuscator;
 using RenriVo.Controller;
 using RenriVo.Base;
 using RenriVo.Base.Event;
-using RenriVo.Extension;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.BaseSystem.Buttons;
 using RenriVo.GUI.Components;
@@ -374,7 +373,7 @@ namespace RenriVo.GUI.Windows
                     // Holding a train button sends repeated clicks. Repeating stops while the
                     // purchase popup is open so it isn't opened again and again.
                     DisableAllRepeatingTrainButton();
-                    PopupHelper.instance.NeedResourcePopup(troopData.GetCurrentLevelTroopProductTable(troopType), troopData.GetCurrentLevelTroopProductTable(troopType).trainNectar > 0 ? NguiController.CostType.COST_NECTAR : NguiController.CostType.COST_PUPA, callbackFunction1, callbackFunction2, true);
+                    PopupHelper.instance.NeedResourcePopup(troopData.GetCurrentLevelTroopProductTable(troopType), troopData.GetCurrentLevelTroopProductTable(troopType).trainNectar > 0 ? NguiController.CostType.NECTAR : NguiController.CostType.AETHER, callbackFunction1, callbackFunction2, true);
                     break;
             }
         }

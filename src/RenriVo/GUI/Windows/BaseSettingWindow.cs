@@ -201,7 +201,7 @@ namespace RenriVo.GUI.Windows
 		[SkipRename]
 		private void OnClickNicknameButton()
 		{
-			WindowManager.instance.PushWindow<NicknameAskWindow>(new NicknameAskWindow.SubmitButtonClickedDelegate(OnClickSubmitButton), disableLastWindow: true);
+			WindowManager.instance.PushWindow<NicknameAskWindow>(new NicknameAskWindow.SubmitButtonClickedDelegate(OnClickSubmitButton), true);
 		}
 
 		private void OnClickSubmitButton(object arg)

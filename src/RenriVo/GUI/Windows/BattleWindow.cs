@@ -3,6 +3,8 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Player;
+using Hero = Player.Hero;
+using Troop = Player.Troop;
 using Player.Bg.Interface;
 using LocalizationSystem;
 using RenriVo.Controller;
@@ -153,7 +155,7 @@ namespace RenriVo.GUI.Windows {
                     break;
 			}
 
-            if(_myPlayerData.vipData.grade == (int)RenriVo.Base.VipData.VipType.VIP_PRO)
+            if(_myPlayerData.vipData.grade == (int)Player.Vip.VipData.VipType.VIP_PRO)
             {
                 vipGo.SetActive(true);
             }

@@ -5,7 +5,6 @@ namespace RenriVo.GUI.Windows
 	using Base;
 	using Base.Event;
 	using AssistantSystem.J;
-	using AssistantSystem.JL;
 	using Controller;
 	using Controller.SubController;
 	using Manager;
@@ -1013,7 +1012,7 @@ namespace RenriVo.GUI.Windows
 					case UpgradeResultType.INSUFFICIENT_BUILDERS:
 						// The builder popup gets this handler as its retry, so freeing a builder
 						// re-runs the whole click flow.
-						PopupHelper.instance.NeedBuilderPopup(new Action(OnClickUpgradeButton));
+						PopupHelper.instance.NeedBuilderPopup(OnClickUpgradeButton);
 							break;
 					case UpgradeResultType.INSUFFICIENT_RESOURCE:
 						
@@ -1067,7 +1066,7 @@ namespace RenriVo.GUI.Windows
 							{
 								// The popup offers the shortfall. For example, a price of 5000
 								// with 3200 gold stored offers 1800.
-								PopupHelper.instance.NeedResourcePopup(_upgradePrice - Controller.Main.instance.myPlayerDataManager.playerData.bgData.totalGold, NguiController.CostType.GOLD, new Action(OnClickUpgradeButton));
+								PopupHelper.instance.NeedResourcePopup(_upgradePrice - Controller.Main.instance.myPlayerDataManager.playerData.bgData.totalGold, NguiController.CostType.GOLD, OnClickUpgradeButton);
 							}
 						}
 						else if (nectar > 0)
@@ -1079,12 +1078,12 @@ namespace RenriVo.GUI.Windows
 							}
 							else
 							{
-								PopupHelper.instance.NeedResourcePopup(_upgradePrice - Controller.Main.instance.myPlayerDataManager.playerData.bgData.totalNectar, NguiController.CostType.NECTAR, new Action(OnClickUpgradeButton));
+								PopupHelper.instance.NeedResourcePopup(_upgradePrice - Controller.Main.instance.myPlayerDataManager.playerData.bgData.totalNectar, NguiController.CostType.NECTAR, OnClickUpgradeButton);
 							}
 						}
 						else if ((star > 0) && (_upgradePrice > Controller.Main.instance.guildDataManager.myGuildData.guildStar))
 						{
-							PopupHelper.instance.NeedResourcePopup(_upgradePrice - Controller.Main.instance.guildDataManager.myGuildData.guildStar, NguiController.CostType.STAR, new Action(OnClickUpgradeButton));
+							PopupHelper.instance.NeedResourcePopup(_upgradePrice - Controller.Main.instance.guildDataManager.myGuildData.guildStar, NguiController.CostType.STAR, OnClickUpgradeButton);
 						}
 						else
 						{

@@ -157,7 +157,7 @@ namespace RenriVo.GUI.Windows
             NguiController.instance.HideProgressDialog();
 
             _isNetworkIdle = true;
-            Main.instance.myPlayerDataManager.playerData.inboxData.RefreshServerInboxData();
+            Main.instance.myPlayerDataManager.playerData.inboxData.RefreshServerInboxData(null);
             PopupManager.instance.ShowMessageOK("성공", "우편함에 젬을 지급하였습니다");
         }
 

@@ -7,7 +7,7 @@ using RenriVo.Base;
 using RenriVo.Base.Event;
 using RenriVo.Controller;
 using RenriVo.Manager;
-using RenriVo.AssistantSystem.J.JWWW;
+using RenriVo.AssistantSystem.J;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Components;
 using RenriVo.GUI.Popup;

@@ -11,8 +11,6 @@ using RenriVo.GUI.Components;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Hud;
 using LocalizationSystem;
-using Player.Constant;
-using Player.Building;
 using Player.Inbox;
 using Player.Vip;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using Beebyte.Obfuscator;
 
 using RenriVo.Base;
-using RenriVo.Base.Music;
 using RenriVo.Controller;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Components;
@@ -29,7 +28,7 @@ namespace RenriVo.GUI.Windows
 			base.Init (windowInitArg);
 			
 			// Any UI mode other than WIN is shown as a defeat.
-			_isWin = (Main.instance.defenseMissionController.uiMode == MainController.BattleController.UIModeType.WIN) ? true : false;
+			_isWin = (Main.instance.defenseMissionController.uiMode == Controller.MainController.BattleController.UIModeType.WIN) ? true : false;
 
 			UpdateResultUI(_isWin);
 		}

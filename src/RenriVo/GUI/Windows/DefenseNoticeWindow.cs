@@ -7,7 +7,6 @@ using RenriVo.GUI.Components;
 using RenriVo.Controller;
 using RenriVo.Manager;
 using RenriVo.Base;
-using RenriVo.Base.Music;
 
 namespace RenriVo.GUI.Windows
 {

@@ -14,7 +14,6 @@ using Beebyte.Obfuscator;
 
 using RenriVo.Base;
 using RenriVo.Base.Event;
-using RenriVo.Base.ConfigSubInfo;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.BaseSystem.GuildDonation;
 using RenriVo.GUI.BaseSystem.Ship;
@@ -586,7 +585,7 @@ namespace RenriVo.GUI.Windows
 			{
 				// After the missing nectar is obtained, the popup calls OnClickRebuild again, so
 				// both checks run a second time.
-				PopupHelper.instance.NeedResourcePopup(nextRebuildTroopProductTable.trainNectar - Main.instance.myPlayerDataManager.playerData.bgData.totalNectar, NguiController.CostType.NECTAR, new Action(OnClickRebuild));
+				PopupHelper.instance.NeedResourcePopup(nextRebuildTroopProductTable.trainNectar - Main.instance.myPlayerDataManager.playerData.bgData.totalNectar, NguiController.CostType.NECTAR, OnClickRebuild);
 			}
 			else
 			{

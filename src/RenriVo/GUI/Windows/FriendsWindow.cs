@@ -14,7 +14,6 @@ using MiniJSON;
 using Player;
 using Player.Basic;
 using Player.Bg;
-using Player.Friends;
 using Player.Social;
 using System;
 using System.Collections;

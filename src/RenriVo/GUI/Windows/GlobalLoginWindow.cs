@@ -7,10 +7,8 @@ using RenriVo.Manager;
 using RenriVo.Manager.GameService;
 using RenriVo.AssistantSystem.J;
 using RenriVo.AssistantSystem;
-using RenriVo.GameData;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Popup;
-using RenriVo.BundleLoading;
 using LocalizationSystem;
 
 namespace RenriVo.GUI.Windows

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using RenriVo.Base.Utility.ColorSimpleProtocol;
 using RenriVo.Controller;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Components;

@@ -338,7 +338,7 @@ namespace RenriVo.GUI.Windows
 			{
 				GameObject heroComponent = (GameObject)GameObject.Instantiate(heroComponentPrefab);
 				
-				Components.ListComponent.HeroListComponent heroListComponent = heroComponent.GetComponent<Components.ListComponent.HeroListComponent>();
+				Components.HeroListComponent heroListComponent = heroComponent.GetComponent<Components.HeroListComponent>();
 				heroListComponent.emptyButtonGo.SetActive(true);
 				heroListComponent.mainTexture.mainTexture = heroObject.heroResourceTable.heroFaceTexture;
 				heroListComponent.nameLabel.text = string.Format("Lv {0}", heroObject.level);

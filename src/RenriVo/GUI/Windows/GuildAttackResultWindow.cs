@@ -10,7 +10,6 @@ using LocalizationSystem;
 using Player;
 using Player.Hero;
 using Player.Troop;
-using RenriVo.GUI.Agent;
 using RenriVo.Base;
 
 namespace RenriVo.GUI.Windows
@@ -130,7 +129,7 @@ namespace RenriVo.GUI.Windows
             {
                 _isAnimationEnd = true;
 
-                MainController.GuildAttackController.GuildAttackResultServerParam result =
+                Controller.MainController.GuildAttackController.GuildAttackResultServerParam result =
                     Controller.Main.instance.guildAttackController.attackResult;
 
                 // The cost is worked out before the back button is pointed at
@@ -199,7 +198,7 @@ namespace RenriVo.GUI.Windows
             obtainedNectar.text = tmpNectar.ToString();
         }
 
-        public void UpdateHeroExp(MainController.GuildAttackController.GuildAttackResultServerParam result)
+        public void UpdateHeroExp(Controller.MainController.GuildAttackController.GuildAttackResultServerParam result)
         {
             Dictionary<string, int> deployedHeroObjectExp = Controller.Main.instance.guildAttackController.deployedHeroObjectExp;
             HeroData heroData = Controller.Main.instance.myPlayerDataManager.playerData.heroData;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using RenriVo.AssistantSystem.J;
-using RenriVo.AssistantSystem.Workflow.ActionLog;
 using RenriVo.Base;
 using RenriVo.Controller;
 using RenriVo.GUI.BaseSystem;
@@ -17,7 +16,7 @@ using LocalizationSystem;
 using Player;
 using Player.BanWords;
 using Player.Basic;
-using Player.Basic.BasicData;
+using static Player.Basic.BasicData;
 using Player.Guild;
 using Player.Bg;
 

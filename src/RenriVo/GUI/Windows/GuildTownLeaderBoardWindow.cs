@@ -5,6 +5,7 @@ using RenriVo.Base;
 using RenriVo.Controller;
 using RenriVo.Manager;
 using RenriVo.AssistantSystem;
+using J = RenriVo.AssistantSystem.J;
 using RenriVo.GUI.BaseSystem;
 using LocalizationSystem;
 

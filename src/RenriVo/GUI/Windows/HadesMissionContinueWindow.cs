@@ -1,8 +1,7 @@
 using System.Collections.Generic;
-using RenriVo.AssistantSystem.J.JWWW;
+using RenriVo.AssistantSystem.J;
 using RenriVo.Base;
 using RenriVo.Controller;
-using RenriVo.Controller.MainController.HadesMissionControllerNameSpace;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Components.ListComponent;
 using RenriVo.GUI.Components;

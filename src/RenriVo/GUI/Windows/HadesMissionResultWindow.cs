@@ -1,9 +1,7 @@
-using RenriVo.AssistantSystem.J.JWWW;
+using RenriVo.AssistantSystem.J;
 using RenriVo.Base;
 using RenriVo.Controller;
 using RenriVo.Controller.MainController;
-using RenriVo.Controller.MainController.AttackControllerNameSpace;
-using RenriVo.Controller.MainController.HadesMissionControllerNameSpace;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Components;
 using RenriVo.GUI.Popup;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using LocalizationSystem;
-using ClientServerCommon;
 using RenriVo.GUI.Components;
 using RenriVo.GUI.Components.ListComponent;
 using RenriVo.GUI.Components.ListComponentUtility;
@@ -11,22 +10,15 @@ using Player;
 using Player.Hero;
 using Player.Bg;
 using Player.Bg.Interface;
-using Player.Item;
 using Player.Troop;
-using Player.Troop.Building;
-using Player.Base;
 using Player.Mission;
 using RenriVo;
 using RenriVo.AssistantSystem;
+using J = RenriVo.AssistantSystem.J;
 using RenriVo.AssistantSystem.J;
-using RenriVo.AssistantSystem.WWW;
 using RenriVo.Base;
-using RenriVo.Information;
 using RenriVo.Controller;
-using RenriVo.Controller.Build.Interface;
-using RenriVo.Media;
 using RenriVo.Manager;
-using Kakao;
 namespace RenriVo.GUI.Windows
 {
 	/// <summary>

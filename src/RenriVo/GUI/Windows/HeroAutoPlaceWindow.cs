@@ -9,6 +9,7 @@ using LocalizationSystem;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Components;
 using RenriVo.GUI.Components.ListComponent;
+using RenriVo.Controller;
 
 
 namespace RenriVo.GUI.Windows
@@ -277,7 +278,7 @@ namespace RenriVo.GUI.Windows
 							
 							_awakeHeroList.RemoveAt(0);
 							
-							_heroComponentHandlerList[i].Init(hero);
+							_heroComponentHandlerList[i].Init(hero, null);
 							
 							Main.instance.buildController.SetHeroTemple(hero, currentHero.currentBgHeroTemple);
 							

@@ -8,12 +8,10 @@ using RenriVo.GUI.Components;
 using RenriVo.Controller;
 using System.Collections.Generic;
 using RenriVo.GUI.Popup;
-using RenriVo.Tutorial;
 using RenriVo.GUI.Components.ListComponentUtility;
 using RenriVo.Base;
 using RenriVo.GUI.Components.ListComponent;
 using Beebyte.Obfuscator;
-using RenriVo.GUI.Windows.Shared;
 
 namespace RenriVo.GUI.Windows
 {

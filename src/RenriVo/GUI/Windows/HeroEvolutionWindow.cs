@@ -8,16 +8,12 @@ using RenriVo.GUI.Components;
 using RenriVo.GUI.Components.ListComponent;
 using RenriVo.GUI.Components.ListComponentUtility;
 using RenriVo.GUI.Popup;
-using RenriVo.Shop;
-using RenriVo.Tutorial;
-using RenriVo.Util;
 using LocalizationSystem;
 using Player;
 using Player.Hero;
 using Player.Skill;
 using System.Text;
 using UnityEngine;
-using RenriVo.GUI.Windows.Shared;
 
 namespace RenriVo.GUI.Windows
 {

@@ -4,11 +4,9 @@ using System.Linq;
 using RenriVo.Controller;
 using RenriVo.GUI.BaseSystem;
 using Player.Hero;
-using Player.Equipment;
 using Player.Skill;
 using LocalizationSystem;
 using RenriVo.Manager;
-using Player.GameItem;
 
 namespace RenriVo.GUI.Windows
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.Controller;
-using Player.Equipment;
 using RenriVo.Manager;
 using RenriVo.GUI.Components;
 using Player.Inventory;

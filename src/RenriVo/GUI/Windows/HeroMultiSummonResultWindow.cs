@@ -14,6 +14,7 @@ using RenriVo.GUI.Popup;
 using Player;
 using Player.Hero;
 using Player.Boosting;
+using Player.Vip;
 using LocalizationSystem;
 
 namespace RenriVo.GUI.Windows

@@ -12,8 +12,6 @@ using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Components;
 using RenriVo.GUI.Popup;
 using RenriVo.Manager;
-using RenriVo.Threading;
-using JetBrains.Annotations;
 using LocalizationSystem;
 using MiniJSON;
 using Player;
@@ -398,11 +396,11 @@ namespace RenriVo.GUI.Windows
 
             // The sacrifice is looked up for analytics before DestroyHeroObject removes it, since
             // it cannot be found afterwards.
-            HeroObject sacrificingHero = Main.instance.myPlayerDataManager.playerData.heroData.GetHeroObjectByHeroID(initArgs.sacrificingHeroUID);
+            HeroObject sacrificingHero = Main.instance.myPlayerDataManager.playerData.heroData.GetHeroObjectByHeroID(this.initArgs.sacrificingHeroUID);
             FiveRocksManager.instance.TrackDragonWake(sacrificingHero.heroProductTable.heroTypeInfoTable.heroType,
                                                       Main.instance.myPlayerDataManager.playerData.basicData.level);
 
-            heroData.DestroyHeroObject(initArgs.sacrificingHeroUID);
+            heroData.DestroyHeroObject(this.initArgs.sacrificingHeroUID);
             Main.instance.buildController.RefreshHeroTemple();
 
             Dictionary<EmblemTable.EmblemType, int> dragonSummonEmblemProgress = Main.instance.myPlayerDataManager.playerData.heroData.dragonSummonEmblemProgress;

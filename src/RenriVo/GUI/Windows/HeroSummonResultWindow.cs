@@ -3,7 +3,7 @@ using RenriVo.Base;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Components;
 using RenriVo.Manager;
-using RenriVo.Player.Vip;
+using Player.Vip;
 using UnityEngine;
 
 namespace RenriVo.GUI.Windows
@@ -215,7 +215,7 @@ namespace RenriVo.GUI.Windows
 				_isSummonTried = false;
 
 				// 일반, 특별 이미지 Set
-				if(_heroSummonType == HeroSummonWindow.SummonType.UNPREMIUM) {
+				if(_heroSummonType == HeroSummonWindow.SummonType.NORMAL) {
 					cardTexture.mainTexture = ResourceManager.instance.LoadResource<Texture>("GUIImages/Hero/HeroCard_normal");
 				}
 				else {
@@ -420,7 +420,7 @@ namespace RenriVo.GUI.Windows
 
 				// The hero's voice comment plays only for the GLOBAL market type and only when
 				// sound is enabled.
-				if(RenriVo.AssistantSystem.J.JWWW.instance.myIni.marketType == RenriVo.AssistantSystem.J.JWWW.MarketType.GLOBAL && Settings.instance.sound) {
+				if(RenriVo.AssistantSystem.J.JWWW.instance.myIni.marketType == RenriVo.AssistantSystem.J.JWWW.MyIni.MarketType.GLOBAL && Settings.instance.sound) {
                     AudioController.Play(t.commentAudioId);
 				}
 				
@@ -431,7 +431,7 @@ namespace RenriVo.GUI.Windows
 					gemCostFrameGo.SetActive(true);
 					nectarCostFrameGo.SetActive(false);
 				}
-				else if(_heroSummonType == HeroSummonWindow.SummonType.UNPREMIUM)
+				else if(_heroSummonType == HeroSummonWindow.SummonType.NORMAL)
 				{
 					multiSummonFrameGo.SetActive(false);
 					gemCostFrameGo.SetActive(false);

@@ -1,17 +1,17 @@
 using System.Collections.Generic;
 using UnityEngine;
 using RenriVo.GUI.BaseSystem;
-using RenriVo.LocalizationSystem;
+using LocalizationSystem;
 using RenriVo.AssistantSystem.J;
-using RenriVo.Player;
-using RenriVo.Player.Hero;
+using Player;
+using Player.Hero;
 using RenriVo.GUI.Popup;
 using RenriVo.Base;
 using RenriVo.Controller;
 using RenriVo.Base.Event;
-using RenriVo.Player.Boosting;
+using Player.Boosting;
 using RenriVo.Manager;
-using RenriVo.Player.Vip;
+using Player.Vip;
 using Beebyte.Obfuscator;
 
 namespace RenriVo.GUI.Windows

@@ -10,7 +10,6 @@ using Player;
 using RenriVo.GUI;
 using RenriVo.GUI.Popup;
 using RenriVo.GUI.Components;
-using RenriVo.DataAccessor;
 
 
 using Player.Hero;

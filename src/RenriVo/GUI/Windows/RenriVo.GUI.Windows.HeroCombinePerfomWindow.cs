@@ -1,4 +1,5 @@
 using RenriVo.GUI.BaseSystem;
+using RenriVo.GUI.Components;
 using RenriVo.GUI.Components.ListComponent;
 using RenriVo.GUI.Components.ListComponentUtility;
 using UnityEngine;
