@@ -350,7 +350,7 @@ namespace RenriVo.GUI.Windows
         /// Callbacks are passed to the resource popup: the first runs the retry, the second
         /// re-enables the repeat buttons.
         /// </summary>
-        private void TrainTroops(TroopType troopType, TrainResultType trainResultType, Action callbackFunction1, Action callbackFunction2)
+        private void TrainTroops(TroopType troopType, TrainResultType trainResultType, DelegateCallbackNoParam callbackFunction1, DelegateCallbackNoParam callbackFunction2)
         {
             switch(trainResultType)
             {

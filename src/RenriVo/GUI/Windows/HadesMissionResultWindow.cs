@@ -227,7 +227,7 @@ namespace RenriVo.GUI.Windows
 
                 UpdateHeroExp();
 
-                NetworkManager.instance.RequestHeartBeat();
+                NetworkManager.instance.RequestHeartBeat(null);
             }
         }
 

@@ -1,25 +1,9 @@
 using UnityEngine;
-using CsvTable;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.Controller;
-using RenriVo.Game.Troop;
-using RenriVo.Define;
-using InGameMyUnit = RenriVo.Game.MyUnit;
-using Player.Quest.DailyQuest;
-using Player.Quest.AchievementQuest;
-using RenriVo.Game;
 using LocalizationSystem;
-using RenriVo.Enemy.Entity;
-using RenriVo.Game.Data.EventSystem;
-using RenriVo.Game.Story;
-using RenriVo.Data;
-using RenriVo.Stage;
-using RenriVo.Battle;
-using Player.Tutorials;
 using RenriVo.GUI.Popup;
-using RenriVo.BugReportSystem;
 using RenriVo;
-using RenriVo.Sns.LineBenefit;
 using Player.Boosting;
 
 namespace RenriVo.GUI.Windows
@@ -44,6 +28,12 @@ namespace RenriVo.GUI.Windows
 
 
         Player.Bg.BgObject _bgObject;
+        public enum LaboratoryPopType
+        {
+            RESEARCH = 1,
+            MULTI_SEARCH = 2
+        }
+
         public class InitArguments
         {
             public Player.Bg.BgObject bgObject;

@@ -4,16 +4,12 @@ using System;
 using RenriVo.Controller;
 using LocalizationSystem;
 using RenriVo.Manager;
-using RenriVo.Util;
 using RenriVo.AssistantSystem.J;
 using RenriVo.Base;
 using Player;
 using Player.Boosting;
-using RenriVo.Base.Extensions;
 using RenriVo.GUI.Popup;
 using RenriVo.GUI.BaseSystem;
-using RenriVo.GUI.Tutorial;
-using RenriVo.Network;
 
 namespace RenriVo.GUI.Windows
 {
@@ -193,7 +189,7 @@ namespace RenriVo.GUI.Windows
 								// This is the gem cost of the whole selection, not of one
 								// building, because the full bgObjectList is passed. It is
 								// recomputed for each building even though the value is the same.
-								int costValue =
+								int finishCost =
 									selectObj.bgData.GetUpgradeAndFinishCost (
 										selectedObject.costType, 
 										selectedObject.bgObjectList);
@@ -211,7 +207,7 @@ namespace RenriVo.GUI.Windows
 								// level. Later buildings of the same type only raise the count.
 								if(!finishCostList.ContainsKey(selectObj.bgType))
 								{
-									finishCostList.Add(selectObj.bgType, costValue);
+									finishCostList.Add(selectObj.bgType, finishCost);
 								}
 
 								if(!levelList.ContainsKey(selectObj.bgType))
@@ -230,16 +226,16 @@ namespace RenriVo.GUI.Windows
 							NetworkManager.instance.RequestBuildingMultiUpgradeActionLog (selectedObject.bgObjectList, 
 								this._discountRate > 0 ? ActionLogType.BUILDING_FREE_UPGRADE : ActionLogType.BUILDING_UPGRADE,
 								eventId: this.discountEvent != null ? this.discountEvent.id : null,
-								exceptionEventList: null, 
-								couponType: BoostingCouponType.NONE);
+								eventIdList: null, 
+								boostingCouponType: BoostingCouponType.NONE);
 						}
 						else
 						{
 							NetworkManager.instance.RequestBuildingMultiUpgradeActionLog (selectedObject.bgObjectList, 
 								ActionLogType.BUILDING_UPGRADE_AND_FINISH,
 								eventId: null,
-								exceptionEventList: eventList.Count > 0 ? eventList : null,
-								couponType: BoostingCouponType.NONE);
+								eventIdList: eventList.Count > 0 ? eventList : null,
+								boostingCouponType: BoostingCouponType.NONE);
 						}
 
 						// The tracking loop runs only on the upgrade-and-finish path, because the
@@ -264,7 +260,7 @@ namespace RenriVo.GUI.Windows
 					// The window closes and multi-select ends right after the request is sent,
 					// without waiting for the server's answer.
 					WindowManager.instance.PopWindow();
-					Controller.Main.instance.currentController.QuitSelectMultiMoveMode (force: false);
+					Controller.Main.instance.currentController.QuitSelectMultiMoveMode (isCloseBgMenu: false);
 					break;
 
 				case Player.Bg.Interface.UpgradeResultType.INSUFFICIENT_TOWNHALL_LEVEL:

@@ -373,7 +373,7 @@ namespace RenriVo.GUI.Windows
 							LaboratoryWindow.InitArguments initArg = new LaboratoryWindow.InitArguments();
 							initArg.bgObject = this._bgLaboratory;
 
-							initArg.laboratoryType = (int) LaboratoryWindow.LaboratoryType.Upgrade;
+							initArg.laboratoryType = (int) LaboratoryWindow.LaboratoryPopType.MULTI_SEARCH;
 							// The laboratory window is re-initialised so that it shows the newly
 							// started research.
 							WindowManager.instance.GetWindow<LaboratoryWindow>().Init(initArg);

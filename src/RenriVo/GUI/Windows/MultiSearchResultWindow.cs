@@ -154,7 +154,7 @@ namespace RenriVo.GUI.Windows {
                 }
             }
 
-            if (_myPlayerData.basicData.feverMode || _myPlayerData.boostingData.CheckBoostingCouponAppliedByType(Boosting.BoostingCouponType.BATTLE_FEVER)) {
+            if (_myPlayerData.basicData.feverMode || _myPlayerData.boostingData.CheckBoostingCouponAppliedByType(Player.Boosting.BoostingCouponType.BATTLE_FEVER)) {
                 feverEffectGo.SetActive(true);
                 imageAttack.spriteName = "HudIcon_Big_AttackFever";
             } else {
@@ -245,17 +245,17 @@ namespace RenriVo.GUI.Windows {
                     int userGoldLevel = 0;
                     int userNectarLevel = 0;
 
-                    Bg.BgMultiSearchTable findCountResearch = Main.instance.myPlayerDataManager.playerData.researchData.GetCurrentLevelMultiSearchTable(MultiSearchResearchType.FINDCOUNT);
+                    Player.Bg.BgMultiSearchTable findCountResearch = Main.instance.myPlayerDataManager.playerData.researchData.GetCurrentLevelMultiSearchTable(MultiSearchResearchType.FINDCOUNT);
                     if (findCountResearch != null) {
                         findCountLevel = findCountResearch.level;
                     }
 
-                    Bg.BgMultiSearchTable userGoldResearch = Main.instance.myPlayerDataManager.playerData.researchData.GetCurrentLevelMultiSearchTable(MultiSearchResearchType.USERGOLD);
+                    Player.Bg.BgMultiSearchTable userGoldResearch = Main.instance.myPlayerDataManager.playerData.researchData.GetCurrentLevelMultiSearchTable(MultiSearchResearchType.USERGOLD);
                     if (userGoldResearch != null) {
                         userGoldLevel = userGoldResearch.level;
                     }
 
-                    Bg.BgMultiSearchTable userNectarResearch = Main.instance.myPlayerDataManager.playerData.researchData.GetCurrentLevelMultiSearchTable(MultiSearchResearchType.USERNECTAR);
+                    Player.Bg.BgMultiSearchTable userNectarResearch = Main.instance.myPlayerDataManager.playerData.researchData.GetCurrentLevelMultiSearchTable(MultiSearchResearchType.USERNECTAR);
                     if (userNectarResearch != null) {
                         userNectarLevel = userNectarResearch.level;
                     }

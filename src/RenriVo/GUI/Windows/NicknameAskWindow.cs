@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using RenriVo.AssistantSystem.J.JWWW;
+using RenriVo.AssistantSystem.J;
 using RenriVo.Base;
 using RenriVo.Controller;
 using RenriVo.GUI.BaseSystem;

@@ -12,7 +12,6 @@ using RenriVo.Base;
 using RenriVo.Base.Event;
 using RenriVo.Controller;
 using RenriVo.Manager;
-using RenriVo.Fixing;
 
 namespace RenriVo.GUI.Windows
 {

@@ -1002,7 +1002,7 @@ namespace RenriVo.GUI.Windows
 				{
 					heroTypeInfoTable = HeroTable.instance.GetHeroTypeInfoTable(this._oldSelectedMsgHandler.buttonHeroObject.heroProductTable.heroType);
 					// Voice comments play and stop only on the Google market build with sound on.
-					if (JWWW.instance.myIni.marketType == Market.GOOGLE && Settings.instance.sound && AudioController.IsPlaying(heroTypeInfoTable.commentAudioId))
+					if (JWWW.instance.myIni.marketType == JWWW.MyIni.MarketType.GOOGLE_GLOBAL && Settings.instance.sound && AudioController.IsPlaying(heroTypeInfoTable.commentAudioId))
 					{
 						AudioController.Stop(heroTypeInfoTable.commentAudioId, 0.2f);
 					}
@@ -1012,7 +1012,7 @@ namespace RenriVo.GUI.Windows
 				{
 					heroTypeInfoTable2 = HeroTable.instance.GetHeroTypeInfoTable(this._curSelectedMsgHandler.buttonHeroObject.heroProductTable.heroType);
 					this.heroCommentLabel.text = LocalizationTable.instance.GetString(heroTypeInfoTable2.heroCommentList.ElementAt(0));
-					if (JWWW.instance.myIni.marketType == Market.GOOGLE && Settings.instance.sound)
+					if (JWWW.instance.myIni.marketType == JWWW.MyIni.MarketType.GOOGLE_GLOBAL && Settings.instance.sound)
 					{
 						AudioController.Play(heroTypeInfoTable2.commentAudioId);
 					}

@@ -2,23 +2,17 @@ using UnityEngine;
 using System.Collections.Generic;
 using LocalizationSystem;
 using Player;
-using Player.Building;
 using Player.Troop;
 using Player.Hero;
-using Player.Building.Interface;
 using Player.Bg.Interface;
 using RenriVo;
 using RenriVo.Base;
 using RenriVo.Controller;
-using RenriVo.Controller.BuildingController;
 using RenriVo.GUI;
 using RenriVo.GUI.Components;
-using RenriVo.GUI.P2PTools;
 using RenriVo.GUI.BaseSystem;
-using RenriVo.GUI.Components.Building;
 using RenriVo.GUI.Components.ListComponentUtility;
 using RenriVo.GUI.Popup;
-using MS.Collections;
 
 namespace RenriVo.GUI.Windows
 {

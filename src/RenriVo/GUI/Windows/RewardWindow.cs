@@ -9,7 +9,6 @@ using Player.Troop;
 using Player.Hero;
 using Player.Mission;
 using LocalizationSystem;
-using MS.Collections;
 
 namespace RenriVo.GUI.Windows
 {

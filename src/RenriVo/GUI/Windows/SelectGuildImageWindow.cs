@@ -7,7 +7,6 @@ using RenriVo.GUI;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Components.Guild;
 using Player.Social;
-using MS.Collections;
 
 namespace RenriVo.GUI.Windows
 {

@@ -7,7 +7,6 @@ using RenriVo.Manager;
 using RenriVo.GUI.Popup;
 using RenriVo.GUI.BaseSystem;
 using LocalizationSystem;
-using Tapjoy;		// Tapjoy unity plugin
 
 namespace RenriVo.GUI.Windows
 {

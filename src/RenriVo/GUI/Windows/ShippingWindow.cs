@@ -424,8 +424,8 @@ namespace RenriVo.GUI.Windows
                 NetworkManager.instance.RequestBuildingActionLog(
                     _bgTrojanHorse,
                     ActionLogType.BUILDING_REBUILD,
-                    troopProductTable: null,
-                    bgProductTable: null,
+                    eventId: null,
+                    eventIdList: null,
                     boostingCouponType: BoostingCouponType.NONE);
 
                 SetShippingState();
@@ -477,8 +477,8 @@ namespace RenriVo.GUI.Windows
                 NetworkManager.instance.RequestBuildingActionLog(
                     _bgTrojanHorse,
                     ActionLogType.BUILDING_REBUILD_IMMEDIATE,
-                    troopProductTable: null,
-                    bgProductTable: null,
+                    eventId: null,
+                    eventIdList: null,
                     boostingCouponType: BoostingCouponType.NONE);
 
                 SetShippingState();
@@ -535,7 +535,7 @@ namespace RenriVo.GUI.Windows
                     _bgTrojanHorse,
                     ActionLogType.BUILDING_UPGRADE_IMMEDIATE,
                     _eventInfo.eventId,
-                    troopProductTable: null,
+                    eventIdList: null,
                     boostingCouponType: _eventInfo.boostingType);
 
                 SetShippingState();

@@ -16,7 +16,7 @@ using RenriVo.AssistantSystem.J;
 using RenriVo.GUI.Components;
 using RenriVo.GUI.Components.Shop;
 using RenriVo.GUI.Hud;
-using RenriVo.LocalizationSystem;
+using LocalizationSystem;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Popup;
 using RenriVo.Manager;

@@ -2,18 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Global;
 
 using Player;
 using Player.Guild;
 using Player.Mission;
 using Player.Skill;
 using Player.Hero;
-using Player.Item;
-using Player.Equipment;
 using Player.Bg;
-using Player.Tribe;
-using Player.ImprovementItem;
 using RenriVo.AssistantSystem.J;
 
 using UnityEngine;

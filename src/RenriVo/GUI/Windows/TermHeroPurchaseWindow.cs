@@ -8,7 +8,6 @@ namespace RenriVo.GUI.Windows {
   using Player.Hero;
   using Player.Skill;
   using Popup;
-  using Tutorial;
   using System;
   using UnityEngine;
 

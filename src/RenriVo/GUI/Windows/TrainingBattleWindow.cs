@@ -6,24 +6,16 @@ using Player;
 using Player.Troop;
 using Player.Hero;
 using LocalizationSystem;
-using RenriVo.AssistantSystem.J.JWWW;
-using RenriVo.AssistantSystem.X.TTTT;
-using RenriVo.AssistantSystem.A.ZHHH;
+using RenriVo.AssistantSystem.J;
 using RenriVo.Controller;
 using RenriVo.Base;
-using RenriVo.Base.Actionlog;
-using RenriVo.Base.Item;
-using RenriVo.Base.GUI;
 using RenriVo.Manager;
 using RenriVo.GUI.Components;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Windows;
 using RenriVo.GUI.Popup;
-using RenriVo.GUI.LayoutWindows;
 using RenriVo.GUI.Components.ListComponentUtility;
-using RenriVo.GUI.Popup.HeroPopup;
 using Beebyte.Obfuscator;
-using MovementEffects;
 
 namespace RenriVo.GUI.Windows
 {

@@ -10,7 +10,6 @@ using Player.Bg.Interface;
 using RenriVo.Base;
 using RenriVo.Controller;
 using RenriVo.GUI.BaseSystem;
-using RenriVo.GUI.JsonData;
 using RenriVo.GUI.Components;
 using RenriVo.AssistantSystem.J;
 

@@ -6,7 +6,6 @@ using RenriVo.AssistantSystem.J;
 using RenriVo.Base;
 using RenriVo.Base.Event;
 using RenriVo.Controller;
-using RenriVo.CubeSystem;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.BuildingMenu;
 using RenriVo.GUI.Popup;
@@ -15,15 +14,7 @@ using LocalizationSystem;
 using Player;
 using Player.Bg;
 using Player.Boosting;
-using Player.Siege;
 using Player.Troop;
-using Player.Troop.Attacker;
-using Player.Troop.Attacker.Air;
-using Player.Troop.Attacker.Ground;
-using Player.Troop.Healer;
-using Player.Troop.Trainer;
-using Player.Troop.Transporter;
-using UnityCompat;
 
 namespace RenriVo.GUI.Windows
 {
@@ -453,7 +444,7 @@ namespace RenriVo.GUI.Windows
             
             // The slot is added before the retry, so the slot branch in Research sees more than
             // one slot and goes on to assign the troop.
-            _bgResearchableTroopObject.AddResearchSlot();
+            _bgResearchableTroopObject.AddResearchSlot(null, null);
 
             Research();
         }

@@ -10,7 +10,6 @@ using RenriVo.GUI.Components;
 using RenriVo.GUI.Hud;
 using RenriVo.Manager;
 using Player.Basic;
-using Player.DramaSummon;
 using Player.Inbox;
 using Player.Social;
 
