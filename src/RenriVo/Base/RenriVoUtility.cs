@@ -70,7 +70,7 @@ namespace RenriVo.Base
 		/// Destroys every child of parent. With immediate they are gone at once, so a grid
 		/// repositioned right after no longer counts them; otherwise at the end of the frame.
 		/// </summary>
-		public static void DeleteChildObject(GameObject parent, bool immediate = false)
+		public static void DeleteChildObject(this GameObject parent, bool immediate = false)
 		{
 			if (parent == null)
 			{
@@ -103,7 +103,7 @@ namespace RenriVo.Base
 		/// <summary>
 		/// Puts go and all its descendants on the named layer.
 		/// </summary>
-		public static void SetLayerRecursively(GameObject go, string layerName)
+		public static void SetLayerRecursively(this GameObject go, string layerName)
 		{
 			if (go == null)
 			{

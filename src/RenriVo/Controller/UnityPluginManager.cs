@@ -7,7 +7,7 @@ using Prime31;
 using System;
 using Beebyte.Obfuscator;
 using RenriVo.GUI;
-using RenriVo.AssistantSystem.J.JWWW;
+using RenriVo.AssistantSystem.J;
 
 namespace RenriVo.Controller
 {

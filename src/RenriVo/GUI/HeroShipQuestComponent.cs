@@ -7,7 +7,6 @@ using Player;
 using Player.Inbox;
 using Player.Hero;
 using Player.HeroQuest;
-using Player.Hero.Skill;
 using RenriVo.Manager;
 using RenriVo.GUI.Popup;
 using LocalizationSystem;

@@ -4,7 +4,6 @@ using Beebyte.Obfuscator;
 using RenriVo.AssistantSystem.J;
 using RenriVo.Base;
 using RenriVo.Base.Event;
-using RenriVo.Base.Object;
 using RenriVo.Controller;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Components;

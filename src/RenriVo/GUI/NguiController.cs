@@ -16,7 +16,6 @@ using Player.Boosting.Tables;
 using Player.Hero;
 using Player.Inbox;
 using Player.Troop;
-using RenriVo.Tutorial;
 using Player.Bg.Interface;
 using RenriVo.GUI.Components.TryActionOnBg;
 using RenriVo.GUI.BuildingMenu;

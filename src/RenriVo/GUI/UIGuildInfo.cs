@@ -1,6 +1,5 @@
 using UnityEngine;
 using RenriVo.Controller;
-using RenriVo.Resource;
 using Player.Bg;
 using Player.Social;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using RenriVo.Controller;
-using RenriVo.Resource;
 using Player.Hero;
 using RenriVo.GUI.Components;
 

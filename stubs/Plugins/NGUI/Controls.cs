@@ -101,6 +101,8 @@ public class UICheckbox : MonoBehaviour
 
     // The state taken on Start; a state set before Start is kept.
     public bool startsChecked;
+    // The tick: shown (alpha 1) while checked, hidden (alpha 0) while not.
+    public UISprite checkSprite;
     // Checkboxes under the same root form a radio group: checking one unchecks the others.
     public Transform radioButtonRoot;
 
@@ -109,12 +111,18 @@ public class UICheckbox : MonoBehaviour
         get { return mChecked; }
         set
         {
-            mChecked = value;
+            Set(value);
             if (!mStarted) startsChecked = value;
             if (!value || radioButtonRoot == null) return;
             foreach (UICheckbox other in radioButtonRoot.GetComponentsInChildren<UICheckbox>(true))
-                if (other != this && other.radioButtonRoot == radioButtonRoot) other.mChecked = false;
+                if (other != this && other.radioButtonRoot == radioButtonRoot) other.Set(false);
         }
+    }
+
+    void Set(bool value)
+    {
+        mChecked = value;
+        if (checkSprite != null) checkSprite.alpha = value ? 1f : 0f;
     }
 
     void Start()

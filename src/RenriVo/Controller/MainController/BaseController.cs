@@ -5,11 +5,8 @@ using System.Linq;
 using RenriVo.Base;
 using RenriVo.Manager;
 using Beebyte.Obfuscator;
-using RenriVo.Localization;
 using RenriVo.AssistantSystem.J;
-using RenriVo.GUI.NGUI.Ui;
 using RenriVo.AssistantSystem.JTransform;
-using RenriVo.AssistantSystem.J.JNgui;
 
 using Player;
 using Player.Bg;
@@ -21,7 +18,6 @@ using Player.Hero.FSM;
 using NetworkManager = RenriVo.Manager.NetworkManager;
 using QuarterMapSubController = RenriVo.Controller.SubController.QuarterMapSubController;
 using NguiController = RenriVo.GUI.NguiController;
-using BgMenuUi = RenriVo.GUI.NGUI.Ui.BgMenuUi;
 using FingerInput = RenriVo.AssistantSystem.J.JGUI.FingerInput;
 
 namespace RenriVo.Controller.MainController

@@ -9,7 +9,7 @@ using LocalizationSystem;
 
 using RenriVo.Base;
 using RenriVo.AssistantSystem.J;
-using RenriVo.AssistantSystem.J.JGUI;
+using FingerInput = RenriVo.AssistantSystem.J.JGUI.FingerInput;
 using RenriVo.Manager;
 using RenriVo.Controller.SubController;
 using RenriVo.GUI;

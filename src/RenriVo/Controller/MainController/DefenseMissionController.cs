@@ -852,7 +852,7 @@ namespace RenriVo.Controller.MainController
 				}
 				
 				compHeroObject.fsm.PerformTransition(Player.Hero.FSM.HeroTransitionType.LOST_TARGET, true);
-				trackMap.RegisterUnit(heroObject.compHeroObject);
+				trackMap.RegisterUnit(heroObject.compHeroObject, heroObject.compHeroObject.isAttacker);
 			}
 		}
 		

@@ -8,9 +8,9 @@ using System.Linq;
 using RenriVo;
 using RenriVo.Base;
 using RenriVo.Controller.SubController;
-using RenriVo.Player;
-using RenriVo.Player.Bg;
-using RenriVo.Player.Bg.Interface;
+using Player;
+using Player.Bg;
+using Player.Bg.Interface;
 using RenriVo.GUI;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Popup;
@@ -18,7 +18,6 @@ using MiniJSON;
 using RenriVo.Manager;
 using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 using LocalizationSystem;
-using RenriVo.GUI.Animation;
 using RenriVo.AssistantSystem.J;
 using RenriVo.GUI.Hud;
 using RenriVo.GUI.Components.TryActionOnBg;
@@ -600,11 +599,11 @@ namespace RenriVo.Controller.MainController
             myPlayerData.ArrangeData();
 
             // 길드 정보
-            RenriVo.Player.Guild.GuildData guildData = Main.instance.guildDataManager.myGuildData;            
+            Player.Guild.GuildData guildData = Main.instance.guildDataManager.myGuildData;            
             // Guild data is built only when none is cached yet; an existing instance is reused.
             if (guildData == null)
             {
-                guildData = new RenriVo.Player.Guild.GuildData(myPlayerData);
+                guildData = new Player.Guild.GuildData(myPlayerData);
                 Main.instance.guildDataManager.myGuildData = guildData;
 
                 guildData.Deserialize(playerDataDic);

@@ -18,12 +18,10 @@ using Player;
 using Player.Bg;
 using Player.Troop;
 using Player.Product;
-using Player.Monster;
 using Player.Replay;
 using Player.Hero;
 using Player.Boosting;
 using Player.Guild;
-using Player.MonsterAction;
 
 namespace RenriVo.Controller.MainController
 {

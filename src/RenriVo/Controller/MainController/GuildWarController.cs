@@ -7,8 +7,6 @@ using UnityEngine;
 using LocalizationSystem;
 using RenriVo.AssistantSystem.J;
 using RenriVo.Base;
-using RenriVo.Base.Sound;
-using RenriVo.Effect;
 using RenriVo.GUI;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Hud;
@@ -16,8 +14,6 @@ using RenriVo.GUI.Popup;
 using RenriVo.GUI.WhiteInOut;
 using RenriVo.Manager;
 
-using RenriVo.Building;
-using RenriVo.NPC;
 using Player;
 using Player.Achievement;
 using Player.BattleLog;

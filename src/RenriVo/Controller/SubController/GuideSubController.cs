@@ -1,14 +1,11 @@
 using UnityEngine;
 using System.Collections.Generic;
-using DefineInfo;
 using RenriVo.AssistantSystem.JTransform;
 using RenriVo.AssistantSystem.J;
 using RenriVo.Base;
 using Player;
 using Player.Bg;
 using Player.Troop;
-using Player.Resource;
-using Player.Building;
 using Player.Hero;
 using Player.Guide;
 using RenriVo.GUI;
@@ -18,11 +15,7 @@ using LocalizationSystem;
 using RenriVo.GUI.Popup;
 using RenriVo.Manager;
 using Player.Vip;
-using Player.Task;
 using Player.Component;
-using Player.Component.Building;
-using Player.AI;
-using Player.Ranking;
 using Player.Guild;
 
 namespace RenriVo.Controller.SubController

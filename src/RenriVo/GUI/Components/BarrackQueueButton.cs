@@ -3,7 +3,6 @@
 using UnityEngine;
 
 using RenriVo.GUI.BaseSystem;
-using RenriVo.GUI.Manager;
 using RenriVo.GUI.Windows;
 using RenriVo.Manager;
 

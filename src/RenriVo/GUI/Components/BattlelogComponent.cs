@@ -5,15 +5,12 @@ using RenriVo.Manager;
 using RenriVo.Controller;
 using Player.Troop;
 using RenriVo.Base;
-using RenriVo.Scene;
-using Player.Equipment.Deco;
 using RenriVo.GUI.Popup;
 using RenriVo.GUI.BaseSystem;
 using Player.BattleLog;
 using RenriVo.AssistantSystem.J;
 using LocalizationSystem;
 using RenriVo.GUI.Windows;
-using Player.Notice;
 using Player.Hero;
 using Player.Guild;
 

@@ -57,7 +57,7 @@ namespace RenriVo.GUI.Components {
 			_creteNotifyHandler = creteNotifyHandler;
 			_chatInfo = info;
 			
-			if(_chatInfo.type == GuildMsgType.USER_CHAT) {
+			if(_chatInfo.type == GuildMsgType.CHAT) {
 				nicknameLabel.gameObject.SetActive(true);
 				levelGo.SetActive(true);
 				infoButton.SetActive(true);

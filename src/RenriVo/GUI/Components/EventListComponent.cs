@@ -7,7 +7,6 @@ using RenriVo.Controller;
 using RenriVo.GUI.Windows;
 
 using RenriVo.AssistantSystem.J;
-using RenriVo.AssistantSystem.Extensions;
 
 namespace RenriVo.GUI.Components
 {

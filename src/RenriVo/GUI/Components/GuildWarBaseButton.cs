@@ -3,21 +3,14 @@ using RenriVo.Manager;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.Controller;
 using RenriVo.GUI.Components;
-using RenriVo.GUI.Controls;
 using RenriVo.AssistantSystem.J;
 using LocalizationSystem;
 
 using RenriVo.GUI.Hud;
-using RenriVo.Scene;
-using RenriVo.GUI.BaseSystem.Dialog;
-using RenriVo.GUI.Gacha;
 using Player.Hero;
 using Player;
-using RenriVo.GUI.Dialogs;
-using RenriVo.GUI.Controls.TaskManagement;
 using RenriVo.AssistantSystem;
 using RenriVo.Base;
-using RenriVo.VIP;
 
 
 namespace RenriVo.GUI.Components
@@ -53,14 +46,14 @@ namespace RenriVo.GUI.Components
         /// </summary>
         public virtual void Init(object slotInfo)
         {
-            Guild.GuildWarStatus guildWarStatus = RenriVo.Controller.Main.instance.guildDataManager.guildWarStatus;
-            Guild.GuildWarGuildStatus model = RenriVo.Controller.Main.instance.guildDataManager.guildWarGuildStatus;
+            Player.Guild.GuildWarStatus guildWarStatus = RenriVo.Controller.Main.instance.guildDataManager.guildWarStatus;
+            Player.Guild.GuildWarGuildStatus model = RenriVo.Controller.Main.instance.guildDataManager.guildWarGuildStatus;
 
 
             _isChecked = false;
             // True only during WAR1, WAR2 or END, and only when the guild status is NONE, WINNER
             // or LOSER; damage displays in the subclasses depend on it.
-            _isBattlePeriod = (guildWarStatus == Guild.GuildWarStatus.WAR1 || guildWarStatus == Guild.GuildWarStatus.WAR2 || guildWarStatus == Guild.GuildWarStatus.END) && (model == Guild.GuildWarGuildStatus.NONE || model == Guild.GuildWarGuildStatus.WINNER || model == Guild.GuildWarGuildStatus.LOSER);
+            _isBattlePeriod = (guildWarStatus == Player.Guild.GuildWarStatus.WAR1 || guildWarStatus == Player.Guild.GuildWarStatus.WAR2 || guildWarStatus == Player.Guild.GuildWarStatus.END) && (model == Player.Guild.GuildWarGuildStatus.NONE || model == Player.Guild.GuildWarGuildStatus.WINNER || model == Player.Guild.GuildWarGuildStatus.LOSER);
         }
 
         public virtual void ChangeButtonState(bool isChecked)

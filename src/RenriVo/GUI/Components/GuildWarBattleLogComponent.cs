@@ -5,21 +5,14 @@ using RenriVo.Manager;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.Controller;
 using RenriVo.GUI.Components;
-using RenriVo.GUI.Controls;
 using RenriVo.AssistantSystem.J;
 using LocalizationSystem;
 
 using RenriVo.GUI.Hud;
-using RenriVo.Scene;
-using RenriVo.GUI.BaseSystem.Dialog;
-using RenriVo.GUI.Gacha;
 using Player.Hero;
 using Player;
-using RenriVo.GUI.Dialogs;
-using RenriVo.GUI.Controls.TaskManagement;
 using RenriVo.AssistantSystem;
 using RenriVo.Base;
-using RenriVo.VIP;
 using RenriVo.GUI.Popup;
 
 
@@ -44,9 +37,9 @@ namespace RenriVo.GUI.Components
         public UIImageButton replayButton;
 
 
-        private BattleLog.GuildAttackLog _battleLog;
+        private Player.BattleLog.GuildAttackLog _battleLog;
 
-        public void Init(BattleLog.GuildAttackLog battleLog)
+        public void Init(Player.BattleLog.GuildAttackLog battleLog)
         {
             _battleLog = battleLog;
 

@@ -3,21 +3,14 @@ using RenriVo.Manager;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.Controller;
 using RenriVo.GUI.Components;
-using RenriVo.GUI.Controls;
 using RenriVo.AssistantSystem.J;
 using LocalizationSystem;
 
 using RenriVo.GUI.Hud;
-using RenriVo.Scene;
-using RenriVo.GUI.BaseSystem.Dialog;
-using RenriVo.GUI.Gacha;
 using Player.Hero;
 using Player;
-using RenriVo.GUI.Dialogs;
-using RenriVo.GUI.Controls.TaskManagement;
 using RenriVo.AssistantSystem;
 using RenriVo.Base;
-using RenriVo.VIP;
 
 
 namespace RenriVo.GUI.Components
@@ -28,7 +21,7 @@ namespace RenriVo.GUI.Components
     /// </summary>
     public class GuildWarFortButton : GuildWarBaseButton
     {
-        public Guild.GuildTownType slot;
+        public Player.Guild.GuildTownType slot;
         public GameObject lockFortGo;
         public GameObject normalFortGo;
         public GameObject destroyedFortGo;
@@ -36,7 +29,7 @@ namespace RenriVo.GUI.Components
         public UISlider fortDestroyedSlider;
         public UISprite sliderSprite;
 
-        private Guild.GuildFortInfo _fortInfo;
+        private Player.Guild.GuildFortInfo _fortInfo;
 
         private bool _isLock;
 
@@ -73,11 +66,11 @@ namespace RenriVo.GUI.Components
                 normalFortGo.SetActive(false);
                 destroyedFortGo.SetActive(false);
             }
-            else if (slotInfo is Guild.GuildFortInfo)
+            else if (slotInfo is Player.Guild.GuildFortInfo)
             {
-                _fortInfo = (Guild.GuildFortInfo)slotInfo;
+                _fortInfo = (Player.Guild.GuildFortInfo)slotInfo;
 
-                Guild.GuildData guildData;
+                Player.Guild.GuildData guildData;
                 // Lock state comes from the guild that owns the fort: the enemy guild or our own.
                 if (_fortInfo.isEnemy)
                 {

@@ -3,21 +3,14 @@ using RenriVo.Manager;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.Controller;
 using RenriVo.GUI.Components;
-using RenriVo.GUI.Controls;
 using RenriVo.AssistantSystem.J;
 using LocalizationSystem;
 
 using RenriVo.GUI.Hud;
-using RenriVo.Scene;
-using RenriVo.GUI.BaseSystem.Dialog;
-using RenriVo.GUI.Gacha;
 using Player.Hero;
 using Player;
-using RenriVo.GUI.Dialogs;
-using RenriVo.GUI.Controls.TaskManagement;
 using RenriVo.AssistantSystem;
 using RenriVo.Base;
-using RenriVo.VIP;
 
 
 namespace RenriVo.GUI.Components
@@ -27,7 +20,7 @@ namespace RenriVo.GUI.Components
     /// </summary>
     public class GuildWarProtectorButton : GuildWarBaseButton
     {
-        public Guild.ProtectorSlot slot;
+        public Player.Guild.ProtectorSlot slot;
         public UILabel userNameLabel;
         public UILabel userLevelLabel;
         public UILabel destroyedRateLabel;
@@ -42,7 +35,7 @@ namespace RenriVo.GUI.Components
         public GameObject openRoadSpriteGo;
         public GameObject closedRoadSpriteGo;
 
-        private Guild.GuildProtectorInfo _protectorInfo;
+        private Player.Guild.GuildProtectorInfo _protectorInfo;
 
         /// <summary>
         /// Fails if _protectorInfo was never set, i.e. for an empty slot.
@@ -55,7 +48,7 @@ namespace RenriVo.GUI.Components
             }
         }
 
-        public Guild.GuildProtectorInfo protectorInfo
+        public Player.Guild.GuildProtectorInfo protectorInfo
         {
             get { return _protectorInfo; }
         }
@@ -95,9 +88,9 @@ namespace RenriVo.GUI.Components
 
                 levelInfoGo.SetActive(false);
             }
-            else if (slotInfo is Guild.GuildProtectorInfo)
+            else if (slotInfo is Player.Guild.GuildProtectorInfo)
             {
-                _protectorInfo = (Guild.GuildProtectorInfo)slotInfo;
+                _protectorInfo = (Player.Guild.GuildProtectorInfo)slotInfo;
 
                 selectedRingGo.SetActive(false);
                 levelInfoGo.SetActive(true);

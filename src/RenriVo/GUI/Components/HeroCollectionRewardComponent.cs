@@ -1,7 +1,7 @@
 using UnityEngine;
 using Player.Hero;
 using Player.Inbox;
-using RenriVo.GUI; using RenriVo.GUI.BaseSystem; using RenriVo.GUI.Popup; using RenriVo.Manager; using RenriVo.Base; using RenriVo.AssistantSystem.CSV; using RenriVo.AssistantSystem.J; using RenriVo.Controller; using RenriVo.GUI.Windows;
+using RenriVo.GUI; using RenriVo.GUI.BaseSystem; using RenriVo.GUI.Popup; using RenriVo.Manager; using RenriVo.Base; using RenriVo.AssistantSystem.J; using RenriVo.Controller; using RenriVo.GUI.Windows;
 using System.Text;
 
 namespace RenriVo.GUI.Components

@@ -10,7 +10,6 @@ using Player.Hero;
 using RenriVo.Controller;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Popup;
-using RenriVo.Domains;
 
 namespace RenriVo.GUI.Components 
 {

@@ -1,15 +1,11 @@
 using UnityEngine;
 using RenriVo.Controller;
 using Player.Hero;
-using Player.Combat;
 using LocalizationSystem;
 using RenriVo.GUI.BaseSystem;
-using RenriVo.Structure;
-using Player.Raid;
 using Player.Boosting;
 using RenriVo.AssistantSystem.J;
 using RenriVo.AssistantSystem;
-using RenriVo.AssistantSystem.Extensions;
 
 namespace RenriVo.GUI.Components
 {

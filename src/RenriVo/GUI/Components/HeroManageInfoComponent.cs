@@ -5,13 +5,11 @@ using System.Collections.Generic;
 using System.Text;
 using Beebyte.Obfuscator;
 using RenriVo.Manager;
-using RenriVo.Controller.Stages;
 using LocalizationSystem;
 using Player.Hero;
 using Player.Skill;
 using RenriVo.GUI.Windows;
 using RenriVo.GUI.BaseSystem;
-using RenriVo.GUI.Vo;
 using RenriVo.Base.Event;
 
 namespace RenriVo.GUI.Components

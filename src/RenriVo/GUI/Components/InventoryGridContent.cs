@@ -1,7 +1,6 @@
-using RenriVo.GUI.Common;
 using Beebyte.Obfuscator;
-using RenriVo.Player.Inventory;
-using RenriVo.Player.Hero;
+using Player.Inventory;
+using Player.Hero;
 using RenriVo.Manager;
 using UnityEngine;
 using RenriVo.Controller;
@@ -9,7 +8,6 @@ using RenriVo.GUI.Windows;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Popup;
 using LocalizationSystem;
-using RenriVo.GUI.Result;
 using RenriVo.GUI.Hud;
 using RenriVo.Base;
 

@@ -4,19 +4,17 @@ using System.Text;
 using UnityEngine;
 using RenriVo.Base;
 using RenriVo.GUI.Hud;
-using RenriVo.Player.Social;
+using Player.Social;
 using RenriVo.Controller;
 using LocalizationSystem;
 using Beebyte.Obfuscator;
 using RenriVo.AssistantSystem.J;
 using RenriVo.Manager.GameService;
 using RenriVo.GUI.Windows;
-using RenriVo.GUI.Common;
 using RenriVo.Manager;
 using RenriVo.GUI.Popup;
 using RenriVo.GUI.BaseSystem;
 using System.Globalization;
-using RenriVo.GUI.Net;
 
 namespace RenriVo.GUI.Components
 {

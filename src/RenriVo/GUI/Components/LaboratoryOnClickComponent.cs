@@ -1,6 +1,6 @@
 using UnityEngine;
 using Beebyte.Obfuscator;
-using RenriVo.Player.Troop;
+using Player.Troop;
 
 namespace RenriVo.GUI.Components
 {

@@ -1,14 +1,11 @@
 using UnityEngine;
 using System;
-using RenriVo.AssistantSystem.Extensions;
 using RenriVo.Controller;
 using Player.Basic;
 using Player.Language;
-using Player.Props.Tables;
 using RenriVo.Manager;
 using RenriVo.AssistantSystem;
 using RenriVo.AssistantSystem.J;
-using RenriVo.AssistantSystem.JExtensions;
 using LocalizationSystem;
 
 namespace RenriVo.GUI.Components

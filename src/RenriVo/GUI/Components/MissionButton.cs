@@ -10,7 +10,6 @@ using Player.Hero;
 using Player.Mission;
 
 using LocalizationSystem;
-using AssetBundleSB;
 using RenriVo.AssistantSystem.J;
 
 namespace RenriVo.GUI.Components

@@ -14,7 +14,6 @@ using LocalizationSystem;
 using Player.Hero;
 using Player.Boosting.Tables;
 using Player.Bg;
-using Player.SpecialOffer.Tables;
 
 namespace RenriVo.GUI.Components
 {

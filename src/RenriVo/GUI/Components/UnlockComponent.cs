@@ -5,7 +5,6 @@ using RenriVo.Base;
 using RenriVo.GUI;
 
 using RenriVo.Manager;
-using RenriVo.Signal;
 
 namespace RenriVo.GUI.Components
 {

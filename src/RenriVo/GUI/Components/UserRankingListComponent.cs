@@ -3,7 +3,6 @@ using UnityEngine;
 using System;
 
 using RenriVo.GUI;
-using RenriVo.SFX;
 
 using LocalizationSystem;
 using RenriVo.Controller;

@@ -1,13 +1,9 @@
 using UnityEngine;
-using NguiTools;
 using Player.Bg;
 using Player.Obstacle;
-using HorizonBasedArc25DLib;
-using GUI;
 using RenriVo.GUI;
 using LocalizationSystem;
 using RenriVo.Controller;
-using RenriVo.Player;
 
 namespace RenriVo.GUI.Hud
 {

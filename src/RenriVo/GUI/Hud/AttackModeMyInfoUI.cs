@@ -1,17 +1,12 @@
 using UnityEngine;
-using NguiTools;
 using System.Collections.Generic;
 using Player.Bg;
 using Player.Obstacle;
-using HorizonBasedArc25DLib;
-using GUI;
 using RenriVo.GUI;
 using RenriVo.GUI.BaseSystem.Buttons;
 using LocalizationSystem;
 using RenriVo.Controller;
-using RenriVo.Player;
 using RenriVo.Base;
-using Log;
 
 namespace RenriVo.GUI.Hud
 {

@@ -5,16 +5,16 @@ using System.Linq;
 using RenriVo.Base;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Popup;
-using RenriVo.Player.Hero;
-using RenriVo.Player.Bg;
-using RenriVo.Player.Troop;
+using Player.Hero;
+using Player.Bg;
+using Player.Troop;
 using RenriVo.AssistantSystem;
 using RenriVo.AssistantSystem.J;
 using RenriVo.Controller;
 using LocalizationSystem;
-using RenriVo.Player.Mission;
+using Player.Mission;
 using RenriVo.GUI.Components;
-using RenriVo.Player.Product;
+using Player.Product;
 
 
 namespace RenriVo.GUI.Hud

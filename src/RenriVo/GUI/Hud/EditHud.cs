@@ -1,18 +1,13 @@
 using UnityEngine;
 using System.Collections.Generic;
-using BuildSetting;
 using Player;
 using Player.Bg;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI;
 using RenriVo.GUI.Popup;
 using RenriVo.GUI.Components;
-using RenriVo.Instruction;
-using RenriVo.Instruction.Condition;
 using RenriVo.Base;
-using RenriVo.Effect;
 using RenriVo.Controller;
-using RenriVo.AssistantSystem.Server.BattleServer;
 using RenriVo.AssistantSystem.J;
 using RenriVo.Manager;
 

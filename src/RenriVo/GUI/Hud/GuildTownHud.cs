@@ -1,11 +1,11 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using RenriVo.AssistantSystem.J.JWWW;
-using RenriVo.Controller.Main;
+using RenriVo.AssistantSystem.J;
+using RenriVo.Controller;
+using static RenriVo.Controller.Main;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Popup;
-using RenriVo.GUI.Shop;
 using RenriVo.GUI.Windows;
 using RenriVo.Manager;
 using Player;

@@ -7,7 +7,7 @@ using Player.Component.Effect;
 using RenriVo.AssistantSystem;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Hud;
-using RenriVo.Controller.Main;
+using RenriVo.Controller;
 using RenriVo.Manager;
 
 namespace RenriVo.GUI.Hud {

@@ -6,8 +6,8 @@ using RenriVo.Controller;
 using RenriVo.Base;
 using RenriVo.GUI.Components;
 using RenriVo.Manager;
-using RenriVo.Player.Hero;
-using RenriVo.Player.Mission;
+using Player.Hero;
+using Player.Mission;
 
 namespace RenriVo.GUI.Hud
 {

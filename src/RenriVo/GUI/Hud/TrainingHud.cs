@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using RenriVo.GUI.Popup;
 using RenriVo.GUI.BaseSystem;
 using Beebyte.Obfuscator;
-using RenriVo.GUI.Village.HeroTemple;
 using Player.Hero;
 using RenriVo.GUI.Components;
 using Player;

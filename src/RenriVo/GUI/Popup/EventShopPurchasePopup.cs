@@ -1,5 +1,4 @@
 using UnityEngine;
-using MaraTable;
 using LocalizationSystem;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.Controller;

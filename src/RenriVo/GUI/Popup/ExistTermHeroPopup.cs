@@ -1,23 +1,15 @@
 using UnityEngine;
-using MaraTable;
 using LocalizationSystem;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.Controller;
 using Player;
-using Player.Gamepoint;
 using Player.Hero;
-using Player.Heart;
 using Player.Inventory;
 using RenriVo.Base;
-using RenriVo.Screen;
-using RenriVo.Logic.PVE;
 using RenriVo.AssistantSystem.J;
 using System.Text;
-using RenriVo.Analytics;
 using RenriVo.GUI.Components;
-using RenriVo.Data;
 using RenriVo.Manager;
-using RenriVo.Manager.SocketIO;
 
 using RenriVo.GUI;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Text;
-using MaraTable;
 using LocalizationSystem;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.Controller;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using LocalizationSystem;
-using Account.Purchase;
 using RenriVo.AssistantSystem.J;
 using RenriVo.Manager;
 using RenriVo.GUI.BaseSystem;

@@ -3,7 +3,6 @@ using Player;
 using Player.Hero;
 using LocalizationSystem;
 using RenriVo.GUI.BaseSystem;
-using RenriVo.Base.AchievementCondition;
 using RenriVo.GUI.Components;
 using RenriVo.Manager;
 using RenriVo.Base;

@@ -7,7 +7,6 @@ using RenriVo.GUI.Components;
 using RenriVo.Manager;
 using RenriVo.GUI.Windows;
 using RenriVo.Controller;
-using RenriVo.Base.AchievementCondition;
 
 namespace RenriVo.GUI.Popup {
 	/// <summary>

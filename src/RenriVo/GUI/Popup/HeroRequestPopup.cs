@@ -1,8 +1,6 @@
-using GameDataEnum;
 using RenriVo.Base;
 using RenriVo.Controller;
 using RenriVo.GUI.BaseSystem;
-using RenriVo.Network;
 using System;
 using UnityEngine;
 

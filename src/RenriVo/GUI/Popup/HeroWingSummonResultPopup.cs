@@ -8,7 +8,6 @@ using Player.Hero;
 using Player.Inbox;
 using Player.Inventory;
 using Player.Vip;
-using RenriVo.Network;
 using RenriVo.GUI.Components;
 using LocalizationSystem;
 using UnityEngine;

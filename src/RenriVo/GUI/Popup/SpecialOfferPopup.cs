@@ -5,7 +5,6 @@ using RenriVo.AssistantSystem.J;
 using RenriVo.Base;
 using RenriVo.Base.Event;
 using RenriVo.Controller;
-using RenriVo.Controller.Animation;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Components;
 using RenriVo.GUI.Components.ListComponent;

@@ -1,11 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Player.Guild;
-using Player.User;
 using Player.Social;
-using Player.Achievements;
 using RenriVo.AssistantSystem.J;
-using Protocol;
 using LocalizationSystem;
 using RenriVo.Base;
 using RenriVo.Controller;

@@ -9,7 +9,7 @@ using RenriVo.GUI.Popup;
 using RenriVo.Controller;
 using RenriVo.Base;
 using LocalizationSystem;
-using Player.Basic.BasicData;
+using static Player.Basic.BasicData;
 using Player.BattleLog;
 
 namespace RenriVo.GUI.Components.Guild

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Battle.Data;
 using RenriVo.AssistantSystem.J;
 
 namespace RenriVo.GUI.Components.GuildWar

@@ -3,21 +3,14 @@ using RenriVo.Manager;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.Controller;
 using RenriVo.GUI.Components;
-using RenriVo.GUI.Controls;
 using RenriVo.AssistantSystem.J;
 using LocalizationSystem;
 
 using RenriVo.GUI.Hud;
-using RenriVo.Scene;
-using RenriVo.GUI.BaseSystem.Dialog;
-using RenriVo.GUI.Gacha;
 using Player.Hero;
 using Player;
-using RenriVo.GUI.Dialogs;
-using RenriVo.GUI.Controls.TaskManagement;
 using RenriVo.AssistantSystem;
 using RenriVo.Base;
-using RenriVo.VIP;
 using RenriVo.GUI.Popup;
 
 
@@ -38,11 +31,11 @@ namespace RenriVo.GUI.Components.GuildWar
         /// Only the listed reward types set the icon and title; any other type leaves the previous
         /// texture and title in place and only the count is updated.
         /// </summary>
-        public void Init(Guild.GuildWarRewardType rewardType, string rewardValue, int rewardCount, string rewardName)
+        public void Init(Player.Guild.GuildWarRewardType rewardType, string rewardValue, int rewardCount, string rewardName)
         {
             switch (rewardType)
             {
-                case Guild.GuildWarRewardType.EXPSTONE:
+                case Player.Guild.GuildWarRewardType.EXPSTONE:
                     // For EXPSTONE the value selects the stone level, "1" to "6"; any other string
                     // sets neither icon nor title.
                     switch(rewardValue)
@@ -74,19 +67,19 @@ namespace RenriVo.GUI.Components.GuildWar
 
                     }
                     break;
-                case Guild.GuildWarRewardType.GEM:
+                case Player.Guild.GuildWarRewardType.GEM:
                     resourceTexture.mainTexture = ResourceManager.instance.LoadResource<Texture2D>("Icon/Result/Gem");
                     rewardTitleLabel.text=rewardName;
                     break;
-                case Guild.GuildWarRewardType.GOLD:
+                case Player.Guild.GuildWarRewardType.GOLD:
                     resourceTexture.mainTexture = ResourceManager.instance.LoadResource<Texture2D>("Icon/Result/Gold");
                     rewardTitleLabel.text=rewardName;
                     break;
-                case Guild.GuildWarRewardType.NECTAR:
+                case Player.Guild.GuildWarRewardType.NECTAR:
                     resourceTexture.mainTexture = ResourceManager.instance.LoadResource<Texture2D>("Icon/Result/Nectar");
                     rewardTitleLabel.text=rewardName;
                     break;
-                case Guild.GuildWarRewardType.HERO_VOUCHER:
+                case Player.Guild.GuildWarRewardType.HERO_VOUCHER:
                     resourceTexture.mainTexture = ResourceManager.instance.LoadResource<Texture2D>("Icon/Result/Ticket_Herocard1");
                     rewardTitleLabel.text=rewardName;
                     break;

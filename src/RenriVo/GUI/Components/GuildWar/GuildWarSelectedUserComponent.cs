@@ -4,21 +4,14 @@ using RenriVo.Manager;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.Controller;
 using RenriVo.GUI.Components;
-using RenriVo.GUI.Controls;
 using RenriVo.AssistantSystem.J;
 using LocalizationSystem;
 
 using RenriVo.GUI.Hud;
-using RenriVo.Scene;
-using RenriVo.GUI.BaseSystem.Dialog;
-using RenriVo.GUI.Gacha;
 using Player.Hero;
 using Player;
-using RenriVo.GUI.Dialogs;
-using RenriVo.GUI.Controls.TaskManagement;
 using RenriVo.AssistantSystem;
 using RenriVo.Base;
-using RenriVo.VIP;
 using RenriVo.GUI.Popup;
 
 
@@ -44,7 +37,7 @@ namespace RenriVo.GUI.Components.GuildWar
         public GameObject checkingObjectImage;
         public OnClickCheckboxHandler onClickCheckboxHandler;
 
-        private Guild.GuildUserInfo _guildUserInfo;
+        private Player.Guild.GuildUserInfo _guildUserInfo;
 
         public bool isChecked
         {
@@ -52,7 +45,7 @@ namespace RenriVo.GUI.Components.GuildWar
             set { checkingObjectImage.SetActive(value); }
         }
 
-        public void Init(Guild.GuildUserInfo info)
+        public void Init(Player.Guild.GuildUserInfo info)
         {
             _guildUserInfo = info;
             // For the local player the level comes from live player data rather than the guild
@@ -112,7 +105,7 @@ namespace RenriVo.GUI.Components.GuildWar
             PopupManager.instance.Enqueue<UserInfoPopup>(initArg, BasePopup.PopupType.NORMAL);
         }
 
-        public Guild.GuildUserInfo GetGuildUserInfo()
+        public Player.Guild.GuildUserInfo GetGuildUserInfo()
         {
             return _guildUserInfo;
         }

@@ -5,24 +5,16 @@ using RenriVo.Manager;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.Controller;
 using RenriVo.GUI.Components;
-using RenriVo.GUI.Controls;
 using RenriVo.AssistantSystem.J;
 using LocalizationSystem;
 
 using RenriVo.GUI.Hud;
-using RenriVo.Scene;
-using RenriVo.GUI.BaseSystem.Dialog;
-using RenriVo.GUI.Gacha;
 using Player.Hero;
 using Player;
-using RenriVo.GUI.Dialogs;
-using RenriVo.GUI.Controls.TaskManagement;
 using RenriVo.AssistantSystem;
 using RenriVo.Base;
-using RenriVo.VIP;
 using RenriVo.GUI.Popup;
 using Player.Mission;
-using Player.Artifact;
 
 
 namespace RenriVo.GUI.Components.GuildWar

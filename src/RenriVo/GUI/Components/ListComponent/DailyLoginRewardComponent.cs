@@ -4,7 +4,6 @@ using LocalizationSystem;
 using UnityEngine;
 using RenriVo.Manager;
 using Player.Hero;
-using Player.UpgradeMaterial.Tables;
 using Player.Boosting.Tables;
 using Player.Boosting;
 using System.Collections;
@@ -115,15 +114,15 @@ namespace RenriVo.GUI.Components.ListComponent
                         // GOOD or BEST keeps the Resource background.
                         int grade = voucherEquipmentTable != null ? voucherEquipmentTable.equipmentGrade : 0;
                         switch(grade) {
-                            case(int)HeroEquipmentGrade.BAD: {
+                            case(int)HeroEquipmentData.EquipmentGrade.BAD: {
                                     dailyRewardItemBackgroundSpriteName = "TicketBaseBig_Bad";
                                     break;
                                 }
-                            case (int)HeroEquipmentGrade.GOOD: {
+                            case (int)HeroEquipmentData.EquipmentGrade.GOOD: {
                                     dailyRewardItemBackgroundSpriteName = "TicketBaseBig_Good";
                                     break;
                                 }
-                            case (int)HeroEquipmentGrade.BEST: {
+                            case (int)HeroEquipmentData.EquipmentGrade.BEST: {
                                     dailyRewardItemBackgroundSpriteName = "TicketBaseBig_Best";
                                     break;
                                 }

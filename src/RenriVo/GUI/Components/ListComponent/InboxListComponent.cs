@@ -373,7 +373,7 @@ namespace RenriVo.GUI.Components.ListComponent
 					HeroProductTable heroProductTable = null;
 					// Gift types other than HERO and SPECIAL_HERO leave heroProductTable null, and
 					// the dereference below then throws.
-					if (inboxItemHeroGift.giftType == InboxItemHeroGift.GiftType.HERO)
+					if (inboxItemHeroGift.giftType == InboxItemHeroGift.GiftType.NORMAL_HERO)
 					{
 						heroProductTable = HeroTable.instance.GetHeroProductTableFromId(inboxItemHeroGift.tid);
 						if (heroProductTable == null)

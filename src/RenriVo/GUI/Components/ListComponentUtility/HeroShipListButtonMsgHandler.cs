@@ -8,7 +8,6 @@ using Player;
 using Player.Bg;
 using Player.Hero;
 
-using Platform;
 
 using RenriVo.AssistantSystem;
 using RenriVo.Controller;
@@ -37,7 +36,7 @@ namespace RenriVo.GUI.Components.ListComponentUtility
         }
 
         private HeroObject						_buttonHeroObject		= null;		// 리스트버튼이 가지고 있는 영웅
-        private RenriVo.GUI.Components.ListComponent.HeroListComponent			_heroListComponent		= null;
+        private RenriVo.GUI.Components.HeroListComponent			_heroListComponent		= null;
         private PlayerData						_playerData				= null;
 
         public HeroObject buttonHeroObject

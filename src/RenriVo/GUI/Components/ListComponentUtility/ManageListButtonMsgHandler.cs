@@ -3,7 +3,6 @@ using UnityEngine;
 using Player;
 using Player.Hero;
 
-using Platform;
 
 using RenriVo.AssistantSystem;
 using RenriVo.Controller;

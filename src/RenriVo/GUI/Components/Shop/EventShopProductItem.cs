@@ -4,7 +4,7 @@ namespace RenriVo.GUI.Components.Shop
 
 	using RenriVo.Base;
 	using RenriVo.Base.Event;
-	using RenriVo.Base.ShopTable;
+	using static RenriVo.Base.ShopTable;
 	using RenriVo.Controller;
 	using RenriVo.GUI.BaseSystem;
 	using RenriVo.GUI.Hud;

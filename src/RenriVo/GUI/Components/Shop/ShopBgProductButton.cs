@@ -1,6 +1,4 @@
-using RenriVo.Base.Popup;
 using RenriVo.Controller;
-using RenriVo.GUI.Gui;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Popup;
 using LocalizationSystem;

@@ -1,10 +1,8 @@
 using System;
-using RenriVo.Base.Popup;
 using RenriVo.Controller;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Popup;
 using LocalizationSystem;
-using Chat;
 
 namespace RenriVo.GUI.Components.Shop
 {
