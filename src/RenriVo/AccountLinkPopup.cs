@@ -45,7 +45,7 @@ namespace RenriVo
 				
 				private void AccountLinked()
 				{
-					Manager.NetworkManager.instance.RequestAccountLinkedReward(DidAccountLinkedReward);
+					Manager.NetworkManager.instance.RequestAccountLinkedReward(DidAccountLinkedReward, null);
 				}
 
 				/// <summary>

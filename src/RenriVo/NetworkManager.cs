@@ -7,7 +7,6 @@ using RenriVo.AssistantSystem.J;
 using UnityEngine;
 using Player;
 using Player.Social;
-using Player.Data;
 using RenriVo.Base.Event;
 using RenriVo.GUI;
 using RenriVo.GUI.Windows;

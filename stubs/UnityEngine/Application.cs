@@ -4,6 +4,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Net.NetworkInformation;
 
 namespace UnityEngine
 {
@@ -43,6 +44,13 @@ namespace UnityEngine
         ChineseSimplified = 40,
         ChineseTraditional = 41,
         Unknown = 42,
+    }
+
+    public enum NetworkReachability
+    {
+        NotReachable,
+        ReachableViaCarrierDataNetwork,
+        ReachableViaLocalAreaNetwork,
     }
 
     public static class Application
@@ -118,6 +126,12 @@ namespace UnityEngine
 
         // A scene has no content here: loading one only unloads the objects of the current scene, as the engine does.
         public static void LoadLevel(string name) { EngineLoop.UnloadScene(); }
+
+        // Any working network interface counts as a local network (this host has no carrier data network).
+        public static NetworkReachability internetReachability
+        {
+            get { return NetworkInterface.GetIsNetworkAvailable() ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable; }
+        }
 
         public static void LoadLevelAdditive(string name) { }
     }

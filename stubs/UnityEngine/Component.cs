@@ -21,6 +21,8 @@ namespace UnityEngine
 
         public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
 
+        public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
+
         public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
 
         public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(); }
@@ -28,6 +30,12 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
 
         public void BroadcastMessage(string methodName, object parameter) { owner.BroadcastMessage(methodName, parameter); }
+    }
+
+    // A body for the physics engine, which is not rebuilt here: it only holds its settings.
+    public class Rigidbody : Component
+    {
+        public bool freezeRotation;
     }
 
     public class Behaviour : Component

@@ -7,6 +7,11 @@ namespace UnityEngine
         public int maxParticles = 1000;
         public bool enableEmission = true;
         public float startSize = 1f;
+
+        // Nothing is emitted here, so there are no particles to start or clear.
+        public void Play(bool withChildren) { }
+
+        public void Clear() { }
     }
 
     public class ParticleEmitter : Component

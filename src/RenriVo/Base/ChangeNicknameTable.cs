@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using RenriVo.AssistantSystem.J;
-using RenriVo.GUI.NguiController;
+using static RenriVo.GUI.NguiController;
 using RenriVo.Manager;
 
 namespace RenriVo.Base

@@ -292,7 +292,7 @@ namespace RenriVo.Base
 		{
 			BgData bgData = Main.instance.myPlayerDataManager.playerData.bgData;
 			
-			List<BgObject> upgradableBgObjects = bgData.GetUpgradableBgObjects();
+			IEnumerable<BgObject> upgradableBgObjects = bgData.GetUpgradableBgObjects();
 			foreach(var bgObject in upgradableBgObjects)
 			{
 				IBgUpgradable bgUpgradable = bgObject as IBgUpgradable;
@@ -389,7 +389,7 @@ namespace RenriVo.Base
 		{
 			BgData bgData = Main.instance.myPlayerDataManager.playerData.bgData;
 			
-			List<BgObject> upgradableBgObjects = bgData.GetUpgradableBgObjects();
+			IEnumerable<BgObject> upgradableBgObjects = bgData.GetUpgradableBgObjects();
 			foreach(var bgObject in upgradableBgObjects)
 			{
 				IBgUpgradable bgUpgradable = bgObject as IBgUpgradable;
@@ -470,7 +470,7 @@ namespace RenriVo.Base
 		{
 			long remainingSleepTimeForBgBarrack = 0;
 
-			List<HeroObject> heroObjects = Main.instance.myPlayerDataManager.playerData.heroData.heroObjects;
+			IEnumerable<HeroObject> heroObjects = Main.instance.myPlayerDataManager.playerData.heroData.heroObjects;
 			foreach(HeroObject heroObject in heroObjects)
 			{
 				remainingSleepTimeForBgBarrack = (remainingSleepTimeForBgBarrack < heroObject.remainingSleepTime) ? heroObject.remainingSleepTime : remainingSleepTimeForBgBarrack;
@@ -486,7 +486,7 @@ namespace RenriVo.Base
 		/// </summary>
 		void ScheduleExpireTermHeroNotification()
 		{
-			List<HeroObject> heroObjects = Main.instance.myPlayerDataManager.playerData.heroData.heroObjects;
+			IEnumerable<HeroObject> heroObjects = Main.instance.myPlayerDataManager.playerData.heroData.heroObjects;
 			foreach(HeroObject hero in heroObjects)
 			{
 				if(hero.isTermHeroType && hero.term_end_ts > 0)

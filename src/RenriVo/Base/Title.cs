@@ -4,7 +4,6 @@ using System;
 using System.Security.Cryptography;
 using System.Collections.Generic;
 using MiniJSON;
-using GameAPIData;
 
 using RenriVo.AssistantSystem.J;
 using RenriVo.Manager;
@@ -289,7 +288,7 @@ namespace RenriVo.Base
 			}
 
 			// The decoded body is JSON whose "data" object may hold the bool "is_kr".
-			string returnValue = JInOut.Encoder.Decode(www.text.Trim());
+			string returnValue = RenriVo.AssistantSystem.J.JInOut.Encoder.Decode(www.text.Trim());
 			if (string.IsNullOrEmpty(returnValue) == true) 
 			{
 				isOK = false;

@@ -150,13 +150,13 @@ namespace RenriVo.GUI
 				// The discount countdown uses server time, so a changed device clock does not
 				// stretch or cut the event. When it reaches zero the banner is hidden and stays
 				// hidden until the next Init.
-				long remainingTime = J.JWWW.instance.serverTimestamp.GetRemainingTime(_discountEndTime);
+				long remainingTime = AssistantSystem.J.JWWW.instance.serverTimestamp.GetRemainingTime(_discountEndTime);
 				if (remainingTime > 0)
 				{
 					if (_oldRemainingTime != remainingTime)
 					{
 						_oldRemainingTime = remainingTime;
-						eventRemainingTimeLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.Event_Remain), J.JWWW.instance.serverTimestamp.GetRemainingTimeToShortString(_oldRemainingTime));
+						eventRemainingTimeLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.Event_Remain), AssistantSystem.J.JWWW.instance.serverTimestamp.GetRemainingTimeToShortString(_oldRemainingTime));
 					}
 				}
 				else
@@ -228,7 +228,7 @@ namespace RenriVo.GUI
 
 		private void SetResearcingText(UILabel remainingTimeLabel, UILabel finishCostLabel, long remainTime)
 		{
-			remainingTimeLabel.text = J.JWWW.instance.serverTimestamp.GetRemainingTimeToString(remainTime);
+			remainingTimeLabel.text = AssistantSystem.J.JWWW.instance.serverTimestamp.GetRemainingTimeToString(remainTime);
 			// The finish price is recalculated from the remaining time on every label refresh, so
 			// it drops as the countdown runs.
 			int num = Main.instance.myPlayerDataManager.playerData.basicData.CalculateGemByTime(remainTime);

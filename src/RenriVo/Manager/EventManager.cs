@@ -9,7 +9,6 @@ using RenriVo.Base.Event;
 using RenriVo.Controller;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Popup;
-using RenriVo.GUI.Popup.Ingame;
 using MiniJSON;
 using Player;
 using Player.Bg;

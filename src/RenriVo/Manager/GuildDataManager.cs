@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using RenriVo.AssistantSystem.J;
-using RenriVo.Base.Patterns;
 using RenriVo.Controller;
 
 namespace RenriVo.Manager

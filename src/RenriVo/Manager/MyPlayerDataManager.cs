@@ -4,7 +4,7 @@ using UnityEngine;
 using MiniJSON;
 using Player;
 using Player.Guide;
-using RenriVo.Controller.Main;
+using static RenriVo.Controller.Main;
 
 namespace RenriVo.Manager
 {

@@ -1,8 +1,6 @@
 using UnityEngine;
-using RenriVo.AssistantSystem.J.JWWW;
+using RenriVo.AssistantSystem.J;
 using System.Collections.Generic;
-using RenriVo.Main.GameObjects.Card;
-using RenriVo.PlayerPrefabs;
 
 namespace RenriVo.Manager
 {

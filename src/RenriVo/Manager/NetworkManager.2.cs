@@ -6,28 +6,16 @@ using System.Linq;
 using RenriVo.Base;
 using RenriVo.AssistantSystem;
 using RenriVo.AssistantSystem.J;
-using RenriVo.AssistantSystem.Q;
-using RenriVo.AssistantSystem.QQQQ;
-using RenriVo.Player;
-using RenriVo.Player.Hero;
+using Player;
+using Player.Hero;
 using RenriVo.Controller;
-using RenriVo.Popup;
-using RenriVo.Player.Boosting;
-using RenriVo.Player.Inbox;
-using RenriVo.Player.Troop;
-using RenriVo.Player.Bg;
-using RenriVo.Player.Trojan;
-using RenriVo.Player.Quiz;
+using Player.Boosting;
+using Player.Inbox;
+using Player.Troop;
+using Player.Bg;
 
-using Zallavan.PVP;
-using RenriVo.Player.Medal;
-using RenriVo.Player.Message;
-using RenriVo.Player.Room;
-using RenriVo.Player.Account;
-using RenriVo.Player.Hades;
-using RenriVo.Player.Achievement;
+using Player.Achievement;
 using LocalizationSystem;
-using RenriVo.Player.Event;
 
 
 namespace RenriVo.Manager

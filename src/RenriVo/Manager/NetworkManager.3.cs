@@ -3,9 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using RenriVo.Core;
 using RenriVo.GUI;
-using RenriVo.Sound;
 using RenriVo.Controller;
 using RenriVo.AssistantSystem;
 using RenriVo.AssistantSystem.J;

@@ -2,9 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using RenriVo.AssistantSystem.J;
-using RenriVo.AssistantSystem.J.JWWW;
-using RenriVo.AssistantSystem.J.Data;
-using RenriVo.AssistantSystem.J.Web;
 
 using RenriVo.GUI;
 

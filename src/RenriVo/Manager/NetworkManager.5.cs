@@ -6,14 +6,7 @@ using System;
 using RenriVo.Controller;
 using Player;
 using Player.Hero;
-using InAppStoreSystem;
-using InAppStoreSystem.Category;
-using InAppStoreSystem.Item;
-using RenriVo.AssistantSystem.J.JWWW;
 using RenriVo.GUI;
-using RenriVo.Data;
-using RenriVo.Data.ProductTable;
-using RenriVo.Das;
 
 namespace RenriVo.Manager
 {

@@ -2,24 +2,12 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Text;
 
-using RenriVo.AssistantSystem.J.JWWW;
+using RenriVo.AssistantSystem.J;
 using RenriVo.Controller;
 using RenriVo.GUI;
 using Player.Hero;
-using Player.Basic.BasicData;
-using Player.Summon;
-using Player.Tactical;
-using Player.Relic;
-using Player.Artifact;
-using MapData;
-using Player.Piece;
-using Player.Wing;
-using FortData;
-using RenriVo.STGData;
-using Player.Equip;
+using static Player.Basic.BasicData;
 using Player.Guild;
-using RenriVo.GUI.World;
-using Player.StatusChange.BadStatus;
 
 
 namespace RenriVo.Manager

@@ -2,15 +2,11 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using RenriVo.AssistantSystem.K.Hurst;
 
-using RenriVo.Contents;
-using RenriVo.DataBase;
-using RenriVo.ETC;
 using RenriVo.GUI;
 using RenriVo.Controller;
 
-using RenriVo.AssistantSystem.J.JWWW;
+using RenriVo.AssistantSystem.J;
 
 #endregion
 

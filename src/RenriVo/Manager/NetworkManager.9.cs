@@ -1,12 +1,10 @@
 using UnityEngine;
 using System.Collections.Generic;
 using RenriVo.AssistantSystem.J;
-using RenriVo.AssistantSystem.J.JWWW;
 using RenriVo.Controller;
 using RenriVo.GUI;
 using RenriVo.Base;
 using Facebook.Unity;
-using RenriVo.Formula;
 using Player;
 
 namespace RenriVo.Manager

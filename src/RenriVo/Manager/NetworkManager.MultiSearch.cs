@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using RenriVo.Controller;
-using RenriVo.AssistantSystem.J.JWWW;
+using RenriVo.AssistantSystem.J;
 using RenriVo.GUI;
 using RenriVo.GUI.Windows;
 using UnityEngine;

@@ -6,18 +6,12 @@ using UnityEngine;
 using RenriVo.Base;
 using RenriVo.Controller;
 using RenriVo.GUI;
-using RenriVo.Table;
 using RenriVo.AssistantSystem.J;
 using Player;
 using Player.Hero;
 using Player.Skill;
 using Player.Troop;
-using Player.Trap;
-using Player.Store;
 using Player.Guild;
-using Player.Pet;
-using RenriVo.Analytic;
-using Player.Simulation;
 namespace RenriVo.Manager
 {
 	public partial class NetworkManager : MonoBehaviour

@@ -1,8 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
-using RenriVo.AssistantSystem.J.JWWW;
+using RenriVo.AssistantSystem.J;
 using RenriVo.GUI.Components;
-using RenriVo.Defines;
 using RenriVo.GUI;
 
 namespace RenriVo.Manager

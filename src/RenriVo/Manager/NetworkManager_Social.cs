@@ -1,9 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
-using RenriVo.AssistantSystem.J.JWWW;
-using CodeStage.AntiCheat.ObscuredTypes;
+using RenriVo.AssistantSystem.J;
 using Player.Social;
-using RenriVo.Defines;
 
 namespace RenriVo.Manager
 {

@@ -4,6 +4,8 @@ using System.Diagnostics;
 
 namespace RenriVo.AssistantSystem.J
 {
+	using GUI = UnityEngine.GUI;
+
 	public class JDebug : MonoBehaviour
 	{
 		const float CLEAR_TIME = 5f;

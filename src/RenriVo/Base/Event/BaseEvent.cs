@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using RenriVo.Base;
 using RenriVo.Controller;
-using RenriVo.Player;
+using Bg = Player.Bg;
 
 namespace RenriVo.Base.Event
 {

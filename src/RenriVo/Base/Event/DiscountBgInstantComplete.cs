@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using RenriVo.Base;
-using RenriVo.Player;
+using Bg = Player.Bg;
 
 namespace RenriVo.Base.Event
 {

@@ -1025,7 +1025,7 @@ namespace RenriVo.Controller.MainController
             // 개발시에는 지정된 유저로 요청
             if (Settings.instance.isForceEnemyUid == true)
             {
-                NetworkManager.instance.RequestMatchingRead(DidLoadEnemyPlayerData, -1, Settings.instance.enemyUid);
+                NetworkManager.instance.RequestMatchingRead(DidLoadEnemyPlayerData, -1, Settings.instance.enemyUid, _isMatchingAfterRevive);
             }
             else
             {
@@ -1714,8 +1714,8 @@ namespace RenriVo.Controller.MainController
 
             enemyPlayerData.ArrangeData();
 
-            SetupPresetTroops(currentMissionTable);
-            SetupPresetHero(currentMissionTable);
+            SetupPresetTroops(missionTable);
+            SetupPresetHero(missionTable);
 
             // With isPresetExclusive set, only preset troops can be deployed and the player's own
             // army is left out.
@@ -2707,17 +2707,17 @@ namespace RenriVo.Controller.MainController
                 // troop level.
                 if (troopCount.Key == TroopType.TROJANHORSE && troopCount.Value == 1)
                 {
-                    attackDeployButton = _attackUI.CreateDeployButton(troopCount.Key, troopCount.Value, myPlayerData.bgData.cachedTrojanHorse.bgProductTable.level);
+                    attackDeployButton = _attackUI.CreateDeployButton(troopCount.Key, troopCount.Value, myPlayerData.bgData.cachedTrojanHorse.bgProductTable.level, false);
                 }
                 else if (troopCount.Key == TroopType.DONATION && troopCount.Value == 1)
                 {
-                    attackDeployButton = _attackUI.CreateDeployButton(troopCount.Key, troopCount.Value, myPlayerData.bgData.cachedGuildHall.bgProductTable.level);
+                    attackDeployButton = _attackUI.CreateDeployButton(troopCount.Key, troopCount.Value, myPlayerData.bgData.cachedGuildHall.bgProductTable.level, false);
                 }
                 else
                 {
                     // troopLevels must hold every non-horse, non-donation type in troopCounts, or
                     // the indexer throws.
-                    attackDeployButton = _attackUI.CreateDeployButton(troopCount.Key, troopCount.Value, troopLevels[troopCount.Key]);
+                    attackDeployButton = _attackUI.CreateDeployButton(troopCount.Key, troopCount.Value, troopLevels[troopCount.Key], false);
                 }
 
                 if (attackDeployButton != null)

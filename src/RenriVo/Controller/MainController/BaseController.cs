@@ -358,7 +358,7 @@ namespace RenriVo.Controller.MainController
 			if (!_multiSelectableObjectGroup.isPlaceableInTempMoving) {
 				// An unplaceable temporary position is rolled back before the group is kept or
 				// released.
-				_multiSelectableObjectGroup.RollbackTileGridPos();
+				_multiSelectableObjectGroup.RollbackTileGridPos(true);
 			}
 
 			// Unless a full close is asked for, the group is re-searched from its current
@@ -532,7 +532,7 @@ namespace RenriVo.Controller.MainController
 
 		public void RollbackMultipleObject()
 		{
-			_multiSelectableObjectGroup.RollbackTileGridPos();
+			_multiSelectableObjectGroup.RollbackTileGridPos(true);
 
 			UnityEngine.Vector3 arrowCenterPos = new UnityEngine.Vector3(_multiSelectableObjectGroup.GetMultiSelectRect().x, 
 			                                                             0f, 
@@ -609,7 +609,7 @@ namespace RenriVo.Controller.MainController
 		protected virtual void CreateAllBgObjectGo()
 		{
 			
-			myPlayerData.bgData.CreateAllBgObjectGo();
+			myPlayerData.bgData.CreateAllBgObjectGo(null);
 		}
 
 		protected virtual void DestroyAllBgObjectGo()
@@ -1008,7 +1008,7 @@ namespace RenriVo.Controller.MainController
 				// The group is moved only when the tile changes. _lastSelectedMultiTileCoord
 				// becomes the target that OnTouchEnded commits.
 				if (!tileCoord.Equals(_lastSelectedMultiTileCoord)) {
-					multiSelectableObjectGroup.MoveTempTileGridPosForGroup(tileCoord);
+					multiSelectableObjectGroup.MoveTempTileGridPosForGroup(tileCoord, true, false, false);
 
 					_lastSelectedMultiTileCoord = tileCoord;
 					_didSelectMoved = true;
@@ -1315,7 +1315,7 @@ namespace RenriVo.Controller.MainController
 						}
 					} else {
 						if (currentControllerType ==  ControllerType.BUILD) {
-							multiSelectableObjectGroup.RollbackTileGridPos();
+							multiSelectableObjectGroup.RollbackTileGridPos(true);
 						} else if (currentControllerType ==  ControllerType.EDIT) {
 			                ForceUndo();
 

@@ -1360,8 +1360,8 @@ namespace RenriVo.Controller.MainController
 		
 		public override void OnDeathMyTroop(object destroyedObject)
 		{
-			// Only the player's own ELF troops are counted; external troops are ignored here.
-			if (destroyedObject is TroopObject && (destroyedObject as TroopObject).troopRaceType == TroopRaceType.ELF && !(destroyedObject as TroopObject).isExternal)
+			// Only the player's own HUMAN troops are counted; external troops are ignored here.
+			if (destroyedObject is TroopObject && (destroyedObject as TroopObject).troopRaceType == TroopRaceType.HUMAN && !(destroyedObject as TroopObject).isExternal)
 			{
 				TroopObject defensorTroopObject = destroyedObject as TroopObject;
 				_deadTroopsDuringWave.Add(defensorTroopObject.id, defensorTroopObject);

@@ -790,7 +790,7 @@ namespace RenriVo.Controller.MainController
 		{
 			// update position
 			_bgGuideTileCoord = pos;
-			// The first check covers every tile in the footprint; any tile that is not GREEN
+			// The first check covers every tile in the footprint; any tile that is not PLACEABLE
 			// rejects the position and returns false before the guide colour is updated.
 			_guiBgGuideGo.transform.localPosition = Main.instance.quarterMapSubController.GetPositionFromLayer(pos.x, -pos.y, -5.0f);
 
@@ -799,7 +799,7 @@ namespace RenriVo.Controller.MainController
 				for (int j = 0; j < tileSize; j++)
 				{
 					QuarterMapSubController.GuideTileType canPlaceTile = Main.instance.quarterMapSubController.IsPlaceableTile(pos.x + j, pos.y + i);
-					if (canPlaceTile != QuarterMapSubController.GuideTileType.GREEN)
+					if (canPlaceTile != QuarterMapSubController.GuideTileType.PLACEABLE)
 					{
 						_isPlaceableBgGuide	= false;
 						return false;

@@ -238,7 +238,7 @@ namespace RenriVo.Controller.MainController
                         if (args.ContainsKey(GameEnum.GameEnum.GameReadyParam.FRIEND_PLAYER_DATA.ToString()))
                         {
                             object friendPlayerDataDic = DictionaryExtension.GetObject<string, object>(args, GameEnum.GameEnum.GameReadyParam.FRIEND_PLAYER_DATA.ToString());
-                            Main.instance.visitController.Activate(null, friendPlayerDataDic as Dictionary<string, object>);
+                            Main.instance.visitController.Activate(null, friendPlayerDataDic as Dictionary<string, object>, null);
                         }
                     }
                     break;
@@ -253,9 +253,9 @@ namespace RenriVo.Controller.MainController
                         yield return StartCoroutine(NguiController.instance.ActivateLoadingHud(NguiController.LoadingType.ATTACK));
 
                         BattleLog battleLog = argument as BattleLog;
-                        // BATTLE logs go to the normal replay controller. Anything else is treated
+                        // NORMAL_ATTACK logs go to the normal replay controller. Anything else is treated
                         // as a GuildAttackLog.
-                        if (battleLog != null && battleLog.battleLogType == BattleLog.BattleLogType.BATTLE)
+                        if (battleLog != null && battleLog.battleLogType == BattleLog.BattleLogType.NORMAL_ATTACK)
                         {
                             Main.instance.replayController.Activate(null, battleLog);
                         }

@@ -2087,7 +2087,7 @@ namespace RenriVo.Controller.MainController
                 return;
             }
 
-            if (myDeployedHero.compHeroObject.fsm.currentState.stateId == (int)HeroStateType.DEAD)
+            if (myDeployedHero.compHeroObject.fsm.currentState.stateId == HeroStateType.DEAD)
             {
                 NguiController.instance.SystemMessage(LocalizationTable.instance.GetString(LocalizationType.SystemMessage_SkillReject), 5f);
                 return;
@@ -3217,7 +3217,7 @@ namespace RenriVo.Controller.MainController
         {
             if (_hadesHeroObject.compHeroObject != null)
             {
-                _hadesHeroObject.compHeroObject.DestroyAllSkill();
+                _hadesHeroObject.compHeroObject.DestroyAllSkill(true);
             }
             _hadesHeroObject.DestroyHeroGo();
             _hadesHeroObject = null;

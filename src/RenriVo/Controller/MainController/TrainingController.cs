@@ -1039,16 +1039,16 @@ namespace RenriVo.Controller.MainController
 				if(troopType.Key == TroopType.TROJANHORSE
 				   && troopType.Value == 1)
 				{
-					deployButton = _trainingUI.CreateDeployButton(troopType.Key, troopType.Value, myPlayerData.bgData.cachedTrojanHorse.bgProductTable.level);
+					deployButton = _trainingUI.CreateDeployButton(troopType.Key, troopType.Value, myPlayerData.bgData.cachedTrojanHorse.bgProductTable.level, false);
 				}
 				else if(troopType.Key ==TroopType.DONATION
 				        && troopType.Value == 1)
 				{
-					deployButton = _trainingUI.CreateDeployButton(troopType.Key, troopType.Value, myPlayerData.bgData.cachedGuildHall.bgProductTable.level);
+					deployButton = _trainingUI.CreateDeployButton(troopType.Key, troopType.Value, myPlayerData.bgData.cachedGuildHall.bgProductTable.level, false);
 				}
 				else if(troopType.Value > 0)
 				{
-					deployButton = _trainingUI.CreateDeployButton(troopType.Key, troopType.Value, troopLevels[troopType.Key]);
+					deployButton = _trainingUI.CreateDeployButton(troopType.Key, troopType.Value, troopLevels[troopType.Key], false);
 				}
 				
 				if(deployButton != null)

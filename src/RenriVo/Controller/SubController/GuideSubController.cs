@@ -214,9 +214,9 @@ namespace RenriVo.Controller.SubController
 			GuideBase guide = GetActiveGuide();
 			if( guide != null ) guide.GuideEnd();
 			
-			// REQUIRED keeps the guide visible for the next step, ONCE hides it. The flag is
+			// CONTINUOUS keeps the guide visible for the next step, ONCE hides it. The flag is
 			// cleared after use, so it applies to one step only.
-			if( Main.instance.myPlayerDataManager.guideType == GuideType.REQUIRED )
+			if( Main.instance.myPlayerDataManager.guideType == GuideType.CONTINUOUS )
 			{
 				isGuideOnRequired = true;
 			}

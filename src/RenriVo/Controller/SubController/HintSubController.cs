@@ -109,7 +109,7 @@ namespace RenriVo.Controller.SubController
 				{
 					continue;
 				}
-				if (item.bgType != BgObject.BgType.NONE)
+				if (item.bgType != BgType.NONE)
 				{
 					var hasAvailableBgObject = true;
 					var objectList = myPlayerData.bgData.GetBgObjectsByBgType(item.bgType);

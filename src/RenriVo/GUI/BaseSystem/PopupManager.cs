@@ -91,7 +91,7 @@ namespace RenriVo.GUI.BaseSystem
         /// </summary>
         /// <typeparam name="T">Generic Popup type.</typeparam>
         /// <param name="popupType">SYSTEM popup is showed at once in front of the existing popups, while NORMAL popups are added to the end of the queue.</param>
-        public void Enqueue<T>(object arg, BasePopup.PopupType popupType = BasePopup.PopupType.NORMAL) where T : BasePopup
+        public void Enqueue<T>(object arg = null, BasePopup.PopupType popupType = BasePopup.PopupType.NORMAL) where T : BasePopup
         {
             // With a non-empty queue, a NORMAL popup is only appended. It is neither shown nor
             // initialized until Dequeue brings it to the front.

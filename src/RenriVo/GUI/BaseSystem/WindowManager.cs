@@ -164,7 +164,7 @@ namespace RenriVo.GUI.BaseSystem
             }
         }
 
-        public T PushWindow<T>(object windowInitArg, bool backColliderActive = true) where T : BaseWindow
+        public T PushWindow<T>(object windowInitArg = null, bool backColliderActive = true) where T : BaseWindow
         {
             if (this._windowStack.Count > 0)
             {

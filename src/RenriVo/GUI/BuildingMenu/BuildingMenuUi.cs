@@ -772,8 +772,8 @@ namespace RenriVo.GUI.BuildingMenu
             if (currentBuilding is BgTileObject && currentBuilding is IBgMultiSelectable)
             {
                 bool isActiveMultiSelect = (currentBuilding as BgTileObject).bgMultiSelectableObject.isActiveMultiSelect;
-                bool isMultiMode = Main.instance.currentController.state == MainController.BaseController.StateType.SELECT_MULTI_MOVE ||
-                                   Main.instance.currentController.state == MainController.BaseController.StateType.SELECT_MULTI_MOVE_DRAG;
+                bool isMultiMode = Main.instance.currentController.state == RenriVo.Controller.MainController.BaseController.StateType.SELECT_MULTI_MOVE ||
+                                   Main.instance.currentController.state == RenriVo.Controller.MainController.BaseController.StateType.SELECT_MULTI_MOVE_DRAG;
                 // In guild fort mode the multi menu is disabled when the next level needs a higher
                 // town hall, and always for non-masters.
                 if (Main.instance.gameMode == Main.GameModeType.GUILD_FORT)
@@ -1843,9 +1843,9 @@ namespace RenriVo.GUI.BuildingMenu
 			}
 			// Rotate state counts as multi mode here, though CheckAvailableBgMenu only checks the
 			// two move states.
-			bool isMultiMode = Main.instance.currentController.state == MainController.BaseController.StateType.SELECT_MULTI_MOVE ||
-			                   Main.instance.currentController.state == MainController.BaseController.StateType.SELECT_MULTI_MOVE_DRAG ||
-			                   Main.instance.currentController.state == MainController.BaseController.StateType.SELECT_MULTI_ROTATE;
+			bool isMultiMode = Main.instance.currentController.state == RenriVo.Controller.MainController.BaseController.StateType.SELECT_MULTI_MOVE ||
+			                   Main.instance.currentController.state == RenriVo.Controller.MainController.BaseController.StateType.SELECT_MULTI_MOVE_DRAG ||
+			                   Main.instance.currentController.state == RenriVo.Controller.MainController.BaseController.StateType.SELECT_MULTI_ROTATE;
 			if (isMultiMode)
 			{
 				// A group that cannot be placed where it was dragged is rolled back before the
@@ -1891,9 +1891,9 @@ namespace RenriVo.GUI.BuildingMenu
 				PopupManager.instance.Enqueue<OneButtonPopup>(popupArg, BasePopup.PopupType.NORMAL);
 				return;
 			}
-			bool isMultiMode = Main.instance.currentController.state == MainController.BaseController.StateType.SELECT_MULTI_MOVE ||
-			                   Main.instance.currentController.state == MainController.BaseController.StateType.SELECT_MULTI_MOVE_DRAG ||
-			                   Main.instance.currentController.state == MainController.BaseController.StateType.SELECT_MULTI_ROTATE;
+			bool isMultiMode = Main.instance.currentController.state == RenriVo.Controller.MainController.BaseController.StateType.SELECT_MULTI_MOVE ||
+			                   Main.instance.currentController.state == RenriVo.Controller.MainController.BaseController.StateType.SELECT_MULTI_MOVE_DRAG ||
+			                   Main.instance.currentController.state == RenriVo.Controller.MainController.BaseController.StateType.SELECT_MULTI_ROTATE;
 			if (isMultiMode)
 			{
 				if (!Main.instance.currentController.multiSelectableObjectGroup.isPlaceableInTempMoving)
@@ -2163,9 +2163,9 @@ namespace RenriVo.GUI.BuildingMenu
 		[Beebyte.Obfuscator.SkipRenameAttribute]
 		private void OnClickRotateButton()
 		{
-			bool isMultiMode = Main.instance.currentController.state == MainController.BaseController.StateType.SELECT_MULTI_MOVE ||
-			                   Main.instance.currentController.state == MainController.BaseController.StateType.SELECT_MULTI_MOVE_DRAG ||
-			                   Main.instance.currentController.state == MainController.BaseController.StateType.SELECT_MULTI_ROTATE;
+			bool isMultiMode = Main.instance.currentController.state == RenriVo.Controller.MainController.BaseController.StateType.SELECT_MULTI_MOVE ||
+			                   Main.instance.currentController.state == RenriVo.Controller.MainController.BaseController.StateType.SELECT_MULTI_MOVE_DRAG ||
+			                   Main.instance.currentController.state == RenriVo.Controller.MainController.BaseController.StateType.SELECT_MULTI_ROTATE;
 			if (isMultiMode)
 			{
 				Main.instance.currentController.RotateMultipleObject(false);

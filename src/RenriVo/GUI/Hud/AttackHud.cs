@@ -552,8 +552,8 @@ public class AttackHud : Hud
         {
             boostingData.RemoveExpiredBoostingCoupon();
 
-            long timeLeft = boostingData.GetBoostingCouponExpiredTimeByType(BoostingCouponType.BATTLE_FEVER) - J.JWWW.instance.serverTimestamp.GetCurrentServerTimestamp();
-            feverTimeLeftLabel.text = J.JWWW.instance.serverTimestamp.GetRemainingTimeToShortString(timeLeft, false);
+            long timeLeft = boostingData.GetBoostingCouponExpiredTimeByType(BoostingCouponType.BATTLE_FEVER) - AssistantSystem.J.JWWW.instance.serverTimestamp.GetCurrentServerTimestamp();
+            feverTimeLeftLabel.text = AssistantSystem.J.JWWW.instance.serverTimestamp.GetRemainingTimeToShortString(timeLeft, false);
 	
 	        bool fever = Main.instance.attackController.IsFeverMode();
 	        if (!feverCouponGo.activeSelf)

@@ -6,6 +6,7 @@ using RenriVo.GUI;
 using RenriVo.GUI.BaseSystem.Buttons;
 using LocalizationSystem;
 using RenriVo.Controller;
+using RenriVo.Controller.MainController;
 using RenriVo.Base;
 
 namespace RenriVo.GUI.Hud

@@ -56,7 +56,7 @@ namespace RenriVo.GUI.Hud {
 		/// Any mode other than EDIT falls through to the guild controller, so guild editing is the
 		/// default branch.
 		/// </summary>
-		private MainController.EditController _editController
+		private RenriVo.Controller.MainController.EditController _editController
 		{
 			get
 			{

@@ -178,7 +178,7 @@ namespace RenriVo.GUI.Hud
 		{
 			// The tab cannot be toggled on the win or lose screen. The bools are cleared so that
 			// only the new trigger drives the transition.
-			if(Main.instance.attackController.uiMode != MainController.BattleController.UIModeType.LOSE && Main.instance.attackController.uiMode != MainController.BattleController.UIModeType.WIN)
+			if(Main.instance.attackController.uiMode != RenriVo.Controller.MainController.BattleController.UIModeType.LOSE && Main.instance.attackController.uiMode != RenriVo.Controller.MainController.BattleController.UIModeType.WIN)
 			{
 				if(_anim != null) 
 				{
@@ -229,7 +229,7 @@ namespace RenriVo.GUI.Hud
 		{
 			if(this.gameObject.activeSelf)
 			{
-				if(Main.instance.attackController.uiMode != MainController.BattleController.UIModeType.LOSE && Main.instance.attackController.uiMode != MainController.BattleController.UIModeType.WIN)
+				if(Main.instance.attackController.uiMode != RenriVo.Controller.MainController.BattleController.UIModeType.LOSE && Main.instance.attackController.uiMode != RenriVo.Controller.MainController.BattleController.UIModeType.WIN)
 				{
 					if(_anim != null)
 					{

@@ -132,9 +132,9 @@ namespace RenriVo.GUI.Hud
 
         public GameObject attackBtnGo;
 
-        private MainController.GuildAttackController _guildAttackController = null;
+        private RenriVo.Controller.MainController.GuildAttackController _guildAttackController = null;
 
-        MainController.GuildAttackController guildAttackController
+        RenriVo.Controller.MainController.GuildAttackController guildAttackController
         {
             get
             {
@@ -738,11 +738,11 @@ namespace RenriVo.GUI.Hud
         {
             // Back leaves the visit in normal state and asks to confirm a retreat in battle. In
             // any other state it does nothing.
-            if (guildAttackController.state == MainController.BattleController.StateType.NORMAL)
+            if (guildAttackController.state == RenriVo.Controller.MainController.BattleController.StateType.NORMAL)
             {
                 guildAttackController.GuildWarAttackVisitEnd(null);
             }
-            else if (guildAttackController.state == MainController.BattleController.StateType.BATTLE)
+            else if (guildAttackController.state == RenriVo.Controller.MainController.BattleController.StateType.BATTLE)
             {
                 //일단 포기하는 거에 dim하고 포기 팝업
                 OnClickEndBattleButton();

@@ -652,7 +652,7 @@ namespace RenriVo.GUI.Hud
 		private void UpdateResourcesUI()
 		{
 			// Resource totals are shown only while the battle state is BATTLE.
-			if (Main.instance.currentBattleController.state == MainController.BattleController.StateType.BATTLE)
+			if (Main.instance.currentBattleController.state == RenriVo.Controller.MainController.BattleController.StateType.BATTLE)
 			{
 				int totalGold = Main.instance.hadesMissionController.totalGold;
 				if (_prevGold != totalGold)

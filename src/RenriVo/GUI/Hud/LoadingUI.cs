@@ -110,10 +110,10 @@ namespace RenriVo.GUI.Hud
                 if( Main.instance.isFirstLoading ) {
                     // If the status is neither 3G nor Wi-Fi, the previous icon is kept but still
                     // shown.
-                    if( RenriVoUtility.GetConnectionStatus() == (int)ConnectionManager.ConnectionStatus.T3G ) {
+                    if( RenriVoUtility.GetConnectionStatus() == (int)RenriVoUtility.ConnectionType.T3G ) {
                         connectionStatusImage.spriteName = "Loading_3g";
                     }
-                    else if( RenriVoUtility.GetConnectionStatus() == (int)ConnectionManager.ConnectionStatus.WIFI ) {
+                    else if( RenriVoUtility.GetConnectionStatus() == (int)RenriVoUtility.ConnectionType.WIFI ) {
                         connectionStatusImage.spriteName = "Loading_wifi";
                     }
                     StatusGo.SetActive( true );

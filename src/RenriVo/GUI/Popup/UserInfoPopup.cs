@@ -470,7 +470,7 @@ namespace RenriVo.GUI.Popup
 			NetworkManager.instance.RequestFriendRequest(_userInfo.uid, DidFriendRequest);
 		}
 
-		public void DidFriendRequest(Protocol.ServerErrorType errorType, object data)
+		public void DidFriendRequest(ServerErrorType errorType, object data)
 		{
 			if(errorType != ServerErrorType.DONE){
 				NetworkManager.instance.ShowSystemMessageServerError(errorType);
@@ -518,7 +518,7 @@ namespace RenriVo.GUI.Popup
 			NetworkManager.instance.RequestFriendDelete(_userInfo.uid, DidOnClickDeleteButton);
 		}
 
-		public void DidOnClickDeleteButton(Protocol.ServerErrorType errorType, object data)
+		public void DidOnClickDeleteButton(ServerErrorType errorType, object data)
 		{
 			if(errorType != ServerErrorType.DONE){
 				NetworkManager.instance.ShowSystemMessageServerError( errorType);
@@ -583,7 +583,7 @@ namespace RenriVo.GUI.Popup
 			NetworkManager.instance.RequestGuildUserBan(dic, DidOnRequestBanUser);
 		}
 
-		public void DidOnRequestBanUser(Protocol.ServerErrorType errorType, object data)
+		public void DidOnRequestBanUser(ServerErrorType errorType, object data)
 		{
 			if(errorType != ServerErrorType.DONE){
 				NetworkManager.instance.ShowSystemMessageServerError( errorType);

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Text;
 using MiniJSON;
 using Facebook.Unity;
-using RenriVo.CommonTable;
 
 namespace RenriVo.Manager.GameService.Facebook
 {
