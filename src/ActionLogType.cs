@@ -79,4 +79,33 @@ public enum ActionLogType
     REWARD_INBOX = 12001,                       // 인박스 이벤트 보상
     SOCIAL_RESOURCE_COLLECTED = 13001,          // 소셜 보상 토벌대 자원 수집
     TROOP_TRANSFER_IMMEDIATE = 14001,           // 증원 즉시완료
+
+    /// <summary>
+    /// Later codes, each placed in the block of its group above. No list of the server's codes
+    /// is in this source, so each takes the next free number of its block.
+    /// </summary>
+    BUILDING_FREE_UPGRADE = 4105,               // discounted-to-free building upgrade
+    GEM_TO_AETHER = 5103,
+    TROOP_RESEARCH_SLOT_ADD = 2103,
+    MULTISEARCH_RESEARCH_START = 2111,
+    MULTISEARCH_RESEARCH_IMMEDIATE = 2112,
+    MULTISEARCH_RESEARCH_SLOT_ADD = 2113,
+    TRAINING_RETRY = 3502,
+    HADES_MISSION_REWARD = 6201,
+    HADES_MISSION_IMMEDIATE = 6202,
+    HERO_REVIVE_IMMEDIATE = 1052,
+    HERO_SELECTED_MISSION = 1061,
+    HERO_SELECTED_MS = 1062,
+    HERO_SELECTED_WS = 1063,
+    HERO_EQUIPMENT_DISARM = 1112,
+    HERO_ITEM_UPGRADE = 1121,
+    HERO_ITEM_BREAKDOWN = 1122,
+    HERO_EXPSTONE_MAKE = 1131,
+    WING_VISIBLE = 1141,
+    HERO_QUEST_CANCEL = 1301,
+    HERO_QUEST_FINISH_NOW = 1302,
+    HERO_QUEST_REWARD = 1303,
+    HERO_TERM_GROWTH_VIEW = 1401,
+    HERO_TERM_GROWTH_RENEWAL = 1402,
+    HERO_TERM_EXPRIRED = 1403,
 }

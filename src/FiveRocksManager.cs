@@ -34,6 +34,8 @@ public class FiveRocksManager : MonoBehaviour
         NORMAL,
         MISSION,
         FEVER_MODE,
+        WIN_STREAK,
+        GUILDWAR,
     }
 
     public enum PARAM_DYNAMIC_EVENT_TYPE
@@ -61,6 +63,7 @@ public class FiveRocksManager : MonoBehaviour
         MISSION,
         ATTACK,
         SPECIAL_MISSION,
+        WIN_STREAK,
     }
 
     public enum PARAM_NEXT_BATTLE_RIGHTNOW_TYPE
@@ -100,12 +103,32 @@ public class FiveRocksManager : MonoBehaviour
         TROOP_TRANSFER_COOLTIME_FINISH_NOW,
         TROOP_DONATION_COOLTIME_FINISH_NOW,
         GUILD_DONATION,
+        ADD_RESEARCH_SLOT,
+        ADD_MULTISEARCH_RESEARCH_SLOT,
+        MULTISEARCH_RESEARCH_FINISH_NOW,
+        TEN_PREMIUM_SUMMON,
+        CHANGE_NICKNAME,
+        BUY_BUILDING,
+        BUY_GOD_STATUE,
+        BUY_AETHER,
+        BUY_EMBLEM,
+        BUY_HELLGATE_KEY,
+        BUY_TRAP_AUTO_REFILL,
+        UPGRADE_EQUIP,
+        UNEQUIP,
+        WIN_STREAK_REVIVE,
+        HADES_MISSION_REVIVAL,
+        HADES_MISSION_CONTINUE,
+        HADES_MISSION_OPEN_BOX_ONE_MORE,
+        GUILD_TROOP_DONATION_COOLTIME_RESET,
+        GUILD_TROOP_RECEIVE_COOLTIME_RESET,
     }
 
     public enum GUILD_TOWN_GEM_USE_TYPE
     {
         FINISH_NOW,
         EXCHANGE_STAR,
+        CHANGE_GUILD_NAME,
     }
 
     public enum GUILD_FORT_GEM_USE_TYPE
@@ -113,6 +136,33 @@ public class FiveRocksManager : MonoBehaviour
         UPGRADE_FINISH_NOW,
         REPAIR_FINISH_NOW,
         EXCHANGE_STAR,
+    }
+
+    public enum RESOURCE_TYPE
+    {
+        NONE,
+        GOLD,
+        NECTAR,
+        AETHER,
+        GEM,
+    }
+
+    public enum EQUIP_TYPE
+    {
+        NONE,
+        WEAPON,
+        ARMOR,
+        WING,
+    }
+
+    public enum EMBLEM_TYPE
+    {
+        NONE,
+        EMBLEM_GLORY,
+        EMBLEM_FIRE,
+        EMBLEM_WISDOM,
+        EMBLEM_GREED,
+        EMBLEM_ADVENTURE,
     }
     #endregion
 
@@ -140,6 +190,13 @@ public class FiveRocksManager : MonoBehaviour
     const string CATEGORY_GUILD                             = "Guild";
     const string CATEGORY_GUILDWAR                          = "GuildWar";
     const string CATEGORY_EVERYPLAY                         = "Everyplay";
+    const string CATEGORY_HERO_QUEST                        = "Hero Quest";
+    const string CATEGORY_HADES_MISSION                     = "Hades Mission";
+    const string CATEGORY_MULTI_SEARCH                      = "Multi Search";
+    const string CATEGORY_WIN_STREAK                        = "Win Streak";
+    const string CATEGORY_SHOP                              = "Shop";
+    const string CATEGORY_SOCIAL                            = "Social";
+    const string CATEGORY_USER_STATUS                       = "User Status";
     
     //events
     const string EVENT_LOGIN                                = "USER LOGIN";
@@ -170,6 +227,7 @@ public class FiveRocksManager : MonoBehaviour
     const string EVENT_START_NEXT_BATTLE_RIGHTNOW_WITH_GEM  = "EVENT_START_NEXT_BATTLE_RIGHTNOW_WITH_GEM";
     const string EVENT_TRAINING_MODE                        = "TRAINING_MODE";
     const string EVENT_ATTACK_AIR_UNIT_PERCENT              = "ATTACK_AIR_UNIT_PERCENTAGE";
+    const string EVENT_ATTACK_TROOP_COUNT                   = "ATTACK_TROOP_COUNT";
     const string EVENT_GET_HERO                             = "GET HERO";
     const string EVENT_ENHANCE_HERO                         = "ENHANCE HERO";
     const string EVENT_ENHANCE_HERO_USING_EXPSTONE          = "ENHANCE HERO USING EXP STONE";
@@ -210,6 +268,66 @@ public class FiveRocksManager : MonoBehaviour
     const string EVENT_HERO_SLOT_BUY                        = "HeroSlotBuy";
     const string EVENT_EVERYPLAY_STOP_RECORDING             = "Stop Recording";
     const string EVENT_EVERYPLAY_UPLOAD_COMPLETE            = "Upload Video Complete";
+    const string EVENT_TUTORIAL_STEP_AND_NAME                 = "TUTORIAL STEP AND NAME";
+    const string EVENT_RETURNING_USER                         = "RETURNING USER";
+    const string EVENT_CONNECTED_SERVICE                      = "CONNECTED SERVICE";
+    const string EVENT_PUSH                                   = "PUSH EVENT";
+    const string EVENT_LATENCY                                = "LATENCY";
+    const string EVENT_DEVICE_SPEC                            = "DEVICE SPEC";
+    const string EVENT_GRAPHIC_MODE                           = "GRAPHIC MODE";
+    const string EVENT_VIP_LEVEL                              = "VIP LEVEL";
+    const string EVENT_POSSESSION_GEM_AETHER                  = "POSSESSION GEM AETHER";
+    const string EVENT_POSSESSION_GOLD_NECTAR                 = "POSSESSION GOLD NECTAR";
+    const string EVENT_POSSESSION_HERO                        = "POSSESSION HERO";
+    const string EVENT_POSSESSION_HERO2                       = "POSSESSION HERO2";
+    const string EVENT_POSSESSION_TRANSCEND_HERO              = "POSSESSION TRANSCEND HERO";
+    const string EVENT_POSSESSION_EMBLEM                      = "POSSESSION EMBLEM";
+    const string EVENT_POSSESSION_EMBLEM1                     = "POSSESSION EMBLEM1";
+    const string EVENT_FIRST_PURCHASE_GEM                     = "FIRST PURCHASE GEM";
+    const string EVENT_REPURCHASE_GEM                         = "REPURCHASE GEM";
+    const string EVENT_RESOURCE_BOOST                         = "RESOURCE BOOST";
+    const string EVENT_INVITE_FRIEND                          = "INVITE FRIEND";
+    const string EVENT_INVITE_FRIEND_REWARD                   = "INVITE FRIEND REWARD";
+    const string EVENT_PURCHASE_EVENT_ITEM                    = "PURCHASE EVENT ITEM";
+    const string EVENT_BUY_PACKAGE_SHOP_ITEM                  = "BUY PACKAGE SHOP ITEM";
+    const string EVENT_BUY_EMBLEM                             = "BUY EMBLEM";
+    const string EVENT_BUY_INVENTORY_SLOT                     = "BUY INVENTORY SLOT";
+    const string EVENT_BUY_TRAP_AUTO_REFILL                   = "BUY TRAP AUTO REFILL";
+    const string EVENT_BUY_FIRST_BUILDER                      = "BUY FIRST BUILDER";
+    const string EVENT_REMOVE_AD_OBSTACLE                     = "REMOVE AD OBSTACLE";
+    const string EVENT_ARMYSHIP_LEVEL_ON_TOWNHALL_UPGRADE     = "ARMYSHIP LEVEL ON TOWNHALL UPGRADE";
+    const string EVENT_CLOUD_ALTAR_WISH                       = "CLOUD ALTAR WISH";
+    const string EVENT_ATTACK_START                           = "ATTACK START";
+    const string EVENT_ATTACK_SEARCH_COUNT                    = "ATTACK SEARCH COUNT";
+    const string EVENT_MISSION_FINISH                         = "MISSION FINISH";
+    const string EVENT_MISSION_END                            = "MISSION END";
+    const string EVENT_CLEAR_ALL_DAILY_MISSION                = "CLEAR ALL DAILY MISSION";
+    const string EVENT_MULTI_SEARCH_COUNT                     = "MULTI SEARCH COUNT";
+    const string EVENT_MULTI_SEARCH_ALL_CLEAR                 = "MULTI SEARCH ALL CLEAR";
+    const string EVENT_MULTI_SEARCH_AGAIN                     = "MULTI SEARCH AGAIN";
+    const string EVENT_MULTI_SEARCH_SCOUT                     = "MULTI SEARCH SCOUT";
+    const string EVENT_WIN_STREAK_RETRY                       = "WIN STREAK RETRY";
+    const string EVENT_WIN_STREAK_GET_REWARD                  = "WIN STREAK GET REWARD";
+    const string EVENT_WIN_STREAK_REVIVE_HERO                 = "WIN STREAK REVIVE HERO";
+    const string EVENT_HADES_MISSION_START                    = "HADES MISSION START";
+    const string EVENT_HADES_MISSION_END                      = "HADES MISSION END";
+    const string EVENT_HADES_MISSION_CONTINUE                 = "HADES MISSION CONTINUE";
+    const string EVENT_HADES_MISSION_BOX_REWARD               = "HADES MISSION BOX REWARD";
+    const string EVENT_GET_7GRADE_HERO                        = "GET 7GRADE HERO";
+    const string EVENT_GET_TERM_GROWTH_HERO                   = "GET TERM GROWTH HERO";
+    const string EVENT_TERM_GROWTH_HERO_LEVEL_COMPLETE        = "TERM GROWTH HERO LEVEL COMPLETE";
+    const string EVENT_TRANSCEND_HERO                         = "TRANSCEND HERO";
+    const string EVENT_DRAGON_WAKE                            = "DRAGON WAKE";
+    const string EVENT_DRAGON_CHARGE_EMBLEM                   = "DRAGON CHARGE EMBLEM";
+    const string EVENT_SUMMON_WING                            = "SUMMON WING";
+    const string EVENT_UPGRADE_EQUIP                          = "UPGRADE EQUIP";
+    const string EVENT_BREAK_EQUIP                            = "BREAK EQUIP";
+    const string EVENT_UNEQUIP                                = "UNEQUIP";
+    const string EVENT_CRAFT_CRYSTAL                          = "CRAFT CRYSTAL";
+    const string EVENT_SEND_HERO_QUEST                        = "SEND HERO QUEST";
+    const string EVENT_CANCEL_SEND_HERO_QUEST                 = "CANCEL SEND HERO QUEST";
+    const string EVENT_COMPLETE_HERO_QUEST_RIGHTNOW           = "COMPLETE HERO QUEST RIGHTNOW";
+    const string EVENT_GUILD_HERO_PURCHASE                    = "Guild Hero Purchase";
     
     public const string PLACEMENT_TEST                         = "test";
     public const string PLACEMENT_CHECK_TAPJOY_TARGET          = "Check Tapjoy Target";
@@ -623,7 +741,7 @@ public class FiveRocksManager : MonoBehaviour
         return USE_GEM_TRAKCING_COUNT;
     }
 
-	public void TrackTutorialStep(int curTutorialStep)
+	public void TrackTutorialStep(int curTutorialStep, string stepName)
 	{
         if(IsEditorMode() == true)
         {
@@ -636,10 +754,10 @@ public class FiveRocksManager : MonoBehaviour
         }
         
         // Each step becomes its own event name, e.g. step 3 gives "ENTER TUTORIAL STEP_3".
-        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_TUTORIAL, EVENT_ENTER_TUTORIAL + curTutorialStep.ToString(), null, null, 0);
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_TUTORIAL, EVENT_ENTER_TUTORIAL + curTutorialStep.ToString(), stepName, null, 0);
 	}
 
-	public void TrackSkipTutorialStep(int curTutorialStep)
+	public void TrackSkipTutorialStep(int curTutorialStep, string stepName)
 	{
         if(IsEditorMode() == true)
         {
@@ -653,7 +771,7 @@ public class FiveRocksManager : MonoBehaviour
         
         // The step is carried in the parameter rather than in the event name, unlike the enter and
         // record events, which append the step to the name.
-        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_TUTORIAL, EVENT_SKIP_TUTORIAL, ("Tutorial Step : " + curTutorialStep.ToString()), null, 0);
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_TUTORIAL, EVENT_SKIP_TUTORIAL, ("Tutorial Step : " + curTutorialStep.ToString()), stepName, 0);
 	}
 
 	public void TrackRecordTutorialStep(int curTutorialStep)
@@ -733,7 +851,7 @@ public class FiveRocksManager : MonoBehaviour
         TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_MISSION, EVENT_ACTIVATE_MISSION + missionId, null, null, 0);
 	}
 
-	public void TrackClearDailyMissionId(string missionId)
+	public void TrackClearDailyMissionId(string missionId, int userLevel, int trophy, int townhallLevel)
 	{
         if(IsEditorMode() == true)
         {
@@ -746,7 +864,8 @@ public class FiveRocksManager : MonoBehaviour
         }
         
         // The daily mission id is appended to the event name.
-        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_DAILY_MISSION, EVENT_CLEAR_DAILY_MISSION + missionId, null, null, 0);
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_DAILY_MISSION, EVENT_CLEAR_DAILY_MISSION + missionId,
+            "TOWNHALL_LEVEL_" + townhallLevel.ToString(), GetUserTrophyArea(trophy), "UserLevel", userLevel, null, 0, null, 0);
 	}
 
 	public void TrackSpecialMission(string missionId, int lastClearWave, bool isWin)
@@ -823,7 +942,7 @@ public class FiveRocksManager : MonoBehaviour
 	}
 
 
-	public void TrackAttackResult(PARAM_ATTACK_TYPE mode, bool isWin)
+	public void TrackAttackResult(PARAM_ATTACK_TYPE mode, bool isFever, int starCount, Dictionary<Player.Troop.TroopType, int> troopCounts, int trophy, int totalTroopCapacity)
 	{
         if(IsEditorMode() == true)
         {
@@ -835,9 +954,25 @@ public class FiveRocksManager : MonoBehaviour
             return;
         }
         
-        string isResult = isWin == true ? "Win" : "Lose";
+        // Any star counts as a win.
+        string isResult = starCount > 0 ? "Win" : "Lose";
 
-        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_ATTACK, EVENT_ATTACK_RESULT, mode.ToString(), isResult, 0);
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_ATTACK, EVENT_ATTACK_RESULT, mode.ToString(), isResult,
+            "Star", starCount, "Fever", isFever ? 1 : 0, "Trophy", trophy);
+
+        // One event per troop type that was in the army, against the total troop capacity.
+        if (troopCounts != null)
+        {
+            foreach (var troopCount in troopCounts)
+            {
+                if (troopCount.Value <= 0)
+                {
+                    continue;
+                }
+                TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_ATTACK, EVENT_ATTACK_TROOP_COUNT, troopCount.Key.ToString(), mode.ToString(),
+                    "Count", troopCount.Value, "TotalTroopCapacity", totalTroopCapacity, "Trophy", trophy);
+            }
+        }
 
         // Mission attacks stop after the generic result. The per-platform device event is sent
         // only for other attack types.
@@ -877,7 +1012,7 @@ public class FiveRocksManager : MonoBehaviour
         TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_ATTACK, EVENT_ATTACK_TRY_REVENGE, null, null, 0);
 	}
 
-	public void TrackStartNextBattleRightNow(int usedGem)
+	public void TrackStartNextBattleRightNow(int usedGem, PARAM_NEXT_BATTLE_MODE_TYPE modeType, int trophy)
 	{
         if(IsEditorMode() == true)
         {
@@ -890,7 +1025,8 @@ public class FiveRocksManager : MonoBehaviour
         }
 
         TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_ATTACK, EVENT_ATTACK_START_NEXT_BATTLE_RIGHTNOW,
-			usedGem > 0 ? PARAM_NEXT_BATTLE_RIGHTNOW_TYPE.USE_GEM.ToString() : PARAM_NEXT_BATTLE_RIGHTNOW_TYPE.FREE.ToString(), null, usedGem);
+			usedGem > 0 ? PARAM_NEXT_BATTLE_RIGHTNOW_TYPE.USE_GEM.ToString() : PARAM_NEXT_BATTLE_RIGHTNOW_TYPE.FREE.ToString(), modeType.ToString(),
+            "UsedGem", usedGem, "Trophy", trophy, null, 0);
 	}
 
     public void TrackNextBattleRightNowWithUsedGem(PARAM_NEXT_BATTLE_MODE_TYPE modeType, int usedGem)
@@ -908,7 +1044,7 @@ public class FiveRocksManager : MonoBehaviour
         TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_ATTACK, EVENT_START_NEXT_BATTLE_RIGHTNOW_WITH_GEM, modeType.ToString(), null, usedGem);
     }
 
-	public void TrackTryTrainingMode(int townHallLevel)
+	public void TrackTryTrainingMode(int townHallLevel, int troopCapacity)
 	{
         if(IsEditorMode() == true)
         {
@@ -920,7 +1056,7 @@ public class FiveRocksManager : MonoBehaviour
             return;
         }
 		
-        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_ATTACK, EVENT_TRAINING_MODE, townHallLevel.ToString(), null, 0);
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_ATTACK, EVENT_TRAINING_MODE, townHallLevel.ToString(), null, troopCapacity);
 	}
 
 	public void TrackAirUnitPercent(int trainedPercentage, int deployedPercentage)
@@ -1014,7 +1150,7 @@ public class FiveRocksManager : MonoBehaviour
         TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HERO, ENHANCE_HERO_WITH_GEM, usedGem);
     }
 
-	public void Track10PremiumSummon()
+	public void Track10PremiumSummon(int grade6Count, int grade5Count, int usedGem)
 	{
         if(IsEditorMode() == true)
         {
@@ -1026,10 +1162,11 @@ public class FiveRocksManager : MonoBehaviour
             return;
         }
         
-        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HERO, EVENT_10_PREMIUM_HERO, null, null, 0);
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HERO, EVENT_10_PREMIUM_HERO, null, null,
+            "Grade6", grade6Count, "Grade5", grade5Count, "UsedGem", usedGem);
     }
 
-	public void TrackBuyHeroWeapon(string heroType, int equipmentGrade, int equipment)
+	public void TrackBuyHeroWeapon(string heroType, int equipmentGrade, int equipment, int heroGrade, int userLevel)
 	{
         if(IsEditorMode() == true)
         {
@@ -1042,10 +1179,11 @@ public class FiveRocksManager : MonoBehaviour
         }
 
         // Grade and equipment are joined as "grade_equipment", e.g. 2 and 5 give "2_5".
-        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HERO, EVENT_BUY_HERO_WEAPON, heroType.ToString(), equipmentGrade.ToString() + "_" + equipment.ToString(), 0);
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HERO, EVENT_BUY_HERO_WEAPON, heroType.ToString(), equipmentGrade.ToString() + "_" + equipment.ToString(),
+            "HeroGrade", heroGrade, "UserLevel", userLevel, null, 0);
 	}
 
-	public void TrackBuyHeroArmor(string heroType, int equipmentGrade, int equipment)
+	public void TrackBuyHeroArmor(string heroType, int equipmentGrade, int equipment, int heroGrade, int userLevel)
 	{
         if(IsEditorMode() == true)
         {
@@ -1058,10 +1196,11 @@ public class FiveRocksManager : MonoBehaviour
         }
         
         // Grade and equipment are joined the same way as for weapons.
-        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HERO, EVENT_BUY_HERO_ARMOR, heroType.ToString(), equipmentGrade.ToString() + "_" + equipment.ToString(), 0);
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HERO, EVENT_BUY_HERO_ARMOR, heroType.ToString(), equipmentGrade.ToString() + "_" + equipment.ToString(),
+            "HeroGrade", heroGrade, "UserLevel", userLevel, null, 0);
     }
 
-    public void TrackBuyHeroSlot(int purchaseSlotCount, int townhallLevel)
+    public void TrackBuyHeroSlot(int purchaseSlotCount, int townhallLevel, int usedGem)
     {
         if(IsEditorMode() == true)
         {
@@ -1074,7 +1213,7 @@ public class FiveRocksManager : MonoBehaviour
         }
         
         // The town hall level is sent as "TOWNHALL_LEVEL_" followed by the number.
-        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HERO, EVENT_HERO_SLOT_BUY, purchaseSlotCount.ToString(), "TOWNHALL_LEVEL_" + townhallLevel.ToString(), 0);
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HERO, EVENT_HERO_SLOT_BUY, purchaseSlotCount.ToString(), "TOWNHALL_LEVEL_" + townhallLevel.ToString(), usedGem);
     }
 
 	public void TrackUpgradeTownhall(int level)
@@ -1108,7 +1247,7 @@ public class FiveRocksManager : MonoBehaviour
         TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_BUILDING, EVENT_UPGRADE_BUILDING_RIGHTNOW, buildingType.ToString(), remainingUpgradeTimeInMin.ToString(), usedGem);
 	}
 
-    public void TrackBulidingUpgradeAndFinish(int usedGem)
+    public void TrackBulidingUpgradeAndFinish(Player.Bg.BgType buildingType, int usedGem, int buildingLevel, int userLevel, int buildingCount)
     {
         if (IsEditorMode() == true)
         {
@@ -1120,7 +1259,8 @@ public class FiveRocksManager : MonoBehaviour
             return;
         }
 
-        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_BUILDING, EVENT_BULDING_UPGRADE_AND_FINISH, usedGem);
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_BUILDING, EVENT_BULDING_UPGRADE_AND_FINISH, buildingType.ToString(), string.Format("Lv{0:D2}", buildingLevel),
+            "UsedGem", usedGem, "UserLevel", userLevel, "Count", buildingCount);
     }
 
     public void TrackMultiBulidingUpgradeAndFinish(int usedGem)
@@ -1280,6 +1420,21 @@ public class FiveRocksManager : MonoBehaviour
         }
 
         TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_GUILD, EVENT_GUILD_TOWN_USE_GEM, type.ToString(), null, usedGem);
+    }
+
+    public void TrackUseGemInGuildTown(GUILD_TOWN_GEM_USE_TYPE type, int usedGem, int guildMemberCount)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_GUILD, EVENT_GUILD_TOWN_USE_GEM, type.ToString(), guildMemberCount.ToString(), usedGem);
     }
 
     public void TrackDonationGemToGuildTown(string gemType, int usedGem)
@@ -1450,7 +1605,7 @@ public class FiveRocksManager : MonoBehaviour
         TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_GUILD, EVENT_GUILD_FORT_C_USE_STAR, table.name, null, table.priceStar);
     }
 
-    public void TrackGuildAd(int guildMemberCount)
+    public void TrackGuildAd(int guildMemberCount, int usedGem)
     {
         if (IsEditorMode() == true)
         {
@@ -1462,7 +1617,7 @@ public class FiveRocksManager : MonoBehaviour
             return;
         }
 
-        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_GUILD, EVENT_GUILD_AD, guildMemberCount.ToString(), null, 0);
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_GUILD, EVENT_GUILD_AD, guildMemberCount.ToString(), null, usedGem);
     }
     #endregion
 
@@ -1608,6 +1763,970 @@ public class FiveRocksManager : MonoBehaviour
         TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_EVERYPLAY, EVENT_EVERYPLAY_UPLOAD_COMPLETE, null, null, 0);
     }
     #endregion
+
+    public void TrackTutorialStepAndName(int curTutorialStep, string stepName)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        // Pads the step to three digits so that the steps sort as text next to their names.
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_TUTORIAL, EVENT_TUTORIAL_STEP_AND_NAME, curTutorialStep.ToString("D3"), stepName, 0);
+    }
+
+    public void TrackReturningUser(int townhallLevel, int userLevel, long lastLoginTime)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        // The value is the number of whole days since the last login.
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_ACCOUNT, EVENT_RETURNING_USER, "TOWNHALL_LEVEL_" + townhallLevel.ToString(), userLevel.ToString("D3"),
+            JWWW.instance.serverTimestamp.GetElapsedDayFromTimestamp(lastLoginTime));
+    }
+
+    public void TrackConnectedService(int userLevel, int townhallLevel, RenriVo.Manager.GameService.GameServiceManager.GameServiceType serviceType)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_ACCOUNT, EVENT_CONNECTED_SERVICE, serviceType.ToString(), "TOWNHALL_LEVEL_" + townhallLevel.ToString(), userLevel);
+    }
+
+    public void TrackPushEvent(string notificationData, long lastLoginTime, int userLevel)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        // The value is the number of whole days since the last login.
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_ACCOUNT, EVENT_PUSH, notificationData, userLevel.ToString("D3"),
+            JWWW.instance.serverTimestamp.GetElapsedDayFromTimestamp(lastLoginTime));
+    }
+
+    public void TrackLatency(float latencyInMs, string countryCode)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_USER_STATUS, EVENT_LATENCY, !string.IsNullOrEmpty(countryCode) ? countryCode : "NULL", null, Mathf.RoundToInt(latencyInMs));
+    }
+
+    public void TrackDeviceSpec()
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_USER_STATUS, EVENT_DEVICE_SPEC, SystemInfo.deviceModel, SystemInfo.operatingSystem, SystemInfo.systemMemorySize);
+    }
+
+    public void TrackGraphicMode(GameQualityType qualityType)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_USER_STATUS, EVENT_GRAPHIC_MODE, qualityType.ToString(), null, 0);
+    }
+
+    public void TrackVipLevel(int vipPointAdded, int vipPoint, int vipGrade)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_USER_STATUS, EVENT_VIP_LEVEL, "VIP_" + vipGrade.ToString(), null,
+            "VipPointAdded", vipPointAdded, "VipPoint", vipPoint, null, 0);
+    }
+
+    public void TrackPossessionGemAether(int gem, int aether, int trophy)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_USER_STATUS, EVENT_POSSESSION_GEM_AETHER, GetUserTrophyArea(trophy), null,
+            "Gem", gem, "Aether", aether, null, 0);
+    }
+
+    public void TrackPossessionGoldNectar(int gold, int nectar)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_USER_STATUS, EVENT_POSSESSION_GOLD_NECTAR, null, null,
+            "Gold", gold, "Nectar", nectar, null, 0);
+    }
+
+    public void TrackPossessionHero(int grade6Count, int grade5Count, int grade4Count)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_USER_STATUS, EVENT_POSSESSION_HERO, null, null,
+            "Grade6", grade6Count, "Grade5", grade5Count, "Grade4", grade4Count);
+    }
+
+    public void TrackPossessionHero2(int grade7Count)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_USER_STATUS, EVENT_POSSESSION_HERO2, null, null, "Grade7", grade7Count, null, 0, null, 0);
+    }
+
+    public void TrackPossessionTranscendHero(int grade5Count, int grade6Count, int grade7Count)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_USER_STATUS, EVENT_POSSESSION_TRANSCEND_HERO, null, null,
+            "Grade5", grade5Count, "Grade6", grade6Count, "Grade7", grade7Count);
+    }
+
+    public void TrackPossessionEmblem(int gloryCount, int fireCount, int wisdomCount)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_USER_STATUS, EVENT_POSSESSION_EMBLEM, null, null,
+            EMBLEM_TYPE.EMBLEM_GLORY.ToString(), gloryCount, EMBLEM_TYPE.EMBLEM_FIRE.ToString(), fireCount, EMBLEM_TYPE.EMBLEM_WISDOM.ToString(), wisdomCount);
+    }
+
+    public void TrackPossessionEmblem1(int greedCount, int adventureCount)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_USER_STATUS, EVENT_POSSESSION_EMBLEM1, null, null,
+            EMBLEM_TYPE.EMBLEM_GREED.ToString(), greedCount, EMBLEM_TYPE.EMBLEM_ADVENTURE.ToString(), adventureCount, null, 0);
+    }
+
+    public void TrackFirstPurchaseGem(string price, string countryCode, int currency, int gems)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_RESOURCES, EVENT_FIRST_PURCHASE_GEM, price, countryCode, "Currency", currency, "Gem", gems, null, 0);
+    }
+
+    public void TrackRepurchaseGem(string price, string countryCode, int currency, int gems)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_RESOURCES, EVENT_REPURCHASE_GEM, price, countryCode, "Currency", currency, "Gem", gems, null, 0);
+    }
+
+    public void TrackResourceBoost(int userLevel, int friendCount, int addedGold, int addedNectar)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_SOCIAL, EVENT_RESOURCE_BOOST, userLevel.ToString("D3"), friendCount.ToString(),
+            "Gold", addedGold, "Nectar", addedNectar, null, 0);
+    }
+
+    public void TrackInviteFriend(int userLevel, RenriVo.Manager.GameService.GameServiceManager.GameServiceType serviceType)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_SOCIAL, EVENT_INVITE_FRIEND, serviceType.ToString(), userLevel.ToString("D3"), 0);
+    }
+
+    public void TrackInviteFriendReward(int userLevel, int totalInviteCount)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_SOCIAL, EVENT_INVITE_FRIEND_REWARD, userLevel.ToString("D3"), null, totalInviteCount);
+    }
+
+    public void TrackPurchaseEventItem(string productId, string costType, int price, int vipPointAdded, int trophy, int purchaseCount)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_SHOP, EVENT_PURCHASE_EVENT_ITEM, productId, costType + "_" + GetUserTrophyArea(trophy),
+            "Price", price, "VipPointAdded", vipPointAdded, "PurchaseCount", purchaseCount);
+    }
+
+    public void TrackBuyPackageShopItem(string packageName, int userLevel, float price)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_SHOP, EVENT_BUY_PACKAGE_SHOP_ITEM, packageName, userLevel.ToString("D3"), Mathf.RoundToInt(price));
+    }
+
+    public void TrackBuyEmblem(EMBLEM_TYPE emblemType, int count, int userLevel, int usedGem)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_SHOP, EVENT_BUY_EMBLEM, emblemType.ToString(), userLevel.ToString("D3"), "Count", count, "UsedGem", usedGem, null, 0);
+    }
+
+    public void TrackBuyInventorySlot(int purchaseSlotCount, int beforeSlotCount, int townhallLevel, int usedGem)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_SHOP, EVENT_BUY_INVENTORY_SLOT, purchaseSlotCount.ToString(), "TOWNHALL_LEVEL_" + townhallLevel.ToString(),
+            "BeforeSlot", beforeSlotCount, "UsedGem", usedGem, null, 0);
+    }
+
+    public void TrackBuyTrapAutoRefill(string productId, int usedGem, int trophy, bool wasOn)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_SHOP, EVENT_BUY_TRAP_AUTO_REFILL, productId, GetUserTrophyArea(trophy), "UsedGem", usedGem, "WasOn", wasOn ? 1 : 0, null, 0);
+    }
+
+    public void TrackBuyFirstBuilder(int townhallLevel, long createdAt, int userLevel)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        // The value is the number of whole days since the account was created.
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_BUILDING, EVENT_BUY_FIRST_BUILDER, "TOWNHALL_LEVEL_" + townhallLevel.ToString(), userLevel.ToString("D3"),
+            JWWW.instance.serverTimestamp.GetElapsedDayFromTimestamp(createdAt));
+    }
+
+    public void TrackRemoveAdObstacle(NguiController.CostType costType, int costValue, bool isAdAvailable)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_BUILDING, EVENT_REMOVE_AD_OBSTACLE, costType.ToString(), isAdAvailable ? "AD_AVAILABLE" : "AD_NOT_AVAILABLE", costValue);
+    }
+
+    public void TrackArmyshipLevelOnTownhallUpgrade()
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        var bgData = Main.instance.myPlayerDataManager.playerData.bgData;
+        var armyShips = bgData.GetBgObjectsByType<Player.Bg.BgArmyShip>();
+        // A village without an army ship reports level 0.
+        int armyShipLevel = armyShips.Count > 0 ? armyShips[0].bgProductTable.level : 0;
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_BUILDING, EVENT_ARMYSHIP_LEVEL_ON_TOWNHALL_UPGRADE, "TOWNHALL_LEVEL_" + bgData.GetTownHallLevel().ToString(), null, armyShipLevel);
+    }
+
+    public void TrackCloudAltarWish(int altarLevel, int usedNectar)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_BUILDING, EVENT_CLOUD_ALTAR_WISH, string.Format("Lv{0:D2}", altarLevel), null, usedNectar);
+    }
+
+    public void TrackAttackStart(PARAM_ATTACK_TYPE mode, string countryCode)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_ATTACK, EVENT_ATTACK_START, mode.ToString(), !string.IsNullOrEmpty(countryCode) ? countryCode : "NULL", 0);
+    }
+
+    public void TrackAttackSearchCount(int trophy, int searchCount)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_ATTACK, EVENT_ATTACK_SEARCH_COUNT, GetUserTrophyArea(trophy), null, searchCount);
+    }
+
+    public void TrackMissionFinish(Player.Mission.MissionCommonTable missionTable, bool isWon, long battleTimeInMs)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        // The value is the battle time in whole seconds.
+        // A missing table sends nothing, because the mission id comes from it.
+        if (missionTable == null)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_MISSION, EVENT_MISSION_FINISH, CATEGORY_MISSION + missionTable.id, isWon ? "Win" : "Lose", battleTimeInMs / 1000L);
+    }
+
+    public void TrackMissionEnd(string missionId, int difficulty, int starCount)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_MISSION, EVENT_MISSION_END, CATEGORY_MISSION + missionId, "Difficulty_" + difficulty.ToString(), starCount);
+    }
+
+    public void TrackClearAllDailyMissionId(int townhallLevel, int rewardGem)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_DAILY_MISSION, EVENT_CLEAR_ALL_DAILY_MISSION, "TOWNHALL_LEVEL_" + townhallLevel.ToString(), null, rewardGem);
+    }
+
+    public void TrackMultiSearchCount(int trophy, int searchCount)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_MULTI_SEARCH, EVENT_MULTI_SEARCH_COUNT, GetUserTrophyArea(trophy), null, searchCount);
+    }
+
+    public void TrackMultiSearchAllClear(int enemyCount, int trophy, int winCount, int loseCount)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_MULTI_SEARCH, EVENT_MULTI_SEARCH_ALL_CLEAR, GetUserTrophyArea(trophy), null,
+            "Enemy", enemyCount, "Win", winCount, "Lose", loseCount);
+    }
+
+    public void TrackMultiSearchAgain(bool insightApplied, int trophy, int findCountLevel, int goldLevel, int nectarLevel)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_MULTI_SEARCH, EVENT_MULTI_SEARCH_AGAIN, insightApplied ? "INSIGHT" : "NORMAL", GetUserTrophyArea(trophy),
+            "FindCountLevel", findCountLevel, "GoldLevel", goldLevel, "NectarLevel", nectarLevel);
+    }
+
+    public void TrackMultiSearchScout(bool insightApplied, int trophy, int searchCountGrade, int goldAddGrade, int nectarAddGrade)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_MULTI_SEARCH, EVENT_MULTI_SEARCH_SCOUT, insightApplied ? "INSIGHT" : "NORMAL", GetUserTrophyArea(trophy),
+            "SearchCountGrade", searchCountGrade, "GoldAddGrade", goldAddGrade, "NectarAddGrade", nectarAddGrade);
+    }
+
+    public void TrackWinStreakRetry(int streakCount, int trophy, int usedGem)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_WIN_STREAK, EVENT_WIN_STREAK_RETRY, streakCount.ToString(), GetUserTrophyArea(trophy), usedGem);
+    }
+
+    public void TrackWinStreakGetReward(int streakCount, int trophy)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_WIN_STREAK, EVENT_WIN_STREAK_GET_REWARD, streakCount.ToString(), GetUserTrophyArea(trophy), 0);
+    }
+
+    public void TrackWinStreakReviveHero(int trophy, int userLevel, int usedGem)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_WIN_STREAK, EVENT_WIN_STREAK_REVIVE_HERO, GetUserTrophyArea(trophy), userLevel.ToString("D3"), usedGem);
+    }
+
+    public void TrackHadesMissionStart(int airUnitPercentage, int totalNectar, int fairyCount, int penguinCount, int griffinCount)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HADES_MISSION, EVENT_HADES_MISSION_START, airUnitPercentage.ToString(), totalNectar.ToString(),
+            "Fairy", fairyCount, "Penguin", penguinCount, "Griffin", griffinCount);
+    }
+
+    public void TrackHadesMissionEnd(string hadesMissionId, bool isWon, int spentNectar, int spentAether, int usedGemForRevival)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HADES_MISSION, EVENT_HADES_MISSION_END, hadesMissionId, isWon ? "Win" : "Lose",
+            "Nectar", spentNectar, "Aether", spentAether, "RevivalGem", usedGemForRevival);
+    }
+
+    public void TrackHadesMissionContinue(string hadesMissionId, int usedGem)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HADES_MISSION, EVENT_HADES_MISSION_CONTINUE, hadesMissionId, null, usedGem);
+    }
+
+    public void TrackHadesMissionBoxReward(RenriVo.Controller.MainController.AttackController.AttackReward reward)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        // A missing reward sends nothing.
+        if (reward == null)
+        {
+            return;
+        }
+
+        // Each kind the box holds is sent as its own event: amounts as the value, items by id.
+        if (reward.gold > 0)
+            TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HADES_MISSION, EVENT_HADES_MISSION_BOX_REWARD, RESOURCE_TYPE.GOLD.ToString(), null, reward.gold);
+        if (reward.nectar > 0)
+            TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HADES_MISSION, EVENT_HADES_MISSION_BOX_REWARD, RESOURCE_TYPE.NECTAR.ToString(), null, reward.nectar);
+        if (reward.aether > 0)
+            TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HADES_MISSION, EVENT_HADES_MISSION_BOX_REWARD, RESOURCE_TYPE.AETHER.ToString(), null, reward.aether);
+        if (reward.expstone > 0)
+            TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HADES_MISSION, EVENT_HADES_MISSION_BOX_REWARD, "EXPSTONE", null, reward.expstone);
+        if (reward.voucher != null)
+            TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HADES_MISSION, EVENT_HADES_MISSION_BOX_REWARD, "EQUIPMENT_VOUCHER", reward.voucher.id, 1);
+        if (reward.equipment != null)
+            TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HADES_MISSION, EVENT_HADES_MISSION_BOX_REWARD, "EQUIPMENT", reward.equipment.id, 1);
+        if (reward.heroVoucher != null)
+            TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HADES_MISSION, EVENT_HADES_MISSION_BOX_REWARD, "HERO_VOUCHER", reward.heroVoucher.id, 1);
+        if (!string.IsNullOrEmpty(reward.termheroId))
+            TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HADES_MISSION, EVENT_HADES_MISSION_BOX_REWARD, "TERM_HERO", reward.termheroId, 1);
+        if (!string.IsNullOrEmpty(reward.keyId))
+            TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HADES_MISSION, EVENT_HADES_MISSION_BOX_REWARD, "KEY", reward.keyId, 1);
+        if (!string.IsNullOrEmpty(reward.emblemId))
+            TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HADES_MISSION, EVENT_HADES_MISSION_BOX_REWARD, "EMBLEM", reward.emblemId, 1);
+    }
+
+    public void TrackGet7GradeHero(string heroType, int userLevel)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HERO, EVENT_GET_7GRADE_HERO, heroType, userLevel.ToString("D3"), 0);
+    }
+
+    public void TrackGetTermGrowthHero(string heroType, int userLevel)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HERO, EVENT_GET_TERM_GROWTH_HERO, heroType, userLevel.ToString("D3"), 0);
+    }
+
+    public void TrackTermGrowthHeroLevelComplete(string heroType, int userLevel, long growthTime)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        // The growth time is given in milliseconds and sent in whole minutes.
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HERO, EVENT_TERM_GROWTH_HERO_LEVEL_COMPLETE, heroType, userLevel.ToString("D3"), growthTime / 60000L);
+    }
+
+    public void TrackTranscendHero(string heroType, int transcendStep, RESOURCE_TYPE resourceType, int usedResource)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HERO, EVENT_TRANSCEND_HERO, heroType, resourceType.ToString(), "TranscendStep", transcendStep, "UsedResource", usedResource, null, 0);
+    }
+
+    public void TrackDragonWake(string heroType, int userLevel)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HERO, EVENT_DRAGON_WAKE, heroType, userLevel.ToString("D3"), 0);
+    }
+
+    public void TrackDragonChargeEmblem(EMBLEM_TYPE emblemType, int userLevel)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HERO, EVENT_DRAGON_CHARGE_EMBLEM, emblemType.ToString(), userLevel.ToString("D3"), 0);
+    }
+
+    public void TrackSummonWing(int wingGrade, int userLevel, int usedGem)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HERO, EVENT_SUMMON_WING, wingGrade.ToString(), userLevel.ToString("D3"), usedGem);
+    }
+
+    public void TrackUpgradeEquip(int heroGrade, EQUIP_TYPE equipType, int itemGrade, RESOURCE_TYPE resourceType, int usedResource)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        // Grades are joined as "equip_heroGrade_itemGrade", e.g. "WEAPON_5_2".
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HERO, EVENT_UPGRADE_EQUIP, equipType.ToString() + "_" + heroGrade.ToString() + "_" + itemGrade.ToString(), resourceType.ToString(), usedResource);
+    }
+
+    public void TrackBreakEquip(int heroGrade, EQUIP_TYPE equipType, int itemGrade, RESOURCE_TYPE resourceType, int usedResource, int expStoneGrade, int makeCount)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        // Grades are joined the same way as for an upgrade.
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HERO, EVENT_BREAK_EQUIP, equipType.ToString() + "_" + heroGrade.ToString() + "_" + itemGrade.ToString(), resourceType.ToString(),
+            "UsedResource", usedResource, "ExpStoneGrade", expStoneGrade, "MakeCount", makeCount);
+    }
+
+    public void TrackUnEquip(int itemGrade, EQUIP_TYPE equipType, int usedGem)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HERO, EVENT_UNEQUIP, equipType.ToString(), itemGrade.ToString(), usedGem);
+    }
+
+    public void TrackCraftCrystal(int expStoneGrade, int makeCount, RESOURCE_TYPE resourceType, int usedResource)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HERO, EVENT_CRAFT_CRYSTAL, expStoneGrade.ToString(), resourceType.ToString(), "MakeCount", makeCount, "UsedResource", usedResource, null, 0);
+    }
+
+    public void TrackSendHeroQuest(string questId, Player.HeroQuest.HeroQuestConditionFlag conditionFlag, int grade6Count, int grade5Count)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HERO_QUEST, EVENT_SEND_HERO_QUEST, questId, conditionFlag.ToString(), "Grade6", grade6Count, "Grade5", grade5Count, null, 0);
+    }
+
+    public void TrackCancelSendHeroQuest(string questId, Player.HeroQuest.HeroQuestConditionFlag conditionFlag, int conditionCount, int conditionCount2)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HERO_QUEST, EVENT_CANCEL_SEND_HERO_QUEST, questId, conditionFlag.ToString(), "Condition", conditionCount, "Condition2", conditionCount2, null, 0);
+    }
+
+    public void TrackCompleteHeroQuestRightNow(string questId, int remainingTimeInMin, int usedGem)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_HERO_QUEST, EVENT_COMPLETE_HERO_QUEST_RIGHTNOW, questId, remainingTimeInMin.ToString(), usedGem);
+    }
+
+    public void TrackGuildHeroPurchase(string heroId, int usedStar)
+    {
+        if (IsEditorMode() == true)
+        {
+            return;
+        }
+
+        if (JWWW.instance.myIni.useStatistic == false)
+        {
+            return;
+        }
+
+        TapjoyUnity.Tapjoy.TrackEvent(CATEGORY_GUILD, EVENT_GUILD_HERO_PURCHASE, heroId, null, usedStar);
+    }
 
     public void TrackPurchase(InAppPurchaseTable infoTable)
     {

@@ -304,6 +304,12 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer { }
 
+    public enum SkinQuality
+    {
+        Auto = 0,
+        Bone1 = 1,
+    }
+
     public class SkinnedMeshRenderer : Renderer
     {
         public Transform[] bones = new Transform[0];

@@ -250,7 +250,7 @@ namespace Player.Bg
                             upgradeGemCost,
                             _bgObject.bgProductTable.level,
                             _bgObject.bgData.playerData.basicData.level,
-                            FiveRocks.TroopType.Builder
+                            1
                         );
                     }
                     if (nextLevelBgProductTable.priceStar > 0)

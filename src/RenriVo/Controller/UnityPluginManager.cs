@@ -25,6 +25,12 @@ namespace RenriVo.Controller
 			public string disagreeText;
 		}
 
+		// The value is the count handed to GetNotificationData: at most one stored push entry is read.
+		public enum NotificationType
+		{
+			PUSH = 1,
+		}
+
 		#region Constant
 		private const string androidAppId = "YOUR_GCM_SENDER_ID";
 
@@ -682,7 +688,7 @@ namespace RenriVo.Controller
 		}
 		#endregion
 
-		public void ShowWebview(string url, string title, string objectName, string cbFuction)
+		public void ShowWebview(string url, string title = "", string objectName = "", string cbFuction = "")
 		{
 			switch (Application.platform)
 			{

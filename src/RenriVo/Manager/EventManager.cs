@@ -784,9 +784,10 @@ namespace RenriVo.Manager
         /// instant-complete, troop and multi-search cases keep the single highest rate, and a later
         /// event replaces a coupon only if its rate is strictly higher. Most other cases keep the
         /// last matching event found, in dictionary order. The build-only cases return nothing
-        /// outside BUILD mode.
+        /// outside BUILD mode. With checkValidPeriod false, the multi-search case also takes events
+        /// outside their start and end times.
         /// </summary>
-        public appliedEventInfo GetAppliedEvent(BaseEvent.EventType eventType, bool excludeCoupon = false, string typeString = null, int userLevel = 1)
+        public appliedEventInfo GetAppliedEvent(BaseEvent.EventType eventType, bool excludeCoupon = false, string typeString = null, int userLevel = 1, bool checkValidPeriod = true)
         {
             BoostingData BD = Controller.Main.instance.myPlayerDataManager.playerData.boostingData;
             appliedEventInfo info = new appliedEventInfo();
@@ -1068,9 +1069,9 @@ namespace RenriVo.Manager
                     {
                         foreach (var e in buildModeEvent)
                         {
-                            if (e.Value.eventType == BaseEvent.EventType.DISCOUNT_MULTISEARCHUPGRADE &&
-                                e.Value.startTime <= JWWW.instance.serverTimestamp.GetCurrentServerTimestamp() &&
-                                e.Value.endTime > JWWW.instance.serverTimestamp.GetCurrentServerTimestamp())
+                            if (e.Value.eventType == BaseEvent.EventType.DISCOUNT_MULTISEARCHUPGRADE && (!checkValidPeriod ||
+                                (e.Value.startTime <= JWWW.instance.serverTimestamp.GetCurrentServerTimestamp() &&
+                                e.Value.endTime > JWWW.instance.serverTimestamp.GetCurrentServerTimestamp())))
                             {
                                 if ((e.Value as DiscountMultiSearchUpgrade).rate > info.rate)
                                 {

@@ -723,7 +723,7 @@ namespace RenriVo.Manager
         }
 
         //매칭 신규
-        public void RequestMultiSearch(DelegateCallbackObjectData callbackFunction, bool isNew, bool decrease_shield = false, long userId = -1)
+        public void RequestMultiSearch(DelegateCallbackObjectData callbackFunction, bool isNew = true, bool decrease_shield = false, long uid = -1, bool needProgressDialog = true)
         {
             Dictionary<string, object> dicData = new Dictionary<string, object>();
 
@@ -732,9 +732,9 @@ namespace RenriVo.Manager
 
             // -1 means no chosen target. target_uid is then left out and the server picks the
             // opponent.
-            if(userId != -1)
+            if(uid != -1)
             {
-                dicData.Add("target_uid", userId);
+                dicData.Add("target_uid", uid);
             }
             
             // The search counter only rises for a new target, and it rises before the action log
@@ -750,7 +750,7 @@ namespace RenriVo.Manager
                 SyncActionLogData(ResponseActionLogSync, true, false, true);
                 return;
             }
-            Request("/game/multi_search/matching", new WWWCallback(ResponseMultiSearch, callbackFunction), dicData);
+            Request("/game/multi_search/matching", new WWWCallback(ResponseMultiSearch, callbackFunction), dicData, needProgressDialog);
         }
     }
 }

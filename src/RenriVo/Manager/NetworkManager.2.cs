@@ -293,7 +293,7 @@ namespace RenriVo.Manager
             _actionLogManager.RequestActionLog(ActionLogType.REWARD_LEVELUP, dic, RenriVo.Controller.Main.instance.myPlayerDataManager.playerData.basicData.version);
         }
 
-        public void RequestActionLogAchievementComplete(RenriVo.Player.AchievementProgressData achievementProgressData)
+        public void RequestActionLogAchievementComplete(Player.AchievementProgressData achievementProgressData)
         {
             // 업적 보상 우편함 생성
             AchievementItem aiTemp = achievementProgressData.GetCurrentAchievement();
@@ -629,7 +629,7 @@ namespace RenriVo.Manager
                             // loop's cost grows with the square of the number of stone types.
                             if (!RenriVo.Controller.Main.instance.myPlayerDataManager.playerData.expStonesData.AddExpStones(reward.heroExpStones.ElementAt(i).Key, reward.heroExpStones.ElementAt(i).Value))
                             {
-                                DebugManager.Log("ADD Hero EXP error");
+                                JDebug.Log("ADD Hero EXP error");
                             }
                         }
                     }

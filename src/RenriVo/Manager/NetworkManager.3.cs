@@ -196,7 +196,7 @@ namespace RenriVo.Manager
                 return;
             }
 
-            dicData.Add("snapshot_time", J.JWWW.instance.serverTimestamp.GetCurrentServerTimestamp());
+            dicData.Add("snapshot_time", JWWW.instance.serverTimestamp.GetCurrentServerTimestamp());
 
             Request("/sync/sync_gamedata", 
                 new JWWW.WWWCallback(ResponseSyncGameData, delegateFunction), 
@@ -752,7 +752,7 @@ namespace RenriVo.Manager
             if (dicResult.ContainsKey("ts"))
             {
                 long ts = dicResult.GetLong("ts");
-                J.JWWW.instance.serverTimestamp.SetServerTimestamp(ts);
+                JWWW.instance.serverTimestamp.SetServerTimestamp(ts);
             }
 
             if (callbackFunction != null)

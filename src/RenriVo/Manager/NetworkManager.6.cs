@@ -429,7 +429,7 @@ namespace RenriVo.Manager
 
             // The waiting icon is shown here and hidden at the end of ResponseAttackResult. On a
             // server error the method returns before hiding it, and the callback is not called.
-            Request("/game/attackend", new JWWW.WWWCallback(ResponseAttackResult, attackResultCallback), param, show_waiting_icon: true, option: null);
+            Request("/game/attackend", new JWWW.WWWCallback(ResponseAttackResult, attackResultCallback), param, showProgressDialog: true, options: null);
         }
 
         public void ResponseAttackResult(JWWW.WWWItem item, object callbackObject)

@@ -658,7 +658,7 @@ namespace RenriVo.Manager
         /// <summary>
         /// 길드덤 맵의 건물 작업 요청
         /// </summary>
-        public void RequestGuildBuildingRepair(string bgId, DelegateCallbackDictionary callbackFunction, GuildTownType townType = GuildTownType.MY)
+        public void RequestGuildBuildingRepair(string bgId, DelegateCallbackDictionary callbackFunction, GuildTownType townType = GuildTownType.TOWN)
         {
             Dictionary<string, object> tempDicData = new Dictionary<string, object>();
             tempDicData.Add("bg_uid", bgId);
@@ -709,7 +709,7 @@ namespace RenriVo.Manager
         /// <summary>
         /// 길드덤 맵의 건물 작업 즉시 완료 요청
         /// </summary>
-        public void RequestGuildBuildingFinishRepairNow(string bgId, DelegateCallbackDictionary callbackFunction, GuildTownType townType = GuildTownType.MY)
+        public void RequestGuildBuildingFinishRepairNow(string bgId, DelegateCallbackDictionary callbackFunction, GuildTownType townType = GuildTownType.TOWN)
         {
             // Unlike the start request, finish-now sends no exchanged star count and does not
             // touch guildStarExchangedByGem.
@@ -751,7 +751,7 @@ namespace RenriVo.Manager
         /// <summary>
         /// 길드덤 맵의 건물 작업 취소 요청
         /// </summary>
-        public void RequestGuildBuildingCancelRepair(string bgId, DelegateCallbackDictionary callbackFunction, GuildTownType townType = GuildTownType.MY)
+        public void RequestGuildBuildingCancelRepair(string bgId, DelegateCallbackDictionary callbackFunction, GuildTownType townType = GuildTownType.TOWN)
         {
             // Cancel sends only the building uid and town type; townType defaults to MY, the
             // player's own town.

@@ -15,7 +15,7 @@ namespace RenriVo.Manager
 	public partial class NetworkManager : MonoBehaviour
 	{
 		//길드 대표맵 업그레이드 요청
-		public void RequestGuildBuildingUpgrade(string bgId, DelegateCallbackDictionary callbackFunction, Player.Guild.GuildTownType townType = Player.Guild.GuildTownType.MY_GUILD, bool isUpgradeOnly = true)
+		public void RequestGuildBuildingUpgrade(string bgId, DelegateCallbackDictionary callbackFunction, Player.Guild.GuildTownType townType = Player.Guild.GuildTownType.TOWN, bool isUpgradeOnly = true)
 		{
 			// Builds the body for one building upgrade. "exchanged_star" carries the guild stars
 			// bought with gems since the last upgrade request, so the server can count them toward
@@ -80,7 +80,7 @@ namespace RenriVo.Manager
 		}
 		
 		//길드 대표맵 업그레이드 다중요청
-		public void RequestGuildBuildingMultiUpgrade(List<string> bgObjects, DelegateCallbackDictionary callbackFunction, Player.Guild.GuildTownType townType = Player.Guild.GuildTownType.MY_GUILD, bool isUpgradeOnly = true)
+		public void RequestGuildBuildingMultiUpgrade(List<string> bgObjects, DelegateCallbackDictionary callbackFunction, Player.Guild.GuildTownType townType = Player.Guild.GuildTownType.TOWN, bool isUpgradeOnly = true)
 		{
 			// Same as the single upgrade but with a list of building uids. An empty list is sent
 			// as it is, with no check here.
@@ -126,7 +126,7 @@ namespace RenriVo.Manager
 		}
 		
 		//길드 대표맵 바로 업그레이드 요청
-		public void RequestGuildBuildingFinishUpgradeNow(string bgId, DelegateCallbackDictionary callbackFunction, Player.Guild.GuildTownType townType = Player.Guild.GuildTownType.MY_GUILD)
+		public void RequestGuildBuildingFinishUpgradeNow(string bgId, DelegateCallbackDictionary callbackFunction, Player.Guild.GuildTownType townType = Player.Guild.GuildTownType.TOWN)
 		{
 			// Finishing an upgrade at once sends no star count and does not reset it.
 			Dictionary<string, object> dicSendData = new Dictionary<string, object>();
@@ -165,7 +165,7 @@ namespace RenriVo.Manager
 		}
 		
 		//길드 대표맵 업그레이드 취소 요청
-		public void RequestGuildBuildingCancelUpgrade(string bgId, DelegateCallbackDictionary callbackFunction, Player.Guild.GuildTownType townType = Player.Guild.GuildTownType.MY_GUILD)
+		public void RequestGuildBuildingCancelUpgrade(string bgId, DelegateCallbackDictionary callbackFunction, Player.Guild.GuildTownType townType = Player.Guild.GuildTownType.TOWN)
 		{
 			// Cancelling sends only the building uid and town type and leaves the gem-bought star
 			// count untouched.

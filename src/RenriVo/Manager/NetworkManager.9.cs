@@ -302,7 +302,7 @@ namespace RenriVo.Manager
 				tempProtocalName = "/shop/purchase/resource";
 				tempCallbackObjectData = callbackFunction;
 				tempDicData = dicData;
-				SyncActionLogData( ResponseActionLogSync, isRecoveryMode : false, isLastTransfer : true );
+				SyncActionLogData( ResponseActionLogSync, true, false, true );
 			} else {
 				Request( "/shop/purchase/resource", new WWWCallback( ResponsePurchaseResource, callbackFunction ), dicData);
 			}
@@ -342,7 +342,7 @@ namespace RenriVo.Manager
 				tempProtocalName = "/shop/purchase/emblem";
 				tempCallbackObjectData = callbackFunction;
 				tempDicData = dicData;
-				SyncActionLogData( ResponseActionLogSync, isRecoveryMode : false, isLastTransfer : true );
+				SyncActionLogData( ResponseActionLogSync, true, false, true );
 			} else {
 				Request( "/shop/purchase/emblem", new WWWCallback( ResponsePurchaseEmblem, callbackFunction ), dicData);
 			}
@@ -379,7 +379,7 @@ namespace RenriVo.Manager
 				tempProtocalName = "/shop/purchase/shield";
 				tempCallbackObjectData = callbackFunction;
 				tempDicData = dicData;
-				SyncActionLogData( ResponseActionLogSync, isRecoveryMode : false, isLastTransfer : true );
+				SyncActionLogData( ResponseActionLogSync, true, false, true );
 			} else {
 				Request( "/shop/purchase/shield", new WWWCallback( ResponsePurchaseShield, callbackFunction ), dicData);
 			}
@@ -414,7 +414,7 @@ namespace RenriVo.Manager
 				tempProtocalName = "/game/change/nick";
 				tempCallbackObjectData = callbackFunction;
 				tempDicData = dicData;
-				SyncActionLogData( ResponseActionLogSync, isRecoveryMode : false, isLastTransfer : true );
+				SyncActionLogData( ResponseActionLogSync, true, false, true );
 			} else {
 				Request( "/game/change/nick", new WWWCallback( ResponsePurchaseChangeNickname, callbackFunction ), dicData);
 			}
@@ -434,7 +434,7 @@ namespace RenriVo.Manager
 				tempProtocalName = "/game/change/nick";
 				tempCallbackObjectData = callbackFunction;
 				tempDicData = dicData;
-				SyncActionLogData( ResponseActionLogSync, isRecoveryMode : false, isLastTransfer : true );
+				SyncActionLogData( ResponseActionLogSync, true, false, true );
 			} else {
 				Request( "/game/change/nick", new WWWCallback( ResponsePurchaseChangeNickname, callbackFunction ), dicData);
 			}

@@ -87,7 +87,7 @@ namespace RenriVo.Manager
 			// prompt by storing its show count in PlayerPrefs; aether is not part of this sum.
 			if (totalPlunderedGold + totalPlunderedNectar >= ConfigDataTable.instance.reviewConditionPlunder)
 			{
-				PlayerPrefs.SetInt(SystemPrefs.ShowReview.ToString(), ConfigDataTable.instance.reviewConditionShowCount);
+				PlayerPrefs.SetInt(SystemPrefs.ShowReview.ToString(), ConfigDataTable.instance.reviewPopupMaxCount);
 				PlayerPrefs.Save();
 			}
 

@@ -2236,7 +2236,7 @@ namespace RenriVo.Controller.MainController
 				{
 					NguiController.instance.RemoveProgressBarAll();
 					WindowManager.instance.PopWindow();
-					Main.instance.townEditController.Activate(tempMyPlayerDataDic, ver);
+					Main.instance.townEditController.Activate(tempMyPlayerDataDic, ver, null);
 				}
 			}
 

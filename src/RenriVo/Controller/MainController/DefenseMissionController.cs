@@ -1498,7 +1498,7 @@ namespace RenriVo.Controller.MainController
 
 		protected override Vector3 GetWalkablePos(Vector3 pos)
 		{
-			return Main.instance.quarterMapSubController.GetWalkablePos(pos);
+			return Main.instance.quarterMapSubController.GetWalkablePos(pos, true);
 		}
 		
 		protected override bool IsAllDeployed()

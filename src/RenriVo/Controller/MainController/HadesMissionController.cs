@@ -2197,9 +2197,9 @@ namespace RenriVo.Controller.MainController
 
                     // This uses selectedHero while the other calls use myDeployedHero. After
                     // base.DeployHero, both must refer to the deployed hero.
-                    _hadesMissionHud.ShowSkillButton(selectedHero.id);
+                    _hadesMissionHud.ShowSkillButton(selectedHero.id, true);
                     _hadesMissionHud.ChangeActiveSkillButton(myDeployedHero);
-                    _hadesMissionHud.ChangeHeroThumb();
+                    _hadesMissionHud.ChangeHeroThumb(null);
 
                     // 해커에 의해 부정하게 HP 계산되지 않도록 서버에서 HP를 계산해줄 수 있도록 수정
                     myDeployedHero.CalculateHpDamageSpeed();

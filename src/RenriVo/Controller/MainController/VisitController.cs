@@ -360,7 +360,7 @@ namespace RenriVo.Controller.MainController
 		{
 			foreach( HeroObject heroData in _myPlayerData.enemyPlayerData.heroData.heroObjects )
 			{
-				if( heroData.compHeroObject != null ) heroData.compHeroObject.DestroyAllSkill();
+				if( heroData.compHeroObject != null ) heroData.compHeroObject.DestroyAllSkill(true);
 				heroData.DestroyHeroGo();
 			}
 		}

@@ -1392,7 +1392,7 @@ namespace RenriVo.Controller.SubController
 				for (int i = 0; i < coordList.Count; ++i)
 				{
 					IntVector2 coord = coordList[i];
-					if (bgData.CheckAvailableTile(coord.x, coord.y, tileSize, tileSize))
+					if (bgData.CheckAvailableTile(coord.x, coord.y, tileSize, tileSize, null))
 					{
 						return coord;
 					}

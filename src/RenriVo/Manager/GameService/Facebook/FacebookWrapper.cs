@@ -427,7 +427,7 @@ namespace RenriVo.Manager.GameService.Facebook
 
 		// 현재 서비스 진입 유저가 친구를 초대가능한 사람들의 UID를 불러옴(받아온 fb uid리스트를 이용해 heroname등을 읽어와야함)
 		public void LoadInvitableFriends(Action<bool> callback, int limitCount, 
-		                                 GameServiceManager.PagingCursor cursor = GameServiceManager.PagingCursor.NONE)
+		                                 GameServiceManager.PagingCursor cursor = GameServiceManager.PagingCursor.FIRST)
 		{
 			StringBuilder sb = new StringBuilder();
 			sb.Append("/me/invitable_friends?limit=");
