@@ -24,6 +24,7 @@ public class AttackDeployButton : MonoBehaviour {
     public UISprite deployButtonImage;
     public UILabel levelLabel;
     public HeroGradeComponent heroGradeComponent;
+    public GameObject heroRevivalButton;
 
     public string activateTroopSpriteName;
     public string deactivateTroopSpriteName;
@@ -208,12 +209,22 @@ public class AttackDeployButton : MonoBehaviour {
     }
 
     /// <summary>
+    /// Sets up a hero button for the given hero.
+    /// </summary>
+    public bool Init(HeroObject heroObject)
+    {
+        return Init(0, 0, false, TroopType.HERO, heroObject);
+    }
+
+    /// <summary>
     /// Returns whether the button should be shown. Hero buttons always return true, even when
     /// heroObject is null, and leave the troop fields as they are.
     /// </summary>
-    public bool Init(int troopCount, int level, bool isPresetTroop , HeroObject heroObject = null)
+    public bool Init(int troopCount, int level, bool isPresetTroop, TroopType troopType, HeroObject heroObject = null)
     {
         bool isAvailable = false;
+
+        deployTroopType = troopType;
 
         if (deployTroopType == TroopType.HERO)
         {
@@ -318,6 +329,24 @@ public class AttackDeployButton : MonoBehaviour {
     {
         isEnabled = troopCount > 0 ? true : false;
         remainTroopCountLabel.text = string.Format("x{0}",troopCount);
+    }
+
+    public void ShowHeroRevivalButton()
+    {
+        heroRevivalButton.SetActive(true);
+    }
+
+    public void HideHeroRevivalButton()
+    {
+        heroRevivalButton.SetActive(false);
+    }
+
+    /// <summary>
+    /// Greys the hero's face out (a dead hero) or shows it in its own colours again.
+    /// </summary>
+    public void ChangeHeroFaceThumb(bool isGray)
+    {
+        heroThumb.color = isGray ? Color.gray : Color.white;
     }
 
     /// <summary>

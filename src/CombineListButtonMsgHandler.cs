@@ -18,8 +18,12 @@ public class CombineListButtonMsgHandler : MonoBehaviour {
 	private HeroListComponent _heroListComponent;
 	public HeroListComponent heroListComponent{get{return _heroListComponent;}}
 
-	public void Init(HeroObject buttonHeroObject, UIDraggablePanel draggablePanel, UIGrid draggableGrid )
+	// The window that made this button (a combine or an evolution window) receives its taps.
+	private HeroCombineWindow _heroCombineWindow;
+
+	public void Init(HeroCombineWindow heroCombineWindow, HeroObject buttonHeroObject, UIDraggablePanel draggablePanel, UIGrid draggableGrid )
 	{	
+		_heroCombineWindow = heroCombineWindow;
 		_buttonHeroObject = buttonHeroObject;
 		
 		// A null hero stops setup before any widget is touched, so the button keeps its prefab
@@ -113,8 +117,7 @@ public class CombineListButtonMsgHandler : MonoBehaviour {
 			
 	void OnClickCombineListButton()
 	{
-		HeroCombineWindow heroCombineWindow = WindowManager.instance.GetWindow<HeroCombineWindow>();
-		heroCombineWindow.OnClickCombineListButton(this);
+		_heroCombineWindow.OnClickCombineListButton(this);
 	}
 	
 	void OnClickInfoButton()

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using AI;
 
+namespace AI;
+
 /// <summary>
 /// Binary heap stored in a list, where the parent of slot i is (i-1)/2. Each node's index field
 /// must match its slot after every swap, because Update starts from that field.

@@ -143,7 +143,7 @@ public class ReplayManager
 			Main.instance.gameMode == Main.GameModeType.GUILD_ATTACK;
 	}
 
-	public void Record(ReplayCommand type, IRecordable caller, IDestructible target, object metadata)
+	public void Record(ReplayCommand type, IRecordable caller, IDestructible target, object metadata = null)
 	{
 		if(!IsRecordable()) return;
 

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using LocalizationSystem;
+using Player.Inbox;
 
 namespace RenriVo.Base.Event;
 
@@ -13,6 +14,8 @@ public class SpecialOfferBundleCash : BaseEvent {
     public string desc { get; private set; }
     public string title { get; private set; }
     public long duration { get; private set; }
+    public float orgPrice { get; private set; }
+    public List<ProductItemInfo> productList = new List<ProductItemInfo>();
     #endregion
 
     #region Create
@@ -71,8 +74,33 @@ public class SpecialOfferBundleCash : BaseEvent {
             products = new Dictionary<string, object>();
         }
 
+        // Bundles that send "products" as TYPE/TID/CNT rows, like the one-time offer packs, list
+        // their items in productList.
+        productList.Clear();
+        var productRows = dic.ContainsKey("products") ? dic.GetObject("products") as List<object> : null;
+        if(productRows != null) {
+            foreach(object row in productRows) {
+                var item = row as Dictionary<string, object>;
+                if(item == null || !item.ContainsKey("TYPE")) {
+                    continue;
+                }
+                var productItemInfo = new ProductItemInfo();
+                productItemInfo.inboxItemType = (InboxItemType)System.Enum.Parse(typeof(InboxItemType), item.GetString("TYPE").ToUpper());
+                productItemInfo.tid = item.GetString("TID");
+                if(item.ContainsKey("CNT")) {
+                    productItemInfo.itemCount = item.GetInt("CNT");
+                }
+                productList.Add(productItemInfo);
+            }
+        }
+
         if(dic.ContainsKey("productId")) {
             productId = dic.GetString("productId");
+        }
+
+        // The price before the offer, shown beside the sale price.
+        if(dic.ContainsKey("originalPrice")) {
+            orgPrice = dic.GetFloat("originalPrice");
         }
 
         // With no "title_type" key, title stays null; unknown types get the fallback text.

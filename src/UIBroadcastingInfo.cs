@@ -30,7 +30,8 @@ public class UIBroadcastingInfo : MonoBehaviour {
 		ATTACK = 3,
 		DEFENSE = 4,
 		ACHIEVEMENT = 5,
-		GUILDWAR = 6
+		GUILDWAR = 6,
+		WING3 = 7
 	}
 
 	/// <summary>
@@ -142,6 +143,8 @@ public class UIBroadcastingInfo : MonoBehaviour {
                 }
 				break;
 
+			// A wing is a hero equipment item, so its banner uses the equipment text.
+			case BroadcastingMsgType.WING3:
 			case BroadcastingMsgType.EQUIPMENT:
                 {
                     HeroEquipmentProductTable heroEquipmentProductTable = HeroTable.instance.GetEquipmentProductTable(_broadCastingMsg.equipmentId);

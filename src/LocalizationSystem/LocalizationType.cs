@@ -155,6 +155,7 @@ namespace LocalizationSystem
         DailyMission_Renew_Box_Title,
         DailyMission_RewardDesc,
         DailyMission_RewardTitle,
+        DailyRankWindow_Time,
         DailyRankingRewardPopup_Rank,
         DailyRankingReward_RemainRewardTime,
         DailyRewardWindow_AttendCount,

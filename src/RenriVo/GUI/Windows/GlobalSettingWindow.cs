@@ -369,7 +369,7 @@ namespace RenriVo.GUI.Windows
 			initArguments.firstButtonClickHandler = delegate(object arg) {
 
 				// 현재 게임서비스에 연동하지 않은 상태이면. 비연동의 경우 계정복구가 안되므로 경고메시지 노출. 
-				if(GameServiceManager.instance.currentIntegratedServiceType == GameServiceManager.GameServiceType.NONE)
+				if(GameServiceManager.instance.currentIntegratedServiceType == GameServiceManager.GameServiceType.None)
 				{
 					// The first popup is dequeued before the guest warning is enqueued, so only
 					// one logout popup is on the queue at a time.
