@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using RenriVo.AssistantSystem.J;
+using RenriVo.Base;
 using RenriVo.Base.Event;
 using RenriVo.Controller;
 using RenriVo.GUI.BaseSystem;
@@ -22,6 +23,9 @@ public class PopupHelper
 	private JWWW.DelegateCallback<bool> _callbackFunctionAccount;
 	private JWWW.DelegateCallbackNoParam _callbackFunction = null;
 	private JWWW.DelegateCallbackNoParam _callbackFunction2 = null;
+	private JWWW.DelegateCallbackObject2 _callbackFunctionTermGrowthHero = null;
+	private object _callbackArgTermGrowthHero = null;
+	private Player.Hero.HeroObject _termGrowthHero = null;
 
 	private int _requireResource = 0;
 	private int _requireGem = 0;
@@ -80,8 +84,11 @@ public class PopupHelper
 
 		// Shortfall is the train cost minus the nectar on hand. For example, 500 nectar needed
 		// with 320 held gives 180 to buy. No clamp is applied, so a caller must only open this
-		// when nectar is short.
-		_requireResource	= troopProductTable.trainNectar - Main.instance.myPlayerDataManager.playerData.bgData.totalNectar;
+		// when nectar is short. Troops trained with aether are short of aether instead.
+		if( _costType == NguiController.CostType.AETHER )
+			_requireResource	= troopProductTable.trainAether - Main.instance.myPlayerDataManager.playerData.bgData.totalAether;
+		else
+			_requireResource	= troopProductTable.trainNectar - Main.instance.myPlayerDataManager.playerData.bgData.totalNectar;
 		_requireGem			= Main.instance.myPlayerDataManager.playerData.basicData.CalcResourceToGem(_requireResource, _costType);
 		_canBuy				= Main.instance.myPlayerDataManager.playerData.GetGem() >= _requireGem;
 		
@@ -157,6 +164,11 @@ public class PopupHelper
 			resourceCount = string.Format(LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.Resource_StarCount), _requireResource.ToString("#,0"));
 			resourceName = LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.Resource_Star);
 		}
+		else if( _costType == NguiController.CostType.AETHER )
+		{
+			resourceCount = string.Format(LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.Resource_AetherCount), _requireResource.ToString("#,0"));
+			resourceName = LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.Resource_Aether);
+		}
 		
 		args.titleText						= string.Format(LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.Popup_NeedResource), resourceName);
 		args.descText						= string.Format(LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.Popup_NeedResource_Desc), resourceCount);
@@ -217,6 +229,12 @@ public class PopupHelper
 					NetworkManager.instance.RequestActionLogTroopState( Main.instance.myPlayerDataManager.playerData.troopData,
 					                                                    Main.instance.myPlayerDataManager.playerData.bgData);
 				}
+			}
+			else if( _costType == NguiController.CostType.AETHER )
+			{
+				NetworkManager.instance.RequestActionLogGemToAether( _requireResource );
+				if( _callbackFunction != null )
+					_callbackFunction();
 			}
 			else if( _costType == NguiController.CostType.STAR )
 			{
@@ -512,6 +530,152 @@ public class PopupHelper
 		args.closeButtonClilckHandler		= new TwoButtonPopup.ButtonClickDelegate(CancelOpenGemShopWindow);
 		
 		PopupManager.instance.Enqueue<TwoButtonPopup>(args, BasePopup.PopupType.NORMAL);
+	}
+	
+	/// <summary>
+	/// A gem shortfall offers the gem shop. A gold or nectar shortfall (requireValue is the amount
+	/// of the resource still needed) offers to buy it with gems and then calls callbackFunction.
+	/// </summary>
+	public void NeedGemPopup(int requireValue, NguiController.CostType costType, JWWW.DelegateCallbackNoParam callbackFunction)
+	{
+		if( costType == NguiController.CostType.GEM )
+			NeedGemPopup();
+		else
+			NeedResourcePopup(requireValue, costType, callbackFunction);
+	}
+	
+	/// <summary>
+	/// Pays cost in the given currency and returns true when the player holds enough. Otherwise
+	/// nothing is spent and false is returned: a gem shortfall offers the gem shop, a resource
+	/// shortfall offers to buy the difference with gems and then calls callbackFunction, so the
+	/// caller tries again.
+	/// </summary>
+	public bool UseResource(NguiController.CostType costType, int cost, JWWW.DelegateCallbackNoParam callbackFunction)
+	{
+		Player.PlayerData playerData = Main.instance.myPlayerDataManager.playerData;
+		
+		int owned = 0;
+		switch( costType )
+		{
+		case NguiController.CostType.GOLD:
+			owned = playerData.bgData.totalGold;
+			break;
+		case NguiController.CostType.NECTAR:
+			owned = playerData.bgData.totalNectar;
+			break;
+		case NguiController.CostType.AETHER:
+			owned = playerData.bgData.totalAether;
+			break;
+		case NguiController.CostType.GEM:
+			owned = playerData.GetGem();
+			break;
+		default:
+			// Other cost types are not paid here.
+			return true;
+		}
+		
+		if( owned < cost )
+		{
+			NeedGemPopup(cost - owned, costType, callbackFunction);
+			return false;
+		}
+		
+		switch( costType )
+		{
+		case NguiController.CostType.GOLD:
+			return playerData.bgData.SpendGold(cost);
+		case NguiController.CostType.NECTAR:
+			return playerData.bgData.SpendNectar(cost);
+		case NguiController.CostType.AETHER:
+			return playerData.bgData.SpendAether(cost);
+		default:
+			return playerData.UseGem(cost);
+		}
+	}
+	
+	/// <summary>
+	/// A request the game cannot go on without has failed: the player is told and the game is
+	/// reloaded from the server when the popup is confirmed.
+	/// </summary>
+	public void ShowReloadPopUp()
+	{
+		PopupManager.instance.ShowMessageOK(LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.ServerError_Title),
+			LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.ServerError_DefaultErrorMsg)
+				+ LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.ServerError_Append_RestartGameMsg),
+			delegate( object arg ) { Main.instance.Reload(); }, BasePopup.PopupType.SYSTEM, false, true);
+	}
+	
+	/// <summary>
+	/// Offers to extend a term growth hero's term by ConfigDataTable.termExtend1Day hours for
+	/// termExtend1DayPrice gems, at most termExtendMax times. On purchase callbackFunction gets
+	/// callbackArg.
+	/// </summary>
+	public void PurchaseTermGrowthHero(Player.Hero.HeroObject heroObject, JWWW.DelegateCallbackObject2 callbackFunction, object callbackArg)
+	{
+		ResetData();
+		
+		if( heroObject.termRenewalCount >= ConfigDataTable.instance.termExtendMax )
+		{
+			NguiController.instance.SystemMessage(LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.SystemMessage_OutOfMax), 5f);
+			return;
+		}
+		
+		_termGrowthHero						= heroObject;
+		_callbackFunctionTermGrowthHero		= callbackFunction;
+		_callbackArgTermGrowthHero			= callbackArg;
+		_requireGem							= ConfigDataTable.instance.termExtend1DayPrice;
+		_canBuy								= Main.instance.myPlayerDataManager.playerData.GetGem() >= _requireGem;
+		
+		TwoButtonPopup.InitArguments args	= new TwoButtonPopup.InitArguments();
+		args.titleText						= heroObject.heroName;
+		args.descText						= string.Format(LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.DeployHeroWindow_CheckTime),
+												JWWW.instance.serverTimestamp.GetRemainingTimeToShortString(System.Math.Max(0L, JWWW.instance.serverTimestamp.GetRemainingTime(heroObject.term_end_ts))));
+		
+		if( _canBuy == false )
+			args.firstButtonText			= "[FF0000]" + _requireGem.ToString("#,0");
+		else
+			args.firstButtonText			= _requireGem.ToString("#,0");
+		
+		args.resourceType					= BasePopup.ResourceType.GEM;
+		args.firstButtonClickHandler		= new TwoButtonPopup.ButtonClickDelegate(RenewTermGrowthHeroInPopup);
+		
+		args.secondButtonText				= LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.Popup_Cancel);
+		args.secondButtonClickHandler		= new TwoButtonPopup.ButtonClickDelegate(CancelOpenGemShopWindow);
+		
+		args.closeButtonArg					= null;
+		args.closeButtonClilckHandler		= new TwoButtonPopup.ButtonClickDelegate(CancelOpenGemShopWindow);
+		
+		PopupManager.instance.Enqueue<TwoButtonPopup>(args, BasePopup.PopupType.NORMAL);
+	}
+	
+	void RenewTermGrowthHeroInPopup(object arg)
+	{
+		PopupManager.instance.Dequeue();
+		
+		if( _canBuy == false )
+		{
+			NguiController.instance.SystemMessage(LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.Popup_NeedGem), 5f);
+			NeedGemPopup();
+			return;
+		}
+		
+		if( Main.instance.myPlayerDataManager.playerData.UseGem(_requireGem) == false )
+			return;
+		
+		int addPeriodHour = ConfigDataTable.instance.termExtend1Day;
+		
+		// The expiry timer runs to the old end, so it is dropped before the end moves; setting
+		// term_end_ts starts a new one.
+		if( TimerManager.instance.IsTimerExist(_termGrowthHero.GetTermTimerId()) )
+			TimerManager.instance.RemoveTimerItem(_termGrowthHero.GetTermTimerId());
+		
+		_termGrowthHero.termRenewalCount++;
+		_termGrowthHero.term_end_ts += addPeriodHour * JWWW.TIME_VALUE_MILLISECOND_HOUR;
+		
+		NetworkManager.instance.RequestActionLogTermGrowthHeroRenewal(_termGrowthHero.id, addPeriodHour);
+		
+		if( _callbackFunctionTermGrowthHero != null )
+			_callbackFunctionTermGrowthHero(_callbackArgTermGrowthHero);
 	}
 	
 	void OpenGemShopWindow(object arg)
