@@ -15,7 +15,7 @@ public class UIHeroSkillInfo : MonoBehaviour {
 
 		private Vector3 _offset = new Vector3(0f, 3.5f, 0f);
 
-		private HeroObject _heroObject;
+		private BaseHeroObject _heroObject;
 
 		private string _skillPath;
 
@@ -30,7 +30,7 @@ public class UIHeroSkillInfo : MonoBehaviour {
 		/// <summary>
 		/// Sets the skill icon and starts hidden; Show must be called to display it.
 		/// </summary>
-		public void Init(HeroObject heroObject)
+		public void Init(BaseHeroObject heroObject)
 		{
             _heroObject = heroObject;
 			// Throws if the hero has no current active skill table.

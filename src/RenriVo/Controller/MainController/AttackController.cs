@@ -984,7 +984,7 @@ namespace RenriVo.Controller.MainController
         /// Refresh takes the next opponent. Like Retreat, it works only once per activation until
         /// Init sets the flag again.
         /// </summary>
-        public void Refresh(object arg)
+        public void Refresh(object arg = null)
         {
             if (!_isSceneChangeAllowed)
             {
@@ -2850,7 +2850,7 @@ namespace RenriVo.Controller.MainController
         /// Selecting any troop button drops hero skill input mode. Only the clicked button in its
         /// group stays pressed.
         /// </summary>
-        public void OnDeployButtonClick(TroopType selectedButtonTroopType, bool isSelectedPresetTroop)
+        public void OnDeployButtonClick(TroopType selectedButtonTroopType, bool isSelectedPresetTroop = false)
         {
             if (myDeployedHero != null && selectedButtonTroopType != TroopType.NONE)
             {

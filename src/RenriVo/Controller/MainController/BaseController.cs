@@ -107,7 +107,7 @@ namespace RenriVo.Controller.MainController
 		}
 
 		public abstract void Deactivate();
-		public abstract void Exit(Main.GameModeType mode, object argument);
+		public abstract void Exit(Main.GameModeType mode, object argument = null);
 
 		public PlayerData myPlayerData { get; protected set; }
 

@@ -587,7 +587,7 @@ namespace RenriVo.GUI.Windows
 
             RenriVo.GUI.Components.UserRankingListComponent myRankComponent = myRankingListComponent.GetComponent<RenriVo.GUI.Components.UserRankingListComponent>();
 
-            myRankComponent.Init(myRenkingInfo, isMinRank: false);
+            myRankComponent.Init(myRenkingInfo, isDailyRanking: false);
 
             // Only as many rows as one panel can show are instantiated. The circular grid then
             // recycles them through OnContentChangeHandler for the rest of the list.
@@ -602,7 +602,7 @@ namespace RenriVo.GUI.Windows
 
                 RenriVo.GUI.Components.UserRankingListComponent rankComponent = ranking.GetComponent<RenriVo.GUI.Components.UserRankingListComponent>();
 
-                rankComponent.Init(rankingList[i], isMinRank: false);
+                rankComponent.Init(rankingList[i], isDailyRanking: false);
             }
 
             // This list is kept so the recycling handler can map a scroll index back to an entry.
@@ -620,7 +620,7 @@ namespace RenriVo.GUI.Windows
         {
             if (index < _hadesMissionCurrentRankingList.Count && obj.activeSelf == true)
             {
-                obj.GetComponent<RenriVo.GUI.Components.UserRankingListComponent>().Init(_hadesMissionCurrentRankingList[index], isMinRank: false);
+                obj.GetComponent<RenriVo.GUI.Components.UserRankingListComponent>().Init(_hadesMissionCurrentRankingList[index], isDailyRanking: false);
                 return true;
             }
             return false;
