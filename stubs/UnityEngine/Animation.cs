@@ -89,6 +89,8 @@ namespace UnityEngine
 
         public void Play(string stateName) { state = stateName; }
 
+        public void Play(string stateName, int layer, float normalizedTime) { state = stateName; }
+
         public void CrossFade(string stateName, float transitionDuration) { state = stateName; }
 
         public void Update(float deltaTime) { }

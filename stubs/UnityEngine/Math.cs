@@ -319,6 +319,17 @@ namespace UnityEngine
             return m;
         }
 
+        public static int Max(params int[] values)
+        {
+            if (values.Length == 0)
+                return 0;
+            int m = values[0];
+            for (int i = 1; i < values.Length; i++)
+                if (values[i] > m)
+                    m = values[i];
+            return m;
+        }
+
         public static float Floor(float f) { return (float)Math.Floor(f); }
         public static float Ceil(float f) { return (float)Math.Ceiling(f); }
         public static float Round(float f) { return (float)Math.Round(f); }

@@ -144,7 +144,17 @@ namespace UnityEngine
 
         public void Dispose() { }
 
-        // Spaces become '+', other reserved characters %XX.
-        public static string EscapeURL(string s) { return Uri.EscapeDataString(s).Replace("%20", "+"); }
+        // Spaces become '+', other reserved characters %XX (of their bytes in the encoding).
+        public static string EscapeURL(string s, Encoding e)
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (byte b in e.GetBytes(s))
+            {
+                if ((b >= 'a' && b <= 'z') || (b >= 'A' && b <= 'Z') || (b >= '0' && b <= '9') || b == '-' || b == '_' || b == '.' || b == '~') sb.Append((char)b);
+                else if (b == ' ') sb.Append('+');
+                else sb.Append('%').Append(b.ToString("X2"));
+            }
+            return sb.ToString();
+        }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using RenriVo.Base;
 using Player.Common;
 using RenriVo.Manager;
-using LitJson;
 using RenriVo.Controller;
 using Player.Bg.Interface;
 

@@ -11,7 +11,6 @@ using Player.Inventory;
 using Player.Skill;
 using Player.Troop;
 using Player.Hero;
-using Tapjoy;
 using Player.Guild;
 
 namespace Player.Social
