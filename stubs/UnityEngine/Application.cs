@@ -133,6 +133,7 @@ namespace UnityEngine
             get { return NetworkInterface.GetIsNetworkAvailable() ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable; }
         }
 
+        // An added scene has no content here, and the current one stays: nothing changes.
         public static void LoadLevelAdditive(string name) { }
     }
 }

@@ -80,6 +80,7 @@ namespace UnityEngine
                     {
                         foreach (KeyValuePair<string, IEnumerable<string>> h in response.Headers) headers[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
                         foreach (KeyValuePair<string, IEnumerable<string>> h in response.Content.Headers) headers[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
+                        headers["STATUS"] = "HTTP/" + response.Version + " " + (int)response.StatusCode + " " + response.ReasonPhrase;
                     }
                     expected = response.Content.Headers.ContentLength ?? -1;
                     MemoryStream body = new MemoryStream();

@@ -295,7 +295,7 @@ namespace RenriVo.GUI.Windows
 		{
 			// The web view reports closing by sending a message to this GameObject by name, which
 			// is why the window's name is passed.
-			UnityPluginManager.instance.ShowWebview(url, LocalizationSystem.LocalizationTable.instance.GetString(iosWebViewTitle), this.name, "CloseWebview");
+			UnityPluginManager.instance.ShowWebview(url, LocalizationSystem.LocalizationTable.instance.GetString(iosWebViewTitle), this.name, "CloseWebView");
 		}
 
 		[SkipRename]

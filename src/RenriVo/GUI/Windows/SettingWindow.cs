@@ -74,10 +74,8 @@ namespace RenriVo.GUI.Windows
 				break;
 			case JWWW.MyIni.MarketType.APPSTORE_GLOBAL:
 			case JWWW.MyIni.MarketType.GOOGLE_GLOBAL:
-				// The webview reports its closing to this object's name, calling a method named
-				// "CloseWebview". Unity's SendMessage matches method names by case, and the
-				// override below is named CloseWebView.
-				UnityPluginManager.instance.ShowWebview(url, LocalizationTable.instance.GetString(LocalizationType.WebView_CafeTitle), this.name, "CloseWebview");
+				// The webview reports its closing to this object's name, calling CloseWebView below.
+				UnityPluginManager.instance.ShowWebview(url, LocalizationTable.instance.GetString(LocalizationType.WebView_CafeTitle), this.name, "CloseWebView");
 				break;
 			}
 		}
