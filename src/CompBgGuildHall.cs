@@ -143,7 +143,7 @@ public sealed class CompBgGuildHall : CompBgTileObject, Player.Common.Interface.
                 if (Main.instance.guildDataManager.guildWarStatus == Player.Guild.GuildWarStatus.WAR1 || Main.instance.guildDataManager.guildWarStatus == Player.Guild.GuildWarStatus.WAR2)
                 {
                     //정보 매니저의 길드전에서 자신의 길드 상태가 NONE이라면
-                    if (Main.instance.guildDataManager.guildWarGuildStatus == Player.Guild.GuildWarGuildStatus.NONE)
+                    if (Main.instance.guildDataManager.guildWarGuildStatus == Player.Guild.GuildWarGuildStatus.STANDARD)
                     {
                         //만약 UI 생성된 길드스 마크가 있으면,
                         if (this._guildWarEffectGo != null)

@@ -47,7 +47,10 @@ namespace Player
 			TOWN = 0,
 			FORT_A,
 			FORT_B,
-			FORT_C
+			FORT_C,
+			SANC,
+			// Slot ids from here on are protector villages, not forts.
+			PROTECTOR_SLOT_MAX
 		}
 
 		[Skip]
@@ -68,7 +71,8 @@ namespace Player
 			MEMBER, 	// 정회원
 			ELITE, 		// 정예
 			VICE,		// 부길드장
-			MASTER		// 길드장
+			MASTER,		// 길드장
+			NONE = -1	// no role
 		}
 
 		/// <summary>
@@ -81,7 +85,9 @@ namespace Player
 			UNREGISTERED,	//어제 전쟁에 미참가했으나 금일 전쟁에 참가한 길드
 			UNMATCHED, 	//어제 전쟁에 참가했으나 대진표에 편성되지 않은 길드
 			WINNER, 	//조회일자의 승리길드
-			LOSER		//조회일자의 패배길드
+			LOSER,		//조회일자의 패배길드
+			WAR_FIRST,
+			OFFENSE
 		}
 
 		[Skip]

@@ -617,7 +617,7 @@ namespace RenriVo.Base
 				if(Main.instance.guildDataManager.guildWarStatus == GuildWarStatus.REGISTER || Main.instance.guildDataManager.guildWarStatus == GuildWarStatus.READY)
 				{
 					if(Main.instance.guildDataManager.guildWarGuildStatus == GuildWarGuildStatus.UNMATCHED || 
-						Main.instance.guildDataManager.guildWarGuildStatus == GuildWarGuildStatus.NONE)
+						Main.instance.guildDataManager.guildWarGuildStatus == GuildWarGuildStatus.STANDARD)
 					{
 						if(Main.instance.guildDataManager.guildWarNextTimestamp > 0)
 						{

@@ -50,7 +50,7 @@ namespace RenriVo.Controller.MainController
         #endregion        
 
         #region EXIT
-        public override void Exit(Main.GameModeType gameMode, object argument)
+        public override void Exit(Main.GameModeType gameMode, object argument = null)
         {
             StartCoroutine(ExitInterval(gameMode, argument));
         }

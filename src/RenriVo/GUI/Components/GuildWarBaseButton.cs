@@ -53,7 +53,7 @@ namespace RenriVo.GUI.Components
             _isChecked = false;
             // True only during WAR1, WAR2 or END, and only when the guild status is NONE, WINNER
             // or LOSER; damage displays in the subclasses depend on it.
-            _isBattlePeriod = (guildWarStatus == Player.Guild.GuildWarStatus.WAR1 || guildWarStatus == Player.Guild.GuildWarStatus.WAR2 || guildWarStatus == Player.Guild.GuildWarStatus.END) && (model == Player.Guild.GuildWarGuildStatus.NONE || model == Player.Guild.GuildWarGuildStatus.WINNER || model == Player.Guild.GuildWarGuildStatus.LOSER);
+            _isBattlePeriod = (guildWarStatus == Player.Guild.GuildWarStatus.WAR1 || guildWarStatus == Player.Guild.GuildWarStatus.WAR2 || guildWarStatus == Player.Guild.GuildWarStatus.END) && (model == Player.Guild.GuildWarGuildStatus.STANDARD || model == Player.Guild.GuildWarGuildStatus.WINNER || model == Player.Guild.GuildWarGuildStatus.LOSER);
         }
 
         public virtual void ChangeButtonState(bool isChecked)

@@ -250,7 +250,7 @@ namespace RenriVo.GUI.Hud {
             // other combination opens on the ally map.
             if ((guildWarStatus == GuildWarStatus.WAR1 ||
                 guildWarStatus == GuildWarStatus.WAR2) &&
-                guildWarGuildStatus == GuildWarGuildStatus.NONE)
+                guildWarGuildStatus == GuildWarGuildStatus.STANDARD)
             {
                 isAlly = false;
             }
@@ -471,7 +471,7 @@ namespace RenriVo.GUI.Hud {
                     break;
 
                 case GuildWarStatus.END:
-                    if (guildWarGuildStatus == GuildWarGuildStatus.NONE ||
+                    if (guildWarGuildStatus == GuildWarGuildStatus.STANDARD ||
                         guildWarGuildStatus == GuildWarGuildStatus.UNMATCHED ||
                         guildWarGuildStatus == GuildWarGuildStatus.UNREGISTERED)
                     {
@@ -559,7 +559,7 @@ namespace RenriVo.GUI.Hud {
                         }
                     }
                 }
-                else if (guildWarGuildStatus == GuildWarGuildStatus.NONE)
+                else if (guildWarGuildStatus == GuildWarGuildStatus.STANDARD)
                 {
                     guildWarGo.SetActive(false);
                     noGuildWarGo.SetActive(false);

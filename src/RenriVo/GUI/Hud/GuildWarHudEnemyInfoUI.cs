@@ -85,7 +85,7 @@ namespace RenriVo.GUI.Hud
 			if (guildTownType != Player.Guild.GuildTownType.NONE)
 			{
 				string fortName = string.Empty;
-				if (guildTownType == Player.Guild.GuildTownType.GUILD_TOWN)
+				if (guildTownType == Player.Guild.GuildTownType.TOWN)
 				{
 					fortName = LocalizationTable.instance.GetString(LocalizationType.GuildFortMove_GuildTown);
 				}

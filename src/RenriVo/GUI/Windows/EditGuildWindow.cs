@@ -65,9 +65,9 @@ namespace RenriVo.GUI.Windows
             if (Controller.Main.instance.guildDataManager.guildWarStatus == GuildWarStatus.NONE || 
                 Controller.Main.instance.guildDataManager.guildWarStatus == GuildWarStatus.REGISTER ||
                 Controller.Main.instance.guildDataManager.guildWarStatus == GuildWarStatus.TRUCE ||
-                (Controller.Main.instance.guildDataManager.guildWarStatus == GuildWarStatus.READY && Controller.Main.instance.guildDataManager.guildWarGuildStatus != GuildWarGuildStatus.NONE) ||
-                (Controller.Main.instance.guildDataManager.guildWarStatus == GuildWarStatus.WAR1 && Controller.Main.instance.guildDataManager.guildWarGuildStatus != GuildWarGuildStatus.NONE) ||
-                (Controller.Main.instance.guildDataManager.guildWarStatus == GuildWarStatus.WAR2 && Controller.Main.instance.guildDataManager.guildWarGuildStatus != GuildWarGuildStatus.NONE) ||
+                (Controller.Main.instance.guildDataManager.guildWarStatus == GuildWarStatus.READY && Controller.Main.instance.guildDataManager.guildWarGuildStatus != GuildWarGuildStatus.STANDARD) ||
+                (Controller.Main.instance.guildDataManager.guildWarStatus == GuildWarStatus.WAR1 && Controller.Main.instance.guildDataManager.guildWarGuildStatus != GuildWarGuildStatus.STANDARD) ||
+                (Controller.Main.instance.guildDataManager.guildWarStatus == GuildWarStatus.WAR2 && Controller.Main.instance.guildDataManager.guildWarGuildStatus != GuildWarGuildStatus.STANDARD) ||
                 (Controller.Main.instance.guildDataManager.guildWarStatus == GuildWarStatus.SCORING && Controller.Main.instance.guildDataManager.guildWarGuildStatus != GuildWarGuildStatus.WINNER && Controller.Main.instance.guildDataManager.guildWarGuildStatus != GuildWarGuildStatus.LOSER) ||
                 (Controller.Main.instance.guildDataManager.guildWarStatus == GuildWarStatus.END && Controller.Main.instance.guildDataManager.guildWarGuildStatus != GuildWarGuildStatus.WINNER && Controller.Main.instance.guildDataManager.guildWarGuildStatus != GuildWarGuildStatus.LOSER))
             {
@@ -90,9 +90,9 @@ namespace RenriVo.GUI.Windows
 		{
 			var guildData = Controller.Main.instance.guildDataManager.myGuildData;
 
-            // Both arrows step NONE to PRIVATE and PRIVATE to PUBLIC, and PUBLIC stays as it is,
-            // so the direction of the two buttons makes no difference.
-            if(guildData.guildType == GuildType.NONE)
+            // Both arrows switch between PUBLIC and PRIVATE, so the direction of the two buttons
+            // makes no difference.
+            if(guildData.guildType == GuildType.PUBLIC)
             {
                 guildData.guildType = GuildType.PRIVATE;    
             }
@@ -100,8 +100,8 @@ namespace RenriVo.GUI.Windows
             {
                 guildData.guildType = GuildType.PUBLIC;
             }
-            // Only NONE is labelled open; PRIVATE and PUBLIC are both shown with the closed text.
-            this.editGuildTypeLabel.text = (guildData.guildType == GuildType.NONE) ? LocalizationTable.instance.GetString(LocalizationType.GuildGuestWindow_GuildType_Open) : LocalizationTable.instance.GetString(LocalizationType.GuildGuestWindow_GuildType_Closed);
+            // PUBLIC is labelled open, PRIVATE closed.
+            this.editGuildTypeLabel.text = (guildData.guildType == GuildType.PUBLIC) ? LocalizationTable.instance.GetString(LocalizationType.GuildGuestWindow_GuildType_Open) : LocalizationTable.instance.GetString(LocalizationType.GuildGuestWindow_GuildType_Closed);
 		}
 
         [Beebyte.Obfuscator.SkipRename]
@@ -109,7 +109,7 @@ namespace RenriVo.GUI.Windows
 		{
             var guildData = Controller.Main.instance.guildDataManager.myGuildData;
 
-            if (guildData.guildType == GuildType.NONE)
+            if (guildData.guildType == GuildType.PUBLIC)
             {
                 guildData.guildType = GuildType.PRIVATE;    
             }
@@ -118,7 +118,7 @@ namespace RenriVo.GUI.Windows
                 guildData.guildType = GuildType.PUBLIC;
             }
 
-			this.editGuildTypeLabel.text = (guildData.guildType == GuildType.NONE) ? LocalizationTable.instance.GetString(LocalizationType.GuildGuestWindow_GuildType_Open) : LocalizationTable.instance.GetString(LocalizationType.GuildGuestWindow_GuildType_Closed);
+			this.editGuildTypeLabel.text = (guildData.guildType == GuildType.PUBLIC) ? LocalizationTable.instance.GetString(LocalizationType.GuildGuestWindow_GuildType_Open) : LocalizationTable.instance.GetString(LocalizationType.GuildGuestWindow_GuildType_Closed);
 		}
 
         [Beebyte.Obfuscator.SkipRename]
@@ -240,7 +240,7 @@ namespace RenriVo.GUI.Windows
 		{
 			var guildData = Controller.Main.instance.guildDataManager.myGuildData;
 
-			this.editGuildTypeLabel.text = (guildData.guildType == GuildType.NONE ? LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildGuestWindow_GuildType_Open) : LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildGuestWindow_GuildType_Closed));
+			this.editGuildTypeLabel.text = (guildData.guildType == GuildType.PUBLIC ? LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildGuestWindow_GuildType_Open) : LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildGuestWindow_GuildType_Closed));
 		}
 
         [Beebyte.Obfuscator.SkipRename]

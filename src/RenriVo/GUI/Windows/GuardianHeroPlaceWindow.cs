@@ -95,7 +95,7 @@ namespace RenriVo.GUI.Windows
 
 			var guildWarGuildStatus = Main.instance.guildDataManager.guildWarGuildStatus;
 			var guildWarState = Main.instance.guildDataManager.guildWarStatus;
-			var isMyGuildGuildWar = guildWarGuildStatus != Player.Guild.GuildWarGuildStatus.NONE;
+			var isMyGuildGuildWar = guildWarGuildStatus != Player.Guild.GuildWarGuildStatus.STANDARD;
 			var isApplyWar = (guildWarState == Player.Guild.GuildWarStatus.WAR1 || guildWarState == Player.Guild.GuildWarStatus.WAR2);
 			var isMaster = Main.instance.myPlayerDataManager.playerData.basicData.isMaster;
 
@@ -433,7 +433,7 @@ namespace RenriVo.GUI.Windows
 
 			var guildWarGuildStatus = Main.instance.guildDataManager.guildWarGuildStatus;
 			var guildWarState = Main.instance.guildDataManager.guildWarStatus;
-			var isMyGuildGuildWar = guildWarGuildStatus != Player.Guild.GuildWarGuildStatus.NONE;
+			var isMyGuildGuildWar = guildWarGuildStatus != Player.Guild.GuildWarGuildStatus.STANDARD;
 			var isApplyWar = (guildWarState == Player.Guild.GuildWarStatus.WAR1 || guildWarState == Player.Guild.GuildWarStatus.WAR2);
 			var isMaster = Main.instance.myPlayerDataManager.playerData.basicData.isMaster;
 

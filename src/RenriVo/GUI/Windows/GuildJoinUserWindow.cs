@@ -1074,7 +1074,7 @@ namespace RenriVo.GUI.Windows
 			SetDetailGuildDesc(this.guildDetailDesc, Main.instance.guildDataManager.myGuildData.guildDesc);
 			this.guildRequiredTrophy.text = Main.instance.guildDataManager.myGuildData.requiredTrophy.ToString();
 
-			if (guildData.guildType == GuildType.BY_FREE)
+			if (guildData.guildType == GuildType.PUBLIC)
 			{
 				this.guildType.text = LocalizationTable.instance.GetString(LocalizationType.GuildGuestWindow_GuildType_Open);
 			}
@@ -1141,7 +1141,7 @@ namespace RenriVo.GUI.Windows
 		{
 			if (Main.instance.myPlayerDataManager.playerData.basicData.isMaster)
 			{
-				if (Main.instance.guildDataManager.myGuildData.guildType == GuildType.BY_FREE)
+				if (Main.instance.guildDataManager.myGuildData.guildType == GuildType.PUBLIC)
 				{
 					PopupManager.instance.Enqueue<GuildPromotionPopup>(null, BasePopup.PopupType.NORMAL);
 				}
