@@ -254,7 +254,7 @@ namespace Player
 				/// <summary>
 				/// isFree lets a caller recharge without paying GetRechargeCost.
 				/// </summary>
-				bool Recharge(bool isFree);
+				bool Recharge(bool isFree = false);
 				int GetRechargeCost();
 				bool IsAutoRechargeOn();
 			}

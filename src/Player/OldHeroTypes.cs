@@ -275,6 +275,8 @@ namespace Player
 				STAY_IN_TEMPLE,
 				WAIT_NEXT_STATE,
 				SEARCH_TARGET,
+				DEAD,
+				HERO_DISAPPEAR,
 			} ;
 
 			[Skip]

@@ -209,7 +209,7 @@ namespace Player
             // The config value is a percentage of town-hall production; with produce 5000 and
             // multiSearchCost 10 the base cost is 500. Integer division truncates.
             int cost = playerData.bgData.cachedBgTownHall.bgProductTable.produce * ConfigDataTable.instance.multiSearchCost / 100;
-            cost = MathL.CalcDiscountedValue(cost, discountRate);
+            cost = RenriVo.Manager.EventManager.instance.CalcDiscountedValue(cost, discountRate);
             return cost;
         }
 

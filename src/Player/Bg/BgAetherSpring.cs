@@ -129,7 +129,7 @@ namespace Player.Bg
 				{
 					long elapsedTime = specificTimeForProductCalculation - lastTimeHarvest;
 					
-					return (int)(bgProductTable.produceHour * elapsedTime / Constant.TimeTable.MillisecondPerHour);
+					return (int)(bgProductTable.produceHour * elapsedTime / JWWW.TIME_VALUE_MILLISECOND_HOUR);
 				}
 				else
 				{
@@ -138,7 +138,7 @@ namespace Player.Bg
 			}
 			else
 			{
-				int product = (int)(bgProductTable.produceHour * JWWW.instance.serverTimestamp.GetDuration(lastTimeHarvest) / Constant.TimeTable.MillisecondPerHour);
+				int product = (int)(bgProductTable.produceHour * JWWW.instance.serverTimestamp.GetDuration(lastTimeHarvest) / JWWW.TIME_VALUE_MILLISECOND_HOUR);
 
 				return product;
 			}

@@ -23,7 +23,7 @@ using RenriVo.GUI.Hud;
 
 namespace Player.Bg
 {
-	using BgObjectDistancePair = wc<BgObject, float>;
+	using BgObjectDistancePair = (BgObject bgObject, float distance);
 
 	public class BgData : BaseData
 	{
@@ -1211,7 +1211,7 @@ namespace Player.Bg
 		/// <summary>
 		/// Stops at the first refused recharge, so the objects after it stay uncharged.
 		/// </summary>
-		public void RechargeAll(bool isFree)
+		public void RechargeAll(bool isFree = false)
 		{
 			foreach (KeyValuePair<string, BgObject> bgObject in _bgObjects)
 			{
@@ -2479,6 +2479,23 @@ namespace Player.Bg
 				if ((bgObject.Value as IBgAttackable) != null)
 				{
 					(bgObject.Value as IBgAttackable).isAttackAllowed = !isIdle;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Sends every placed tile object's path cells, with its current penalty, to the path
+		/// finder again, so changed walls show in path finding. Objects without a scene object
+		/// register their cells when it is created.
+		/// </summary>
+		public void FindAllPaths()
+		{
+			foreach (KeyValuePair<string, BgObject> bgObject in _bgObjects)
+			{
+				BgTileObject bgTileObject = bgObject.Value as BgTileObject;
+				if (bgTileObject != null && bgTileObject.compBgTileObject != null)
+				{
+					bgTileObject.compBgTileObject.UpdateAllWakables(!bgTileObject.bgResourceTable.hasCollider);
 				}
 			}
 		}

@@ -426,7 +426,7 @@ namespace Player.Bg
 
             // The end time is capped at now. A gem finish therefore counts from now, and a late
             // timer counts from the scheduled end.
-            long completeTime = RenriVo.Base.MathL.Min(upgradeStartTime + nextLevelBgProductTable.upgradeTime, RenriVo.AssistantSystem.J.JWWW.instance.serverTimestamp.GetCurrentServerTimestamp());
+            long completeTime = System.Math.Min(upgradeStartTime + nextLevelBgProductTable.upgradeTime, RenriVo.AssistantSystem.J.JWWW.instance.serverTimestamp.GetCurrentServerTimestamp());
 
             if (isUpgradeOnly == true)
             {

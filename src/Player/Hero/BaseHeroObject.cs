@@ -98,7 +98,7 @@ namespace Player.Hero
         public string ownerID { get; private set; }
         public HeroData heroData { get; private set; }
         public PlayerData playerData { get { return heroData.playerData; } }
-        public bool isMine { get; private set; }
+        public bool isMine { get; set; }
 
         public HeroProductTable heroProductTable { get { return _heroProductTable; } }
         public HeroResourceTable heroResourceTable { get { return _heroProductTable.heroResourceTable; } }

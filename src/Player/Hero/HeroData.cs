@@ -1344,6 +1344,22 @@ namespace Player.Hero
 		}
 
 		/// <summary>
+		/// Battle end: every live hero on the map ends the game (isIdle) or looks for a new target.
+		/// With isIgnoreNotDeployedRootHero only deployed heroes are told.
+		/// </summary>
+		public void ChangAniStateIdleAllHero(bool isIgnoreNotDeployedRootHero, bool isIdle)
+		{
+			Player.Hero.FSM.HeroTransitionType transitionType = isIdle ? Player.Hero.FSM.HeroTransitionType.GAMEOVER : Player.Hero.FSM.HeroTransitionType.LOST_TARGET;
+			foreach (BaseHeroObject heroObject in this._deployedHeroObjects.Concat(this.heroObjects.Where(h => !isIgnoreNotDeployedRootHero && !h.isDeployed)))
+			{
+				if (heroObject != null && heroObject.isAlive && heroObject.compHeroObject != null && heroObject.compHeroObject.fsm != null)
+				{
+					heroObject.compHeroObject.fsm.PerformTransition(transitionType, true);
+				}
+			}
+		}
+
+		/// <summary>
 		/// Sends an enhance request and saves what the reply handler needs. Does nothing for a null
 		/// target, an empty material list or a max-level hero.
 		/// </summary>

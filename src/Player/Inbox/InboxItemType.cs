@@ -29,5 +29,6 @@ namespace Player.Inbox
 		WING,
 		WING_VOUCHER,
 		EMBLEM,
+		Hero,
 	}
 }

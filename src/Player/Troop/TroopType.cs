@@ -27,8 +27,8 @@ namespace Player.Troop
 		BUILDER,
         VILLAGER,
         /// <summary>
-        /// LENGTH is 17 and counts every member from BARBARIAN up to VILLAGER; ALL comes after it
-        /// at 18.
+        /// LENGTH is 18 and counts every member from BARBARIAN up to VILLAGER; ALL comes after it
+        /// at 19.
         /// </summary>
         LENGTH,
 		ALL,

@@ -29,7 +29,7 @@ namespace RenriVo.GUI.Components
 		public bool locked = false;
 		public bool completed = false;
 
-		MissionType _missionType = MissionType.NULL;
+		MissionType _missionType = MissionType.ATTACK;
 
 		public string missionId { get; private set; }
 

@@ -155,7 +155,7 @@ namespace RenriVo.GUI.Windows {
                     break;
 			}
 
-            if(_myPlayerData.vipData.grade == (int)Player.Vip.VipData.VipType.VIP_PRO)
+            if(_myPlayerData.vipData.grade == 3)
             {
                 vipGo.SetActive(true);
             }
@@ -372,8 +372,8 @@ namespace RenriVo.GUI.Windows {
             }
 
             foreach (KeyValuePair<Troop.TroopType, int> pair in _myPlayerData.troopData.undeployedTroopTypeCounts) {
-                // Entries at or past MAX and types with zero undeployed troops get no row.
-                if (pair.Key >= Troop.TroopType.MAX || pair.Value == 0) {
+                // Entries at or past TROJANHORSE and types with zero undeployed troops get no row.
+                if (pair.Key >= Troop.TroopType.TROJANHORSE || pair.Value == 0) {
                     continue;
                 }
 

@@ -111,9 +111,9 @@ namespace RenriVo.GUI.Windows
 
             foreach (KeyValuePair<TroopType, int> dic in _myPlayerData.troopData.undeployedTroopTypeCounts)
             {
-                // Troop types at or past CATAPULTS are skipped, and types with a zero count get no
+                // Troop types at or past TROJANHORSE are skipped, and types with a zero count get no
                 // icon.
-                if (dic.Key >= TroopType.CATAPULTS || dic.Value == 0) //캐터펄트부터는 스킬류라서 컷!
+                if (dic.Key >= TroopType.TROJANHORSE || dic.Value == 0) //트로이목마부터는 스킬류라서 컷!
                 {
                     continue;
                 }
