@@ -1,6 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using RenriVo.AssistantSystem.J;
+using RenriVo.Controller;
+
+namespace RenriVo.Manager.GameService;
 
 public class KakaoUnitySDK : MonoBehaviour, ISocialFriends
 {

@@ -1,5 +1,9 @@
 using NetServ.Net.Json;
 using UnityEngine;
+using RenriVo.AssistantSystem.J;
+using RenriVo.Controller;
+
+namespace RenriVo.Manager.GameService;
 
 public class NPAUnitySDK : MonoBehaviour
 {

@@ -25,6 +25,7 @@ namespace RenriVo.AssistantSystem.J
                 FACEBOOK_CANVAS,
                 WINDOWS_STORE,
                 GLOBAL,
+                GOOGLE_KAKAO,
             }
 
             /// <summary>
