@@ -1,19 +1,361 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Reflection;
+using LocalizationSystem;
 using RenriVo.AssistantSystem.J;
+using RenriVo.Base;
+using RenriVo.Manager;
+using UnityEngine;
 using Xunit;
+using JTable = RenriVo.AssistantSystem.J.JInOut.Table;
 
 namespace Game.Tests
 {
+    /// <summary>
+    /// Points the engine's Resources at a temporary folder holding the given text files (a null
+    /// text: no file), and afterwards forgets what was loaded from it and points back.
+    /// </summary>
+    sealed class StartResources : IDisposable
+    {
+        readonly string _previous = Environment.GetEnvironmentVariable("UNITY_RESOURCES_PATH");
+        readonly string[] _names;
+
+        public StartResources(params string[] nameAndText)
+        {
+            string root = Path.Combine(Path.GetTempPath(), "start-res-" + Guid.NewGuid().ToString("N"));
+            _names = new string[nameAndText.Length / 2];
+            for (int i = 0; i + 1 < nameAndText.Length; i += 2)
+            {
+                _names[i / 2] = nameAndText[i];
+                if (nameAndText[i + 1] == null) continue;
+                string file = Path.Combine(root, nameAndText[i] + ".txt");
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.WriteAllText(file, nameAndText[i + 1]);
+            }
+            Directory.CreateDirectory(root);
+            Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", root);
+            foreach (string name in _names) Forget(name);
+        }
+
+        static void Forget(string name)
+        {
+            Resources.UnloadAsset(Resources.Load(name, typeof(TextAsset)));
+            UnityEngine.Object any = Resources.Load(name);
+            Resources.UnloadAsset(any);
+            if (any is GameObject) UnityEngine.Object.DestroyImmediate(any);
+        }
+
+        public void Dispose()
+        {
+            foreach (string name in _names) Forget(name);
+            Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", _previous);
+        }
+    }
+
+    [Collection("Engine")]
+    public class StartTitleTests : IDisposable
+    {
+        public void Dispose()
+        {
+            EngineLoop.UnloadScene();
+        }
+
+        [Fact]
+        public void FirstLaunchShowsLogoAndClearsBannerTimeBeforeCreatingManagers()
+        {
+            PlayerPrefs.SetString("ShowBannerTime", "123");
+            Title title = new GameObject("Title").AddComponent<Title>();
+            title.talvotorCi = new GameObject("TalvotorCi");
+            title.talvotorCi.SetActive(false);
+            title.loadingImage = new GameObject("Loading");
+            title.loadingImage.SetActive(false);
+
+            EngineLoop.Step();
+            Assert.True(title.talvotorCi.activeSelf);
+            Assert.True(PlayerPrefs.HasKey("ShowBannerTime"));
+
+            // The managers prefab is a blank placeholder here: the start stops where it needs its content.
+            EngineLoop.RunFrames(5);
+            Assert.False(PlayerPrefs.HasKey("ShowBannerTime"));
+        }
+    }
+
     [Collection("Engine")]
     public class StartMyIniTests
     {
         [Fact]
-        public void ShippedSettingsAreRead()
+        public void JwwwReadsShippedSettingsAtStart()
         {
-            JWWW.MyIni ini = JWWW.MyIni.Load();
-            Assert.Equal(JWWW.MyIni.MarketType.EDITOR, ini.marketType);
-            Assert.StartsWith("http://127.0.0.1:", ini.serverInfoURL);
+            GameObject go = new GameObject("JWWW");
+            JWWW jwww = go.AddComponent<JWWW>();
+            try
+            {
+                Assert.Same(jwww, JWWW.instance);
+                Assert.Equal(JWWW.MyIni.MarketType.EDITOR, JWWW.instance.myIni.marketType);
+                Assert.Equal(LocalizationTable.LanguageCodeType.ENG, JWWW.instance.myIni.defaultLanguageCode);
+                Uri url = new Uri(JWWW.instance.myIni.serverInfoURL);
+                Assert.True(url.IsLoopback);
+                Assert.EndsWith("/sys/msg", url.AbsolutePath);
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(go);
+            }
+        }
+
+        [Fact]
+        public void SettingLinesParsedCommentsAndUnknownNamesSkippedAbsentKeepDefault()
+        {
+            string text = "# comment\r\n; comment\r\n\r\nnot a setting\r\n" +
+                "serverInfoURL = http://127.0.0.1:1/RenriVo/sys/msg\r\n" +
+                "replayUrl=http://127.0.0.1:1/r?a=b\r\n" +
+                "marketType = GOOGLE_GLOBAL\r\n" +
+                "useGuestId = true\r\n" +
+                "noSuchSetting = 1\r\n" +
+                "cacheSizeForWeb = 64\r\n";
+            using (new StartResources("MyIni", text))
+            {
+                JWWW.MyIni ini = JWWW.MyIni.Load();
+
+                Assert.Equal("http://127.0.0.1:1/RenriVo/sys/msg", ini.serverInfoURL);
+                Assert.Equal("http://127.0.0.1:1/r?a=b", ini.replayUrl);
+                Assert.Equal(JWWW.MyIni.MarketType.GOOGLE_GLOBAL, ini.marketType);
+                Assert.True(ini.useGuestId);
+                Assert.Equal(64, ini.cacheSizeForWeb);
+                Assert.Equal(320, ini.cacheSizeForAndroid);
+                Assert.Equal(string.Empty, ini.bundleVersion);
+            }
+        }
+
+        [Fact]
+        public void MissingSettingsFileGivesDefaults()
+        {
+            using (new StartResources("MyIni", null))
+            {
+                JWWW.MyIni ini = JWWW.MyIni.Load();
+
+                Assert.Equal(string.Empty, ini.serverInfoURL);
+                Assert.Equal(JWWW.MyIni.MarketType.EDITOR, ini.marketType);
+            }
+        }
+    }
+
+    [Collection("Engine")]
+    public class StartSettingsTests : IDisposable
+    {
+        public StartSettingsTests()
+        {
+            PlayerPrefs.DeleteKey(Settings.SETTINGSHASHKEY);
+            PlayerPrefs.DeleteKey("gamequality");
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.UnloadScene();
+            PlayerPrefs.DeleteKey(Settings.SETTINGSHASHKEY);
+            PlayerPrefs.DeleteKey("gamequality");
+        }
+
+        static Settings LoadSettings()
+        {
+            if (Settings.instance != null)
+            {
+                UnityEngine.Object.DestroyImmediate(Settings.instance.gameObject);
+            }
+            new GameObject("BaseSystem").AddComponent<Settings>();
+            Settings.instance.Load();
+            return Settings.instance;
+        }
+
+        [Fact]
+        public void FirstLoadSavesDefaultsAndSavedChoicesComeBack()
+        {
+            Settings settings = LoadSettings();
+            Assert.True(settings.music);
+            Assert.True(PlayerPrefs.HasKey(Settings.SETTINGSHASHKEY));
+
+            settings.music = false;
+            settings.soundVolume = 0.25f;
+            settings.guildNotification = false;
+            settings.Save();
+
+            settings = LoadSettings();
+            Assert.False(settings.music);
+            Assert.True(settings.sound);
+            Assert.Equal(0.25f, settings.soundVolume);
+            Assert.False(settings.guildNotification);
+            Assert.True(settings.heroNotification);
+        }
+
+        [Fact]
+        public void KeyAbsentFromSavedRecordKeepsDefault()
+        {
+            PlayerPrefs.SetString(Settings.SETTINGSHASHKEY, "{\"sound\": false}");
+
+            Settings settings = LoadSettings();
+
+            Assert.False(settings.sound);
+            Assert.True(settings.music);
+            Assert.Equal(1.0f, settings.musicVolume);
+            Assert.True(settings.shieldNotification);
+        }
+
+        [Theory]
+        [InlineData(null, GameQualityType.QUALITY)]
+        [InlineData("fast", GameQualityType.FAST)]
+        public void GameQualityFromItsOwnPreference(string saved, GameQualityType expected)
+        {
+            if (saved != null)
+            {
+                PlayerPrefs.SetString("gamequality", saved);
+            }
+
+            Assert.Equal(expected, LoadSettings().gameQualityType);
+        }
+
+        [Fact]
+        public void BuildSettingsReadFromResourceMissingKeyOff()
+        {
+            using (new StartResources("RenriVoSettings", "{\"skipTutorial\": true}"))
+            {
+                Settings settings = new GameObject("BaseSystem").AddComponent<Settings>();
+
+                Assert.True(settings.renriVoSettings.skipTutorial);
+                Assert.False(settings.renriVoSettings.showMissionShop);
+            }
+        }
+    }
+
+    [Collection("Engine")]
+    public class StartTableTests : IDisposable
+    {
+        const string Header = "key\tKOR\tENG\r\n";
+        const string Rows =
+            "AccountLinkPopUp_SubDesc3\t계정 연결\tLink account\r\n" +
+            "AchievementReward_InboxDesc\t업적 보상\tAchievement reward\r\n";
+
+        readonly CultureInfo _culture = CultureInfo.CurrentUICulture;
+
+        public StartTableTests()
+        {
+            new GameObject("BaseSystem").AddComponent<ResourceManager>();
+            new GameObject("Tables").AddComponent<TableManager>();
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.UnloadScene();
+            PlayerPrefs.DeleteKey("LanguageCode");
+            CultureInfo.CurrentUICulture = _culture;
+        }
+
+        [Fact]
+        public void LocalizationTableReadsSavedLanguageColumn()
+        {
+            PlayerPrefs.SetString("LanguageCode", "KOR");
+            using (new StartResources("Table/LocalizationTable_KOR", Header + Rows))
+            {
+                TableManager.instance.AddTable<LocalizationTable>();
+            }
+
+            Assert.Equal(LocalizationTable.LanguageCodeType.KOR, LocalizationTable.instance.languageCode);
+            Assert.Equal("계정 연결", LocalizationTable.instance.GetString("AccountLinkPopUp_SubDesc3"));
+            Assert.Equal("업적 보상", LocalizationTable.instance.GetString(LocalizationType.AchievementReward_InboxDesc));
+            Assert.Equal(string.Empty, LocalizationTable.instance.GetString("NoSuchString"));
+        }
+
+        [Theory]
+        [InlineData(null)]
+        [InlineData("XXX")]
+        public void SystemLanguageUsedAndSavedWhenSavedCodeMissingOrStale(string saved)
+        {
+            CultureInfo.CurrentUICulture = new CultureInfo("en-US");
+            if (saved != null)
+            {
+                PlayerPrefs.SetString("LanguageCode", saved);
+            }
+
+            using (new StartResources("Table/LocalizationTable_ENG", Header + Rows))
+            {
+                TableManager.instance.AddTable<LocalizationTable>();
+            }
+
+            Assert.Equal("ENG", PlayerPrefs.GetString("LanguageCode"));
+            Assert.Equal("Link account", LocalizationTable.instance.GetString("AccountLinkPopUp_SubDesc3"));
+        }
+
+        [Fact]
+        public void MissingTableFileLeavesTableRegisteredAndEmpty()
+        {
+            PlayerPrefs.SetString("LanguageCode", "JPN");
+            using (new StartResources("Table/LocalizationTable_JPN", null))
+            {
+                TableManager.instance.AddTable<LocalizationTable>();
+            }
+
+            Assert.NotNull(TableManager.instance.GetTable<LocalizationTable>());
+            Assert.Equal(string.Empty, LocalizationTable.instance.GetString("AccountLinkPopUp_SubDesc3"));
+        }
+    }
+
+    [Collection("Engine")]
+    public class StartTableParserTests
+    {
+        [Theory]
+        [InlineData("key,name\r\n1,\"a, \"\"b\"\"\"\r\n")]
+        [InlineData("key\tname\n1\ta, \"b\"\n")]
+        public void CellsSplitByTabOrCsvWithQuotes(string text)
+        {
+            JTable table = new JTable(text);
+
+            Assert.Equal(2, table.rowCount);
+            Assert.Equal("a, \"b\"", table.GetValue(1, "NAME"));
+        }
+
+        [Fact]
+        public void ShortRowAndMissingColumnReadEmpty()
+        {
+            JTable table = new JTable("key\tname\tvalue\n1\tx\n\n2\ty\t5\n");
+
+            Assert.Equal(3, table.rowCount);
+            Assert.Equal(string.Empty, table.GetValue(1, "value"));
+            Assert.Equal("5", table.GetValue(2, "value"));
+            Assert.Equal(-1, table.GetKeyIndex("missing"));
+            Assert.Equal(string.Empty, table.GetValue(2, "missing"));
+        }
+    }
+
+    [Collection("Engine")]
+    public class StartSecureValueTests : IDisposable
+    {
+        public void Dispose()
+        {
+            RenriVoUtility.hp = 0;
+            PlayerPrefs.DeleteKey("attack");
+        }
+
+        [Theory]
+        [InlineData(typeof(SecureInt), 8)]
+        [InlineData(typeof(SecureBool), 7)]
+        [InlineData(typeof(SecureFloat), 9)]
+        public void ValueChangedInMemoryIsReported(Type type, int code)
+        {
+            RenriVoUtility.sv = 123457;
+            RenriVoUtility.hp = 0;
+            object secure = Activator.CreateInstance(type, new object[] { false });
+            PropertyInfo value = type.GetProperty("value");
+            FieldInfo raw = type.GetField("_value", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            value.SetValue(secure, Convert.ChangeType(1, value.PropertyType));
+            value.GetValue(secure);
+            Assert.Equal(0, RenriVoUtility.hp);
+            Assert.False(PlayerPrefs.HasKey("attack"));
+
+            raw.SetValue(secure, Convert.ChangeType(0, raw.FieldType));
+            Assert.Equal(Convert.ChangeType(0, raw.FieldType), value.GetValue(secure));
+            Assert.Equal(code, RenriVoUtility.hp);
+            Assert.Equal(code.ToString(), PlayerPrefs.GetString("attack"));
         }
     }
 }

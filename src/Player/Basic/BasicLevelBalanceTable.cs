@@ -16,8 +16,7 @@ namespace Player.Basic
         public int defense;         //레벨별 영웅 방어력
 
         /// <summary>
-        /// Unlike the other parsers this loop starts at row 0, so every row must hold integers in
-        /// all five columns or Convert.ToInt32 throws.
+        /// Every data row must hold integers in all five columns or Convert.ToInt32 throws.
         /// </summary>
         static public Dictionary<int, BasicLevelBalanceTable> Parse(string tableName)
         {
@@ -32,7 +31,7 @@ namespace Player.Basic
             int attack_key_index = table.GetKeyIndex("attack", true);
             int defense_key_index = table.GetKeyIndex("defense", true);
 
-            for (int i = 0; i < table.Rows.Count; ++i)
+            for (int i = 1; i < table.Rows.Count; ++i)  // index 0 = Header
             {
                 BasicLevelBalanceTable data = new BasicLevelBalanceTable();
                 data.level = Convert.ToInt32(table.GetValue(i, level_key_index));

@@ -101,9 +101,9 @@ namespace Player.Hero
 			int colBone = table.GetKeyIndex("bone", true);
 			int colController = table.GetKeyIndex("controller", true);
 			
-			// Unlike the other loaders this starts at row 0, and it stores by indexer, so a later
-			// duplicate id replaces an earlier one.
-			for (int i=0;i<table.Rows.Count;i++)
+			// Row 0 holds the column names. Rows are stored by indexer, so a later duplicate id
+			// replaces an earlier one.
+			for (int i=1;i<table.Rows.Count;i++)
 			{
 				HeroResourceTable row = new HeroResourceTable();
 				

@@ -23,7 +23,7 @@ namespace Player.Mission
             int emotionDescKeyIndex = table.GetKeyIndex("Emotion_Desc", true);
             int localizationIDKeyIndex = table.GetKeyIndex("LocalizationID", true);
 
-            for (int i = 0; i < table.Rows.Count; i++)
+            for (int i = 1; i < table.Rows.Count; i++)  // index 0 = Header
             {
                 MissionTalkingTable talking = new MissionTalkingTable();
 

@@ -38,8 +38,13 @@ namespace Player.Replay
 
                 data.TryGetValue("dir", out objDir);
 
-                // A missing or non-string direction leaves it as zero.
-                if (objDir is string)
+                // Recorded live the direction is a Vector3; read back it is an "x,z" string. A
+                // missing direction leaves it as zero.
+                if (objDir is Vector3)
+                {
+                    _attackDirection = (Vector3)objDir;
+                }
+                else if (objDir is string)
                 {
                     _attackDirection = ReplayCommandSerializer.DeserializeVector3(objDir as string);
                 }
