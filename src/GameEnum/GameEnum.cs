@@ -1,8 +1,7 @@
 namespace GameEnum
 {
 	/// <summary>
-	/// Keys of the argument dictionary handed to a game mode (written for the program: the first
-	/// commit calls it without holding it). The member name, by ToString(), is the dictionary key.
+	/// Keys of the argument dictionary handed to a game mode. The member name, by ToString(), is the dictionary key.
 	/// </summary>
 	public static class GameEnum
 	{

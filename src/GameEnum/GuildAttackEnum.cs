@@ -1,8 +1,7 @@
 namespace GameEnum
 {
 	/// <summary>
-	/// Keys of the argument dictionary handed to a guild attack (written for the program: the
-	/// first commit calls it without holding it). The member name, by ToString(), is the key.
+	/// Keys of the argument dictionary handed to a guild attack. The member name, by ToString(), is the key.
 	/// </summary>
 	public static class GuildAttackEnum
 	{

@@ -4,8 +4,7 @@ using UnityEngine;
 namespace RenriVo.GUI
 {
 	/// <summary>
-	/// League bonus numbers that pop up on the attack HUD when a star is won (written for the
-	/// program: the first commit calls it without holding it). Shows the two bonuses of the star
+	/// League bonus numbers that pop up on the attack HUD when a star is won. Shows the two bonuses of the star
 	/// tier, each as an amount and a resource icon, the way LeagueBonusUI shows them in its panel.
 	/// </summary>
 	public class UILeagueBonus : MonoBehaviour

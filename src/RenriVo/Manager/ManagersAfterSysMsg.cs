@@ -3,9 +3,8 @@ using UnityEngine;
 namespace RenriVo.Manager
 {
 	/// <summary>
-	/// Prefab references for the managers that Main creates only after the server message step
-	/// (written for the program: the first commit calls it without holding it); like Managers, it
-	/// holds inspector-assigned prefabs and has no logic of its own.
+	/// Prefab references for the managers that Main creates only after the server message step;
+	/// like Managers, it holds inspector-assigned prefabs and has no logic of its own.
 	/// </summary>
 	public class ManagersAfterSysMsg : MonoBehaviour
 	{

@@ -3,8 +3,7 @@ using UnityEngine;
 namespace RenriVo.GUI.WhiteInOut
 {
 	/// <summary>
-	/// Full-screen white cover faded over the screen while a game mode loads (written for the
-	/// program: the first commit calls it without holding it). Title creates it once from the
+	/// Full-screen white cover faded over the screen while a game mode loads. Title creates it once from the
 	/// Managers prefab. WhiteOut shows the cover and fades it up to opaque white; WhiteIn fades it
 	/// back to clear and then hides it, so an inactive GameObject means no cover on screen.
 	/// </summary>

@@ -6,8 +6,7 @@ using LocalizationSystem;
 namespace RenriVo.GUI.Components.GuildWar
 {
     /// <summary>
-    /// Hero entry in the guild war battle window's hero list (written for the program: the first
-    /// commit calls it without holding it). Its checkbox puts the hero into a slot of the window or
+    /// Hero entry in the guild war battle window's hero list. Its checkbox puts the hero into a slot of the window or
     /// takes it out; a dead hero is shown grey and cannot be checked.
     /// </summary>
     public class GuildWarHeroListButtonMsgHandler : MonoBehaviour
