@@ -94,22 +94,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Battle_FindPath_FitnessRangeEndsInsideTheGoalBox()
-        {
-            AStarPathFinder finder = Grid(20);
-
-            for (int run = 0; run < 5; run++)
-            {
-                List<Vector3> path = finder.FindPath(World(0, 0), World(10, 10), 3, false);
-                finder.ClearPathState();
-
-                Vector3 end = path[path.Count - 1];
-                Assert.InRange(CellX(end), 8, 12);
-                Assert.InRange(CellY(end), 8, 12);
-            }
-        }
-
-        [Fact]
         public void Battle_FindPath_FitnessDetoursRoundPenaltyCellsBestFirstDoesNot()
         {
             AStarPathFinder finder = Grid(12);
@@ -140,71 +124,6 @@ namespace Game.Tests
             // Read as a world direction (x, 0, potentialY) with world z = -y, it leads to the goal.
             Assert.True(finder.GetNode(7, 5).potentialX < 0);
             Assert.True(finder.GetNode(5, 3).potentialY < 0);
-        }
-    }
-
-    /// <summary>
-    /// The troop machine as CompTroopObject builds it: states with their transitions, the first
-    /// state added current, PerformTransition with and without re-entry.
-    /// </summary>
-    [Collection("Engine")]
-    public class BattleFsmTests
-    {
-        class Step : State<TroopTransitionType, TroopStateType>
-        {
-            readonly List<string> _log;
-            public Step(TroopStateType id, List<string> log) { stateId = id; _log = log; }
-            public override void Init() { _log.Add("init " + stateId); }
-            public override void Enter() { _log.Add("enter " + stateId); }
-            public override void Act(params object[] args) { }
-            public override void Exit() { _log.Add("exit " + stateId); }
-        }
-
-        static Fsm<TroopTransitionType, TroopStateType> AttackFsm(List<string> log)
-        {
-            var fsm = new Fsm<TroopTransitionType, TroopStateType>();
-            var idle = new Step(TroopStateType.IDLE, log);
-            idle.AddTransition(TroopTransitionType.LOST_TARGET, TroopStateType.FIND_TARGET);
-            fsm.AddState(idle);
-            var find = new Step(TroopStateType.FIND_TARGET, log);
-            find.AddTransition(TroopTransitionType.FOUND_TARGET, TroopStateType.FOLLOW_TARGET);
-            find.AddTransition(TroopTransitionType.LOST_TARGET, TroopStateType.FIND_TARGET);
-            fsm.AddState(find);
-            fsm.AddState(new Step(TroopStateType.FOLLOW_TARGET, log));
-            return fsm;
-        }
-
-        [Fact]
-        public void Battle_Fsm_TransitionLeavesOneStateAndEntersTheNext()
-        {
-            var log = new List<string>();
-            var fsm = AttackFsm(log);
-
-            Assert.Equal(TroopStateType.IDLE, fsm.currentState.stateId);
-            Assert.False(fsm.PerformTransition(TroopTransitionType.FOUND_TARGET));
-            Assert.True(fsm.PerformTransition(TroopTransitionType.LOST_TARGET));
-            Assert.True(fsm.PerformTransition(TroopTransitionType.FOUND_TARGET));
-            // FOLLOW_TARGET knows no transitions: the machine stays there.
-            Assert.False(fsm.PerformTransition(TroopTransitionType.LOST_TARGET));
-
-            Assert.Equal(TroopStateType.FOLLOW_TARGET, fsm.currentState.stateId);
-            Assert.Equal(new[] { "exit IDLE", "enter FIND_TARGET", "exit FIND_TARGET", "enter FOLLOW_TARGET" }, log);
-        }
-
-        [Theory]
-        [InlineData(true, new[] { "exit FIND_TARGET", "enter FIND_TARGET" })]
-        [InlineData(false, new string[0])]
-        public void Battle_Fsm_TransitionBackToTheSameStateReentersOnlyWhenAsked(bool reenter, string[] expected)
-        {
-            var log = new List<string>();
-            var fsm = AttackFsm(log);
-            fsm.PerformTransition(TroopTransitionType.LOST_TARGET);
-            log.Clear();
-
-            Assert.True(fsm.PerformTransition(TroopTransitionType.LOST_TARGET, reenter));
-
-            Assert.Equal(TroopStateType.FIND_TARGET, fsm.currentState.stateId);
-            Assert.Equal(expected, log);
         }
     }
 

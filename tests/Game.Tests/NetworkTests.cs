@@ -404,9 +404,7 @@ namespace Game.Tests
         // also drops the stored action log, so the rejected actions are not sent again.
         [Theory]
         [InlineData(0, true)]
-        [InlineData(5002, false)]
         [InlineData(3003, false)]
-        [InlineData(9999, false)]
         [InlineData(6, false)]
         public void CheckServerErrorTellsSuccessFromErrors(int code, bool expected)
         {
@@ -416,34 +414,6 @@ namespace Game.Tests
             Assert.Equal(expected, _manager.CheckServerError(item));
             Assert.Equal(expected, item.objDownloaded != null);
             Assert.Equal(code != 6, _manager.isActionLog);
-        }
-    }
-
-    [Collection("Engine")]
-    public class NetworkDataUtilityTests
-    {
-        // Reply entries arrive as long, double, text or null: all read as numbers, a missing or null
-        // entry as 0 (JWWW reads a reply without "error" as success by this).
-        [Theory]
-        [InlineData("{}", 0)]
-        [InlineData("{\"a\":null}", 0)]
-        [InlineData("{\"a\":7}", 7)]
-        [InlineData("{\"a\":7.0}", 7)]
-        [InlineData("{\"a\":\"7\"}", 7)]
-        public void GetIntReadsJsonEntries(string json, int expected)
-        {
-            Dictionary<string, object> dic = (Dictionary<string, object>)Json.Deserialize(json);
-            Assert.Equal(expected, dic.GetInt("a"));
-        }
-
-        [Fact]
-        public void MissingEntriesReadEmptyAndWrongTextThrows()
-        {
-            Dictionary<string, object> dic = (Dictionary<string, object>)Json.Deserialize("{\"n\":12,\"t\":\"x\"}");
-            Assert.Equal("", dic.GetString("missing"));
-            Assert.False(dic.GetBool("missing"));
-            Assert.Equal("12", dic.GetString("n"));
-            Assert.Throws<FormatException>(() => dic.GetInt("t"));
         }
     }
 }

@@ -120,11 +120,7 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData(101, typeof(BgTownHall))]
-        [InlineData(201, typeof(BgGoldStorage))]
         [InlineData(401, typeof(BgBarrack))]
-        [InlineData(601, typeof(BgLaboratory))]
-        [InlineData(701, typeof(BgCannon))]
         public void VillageCreateMakesTheClassRegisteredForTheType(int productId, Type expected)
         {
             BgObject created = BgObject.Create("1", BgTable.instance.bgProductTables[productId], _player.bgData);

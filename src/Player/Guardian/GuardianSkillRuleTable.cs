@@ -38,7 +38,7 @@ namespace Player.Guardian
             int columnLoop = table.GetKeyIndex("Loop", true);
             int columnCoolTime = table.GetKeyIndex("CoolTime", true);
 
-            for (int i = 0; i < table.Rows.Count; i++)
+            for (int i = 1; i < table.Rows.Count; i++)
             {
                 GuardianSkillRuleTable instance = new GuardianSkillRuleTable();
 

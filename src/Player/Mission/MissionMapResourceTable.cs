@@ -47,9 +47,7 @@ namespace Player.Mission
 			var scrollMinZIndex = table.GetKeyIndex("scrollMinZ", true);
 			var scrollMaxZIndex = table.GetKeyIndex("scrollMaxZ", true);
 			
-			// This loop starts at row 0, unlike the other loaders. Row 0 gets in only if its first
-			// cell is not empty, so a header row here would be stored as a map entry.
-			for (int i = 0; i < table.Rows.Count; ++i)
+			for (int i = 1; i < table.Rows.Count; ++i)
 			{
 				var missionMapResourceTable =new MissionMapResourceTable();
 				

@@ -141,7 +141,7 @@ namespace Player.Skill
 			SkillCommonTable	temp  = null;
 			RenriVo.AssistantSystem.J.JInOut.Table				table = new RenriVo.AssistantSystem.J.JInOut.Table(textAsset.text);
 			
-			for (int j = 0; j < table.Rows.Count; j++)
+			for (int j = 1; j < table.Rows.Count; j++)
 			{
 				// Rows with an empty first column are skipped, so blank or spacer lines in the
 				// sheet produce no entry.

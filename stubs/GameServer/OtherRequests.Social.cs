@@ -1,0 +1,588 @@
+// Stand-in for the game's server (a game server is not rebuilt): the guild, guild war, friend, ranking and chat requests
+// of OtherRequests. Guilds, invitations, friendships and chat channels live in this server's memory, shared by the
+// players it has seen; a guild keeps what its members send (name, description, symbol, notice, chat, donated troops and
+// resources, guardian places, fort layout). A guild's town starts empty and nothing in it is built, repaired or fought
+// over by rules of this server: the guild war is always out of season (status NONE), rankings are empty.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace GameServer
+{
+    public static partial class OtherRequests
+    {
+        sealed class GuildRecord
+        {
+            public long uid;
+            // name, desc, type, symbol, condition, name_changetime: as the guild's members sent them.
+            public Dictionary<string, object> kept = new Dictionary<string, object>();
+            public long masterUid;
+            public readonly SortedDictionary<long, Dictionary<string, object>> members = new SortedDictionary<long, Dictionary<string, object>>(); // uid -> joinedTime, role
+            // The guild's town as the program reads a village (bgData, ...), plus guildStatus and guardianData.
+            public Dictionary<string, object> town;
+            public readonly List<object> messages = new List<object>();
+            public string notifyId = "", notifyMessage = "";
+            // Troops donated to the camp and troops taken into members' halls: KIND -> { level -> count }.
+            public readonly Dictionary<string, object> campTroops = new Dictionary<string, object>();
+            public readonly Dictionary<long, Dictionary<string, object>> hallTroops = new Dictionary<long, Dictionary<string, object>>();
+            public long lastDonation, lastTake;
+        }
+
+        static readonly SortedDictionary<long, GuildRecord> guilds = new SortedDictionary<long, GuildRecord>();
+        static readonly List<Dictionary<string, object>> invitations = new List<Dictionary<string, object>>();
+        static long lastGuildUid, lastMessageId, lastInvitationId;
+
+        static GuildRecord GuildOf(long uid)
+        {
+            GuildRecord g;
+            return guilds.TryGetValue(uid, out g) ? g : null;
+        }
+
+        static GuildRecord MyGuild(Player player)
+        {
+            return GuildOf(Long(Part(player.state, "basicData"), "JOINED_GUILD_UID"));
+        }
+
+        // The guild as /guild/info gives it (the program's GuildData and guild lists read these keys).
+        static Dictionary<string, object> GuildInfo(GuildRecord g)
+        {
+            Dictionary<string, object> info = new Dictionary<string, object>(g.kept);
+            List<object> members = new List<object>();
+            long totalTrophy = 0;
+            foreach (KeyValuePair<long, Dictionary<string, object>> m in g.members)
+            {
+                Player p = Known(m.Key, null);
+                Dictionary<string, object> basic = p != null ? Part(p.state, "basicData") : D();
+                totalTrophy += Long(basic, "TROPHY");
+                members.Add(D("uid", m.Key, "nickname", Str(basic, "NICKNAME"), "level", Long(basic, "LEVEL"), "trophy", Long(basic, "TROPHY"),
+                    "joinedTime", Long(m.Value, "joinedTime"), "role", Str(m.Value, "role")));
+            }
+            info["uid"] = g.uid;
+            info["master"] = new List<object> { g.masterUid };
+            info["members"] = members;
+            info["numMembers"] = (long)members.Count;
+            info["totalTrophy"] = totalTrophy;
+            info["guildtown"] = g.town;
+            return info;
+        }
+
+        // The player becomes a member (role as given) and their basicData names the guild.
+        static Dictionary<string, object> Join(Player player, GuildRecord g, string role)
+        {
+            long now = Now();
+            g.members[player.uid] = D("joinedTime", now, "role", role);
+            Dictionary<string, object> basic = Part(player.state, "basicData");
+            basic["JOINED_GUILD_UID"] = g.uid;
+            basic["JOINED_TIME"] = now;
+            basic["IS_MASTER"] = role == "master";
+            basic["GUILD_ROLE"] = role;
+            basic["GUILD_NAME"] = Str(g.kept, "name");
+            basic["GUILD_SYMBOL"] = Str(g.kept, "symbol");
+            AddMessage(g, player, role == "master" ? "create" : "join", "");
+            return D("cur_guild_uid", g.uid, "is_master", role == "master", "joined_time", now);
+        }
+
+        static void Leave(Player player, GuildRecord g, string type)
+        {
+            if (g == null) return;
+            g.members.Remove(player.uid);
+            Dictionary<string, object> basic = Part(player.state, "basicData");
+            basic["JOINED_GUILD_UID"] = 0L;
+            basic["LEFT_TIME"] = Now();
+            basic["IS_MASTER"] = false;
+            basic["GUILD_ROLE"] = "";
+            basic["GUILD_NAME"] = "";
+            basic["GUILD_SYMBOL"] = "";
+            AddMessage(g, player, type, "");
+            if (g.members.Count == 0) guilds.Remove(g.uid);
+            else if (g.masterUid == player.uid)
+            {
+                foreach (long uid in g.members.Keys) { g.masterUid = uid; break; }
+                g.members[g.masterUid]["role"] = "master";
+            }
+        }
+
+        static void AddMessage(GuildRecord g, Player author, string type, string text)
+        {
+            lastMessageId++;
+            Dictionary<string, object> m = g.members.ContainsKey(author.uid) ? g.members[author.uid] : D();
+            Dictionary<string, object> basic = Part(author.state, "basicData");
+            g.messages.Add(D("id", lastMessageId.ToString(CultureInfo.InvariantCulture), "type", type, "message", text, "createdTime", Now(),
+                "author", D("uid", author.uid, "nickname", Str(basic, "NICKNAME"), "level", Long(basic, "LEVEL"), "trophy", Long(basic, "TROPHY"),
+                    "joinedTime", Long(m, "joinedTime"), "role", Str(m, "role"))));
+        }
+
+        // A guild town read or visit: the guild with its town, as the program's guild mode reads it.
+        static Dictionary<string, object> TownOf(GuildRecord g, Player player, long townType)
+        {
+            if (g == null) return D();
+            return D("guild_info", GuildInfo(g), "town_type", townType, "is_master", g.masterUid == player.uid);
+        }
+
+        static Dictionary<string, object> Camp(GuildRecord g)
+        {
+            return D("troops", g.campTroops, "last_donation_time", g.lastDonation);
+        }
+
+        static Dictionary<string, object> Guild(string path, Dictionary<string, object> data, Player player)
+        {
+            GuildRecord mine = MyGuild(player);
+            switch (path)
+            {
+                case "/guild/create":
+                {
+                    Leave(player, mine, "leave");
+                    lastGuildUid++;
+                    GuildRecord g = new GuildRecord { uid = lastGuildUid, masterUid = player.uid };
+                    foreach (string key in new[] { "name", "desc", "type", "symbol", "condition" })
+                    {
+                        if (data.ContainsKey(key)) g.kept[key] = data[key];
+                    }
+                    g.town = D("guildStatus", D("TOWNHALL_LV", 1L, "STAR", 0L, "GEM", 0L, "GEM_USED", 0L, "GOLD", 0L, "NECTAR", 0L),
+                        "bgData", D("VER", 0L, "CREATED_BGOBJECT_COUNT", 0L, "BGOBJECTS", D()),
+                        "guardianData", D("LIST", D(), "PLACED", D()));
+                    guilds[g.uid] = g;
+                    return Join(player, g, "master");
+                }
+                case "/guild/join":
+                {
+                    GuildRecord g = GuildOf(Long(data, "guild_uid"));
+                    if (g == null) return D();
+                    if (mine != g) Leave(player, mine, "leave");
+                    return Join(player, g, "member");
+                }
+                case "/guild/leave":
+                    Leave(player, mine, "leave");
+                    return D("cur_guild_uid", 0L, "is_master", false);
+                case "/guild/kickout":
+                {
+                    GuildRecord g = GuildOf(Long(data, "guild_uid"));
+                    Player member = Known(Long(data, "member_uid"), null);
+                    if (g != null && member != null && g.members.ContainsKey(member.uid)) Leave(member, g, "kickout");
+                    return D();
+                }
+                case "/guild/role/change":
+                {
+                    GuildRecord g = GuildOf(Long(data, "guild_uid"));
+                    long uid = Long(data, "user_uid");
+                    if (g != null && g.members.ContainsKey(uid))
+                    {
+                        string role = Str(data, "new_role");
+                        if (role == "master")
+                        {
+                            g.members[g.masterUid]["role"] = "member";
+                            g.masterUid = uid;
+                        }
+                        g.members[uid]["role"] = role;
+                        Player p = Known(uid, null);
+                        if (p != null)
+                        {
+                            Part(p.state, "basicData")["GUILD_ROLE"] = role;
+                            Part(p.state, "basicData")["IS_MASTER"] = role == "master";
+                        }
+                        AddMessage(g, player, "role", "");
+                    }
+                    return D();
+                }
+                case "/guild/modify":
+                {
+                    GuildRecord g = GuildOf(Long(data, "guild_uid")) ?? mine;
+                    if (g == null) return D();
+                    foreach (string key in new[] { "desc", "type", "symbol", "condition" })
+                    {
+                        if (data.ContainsKey(key)) g.kept[key] = data[key];
+                    }
+                    Part(player.state, "basicData")["GUILD_SYMBOL"] = Str(g.kept, "symbol");
+                    return D("updated", D("guild_uid", g.uid, "symbol", Str(g.kept, "symbol")));
+                }
+                case "/guild/name/change":
+                    if (mine != null)
+                    {
+                        mine.kept["name"] = Str(data, "name");
+                        mine.kept["name_changetime"] = Now();
+                        foreach (long uid in mine.members.Keys)
+                        {
+                            Player p = Known(uid, null);
+                            if (p != null) Part(p.state, "basicData")["GUILD_NAME"] = Str(data, "name");
+                        }
+                    }
+                    return D();
+                case "/guild/info":
+                {
+                    GuildRecord g = GuildOf(Long(data, "guild_uid"));
+                    return g != null ? D("guild", GuildInfo(g)) : D();
+                }
+                case "/guild/recommend":
+                case "/guild/find":
+                {
+                    // The guilds on this server (by name for a search), in the order they were made.
+                    List<object> found = new List<object>();
+                    string keyword = Str(data, "keyword");
+                    foreach (GuildRecord g in guilds.Values)
+                    {
+                        if (keyword == "" || Str(g.kept, "name").IndexOf(keyword, StringComparison.OrdinalIgnoreCase) >= 0) found.Add(GuildInfo(g));
+                    }
+                    return D("guilds", found);
+                }
+                case "/guild/recommend/register":
+                    return D();
+                case "/guild/invite/send":
+                {
+                    if (mine == null) return D();
+                    lastInvitationId++;
+                    Dictionary<string, object> basic = Part(player.state, "basicData");
+                    invitations.Add(D("id", lastInvitationId.ToString(CultureInfo.InvariantCulture), "invitee_uid", Long(data, "invitee_uid"), "createdTime", Now(),
+                        "host", D("uid", player.uid, "nick", Str(basic, "NICKNAME"), "lv", Long(basic, "LEVEL")), "guild", GuildInfo(mine)));
+                    return D();
+                }
+                case "/guild/invite/list":
+                {
+                    List<object> mineInvited = new List<object>();
+                    foreach (Dictionary<string, object> inv in invitations)
+                    {
+                        if (Long(inv, "invitee_uid") == player.uid)
+                        {
+                            GuildRecord g = GuildOf(Long(Get(inv, "guild") as Dictionary<string, object>, "uid"));
+                            if (g != null) inv["guild"] = GuildInfo(g);
+                            mineInvited.Add(inv);
+                        }
+                    }
+                    return D("invitations", mineInvited);
+                }
+                case "/guild/invite/accept":
+                case "/guild/invite/reject":
+                {
+                    Dictionary<string, object> inv = invitations.Find(i => Str(i, "id") == Str(data, "invitation_id"));
+                    if (inv == null) return D();
+                    invitations.Remove(inv);
+                    GuildRecord g = GuildOf(Long(Get(inv, "guild") as Dictionary<string, object>, "uid"));
+                    if (path.EndsWith("accept", StringComparison.Ordinal) && g != null)
+                    {
+                        if (mine != g) Leave(player, mine, "leave");
+                        return Join(player, g, "member");
+                    }
+                    return D();
+                }
+                case "/guild/msg/send":
+                {
+                    GuildRecord g = GuildOf(Long(data, "guild_uid")) ?? mine;
+                    if (g != null) AddMessage(g, player, Str(data, "msg_type") != "" ? Str(data, "msg_type") : "chat", Str(data, "msg_text"));
+                    return D();
+                }
+                case "/guild/msg/list":
+                {
+                    GuildRecord g = GuildOf(Long(data, "guild_uid")) ?? mine;
+                    List<object> newestFirst = new List<object>(g != null ? g.messages : new List<object>());
+                    newestFirst.Reverse();
+                    return D("messages", newestFirst);
+                }
+                case "/guild/msg/news":
+                {
+                    GuildRecord g = GuildOf(Long(data, "guild_uid")) ?? mine;
+                    if (g == null) return D();
+                    // The messages after the one the program saw last.
+                    int count = 0;
+                    for (int i = g.messages.Count - 1; i >= 0 && Str(g.messages[i] as Dictionary<string, object>, "id") != Str(data, "msg_oid"); i--) count++;
+                    return D("new_msg_count", count, "notify_id", g.notifyId, "notify_message", g.notifyMessage, "push_cooltime", 0L);
+                }
+                case "/guild/notify/update":
+                {
+                    GuildRecord g = GuildOf(Long(data, "guild_uid")) ?? mine;
+                    if (g != null)
+                    {
+                        lastMessageId++;
+                        g.notifyId = lastMessageId.ToString(CultureInfo.InvariantCulture);
+                        g.notifyMessage = Str(data, "message");
+                    }
+                    return D();
+                }
+                case "/guild/notify/push":
+                    return D();
+                case "/guild/town/read":
+                    return TownOf(mine, player, Long(data, "town_type"));
+                case "/guild/town/visit":
+                    return TownOf(GuildOf(Long(data, "guild_uid")), player, Long(data, "town_type"));
+                case "/guild/town/ranking":
+                {
+                    GuildRecord g = GuildOf(Long(data, "guild_uid")) ?? mine;
+                    return D("members", g != null ? GuildInfo(g)["members"] : new List<object>());
+                }
+                case "/guild/town/donate":
+                    // The resources members give are kept in the guild's status.
+                    if (mine != null)
+                    {
+                        Dictionary<string, object> status = Part(mine.town, "guildStatus");
+                        status["GOLD"] = Long(status, "GOLD") + Long(data, "gold");
+                        status["NECTAR"] = Long(status, "NECTAR") + Long(data, "nectar");
+                        status["GEM"] = Long(status, "GEM") + Long(data, "gem");
+                    }
+                    return D();
+                case "/guild/town/bg/move":
+                    // The fort layout: new tile coordinates for the town's objects that exist.
+                    if (mine != null)
+                    {
+                        Dictionary<string, object> objects = Part(Part(mine.town, "bgData"), "BGOBJECTS");
+                        foreach (KeyValuePair<string, object> moved in Get(data, "placed_state") as Dictionary<string, object> ?? D())
+                        {
+                            Dictionary<string, object> bg = Get(objects, moved.Key) as Dictionary<string, object>;
+                            if (bg != null) bg["TC"] = moved.Value;
+                        }
+                    }
+                    return D();
+                case "/guild/town/bg/upgrade":
+                case "/guild/town/bg/upgrade_multi":
+                case "/guild/town/bg/upgrade_qc":
+                case "/guild/town/bg/upgrade_cancel":
+                case "/guild/town/bg/repair":
+                case "/guild/town/bg/repair_qc":
+                case "/guild/town/bg/repair_cancel":
+                case "/guild/town/guardian/lvup_by_hero":
+                    // Building, repairing and levelling in the guild's town are the server's rules: nothing changes.
+                    return D();
+                case "/guild/town/guardian/place_to":
+                    if (mine != null) Part(mine.town, "guardianData")["PLACED"] = Get(data, "placed_state") ?? D();
+                    return D();
+                case "/guild/town/guardian/inc_limit_cnt":
+                    return mine != null ? ExpandLimit(Part(mine.town, "guardianData"), "LIMIT_COUNT", Long(data, "inc_cnt")) : D();
+                case "/guild/camp/info":
+                    return mine != null ? D("guildcamp", Camp(mine)) : D("guildcamp", D());
+                case "/guild/camp/donate":
+                    if (mine == null) return D("guildcamp", D());
+                    foreach (object item in List(data, "donated_troops"))
+                    {
+                        Dictionary<string, object> troop = item as Dictionary<string, object>;
+                        Dictionary<string, object> levels = Part(mine.campTroops, Str(troop, "kind"));
+                        string lv = Str(troop, "lv");
+                        levels[lv] = Long(levels, lv) + Long(troop, "count");
+                    }
+                    mine.lastDonation = Now();
+                    Part(player.state, "basicData")["GUILD_TROOP_DONA_TIME"] = mine.lastDonation;
+                    return D("guildcamp", Camp(mine));
+                case "/guild/camp/take":
+                {
+                    // The camp's troops go to the taking member's hall.
+                    if (mine == null) return D("guildcamp", D(), "guildhall", D("troops", D()));
+                    Dictionary<string, object> hall;
+                    if (!mine.hallTroops.TryGetValue(player.uid, out hall)) mine.hallTroops[player.uid] = hall = D();
+                    foreach (KeyValuePair<string, object> kind in mine.campTroops)
+                    {
+                        Dictionary<string, object> to = Part(hall, kind.Key);
+                        foreach (KeyValuePair<string, object> lv in (Dictionary<string, object>)kind.Value) to[lv.Key] = Long(to, lv.Key) + Long((Dictionary<string, object>)kind.Value, lv.Key);
+                    }
+                    mine.campTroops.Clear();
+                    mine.lastTake = Now();
+                    Part(player.state, "basicData")["GUILD_TROOP_TAKE_TIME"] = mine.lastTake;
+                    return D("guildcamp", Camp(mine), "guildhall", D("troops", hall, "last_take_time", mine.lastTake));
+                }
+                case "/guild/camp/complete/cooltime":
+                    return D();
+            }
+            return null;
+        }
+
+        static Dictionary<string, object> GuildWar(string path, Dictionary<string, object> data, Player player)
+        {
+            switch (path)
+            {
+                case "/guild/war/status":
+                    // No guild war season runs on this server.
+                    return D("war", "NONE", "guild", "STANDARD", "next", 0L, "is_reward", false);
+                case "/guild/war/register_request/cnt":
+                    return D("request", 0L);
+                case "/guild/war/ranking/guild":
+                    return D("top", new List<object>());
+                case "/guild/war/ranking/contribution":
+                {
+                    GuildRecord g = GuildOf(Long(data, "guild_uid"));
+                    return D("members", g != null ? GuildInfo(g)["members"] : new List<object>());
+                }
+                case "/guild/war/protector/visit":
+                    // A guild's protector: a member's village (the first one seen), nothing to plunder.
+                {
+                    GuildRecord g = GuildOf(Long(data, "guild_uid"));
+                    Player protector = null;
+                    if (g != null) foreach (long uid in g.members.Keys) { protector = protector ?? Known(uid, null); }
+                    return D("protector", VillageOf(protector ?? player), "gold", 0L, "nectar", 0L, "aether", 0L, "is_lock", false);
+                }
+                case "/guild/war/fort/visit":
+                {
+                    GuildRecord g = GuildOf(Long(data, "guild_uid")) ?? MyGuild(player);
+                    return g != null ? D("guild_info", GuildInfo(g), "gold", 0L, "nectar", 0L, "aether", 0L, "is_lock", false) : D("gold", 0L, "nectar", 0L);
+                }
+                case "/guild/war/battlefield/battle_log":
+                case "/guild/war/battlefield/read":
+                case "/guild/war/battlefield/read_enemy":
+                case "/guild/war/battlefield/status":
+                case "/guild/war/battlefield/ready":
+                case "/guild/war/battlefield/save_selected_heroes":
+                case "/guild/war/protector/update":
+                case "/guild/war/register":
+                case "/guild/war/register_request":
+                case "/guild/war/reward":
+                case "/guild/war/attack/start":
+                case "/guild/war/attack/end":
+                case "/guild/war/visit/end":
+                    // Out of season: no battlefield, no scores or loot reckoned.
+                    return D();
+            }
+            return null;
+        }
+
+        // ---- friends, rankings, social platforms ----
+
+        // Friendships both ways, and friend requests waiting: uid -> the uids.
+        static readonly Dictionary<long, SortedSet<long>> friends = new Dictionary<long, SortedSet<long>>();
+        static readonly Dictionary<long, SortedSet<long>> waiting = new Dictionary<long, SortedSet<long>>();
+
+        static SortedSet<long> Of(Dictionary<long, SortedSet<long>> sets, long uid)
+        {
+            SortedSet<long> set;
+            if (!sets.TryGetValue(uid, out set)) sets[uid] = set = new SortedSet<long>();
+            return set;
+        }
+
+        static List<object> Profiles(IEnumerable<long> uids)
+        {
+            List<object> list = new List<object>();
+            foreach (long uid in uids)
+            {
+                Player p = Known(uid, null);
+                if (p != null) list.Add(Profile(p));
+            }
+            return list;
+        }
+
+        static Dictionary<string, object> Social(string path, Dictionary<string, object> data, Player player)
+        {
+            long other = Long(data, "friend_uid");
+            switch (path)
+            {
+                case "/friend/request":
+                    if (other != player.uid && Known(other, null) != null && !Of(friends, player.uid).Contains(other)) Of(waiting, other).Add(player.uid);
+                    return D();
+                case "/friend/accept":
+                    if (Of(waiting, player.uid).Remove(other) && Bool(data, "allow"))
+                    {
+                        Of(friends, player.uid).Add(other);
+                        Of(friends, other).Add(player.uid);
+                    }
+                    return D();
+                case "/friend/delete":
+                    Of(friends, player.uid).Remove(other);
+                    Of(friends, other).Remove(player.uid);
+                    return D();
+                case "/friend/list":
+                    return D("friendList", Profiles(Of(friends, player.uid)));
+                case "/friend/waiting":
+                    return D("waitingList", Profiles(Of(waiting, player.uid)));
+                case "/friend/recommend":
+                {
+                    List<long> others = new List<long>();
+                    foreach (long uid in seen.Keys)
+                    {
+                        if (uid != player.uid && !Of(friends, player.uid).Contains(uid)) others.Add(uid);
+                    }
+                    return D("recommendList", Profiles(others));
+                }
+                case "/friend/find_nick":
+                {
+                    List<long> found = new List<long>();
+                    foreach (Player p in seen.Values)
+                    {
+                        string nick = Str(Part(p.state, "basicData"), "NICKNAME");
+                        if (p != player && nick != "" && nick.IndexOf(Str(data, "nick"), StringComparison.OrdinalIgnoreCase) >= 0) found.Add(p.uid);
+                    }
+                    return D("find_data", Profiles(found));
+                }
+                case "/friend/info":
+                {
+                    Player p = Known(Long(data, "target_uid"), player);
+                    Dictionary<string, object> info = Profile(p);
+                    info["guild_role"] = Str(Part(p.state, "basicData"), "GUILD_ROLE");
+                    return info;
+                }
+                case "/friend/resource/read":
+                    // Friends' resource boosts are the server's to reckon: none.
+                    return D("socialData", D("BOOSTING", new List<object>()));
+                case "/friend/resource/multi_boost_and_collect":
+                case "/friend/boosting/kakao":
+                case "/friend/invite/kakao":
+                case "/friend/invite/fb":
+                case "/friend/invite/line":
+                    return D();
+                case "/friend/list/kakao":
+                    return D("friend_list", new List<object>());
+                case "/friend/list/fb":
+                case "/friend/list/line":
+                    return D("friends", new List<object>());
+                case "/ranking/trophy":
+                case "/ranking/trophy/local":
+                case "/ranking/guild":
+                case "/ranking/star":
+                case "/ranking/resource":
+                case "/ranking/hero":
+                    // Rankings are the server's to reckon: empty.
+                    return D("top", new List<object>());
+            }
+            return null;
+        }
+
+        // ---- world and country chat ----
+
+        // Channel ("global:3", "local:KR:1") -> its messages, oldest first; the players each player blocks.
+        static readonly Dictionary<string, List<object>> channels = new Dictionary<string, List<object>>();
+        static readonly Dictionary<long, SortedSet<long>> banned = new Dictionary<long, SortedSet<long>>();
+
+        static List<object> Channel(string name)
+        {
+            List<object> list;
+            if (!channels.TryGetValue(name, out list)) channels[name] = list = new List<object>();
+            return list;
+        }
+
+        // The messages of a channel written after lastget_ts (not by blocked players), and the new read time.
+        static Dictionary<string, object> ChatSince(string name, Dictionary<string, object> data, Player player)
+        {
+            List<object> since = new List<object>();
+            foreach (Dictionary<string, object> m in Channel(name))
+            {
+                long author = Long(Get(m, "author") as Dictionary<string, object>, "uid");
+                if (Long(m, "created_ts") > Long(data, "lastget_ts") && !Of(banned, player.uid).Contains(author)) since.Add(m);
+            }
+            return D("msgs", since, "lastget_ts", Now());
+        }
+
+        static Dictionary<string, object> Chat(string path, Dictionary<string, object> data, Player player)
+        {
+            string country = Str(data, "country") != "" ? Str(data, "country") : Str(Part(player.state, "basicData"), "CN");
+            string local = "local:" + country + ":" + Str(data, "channel");
+            string global = "global:" + Str(data, "channel");
+            switch (path)
+            {
+                case "/chat/global/list":
+                    return ChatSince(global, data, player);
+                case "/chat/local/list":
+                    return ChatSince(local, data, player);
+                case "/chat/global/write":
+                case "/chat/local/write":
+                {
+                    string name = path.StartsWith("/chat/global", StringComparison.Ordinal) ? global : local;
+                    lastMessageId++;
+                    Dictionary<string, object> author = Profile(player);
+                    Channel(name).Add(D("id", lastMessageId.ToString(CultureInfo.InvariantCulture), "created_ts", Now(), "message", Str(data, "msg"),
+                        "channel", Str(data, "channel"), "author", author));
+                    return ChatSince(name, data, player);
+                }
+                case "/chat/ban/list":
+                    return D("ban_list", Profiles(Of(banned, player.uid)));
+                case "/chat/ban/add":
+                    Of(banned, player.uid).Add(Long(data, "ban_uid"));
+                    return D();
+                case "/chat/ban/remove":
+                    Of(banned, player.uid).Remove(Long(data, "ban_uid"));
+                    return D();
+            }
+            return null;
+        }
+    }
+}
