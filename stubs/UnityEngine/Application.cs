@@ -124,8 +124,9 @@ namespace UnityEngine
         // The host keeps running; the program's start decides when to stop the frame loop.
         public static void Quit() { }
 
-        // A scene has no content here: loading one only unloads the objects of the current scene, as the engine does.
-        public static void LoadLevel(string name) { EngineLoop.UnloadScene(); }
+        // At the end of the frame the current scene's objects are unloaded and the scene's objects that the host named
+        // (EngineLoop.AddScene) are made.
+        public static void LoadLevel(string name) { EngineLoop.LoadLevel(name, false); }
 
         // Any working network interface counts as a local network (this host has no carrier data network).
         public static NetworkReachability internetReachability
@@ -133,7 +134,7 @@ namespace UnityEngine
             get { return NetworkInterface.GetIsNetworkAvailable() ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable; }
         }
 
-        // An added scene has no content here, and the current one stays: nothing changes.
-        public static void LoadLevelAdditive(string name) { }
+        // At the end of the frame the scene's objects are made beside the current scene's.
+        public static void LoadLevelAdditive(string name) { EngineLoop.LoadLevel(name, true); }
     }
 }

@@ -2,7 +2,8 @@
 // bundles. Only text assets have content: Resources.Load reads them from files under the resources folder that ships
 // with the program (environment variable UNITY_RESOURCES_PATH, else a folder "Resources" in the working directory,
 // else one next to the program); a text asset with no file is not found (null). Art (textures, materials, clips,
-// prefabs, ...) is a blank placeholder object with no content, and so is everything in an asset bundle.
+// prefabs, ...) is a blank placeholder object with no content, and so is everything in an asset bundle, except what
+// the host made and handed over for a path (AddAsset: the program's start makes its prefabs).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -38,6 +39,10 @@ namespace UnityEngine
     public static class Resources
     {
         static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+        static readonly Dictionary<string, Object> hosted = new Dictionary<string, Object>();
+
+        // The host hands over the asset (e.g. a prefab made with EngineLoop.MakeAsset) that Load gives for path.
+        public static void AddAsset(string path, Object asset) { hosted[path] = asset; }
 
         static string Root
         {
@@ -58,6 +63,11 @@ namespace UnityEngine
             string key = systemTypeInstance.FullName + ":" + path;
             Object asset;
             if (loaded.TryGetValue(key, out asset) && asset != null) return asset;
+            if (hosted.TryGetValue(path, out asset) && asset != null)
+            {
+                if (systemTypeInstance.IsInstanceOfType(asset)) return asset;
+                if (asset is GameObject && typeof(Component).IsAssignableFrom(systemTypeInstance)) return ((GameObject)asset).GetComponent(systemTypeInstance);
+            }
             asset = null;
             if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset))) asset = ReadText(path);
             if (asset == null && systemTypeInstance != typeof(TextAsset)) asset = Placeholder(systemTypeInstance == typeof(Object) ? typeof(GameObject) : systemTypeInstance, Path.GetFileName(path));
@@ -81,16 +91,11 @@ namespace UnityEngine
             return null;
         }
 
-        // A blank object of the asked type; a prefab is a GameObject kept across scene loads, as assets are.
+        // A blank object of the asked type; a prefab is a GameObject asset, out of the scene.
         internal static Object Placeholder(Type type, string name)
         {
             Object o;
-            if (type == typeof(GameObject))
-            {
-                GameObject g = new GameObject(name);
-                EngineLoop.KeepOnLoad(g);
-                o = g;
-            }
+            if (type == typeof(GameObject)) o = EngineLoop.MakeAsset(() => new GameObject(name));
             else if (type.IsAbstract || typeof(Component).IsAssignableFrom(type) || !typeof(Object).IsAssignableFrom(type)) return null;
             else o = (Object)Activator.CreateInstance(type, true);
             o.name = name;

@@ -2,6 +2,8 @@
 // Plain but real behaviour so the game's code can run: calls the scripts' message methods (Awake, OnEnable, Start,
 // Update, LateUpdate, OnDisable, OnDestroy) by reflection, runs coroutines, invokes and pending destroys,
 // and advances Time by a fixed step per frame. A test or the program's start calls RunFrames/Step.
+// The host also makes the engine's assets: prefabs (MakeAsset, handed to Resources.AddAsset) and scenes (AddScene),
+// whose objects are made and woken when Application.LoadLevel/LoadLevelAdditive loads them at the end of the frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -25,6 +27,9 @@ namespace UnityEngine
         static readonly List<Invocation> invokes = new List<Invocation>();
         static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
         static readonly Dictionary<string, MethodInfo> methodCache = new Dictionary<string, MethodInfo>();
+        static readonly Stack<List<GameObject>> assetScopes = new Stack<List<GameObject>>();
+        static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
+        static readonly List<KeyValuePair<string, bool>> pendingLevels = new List<KeyValuePair<string, bool>>();
 
         public static void RunFrames(int n)
         {
@@ -48,12 +53,20 @@ namespace UnityEngine
             foreach (MonoBehaviour b in Behaviours()) if (b.started && Running(b)) Send(b, "LateUpdate");
             RunCoroutines(true);
             RunDestroys();
+            RunLevelLoads();
         }
 
         // Destroys every object not kept by DontDestroyOnLoad (a scene change).
         public static void UnloadScene()
         {
             foreach (GameObject g in GameObjects()) if (g.transform.parent == null && !g.keepOnLoad) DestroyNow(g);
+        }
+
+        // Destroys every object, kept ones too, as the engine does when the player quits.
+        public static void UnloadAll()
+        {
+            pendingLevels.Clear();
+            foreach (GameObject g in GameObjects()) if (g.transform.parent == null) DestroyNow(g);
         }
 
         static bool Running(MonoBehaviour b) { return !b.destroyed && b.enabled && b.gameObject.activeInHierarchy; }
@@ -113,7 +126,74 @@ namespace UnityEngine
 
         // ---- object model ----
 
-        internal static void Register(GameObject g) { objects.Add(g); }
+        internal static void Register(GameObject g)
+        {
+            if (assetScopes.Count == 0)
+            {
+                objects.Add(g);
+                return;
+            }
+            g.isAsset = true;
+            assetScopes.Peek().Add(g);
+        }
+
+        // ---- assets and scenes (the host's part) ----
+
+        // Runs make with every GameObject it makes being an asset: out of the scene, its scripts not woken.
+        public static T MakeAsset<T>(Func<T> make)
+        {
+            T result = default(T);
+            MakeAssets(() => result = make());
+            return result;
+        }
+
+        static List<GameObject> MakeAssets(Action make)
+        {
+            List<GameObject> made = new List<GameObject>();
+            assetScopes.Push(made);
+            try
+            {
+                make();
+            }
+            finally
+            {
+                assetScopes.Pop();
+            }
+            return made;
+        }
+
+        // The objects of the named scene are the ones make makes, each time the scene is loaded.
+        public static void AddScene(string name, Action make) { scenes[name] = make; }
+
+        internal static void LoadLevel(string name, bool additive) { pendingLevels.Add(new KeyValuePair<string, bool>(name, additive)); }
+
+        // Loads the scenes asked for during the frame: a whole load first unloads the current scene; then the scene's
+        // objects are made, put into the scene, and woken.
+        static void RunLevelLoads()
+        {
+            foreach (KeyValuePair<string, bool> level in pendingLevels.ToArray())
+            {
+                pendingLevels.Remove(level);
+                Action make;
+                if (!scenes.TryGetValue(level.Key, out make))
+                {
+                    Debug.LogError("Scene '" + level.Key + "' couldn't be loaded because it has not been added to the build settings.");
+                    continue;
+                }
+                if (!level.Value) UnloadScene();
+                List<GameObject> sceneObjects = MakeAssets(make);
+                foreach (GameObject g in sceneObjects)
+                {
+                    g.isAsset = false;
+                    objects.Add(g);
+                }
+                foreach (GameObject g in sceneObjects)
+                {
+                    if (!g.activeInHierarchy) continue;
+                    foreach (Component c in g.components.ToArray()) if (c is MonoBehaviour) Wake((MonoBehaviour)c);
+                }
+            }
+        }
 
         internal static List<GameObject> GameObjects() { return new List<GameObject>(objects); }
 
@@ -146,7 +226,7 @@ namespace UnityEngine
             c.owner = g;
             g.components.Add(c);
             MonoBehaviour b = c as MonoBehaviour;
-            if (wake && b != null && g.activeInHierarchy) Wake(b);
+            if (wake && b != null && g.activeInHierarchy && !g.isAsset) Wake(b);
             return c;
         }
 
@@ -180,6 +260,11 @@ namespace UnityEngine
         internal static void SetActive(GameObject g, bool value)
         {
             if (g.activeSelfFlag == value) return;
+            if (g.isAsset)
+            {
+                g.activeSelfFlag = value;
+                return;
+            }
             List<GameObject> tree = new List<GameObject>();
             Subtree(g.transform, tree);
             List<bool> before = tree.ConvertAll(x => x.activeInHierarchy);
@@ -200,7 +285,7 @@ namespace UnityEngine
         internal static void EnabledChanged(Behaviour behaviour)
         {
             MonoBehaviour b = behaviour as MonoBehaviour;
-            if (b == null || b.gameObject == null || !b.gameObject.activeInHierarchy) return;
+            if (b == null || b.gameObject == null || b.gameObject.isAsset || !b.gameObject.activeInHierarchy) return;
             if (b.enabled) Wake(b); else Sleep(b);
         }
 
@@ -307,7 +392,7 @@ namespace UnityEngine
                 rootCopy.transform.position = position;
                 rootCopy.transform.rotation = rotation;
             }
-            if (rootCopy.activeInHierarchy)
+            if (rootCopy.activeInHierarchy && !rootCopy.isAsset)
             {
                 foreach (GameObject x in tree)
                 {

@@ -13,6 +13,9 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfFlag = true;
         internal bool keepOnLoad;
+        // An asset (a prefab, or a scene's object before the scene is loaded) is not in the scene: its scripts don't run
+        // and nothing finds it; Instantiate copies it into the scene.
+        internal bool isAsset;
         readonly Transform transformC;
 
         public GameObject() : this("New Game Object") { }

@@ -227,12 +227,13 @@ namespace UnityEngine
     {
         public Mesh sharedMesh;
 
-        // Reading mesh gives this filter its own copy of a shared mesh, as the engine does.
+        // Reading mesh gives this filter its own copy of a shared mesh, or a new empty one when it has none, as the engine does.
         public Mesh mesh
         {
             get
             {
-                if (sharedMesh != null && !ownMesh)
+                if (sharedMesh == null) sharedMesh = new Mesh();
+                else if (!ownMesh)
                 {
                     Mesh copy = new Mesh
                     {

@@ -1,11 +1,21 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Threading;
+using GameServer;
+using Player.Bg;
 using LocalizationSystem;
 using RenriVo.AssistantSystem.J;
 using RenriVo.Base;
+using RenriVo.Controller;
 using RenriVo.Manager;
+using Start;
 using UnityEngine;
 using Xunit;
 using JTable = RenriVo.AssistantSystem.J.JInOut.Table;
@@ -53,31 +63,99 @@ namespace Game.Tests
         }
     }
 
+    /// <summary>
+    /// The program's start through start/'s scenes and prefabs, against the game-server stand-in run
+    /// in process, up to the village.
+    /// </summary>
     [Collection("Engine")]
-    public class StartTitleTests : IDisposable
+    public class StartTitleTests
     {
-        public void Dispose()
+        /// <summary>
+        /// The village brought up for a test: the game-server stand-in on a free port (named in a copy of
+        /// the shipped resources' settings, which UNITY_RESOURCES_PATH points at), start/'s scenes put up and
+        /// the frames stepped until the village is up (bounded). Dispose ends the start and the server and
+        /// points the resources back, also when the set-up threw.
+        /// </summary>
+        public sealed class Village : IDisposable
         {
-            EngineLoop.UnloadScene();
+            readonly string _resourcesBefore = Environment.GetEnvironmentVariable("UNITY_RESOURCES_PATH");
+            readonly string _root = Path.Combine(Path.GetTempPath(), "start-village-" + Guid.NewGuid().ToString("N"));
+            public readonly Server Server;
+
+            public Village()
+            {
+                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                Server = new Server(port);
+                try
+                {
+                    string shipped = Path.Combine(AppContext.BaseDirectory, "Resources");
+                    foreach (string file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
+                    {
+                        string copy = Path.Combine(_root, Path.GetRelativePath(shipped, file));
+                        Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                        File.Copy(file, copy);
+                    }
+                    string ini = Path.Combine(_root, "MyIni.txt");
+                    File.WriteAllText(ini, Regex.Replace(File.ReadAllText(ini), "(?m)^serverInfoURL *=.*$", "serverInfoURL = " + Server.baseUrl + Server.ServerMessagePath));
+                    Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", _root);
+                    Resources.UnloadAsset(Resources.Load("MyIni", typeof(TextAsset)));
+                    Server.Start();
+
+                    StartScene.Register();
+                    StartScene.LoadTitle();
+                    Stopwatch watch = Stopwatch.StartNew();
+                    for (int frame = 0; !StartScene.VillageUp && frame < 3000 && watch.ElapsedMilliseconds < 60000; frame++)
+                    {
+                        EngineLoop.Step();
+                        Thread.Sleep(1);
+                    }
+                }
+                catch
+                {
+                    Dispose();
+                    throw;
+                }
+            }
+
+            public void Dispose()
+            {
+                StartScene.Unload();
+                Server.Dispose();
+                if (Directory.Exists(_root))
+                {
+                    foreach (string file in Directory.GetFiles(_root, "*", SearchOption.AllDirectories))
+                    {
+                        string name = Path.ChangeExtension(Path.GetRelativePath(_root, file), null).Replace('\\', '/');
+                        Resources.UnloadAsset(Resources.Load(name, typeof(TextAsset)));
+                    }
+                    Directory.Delete(_root, true);
+                }
+                Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", _resourcesBefore);
+            }
         }
 
         [Fact]
-        public void FirstLaunchShowsLogoAndClearsBannerTimeBeforeCreatingManagers()
+        public void TitleReachesVillageOfServersUserData()
         {
-            PlayerPrefs.SetString("ShowBannerTime", "123");
-            Title title = new GameObject("Title").AddComponent<Title>();
-            title.talvotorCi = new GameObject("TalvotorCi");
-            title.talvotorCi.SetActive(false);
-            title.loadingImage = new GameObject("Loading");
-            title.loadingImage.SetActive(false);
-
-            EngineLoop.Step();
-            Assert.True(title.talvotorCi.activeSelf);
-            Assert.True(PlayerPrefs.HasKey("ShowBannerTime"));
-
-            // The managers prefab is a blank placeholder here: the start stops where it needs its content.
-            EngineLoop.RunFrames(5);
-            Assert.False(PlayerPrefs.HasKey("ShowBannerTime"));
+            using (Village village = new Village())
+            {
+                Assert.True(StartScene.VillageUp);
+                Assert.Equal(Main.GameModeType.BUILD, Main.instance.gameMode);
+                Assert.Equal(Main.GameModeLoadingState.ZOOM_COMPLETE, Main.instance.gameModeLoadingState);
+                BgTownHall townHall = Main.instance.myPlayerDataManager.playerData.bgData.cachedBgTownHall;
+                Assert.Same(townHall.compBgObject.transform, StartScene.TownHall);
+                Dictionary<string, object> bgData = village.Server.GetPlayer(JWWW.instance.uid).state["bgData"] as Dictionary<string, object>;
+                Dictionary<string, object> saved = (bgData["BGOBJECTS"] as Dictionary<string, object>)[townHall.id] as Dictionary<string, object>;
+                Assert.Equal(townHall.bgProductTable.id, Convert.ToInt32(saved["PID"]));
+                List<string> paths = village.Server.Requests().ConvertAll(r => r.path);
+                foreach (string path in new[] { Server.ServerMessagePath, "/auth/talvotor", "/game/readall", "/game/inboxread", "/game/events" })
+                {
+                    Assert.Contains(path, paths);
+                }
+            }
         }
     }
 

@@ -86,6 +86,8 @@ namespace RenriVo.Manager
             InitDic();
 
 			ResetEventList();
+			// Nothing was fetched yet: the first FetchEventList asks the server.
+			lastEventUpdateTime = 0;
 			ResetLimitedEventList();
             ResetMySpecialOffer();
 
@@ -209,8 +211,7 @@ namespace RenriVo.Manager
         {
             this.fetchEventDoneHandler = callback;
 
-            // lastEventUpdateTime is set in ResetEventList, so it also counts the reset done in
-            // Awake. A fetch made soon after startup can therefore be answered from empty lists.
+            // lastEventUpdateTime is set when a fetched list is stored (ResetEventList).
             long expireTime = lastEventUpdateTime + ConfigDataTable.instance.eventListCachingTime;
             if (forceFetch || expireTime < JWWW.instance.serverTimestamp.GetCurrentServerTimestamp())
             {
