@@ -291,7 +291,8 @@ namespace Start
 
         // ---- helpers ----
 
-        static void FillReferences(MonoBehaviour script)
+        // Gives each public reference field of script that is still empty a blank object of its type, as a prefab would hold one.
+        public static void FillReferences(MonoBehaviour script)
         {
             foreach (FieldInfo f in script.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
             {
