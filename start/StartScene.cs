@@ -1,4 +1,4 @@
-// The engine's part of the program's start: the objects of the scenes (Title, NguiHud) and of the prefabs the start
+// The engine's part of the program's start: the objects of the scenes (Title, NguiHud, and Reload for a restart) and of the prefabs the start
 // path loads (Prefabs/Managers, Prefabs/ManagersAfterSysMsg, Prefabs/Main, JCurve, deploy/UndeployableArea), each with
 // the program's own components and only the inspector references and values the start path reads; art stays blank.
 // Register hands them to the engine stand-in (a prefab path's object to Resources, a scene's objects to the level
@@ -30,6 +30,7 @@ namespace Start
         static bool registered;
         const string InformationIconPath = "GUIPrefabs/Hud/InformationIcon";
         const string IslandPath = "System/Bg/Island/Island";
+        const string SystemMessagePath = "GUIPrefabs/Hud/SystemMessage";
 
         // Hands the prefabs to Resources and the scenes to the engine's level loader (once).
         public static void Register()
@@ -42,17 +43,25 @@ namespace Start
             Resources.AddAsset("JCurve", EngineLoop.MakeAsset(MakeJCurve));
             Resources.AddAsset("deploy/UndeployableArea", EngineLoop.MakeAsset(MakeUndeployableArea));
             Resources.AddAsset(InformationIconPath, EngineLoop.MakeAsset(MakeInformationIcon));
+            Resources.AddAsset(SystemMessagePath, EngineLoop.MakeAsset(MakeSystemMessage));
             Resources.AddAsset(IslandPath, EngineLoop.MakeAsset(MakeIsland));
             Resources.AddAsset(IslandPath + "_halftexture", EngineLoop.MakeAsset(MakeIsland));
             EngineLoop.AddScene("Title", MakeTitle);
             EngineLoop.AddScene("NguiHud", MakeNguiHud);
+            EngineLoop.AddScene("Reload", () => new GameObject("Reload").AddComponent<Reload>());
         }
 
         // The first scene; it is up after the next frame.
         public static void LoadTitle() { Application.LoadLevel("Title"); }
 
-        // Ends the start: every object it made is destroyed, the kept managers too (the assets stay registered).
-        public static void Unload() { EngineLoop.UnloadAll(); }
+        // Ends the start: every object it made is destroyed, the kept managers too, and the windows and popups added
+        // since Register are no longer listed (the assets stay registered).
+        public static void Unload()
+        {
+            EngineLoop.UnloadAll();
+            windows.Clear();
+            popups.Clear();
+        }
 
         // The village is up: build mode, the zoom-in done, the build controller running, input allowed and the
         // town hall of the user data standing under the background objects.
@@ -144,8 +153,8 @@ namespace Start
             ngui.screenshotRes = "GUIPrefabs/Hud/Screenshot";
             ngui.guideRes = "GUIPrefabs/Hud/Guide";
             ngui.hintRes = "GUIPrefabs/Hud/Hint";
-            ngui.systemMessageRes = "GUIPrefabs/Hud/SystemMessage";
-            ngui.systemMessagePoolCount = 0;
+            ngui.systemMessageRes = SystemMessagePath;
+            ngui.systemMessagePoolCount = 4;
             ngui.informationIconRes = InformationIconPath;
             ngui.informationUiParent = Child(root, "InformationUi", true).transform;
             ngui.tryActionButtonParent = Child(root, "TryActionButtons", true).transform;
@@ -173,9 +182,9 @@ namespace Start
         {
             Managers managers = new GameObject("Managers").AddComponent<Managers>();
             managers.externalLoggerPrefab = Prefab("ExternalLogger");
-            managers.networkSystemPrefab = Prefab("NetworkSystem", typeof(JWWW), typeof(NetworkManager));
+            managers.networkSystemPrefab = Prefab("NetworkSystem", typeof(JWWW), typeof(NetworkManager), typeof(DontDestroyOnLoad));
             managers.tapjoyPrefab = Prefab("Tapjoy", typeof(FiveRocksManager));
-            GameObject baseSystem = Prefab("BaseSystem", typeof(Kernel), typeof(Settings), typeof(TableManager), typeof(ResourceManager), typeof(TimerManager));
+            GameObject baseSystem = Prefab("BaseSystem", typeof(Kernel), typeof(Settings), typeof(TableManager), typeof(ResourceManager), typeof(TimerManager), typeof(DontDestroyOnLoad));
             // The periodic collection reads Main, which does not exist yet when the base system starts.
             baseSystem.GetComponent<Kernel>().garbageCollect = false;
             ResourceManager resourceManager = baseSystem.GetComponent<ResourceManager>();
@@ -214,6 +223,7 @@ namespace Start
             // The controllers start disabled: each mode's Activate enables its own.
             foreach (MonoBehaviour b in main.GetComponentsInChildren<MonoBehaviour>(true))
                 if (b != main && !(b is AudioController)) b.enabled = false;
+            main.gameObject.AddComponent<DontDestroyOnLoad>();
 
             QuarterMapSubController quarterMap = main.GetComponent<QuarterMapSubController>();
             quarterMap.pathFinderPrefab = Prefab("PathFinder", typeof(PathFinder));
@@ -251,6 +261,13 @@ namespace Start
             {
                 new JCurve.Curve { name = "Linear", curve = AnimationCurve.Linear(0f, 0f, 1f, 1f) },
                 new JCurve.Curve { name = "EaseInOut", curve = new AnimationCurve(new Keyframe(0f, 0f, 0f, 0f), new Keyframe(1f, 1f, 0f, 0f)) },
+                new JCurve.Curve { name = "BounceScaleA", curve = new AnimationCurve(new Keyframe(0f, 1f, 0f, 0f), new Keyframe(0.15f, 1.1f, 0f, 0f), new Keyframe(0.3f, 1f, 0f, 0f)) },
+                new JCurve.Curve { name = "Shake", curve = new AnimationCurve(new Keyframe(0f, 0f, 0f, 0f), new Keyframe(0.1f, 1f, 0f, 0f), new Keyframe(0.2f, -1f, 0f, 0f), new Keyframe(0.3f, 0f, 0f, 0f)) },
+                new JCurve.Curve { name = "ShakeScale", curve = new AnimationCurve(new Keyframe(0f, 1f, 0f, 0f), new Keyframe(0.1f, 0.9f, 0f, 0f), new Keyframe(0.2f, 1f, 0f, 0f)) },
+                new JCurve.Curve { name = "CollectGold", curve = AnimationCurve.Linear(0f, 0f, 1f, 1f) },
+                new JCurve.Curve { name = "CollectNectar", curve = AnimationCurve.Linear(0f, 0f, 1f, 1f) },
+                new JCurve.Curve { name = "CollectAether", curve = AnimationCurve.Linear(0f, 0f, 1f, 1f) },
+                new JCurve.Curve { name = "CollectSpeed", curve = AnimationCurve.Linear(0f, 1f, 1f, 1f) },
             };
             return curves.gameObject;
         }
@@ -261,6 +278,17 @@ namespace Start
             InformationIcon icon = new GameObject("InformationIcon").AddComponent<InformationIcon>();
             icon.label = Child(icon.gameObject, "Label", true).AddComponent<UILabel>();
             return icon.gameObject;
+        }
+
+        // A line of text that fades in over the HUD and out again.
+        static GameObject MakeSystemMessage()
+        {
+            SystemMessage message = new GameObject("SystemMessage").AddComponent<SystemMessage>();
+            message.label = Child(message.gameObject, "Label", true).AddComponent<UILabel>();
+            message.alphaCurve = new AnimationCurve(new Keyframe(0f, 0f, 0f, 0f), new Keyframe(0.3f, 1f, 0f, 0f), new Keyframe(4.5f, 1f, 0f, 0f), new Keyframe(5f, 0f, 0f, 0f));
+            message.scaleCurve = new AnimationCurve(new Keyframe(0f, 0.8f, 0f, 0f), new Keyframe(0.3f, 1f, 0f, 0f));
+            message.gameObject.SetActive(false);
+            return message.gameObject;
         }
 
         // The village's island: the docks where army ships lie, each with its builder's spot and a bridge to the shore.
@@ -299,6 +327,7 @@ namespace Start
                 Type t = f.FieldType;
                 if (f.GetValue(script) != null) continue;
                 if (t == typeof(GameObject)) f.SetValue(script, Child(script.gameObject, f.Name, true));
+                else if (t == typeof(Transform)) f.SetValue(script, Child(script.gameObject, f.Name, true).transform);
                 else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract) f.SetValue(script, Child(script.gameObject, f.Name, true).AddComponent(t));
                 else if (t.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(t.GetElementType())) f.SetValue(script, Array.CreateInstance(t.GetElementType(), 0));
             }

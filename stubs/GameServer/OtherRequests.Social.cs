@@ -1,8 +1,9 @@
 // Stand-in for the game's server (a game server is not rebuilt): the guild, guild war, friend, ranking and chat requests
-// of OtherRequests. Guilds, invitations, friendships and chat channels live in this server's memory, shared by the
-// players it has seen; a guild keeps what its members send (name, description, symbol, notice, chat, donated troops and
-// resources, guardian places, fort layout). A guild's town starts empty and nothing in it is built, repaired or fought
-// over by rules of this server: the guild war is always out of season (status NONE), rankings are empty.
+// of OtherRequests. Guilds, invitations and chat channels live in this server's memory, shared by the players it has
+// seen (friendships, friend requests and chat blocks are kept with each player); a guild keeps what its members send
+// (name, description, symbol, notice, chat, donated troops and resources, guardian places, fort layout). A guild's town
+// starts empty and nothing in it is built, repaired or fought over by rules of this server: the guild war is always out
+// of season (status NONE), rankings are empty.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -385,8 +386,8 @@ namespace GameServer
             switch (path)
             {
                 case "/guild/war/status":
-                    // No guild war season runs on this server.
-                    return D("war", "NONE", "guild", "STANDARD", "next", 0L, "is_reward", false);
+                    // No guild war season runs on this server; the status holds for the next hour (the program asks again then).
+                    return D("war", "NONE", "guild", "STANDARD", "next", Now() + 3600000L, "is_reward", false);
                 case "/guild/war/register_request/cnt":
                     return D("request", 0L);
                 case "/guild/war/ranking/guild":
@@ -397,11 +398,11 @@ namespace GameServer
                     return D("members", g != null ? GuildInfo(g)["members"] : new List<object>());
                 }
                 case "/guild/war/protector/visit":
-                    // A guild's protector: a member's village (the first one seen), nothing to plunder.
+                    // A guild's protector: a member's village (the first one seen other than the visitor), nothing to plunder.
                 {
                     GuildRecord g = GuildOf(Long(data, "guild_uid"));
                     Player protector = null;
-                    if (g != null) foreach (long uid in g.members.Keys) { protector = protector ?? Known(uid, null); }
+                    if (g != null) foreach (long uid in g.members.Keys) { if (uid != player.uid) protector = protector ?? Known(uid, null); }
                     return D("protector", VillageOf(protector ?? player), "gold", 0L, "nectar", 0L, "aether", 0L, "is_lock", false);
                 }
                 case "/guild/war/fort/visit":
@@ -430,14 +431,13 @@ namespace GameServer
 
         // ---- friends, rankings, social platforms ----
 
-        // Friendships both ways, and friend requests waiting: uid -> the uids.
-        static readonly Dictionary<long, SortedSet<long>> friends = new Dictionary<long, SortedSet<long>>();
-        static readonly Dictionary<long, SortedSet<long>> waiting = new Dictionary<long, SortedSet<long>>();
-
-        static SortedSet<long> Of(Dictionary<long, SortedSet<long>> sets, long uid)
+        // The uids a player keeps under name in this server's part of the player's state: "friends" (kept both ways),
+        // "waiting" (friend requests to the player), "banned" (chat authors the player blocks). Kept with the player,
+        // they end with the server that has the player.
+        static SortedSet<long> Of(Player p, string name)
         {
-            SortedSet<long> set;
-            if (!sets.TryGetValue(uid, out set)) sets[uid] = set = new SortedSet<long>();
+            SortedSet<long> set = Get(Kept(p), name) as SortedSet<long>;
+            if (set == null) Kept(p)[name] = set = new SortedSet<long>();
             return set;
         }
 
@@ -455,32 +455,33 @@ namespace GameServer
         static Dictionary<string, object> Social(string path, Dictionary<string, object> data, Player player)
         {
             long other = Long(data, "friend_uid");
+            Player friend = Known(other, null);
             switch (path)
             {
                 case "/friend/request":
-                    if (other != player.uid && Known(other, null) != null && !Of(friends, player.uid).Contains(other)) Of(waiting, other).Add(player.uid);
+                    if (other != player.uid && friend != null && !Of(player, "friends").Contains(other)) Of(friend, "waiting").Add(player.uid);
                     return D();
                 case "/friend/accept":
-                    if (Of(waiting, player.uid).Remove(other) && Bool(data, "allow"))
+                    if (Of(player, "waiting").Remove(other) && Bool(data, "allow") && friend != null)
                     {
-                        Of(friends, player.uid).Add(other);
-                        Of(friends, other).Add(player.uid);
+                        Of(player, "friends").Add(other);
+                        Of(friend, "friends").Add(player.uid);
                     }
                     return D();
                 case "/friend/delete":
-                    Of(friends, player.uid).Remove(other);
-                    Of(friends, other).Remove(player.uid);
+                    Of(player, "friends").Remove(other);
+                    if (friend != null) Of(friend, "friends").Remove(player.uid);
                     return D();
                 case "/friend/list":
-                    return D("friendList", Profiles(Of(friends, player.uid)));
+                    return D("friendList", Profiles(Of(player, "friends")));
                 case "/friend/waiting":
-                    return D("waitingList", Profiles(Of(waiting, player.uid)));
+                    return D("waitingList", Profiles(Of(player, "waiting")));
                 case "/friend/recommend":
                 {
                     List<long> others = new List<long>();
                     foreach (long uid in seen.Keys)
                     {
-                        if (uid != player.uid && !Of(friends, player.uid).Contains(uid)) others.Add(uid);
+                        if (uid != player.uid && !Of(player, "friends").Contains(uid)) others.Add(uid);
                     }
                     return D("recommendList", Profiles(others));
                 }
@@ -529,9 +530,8 @@ namespace GameServer
 
         // ---- world and country chat ----
 
-        // Channel ("global:3", "local:KR:1") -> its messages, oldest first; the players each player blocks.
+        // Channel ("global:3", "local:KR:1") -> its messages, oldest first (the players each player blocks: Of(player, "banned")).
         static readonly Dictionary<string, List<object>> channels = new Dictionary<string, List<object>>();
-        static readonly Dictionary<long, SortedSet<long>> banned = new Dictionary<long, SortedSet<long>>();
 
         static List<object> Channel(string name)
         {
@@ -547,7 +547,7 @@ namespace GameServer
             foreach (Dictionary<string, object> m in Channel(name))
             {
                 long author = Long(Get(m, "author") as Dictionary<string, object>, "uid");
-                if (Long(m, "created_ts") > Long(data, "lastget_ts") && !Of(banned, player.uid).Contains(author)) since.Add(m);
+                if (Long(m, "created_ts") > Long(data, "lastget_ts") && !Of(player, "banned").Contains(author)) since.Add(m);
             }
             return D("msgs", since, "lastget_ts", Now());
         }
@@ -574,12 +574,12 @@ namespace GameServer
                     return ChatSince(name, data, player);
                 }
                 case "/chat/ban/list":
-                    return D("ban_list", Profiles(Of(banned, player.uid)));
+                    return D("ban_list", Profiles(Of(player, "banned")));
                 case "/chat/ban/add":
-                    Of(banned, player.uid).Add(Long(data, "ban_uid"));
+                    Of(player, "banned").Add(Long(data, "ban_uid"));
                     return D();
                 case "/chat/ban/remove":
-                    Of(banned, player.uid).Remove(Long(data, "ban_uid"));
+                    Of(player, "banned").Remove(Long(data, "ban_uid"));
                     return D();
             }
             return null;

@@ -250,6 +250,10 @@ namespace GameServer
                     return D();
                 case "/game/attackend":
                 case "/game/winning_streak/attackend":
+                    // The battle as the program reports it is kept in the attacker's battle log, its replay at a file address
+                    // the program downloads it from; the result itself (trophies, loot, rewards) is the server's to reckon: none.
+                    KeepAttackLog(player, data);
+                    return D();
                 case "/game/winning_streak/get_reward":
                 case "/mission/hades/end":
                     // The battle's result (trophies, loot, rewards, hero exp) is the server's to reckon: none given, the
@@ -270,6 +274,25 @@ namespace GameServer
                     return D("special_mission_data", Get(player.state, "spMissionData") ?? D());
             }
             return null;
+        }
+
+        // An attack log with the fields the program sent (enemy, start, destruction) and its replay, kept for a week; the
+        // loot, stars and trophies are the server's to reckon: none.
+        static void KeepAttackLog(Player player, Dictionary<string, object> data)
+        {
+            Dictionary<string, object> logData = Part(player.state, "battleLogData");
+            List<object> logs = Get(logData, "BATTLELOGS") as List<object> ?? new List<object>();
+            logData["BATTLELOGS"] = logs;
+            long id = logs.Count + 1;
+            string file = Path.Combine(Path.GetTempPath(), "GameServer-replay-" + player.uid.ToString(CultureInfo.InvariantCulture) + "-" + id.ToString(CultureInfo.InvariantCulture) + ".txt");
+            File.WriteAllText(file, Str(data, "replayData"));
+            Player enemy = Known(Long(data, "matching_uid"), null);
+            Dictionary<string, object> enemyBasic = enemy == null ? D() : Part(enemy.state, "basicData");
+            logs.Add(D("battle_id", id, "BATTLESTARTTIME", Long(data, "startTime"), "ENEMYUID", Long(data, "matching_uid"),
+                "ENEMYNICK", Str(enemyBasic, "NICKNAME"), "ENEMYLV", Long(enemyBasic, "LEVEL"), "ISDEFENSELOG", false,
+                "DESTROYEDRATE", Long(data, "destruction_rate"), "GOLD", 0, "NECTAR", 0, "STARSFROMBATTLE", 0, "MARBLE", 0, "TROPHY", 0,
+                "DEPLOY_COUNTS", new List<object>(), "DEPLOY_HEROINFO", new List<object>(),
+                "REPLAY_URL", new Uri(file).AbsoluteUri, "EXPIRATIONTIME", Now() + 7 * 86400000L));
         }
 
         static Dictionary<string, object> MatchEntry(Player other)
@@ -301,6 +324,14 @@ namespace GameServer
                 case "/inbox/get_term_item":
                     return HeroFromInbox(data, player);
                 case "/hero/enchant_hero":
+                {
+                    // The target hero as the state holds it (keys as the shipped OptimizationKeyTable names them; its
+                    // new exp is the server's to reckon: none gained); the material heroes are used up.
+                    Dictionary<string, object> heroes = Part(Part(player.state, "heroData"), "HERO_INFO_LIST");
+                    foreach (object source in List(data, "sources")) heroes.Remove(Convert.ToString(source, CultureInfo.InvariantCulture));
+                    Dictionary<string, object> target = Get(heroes, Str(data, "target_hero_uid")) as Dictionary<string, object>;
+                    return target == null ? D() : D("hero_producttable_id", Str(target, "HERO_PRODUCTTABLE_ID"), "hero_exp", Long(target, "HERO_EXP"));
+                }
                 case "/hero/combine_hero":
                 case "/hero/transcend_hero":
                 case "/hero/item_stat_change":

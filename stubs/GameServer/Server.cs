@@ -101,7 +101,7 @@ namespace GameServer
                 catch (Exception e)
                 {
                     Console.Error.WriteLine("GameServer: " + context.Request.Url.AbsolutePath + " failed: " + e);
-                    context.Response.StatusCode = 500;
+                    try { context.Response.StatusCode = 500; } catch (Exception) { } // the reply was already under way, or the server stopped
                 }
                 try { context.Response.Close(); } catch (Exception) { }
             }
@@ -320,7 +320,8 @@ namespace GameServer
                 else if (code == 4005)
                 {
                     Dictionary<string, object> objects = Get(Get(player.state, "bgData") as Dictionary<string, object>, "BGOBJECTS") as Dictionary<string, object>;
-                    foreach (KeyValuePair<string, object> moved in data)
+                    Dictionary<string, object> placed = Get(data, "PLACED_STATE") as Dictionary<string, object> ?? data;
+                    foreach (KeyValuePair<string, object> moved in placed)
                     {
                         Dictionary<string, object> bg = Get(objects, moved.Key) as Dictionary<string, object>;
                         if (bg != null && moved.Value is List<object>) bg["TC"] = moved.Value;

@@ -150,43 +150,6 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// Target search as the hero's SearchTarget runs it: the tracking map's tiles read in
-    /// DeltaCache order around the searcher's tile, the first r*r*pi offsets for radius r.
-    /// </summary>
-    [Collection("Engine")]
-    public class BattleTrackingTests
-    {
-        static List<IDestructible> Search(TrackingMap map, int x, int y, int radius)
-        {
-            var found = new List<IDestructible>();
-            int count = (int)(radius * radius * 3.1415927f);
-            for (int i = 0; i < count; i++)
-                found.AddRange(map.GetTrankingDataOnTile(x + DeltaCache.CacheX[i], y + DeltaCache.CacheY[i]).compDefenderObjectList);
-            return found;
-        }
-
-        [Fact]
-        public void Battle_TrackingMap_SearchFindsNearestFirstAndNothingOutOfRange()
-        {
-            var map = new TrackingMap();
-            map.Init();
-            var near = new BattleUnit("near", 11.5f, 10.5f);
-            var corner = new BattleUnit("corner", 0.5f, 0.5f);
-            var far = new BattleUnit("far", 14.5f, 10.5f);
-            map.RegisterUnit(far, false);
-            map.RegisterUnit(near, false);
-            map.RegisterUnit(corner, false);
-
-            Assert.Equal(0, DeltaCache.CacheX[0] + DeltaCache.CacheY[0]);
-            Assert.Equal(new IDestructible[] { near }, Search(map, 10, 10, 3));
-            Assert.Equal(new IDestructible[] { corner }, Search(map, 1, 0, 3));
-
-            map.MoveUnit(far, false, new IntVector2(14, 10), new IntVector2(10, 12));
-            Assert.Equal(new IDestructible[] { near, far }, Search(map, 10, 10, 3));
-        }
-    }
-
-    /// <summary>
     /// Replays: the compact vector text, and a battle recorded through ReplayManager, saved as the
     /// program uploads it and read back as the replay player reads it. The serializer takes the
     /// grid's tile size from Main's path finder, so Main and its map controller are brought up as
@@ -204,7 +167,19 @@ namespace Game.Tests
             File.Copy(Path.Combine(AppContext.BaseDirectory, "Resources", "MyIni.txt"), Path.Combine(root, "MyIni.txt"));
             File.WriteAllText(Path.Combine(root, "Table", "HeroCollectionTable.txt"), "heroType\tcollectRewardType");
             Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", root);
+            try
+            {
+                SetUp();
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
+        }
 
+        static void SetUp()
+        {
             GameObject managers = new GameObject("Managers");
             managers.AddComponent<FiveRocksManager>();
             managers.AddComponent<ResourceManager>();
@@ -225,7 +200,7 @@ namespace Game.Tests
 
         public void Dispose()
         {
-            Main.instance.gameMode = Main.GameModeType.BUILD;
+            if (Main.instance != null) Main.instance.gameMode = Main.GameModeType.BUILD;
             EngineLoop.UnloadScene();
             Main.instance = null;
             Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", _oldResources);

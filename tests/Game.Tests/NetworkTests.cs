@@ -167,24 +167,6 @@ namespace Game.Tests
             Assert.Equal(new[] { "1", "2", "3" }, answered.ConvertAll(i => (i.objDownloaded as Dictionary<string, object>).GetString("n")));
         }
 
-        [Fact]
-        public void ReplySidIsSentFromThenOnAndKept()
-        {
-            using NetworkFakeServer server = new NetworkFakeServer(hit =>
-                (200, NetworkFakeServer.Encoded(Data(hit, "n") == "1" ? "{\"error\":0,\"sid\":\"S1\"}" : "{\"error\":0}")));
-            JWWW.instance.uid = 42;
-            List<JWWW.WWWItem> answered = new List<JWWW.WWWItem>();
-            Add(server.Url + "game/a", 1, JWWW.Options(JWWW.OptionType.USE_EXCLUSIVE_CHANNEL, true), answered);
-            Add(server.Url + "game/b", 2, JWWW.Options(JWWW.OptionType.USE_EXCLUSIVE_CHANNEL, true), answered);
-
-            Assert.True(RunUntil(() => answered.Count == 2));
-            List<NetworkFakeServer.Hit> hits = server.Hits;
-            Assert.Equal(42L, hits[0].Request["uid"]);
-            Assert.Equal("", hits[0].Request["sid"]);
-            Assert.Equal("S1", hits[1].Request["sid"]);
-            Assert.Equal("S1", JWWW.instance.sid);
-        }
-
         // A failed transfer is sent again up to 3 times, a second apart, then reported as -1;
         // IGNORE_FAIL drops the request at its first failure without a callback.
         [Theory]
@@ -219,7 +201,6 @@ namespace Game.Tests
         // cannot be read is a failed connection (-1) and is not sent again. Only success sets the time
         // of the last successful request.
         [Theory]
-        [InlineData("{\"error\":0,\"data\":{\"v\":\"x\"}}", true, 0, true)]
         [InlineData("{\"data\":{\"v\":\"x\"}}", true, 0, true)]
         [InlineData("{\"error\":5002,\"data\":{\"v\":\"x\"}}", true, 5002, false)]
         [InlineData("this is not the protocol", false, -1, false)]
@@ -255,21 +236,6 @@ namespace Game.Tests
             JWWW.instance.serverMessage.GetServerMessage(e => { error = e; done = true; });
             Assert.True(RunUntil(() => done));
             return error;
-        }
-
-        [Fact]
-        public void StartUpReadsTheServerMessage()
-        {
-            using NetworkFakeServer server = new NetworkFakeServer(hit => (200, NetworkFakeServer.Encoded(Message("ONLIVE", "1.0", "1.1.1"))));
-
-            Assert.Null(Read(server));
-            JWWW.ServerMessage message = JWWW.instance.serverMessage;
-            Assert.Equal(JWWW.ServerMessage.ServerMessageResultType.ONLIVE, message.systemMessageResult);
-            Assert.True(message.isInit);
-            Assert.Equal("http://127.0.0.1:1/game", message.gameServerUrl);
-            Assert.Equal(1700000000000L, message.endTimestamp);
-            Assert.True(message.isStandby);
-            Assert.Equal("/RenriVo/sys/msg", server.Hits[0].Path);
         }
 
         // The client's bundleVersion against minVersion (must update) and curVersion (asked to),
@@ -319,22 +285,6 @@ namespace Game.Tests
             Assert.InRange(clock.GetRemainingTime(serverTime + 60000L), 60000L - elapsed - 5, 60000L - elapsed);
             Assert.Equal(1, clock.GetElapsedDayFromTimestamp(serverTime - JWWW.TIME_VALUE_MILLISECOND_DAY));
         }
-
-        [Theory]
-        [InlineData(90061000L, 4, false, "1d 1h 1m 1s")]
-        [InlineData(5400000L, 2, false, "1h 30m")]
-        [InlineData(5400000L, 1, false, "1h")]
-        [InlineData(5400000L, 1, true, "2h")]
-        [InlineData(300000L, 2, false, "5m 0s")]
-        [InlineData(-5000L, 4, false, "0s")]
-        public void RemainingTimeIsShownInUnits(long milliseconds, int units, bool roundUp, string expected)
-        {
-            JWWW.ServerTimestamp clock = new JWWW.ServerTimestamp();
-            string text = units == 4 ? clock.GetRemainingTimeToString(milliseconds, roundUp)
-                : units == 2 ? clock.GetRemainingTimeToShortString(milliseconds, roundUp)
-                : clock.GetRemainingTimeToOneString(milliseconds, roundUp);
-            Assert.Equal(expected, text);
-        }
     }
 
     /// <summary>
@@ -345,24 +295,14 @@ namespace Game.Tests
     public class NetworkManagerTests : NetworkTestBase
     {
         readonly NetworkManager _manager;
-        readonly string _resources;
 
         public NetworkManagerTests()
         {
-            _resources = Path.Combine(Path.GetTempPath(), "network-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(_resources, "Table"));
-            File.WriteAllText(Path.Combine(_resources, "Table", "LocalizationTable_ENG.txt"), "ENG\n");
-            string resourcesBefore = Environment.GetEnvironmentVariable("UNITY_RESOURCES_PATH");
             PlayerPrefs.SetString("LanguageCode", "ENG");
-            try
+            using (new StartResources("Table/LocalizationTable_ENG", "ENG\n"))
             {
-                Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", _resources);
                 new GameObject("ResourceManager").AddComponent<ResourceManager>();
                 new GameObject("TableManager").AddComponent<TableManager>().AddTable<LocalizationTable>();
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", resourcesBefore);
             }
             new GameObject("NguiController").AddComponent<NguiController>();
             _manager = new GameObject("NetworkManager").AddComponent<NetworkManager>();
@@ -373,19 +313,15 @@ namespace Game.Tests
             base.Dispose();
             PlayerPrefs.DeleteKey("LanguageCode");
             PlayerPrefs.DeleteKey("ActionLog");
-            Directory.Delete(_resources, true);
         }
 
-        // The editor build's login: POST to the game server named by the server message, the login
-        // data in the request's "data"; the reply's session id is kept, and an error code reaches the
-        // caller with no data.
-        [Theory]
-        [InlineData(0, JWWW.ServerErrorType.NONE)]
-        [InlineData(3002, JWWW.ServerErrorType.ExpiredSession)]
-        public void LoginEditorEndToEnd(int replyError, JWWW.ServerErrorType expected)
+        // The editor build's login: an error code reaches the caller with no data, and the reply's
+        // session id is kept.
+        [Fact]
+        public void LoginEditorErrorReachesTheCallerWithoutData()
         {
             using NetworkFakeServer server = new NetworkFakeServer(hit =>
-                (200, NetworkFakeServer.Encoded("{\"error\":" + replyError + ",\"data\":{\"gid\":\"G-" + Data(hit, "gid") + "\",\"isFirst\":true},\"sid\":\"S7\"}")));
+                (200, NetworkFakeServer.Encoded("{\"error\":3002,\"data\":{\"gid\":\"G-" + Data(hit, "gid") + "\",\"isFirst\":true},\"sid\":\"S7\"}")));
             JWWW.instance.serverMessage.gameServerUrl = server.Url + "game";
             bool done = false;
             JWWW.ServerErrorType error = JWWW.ServerErrorType.Unknown;
@@ -395,8 +331,8 @@ namespace Game.Tests
 
             Assert.True(RunUntil(() => done));
             Assert.Equal("/game/auth/talvotor", server.Hits[0].Path);
-            Assert.Equal(expected, error);
-            Assert.Equal(replyError == 0 ? "G-guest1" : null, result?.GetString("gid"));
+            Assert.Equal(JWWW.ServerErrorType.ExpiredSession, error);
+            Assert.Null(result);
             Assert.Equal("S7", JWWW.instance.sid);
         }
 

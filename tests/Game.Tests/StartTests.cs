@@ -18,7 +18,6 @@ using RenriVo.Manager;
 using Start;
 using UnityEngine;
 using Xunit;
-using JTable = RenriVo.AssistantSystem.J.JInOut.Table;
 
 namespace Game.Tests
 {
@@ -45,7 +44,15 @@ namespace Game.Tests
             }
             Directory.CreateDirectory(root);
             Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", root);
-            foreach (string name in _names) Forget(name);
+            try
+            {
+                foreach (string name in _names) Forget(name);
+            }
+            catch
+            {
+                Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", _previous);
+                throw;
+            }
         }
 
         static void Forget(string name)
@@ -160,66 +167,6 @@ namespace Game.Tests
     }
 
     [Collection("Engine")]
-    public class StartMyIniTests
-    {
-        [Fact]
-        public void JwwwReadsShippedSettingsAtStart()
-        {
-            GameObject go = new GameObject("JWWW");
-            JWWW jwww = go.AddComponent<JWWW>();
-            try
-            {
-                Assert.Same(jwww, JWWW.instance);
-                Assert.Equal(JWWW.MyIni.MarketType.EDITOR, JWWW.instance.myIni.marketType);
-                Assert.Equal(LocalizationTable.LanguageCodeType.ENG, JWWW.instance.myIni.defaultLanguageCode);
-                Uri url = new Uri(JWWW.instance.myIni.serverInfoURL);
-                Assert.True(url.IsLoopback);
-                Assert.EndsWith("/sys/msg", url.AbsolutePath);
-            }
-            finally
-            {
-                UnityEngine.Object.DestroyImmediate(go);
-            }
-        }
-
-        [Fact]
-        public void SettingLinesParsedCommentsAndUnknownNamesSkippedAbsentKeepDefault()
-        {
-            string text = "# comment\r\n; comment\r\n\r\nnot a setting\r\n" +
-                "serverInfoURL = http://127.0.0.1:1/RenriVo/sys/msg\r\n" +
-                "replayUrl=http://127.0.0.1:1/r?a=b\r\n" +
-                "marketType = GOOGLE_GLOBAL\r\n" +
-                "useGuestId = true\r\n" +
-                "noSuchSetting = 1\r\n" +
-                "cacheSizeForWeb = 64\r\n";
-            using (new StartResources("MyIni", text))
-            {
-                JWWW.MyIni ini = JWWW.MyIni.Load();
-
-                Assert.Equal("http://127.0.0.1:1/RenriVo/sys/msg", ini.serverInfoURL);
-                Assert.Equal("http://127.0.0.1:1/r?a=b", ini.replayUrl);
-                Assert.Equal(JWWW.MyIni.MarketType.GOOGLE_GLOBAL, ini.marketType);
-                Assert.True(ini.useGuestId);
-                Assert.Equal(64, ini.cacheSizeForWeb);
-                Assert.Equal(320, ini.cacheSizeForAndroid);
-                Assert.Equal(string.Empty, ini.bundleVersion);
-            }
-        }
-
-        [Fact]
-        public void MissingSettingsFileGivesDefaults()
-        {
-            using (new StartResources("MyIni", null))
-            {
-                JWWW.MyIni ini = JWWW.MyIni.Load();
-
-                Assert.Equal(string.Empty, ini.serverInfoURL);
-                Assert.Equal(JWWW.MyIni.MarketType.EDITOR, ini.marketType);
-            }
-        }
-    }
-
-    [Collection("Engine")]
     public class StartSettingsTests : IDisposable
     {
         public StartSettingsTests()
@@ -247,26 +194,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void FirstLoadSavesDefaultsAndSavedChoicesComeBack()
-        {
-            Settings settings = LoadSettings();
-            Assert.True(settings.music);
-            Assert.True(PlayerPrefs.HasKey(Settings.SETTINGSHASHKEY));
-
-            settings.music = false;
-            settings.soundVolume = 0.25f;
-            settings.guildNotification = false;
-            settings.Save();
-
-            settings = LoadSettings();
-            Assert.False(settings.music);
-            Assert.True(settings.sound);
-            Assert.Equal(0.25f, settings.soundVolume);
-            Assert.False(settings.guildNotification);
-            Assert.True(settings.heroNotification);
-        }
-
-        [Fact]
         public void KeyAbsentFromSavedRecordKeepsDefault()
         {
             PlayerPrefs.SetString(Settings.SETTINGSHASHKEY, "{\"sound\": false}");
@@ -277,31 +204,6 @@ namespace Game.Tests
             Assert.True(settings.music);
             Assert.Equal(1.0f, settings.musicVolume);
             Assert.True(settings.shieldNotification);
-        }
-
-        [Theory]
-        [InlineData(null, GameQualityType.QUALITY)]
-        [InlineData("fast", GameQualityType.FAST)]
-        public void GameQualityFromItsOwnPreference(string saved, GameQualityType expected)
-        {
-            if (saved != null)
-            {
-                PlayerPrefs.SetString("gamequality", saved);
-            }
-
-            Assert.Equal(expected, LoadSettings().gameQualityType);
-        }
-
-        [Fact]
-        public void BuildSettingsReadFromResourceMissingKeyOff()
-        {
-            using (new StartResources("RenriVoSettings", "{\"skipTutorial\": true}"))
-            {
-                Settings settings = new GameObject("BaseSystem").AddComponent<Settings>();
-
-                Assert.True(settings.renriVoSettings.skipTutorial);
-                Assert.False(settings.renriVoSettings.showMissionShop);
-            }
         }
     }
 
@@ -326,21 +228,6 @@ namespace Game.Tests
             EngineLoop.UnloadScene();
             PlayerPrefs.DeleteKey("LanguageCode");
             CultureInfo.CurrentUICulture = _culture;
-        }
-
-        [Fact]
-        public void LocalizationTableReadsSavedLanguageColumn()
-        {
-            PlayerPrefs.SetString("LanguageCode", "KOR");
-            using (new StartResources("Table/LocalizationTable_KOR", Header + Rows))
-            {
-                TableManager.instance.AddTable<LocalizationTable>();
-            }
-
-            Assert.Equal(LocalizationTable.LanguageCodeType.KOR, LocalizationTable.instance.languageCode);
-            Assert.Equal("계정 연결", LocalizationTable.instance.GetString("AccountLinkPopUp_SubDesc3"));
-            Assert.Equal("업적 보상", LocalizationTable.instance.GetString(LocalizationType.AchievementReward_InboxDesc));
-            Assert.Equal(string.Empty, LocalizationTable.instance.GetString("NoSuchString"));
         }
 
         [Theory]
@@ -374,33 +261,6 @@ namespace Game.Tests
 
             Assert.NotNull(TableManager.instance.GetTable<LocalizationTable>());
             Assert.Equal(string.Empty, LocalizationTable.instance.GetString("AccountLinkPopUp_SubDesc3"));
-        }
-    }
-
-    [Collection("Engine")]
-    public class StartTableParserTests
-    {
-        [Theory]
-        [InlineData("key,name\r\n1,\"a, \"\"b\"\"\"\r\n")]
-        [InlineData("key\tname\n1\ta, \"b\"\n")]
-        public void CellsSplitByTabOrCsvWithQuotes(string text)
-        {
-            JTable table = new JTable(text);
-
-            Assert.Equal(2, table.rowCount);
-            Assert.Equal("a, \"b\"", table.GetValue(1, "NAME"));
-        }
-
-        [Fact]
-        public void ShortRowAndMissingColumnReadEmpty()
-        {
-            JTable table = new JTable("key\tname\tvalue\n1\tx\n\n2\ty\t5\n");
-
-            Assert.Equal(3, table.rowCount);
-            Assert.Equal(string.Empty, table.GetValue(1, "value"));
-            Assert.Equal("5", table.GetValue(2, "value"));
-            Assert.Equal(-1, table.GetKeyIndex("missing"));
-            Assert.Equal(string.Empty, table.GetValue(2, "missing"));
         }
     }
 

@@ -208,7 +208,7 @@ namespace Player.Skill
         {
             if (forceDestruction)
             {
-                Destroy(gameObject);
+                UnityEngine.Object.Destroy(gameObject);
             }
             else
             {

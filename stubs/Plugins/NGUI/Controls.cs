@@ -99,7 +99,7 @@ public class UICheckbox : MonoBehaviour
     bool mChecked;
     bool mStarted;
 
-    // The state taken on Start; a state set before Start is kept.
+    // The state taken on Start (and read until then, as a copy made from a prefab holds it); a state set before Start is kept.
     public bool startsChecked;
     // The tick: shown (alpha 1) while checked, hidden (alpha 0) while not.
     public UISprite checkSprite;
@@ -108,7 +108,7 @@ public class UICheckbox : MonoBehaviour
 
     public bool isChecked
     {
-        get { return mChecked; }
+        get { return mStarted ? mChecked : startsChecked; }
         set
         {
             Set(value);

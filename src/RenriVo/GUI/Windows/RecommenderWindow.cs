@@ -241,11 +241,11 @@ namespace RenriVo.GUI.Windows
 
 				PopupManager.instance.Enqueue<OneButtonPopup>(arg, BasePopup.PopupType.NORMAL);
 
-				// Only the "RECOMMENDATION" flag is copied back, then the panels are rebuilt so
+				// Only the "RECOMMENDED" flag is copied back, then the panels are rebuilt so
 				// the input is swapped for the completed state.
 				Dictionary<string, object> basicDataDic = requestParamDic.GetObject("basicData") as Dictionary<string, object>;
 				
-				Main.instance.myPlayerDataManager.playerData.basicData.recommended = basicDataDic.GetBool("RECOMMENDATION");
+				Main.instance.myPlayerDataManager.playerData.basicData.recommended = basicDataDic.GetBool("RECOMMENDED");
 
 				InitInputField();
 			}

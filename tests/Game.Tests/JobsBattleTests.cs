@@ -1,0 +1,747 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using GameServer;
+using Player.Bg;
+using Player.Hero;
+using Player.Troop;
+using RenriVo.AssistantSystem.J;
+using RenriVo.Controller;
+using RenriVo.Controller.MainController;
+using RenriVo.GUI;
+using RenriVo.GUI.BaseSystem;
+using RenriVo.GUI.BuildingMenu;
+using RenriVo.GUI.Components;
+using RenriVo.GUI.Components.ListComponentUtility;
+using RenriVo.GUI.Hud;
+using RenriVo.GUI.Popup;
+using RenriVo.GUI.Windows;
+using RenriVo.Manager;
+using Start;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Attack: the battle window's attack button finds a match, the attack HUD's buttons and taps on the
+    /// map deploy the troops and the hero, the battle runs until the enemy village is destroyed, and the
+    /// result window shows while the result goes to the server.
+    /// </summary>
+    [Collection("Engine")]
+    public class JobsAttackTests
+    {
+        // The later village (a hero in its temple) and the screens of an attack, up to the attack mode a match
+        // found from the battle window's winning-streak tab starts: the attack button, its confirming popup,
+        // and the server's match (the test's own enemy village 9001).
+        internal static AttackHud EnterAttack(StartTitleTests.Village village)
+        {
+            Battle.ModeScreens();
+            Battle.LaterVillage(village);
+            AttackHud hud = Battle.AttackHud();
+            Battle.Window<BattleWindow>("GUIPrefabs/Windows/BattleWindow", Battle.FillBattleWindow);
+            Battle.Window<AttackBattleResultWindow>("GUIPrefabs/Windows/AttackBattleResultWindow", Battle.FillResultWindow);
+            Battle.Popup<SystemTwoButtonPopup>("GUIPrefabs/Popup/SystemTwoButtonPopup");
+            village.Server.testAnswer = (r, p) => r.path == "/game/winning_streak/matching"
+                ? new KeyValuePair<int, Dictionary<string, object>>(0, new Dictionary<string, object> { { "enemyData", Battle.EnemyVillage(9001) } })
+                : (KeyValuePair<int, Dictionary<string, object>>?)null;
+
+            Battle.Tap(NguiController.instance.buildHud, "OnClickBattleWindowButton");
+            BattleWindow battleWindow = Battle.Live<BattleWindow>();
+            Battle.Tap(battleWindow.gameObject, "OnClickTabWinningStreakButton");
+            Battle.Tap(battleWindow.gameObject, "OnClickAttackButton");
+            Battle.Tap(Assert.IsType<SystemTwoButtonPopup>(PopupManager.instance.curPopup).gameObject, "OnClickFirstButton");
+
+            AttackController attack = Main.instance.attackController;
+            Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.ATTACK
+                && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE
+                && attack.state == BattleController.StateType.NORMAL && JGUI.instance.isGameInputAllowed, 600), "attack mode: " + Main.instance.gameMode + " " + Main.instance.gameModeLoadingState);
+            Assert.Contains(village.Server.Requests(), r => r.path == "/game/winning_streak/matching");
+            return hud;
+        }
+
+        [Fact]
+        public void Attack_MatchFoundTroopsAndHeroDeployed_BattleEndsResultShownAndSent()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                AttackHud hud = EnterAttack(village);
+                AttackController attack = Main.instance.attackController;
+                Player.PlayerData me = Main.instance.myPlayerDataManager.playerData;
+                Assert.Equal(9001, me.enemyPlayerData.userId);
+                Assert.True(hud.gameObject.activeSelf);
+
+                // The hero's button is pressed first; a tap on the map east of the builder's hut puts him down.
+                Vector3 east = new Vector3(36.5f, 0f, -21.5f);
+                Battle.TapMap(east);
+                Assert.Equal(1, me.heroData.deployedHeroObjectCount);
+                AttackDeployButton barbarians = hud.deploybuttonsUiGrid.GetComponentsInChildren<AttackDeployButton>(true).Single(b => b.deployTroopType == TroopType.BARBARIAN);
+                Battle.Tap(barbarians.gameObject, "Process");
+                for (int i = 0; i < 5; i++) Battle.TapMap(east);
+                Assert.True(me.troopData.isAllTroopObjectsDeployed);
+                Assert.Equal(5, me.troopData.deployedTroopObjects.Count(t => t.troopType == TroopType.BARBARIAN));
+                Assert.Equal(BattleController.StateType.BATTLE, attack.state);
+
+                // Each barbarian's own search takes the nearest building first: the hut, not the town hall.
+                BgObject hut = me.enemyPlayerData.bgData.GetBgObject("2");
+                List<TroopObject> deployed = me.troopData.deployedTroopObjects.Where(t => t.troopType == TroopType.BARBARIAN).ToList();
+                Assert.True(JobsHost.StepUntil(() => deployed.All(t => t.compTroopObject.targetObject != null), 90));
+                Assert.All(deployed, t => Assert.Same(hut, t.compTroopObject.targetObject));
+
+                // The battle runs until both buildings fall: a win with every star, the result window shows
+                // it and the result goes to the server.
+                AttackBattleResultWindow result = null;
+                Assert.True(JobsHost.StepUntil(() => (result = Battle.Live<AttackBattleResultWindow>()) != null
+                    && village.Server.Requests().Exists(r => r.path == "/game/winning_streak/attackend"), 6000), "battle " + attack.state + " " + me.enemyPlayerData.bgData.destroyedRate);
+                Assert.Equal(BattleController.StateType.WIN, attack.state);
+                Assert.Equal("100%", result.destroyedRateLabel.text);
+                Assert.True(result.resultGo[0].activeSelf);
+                Server.Received sent = village.Server.Requests().Find(r => r.path == "/game/winning_streak/attackend");
+                Assert.Equal(9001L, Convert.ToInt64(sent.data["matching_uid"]));
+                Assert.Equal(100L, Convert.ToInt64(sent.data["destruction_rate"]));
+                Dictionary<string, object> destroyed = (Dictionary<string, object>)sent.data["destructionBgData"];
+                Assert.Equal(new[] { "101", "501" }, destroyed.Keys.OrderBy(k => k));
+            }
+        }
+    }
+
+    /// <summary>
+    /// Missions: the battle window's mission tab opens the mission window, where a mission's button and
+    /// the start button begin the attack mission (its enemy village read from the shipped preset) or the
+    /// defense mission; the Hades mission starts from its own battle window.
+    /// </summary>
+    [Collection("Engine")]
+    public class JobsMissionTests
+    {
+        // Up to the mission window of the later village, as the player opens it from the battle window.
+        static MissionWindow OpenMissionWindow(StartTitleTests.Village village)
+        {
+            Battle.ModeScreens();
+            Battle.LaterVillage(village);
+            Battle.Window<BattleWindow>("GUIPrefabs/Windows/BattleWindow", Battle.FillBattleWindow);
+            Battle.Window<MissionWindow>("GUIPrefabs/Windows/MissionWindow", Battle.FillMissionWindow);
+            Battle.Tap(NguiController.instance.buildHud, "OnClickBattleWindowButton");
+            BattleWindow battleWindow = Battle.Live<BattleWindow>();
+            Battle.Tap(battleWindow.gameObject, "OnClickTabMissionButton");
+            Battle.Tap(battleWindow.gameObject, "OnClickMissionButton");
+            MissionWindow missionWindow = Battle.Live<MissionWindow>();
+            Assert.NotNull(missionWindow);
+            return missionWindow;
+        }
+
+        static void StartMission(MissionWindow window, string id)
+        {
+            MissionButton button = window.GetComponentsInChildren<MissionButton>(true).Single(b => b.missionId == id);
+            Battle.Tap(button.gameObject, "OnClickMissionButton");
+            Assert.True(window.missionStartButtonGo.activeSelf);
+            Battle.Tap(window.gameObject, "OnClickActivateMissionButton");
+        }
+
+        [Fact]
+        public void Mission_AttackMissionStartsOnThePresetVillage()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                AttackHud hud = Battle.AttackHud();
+                MissionWindow window = OpenMissionWindow(village);
+
+                StartMission(window, "M1001");
+
+                AttackController attack = Main.instance.attackController;
+                Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.ATTACK_MISSION
+                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE
+                    && attack.state == BattleController.StateType.NORMAL && JGUI.instance.isGameInputAllowed, 600), "mission: " + Main.instance.gameMode + " " + Main.instance.gameModeLoadingState);
+                Assert.Equal("M1001", attack.currentMissionTable.id);
+                Player.PlayerData enemy = Main.instance.myPlayerDataManager.playerData.enemyPlayerData;
+                Assert.Equal(999, enemy.userId);
+                Assert.NotNull(enemy.bgData.cachedBgTownHall.compBgObject);
+                Assert.Single(enemy.bgData.cachedBgGoldStorages);
+                Assert.True(hud.gameObject.activeSelf);
+                Assert.True(hud.missionTitleLabel.gameObject.activeSelf);
+            }
+        }
+
+        [Fact]
+        public void Mission_DefenseMissionStartsAndItsFirstWaveComes()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                DefenseHud hud = Battle.DefenseHud();
+                MissionWindow window = OpenMissionWindow(village);
+
+                StartMission(window, "M1002");
+
+                DefenseMissionController defense = Main.instance.defenseMissionController;
+                Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.DEFENSE_MISSION
+                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE && JGUI.instance.isGameInputAllowed, 600), "mission: " + Main.instance.gameMode + " " + Main.instance.gameModeLoadingState);
+                Assert.Equal("M1002", defense.currentMissionTable.id);
+                Assert.True(hud.gameObject.activeSelf);
+                // The player's own village is defended, with the hero of its temple; the first wave (three
+                // barbarians of the mission's table) comes in once the battle begins.
+                Player.PlayerData me = Main.instance.myPlayerDataManager.playerData;
+                Assert.NotNull(me.bgData.cachedBgTownHall.compBgObject);
+                Assert.Single(defense.heroObjectsInHeroTemple);
+                Assert.True(JobsHost.StepUntil(() => defense.state == BattleController.StateType.BATTLE
+                    && me.enemyPlayerData.troopData.deployedTroopObjects.Count == 3, 300), "defense " + defense.state + " " + me.enemyPlayerData.troopData.deployedTroopObjects.Count);
+            }
+        }
+
+        [Fact]
+        public void Mission_HadesMissionStartsFromItsBattleWindow()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                Battle.ModeScreens();
+                Battle.LaterVillage(village);
+                HadesMissionHud hud = Battle.HadesHud();
+                Battle.Window<HadesMissionBattleWindow>("GUIPrefabs/Windows/HadesMissionBattleWindow", w =>
+                {
+                    w.battleWindowComponents = Battle.HeroSlots(w.gameObject);
+                    w.troopGridContentPrefab = Battle.Prefab<TroopComponent>("TroopRow");
+                    w.armyShipTroopsGrid.transform.SetParent(Battle.Many<UIDraggablePanel>(w.gameObject, "TroopPanel", 1)[0].transform, false);
+                });
+                // Hades' village, as the server reads it for the mission: Hades himself, and a builder's hut
+                // that marks the line his monsters come down.
+                village.Server.testAnswer = (r, p) => r.path == "/mission/hades/read"
+                    ? new KeyValuePair<int, Dictionary<string, object>>(0, new Dictionary<string, object> { { "PlayerData", new Dictionary<string, object>(p.state) }, { "EnemyData", Battle.HadesVillage() } })
+                    : (KeyValuePair<int, Dictionary<string, object>>?)null;
+
+                // The special mission window opens this window with the Hades mission the server rotates in.
+                HadesMissionBattleWindow window = WindowManager.instance.PushWindow<HadesMissionBattleWindow>("H1001");
+                Battle.Tap(window.gameObject, "OnClickAttackButton");
+
+                HadesMissionController hades = Main.instance.hadesMissionController;
+                Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.HADES_MISSION
+                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE && JGUI.instance.isGameInputAllowed, 600), "hades: " + Main.instance.gameMode + " " + Main.instance.gameModeLoadingState);
+                Assert.Equal("H1001", hades.hadesMissionId);
+                Assert.True(hud.gameObject.activeSelf);
+                Assert.Contains(village.Server.Requests(), r => r.path == "/mission/hades/read");
+
+                // After Hades' talk the battle begins: Hades stands at his island's spot, and the mission's
+                // first monsters (four, at five seconds) come down.
+                BossHeroObject boss = hades.hadesHeroObject;
+                Assert.True(JobsHost.StepUntil(() => hades.state == BattleController.StateType.BATTLE && boss.compHeroObject != null, 600), "hades " + hades.state);
+                Assert.Equal(new Vector3(22f, 0f, -14f), boss.position);
+                Player.PlayerData enemy = Main.instance.myPlayerDataManager.playerData.enemyPlayerData;
+                Assert.True(JobsHost.StepUntil(() => enemy.troopData.deployedTroopObjects.Count(t => t.troopProductTable.id == 11) >= 4, 600),
+                    "monsters " + enemy.troopData.deployedTroopObjects.Count);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Training battle: the building menu's training button opens the training window; the troops taken on
+    /// board, its attack button and the confirming popup pay the nectar and start a battle on the player's
+    /// own village, which the HUD's end button ends with the training result.
+    /// </summary>
+    [Collection("Engine")]
+    public class JobsTrainingTests
+    {
+        [Fact]
+        public void Training_SelfAttackPaysNectarAndFightsTheOwnVillage()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                Battle.ModeScreens();
+                Battle.LaterVillage(village);
+                TrainingHud hud = Battle.TrainingHud();
+                Battle.Window<TrainingBattleWindow>("GUIPrefabs/Windows/TrainingBattleWindow", w =>
+                {
+                    w.battleWindowHeroComponents = Battle.HeroSlots(w.gameObject);
+                    w.troopGridContentPrefab = Battle.Prefab<TroopComponent>("TroopRow", row => row.gameObject.AddComponent<SelectTroopListButtonMsgHandler>());
+                    w.selectTroopsGrid.transform.SetParent(Battle.Many<UIDraggablePanel>(w.gameObject, "TroopPanel", 1)[0].transform, false);
+                });
+                Battle.Popup<TwoButtonPopup>("GUIPrefabs/Popup/TwoButtonPopup");
+                Battle.Window<TrainingResultWindow>("GUIPrefabs/Windows/TrainingResultWindow", w =>
+                {
+                    w.troopComponentPrefab = Battle.Prefab<BattleLogTroopComponent>("DeployedTroop");
+                    w.heroComponentPrefab = Battle.Prefab<BattleLogHeroComponent>("DeployedHero");
+                });
+                Player.PlayerData me = Main.instance.myPlayerDataManager.playerData;
+                int nectar = me.bgData.totalNectar;
+                int price = me.bgData.cachedBgTownHall.bgProductTable.capacity;
+
+                Battle.Tap(NguiController.instance.bgMenuUi.gameObject, "OnClickTrainingButton");
+                TrainingBattleWindow window = Battle.Live<TrainingBattleWindow>();
+                Assert.NotNull(window);
+                // Three barbarians are taken on board from the troop list.
+                SelectTroopListButtonMsgHandler barbarian = window.selectTroopsGrid.GetComponentsInChildren<SelectTroopListButtonMsgHandler>(true).Single(b => b.troopType == TroopType.BARBARIAN);
+                for (int i = 0; i < 3; i++) Battle.Tap(barbarian.gameObject, "OnClickTroopButton");
+                Assert.Equal("3/" + me.bgData.totalTroopCapacity, window.armyShipTroopCountLabel.text);
+                Battle.Tap(window.gameObject, "OnClickAttackButton");
+                TwoButtonPopup confirm = Assert.IsType<TwoButtonPopup>(PopupManager.instance.curPopup);
+                Battle.Tap(confirm.gameObject, "OnClickFirstButton");
+                Assert.Equal(nectar - price, me.bgData.totalNectar);
+
+                TrainingController training = Main.instance.trainingController;
+                Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.TRAINING
+                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE
+                    && training.state == BattleController.StateType.NORMAL && JGUI.instance.isGameInputAllowed, 600), "training: " + Main.instance.gameMode + " " + Main.instance.gameModeLoadingState);
+                Assert.True(hud.gameObject.activeSelf);
+                Player.PlayerData trainer = Main.instance.myPlayerDataManager.playerData;
+                Assert.Equal(9, trainer.enemyPlayerData.bgData.GetAllBgObjectsToList().Count);
+                Assert.NotNull(trainer.enemyPlayerData.bgData.cachedBgTownHall.compBgObject);
+                Assert.Equal(3, training.troopCounts[TroopType.BARBARIAN]);
+
+                // Two taps south of the village put two of them down; the end button ends the battle (after
+                // its popup) and the training result shows.
+                Vector3 south = new Vector3(20.5f, 0f, -40.5f);
+                Battle.TapMap(south);
+                Battle.TapMap(south);
+                Assert.Equal(1, training.troopCounts[TroopType.BARBARIAN]);
+                Assert.Equal(BattleController.StateType.BATTLE, training.state);
+                Battle.Tap(hud.gameObject, "OnClickEndBattleButton");
+                Battle.Tap(Assert.IsType<TwoButtonPopup>(PopupManager.instance.curPopup).gameObject, "OnClickFirstButton");
+                TrainingResultWindow result = null;
+                Assert.True(JobsHost.StepUntil(() => (result = Battle.Live<TrainingResultWindow>()) != null, 300), "training " + training.state);
+                JobsHost.StepUntil(() => false, 5);
+                BattleLogTroopComponent deployed = Assert.Single(result.deployedUnitGridGo.GetComponentsInChildren<BattleLogTroopComponent>(true));
+                Assert.Equal("x2", deployed.troopCountLabel.text);
+                Assert.Equal("TroopCircleButton_barbarianSmall", deployed.troopThumb.spriteName);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Replay: an attack ended early is kept by the server with its recorded replay; back home, the battle
+    /// log's attack tab lists it and its replay button plays it back in the replay mode.
+    /// </summary>
+    [Collection("Engine")]
+    public class JobsReplayTests
+    {
+        [Fact]
+        public void Replay_BattleLogReplaysTheAttackAsRecorded()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                AttackHud attackHud = JobsAttackTests.EnterAttack(village);
+                Battle.Popup<TwoButtonPopup>("GUIPrefabs/Popup/TwoButtonPopup");
+                Battle.Window<BattlelogWindow>("GUIPrefabs/Windows/BattlelogWindow", w => w.battleLogComponentPrefab = Battle.Prefab<BattlelogComponent>("BattleLog", row => Battle.Objects(row.infoButton, "Icon", 1)));
+                ReplayHud replayHud = JobsHost.AddHud<ReplayHud>("Replay Hud");
+                Battle.Fill(replayHud);
+
+                // Two barbarians go down east of the hut; the end button and its popup end the battle at once.
+                AttackDeployButton barbarians = attackHud.deploybuttonsUiGrid.GetComponentsInChildren<AttackDeployButton>(true).Single(b => b.deployTroopType == TroopType.BARBARIAN);
+                Battle.Tap(barbarians.gameObject, "Process");
+                Battle.TapMap(new Vector3(36.5f, 0f, -21.5f));
+                Battle.TapMap(new Vector3(36.5f, 0f, -22.5f));
+                Battle.Tap(attackHud.gameObject, "OnClickEndBattleButton");
+                Battle.Tap(Assert.IsType<TwoButtonPopup>(PopupManager.instance.curPopup).gameObject, "OnClickFirstButton");
+                AttackBattleResultWindow result = null;
+                Assert.True(JobsHost.StepUntil(() => (result = Battle.Live<AttackBattleResultWindow>()) != null
+                    && village.Server.Requests().Exists(r => r.path == "/game/winning_streak/attackend"), 600));
+                Battle.Tap(result.gameObject, "OnClickReturnHomeButton");
+                Assert.True(JobsHost.StepUntil(() => StartScene.VillageUp, 900));
+
+                Battle.Tap(NguiController.instance.buildHud, "OnClickBattleLogButton");
+                BattlelogWindow log = Battle.Live<BattlelogWindow>();
+                Battle.Tap(log.gameObject, "OnClickAttackLogTab");
+                BattlelogComponent entry = Assert.Single(log.attackLogGrid.GetComponentsInChildren<BattlelogComponent>(true));
+                Battle.Tap(entry.gameObject, "OnReplayButtonClick");
+
+                ReplayController replay = Main.instance.replayController;
+                Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.REPLAY
+                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE && replayHud.gameObject.activeSelf, 600), "replay: " + Main.instance.gameMode + " " + Main.instance.gameModeLoadingState);
+                Assert.Equal(9001, replay.defenderPlayerData.userId);
+                // The recorded deploys come back: the two barbarians walk again.
+                Assert.True(JobsHost.StepUntil(() => replay.attackerPlayerData.troopData.deployedTroopObjects.Count(t => t.troopType == TroopType.BARBARIAN) == 2, 300),
+                    "replayed " + replay.attackerPlayerData.troopData.deployedTroopObjects.Count);
+            }
+        }
+    }
+
+    /// <summary>What the battle jobs share: the HUDs and windows as their prefabs hold them, taps, and the data.</summary>
+    file static class Battle
+    {
+        static readonly Assembly Program = typeof(Main).Assembly;
+
+        // What a change of mode shows, as the NguiHud scene holds it: the building menu of "Menu Hud",
+        // the loading screens under Hud that NguiController picks by name, and the panel the buttons
+        // over the buildings fade with.
+        public static void ModeScreens()
+        {
+            Transform root = NguiController.instance.transform;
+            GameObject menu = root.Find("Menu Hud").gameObject;
+            if (menu.GetComponent<BuildingMenuUi>() == null) StartScene.FillReferences(menu.AddComponent<BuildingMenuUi>());
+            string[] names = { "LoadingBuild", "LoadingAttack", "LoadingCombineInfo", "LoadingEnhanceInfo", "LoadingEquipmentInfo",
+                "LoadingMultiselectInfo", "LoadingCollectionbookInfo", "LoadingTrojanhorseInfo", "LoadingNectarInfo",
+                "LoadingStrategyForVictoryInfo1", "LoadingStrategyForVictoryInfo2", "LoadingStrategyForVictoryInfo3", "LoadingStrategyForVictoryInfo4" };
+            foreach (string name in names)
+            {
+                GameObject loading = new GameObject(name);
+                loading.transform.SetParent(root.Find("Hud"), false);
+                loading.SetActive(false);
+                loading.AddComponent<UIPanel>();
+                LoadingUI ui = loading.AddComponent<LoadingUI>();
+                StartScene.FillReferences(ui);
+                ui.uiSlider.foreground = new GameObject("Foreground").transform;
+                ui.uiSlider.foreground.SetParent(ui.uiSlider.transform, false);
+            }
+            if (NguiController.instance.informationUiParent.GetComponent<UIPanel>() == null) NguiController.instance.informationUiParent.gameObject.AddComponent<UIPanel>();
+            // The battle modes' resources, as the Main prefab's controllers name them.
+            foreach (BattleController mode in new BattleController[] { Main.instance.attackController, Main.instance.trainingController, Main.instance.defenseMissionController, Main.instance.hadesMissionController })
+            {
+                mode.sceneryResourcePath = mode.sceneryResourcePath ?? "System/Bg/Scenery/Scenery_EnemySky";
+                mode.bgIslandCoverCloudResourcePath = mode.bgIslandCoverCloudResourcePath ?? "System/Bg/Scenery/CoverCloud";
+                mode.jEffectResourcePath = mode.jEffectResourcePath ?? "Effect/JEffect_Attack_Prefab";
+                mode.attackerGuildMarkMatrial = mode.attackerGuildMarkMatrial ?? "System/GuildMark/Attacker";
+                mode.defenderGuildMarkMatrial = mode.defenderGuildMarkMatrial ?? "System/GuildMark/Defender";
+            }
+            // The islands of the mission maps (scenery only: blank objects).
+            Main.instance.quarterMapSubController.missionIslandInspectorGo = "System/Bg/Island/MissionIsland";
+            Main.instance.quarterMapSubController.hadesMissionIslandInspectorGo = "System/Bg/Island/HadesMissionIsland";
+            // Hades' island names the spot where he stands, north of his town hall.
+            GameObject hadesIsland = EngineLoop.MakeAsset(() =>
+            {
+                GameObject island = new GameObject("HadesMissionIsland");
+                new GameObject("HadesPos").transform.SetParent(island.transform, false);
+                island.transform.Find("HadesPos").localPosition = new Vector3(22f, 0f, -14f);
+                return island;
+            });
+            Resources.AddAsset("System/Bg/Island/HadesMissionIsland", hadesIsland);
+            Resources.AddAsset("System/Bg/Island/HadesMissionIsland_halftexture", hadesIsland);
+            // The shakes of a hit building, one per footprint size.
+            ResourceManager resources = ResourceManager.instance;
+            foreach (List<AnimationClip> shakes in new[] { resources.shakeFromEastSet, resources.shakeFromWestSet, resources.shakeFromSouthSet, resources.shakeFromNorthSet })
+                while (shakes.Count < 6) shakes.Add(new AnimationClip());
+            // The bars over troops, heroes and buildings.
+            NguiController.instance.uiProgressbarRes = "GUIPrefabs/Hud/UIProgressBar";
+            Resources.AddAsset(NguiController.instance.uiProgressbarRes, Prefab<UIProgressInfo>("UIProgressBar"));
+            // The pools shots and pooled effects are spawned from.
+            if (JPool.instance == null) new GameObject("JPool").AddComponent<JPool>();
+            // The effects a battle plays: the marker over a targeted enemy (the others play nothing here).
+            Resources.AddAsset("Effect/JEffect_Attack_Prefab", Prefab<JEffect>("JEffect_Attack", e => e.listEffects.Add(new JEffect.Effect { name = "Hit_Target", goEffectRes = "Effect/Hit_Target" })));
+            Resources.AddAsset("Effect/Hit_Target", EngineLoop.MakeAsset(() => { GameObject marker = new GameObject("Hit_Target"); marker.AddComponent<Animation>(); return marker; }));
+            // The level and grade shown over each hero, and the icon of its skill.
+            NguiController.instance.uiHeroSkillInfoRes = "GUIPrefabs/Hud/UIHeroSkillInfo";
+            Resources.AddAsset(NguiController.instance.uiHeroSkillInfoRes, Prefab<UIHeroSkillInfo>("UIHeroSkillInfo"));
+            NguiController.instance.uiHeroInfoRes = "GUIPrefabs/Hud/UIHeroInfo";
+            Resources.AddAsset(NguiController.instance.uiHeroInfoRes, Prefab<UIHeroInfo>("UIHeroInfo"));
+            // The knight's model: its bones (the head and the right hand named as the program finds them)
+            // and the animator that plays them.
+            Resources.AddAsset("heroani/sm/heroani_sm_model", EngineLoop.MakeAsset(() =>
+            {
+                GameObject model = new GameObject("heroani_sm_model");
+                model.AddComponent<Animator>();
+                GameObject bip = new GameObject("Bip001");
+                bip.transform.SetParent(model.transform, false);
+                new GameObject("Bip001 Head").transform.SetParent(bip.transform, false);
+                new GameObject("Bip001 R Hand").transform.SetParent(bip.transform, false);
+                return model;
+            }));
+        }
+
+        // Fills the empty references of script with blank objects of their types, and the program's
+        // components among them in turn (a prefab holds them filled).
+        public static void Fill(MonoBehaviour script, int depth = 3)
+        {
+            // A transform is a child object's own (FillReferences adds a second one, outside the hierarchy).
+            foreach (FieldInfo f in script.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                Transform held = f.FieldType == typeof(Transform) ? (Transform)f.GetValue(script) : null;
+                if (f.FieldType != typeof(Transform) || (held != null && held.gameObject.transform == held)) continue;
+                GameObject child = new GameObject(f.Name);
+                child.transform.SetParent(script.transform, false);
+                f.SetValue(script, child.transform);
+            }
+            StartScene.FillReferences(script);
+            foreach (FieldInfo f in script.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                if (f.GetValue(script) == null && f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>))
+                    f.SetValue(script, Activator.CreateInstance(f.FieldType));
+                if (depth == 0) continue;
+                MonoBehaviour inner = f.GetValue(script) as MonoBehaviour;
+                if (inner != null && inner != script && inner.GetType().Assembly == Program) Fill(inner, depth - 1);
+            }
+        }
+
+        // n blank objects under parent, each with a T whose references are filled.
+        public static T[] Many<T>(GameObject parent, string name, int n) where T : MonoBehaviour
+        {
+            T[] made = new T[n];
+            for (int i = 0; i < n; i++)
+            {
+                GameObject go = new GameObject(name + i);
+                go.transform.SetParent(parent.transform, false);
+                made[i] = go.AddComponent<T>();
+                Fill(made[i]);
+            }
+            return made;
+        }
+
+        public static GameObject[] Objects(GameObject parent, string name, int n)
+        {
+            GameObject[] made = new GameObject[n];
+            for (int i = 0; i < n; i++)
+            {
+                made[i] = new GameObject(name + i);
+                made[i].transform.SetParent(parent.transform, false);
+            }
+            return made;
+        }
+
+        // A prefab holding a T with its references filled (as a list row or a button the program instantiates).
+        public static GameObject Prefab<T>(string name, Action<T> fill = null) where T : MonoBehaviour
+        {
+            return EngineLoop.MakeAsset(() =>
+            {
+                GameObject go = new GameObject(name);
+                T script = go.AddComponent<T>();
+                Fill(script);
+                if (fill != null) fill(script);
+                return go;
+            });
+        }
+
+        public static GameObject Window<T>(string path, Action<T> fill = null) where T : BaseWindow
+        {
+            return JobsHost.AddWindow<T>(path, w =>
+            {
+                Fill(w);
+                if (fill != null) fill(w);
+            });
+        }
+
+        public static T Popup<T>(string path, Action<T> fill = null) where T : BasePopup
+        {
+            GameObject prefab = StartScene.AddPopup<T>(path);
+            T popup = prefab.GetComponent<T>();
+            Fill(popup);
+            if (fill != null) fill(popup);
+            return popup;
+        }
+
+        // The live (not prefab) instance of T in the scene.
+        public static T Live<T>() where T : MonoBehaviour
+        {
+            return UnityEngine.Object.FindObjectsOfType(typeof(T)).Cast<T>().FirstOrDefault(t => t.gameObject.activeInHierarchy);
+        }
+
+        // A tap on a button whose message names method on target (NGUI's UIButtonMessage).
+        public static void Tap(GameObject target, string method)
+        {
+            target.SendMessage(method, null, SendMessageOptions.RequireReceiver);
+        }
+
+        // A tap on the map at a world position, as JGUI hands it to the mode's controller: a finger
+        // that has ended without dragging, its ray on the floor at pos. JGUI drops every finger no
+        // device reported at the start of its own update, which the engine runs before the
+        // controllers', so the controller is given its frame's update while the finger is there.
+        public static void TapMap(Vector3 pos)
+        {
+            JGUI.instance.fingerInputs[0] = new JGUI.FingerInput { fingerId = 0, touchPhase = TouchPhase.Ended, isRayhit = true, beganRayhitPosition = pos, currentRayhitPosition = pos };
+            typeof(BattleController).GetMethod("Update", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Main.instance.currentBattleController, null);
+            EngineLoop.Step();
+        }
+
+        // The button a deploy bar instantiates for each troop type.
+        static GameObject DeployButtonPrefab()
+        {
+            return Prefab<AttackDeployButton>("BattleDeployButton", b => b.gameObject.AddComponent<UIImageButton>().target = b.deployButtonImage);
+        }
+
+        // Three hero buttons, each two levels under the hero grid, and their skill buttons with a selection ring.
+        static void HeroButtons(UIGrid grid, GameObject list, List<AttackDeployButton> heroButtons, List<UIImageButton> skillButtons)
+        {
+            for (int i = 0; i < 3; i++)
+            {
+                GameObject slot = new GameObject("HeroSlot" + i);
+                slot.transform.SetParent(grid.transform, false);
+                GameObject holder = new GameObject("Holder");
+                holder.transform.SetParent(slot.transform, false);
+                AttackDeployButton button = Many<AttackDeployButton>(holder, "HeroDeployButton", 1)[0];
+                button.gameObject.AddComponent<UIImageButton>().target = button.deployButtonImage;
+                heroButtons.Add(button);
+                UIImageButton skill = new GameObject("SkillButton" + i).AddComponent<UIImageButton>();
+                skill.transform.SetParent(list.transform, false);
+                skill.target = new GameObject("Sprite").AddComponent<UISprite>();
+                skill.target.transform.SetParent(skill.transform, false);
+                new GameObject("SelectedRing").transform.SetParent(skill.transform, false);
+                skillButtons.Add(skill);
+            }
+        }
+
+        // The attack HUD as its prefab holds it: the deploy bar, the hero bar, the win stars and the
+        // end button with its label.
+        public static AttackHud AttackHud()
+        {
+            AttackHud hud = JobsHost.AddHud<AttackHud>("AttackHud");
+            Fill(hud);
+            hud.battleDeployButtonPrefab = DeployButtonPrefab();
+            HeroButtons(hud.heroGrid, hud.heroList, hud.heroDeployButtons, hud.heroSkillButtons);
+            hud.skillIconSprite.AddRange(Many<UITexture>(hud.heroList, "SkillIcon", 3));
+            hud.heroDeadImages = Objects(hud.heroList, "HeroDead", 3);
+            hud.winStarGoLisit.AddRange(Objects(hud.gameObject, "WinStar", 3));
+            Many<UILabel>(hud.endBattleButtonGo, "Label", 1);
+            return hud;
+        }
+
+        // The training HUD: the deploy bar, the hero bar and the end button with its label.
+        public static TrainingHud TrainingHud()
+        {
+            TrainingHud hud = JobsHost.AddHud<TrainingHud>("TrainingHud");
+            Fill(hud);
+            hud.battleDeployButtonPrefab = DeployButtonPrefab();
+            HeroButtons(hud.heroGrid, hud.heroList, hud.heroDeployButtons, hud.heroSkillButtons);
+            hud.skillIconSprite.AddRange(Many<UITexture>(hud.heroList, "SkillIcon", 3));
+            hud.heroDeadImages = Objects(hud.heroList, "HeroDead", 3);
+            Many<UILabel>(hud.endBattleButtonGo, "Label", 1);
+            return hud;
+        }
+
+        // The defense HUD: the deploy bar, the hero bar with the skills' icons and cool-down marks, the
+        // stars and the mark of a wave on the wave bar.
+        public static DefenseHud DefenseHud()
+        {
+            DefenseHud hud = JobsHost.AddHud<DefenseHud>("Defense Hud");
+            Fill(hud);
+            hud.battleDeployButtonPrefab = DeployButtonPrefab();
+            HeroButtons(hud.heroGrid, hud.heroList, hud.heroDeployButtons, hud.skillButton);
+            hud.heroDeadImages = Objects(hud.heroList, "HeroDead", 3);
+            hud.skillIconTexture = Many<UITexture>(hud.heroList, "SkillIcon", 3);
+            hud.skillCooltimeLabels = Many<UILabel>(hud.heroList, "Cooltime", 3);
+            hud.skillCooltimeImage = Many<UISprite>(hud.heroList, "CooltimeImage", 3);
+            hud.cooltimeEffects = Objects(hud.heroList, "CooltimeEffect", 3);
+            hud.starGos = Objects(hud.gameObject, "Star", 3);
+            hud.wavePoint = Prefab<UISprite>("WavePoint");
+            return hud;
+        }
+
+        // A battle window's three hero slots, each with its four equipment marks.
+        public static BattleWindowHeroComponent[] HeroSlots(GameObject window)
+        {
+            BattleWindowHeroComponent[] slots = Many<BattleWindowHeroComponent>(window, "HeroSlot", 3);
+            foreach (BattleWindowHeroComponent slot in slots)
+            {
+                slot.equipList = Objects(slot.gameObject, "Equip", 4);
+                slot.equipUITextureList = Many<UITexture>(slot.gameObject, "EquipTexture", 4);
+                slot.equipBackgroundList = Many<UISprite>(slot.gameObject, "EquipBackground", 4);
+                slot.equipItemLevelList = Many<UILabel>(slot.gameObject, "EquipLevel", 4);
+            }
+            return slots;
+        }
+
+        // The Hades mission HUD: the deploy bar, the hero bar with its skills and cool-down marks (hidden
+        // until a skill is used), the marks of the two troop revivals, and Hades' talk in three balloons.
+        public static HadesMissionHud HadesHud()
+        {
+            HadesMissionHud hud = JobsHost.AddHud<HadesMissionHud>("hadesMission Hud");
+            Fill(hud);
+            hud.battleDeployButtonPrefab = DeployButtonPrefab();
+            HeroButtons(hud.heroGrid, hud.heroList, hud.heroDeployButtons, hud.heroSkillButtons);
+            hud.skillIconSprite.AddRange(Many<UITexture>(hud.heroList, "SkillIcon", 3));
+            hud.heroDeadImages = Objects(hud.heroList, "HeroDead", 3);
+            hud.skillCooltimeLabels = Many<UILabel>(hud.heroList, "Cooltime", 3);
+            hud.skillCooltimeImage = Many<UISprite>(hud.heroList, "CooltimeImage", 3);
+            hud.cooltimeEffects = Objects(hud.heroList, "CooltimeEffect", 3);
+            foreach (UISprite cooltime in hud.skillCooltimeImage) cooltime.gameObject.SetActive(false);
+            hud.reviveTroopSprite = Many<UISprite>(hud.gameObject, "ReviveTroop", 2);
+            hud.missionTalking.ballonList = Objects(hud.missionTalking.gameObject, "Balloon", 3);
+            hud.missionTalking.nextTimeList = new[] { 0.5f, 0.5f, 0.5f, 0.5f };
+            return hud;
+        }
+
+        // The battle window: three hero slots (one open per temple), the troop grid inside its
+        // draggable panel, a troop row prefab.
+        public static void FillBattleWindow(BattleWindow w)
+        {
+            w.battleWindowHeroComponents = HeroSlots(w.gameObject);
+            w.troopGrid.transform.SetParent(w.troopPanel.transform, false);
+            // The tabs' pages are hidden until a tab shows its own.
+            w.HermesTabGo.SetActive(false);
+            w.WinningStreakTabGo.SetActive(false);
+            w.MissionTabGo.SetActive(false);
+            w.troopGridContentPrefab = Prefab<TroopComponent>("TroopRow");
+        }
+
+        // The mission window: the first chapter's page with a button for each of its missions (the
+        // mission of difficulty 1 at index 1), the difficulty buttons and the three stars.
+        public static void FillMissionWindow(MissionWindow w)
+        {
+            const string chapter = "GUIPrefabs/Windows/Mission/Chapter1";
+            Resources.AddAsset(chapter, EngineLoop.MakeAsset(() =>
+            {
+                GameObject page = new GameObject("Chapter1");
+                page.AddComponent<Animator>();
+                foreach (string id in new[] { "M1001", "M1002" })
+                {
+                    MissionButton button = Many<MissionButton>(page, id, 1)[0];
+                    button.gameObject.AddComponent<UIButtonMessage>();
+                    button.gameObject.AddComponent<UICheckbox>();
+                    button.missionIds = new List<string> { "", id };
+                    Objects(button.starsGo, "Star", 3);
+                }
+                return page;
+            }));
+            w.chapterPathList = new List<string> { chapter, "", "", "", "", "", "", "", "" };
+            MissionDifficultyButton normal = Many<MissionDifficultyButton>(w.difficultyButtonsRoot, "Difficulty", 1)[0];
+            normal.difficulty = 1;
+            w.missionDifficultyButtons = new List<MissionDifficultyButton> { normal };
+            Objects(w.starsGo, "Star", 3);
+        }
+
+        // The attack result window: the victory and defeat banners, three stars, the bonus text on its own panel.
+        public static void FillResultWindow(AttackBattleResultWindow w)
+        {
+            w.bonusDescription.transform.SetParent(Objects(w.gameObject, "Bonus", 1)[0].transform, false);
+            w.resultGo = Objects(w.gameObject, "Result", 2);
+            w.starsGo = Objects(w.gameObject, "Star", 3);
+        }
+
+        // The player's village as it stands later in the game, kept by the server: a full nectar storage,
+        // the hero knight_man_1
+        // placed in a hero temple, the wreck of the trojan horse on a dock, the first mission (attack)
+        // done and the second (defense) open. The village is then read again and rebuilt as the
+        // program does on coming back from a battle.
+        public static void LaterVillage(StartTitleTests.Village village)
+        {
+            Dictionary<string, object> state = village.Server.GetPlayer(JWWW.instance.uid).state;
+            Dictionary<string, object> bgData = (Dictionary<string, object>)state["bgData"];
+            Dictionary<string, object> objects = (Dictionary<string, object>)bgData["BGOBJECTS"];
+            ((Dictionary<string, object>)objects["3"])["NECTAR"] = 1000;
+            objects["8"] = new Dictionary<string, object> { { "UID", "8" }, { "PID", 1101 }, { "TC", new List<object> { 30, 14 } } };
+            objects["9"] = new Dictionary<string, object> { { "UID", "9" }, { "PID", 1201 }, { "DOCK_ID", 1 }, { "IS_REPAIRED", true }, { "IS_REBUILT", false } };
+            bgData["CREATED_BGOBJECT_COUNT"] = 9;
+            state["heroData"] = new Dictionary<string, object>
+            {
+                { "CREATED_HERO_COUNT", 1 },
+                { "HERO_INFO_LIST", new Dictionary<string, object> { { "1", new Dictionary<string, object> {
+                    { "HERO_ID", "1" }, { "HERO_PRODUCTTABLE_ID", "knight_man_1" }, { "MY_BGHEROTEMPLE_ID", "8" } } } } },
+            };
+            state["missionData"] = new Dictionary<string, object>
+            {
+                { "VER", 100 },
+                { "NEXT_AVAILABLE_MISSION_ID", "M1002" },
+                { "MISSION_PROGRESS_INFO_LIST", new Dictionary<string, object> {
+                    { "M1001", new Dictionary<string, object> { { "MISSION_ID", "M1001" }, { "IS_LOCKED", false }, { "IS_COMPLETE", true }, { "STARS", 3 } } },
+                    { "M1002", new Dictionary<string, object> { { "MISSION_ID", "M1002" }, { "IS_LOCKED", false }, { "IS_COMPLETE", false }, { "STARS", 0 } } } } },
+            };
+            NetworkManager.instance.RequestReadAll((error, data) => Main.instance.buildController.Exit(Main.GameModeType.BUILD,
+                new Dictionary<string, object> { { "PLAYER_DATA", data }, { "IS_ZOOM", false } }));
+            Assert.True(JobsHost.StepUntil(() => StartScene.VillageUp && Main.instance.myPlayerDataManager.playerData.bgData.cachedBgHeroTemple.Count == 1, 900));
+        }
+
+        public static Dictionary<string, object> HadesVillage()
+        {
+            Dictionary<string, object> hades = EnemyVillage(9002);
+            hades["heroData"] = new Dictionary<string, object> { { "HERO_INFO_LIST", new Dictionary<string, object> { { "H", new Dictionary<string, object> {
+                { "HERO_ID", "H" }, { "HERO_PRODUCTTABLE_ID", "hades_1" } } } } } };
+            return hades;
+        }
+
+        // Another player's village to attack: a town hall and a builder's hut.
+        public static Dictionary<string, object> EnemyVillage(long uid)
+        {
+            return new Dictionary<string, object>
+            {
+                { "uid", uid },
+                { "basicData", new Dictionary<string, object> { { "LEVEL", 1 }, { "NICKNAME", "Enemy" }, { "TROPHY", 10 } } },
+                { "bgData", new Dictionary<string, object> { { "VER", 101 }, { "CREATED_BGOBJECT_COUNT", 2 }, { "BGOBJECTS", new Dictionary<string, object> {
+                    { "1", new Dictionary<string, object> { { "UID", "1" }, { "PID", 101 }, { "TC", new List<object> { 20, 20 } } } },
+                    { "2", new Dictionary<string, object> { { "UID", "2" }, { "PID", 501 }, { "TC", new List<object> { 28, 21 } } } } } } } },
+                { "troopData", new Dictionary<string, object> { { "TROOP_LEVEL_LIST", new Dictionary<string, object>() }, { "TROOPOBJECTS", new Dictionary<string, object>() }, { "TROOPOBJECTS_IN_TROJANHORSE", new Dictionary<string, object>() } } },
+            };
+        }
+    }
+}

@@ -1,0 +1,705 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using GameServer;
+using Player;
+using Player.Guild;
+using Player.Hero;
+using Player.Inbox;
+using RenriVo.AssistantSystem.J;
+using RenriVo.Base;
+using RenriVo.Controller;
+using RenriVo.GUI;
+using RenriVo.GUI.BaseSystem;
+using RenriVo.GUI.BaseSystem.Achievement;
+using RenriVo.GUI.BaseSystem.Buttons;
+using RenriVo.GUI.BuildingMenu;
+using RenriVo.GUI.Components;
+using RenriVo.GUI.Components.ListComponent;
+using RenriVo.GUI.Components.ListComponentUtility;
+using RenriVo.GUI.Components.Shop;
+using RenriVo.GUI.Hud;
+using RenriVo.GUI.Popup;
+using RenriVo.GUI.Windows;
+using Start;
+using UnityEngine;
+using Xunit;
+using Answer = System.Nullable<System.Collections.Generic.KeyValuePair<int, System.Collections.Generic.Dictionary<string, object>>>;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Heroes: summon, enhance, equip an item, place a guardian, each from the button of its window
+    /// in the village the start brings up, through the program's hero data, NetworkManager and the
+    /// game-server stand-in.
+    /// </summary>
+    [Collection("Engine")]
+    public class JobsHeroTests
+    {
+        internal static PlayerData Player { get { return Main.instance.myPlayerDataManager.playerData; } }
+
+        // A summon is the server's draw: the test's server answers the premium summon with a
+        // knight for 30 gems. The confirm popup's first button sends it; the hero joins the player's
+        // heroes, the gems are spent and the result window shows the hero.
+        [Fact]
+        public void PremiumSummon_ServersHeroJoinsAndResultWindowShowsIt()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                Assert.True(StartScene.VillageUp);
+                village.Server.testAnswer = (r, p) => r.path != "/hero/summon_premium_hero" ? null
+                    : Reply("hero_uid", "h9", "hero_producttable_id", "knight_man_1", "gem_cost", 30);
+                HeroModels();
+                HeroSummonWindow window = Open<HeroSummonWindow>(null, w => Cards(w.optainedCardGrid, 3));
+                AddPopup<TwoButtonPopup>();
+                AddWindow<HeroSummonResultWindow>();
+                int gems = Player.basicData.gem;
+
+                window.gameObject.SendMessage("OnClickPremiumHeroSummonButton");
+                PopupManager.instance.curPopup.gameObject.SendMessage("OnClickFirstButton");
+                Assert.True(JobsHost.StepUntil(() => WindowManager.instance.curWindow is HeroSummonResultWindow));
+
+                Server.Received sent = village.Server.Requests().FindLast(r => r.path == "/hero/summon_premium_hero");
+                Assert.Equal(true, sent.data["reset"]);
+                HeroObject hero = Player.heroData.GetHeroObjectByHeroID("h9");
+                Assert.Equal("knight_man_1", hero.heroProductTable.id);
+                Assert.Equal(gems - 30, Player.basicData.gem);
+                Assert.Equal(hero.heroName, WindowManager.instance.GetWindow<HeroSummonResultWindow>().heroNameLabel.text);
+            }
+        }
+
+        // Two knights: the target's enhance window lists the other as material. Its checkbox picks
+        // it, the normal enhance button sends the request; the material hero is used up (here and
+        // on the server), the nectar the window priced is spent and the result window shows the
+        // target hero.
+        [Fact]
+        public void Enhance_MaterialUsedUpNectarSpentResultShown()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                Assert.True(StartScene.VillageUp);
+                HeroModels();
+                GiveHeroes(village, ("h1", "knight_man_1", 0), ("h2", "knight_man_1", 100));
+                AddWindow<HeroEnhanceResultWindow>(w => Rows<AnimationIcon>(w.enhanceAnimationGroupGo, HeroEnhanceWindow.MAX_COUNT));
+                HeroEnhanceWindow window = Open<HeroEnhanceWindow>(new HeroEnhanceWindow.InitArguments { targetHeroObjectId = "h1" }, w =>
+                {
+                    w.availableHeroListComponentPrefab = HeroListPrefab();
+                    w.selectedHeroListComponentPrefab = HeroListPrefab();
+                });
+                int nectar = Player.bgData.totalNectar;
+
+                HeroEnhanceMaterial material = window.bottomHeroEnhanceMaterialGrid.GetComponentInChildren<HeroEnhanceMaterial>();
+                Assert.Equal("h2", ((HeroObject)material.heroEnhanceMaterial).id);
+                material.heroListComponent.checkboxGo.SendMessage("OnClick");
+                int cost = int.Parse(window.normalPriceLabel.text);
+                window.gameObject.SendMessage("OnClickNormalEnhanceButton");
+                Assert.True(JobsHost.StepUntil(() => WindowManager.instance.curWindow is HeroEnhanceResultWindow));
+
+                Server.Received sent = village.Server.Requests().FindLast(r => r.path == "/hero/enchant_hero");
+                Assert.Equal("h1", sent.data["target_hero_uid"]);
+                Assert.Equal(new List<object> { "h2" }, sent.data["sources"]);
+                Assert.Equal(false, sent.data["is_premium"]);
+                Assert.True(cost > 0);
+                Assert.Equal(nectar - cost, Player.bgData.totalNectar);
+                Assert.Null(Player.heroData.GetHeroObjectByHeroID("h2"));
+                Assert.Equal("[FFAA00]Lv1[-]", WindowManager.instance.GetWindow<HeroEnhanceResultWindow>().afterLevelLabel.text);
+                Dictionary<string, object> kept = (Dictionary<string, object>)village.Server.GetPlayer(JWWW.instance.uid).state["heroData"];
+                Assert.Equal(new[] { "h1" }, ((Dictionary<string, object>)kept["HERO_INFO_LIST"]).Keys);
+            }
+        }
+
+        // A sword in the inventory: its row's equip button puts it on the knight (the weapon slot
+        // shows its damage bonus), it leaves the inventory, and the equip is sent in the next
+        // action-log sync with the item's uid.
+        [Fact]
+        public void EquipItem_SwordFromInventoryOnTheHeroAndSynced()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                Assert.True(StartScene.VillageUp);
+                HeroModels();
+                GiveHeroes(village, ("h1", "knight_man_1", 0));
+                Give(village, "inventoryData", Player.inventoryData.Deserialize, "VER", 100L, "INVENTORY_EQUIPMENT_ITEMS",
+                    Dict("i1", Dict("UID", "i1", "PID", "knight_man_sword_1", "TYPE", "EQUIPMENT")));
+                HeroObject knight = Player.heroData.GetHeroObjectByHeroID("h1");
+                HeroEquipmentManageWindow window = Open<HeroEquipmentManageWindow>(knight, w =>
+                {
+                    w.heroEquipmentPrefab = EquipmentRowPrefab();
+                    w.equippedList = new GameObject[5];
+                    for (int i = 0; i < 5; i++)
+                    {
+                        w.equippedList[i] = new GameObject("Slot" + i);
+                        w.equippedList[i].transform.SetParent(w.transform, false);
+                        Fill(w.equippedList[i].AddComponent<UITexture>());
+                        w.equippedList[i].AddComponent<UISprite>();
+                    }
+                });
+
+                HeroEquipmentComponent row = window.itemListGrid.GetComponentInChildren<HeroEquipmentComponent>();
+                Assert.Equal("knight_man_sword_1", row.name);
+                row.equipButton.SendMessage("OnClick");
+
+                Assert.Equal("knight_man_sword_1", knight.slotEquipmentList[HeroEquipSlotType.HANDITEM].heroEquipmentProductTable.id);
+                Assert.Equal(0, Player.inventoryData.count);
+                Assert.Equal("+5", window.weaponBonus.text);
+                Assert.True(JobsHost.StepUntil(() => village.Server.Requests().Exists(r => r.path == "/sync/sync_gamedata"
+                    && ((List<object>)r.data["action_logs"]).Exists(log => Equals(Data(log).GetValueOrDefault("INVENTORY_EQUIP_UID"), "i1"))), 1500));
+            }
+        }
+
+        // A guild master whose guild hired a golem guardian, at a fort's hero temple (reached from
+        // the guild war's forts, which this host cannot bring up: the guild state a fort's read
+        // gives is read in by the program's own readers, as GuildController does). The temple's
+        // window lists the golem; tapping it puts it in the first slot, which shows its name, and
+        // closing the window sends the placement; once the server has it, it is the saved one.
+        [Fact]
+        public void PlaceGuardian_InTheFortTemplesFirstSlotAndSent()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                Assert.True(StartScene.VillageUp);
+                HeroModels();
+                Player.guildData.DeserializeGuildInfo(Dict("uid", 5L, "name", "Wolves", "guildtown", Dict("guardianData", Dict(
+                    "LIST", Dict("g1", Dict("UID", "g1", "PID", "golem_giant_1", "EXP", 0L, "HP", 800L)), "PLACED", Dict()))));
+                foreach (GuildData.GuardianInfo hired in Player.guildData.guardianList.Values)
+                    Player.heroData.AddGuardianHeroById(hired.uid, hired.pid, hired.exp, hired.hp);
+                Player.basicData.isMaster = true;
+                GuardianHeroPlaceWindow window = Open<GuardianHeroPlaceWindow>(new GuardianHeroPlaceWindow.InitArguments { guildTownType = GuildTownType.FORT_A }, w =>
+                {
+                    w.heroListComponentPrefab = HeroListPrefab();
+                    w.queueButtons = new List<UICheckbox>();
+                    w.queueNameLabels = new List<UILabel>();
+                    for (int i = 0; i < 3; i++)
+                    {
+                        w.queueButtons.Add(new GameObject("Queue" + i).AddComponent<UICheckbox>());
+                        w.queueNameLabels.Add(new GameObject("QueueName" + i).AddComponent<UILabel>());
+                        w.queueButtons[i].transform.SetParent(w.transform, false);
+                        w.queueNameLabels[i].transform.SetParent(w.transform, false);
+                    }
+                });
+
+                PlaceListButtonMsgHandler golem = window.circularGrid.GetComponentInChildren<PlaceListButtonMsgHandler>();
+                Assert.Equal("g1", golem.buttonHeroObject.id);
+                golem.heroListComponent.checkboxGo.SendMessage("OnClick");
+                Assert.Equal(golem.buttonHeroObject.heroName, window.queueNameLabels[0].text);
+                Assert.Equal("g1", Player.guildData.GetGuardianPlaceInfo("1", "1"));
+                window.gameObject.SendMessage("OnClickCloseButton");
+                Assert.True(JobsHost.StepUntil(() => village.Server.Requests().Exists(r => r.path == "/guild/town/guardian/place_to")));
+
+                Dictionary<string, object> placed = (Dictionary<string, object>)village.Server.Requests().Find(r => r.path == "/guild/town/guardian/place_to").data["placed_state"];
+                Assert.Equal("g1", ((Dictionary<string, object>)placed["1"])["1"]);
+                Assert.Null(WindowManager.instance.curWindow);
+                Assert.True(JobsHost.StepUntil(() => !Player.guildData.isPlacedInfoChanged));
+            }
+        }
+
+        // ---- helpers (shared by the classes of this file) ----
+
+        internal static Dictionary<string, object> Dict(params object[] keysAndValues)
+        {
+            Dictionary<string, object> data = new Dictionary<string, object>();
+            for (int i = 0; i + 1 < keysAndValues.Length; i += 2) data[(string)keysAndValues[i]] = keysAndValues[i + 1];
+            return data;
+        }
+
+        // An action log's data as the server got it.
+        internal static Dictionary<string, object> Data(object log)
+        {
+            return ((Dictionary<string, object>)log).GetValueOrDefault("data") as Dictionary<string, object> ?? new Dictionary<string, object>();
+        }
+
+        // A part of the player's data the new player's village lacks, given as readall brings it:
+        // kept in the server's state of the player, and read into the running village by the
+        // program's own reader of that part.
+        internal static void Give(StartTitleTests.Village village, string part, Action<Dictionary<string, object>> read, params object[] keysAndValues)
+        {
+            Dictionary<string, object> data = Dict(keysAndValues);
+            string json = MiniJSON.Json.Serialize(data);
+            village.Server.GetPlayer(JWWW.instance.uid).state[part] = data;
+            read((Dictionary<string, object>)MiniJSON.Json.Deserialize(json));
+        }
+
+        // Heroes (id, product, exp) given the same way.
+        internal static void GiveHeroes(StartTitleTests.Village village, params (string id, string product, int exp)[] given)
+        {
+            Dictionary<string, object> heroes = new Dictionary<string, object>();
+            foreach (var hero in given)
+                heroes[hero.id] = Dict("HERO_ID", hero.id, "HERO_PRODUCTTABLE_ID", hero.product, "HERO_EXP", (long)hero.exp);
+            Give(village, "heroData", Player.heroData.Deserialize, "CREATED_HERO_COUNT", (long)heroes.Count, "HERO_INFO_LIST", heroes);
+        }
+
+        // An equipment row's prefab (HeroEquipmentComponent): a tap on the row previews the item, its
+        // equip button sends OnClickEquipItem to the row.
+        internal static GameObject EquipmentRowPrefab()
+        {
+            return EngineLoop.MakeAsset(() =>
+            {
+                HeroEquipmentComponent row = new GameObject("HeroEquipmentComponent").AddComponent<HeroEquipmentComponent>();
+                row.gameObject.AddComponent<UIButtonMessage>();
+                Fill(row);
+                row.equipButton.AddComponent<BoxCollider>();
+                UIButtonMessage equip = row.equipButton.AddComponent<UIButtonMessage>();
+                equip.target = row.gameObject;
+                equip.functionName = "OnClickEquipItem";
+                new GameObject("Label").AddComponent<UILabel>().transform.SetParent(row.equipButton.transform, false);
+                Button(row.upgradeButton);
+                row.equippedLabel.AddComponent<UILabel>();
+                return row.gameObject;
+            });
+        }
+
+        // A hero list row's prefab (HeroListComponent): the checkbox sends its click to the row, the
+        // image button repeats it.
+        internal static GameObject HeroListPrefab()
+        {
+            return EngineLoop.MakeAsset(() =>
+            {
+                HeroListComponent row = new GameObject("HeroListComponent").AddComponent<HeroListComponent>();
+                Fill(row);
+                row.checkboxGo.AddComponent<UICheckbox>();
+                row.checkboxGo.AddComponent<UIButtonMessage>();
+                new GameObject("Tribe").AddComponent<UISprite>().transform.SetParent(row.checkboxGo.transform, false);
+                new GameObject("Base").AddComponent<UISprite>().transform.SetParent(row.checkboxGo.transform, false);
+                Button(row.imageButtonGo);
+                row.imageButtonGo.AddComponent<UIButtonRepeatMessage>();
+                return row.gameObject;
+            });
+        }
+
+        internal static Answer Reply(params object[] keysAndValues)
+        {
+            return new KeyValuePair<int, Dictionary<string, object>>(0, Dict(keysAndValues));
+        }
+
+        // A window's prefab registered as start/ registers its own, then opened as its button opens it.
+        internal static T Open<T>(object arg, Action<T> fill = null) where T : BaseWindow
+        {
+            AddWindow(fill);
+            return WindowManager.instance.PushWindow<T>(arg, true);
+        }
+
+        internal static void AddWindow<T>(Action<T> fill = null) where T : BaseWindow
+        {
+            JobsHost.AddWindow<T>("GUIPrefabs/Windows/" + typeof(T).Name, w => { Fill(w); if (fill != null) fill(w); });
+        }
+
+        internal static void AddPopup<T>(Action<T> fill = null) where T : BasePopup
+        {
+            T popup = StartScene.AddPopup<T>("GUIPrefabs/Popups/" + typeof(T).Name).GetComponent<T>();
+            Fill(popup);
+            if (fill != null) fill(popup);
+        }
+
+        // A prefab's script as the prefab holds it: every reference a blank object of its type
+        // (StartScene.FillReferences), the program's and NGUI's components among them filled the same
+        // way, and a list of components holding one.
+        internal static void Fill(MonoBehaviour script, int depth = 2)
+        {
+            StartScene.FillReferences(script);
+            foreach (FieldInfo f in script.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                Type t = f.FieldType;
+                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && typeof(Component).IsAssignableFrom(t.GetGenericArguments()[0])
+                    && f.GetValue(script) == null)
+                {
+                    System.Collections.IList list = (System.Collections.IList)Activator.CreateInstance(t);
+                    GameObject child = new GameObject(f.Name);
+                    child.transform.SetParent(script.transform, false);
+                    list.Add(child.AddComponent(t.GetGenericArguments()[0]));
+                    f.SetValue(script, list);
+                }
+                else if (depth > 0 && (t.Assembly == typeof(Main).Assembly || t.Assembly == typeof(UIImageButton).Assembly) && f.GetValue(script) is MonoBehaviour own)
+                {
+                    Fill(own, depth - 1);
+                }
+            }
+        }
+
+        // The shipped heroes' skeleton prefabs (HeroResourceTable's bone, at heroani/<kind>/): the
+        // model's root bone under it.
+        internal static void HeroModels()
+        {
+            foreach (string kind in new[] { "sm", "st" })
+            {
+                string bone = "heroani_" + kind + "_model";
+                Resources.AddAsset("heroani/" + kind + "/" + bone, EngineLoop.MakeAsset(() =>
+                {
+                    GameObject go = new GameObject(bone);
+                    new GameObject("Bip001").transform.SetParent(go.transform, false);
+                    return go;
+                }));
+            }
+        }
+
+        // An image button of a prefab: its sprite as a child.
+        internal static UIImageButton Button(GameObject go)
+        {
+            GameObject background = new GameObject("Background");
+            background.transform.SetParent(go.transform, false);
+            UIImageButton button = go.AddComponent<UIImageButton>();
+            button.target = background.AddComponent<UISprite>();
+            return button;
+        }
+
+        // The cards a grid of the prefab holds.
+        internal static void Cards(Component grid, int count)
+        {
+            for (int i = 0; i < count; i++) new GameObject("Card" + i).transform.SetParent(grid.transform, false);
+        }
+
+        // The rows of a group the prefab holds, each with its script filled.
+        internal static void Rows<T>(GameObject group, int count) where T : MonoBehaviour
+        {
+            for (int i = 0; i < count; i++)
+            {
+                GameObject row = new GameObject(typeof(T).Name + i);
+                row.transform.SetParent(group.transform, false);
+                Fill(row.AddComponent<T>());
+            }
+        }
+    }
+
+    /// <summary>
+    /// The shop: a shield bought with gems, and a store purchase of gems, each from its button in
+    /// the shop window the build HUD opens.
+    /// </summary>
+    [Collection("Engine")]
+    public class JobsShopTests
+    {
+        static PlayerData Player { get { return JobsHeroTests.Player; } }
+
+        // The build HUD's shield button opens the shop at its shields; the shield's button asks to
+        // pay its 100 gems and the popup's first button buys it: the server is asked, the gems are
+        // spent, the shield runs for its day and the HUD shows its time left.
+        [Fact]
+        public void Shield_BoughtWithGemsFromTheHudsShieldShop()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                Assert.True(StartScene.VillageUp);
+                JobsHeroTests.AddPopup<TwoButtonPopup>();
+                JobsHeroTests.AddWindow<ShopWindow>(w =>
+                {
+                    Shop(w);
+                    w.shopShieldGridContentPrefab = ShieldItemPrefab();
+                });
+                int gems = Player.basicData.gem;
+
+                NguiController.instance.buildHud.SendMessage("OnClickShieldShop");
+                ShopShieldProductItem item = WindowManager.instance.GetWindow<ShopWindow>().productGrid.GetComponentInChildren<ShopShieldProductItem>();
+                Assert.Equal("100", item.productFrontLabels[1].text);
+                item.productButton.gameObject.SendMessage("OnClickShopProductButton");
+                PopupManager.instance.curPopup.gameObject.SendMessage("OnClickFirstButton");
+                Assert.True(JobsHost.StepUntil(() => Player.basicData.gem != gems));
+
+                Server.Received sent = village.Server.Requests().FindLast(r => r.path == "/shop/purchase/shield");
+                Assert.Equal("2001", sent.data["productId"]);
+                Assert.Equal(gems - 100, Player.basicData.gem);
+                long left = Player.basicData.shieldEndTime - JWWW.instance.serverTimestamp.GetCurrentServerTimestamp();
+                Assert.InRange(left, JWWW.TIME_VALUE_MILLISECOND_DAY - 60000, JWWW.TIME_VALUE_MILLISECOND_DAY);
+                Assert.Equal(JWWW.instance.serverTimestamp.GetRemainingTimeToShortString(left, false),
+                    NguiController.instance.buildHud.GetComponent<BuildHud>().remainShieldTime.text);
+            }
+        }
+
+        // A store purchase, started by the gem pack's button in the shop the HUD's gem button opens:
+        // IAPManager asks the server for a transaction and, with the shipped settings' market (the
+        // editor's: no store on this host), sends the purchase without a store receipt. The server
+        // takes it as unpaid: no gems or VIP points are granted, the purchase error is shown and
+        // the kept pending purchase is dropped.
+        [Fact]
+        public void StorePurchase_UnpaidGrantsNothing()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                Assert.True(StartScene.VillageUp);
+                Assert.Equal(JWWW.MyIni.MarketType.EDITOR, JWWW.instance.myIni.marketType);
+                JobsHeroTests.AddPopup<SystemOneButtonPopup>();
+                JobsHeroTests.AddWindow<ShopWindow>(w =>
+                {
+                    Shop(w);
+                    w.shopGemGridContentPrefab = GemItemPrefab();
+                });
+                int gems = Player.basicData.gem;
+                long vip = Player.vipData.vipPointAdded;
+
+                NguiController.instance.buildHud.SendMessage("OnClickGemStore", null, SendMessageOptions.RequireReceiver);
+                ShopGemProductItem item = WindowManager.instance.GetWindow<ShopWindow>().productGrid.GetComponentInChildren<ShopGemProductItem>();
+                Assert.Equal("100", item.productFrontLabels[2].text);
+                item.productButton.gameObject.SendMessage("OnClickShopProductButton");
+                Assert.True(JobsHost.StepUntil(() => PopupManager.instance.IsPopupActive()));
+
+                List<Server.Received> sent = village.Server.Requests();
+                Server.Received log = sent.Find(r => r.path == "/shop/purchase/log");
+                Server.Received purchase = sent.Find(r => r.path == "/shop/purchase/gem");
+                Assert.Equal(1001L, Convert.ToInt64(log.data["productId"]));
+                Assert.Equal(1001L, Convert.ToInt64(purchase.data["productId"]));
+                Assert.StartsWith(JWWW.instance.uid + "-", (string)purchase.data["tid"]);
+                Assert.Equal("", purchase.data["token"]);
+                Assert.Equal(gems, Player.basicData.gem);
+                Assert.Equal(vip, Player.vipData.vipPointAdded);
+                SystemOneButtonPopup error = Assert.IsType<SystemOneButtonPopup>(PopupManager.instance.curPopup);
+                Assert.Equal("Purchase failed", error.titleLabel.text);
+                Assert.False(PlayerPrefs.HasKey("savePurchasedItem"));
+            }
+        }
+
+        // ---- helpers ----
+
+        // The shop window's prefab: the close button sends its message, the product list scrolls,
+        // each category's new-building count sits in its own badge.
+        static void Shop(ShopWindow w)
+        {
+            w.closeButton.AddComponent<UIButtonMessage>();
+            w.subWindow.AddComponent<UIDraggablePanel>();
+            foreach (UILabel count in new[] { w.attackNewBgCount, w.defenseNewBgCount, w.resourceNewBgCount })
+            {
+                GameObject badge = new GameObject(count.name + "Badge");
+                badge.transform.SetParent(w.transform, false);
+                count.transform.SetParent(badge.transform, false);
+            }
+        }
+
+        // A shop tile's prefab: its labels, its face and its button (typed T) as a child.
+        static GameObject ShieldItemPrefab()
+        {
+            return EngineLoop.MakeAsset(() =>
+            {
+                ShopShieldProductItem item = new GameObject("ShopShieldProductItem").AddComponent<ShopShieldProductItem>();
+                item.productFrontLabels = Labels(item.gameObject, 3);
+                item.buttonComponents = new[] { new GameObject("Front") };
+                item.buttonComponents[0].transform.SetParent(item.transform, false);
+                JobsHeroTests.Fill(item);
+                return item.gameObject;
+            });
+        }
+
+        static GameObject GemItemPrefab()
+        {
+            return EngineLoop.MakeAsset(() =>
+            {
+                ShopGemProductItem item = new GameObject("ShopGemProductItem").AddComponent<ShopGemProductItem>();
+                GameObject price = new GameObject("Price");
+                price.transform.SetParent(item.transform, false);
+                item.productFrontLabels = Labels(price, 3);
+                JobsHeroTests.Fill(item);
+                return item.gameObject;
+            });
+        }
+
+        static UILabel[] Labels(GameObject parent, int count)
+        {
+            UILabel[] labels = new UILabel[count];
+            for (int i = 0; i < count; i++)
+            {
+                labels[i] = new GameObject("Label" + i).AddComponent<UILabel>();
+                labels[i].transform.SetParent(parent.transform, false);
+            }
+            return labels;
+        }
+    }
+
+    /// <summary>
+    /// Rewards: an inbox item claimed, a daily mission's reward, an achievement's reward and a
+    /// wish at the cloud altar, each from its button in the village the start brings up.
+    /// </summary>
+    [Collection("Engine")]
+    public class JobsRewardTests
+    {
+        static PlayerData Player { get { return JobsHeroTests.Player; } }
+
+        static long Now { get { return JWWW.instance.serverTimestamp.GetCurrentServerTimestamp(); } }
+
+        // Mail of 20 gems reaches the server's inbox; once the inbox's refresh time has passed,
+        // the HUD's inbox button reads it and opens the inbox, the row's receive button claims it;
+        // the server gives the item up, the gems are added and the item leaves the player's inbox.
+        [Fact]
+        public void Inbox_ServerItemClaimedFromItsRow()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                Assert.True(StartScene.VillageUp);
+                Dictionary<string, object> mail = JobsHeroTests.Dict("INBOX_ITEMS", JobsHeroTests.Dict("m1", JobsHeroTests.Dict(
+                    "ID", "m1", "CTIME", Now - 60000, "ETIME", Now + JWWW.TIME_VALUE_MILLISECOND_DAY,
+                    "TITID", "CUSTOM", "TITLE", "Gift", "STRID", "CUSTOM", "MESSAGE", "Gems for you", "ITEM", JobsHeroTests.Dict("TYPE", "GEM", "CNT", 20))));
+                village.Server.GetPlayer(JWWW.instance.uid).state["serverInboxData"] = mail;
+                JobsHeroTests.AddWindow<InboxWindow>(w =>
+                {
+                    // The tabs start hidden (the window shows one when it opens).
+                    w.inboxTab.SetActive(false);
+                    w.eventTab.SetActive(false);
+                    w.inboxListComponentPrefab = Prefab<InboxListComponent>();
+                });
+                int gems = Player.basicData.gem;
+
+                // The server inbox is read again at most once a refresh interval (InboxData's timer).
+                Assert.True(JobsHost.StepUntil(() => !TimerManager.instance.IsTimerExist("serverInboxRefreshTimerKey"), (ConfigDataTable.instance.serverInboxRefreshInterval + 1) * 30));
+                NguiController.instance.buildHud.SendMessage("OnClickInboxButton");
+                Assert.True(JobsHost.StepUntil(() => WindowManager.instance.curWindow is InboxWindow));
+                InboxListComponent row = WindowManager.instance.GetWindow<InboxWindow>().inboxItemListGrid.GetComponentInChildren<InboxListComponent>();
+                Assert.Equal("Gift", row.nameLabel.text);
+                row.gameObject.SendMessage("OnClickReceiveButton");
+                Assert.True(JobsHost.StepUntil(() => Player.basicData.gem != gems));
+
+                Assert.Equal("m1", village.Server.Requests().FindLast(r => r.path == "/inbox/get_item").data["inbox_uid"]);
+                Assert.Equal(gems + 20, Player.basicData.gem);
+                Assert.Empty(Player.inboxData.GetInboxItemList());
+                Assert.Empty((Dictionary<string, object>)mail["INBOX_ITEMS"]);
+            }
+        }
+
+        // Today's missions as the server holds them, the hero summon done: the daily mission
+        // button reads them and opens the window, the mission's receive button claims its reward;
+        // the server is asked for that mission, it shows as rewarded and its 500 nectar wait in
+        // the inbox.
+        [Fact]
+        public void DailyMission_CompletedMissionsRewardToTheInbox()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                Assert.True(StartScene.VillageUp);
+                village.Server.GetPlayer(JWWW.instance.uid).state["dailyMissionData"] = JobsHeroTests.Dict(
+                    "VER", 100L, "REFRESH_TS", Now + JWWW.TIME_VALUE_MILLISECOND_DAY, "IS_REWARDED", false, "RESET_COUNT", 0L,
+                    "LIST", JobsHeroTests.Dict("DM01", JobsHeroTests.Dict("COUNT", 0L, "IS_REWARDED", false), "DM02", JobsHeroTests.Dict("COUNT", 1L, "IS_REWARDED", false)));
+                JobsHeroTests.AddWindow<DailyMissionWindow>(w =>
+                {
+                    JobsHeroTests.Button(w.resetButtonGo);
+                    w.dailyMissionComponentPrefab = Prefab<DailyMissionComponent>(c => c.rewardComponentPrefab = Prefab<DailyMissionRewardComponent>());
+                });
+
+                MenuHud().gameObject.SendMessage("OnClickDailyMissionButton");
+                Assert.True(JobsHost.StepUntil(() => WindowManager.instance.curWindow is DailyMissionWindow));
+                DailyMissionComponent summon = Array.Find(WindowManager.instance.GetWindow<DailyMissionWindow>().componentGrid.GetComponentsInChildren<DailyMissionComponent>(),
+                    c => c.dailyMissionItem.id == "DM02");
+                summon.gameObject.SendMessage("OnClickReceiveButton");
+                Assert.True(JobsHost.StepUntil(() => summon.dailyMissionItem.isRewarded));
+
+                Assert.Equal("DM02", village.Server.Requests().FindLast(r => r.path == "/dailymission/get_reward").data["dailymission_id"]);
+                Assert.True(summon.doneStepGo.activeSelf);
+                InboxItemNectar reward = Assert.IsType<InboxItemNectar>(Assert.Single(Player.inboxData.GetInboxItemList()));
+                Assert.Equal(500, reward.count);
+            }
+        }
+
+        // The server's record of the town-hall achievement, its first star reached: the HUD's
+        // achievement button lists it with its reward to claim, the claim button takes it; the
+        // 5 gems go to the inbox, the player gains the star's exp, the star shows and the claim is
+        // synced to the server.
+        [Fact]
+        public void Achievement_StarsRewardClaimed()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                Assert.True(StartScene.VillageUp);
+                JobsHeroTests.Give(village, "achievementData", Player.achievementData.Deserialize, "VER", 101L, "ACHIEVEMENT_PROGRESS_LIST",
+                    JobsHeroTests.Dict("upgrade_townhall", JobsHeroTests.Dict("COUNT", 1L, "STEP", 0L, "IS_COMPLETE", true)));
+                JobsHeroTests.AddWindow<AchievementWindow>(w => w.achievementComponentPrefab = Prefab<AchievementComponent>(c =>
+                {
+                    c.starGos = Objects(c.gameObject, 3);
+                    c.starAnimationGos = Objects(c.gameObject, 3);
+                }));
+                int exp = Player.basicData.exp;
+
+                NguiController.instance.buildHud.SendMessage("OnClickAchievementButton");
+                AchievementComponent row = WindowManager.instance.GetWindow<AchievementWindow>().componentGrid.GetComponentInChildren<AchievementComponent>();
+                Assert.True(row.claimRewardButtonGo.activeSelf);
+                row.gameObject.SendMessage("OnClickClaimButton");
+                Assert.True(JobsHost.StepUntil(() => row.starGos[0].activeSelf));
+
+                InboxItemGem reward = Assert.IsType<InboxItemGem>(Assert.Single(Player.inboxData.GetInboxItemList()));
+                Assert.Equal(5, reward.count);
+                Assert.Equal(exp + 10, Player.basicData.exp);
+                Assert.False(row.claimRewardButtonGo.activeSelf);
+                Assert.True(JobsHost.StepUntil(() => village.Server.Requests().Exists(r => r.path == "/sync/sync_gamedata"
+                    && ((List<object>)r.data["action_logs"]).Exists(log => Equals(JobsHeroTests.Data(log).GetValueOrDefault("ACHIEVEMENT_ID"), "upgrade_townhall"))), 1500));
+            }
+        }
+
+        // A level-1 cloud altar: its menu button opens the altar, the wish button spends the wish's
+        // 300 nectar, syncs and prays; the test's server draws the altar's gem item (the draw is
+        // the real server's) on top of the stand-in's reply, the wish time is kept and the result
+        // popup shows the item.
+        [Fact]
+        public void CloudAltar_WishSpendsNectarAndShowsTheDrawnItem()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                Assert.True(StartScene.VillageUp);
+                // The altar, as readall would bring it: kept among the server's buildings of the
+                // player, and read into the village by the program's own BgData reader.
+                Dictionary<string, object> bgData = Part(village, "bgData");
+                bgData["CREATED_BGOBJECT_COUNT"] = 8L;
+                ((Dictionary<string, object>)bgData["BGOBJECTS"])["8"] = JobsHeroTests.Dict("UID", "8", "PID", 901L, "TC", new List<object> { 32L, 20L });
+                Player.bgData.Deserialize((Dictionary<string, object>)MiniJSON.Json.Deserialize(MiniJSON.Json.Serialize(JobsHeroTests.Dict(
+                    "VER", 101L, "CREATED_BGOBJECT_COUNT", 8L, "BGOBJECTS", JobsHeroTests.Dict("8", ((Dictionary<string, object>)bgData["BGOBJECTS"])["8"])))));
+                village.Server.testAnswer = (r, p) =>
+                {
+                    if (r.path != "/cloudaltar/pray") return null;
+                    Dictionary<string, object> answer = OtherRequests.Answer(r.path, r.data, p);
+                    answer["cloudaltar_item_id"] = "CA_1_GEM";
+                    return new KeyValuePair<int, Dictionary<string, object>>(0, answer);
+                };
+                JobsHeroTests.AddPopup<CloudAltarResultPopup>();
+                JobsHeroTests.AddWindow<CloudAltarWindow>(w => w.cloudAltarItemComponentPrefab = Prefab<CloudAltarItemComponent>());
+                int nectar = Player.bgData.totalNectar;
+
+                MenuHud().gameObject.SendMessage("OnClickCloudAltar");
+                CloudAltarWindow window = WindowManager.instance.GetWindow<CloudAltarWindow>();
+                Assert.Equal("300", window.requiredNectarlabel.text);
+                window.gameObject.SendMessage("OnClickSummonButton");
+                Assert.True(JobsHost.StepUntil(() => PopupManager.instance.IsPopupActive()));
+
+                List<Server.Received> sent = village.Server.Requests();
+                Assert.True(sent.FindLastIndex(r => r.path == "/sync/sync_gamedata") < sent.FindIndex(r => r.path == "/cloudaltar/pray"));
+                Assert.Equal(nectar - 300, Player.bgData.totalNectar);
+                Assert.Equal(Convert.ToInt64(Part(village, "basicData")["ALTAR_LAST_SUMMON_TIME"]), Player.basicData.summonCloudAltarBaseTime);
+                CloudAltarResultPopup result = Assert.IsType<CloudAltarResultPopup>(PopupManager.instance.curPopup);
+                Assert.Equal("5 gems", result.itemLabel.text);
+                Assert.True(window.uiButtonSummon.isEnabled);
+            }
+        }
+
+        // ---- helpers ----
+
+        static Dictionary<string, object> Part(StartTitleTests.Village village, string name)
+        {
+            return (Dictionary<string, object>)village.Server.GetPlayer(JWWW.instance.uid).state[name];
+        }
+
+        // The building menu HUD (NguiController's "Menu Hud") with its script, as its prefab holds it.
+        static BuildingMenuUi MenuHud()
+        {
+            GameObject menu = NguiController.instance.transform.Find("Menu Hud").gameObject;
+            BuildingMenuUi ui = menu.GetComponent<BuildingMenuUi>();
+            if (ui == null)
+            {
+                ui = menu.AddComponent<BuildingMenuUi>();
+                JobsHeroTests.Fill(ui);
+            }
+            return ui;
+        }
+
+        // A list row's prefab: its script filled as the prefab holds it.
+        static GameObject Prefab<T>(Action<T> fill = null) where T : MonoBehaviour
+        {
+            return EngineLoop.MakeAsset(() =>
+            {
+                T row = new GameObject(typeof(T).Name).AddComponent<T>();
+                if (fill != null) fill(row);
+                JobsHeroTests.Fill(row);
+                return row.gameObject;
+            });
+        }
+
+        static GameObject[] Objects(GameObject parent, int count)
+        {
+            GameObject[] objects = new GameObject[count];
+            for (int i = 0; i < count; i++)
+            {
+                objects[i] = new GameObject("Object" + i);
+                objects[i].transform.SetParent(parent.transform, false);
+            }
+            return objects;
+        }
+    }
+}

@@ -1,0 +1,543 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Text;
+using GameServer;
+using Player.Guild;
+using RenriVo.AssistantSystem.J;
+using RenriVo.Base;
+using RenriVo.Controller;
+using RenriVo.GUI;
+using RenriVo.GUI.BaseSystem;
+using RenriVo.GUI.BaseSystem.GuildDonation;
+using RenriVo.GUI.BuildingMenu;
+using RenriVo.GUI.Components;
+using RenriVo.GUI.Hud;
+using RenriVo.GUI.Popup;
+using RenriVo.GUI.Windows;
+using RenriVo.Manager;
+using Start;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Another player of the same server, speaking the program's protocol from outside the program:
+    /// logs in with its own gid and sends requests as its client would.
+    /// </summary>
+    file sealed class OtherPlayer
+    {
+        static readonly HttpClient http = new HttpClient();
+        readonly Server _server;
+        public readonly long uid;
+        readonly string _sid;
+
+        // The player of an existing session (another device of the same account).
+        public OtherPlayer(Server server, long uid, string sid)
+        {
+            _server = server;
+            this.uid = uid;
+            _sid = sid;
+        }
+
+        public OtherPlayer(Server server, string gid)
+        {
+            _server = server;
+            Dictionary<string, object> reply = Post("/auth/talvotor", new Dictionary<string, object> { { "gid", gid } });
+            uid = Convert.ToInt64(((Dictionary<string, object>)reply["data"])["uid"]);
+            _sid = (string)reply["sid"];
+        }
+
+        // The reply data of a request sent as this player.
+        public Dictionary<string, object> Send(string path, Dictionary<string, object> data)
+        {
+            Dictionary<string, object> reply = Post(path, data);
+            Assert.Equal(0L, Convert.ToInt64(reply["error"]));
+            return (Dictionary<string, object>)reply["data"];
+        }
+
+        Dictionary<string, object> Post(string path, Dictionary<string, object> data)
+        {
+            string body = Convert.ToBase64String(Encoding.UTF8.GetBytes(Json.Write(new Dictionary<string, object> { { "uid", uid }, { "sid", _sid }, { "data", data } })));
+            string text = http.PostAsync(_server.baseUrl + path, new StringContent(body)).Result.Content.ReadAsStringAsync().Result;
+            return (Dictionary<string, object>)Json.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(text.Trim())));
+        }
+    }
+
+    /// <summary>
+    /// Visiting another player's village: from the controller method a player's visit button calls, through the
+    /// server's read of that village to the visit mode, a friend request sent from its HUD, and the way back home.
+    /// </summary>
+    [Collection("Engine")]
+    public class JobsVisitTests
+    {
+        [Fact]
+        public void VisitShowsTheOtherVillageSendsAFriendRequestAndReturnsHome()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                JobsSocial.AddPopups();
+                OtherPlayer neighbour = new OtherPlayer(village.Server, "neighbour");
+                neighbour.Send("/game/change/nick", new Dictionary<string, object> { { "nickname", "Mira" } });
+                JobsSocial.AddModeScreens();
+                VisitHud hud = JobsHost.AddHud<VisitHud>("Visit Hud");
+
+                Main.instance.buildController.StartCoroutine(Main.instance.currentController.OnClickFriendVisit(neighbour.uid));
+
+                Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.VISIT
+                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE && hud.gameObject.activeSelf));
+                Server.Received read = village.Server.Requests().FindLast(r => r.path == "/game/visitread");
+                Assert.Equal(neighbour.uid, Convert.ToInt64(read.data["target_uid"]));
+                Assert.Equal("Mira", hud.userNickname.text);
+                Assert.True(hud.requestButton.activeSelf);
+                Player.PlayerData visited = Main.instance.myPlayerDataManager.playerData.enemyPlayerData;
+                Assert.Equal(neighbour.uid, visited.userId);
+                Assert.NotNull(visited.bgData.cachedBgTownHall.compBgObject);
+
+                hud.gameObject.SendMessage("OnClickRequestButton");
+                TwoButtonPopup ask = Assert.IsType<TwoButtonPopup>(JobsSocial.Popup());
+                ask.gameObject.SendMessage("OnClickFirstButton");
+                Assert.True(JobsHost.StepUntil(() => !hud.requestButton.activeSelf));
+                Server.Received sent = village.Server.Requests().FindLast(r => r.path == "/friend/request");
+                Assert.Equal(neighbour.uid, Convert.ToInt64(sent.data["friend_uid"]));
+                Assert.IsType<OneButtonPopup>(JobsSocial.Popup()).gameObject.SendMessage("OnClickOkButton");
+                List<object> waiting = (List<object>)neighbour.Send("/friend/waiting", new Dictionary<string, object>())["waitingList"];
+                Assert.Single(waiting);
+
+                hud.gameObject.SendMessage("OnClickReturnButton");
+                Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.BUILD
+                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.ZOOM_COMPLETE && StartScene.TownHall != null));
+                Assert.Null(Main.instance.myPlayerDataManager.playerData.enemyPlayerData);
+                Assert.False(hud.gameObject.activeSelf);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Friends: the friends window from the build HUD, a friend request from another player accepted from its
+    /// waiting list and the friend then listed; the recommender named; a gift code refused empty and sent.
+    /// </summary>
+    [Collection("Engine")]
+    public class JobsFriendsTests
+    {
+        [Fact]
+        public void FriendRequestAcceptedFromTheWaitingListShowsInTheFriendList()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                JobsSocial.AddPopups();
+                JobsHost.AddWindow<FriendsWindow>("GUIPrefabs/Windows/FriendsWindow", w =>
+                {
+                    w.gameFriendTabButton.isChecked = true;
+                    w.friendsListComponentPrefab = JobsSocial.Row<FriendListComponent>();
+                    w.waitingUserComponent = JobsSocial.Row<AddFriendComponent>();
+                    w.recommendedFriendComponent = JobsSocial.Row<AddFriendComponent>();
+                    w.collectButton.AddComponent<UIImageButton>();
+                    w.inputRewardDesc.font = w.inputRewardDesc.gameObject.AddComponent<UIFont>();
+                    new GameObject("Icon").transform.SetParent(w.InputRewardGemRoot.transform, false);
+                    JobsSocial.InScrollView(w.friendsListGrid, w.waitingFriendGrid, w.recommendGameFriendGrid);
+                });
+
+                NguiController.instance.buildHud.SendMessage("OnClickFriendButton");
+                FriendsWindow window = WindowManager.instance.GetWindow<FriendsWindow>();
+                Assert.True(JobsHost.StepUntil(() => window.noFriendLabel.gameObject.activeSelf));
+
+                OtherPlayer neighbour = new OtherPlayer(village.Server, "neighbour");
+                neighbour.Send("/game/change/nick", new Dictionary<string, object> { { "nickname", "Mira" } });
+                neighbour.Send("/friend/request", new Dictionary<string, object> { { "friend_uid", JWWW.instance.uid } });
+                window.gameObject.SendMessage("OnClickGameFriendTabAddButton");
+                Assert.True(JobsHost.StepUntil(() => window.waitingFriendGrid.GetComponentInChildren<AddFriendComponent>() != null));
+                AddFriendComponent waiting = window.waitingFriendGrid.GetComponentInChildren<AddFriendComponent>();
+                Assert.Equal("Mira", waiting.nicknameLabel.text);
+
+                waiting.gameObject.SendMessage("OnClickConfirmButton");
+                Assert.True(JobsHost.StepUntil(() => JobsSocial.Popup() is OneButtonPopup));
+                Server.Received accepted = village.Server.Requests().FindLast(r => r.path == "/friend/accept");
+                Assert.Equal(neighbour.uid, Convert.ToInt64(accepted.data["friend_uid"]));
+                Assert.True((bool)accepted.data["allow"]);
+                JobsSocial.Popup().gameObject.SendMessage("OnClickOkButton");
+
+                window.gameObject.SendMessage("OnClickGameFriendTabListButton");
+                Assert.True(JobsHost.StepUntil(() => window.friendsListGrid.GetComponentInChildren<FriendListComponent>() != null));
+                Assert.Equal("Mira", window.friendsListGrid.GetComponentInChildren<FriendListComponent>().nicknameLabel.text);
+                Assert.False(window.noFriendLabel.gameObject.activeSelf);
+                Assert.True(Main.instance.myPlayerDataManager.playerData.socialData.IsFriend(neighbour.uid));
+            }
+        }
+
+        [Fact]
+        public void RecommenderIsNamedAndAGiftCodeIsRefusedEmptyThenSent()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                JobsSocial.AddPopups();
+                OtherPlayer recommender = new OtherPlayer(village.Server, "recommender");
+                recommender.Send("/game/change/nick", new Dictionary<string, object> { { "nickname", "Mira" } });
+                JobsHost.AddWindow<RecommenderWindow>("GUIPrefabs/Windows/RecommenderWindow");
+                JobsHost.AddWindow<GiftCodeInputWindow>("GUIPrefabs/Windows/GiftCodeInputWindow");
+
+                RecommenderWindow recommenderWindow = WindowManager.instance.PushWindow<RecommenderWindow>(null, true);
+                Assert.True(JobsHost.StepUntil(() => recommenderWindow.InputPanel.activeSelf));
+                Assert.True(recommenderWindow.nicknameInputGo.activeSelf);
+                recommenderWindow.inputNickName.text = "Mira";
+                recommenderWindow.gameObject.SendMessage("OnClickSubmitButton");
+                Assert.True(JobsHost.StepUntil(() => JobsSocial.Popup() is OneButtonPopup));
+                Assert.Equal("Mira", village.Server.Requests().FindLast(r => r.path == "/game/recommendation").data["nickname"]);
+                Assert.Equal(1L, Convert.ToInt64(((Dictionary<string, object>)village.Server.GetPlayer(recommender.uid).state["basicData"])["RECOMMENDATION"]));
+                Assert.False(recommenderWindow.nicknameInputGo.activeSelf);
+                Assert.True(recommenderWindow.rewardCompleteGo.activeSelf);
+                JobsSocial.Popup().gameObject.SendMessage("OnClickOkButton");
+                WindowManager.instance.PopWindow();
+
+                GiftCodeInputWindow giftWindow = WindowManager.instance.PushWindow<GiftCodeInputWindow>(null);
+                giftWindow.gameObject.SendMessage("OnClickSubmitButton");
+                Assert.True(giftWindow.giftcodeErrorPopup.activeSelf);
+                Assert.DoesNotContain(village.Server.Requests(), r => r.path == "/coupon/use");
+                giftWindow.gameObject.SendMessage("OnClickGiftCodeErrorButton");
+                giftWindow.giftcodeInput.text = "SPRING-GIFT1";
+                giftWindow.gameObject.SendMessage("OnClickSubmitButton");
+                Assert.True(JobsHost.StepUntil(() => giftWindow.giftcodeConfirmPopup.activeSelf));
+                Assert.Equal("spring-gift1", village.Server.Requests().FindLast(r => r.path == "/coupon/use").data["couponId"]);
+                Assert.False(giftWindow.giftcodeInputPopup.activeSelf);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The guild: created from the guild window the build HUD opens (the village holding a repaired guild
+    /// hall), a chat message sent and listed, the guild's town visited and left, and troops donated to the
+    /// guild's camp from the hall's menu.
+    /// </summary>
+    [Collection("Engine")]
+    public class JobsGuildTests
+    {
+        [Fact]
+        public void GuildIsCreatedChattedInVisitedAndGivenTroops()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                JobsSocial.AddPopups();
+                JobsSocial.AddModeScreens();
+                Player.Bg.BgData bgData = Main.instance.myPlayerDataManager.playerData.bgData;
+                JobsSocial.AddRepairedGuildHall(village.Server);
+                JobsHost.AddWindow<GuildGuestWindow>("GUIPrefabs/Windows/GuildGuestWindow", w =>
+                {
+                    w.recommendTabButton.isChecked = true;
+                    w.guildRecommendListComponent = JobsSocial.Row<GuildListComponent>();
+                    JobsSocial.InScrollView(w.guildRecommendListGrid, w.invitationListGrid, w.guildSearchListGrid);
+                });
+                JobsHost.AddWindow<GuildJoinUserWindow>("GUIPrefabs/Windows/GuildJoinUserWindow", w =>
+                {
+                    w.guildChatListComponent = JobsSocial.Row<ChatListComponent>();
+                });
+                int gold = bgData.totalGold;
+
+                NguiController.instance.buildHud.GetComponent<BuildHud>().OnClickGuildButton();
+                GuildGuestWindow guest = WindowManager.instance.GetWindow<GuildGuestWindow>();
+                Assert.True(JobsHost.StepUntil(() => village.Server.Requests().Exists(r => r.path == "/guild/recommend")));
+                guest.OnClickCreateGuildTabButton();
+                // The mark picked in the image window (its callback), then the name and description typed.
+                guest.DidOnClickSelectGuildImageButton("1");
+                guest.createInputNameLabel.text = "Lanterns";
+                guest.createInputDescLabel.text = "Evening raids";
+                guest.OnClickCreateGuildButton();
+
+                GuildJoinUserWindow guild = WindowManager.instance.GetWindow<GuildJoinUserWindow>();
+                Assert.True(JobsHost.StepUntil(() => guild != null && guild.gameObject.activeSelf && guild.guildChatListTable.GetComponentInChildren<ChatListComponent>() != null));
+                Dictionary<string, object> created = village.Server.Requests().FindLast(r => r.path == "/guild/create").data;
+                Assert.Equal("Lanterns", created["name"]);
+                Assert.Equal("1", created["symbol"]);
+                Player.Basic.BasicData basic = Main.instance.myPlayerDataManager.playerData.basicData;
+                Assert.True(basic.guildUid > 0);
+                Assert.Equal("Lanterns", basic.guildName);
+                Assert.Equal(gold - ConfigDataTable.instance.guildGenerateCost, bgData.totalGold);
+                Assert.False(guest.gameObject.activeSelf);
+                Assert.Equal("Lanterns", NguiController.instance.guildHeroInfoUIParent.GetComponentInChildren<UIGuildInfo>().labelGuildName.text);
+
+                guild.InputMessageLabel.text = "Meet at the hall";
+                guild.gameObject.SendMessage("OnClickMsgSendButton");
+                Assert.True(JobsHost.StepUntil(() => Array.Exists(guild.guildChatListTable.GetComponentsInChildren<ChatListComponent>(), c => c.messageLabel.text == "Meet at the hall")));
+                Dictionary<string, object> sent = village.Server.Requests().FindLast(r => r.path == "/guild/msg/send").data;
+                Assert.Equal(basic.guildUid, Convert.ToInt64(sent["guild_uid"]));
+                Assert.Equal("chat", sent["msg_type"]);
+
+                // The guild's town (the guild mode), and back to the village as the server keeps it (the new player's data
+                // holds no hero list, which the way back reads: the village's own, as the server would keep it).
+                Dictionary<string, object> state = village.Server.GetPlayer(JWWW.instance.uid).state;
+                if (!state.ContainsKey("heroData")) state["heroData"] = Main.instance.myPlayerDataManager.playerData.heroData.Serialize();
+                GuildTownHud townHud = JobsHost.AddHud<GuildTownHud>("Guild Town Hud");
+                Main.instance.guildController.sceneryResourcePath = "System/Bg/Scenery/Scenery_Sky";
+                Main.instance.guildController.jEffectResourcePath = "Effect/JEffect_Build_Prefab";
+                Main.instance.guildController.audioResourcePath = "Audio/AudioController_Build_Prefab";
+                Main.instance.guildController.bgIslandCoverCloudNormalResourcePath = "System/Bg/Scenery/CoverCloud";
+                Main.instance.quarterMapSubController.guildIslandInspectorGo = Main.instance.quarterMapSubController.islandInspectorGo;
+                guild.gameObject.SendMessage("OnClickGuildTownButton");
+                Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.GUILD
+                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.ZOOM_COMPLETE && townHud.gameObject.activeSelf, 3000));
+                Assert.Same(Main.instance.guildController, Main.instance.currentController);
+                Assert.Equal(basic.guildUid, Main.instance.myPlayerDataManager.playerData.guildData.guildUid);
+                townHud.gameObject.SendMessage("OnClickReturnButton");
+                Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.BUILD
+                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.ZOOM_COMPLETE && StartScene.TownHall != null, 3000));
+                basic = Main.instance.myPlayerDataManager.playerData.basicData;
+                Assert.Equal("Lanterns", basic.guildName);
+
+                JobsHost.AddWindow<DonationWindow>("GUIPrefabs/Windows/DonationWindow", w =>
+                {
+                    w.shipToDonateButtons = JobsSocial.TroopButtons(w.donationShipGrid);
+                    w.cancelDonataionButtons = JobsSocial.TroopButtons(w.donationTroopStationGrid);
+                });
+                Player.Troop.TroopData troops = Main.instance.myPlayerDataManager.playerData.troopData;
+                int barbarians = troops.GetTroopObjectsByTroopType(Player.Troop.TroopType.BARBARIAN).Count;
+                NguiController.instance.bgMenuUi.gameObject.SendMessage("OnClickDonationButton");
+                DonationWindow donation = WindowManager.instance.GetWindow<DonationWindow>();
+                ShipToDonateButton barbarian = donation.shipToDonateButtons[(int)Player.Troop.TroopType.BARBARIAN];
+                // The ship's barbarians are shown ready to give (not greyed out) once the window has looked at the cooldown.
+                Assert.True(JobsHost.StepUntil(() => donation.donationTab.activeSelf && barbarian.troopSpriteImage.spriteName == "TroopCircleButton_barbarian"));
+                Assert.Contains(village.Server.Requests(), r => r.path == "/guild/camp/info");
+                Assert.Equal("x" + barbarians, barbarian.troopCountLabelUi.text);
+                barbarian.gameObject.SendMessage("Process");
+                barbarian.gameObject.SendMessage("Process");
+                donation.gameObject.SendMessage("OnClickDonationButton");
+
+                Assert.True(JobsHost.StepUntil(() => troops.GetTroopObjectsByTroopType(Player.Troop.TroopType.BARBARIAN).Count == barbarians - 2));
+                Dictionary<string, object> donated = (Dictionary<string, object>)((List<object>)village.Server.Requests().FindLast(r => r.path == "/guild/camp/donate").data["donated_troops"])[0];
+                Assert.Equal("BARBARIAN", donated["kind"]);
+                Assert.Equal(2L, Convert.ToInt64(donated["count"]));
+                Assert.True(basic.guildTroopDonationTime > 0);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Guild war and guild attack: the guild war map entered from the build HUD while the war is being readied, a
+    /// guild mate's protector slot visited (the guild attack mode, in its visit), back to the map and home.
+    /// </summary>
+    [Collection("Engine")]
+    public class JobsGuildWarTests
+    {
+        [Fact]
+        public void GuildWarMapAndAProtectorVisitAreEnteredAndLeft()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                JobsSocial.AddPopups();
+                JobsSocial.AddModeScreens();
+                GuildWarHud warHud = JobsHost.AddHud<GuildWarHud>("GuildWarHud");
+                GuildWarProtectorButton slot = new GameObject("ProtectorA1").AddComponent<GuildWarProtectorButton>();
+                slot.transform.SetParent(warHud.transform, false);
+                slot.slot = ProtectorSlot.FORT_A_1;
+                StartScene.FillReferences(slot);
+                warHud.protectorButtonList = new[] { slot };
+                GuildAttackHud attackHud = JobsHost.AddHud<GuildAttackHud>("GuildAttackHud");
+                attackHud.battleDeployButtonPrefab = JobsSocial.Prefab<AttackDeployButton>("BattleDeployButton", b => b.gameObject.AddComponent<UIImageButton>().target = b.deployButtonImage);
+                // The controllers' resources as the Main prefab names them.
+                Main.instance.guildWarController.audioResourcePath = "Audio/AudioController_Build_Prefab";
+                Main.instance.guildAttackController.sceneryResourcePath = "System/Bg/Scenery/Scenery_Sky";
+                Main.instance.guildAttackController.jEffectResourcePath = "Effect/JEffect_GuildAttack_Prefab";
+                Resources.AddAsset("Effect/JEffect_GuildAttack_Prefab", JobsSocial.Prefab<JEffect>("JEffect_GuildAttack", e => e.listEffects = new List<JEffect.Effect>()));
+
+                // The player is in a guild (kept by the server, read into the village as the login reads it) with Mira.
+                OtherPlayer me = new OtherPlayer(village.Server, JWWW.instance.uid, JWWW.instance.sid);
+                long guildUid = Convert.ToInt64(me.Send("/guild/create", new Dictionary<string, object> { { "name", "Lanterns" }, { "symbol", "1" }, { "type", "PUBLIC" } })["cur_guild_uid"]);
+                Main.instance.myPlayerDataManager.playerData.basicData.Deserialize((Dictionary<string, object>)village.Server.GetPlayer(JWWW.instance.uid).state["basicData"]);
+                OtherPlayer mira = new OtherPlayer(village.Server, "mira");
+                mira.Send("/game/change/nick", new Dictionary<string, object> { { "nickname", "Mira" } });
+                mira.Send("/guild/join", new Dictionary<string, object> { { "guild_uid", guildUid } });
+                // The war season and its battlefield are the server's to reckon: the war is being readied, Mira guards slot A1.
+                village.Server.testAnswer = (r, p) =>
+                    r.path == "/guild/war/status" ? Answer("war", "READY", "guild", "STANDARD", "next", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + 3600000L)
+                    : r.path == "/guild/war/battlefield/read" ? Answer("info", new Dictionary<string, object> { { "guild_uid", guildUid }, { "name", "Lanterns" } },
+                        "protectors", new Dictionary<string, object> { { "FORT_A_1", new Dictionary<string, object> { { "uid", mira.uid }, { "nick", "Mira" }, { "lv", 1L } } } })
+                    : null;
+                Assert.True(JobsHost.StepUntil(() => Main.instance.guildDataManager.guildWarStatus == GuildWarStatus.READY));
+
+                NguiController.instance.buildHud.GetComponent<BuildHud>().OnClickGuildWarMap();
+                Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.GUILD_WAR
+                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE && warHud.gameObject.activeSelf && slot.userNameLabel.text == "Mira", 3000));
+                Assert.True(warHud.mapFrameGo.activeSelf);
+                Assert.False(warHud.lobbyFrameGo.activeSelf);
+                slot.gameObject.SendMessage("OnClickProtectorButton");
+                Assert.True(warHud.reconButtonGo.activeSelf);
+                warHud.gameObject.SendMessage("OnClickReconButton");
+
+                Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.GUILD_ATTACK
+                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE && attackHud.gameObject.activeSelf, 3000));
+                Dictionary<string, object> visit = village.Server.Requests().FindLast(r => r.path == "/guild/war/protector/visit").data;
+                Assert.Equal(guildUid, Convert.ToInt64(visit["guild_uid"]));
+                Assert.Equal((long)ProtectorSlot.FORT_A_1, Convert.ToInt64(visit["pos"]));
+                Assert.Equal(mira.uid, Main.instance.myPlayerDataManager.playerData.enemyPlayerData.userId);
+                Assert.False(attackHud.attackBtnGo.activeSelf);
+
+                attackHud.OnClickBackButton();
+                Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.GUILD_WAR
+                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE && warHud.gameObject.activeSelf, 3000));
+                Assert.False(attackHud.gameObject.activeSelf);
+
+                warHud.gameObject.SendMessage("OnClickCloseButton");
+                Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.BUILD
+                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.ZOOM_COMPLETE && StartScene.TownHall != null, 3000));
+                Assert.False(warHud.gameObject.activeSelf);
+            }
+        }
+
+        static KeyValuePair<int, Dictionary<string, object>>? Answer(params object[] keysAndValues)
+        {
+            Dictionary<string, object> data = new Dictionary<string, object>();
+            for (int i = 0; i + 1 < keysAndValues.Length; i += 2) data[(string)keysAndValues[i]] = keysAndValues[i + 1];
+            return new KeyValuePair<int, Dictionary<string, object>>(0, data);
+        }
+    }
+
+    /// <summary>What the social job tests share beyond JobsHost.</summary>
+    file static class JobsSocial
+    {
+        // A popup's prefab, registered in PopupManager as start/ registers its own, its references filled.
+        public static GameObject AddPopup<T>(string path) where T : BasePopup
+        {
+            GameObject prefab = StartScene.AddPopup<T>(path);
+            StartScene.FillReferences(prefab.GetComponent<T>());
+            return prefab;
+        }
+
+        // The popups the social jobs show, registered as start/ registers its own, and NguiController's pool of
+        // system messages; a popup the start put up meanwhile (the first visit's question on the graphics quality)
+        // is answered.
+        public static void AddPopups()
+        {
+            AddPopup<OneButtonPopup>("GUIPrefabs/Popup/OneButtonPopup");
+            AddPopup<TwoButtonPopup>("GUIPrefabs/Popup/TwoButtonPopup");
+            // The messages NguiController shows a few seconds over the screen, as its system message prefab holds them.
+            for (int i = 0; i < 3; i++)
+            {
+                GameObject go = new GameObject("SystemMessage" + (i + 1));
+                go.transform.SetParent(NguiController.instance.systemMessageParent, false);
+                SystemMessage message = go.AddComponent<SystemMessage>();
+                StartScene.FillReferences(message);
+                message.alphaCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+                message.scaleCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+                NguiController.instance.DeactiveSystemMessage(message);
+            }
+            for (int i = 0; i < 5 && Popup() is OneButtonPopup; i++) Popup().gameObject.SendMessage("OnClickOkButton");
+        }
+
+        // The village's guild hall (the new player's village has none), repaired: kept in the player's village on the
+        // server and standing in the village shown.
+        public static void AddRepairedGuildHall(Server server)
+        {
+            Player.Bg.BgData bgData = Main.instance.myPlayerDataManager.playerData.bgData;
+            Player.Bg.BgGuildHall hall = (Player.Bg.BgGuildHall)bgData.CreateNewBgTileObject(Player.Bg.BgTable.instance.bgProductTables[1301], new IntVector2(30, 14), true, false);
+            hall.isRepaired = true;
+            hall.CreateBgObjectGo();
+            Dictionary<string, object> kept = (Dictionary<string, object>)server.GetPlayer(JWWW.instance.uid).state["bgData"];
+            ((Dictionary<string, object>)kept["BGOBJECTS"])[hall.id] = new Dictionary<string, object>
+            {
+                { "UID", hall.id }, { "PID", 1301L }, { "TC", new List<object> { 30L, 14L } }, { "IS_REPAIRED", true },
+            };
+            kept["CREATED_BGOBJECT_COUNT"] = Convert.ToInt64(hall.id);
+            // The guild's name and mark over the hall: NguiHud's prefab for it and the parent it goes under.
+            NguiController ngui = NguiController.instance;
+            ngui.uiGuildInfoRes = "GUIPrefabs/Hud/UIGuildInfo";
+            Resources.AddAsset(ngui.uiGuildInfoRes, Prefab<UIGuildInfo>("UIGuildInfo"));
+            if (ngui.guildHeroInfoUIParent == null) ngui.guildHeroInfoUIParent = new GameObject("GuildHeroInfoUi").transform;
+        }
+
+        // A window's buttons for each kind of troop a player trains (index: the troop type), in the window's grid.
+        public static ShipToDonateButton[] TroopButtons(UIGrid grid)
+        {
+            ShipToDonateButton[] buttons = new ShipToDonateButton[(int)Player.Troop.TroopType.TROJANHORSE];
+            for (int i = 0; i < buttons.Length; i++)
+            {
+                GameObject go = new GameObject(((Player.Troop.TroopType)i).ToString());
+                go.transform.SetParent(grid.transform, false);
+                buttons[i] = go.AddComponent<ShipToDonateButton>();
+                buttons[i].troopType = (Player.Troop.TroopType)i;
+                StartScene.FillReferences(buttons[i]);
+            }
+            return buttons;
+        }
+
+        // The popup shown, or null.
+        public static BasePopup Popup()
+        {
+            return PopupManager.instance.IsPopupActive() ? PopupManager.instance.curPopup : null;
+        }
+
+        // A prefab holding T, its references filled.
+        public static GameObject Prefab<T>(string name, Action<T> fill = null) where T : MonoBehaviour
+        {
+            return EngineLoop.MakeAsset(() =>
+            {
+                GameObject go = new GameObject(name);
+                T script = go.AddComponent<T>();
+                StartScene.FillReferences(script);
+                if (fill != null) fill(script);
+                return go;
+            });
+        }
+
+        // A list row's prefab: an asset holding T with its references filled, each button with the child its
+        // position is taken from.
+        public static GameObject Row<T>() where T : MonoBehaviour
+        {
+            return EngineLoop.MakeAsset(() =>
+            {
+                GameObject row = new GameObject(typeof(T).Name);
+                T script = row.AddComponent<T>();
+                StartScene.FillReferences(script);
+                foreach (System.Reflection.FieldInfo f in typeof(T).GetFields())
+                {
+                    GameObject button = f.GetValue(script) as GameObject;
+                    if (button != null && f.Name.EndsWith("Button")) new GameObject("Icon").transform.SetParent(button.transform, false);
+                }
+                return row;
+            });
+        }
+
+        // Puts each grid in a scroll view of its own, as the lists of a window's prefab lie.
+        public static void InScrollView(params UIGrid[] grids)
+        {
+            foreach (UIGrid grid in grids)
+            {
+                GameObject view = new GameObject(grid.name + "View");
+                view.transform.SetParent(grid.transform.parent, false);
+                view.AddComponent<UIDraggablePanel>();
+                grid.transform.SetParent(view.transform, false);
+            }
+        }
+
+        // What a change of mode shows, as the NguiHud scene and the base system's prefab hold it: the building menu
+        // of "Menu Hud", the loading screens under Hud that NguiController picks by name, and what the buildings of
+        // a battle mode take (shakes, bars).
+        public static void AddModeScreens()
+        {
+            Transform root = NguiController.instance.transform;
+            GameObject menu = root.Find("Menu Hud").gameObject;
+            if (menu.GetComponent<BuildingMenuUi>() == null) StartScene.FillReferences(menu.AddComponent<BuildingMenuUi>());
+            string[] names = { "LoadingBuild", "LoadingAttack", "LoadingCombineInfo", "LoadingEnhanceInfo", "LoadingEquipmentInfo",
+                "LoadingMultiselectInfo", "LoadingCollectionbookInfo", "LoadingTrojanhorseInfo", "LoadingNectarInfo",
+                "LoadingStrategyForVictoryInfo1", "LoadingStrategyForVictoryInfo2", "LoadingStrategyForVictoryInfo3", "LoadingStrategyForVictoryInfo4" };
+            foreach (string name in names)
+            {
+                GameObject loading = new GameObject(name);
+                loading.transform.SetParent(root.Find("Hud"), false);
+                loading.SetActive(false);
+                loading.AddComponent<UIPanel>();
+                LoadingUI ui = loading.AddComponent<LoadingUI>();
+                StartScene.FillReferences(ui);
+                ui.uiSlider.foreground = new GameObject("Foreground").transform;
+                ui.uiSlider.foreground.SetParent(ui.uiSlider.transform, false);
+            }
+            // The panel the buttons over the buildings fade in and out with.
+            if (NguiController.instance.informationUiParent.GetComponent<UIPanel>() == null) NguiController.instance.informationUiParent.gameObject.AddComponent<UIPanel>();
+            // The shakes of a hit building in a battle mode, one per footprint size.
+            ResourceManager resources = ResourceManager.instance;
+            foreach (List<AnimationClip> shakes in new[] { resources.shakeFromEastSet, resources.shakeFromWestSet, resources.shakeFromSouthSet, resources.shakeFromNorthSet })
+                while (shakes.Count < 6) shakes.Add(new AnimationClip());
+            // The bars over troops, heroes and buildings.
+            NguiController.instance.uiProgressbarRes = "GUIPrefabs/Hud/UIProgressBar";
+            Resources.AddAsset(NguiController.instance.uiProgressbarRes, Prefab<UIProgressInfo>("UIProgressBar"));
+        }
+    }
+}

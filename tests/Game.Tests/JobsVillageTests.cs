@@ -1,0 +1,477 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Player.Bg;
+using Player.Component.Utilities;
+using Player.Troop;
+using RenriVo.AssistantSystem.J;
+using RenriVo.AssistantSystem.JTransform;
+using RenriVo.Base;
+using RenriVo.Controller;
+using RenriVo.Controller.MainController;
+using RenriVo.GUI;
+using RenriVo.GUI.BaseSystem;
+using RenriVo.GUI.BuildingMenu;
+using RenriVo.GUI.Components;
+using RenriVo.GUI.Components.Shop;
+using RenriVo.GUI.Components.TryActionOnBg;
+using RenriVo.GUI.Hud;
+using RenriVo.GUI.Popup;
+using RenriVo.GUI.Windows;
+using Start;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Build mode: a building placed from the shop, collected from, upgraded and the upgrade finished with gems.
+    /// </summary>
+    [Collection("Engine")]
+    public class JobsBuildTests : IDisposable
+    {
+        public JobsBuildTests() { JobsVillage.AddPrefabs(); }
+
+        public void Dispose() { JobsVillage.RemovePrefabs(); }
+
+        [Fact]
+        public void Build_PlaceFromShopCollectUpgradeAndFinishWithGems()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                BuildingMenuUi menu = JobsVillage.GiveBuildHuds();
+                int since = village.Server.Requests().Count;
+                // The upgrade window's rows a gold mine shows hold their progress bars.
+                JobsHost.AddWindow<BgUpgradeWindow>("GUIPrefabs/Windows/BgUpgradeWindow", w =>
+                {
+                    foreach (GameObject row in new[] { w.hitpointsGo, w.goldCapacityGo, w.goldProductionRateGo })
+                        StartScene.FillReferences(row.AddComponent<UpgradeProgressBarSetting>());
+                });
+                JobsVillage.AddPopup<TwoButtonPopup>();
+                BgData bg = JobsVillage.MyBg;
+                BuildController build = Main.instance.buildController;
+                int nectar = bg.totalNectar, gold = bg.totalGold, gem = Main.instance.myPlayerDataManager.playerData.GetGem();
+
+                // The build HUD's shop button counts the buildings the town hall allows more of: two gold mines.
+                BuildHud buildHud = NguiController.instance.buildHud.GetComponent<BuildHud>();
+                Assert.Equal("2", buildHud.newBgCountLabel.text);
+
+                // The shop's card of the gold mine (its five front labels and its face) shows the price and the count;
+                // its button, tapped, puts the guide where the camera looks.
+                ShopBgProductItem card = new GameObject("ShopBgProductItem").AddComponent<ShopBgProductItem>();
+                StartScene.FillReferences(card);
+                card.productFrontLabels = Enumerable.Range(0, 5).Select(i => new GameObject("Label" + i).AddComponent<UILabel>()).ToArray();
+                card.buttonComponents = new[] { new GameObject("Front") };
+                card.Init(ShopTable.instance.shopItems["BG_GOLDMINE"], true);
+                Assert.Equal("150", card.productFrontLabels[2].text);
+                Assert.Equal("0 / 2", card.productFrontLabels[4].text);
+                card.productButton.gameObject.SendMessage("OnClickShopProductButton");
+                Assert.Equal(BaseController.StateType.TRY_PRODUCT, build.state);
+                NguiController.instance.tryActionButtons[BaseTryActionOnBgButton.TryActionType.BUILD].gameObject.SendMessage("OnClickBuyProductButton");
+
+                BgGoldMine mine = Assert.Single(bg.GetBgObjectsByBgType(BgType.GOLDMINE).Cast<BgGoldMine>());
+                Assert.Equal(BaseController.StateType.NORMAL, build.state);
+                Assert.Equal("8", mine.id);
+                Assert.Equal(1, mine.bgProductTable.level);
+                Assert.Equal(nectar - 150, bg.totalNectar);
+                Assert.Same(mine, bg.GetTile(mine.tileCoord.x + 2, mine.tileCoord.y + 2));
+                JobsVillage.Frames(1);
+                Assert.Equal("1", buildHud.newBgCountLabel.text);
+
+                // The mine produces with the frames' time; its menu's collect moves the gold to the storage.
+                Assert.True(JobsHost.StepUntil(() => mine.gold > 0, 900));
+                build.OpenBgMenu(mine);
+                Assert.True(menu.bgCollectGoldButton.activeSelf);
+                int mined = mine.gold;
+                menu.gameObject.SendMessage("OnClickCollect");
+                Assert.Equal(0, mine.gold);
+                Assert.Equal(gold + mined, bg.totalGold);
+
+                // Upgrade from the menu's window: the next level's nectar is spent and the builder goes to work.
+                build.OpenBgMenu(mine);
+                menu.gameObject.SendMessage("OnClickUpgradeButton");
+                BgUpgradeWindow window = Assert.IsType<BgUpgradeWindow>(WindowManager.instance.curWindow);
+                Assert.Equal("300", window.upgradeCost.text);
+                window.gameObject.SendMessage("OnClickUpgradeButton");
+                Assert.True(mine.isBeingUpgraded);
+                Assert.Equal(nectar - 150 - 300, bg.totalNectar);
+                Assert.Equal(0, bg.totalFreeBuilders);
+
+                // Finish now (priced by the menu each frame): the menu asks for the gems in a popup; its first button
+                // pays them.
+                build.OpenBgMenu(mine);
+                Assert.True(menu.bgUpgradeFinishButton.activeSelf);
+                JobsVillage.Frames(2);
+                menu.gameObject.SendMessage("OnClickFinishUpgradeButton");
+                TwoButtonPopup popup = Assert.IsType<TwoButtonPopup>(PopupManager.instance.curPopup);
+                int price = int.Parse(popup.firstButtonLabelForPrice.text);
+                Assert.True(price > 0);
+                popup.gameObject.SendMessage("OnClickFirstButton");
+                Assert.False(mine.isBeingUpgraded);
+                Assert.Equal(2, mine.bgProductTable.level);
+                Assert.Equal(gem - price, Main.instance.myPlayerDataManager.playerData.GetGem());
+                Assert.Equal(1, bg.totalFreeBuilders);
+
+                // The periodic sync sends the action logs.
+                Assert.True(JobsHost.StepUntil(() => JobsVillage.Logs(village, since).Any(l => JobsVillage.Code(l) == 4102), 1200));
+                List<Dictionary<string, object>> logs = JobsVillage.Logs(village, since);
+                Dictionary<string, object> placed = JobsVillage.Data(logs.Single(l => JobsVillage.Code(l) == 4001));
+                Assert.Equal(mine.id, placed["BG_UID"]);
+                Assert.Equal(801L, Convert.ToInt64(placed["BG_PRODUCTTABLE_ID"]));
+                Assert.Equal(new[] { mine.tileCoord.x, mine.tileCoord.y }, ((List<object>)placed["TC"]).Select(Convert.ToInt32));
+                Dictionary<string, object> harvest = JobsVillage.Data(logs.Single(l => JobsVillage.Code(l) == 4201));
+                Assert.Equal(mined, Convert.ToInt32(harvest["HARVESTED_GOLD"]));
+                Assert.Equal(mine.id, JobsVillage.Data(logs.Single(l => JobsVillage.Code(l) == 4101))["BG_UID"]);
+                Assert.Equal(mine.id, JobsVillage.Data(logs.Single(l => JobsVillage.Code(l) == 4102))["BG_UID"]);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The town layout: edit mode entered from the builder's hut, a building moved, the layout saved.
+    /// </summary>
+    [Collection("Engine")]
+    public class JobsEditTests : IDisposable
+    {
+        public JobsEditTests() { JobsVillage.AddPrefabs(); }
+
+        public void Dispose() { JobsVillage.RemovePrefabs(); }
+
+        [Fact]
+        public void Edit_MoveABuildingAndSaveTheLayout()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                BuildingMenuUi menu = JobsVillage.GiveBuildHuds();
+                int since = village.Server.Requests().Count;
+                EditHud hud = GiveEditMode();
+                JobsVillage.AddPopup<TwoButtonPopup>();
+                BgObject hut = JobsVillage.MyBg.GetBgObjectsByBgType(BgType.BUILDERSHUT).First();
+
+                // The builder's hut's menu opens edit mode: the presets are asked for (none yet), so the layout
+                // starts empty, every building in the inventory.
+                Main.instance.buildController.OpenBgMenu(hut);
+                Assert.True(menu.editModeButton.activeSelf);
+                menu.gameObject.SendMessage("OnClickEditMode");
+                EditController edit = Main.instance.townEditController;
+                Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.EDIT && edit.enabled));
+                Assert.Contains(village.Server.Requests(), r => r.path == "/game/preset/load");
+                Assert.True(hud.gameObject.activeInHierarchy);
+                Assert.False(edit.IsInventoryEmpty());
+                Assert.NotEmpty(hud.bgDraggableGrid.GetComponentsInChildren<BgListComponent>());
+
+                // Load the village's own layout, then take the gold storage off the map with the eraser and put
+                // it back from the inventory: it stands where the camera looks.
+                hud.gameObject.SendMessage("OnClickLoadButton");
+                PopupManager.instance.curPopup.gameObject.SendMessage("OnClickFirstButton");
+                Assert.True(edit.IsInventoryEmpty());
+                Assert.Empty(hud.bgDraggableGrid.GetComponentsInChildren<BgListComponent>());
+                BgTileObject storage = JobsVillage.MyBg.GetBgObjectsByBgType(BgType.GOLDSTORAGE).Cast<BgTileObject>().Single();
+                Assert.Equal(new IntVector2(15, 20), storage.tileCoord);
+                hud.removeModeCheckbox.isChecked = true;
+                hud.gameObject.SendMessage("OnClickRemoveModeButton");
+                edit.OpenBgMenu(storage);
+                hud.bgDraggableGrid.GetComponentInChildren<BgListComponent>().gameObject.SendMessage("OnClickBgListComponent");
+                storage = JobsVillage.MyBg.GetBgObjectsByBgType(BgType.GOLDSTORAGE).Cast<BgTileObject>().Single();
+                IntVector2 moved = storage.tileCoord;
+                Assert.NotEqual(new IntVector2(15, 20), moved);
+                Assert.True(edit.IsInventoryEmpty());
+
+                // Apply, then leave: the move goes to the server as an action log, the presets are saved, and
+                // the village comes back with the storage where it was put.
+                hud.gameObject.SendMessage("OnClickApplyButton");
+                hud.gameObject.SendMessage("OnClickExitButton");
+                Assert.True(JobsHost.StepUntil(() => Main.instance.gameModeLoadingState == Main.GameModeLoadingState.ZOOM_COMPLETE));
+                Assert.Equal(Main.GameModeType.BUILD, Main.instance.gameMode);
+                Assert.Equal(moved, JobsVillage.MyBg.GetBgObjectsByBgType(BgType.GOLDSTORAGE).Cast<BgTileObject>().Single().tileCoord);
+                List<Dictionary<string, object>> logs = JobsVillage.Logs(village, since);
+                Dictionary<string, object> placed = (Dictionary<string, object>)JobsVillage.Data(logs.Single(l => JobsVillage.Code(l) == 4005))["PLACED_STATE"];
+                Assert.Equal(new[] { moved.x, moved.y }, ((List<object>)Assert.Single(placed, p => p.Key == storage.id).Value).Select(Convert.ToInt32));
+                Assert.Equal(0, Convert.ToInt32(JobsVillage.Data(logs.Single(l => JobsVillage.Code(l) == 4501))["PRESET_NUM"]));
+                GameServer.Server.Received save = Assert.Single(village.Server.Requests(), r => r.path == "/game/preset/save");
+                Assert.Equal(1L, Convert.ToInt64(save.data["ver"]));
+                // The server keeps the presets it was sent, to give them back on the next entry.
+                Dictionary<string, object> kept = (Dictionary<string, object>)((Dictionary<string, object>)village.Server.GetPlayer(JWWW.instance.uid).state["standIn"])["preset"];
+                Assert.Equal(1L, Convert.ToInt64(kept["ver"]));
+                Assert.Equal(save.data["preset"], kept["preset"]);
+            }
+        }
+
+        // What edit mode reads that the start leaves blank: the edit controller's resources as the Main prefab holds
+        // them (the build mode's), the build loading screens a town hall of level 1 shows, and the edit HUD with its
+        // three preset slots and the prefab of its inventory's entries.
+        static EditHud GiveEditMode()
+        {
+            BuildController build = Main.instance.buildController;
+            EditController edit = Main.instance.townEditController;
+            edit.sceneryResourcePath = build.sceneryResourcePath;
+            edit.bgIslandCoverCloudNormalResourcePath = build.bgIslandCoverCloudNormalResourcePath;
+            edit.jEffectResourcePath = build.jEffectResourcePath;
+            edit.audioResourcePath = build.audioResourcePath;
+            for (int i = 1; i <= 3; i++)
+            {
+                LoadingUI loading = JobsHost.AddHud<LoadingUI>("LoadingStrategyForVictoryInfo" + i);
+                loading.gameObject.AddComponent<UIPanel>();
+                loading.uiSlider.foreground = new GameObject("Foreground").transform;
+                loading.uiSlider.foreground.SetParent(loading.uiSlider.transform, false);
+            }
+            EditHud hud = JobsHost.AddHud<EditHud>("EditHud");
+            hud.presetCheckboxList = Enumerable.Range(0, 3).Select(i => new GameObject("Preset" + i).AddComponent<UICheckbox>()).ToList();
+            hud.bgListComponentPrefab = JobsVillage.Prefab<BgListComponent>();
+            return hud;
+        }
+    }
+
+    /// <summary>
+    /// Troops: trained in the barrack's window and one cancelled; a troop researched from the laboratory's window.
+    /// </summary>
+    [Collection("Engine")]
+    public class JobsTroopTests : IDisposable
+    {
+        public JobsTroopTests() { JobsVillage.AddPrefabs(); }
+
+        public void Dispose() { JobsVillage.RemovePrefabs(); }
+
+        [Fact]
+        public void Troops_TrainTwoBarbariansAndCancelOne()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                BuildingMenuUi menu = JobsVillage.GiveBuildHuds();
+                int since = village.Server.Requests().Count;
+                // The barrack window's train buttons and queue buttons are made from their prefabs.
+                JobsHost.AddWindow<BarrackWindow>("GUIPrefabs/Windows/BarrackWindow", w =>
+                {
+                    w.TroopTrainComponentPrefab = JobsVillage.Prefab<TroopTrainComponent>();
+                    w.queueComponentPrefab = JobsVillage.Prefab<BarrackQueueButton>();
+                    w.queueGridGo.AddComponent<UIGrid>();
+                });
+                BgData bg = JobsVillage.MyBg;
+                BgBarrack barrack = bg.GetBgObjectsByBgType(BgType.BARRACK).Cast<BgBarrack>().Single();
+                int nectar = bg.totalNectar;
+
+                Main.instance.buildController.OpenBgMenu(barrack);
+                Assert.True(menu.bgTrainTroopButton.activeSelf);
+                menu.gameObject.SendMessage("OnClickTrainTroop");
+                BarrackWindow window = Assert.IsType<BarrackWindow>(WindowManager.instance.curWindow);
+                TroopTrainComponent train = window.trainButtonGrid.GetComponentsInChildren<TroopTrainComponent>().Single(b => b.troopType == TroopType.BARBARIAN);
+                Assert.Equal("25", train.trainCostLabel.text);
+
+                // Two taps queue two barbarians and spend their nectar; the queue's button takes one back.
+                train.gameObject.SendMessage("OnClickTrainButton");
+                train.gameObject.SendMessage("OnClickTrainButton");
+                JobsVillage.Frames(2);
+                Assert.Equal(2, barrack.totalTrainingTroopCount);
+                Assert.Equal(nectar - 50, bg.totalNectar);
+                Assert.True(barrack.isTraining);
+                Assert.Equal("2x", train.troopCountLabel.text);
+                BarrackQueueButton queued = window.queueButtons[TroopType.BARBARIAN].GetComponent<BarrackQueueButton>();
+                Assert.Equal("x2", queued.troopCountLabel.text);
+                queued.gameObject.SendMessage("OnClickTroopButton");
+                JobsVillage.Frames(2);
+                Assert.Equal(1, barrack.totalTrainingTroopCount);
+                Assert.Equal(nectar - 25, bg.totalNectar);
+                Assert.Equal("x1", queued.troopCountLabel.text);
+
+                // Closing the window logs the barrack's queue; the periodic sync sends it.
+                window.gameObject.SendMessage("OnClickCloseButton");
+                Assert.Null(WindowManager.instance.curWindow);
+                Assert.True(JobsHost.StepUntil(() => JobsVillage.Logs(village, since).Any(l => JobsVillage.Code(l) == 2001), 1200));
+                Dictionary<string, object> state = JobsVillage.Data(JobsVillage.Logs(village, since).Last(l => JobsVillage.Code(l) == 2001));
+                Dictionary<string, object> trainState = (Dictionary<string, object>)((Dictionary<string, object>)state["TRAIN_STATE"])[barrack.id];
+                List<object> queue = (List<object>)trainState["TROOP_QUEUE"];
+                Assert.Equal("BARBARIAN 1", string.Join(" ", ((List<object>)Assert.Single(queue)).Select(Convert.ToString)));
+            }
+        }
+
+        [Fact]
+        public void Troops_ResearchTheBarbarianAndFinishWithGems()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                BuildingMenuUi menu = JobsVillage.GiveBuildHuds();
+                int since = village.Server.Requests().Count;
+                // The laboratory window's troop tab lists its troops from their prefab; the research window shows
+                // the troop's bars.
+                JobsHost.AddWindow<LaboratoryWindow>("GUIPrefabs/Windows/LaboratoryWindow", w =>
+                {
+                    StartScene.FillReferences(w.troopResearchInfo);
+                    w.troopResearchInfo.researchListPrefab = JobsVillage.Prefab<TroopResearchListComponent>();
+                    w.troopResearchInfo.researchListPrefab.AddComponent<UIImageButton>();
+                });
+                JobsHost.AddWindow<TroopResearchWindow>("GUIPrefabs/Windows/TroopResearchWindow", w =>
+                {
+                    foreach (GameObject row in new[] { w.dpsGo, w.hpGo, w.trainingCostGo })
+                        StartScene.FillReferences(row.AddComponent<UpgradeProgressBarSetting>());
+                    StartScene.FillReferences(w.researchButton);
+                });
+                JobsVillage.AddPopup<TwoButtonPopup>();
+                BgData bg = JobsVillage.MyBg;
+                BgLaboratory lab = bg.GetBgObjectsByBgType(BgType.LABORATORY).Cast<BgLaboratory>().Single();
+                int nectar = bg.totalNectar, gem = Main.instance.myPlayerDataManager.playerData.GetGem();
+
+                Main.instance.buildController.OpenBgMenu(lab);
+                Assert.True(menu.troopResearchButton.activeSelf);
+                menu.gameObject.SendMessage("OnClickResearch");
+                LaboratoryWindow laboratory = Assert.IsType<LaboratoryWindow>(WindowManager.instance.curWindow);
+                TroopResearchListComponent barbarian = laboratory.troopResearchInfo.researchGrid.GetComponentsInChildren<TroopResearchListComponent>().Single(c => c.name == "BARBARIAN");
+                Assert.Equal("500", barbarian.researchCostLabel.text);
+                barbarian.gameObject.SendMessage("OnClickResearchButton");
+                TroopResearchWindow research = Assert.IsType<TroopResearchWindow>(WindowManager.instance.curWindow);
+
+                // Research: the nectar is spent, the laboratory window comes back with its first slot at work.
+                research.gameObject.SendMessage("Research");
+                Assert.Same(laboratory, WindowManager.instance.curWindow);
+                Assert.Equal(nectar - 500, bg.totalNectar);
+                Assert.True(lab.isResearching);
+                Assert.True(laboratory.troopResearchInfo.slot_1_OnGo.activeSelf);
+                Assert.Equal(1, Main.instance.myPlayerDataManager.playerData.troopData.troopLevels[TroopType.BARBARIAN]);
+
+                // Finish now: the slot's button asks for the gems; paying them raises the barbarian's level.
+                laboratory.troopResearchInfo.gameObject.SendMessage("FinishMainSlot");
+                TwoButtonPopup popup = Assert.IsType<TwoButtonPopup>(PopupManager.instance.curPopup);
+                int price = int.Parse(popup.firstButtonLabelForPrice.text);
+                Assert.True(price > 0);
+                popup.gameObject.SendMessage("OnClickFirstButton");
+                Assert.Equal(2, Main.instance.myPlayerDataManager.playerData.troopData.troopLevels[TroopType.BARBARIAN]);
+                Assert.False(lab.isResearching);
+                Assert.Equal(gem - price, Main.instance.myPlayerDataManager.playerData.GetGem());
+
+                Assert.True(JobsHost.StepUntil(() => JobsVillage.Logs(village, since).Any(l => JobsVillage.Code(l) == 2102), 1200));
+                List<Dictionary<string, object>> logs = JobsVillage.Logs(village, since);
+                Assert.Equal("BARBARIAN", Convert.ToString(JobsVillage.Data(logs.Single(l => JobsVillage.Code(l) == 2101))["TROOPTYPE"]));
+                Assert.Equal(1, Convert.ToInt32(JobsVillage.Data(logs.Single(l => JobsVillage.Code(l) == 2102))["SLOT_NO"]));
+            }
+        }
+    }
+
+    /// <summary>
+    /// What the village jobs share: the prefabs and HUD parts their paths read, as the prefabs hold them, and the
+    /// action logs the server got.
+    /// </summary>
+    static class JobsVillage
+    {
+        // Prefabs on the build paths that the start leaves blank, by path: the build mode's effects (a gold mine's
+        // collect throws coins, each on a curve; any other effect asked for is skipped), the 3x3 tile guide with its
+        // colour pulse, the progress bar over a building and the number a collect shows.
+        static readonly Dictionary<string, Func<GameObject>> Prefabs = new Dictionary<string, Func<GameObject>>
+        {
+            { "Effect/JEffect_Build_Prefab", () =>
+            {
+                GameObject go = new GameObject("JEffect_Build_Prefab");
+                go.AddComponent<JEffect>().listEffects = new[] { "CollectGold01", "CollectGold02", "CollectGold03" }
+                    .Select(name => new JEffect.Effect { name = name, goEffectRes = "Effect/CollectGold", lifeTime = 3f }).ToList();
+                return go;
+            } },
+            { "Effect/CollectGold", () =>
+            {
+                JTransform_PositionYCurve coin = new GameObject("CollectGold").AddComponent<JTransform_PositionYCurve>();
+                coin.autoPlay = false;
+                return coin.gameObject;
+            } },
+            { "System/Bg/GUITileGuide/GUITileGuide_3x3_Prefab", () =>
+            {
+                GameObject go = new GameObject("GUITileGuide_3x3_Prefab");
+                GameObject plane = new GameObject("Plane");
+                plane.transform.SetParent(go.transform, false);
+                plane.AddComponent<JMaterialColorSinAnimation>();
+                return go;
+            } },
+            { ProgressbarPath, () => Prefab<UIProgressInfo>() },
+            { NumberPath, () => Prefab<UIGoldNectarNumber>() },
+        };
+        const string ProgressbarPath = "GUIPrefabs/Hud/UIProgressbar";
+        const string NumberPath = "GUIPrefabs/Hud/UIGoldNectar";
+
+        // Registers the prefabs (before the village starts: the build mode makes its effects when it starts).
+        public static void AddPrefabs()
+        {
+            foreach (var prefab in Prefabs)
+            {
+                Resources.UnloadAsset(Resources.Load(prefab.Key, typeof(GameObject)));
+                Resources.AddAsset(prefab.Key, EngineLoop.MakeAsset(prefab.Value));
+            }
+        }
+
+        // Takes them back: later tests get the blank prefabs again.
+        public static void RemovePrefabs()
+        {
+            foreach (string path in Prefabs.Keys)
+            {
+                Resources.UnloadAsset(Resources.Load(path, typeof(GameObject)));
+                Resources.AddAsset(path, null);
+            }
+        }
+
+        // A prefab holding a component of type T with its references filled (a window's list entry or button).
+        public static GameObject Prefab<T>() where T : MonoBehaviour
+        {
+            return EngineLoop.MakeAsset(() =>
+            {
+                GameObject go = new GameObject(typeof(T).Name);
+                StartScene.FillReferences(go.AddComponent<T>());
+                return go;
+            });
+        }
+
+        // A popup's prefab registered in PopupManager as the start registers its own, its references filled.
+        public static T AddPopup<T>() where T : BasePopup
+        {
+            T popup = StartScene.AddPopup<T>("GUIPrefabs/Popups/" + typeof(T).Name).GetComponent<T>();
+            StartScene.FillReferences(popup);
+            return popup;
+        }
+
+        // Steps n frames: the windows and the menu show a change in their Update.
+        public static void Frames(int n) { JobsHost.StepUntil(() => false, n); }
+
+        public static BgData MyBg { get { return Main.instance.myPlayerDataManager.playerData.bgData; } }
+
+        /// <summary>
+        /// The parts of the NguiHud scene the build paths read that the start leaves blank: the try-action buttons'
+        /// scripts, the fading panel of the information UI, the prefabs and parents of the progress bars and of the
+        /// numbers over buildings, the scene root's UIRoot, and the building menu HUD ("Menu Hud") with its buttons
+        /// and labels, its grid's slide tween and its delayed close.
+        /// </summary>
+        public static BuildingMenuUi GiveBuildHuds()
+        {
+            NguiController ngui = NguiController.instance;
+            foreach (Transform t in ngui.tryActionButtons.Values)
+            {
+                TryProductBgButton b = t.gameObject.AddComponent<TryProductBgButton>();
+                b.uiImageButton = t.gameObject.AddComponent<UIImageButton>();
+                b.uiImageButton.target = t.gameObject.AddComponent<UISprite>();
+            }
+            ngui.informationUiParent.gameObject.AddComponent<UIPanel>();
+            ngui.uiProgressbarRes = ProgressbarPath;
+            ngui.progressbarUIParent = new GameObject("Progressbars").transform;
+            ngui.progressbarUIParent.SetParent(ngui.transform, false);
+            ngui.uiGoldNectarRes = NumberPath;
+            ngui.guildHeroInfoUIParent = new GameObject("Numbers").transform;
+            ngui.guildHeroInfoUIParent.SetParent(ngui.transform, false);
+            ngui.gameObject.AddComponent<UIRoot>();
+            Transform hud = ngui.transform.Find("Menu Hud");
+            hud.gameObject.SetActive(false);
+            BuildingMenuUi menu = hud.gameObject.AddComponent<BuildingMenuUi>();
+            StartScene.FillReferences(menu);
+            menu.bgButtonGrid.gameObject.AddComponent<TweenPosition>();
+            CallbackInterval close = hud.gameObject.AddComponent<CallbackInterval>();
+            close.target = hud.gameObject;
+            close.functionName = "DisableGameObject";
+            return menu;
+        }
+
+        // The action logs the server got in its syncs after its first since requests, oldest first (the start sends
+        // the logs an earlier run left on the device).
+        public static List<Dictionary<string, object>> Logs(StartTitleTests.Village village, int since)
+        {
+            return village.Server.Requests().Skip(since).Where(r => r.path == "/sync/sync_gamedata")
+                .SelectMany(r => (r.data.TryGetValue("action_logs", out object l) ? l as List<object> : null) ?? new List<object>())
+                .Cast<Dictionary<string, object>>().ToList();
+        }
+
+        public static int Code(Dictionary<string, object> log) { return Convert.ToInt32(log["logcode"]); }
+
+        public static Dictionary<string, object> Data(Dictionary<string, object> log) { return (Dictionary<string, object>)log["data"]; }
+    }
+}
