@@ -11,7 +11,6 @@ using RenriVo.Controller;
 using RenriVo.Controller.MainController;
 using RenriVo.GUI;
 using RenriVo.GUI.BaseSystem;
-using RenriVo.GUI.BuildingMenu;
 using RenriVo.GUI.Components;
 using RenriVo.GUI.Components.ListComponentUtility;
 using RenriVo.GUI.Hud;
@@ -40,9 +39,9 @@ namespace Game.Tests
             Battle.ModeScreens();
             Battle.LaterVillage(village);
             AttackHud hud = Battle.AttackHud();
-            Battle.Window<BattleWindow>("GUIPrefabs/Windows/BattleWindow", Battle.FillBattleWindow);
-            Battle.Window<AttackBattleResultWindow>("GUIPrefabs/Windows/AttackBattleResultWindow", Battle.FillResultWindow);
-            Battle.Popup<SystemTwoButtonPopup>("GUIPrefabs/Popup/SystemTwoButtonPopup");
+            JobsHost.AddWindow<BattleWindow>("GUIPrefabs/Windows/BattleWindow", Battle.FillBattleWindow);
+            JobsHost.AddWindow<AttackBattleResultWindow>("GUIPrefabs/Windows/AttackBattleResultWindow", Battle.FillResultWindow);
+            JobsHost.AddPopup<SystemTwoButtonPopup>("GUIPrefabs/Popup/SystemTwoButtonPopup");
             village.Server.testAnswer = (r, p) => r.path == "/game/winning_streak/matching"
                 ? new KeyValuePair<int, Dictionary<string, object>>(0, new Dictionary<string, object> { { "enemyData", Battle.EnemyVillage(9001) } })
                 : (KeyValuePair<int, Dictionary<string, object>>?)null;
@@ -119,8 +118,8 @@ namespace Game.Tests
         {
             Battle.ModeScreens();
             Battle.LaterVillage(village);
-            Battle.Window<BattleWindow>("GUIPrefabs/Windows/BattleWindow", Battle.FillBattleWindow);
-            Battle.Window<MissionWindow>("GUIPrefabs/Windows/MissionWindow", Battle.FillMissionWindow);
+            JobsHost.AddWindow<BattleWindow>("GUIPrefabs/Windows/BattleWindow", Battle.FillBattleWindow);
+            JobsHost.AddWindow<MissionWindow>("GUIPrefabs/Windows/MissionWindow", Battle.FillMissionWindow);
             Battle.Tap(NguiController.instance.buildHud, "OnClickBattleWindowButton");
             BattleWindow battleWindow = Battle.Live<BattleWindow>();
             Battle.Tap(battleWindow.gameObject, "OnClickTabMissionButton");
@@ -195,11 +194,11 @@ namespace Game.Tests
                 Battle.ModeScreens();
                 Battle.LaterVillage(village);
                 HadesMissionHud hud = Battle.HadesHud();
-                Battle.Window<HadesMissionBattleWindow>("GUIPrefabs/Windows/HadesMissionBattleWindow", w =>
+                JobsHost.AddWindow<HadesMissionBattleWindow>("GUIPrefabs/Windows/HadesMissionBattleWindow", w =>
                 {
                     w.battleWindowComponents = Battle.HeroSlots(w.gameObject);
-                    w.troopGridContentPrefab = Battle.Prefab<TroopComponent>("TroopRow");
-                    w.armyShipTroopsGrid.transform.SetParent(Battle.Many<UIDraggablePanel>(w.gameObject, "TroopPanel", 1)[0].transform, false);
+                    w.troopGridContentPrefab = JobsHost.Prefab<TroopComponent>("TroopRow");
+                    w.armyShipTroopsGrid.transform.SetParent(JobsHost.Many<UIDraggablePanel>(w.gameObject, "TroopPanel", 1)[0].transform, false);
                 });
                 // Hades' village, as the server reads it for the mission: Hades himself, and a builder's hut
                 // that marks the line his monsters come down.
@@ -246,17 +245,17 @@ namespace Game.Tests
                 Battle.ModeScreens();
                 Battle.LaterVillage(village);
                 TrainingHud hud = Battle.TrainingHud();
-                Battle.Window<TrainingBattleWindow>("GUIPrefabs/Windows/TrainingBattleWindow", w =>
+                JobsHost.AddWindow<TrainingBattleWindow>("GUIPrefabs/Windows/TrainingBattleWindow", w =>
                 {
                     w.battleWindowHeroComponents = Battle.HeroSlots(w.gameObject);
-                    w.troopGridContentPrefab = Battle.Prefab<TroopComponent>("TroopRow", row => row.gameObject.AddComponent<SelectTroopListButtonMsgHandler>());
-                    w.selectTroopsGrid.transform.SetParent(Battle.Many<UIDraggablePanel>(w.gameObject, "TroopPanel", 1)[0].transform, false);
+                    w.troopGridContentPrefab = JobsHost.Prefab<TroopComponent>("TroopRow", row => row.gameObject.AddComponent<SelectTroopListButtonMsgHandler>());
+                    w.selectTroopsGrid.transform.SetParent(JobsHost.Many<UIDraggablePanel>(w.gameObject, "TroopPanel", 1)[0].transform, false);
                 });
-                Battle.Popup<TwoButtonPopup>("GUIPrefabs/Popup/TwoButtonPopup");
-                Battle.Window<TrainingResultWindow>("GUIPrefabs/Windows/TrainingResultWindow", w =>
+                JobsHost.AddPopup<TwoButtonPopup>("GUIPrefabs/Popup/TwoButtonPopup");
+                JobsHost.AddWindow<TrainingResultWindow>("GUIPrefabs/Windows/TrainingResultWindow", w =>
                 {
-                    w.troopComponentPrefab = Battle.Prefab<BattleLogTroopComponent>("DeployedTroop");
-                    w.heroComponentPrefab = Battle.Prefab<BattleLogHeroComponent>("DeployedHero");
+                    w.troopComponentPrefab = JobsHost.Prefab<BattleLogTroopComponent>("DeployedTroop");
+                    w.heroComponentPrefab = JobsHost.Prefab<BattleLogHeroComponent>("DeployedHero");
                 });
                 Player.PlayerData me = Main.instance.myPlayerDataManager.playerData;
                 int nectar = me.bgData.totalNectar;
@@ -316,10 +315,10 @@ namespace Game.Tests
             using (var village = new StartTitleTests.Village())
             {
                 AttackHud attackHud = JobsAttackTests.EnterAttack(village);
-                Battle.Popup<TwoButtonPopup>("GUIPrefabs/Popup/TwoButtonPopup");
-                Battle.Window<BattlelogWindow>("GUIPrefabs/Windows/BattlelogWindow", w => w.battleLogComponentPrefab = Battle.Prefab<BattlelogComponent>("BattleLog", row => Battle.Objects(row.infoButton, "Icon", 1)));
+                JobsHost.AddPopup<TwoButtonPopup>("GUIPrefabs/Popup/TwoButtonPopup");
+                JobsHost.AddWindow<BattlelogWindow>("GUIPrefabs/Windows/BattlelogWindow", w => w.battleLogComponentPrefab = JobsHost.Prefab<BattlelogComponent>("BattleLog", row => JobsHost.Objects(row.infoButton, "Icon", 1)));
                 ReplayHud replayHud = JobsHost.AddHud<ReplayHud>("Replay Hud");
-                Battle.Fill(replayHud);
+                JobsHost.Fill(replayHud);
 
                 // Two barbarians go down east of the hut; the end button and its popup end the battle at once.
                 AttackDeployButton barbarians = attackHud.deploybuttonsUiGrid.GetComponentsInChildren<AttackDeployButton>(true).Single(b => b.deployTroopType == TroopType.BARBARIAN);
@@ -354,31 +353,10 @@ namespace Game.Tests
     /// <summary>What the battle jobs share: the HUDs and windows as their prefabs hold them, taps, and the data.</summary>
     file static class Battle
     {
-        static readonly Assembly Program = typeof(Main).Assembly;
-
-        // What a change of mode shows, as the NguiHud scene holds it: the building menu of "Menu Hud",
-        // the loading screens under Hud that NguiController picks by name, and the panel the buttons
-        // over the buildings fade with.
+        // What a change of mode shows (JobsHost.ModeScreens), with what the battle modes read besides.
         public static void ModeScreens()
         {
-            Transform root = NguiController.instance.transform;
-            GameObject menu = root.Find("Menu Hud").gameObject;
-            if (menu.GetComponent<BuildingMenuUi>() == null) StartScene.FillReferences(menu.AddComponent<BuildingMenuUi>());
-            string[] names = { "LoadingBuild", "LoadingAttack", "LoadingCombineInfo", "LoadingEnhanceInfo", "LoadingEquipmentInfo",
-                "LoadingMultiselectInfo", "LoadingCollectionbookInfo", "LoadingTrojanhorseInfo", "LoadingNectarInfo",
-                "LoadingStrategyForVictoryInfo1", "LoadingStrategyForVictoryInfo2", "LoadingStrategyForVictoryInfo3", "LoadingStrategyForVictoryInfo4" };
-            foreach (string name in names)
-            {
-                GameObject loading = new GameObject(name);
-                loading.transform.SetParent(root.Find("Hud"), false);
-                loading.SetActive(false);
-                loading.AddComponent<UIPanel>();
-                LoadingUI ui = loading.AddComponent<LoadingUI>();
-                StartScene.FillReferences(ui);
-                ui.uiSlider.foreground = new GameObject("Foreground").transform;
-                ui.uiSlider.foreground.SetParent(ui.uiSlider.transform, false);
-            }
-            if (NguiController.instance.informationUiParent.GetComponent<UIPanel>() == null) NguiController.instance.informationUiParent.gameObject.AddComponent<UIPanel>();
+            JobsHost.ModeScreens();
             // The battle modes' resources, as the Main prefab's controllers name them.
             foreach (BattleController mode in new BattleController[] { Main.instance.attackController, Main.instance.trainingController, Main.instance.defenseMissionController, Main.instance.hadesMissionController })
             {
@@ -401,115 +379,18 @@ namespace Game.Tests
             });
             Resources.AddAsset("System/Bg/Island/HadesMissionIsland", hadesIsland);
             Resources.AddAsset("System/Bg/Island/HadesMissionIsland_halftexture", hadesIsland);
-            // The shakes of a hit building, one per footprint size.
-            ResourceManager resources = ResourceManager.instance;
-            foreach (List<AnimationClip> shakes in new[] { resources.shakeFromEastSet, resources.shakeFromWestSet, resources.shakeFromSouthSet, resources.shakeFromNorthSet })
-                while (shakes.Count < 6) shakes.Add(new AnimationClip());
-            // The bars over troops, heroes and buildings.
-            NguiController.instance.uiProgressbarRes = "GUIPrefabs/Hud/UIProgressBar";
-            Resources.AddAsset(NguiController.instance.uiProgressbarRes, Prefab<UIProgressInfo>("UIProgressBar"));
             // The pools shots and pooled effects are spawned from.
             if (JPool.instance == null) new GameObject("JPool").AddComponent<JPool>();
             // The effects a battle plays: the marker over a targeted enemy (the others play nothing here).
-            Resources.AddAsset("Effect/JEffect_Attack_Prefab", Prefab<JEffect>("JEffect_Attack", e => e.listEffects.Add(new JEffect.Effect { name = "Hit_Target", goEffectRes = "Effect/Hit_Target" })));
+            Resources.AddAsset("Effect/JEffect_Attack_Prefab", JobsHost.Prefab<JEffect>("JEffect_Attack", e => e.listEffects.Add(new JEffect.Effect { name = "Hit_Target", goEffectRes = "Effect/Hit_Target" })));
             Resources.AddAsset("Effect/Hit_Target", EngineLoop.MakeAsset(() => { GameObject marker = new GameObject("Hit_Target"); marker.AddComponent<Animation>(); return marker; }));
             // The level and grade shown over each hero, and the icon of its skill.
             NguiController.instance.uiHeroSkillInfoRes = "GUIPrefabs/Hud/UIHeroSkillInfo";
-            Resources.AddAsset(NguiController.instance.uiHeroSkillInfoRes, Prefab<UIHeroSkillInfo>("UIHeroSkillInfo"));
+            Resources.AddAsset(NguiController.instance.uiHeroSkillInfoRes, JobsHost.Prefab<UIHeroSkillInfo>("UIHeroSkillInfo"));
             NguiController.instance.uiHeroInfoRes = "GUIPrefabs/Hud/UIHeroInfo";
-            Resources.AddAsset(NguiController.instance.uiHeroInfoRes, Prefab<UIHeroInfo>("UIHeroInfo"));
-            // The knight's model: its bones (the head and the right hand named as the program finds them)
-            // and the animator that plays them.
-            Resources.AddAsset("heroani/sm/heroani_sm_model", EngineLoop.MakeAsset(() =>
-            {
-                GameObject model = new GameObject("heroani_sm_model");
-                model.AddComponent<Animator>();
-                GameObject bip = new GameObject("Bip001");
-                bip.transform.SetParent(model.transform, false);
-                new GameObject("Bip001 Head").transform.SetParent(bip.transform, false);
-                new GameObject("Bip001 R Hand").transform.SetParent(bip.transform, false);
-                return model;
-            }));
-        }
-
-        // Fills the empty references of script with blank objects of their types, and the program's
-        // components among them in turn (a prefab holds them filled).
-        public static void Fill(MonoBehaviour script, int depth = 3)
-        {
-            // A transform is a child object's own (FillReferences adds a second one, outside the hierarchy).
-            foreach (FieldInfo f in script.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
-            {
-                Transform held = f.FieldType == typeof(Transform) ? (Transform)f.GetValue(script) : null;
-                if (f.FieldType != typeof(Transform) || (held != null && held.gameObject.transform == held)) continue;
-                GameObject child = new GameObject(f.Name);
-                child.transform.SetParent(script.transform, false);
-                f.SetValue(script, child.transform);
-            }
-            StartScene.FillReferences(script);
-            foreach (FieldInfo f in script.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
-            {
-                if (f.GetValue(script) == null && f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>))
-                    f.SetValue(script, Activator.CreateInstance(f.FieldType));
-                if (depth == 0) continue;
-                MonoBehaviour inner = f.GetValue(script) as MonoBehaviour;
-                if (inner != null && inner != script && inner.GetType().Assembly == Program) Fill(inner, depth - 1);
-            }
-        }
-
-        // n blank objects under parent, each with a T whose references are filled.
-        public static T[] Many<T>(GameObject parent, string name, int n) where T : MonoBehaviour
-        {
-            T[] made = new T[n];
-            for (int i = 0; i < n; i++)
-            {
-                GameObject go = new GameObject(name + i);
-                go.transform.SetParent(parent.transform, false);
-                made[i] = go.AddComponent<T>();
-                Fill(made[i]);
-            }
-            return made;
-        }
-
-        public static GameObject[] Objects(GameObject parent, string name, int n)
-        {
-            GameObject[] made = new GameObject[n];
-            for (int i = 0; i < n; i++)
-            {
-                made[i] = new GameObject(name + i);
-                made[i].transform.SetParent(parent.transform, false);
-            }
-            return made;
-        }
-
-        // A prefab holding a T with its references filled (as a list row or a button the program instantiates).
-        public static GameObject Prefab<T>(string name, Action<T> fill = null) where T : MonoBehaviour
-        {
-            return EngineLoop.MakeAsset(() =>
-            {
-                GameObject go = new GameObject(name);
-                T script = go.AddComponent<T>();
-                Fill(script);
-                if (fill != null) fill(script);
-                return go;
-            });
-        }
-
-        public static GameObject Window<T>(string path, Action<T> fill = null) where T : BaseWindow
-        {
-            return JobsHost.AddWindow<T>(path, w =>
-            {
-                Fill(w);
-                if (fill != null) fill(w);
-            });
-        }
-
-        public static T Popup<T>(string path, Action<T> fill = null) where T : BasePopup
-        {
-            GameObject prefab = StartScene.AddPopup<T>(path);
-            T popup = prefab.GetComponent<T>();
-            Fill(popup);
-            if (fill != null) fill(popup);
-            return popup;
+            Resources.AddAsset(NguiController.instance.uiHeroInfoRes, JobsHost.Prefab<UIHeroInfo>("UIHeroInfo"));
+            // The knight's model.
+            JobsHost.HeroModels();
         }
 
         // The live (not prefab) instance of T in the scene.
@@ -538,7 +419,7 @@ namespace Game.Tests
         // The button a deploy bar instantiates for each troop type.
         static GameObject DeployButtonPrefab()
         {
-            return Prefab<AttackDeployButton>("BattleDeployButton", b => b.gameObject.AddComponent<UIImageButton>().target = b.deployButtonImage);
+            return JobsHost.Prefab<AttackDeployButton>("BattleDeployButton", b => b.gameObject.AddComponent<UIImageButton>().target = b.deployButtonImage);
         }
 
         // Three hero buttons, each two levels under the hero grid, and their skill buttons with a selection ring.
@@ -550,7 +431,7 @@ namespace Game.Tests
                 slot.transform.SetParent(grid.transform, false);
                 GameObject holder = new GameObject("Holder");
                 holder.transform.SetParent(slot.transform, false);
-                AttackDeployButton button = Many<AttackDeployButton>(holder, "HeroDeployButton", 1)[0];
+                AttackDeployButton button = JobsHost.Many<AttackDeployButton>(holder, "HeroDeployButton", 1)[0];
                 button.gameObject.AddComponent<UIImageButton>().target = button.deployButtonImage;
                 heroButtons.Add(button);
                 UIImageButton skill = new GameObject("SkillButton" + i).AddComponent<UIImageButton>();
@@ -567,13 +448,13 @@ namespace Game.Tests
         public static AttackHud AttackHud()
         {
             AttackHud hud = JobsHost.AddHud<AttackHud>("AttackHud");
-            Fill(hud);
+            JobsHost.Fill(hud);
             hud.battleDeployButtonPrefab = DeployButtonPrefab();
             HeroButtons(hud.heroGrid, hud.heroList, hud.heroDeployButtons, hud.heroSkillButtons);
-            hud.skillIconSprite.AddRange(Many<UITexture>(hud.heroList, "SkillIcon", 3));
-            hud.heroDeadImages = Objects(hud.heroList, "HeroDead", 3);
-            hud.winStarGoLisit.AddRange(Objects(hud.gameObject, "WinStar", 3));
-            Many<UILabel>(hud.endBattleButtonGo, "Label", 1);
+            hud.skillIconSprite.AddRange(JobsHost.Many<UITexture>(hud.heroList, "SkillIcon", 3));
+            hud.heroDeadImages = JobsHost.Objects(hud.heroList, "HeroDead", 3);
+            hud.winStarGoLisit.AddRange(JobsHost.Objects(hud.gameObject, "WinStar", 3));
+            JobsHost.Many<UILabel>(hud.endBattleButtonGo, "Label", 1);
             return hud;
         }
 
@@ -581,12 +462,12 @@ namespace Game.Tests
         public static TrainingHud TrainingHud()
         {
             TrainingHud hud = JobsHost.AddHud<TrainingHud>("TrainingHud");
-            Fill(hud);
+            JobsHost.Fill(hud);
             hud.battleDeployButtonPrefab = DeployButtonPrefab();
             HeroButtons(hud.heroGrid, hud.heroList, hud.heroDeployButtons, hud.heroSkillButtons);
-            hud.skillIconSprite.AddRange(Many<UITexture>(hud.heroList, "SkillIcon", 3));
-            hud.heroDeadImages = Objects(hud.heroList, "HeroDead", 3);
-            Many<UILabel>(hud.endBattleButtonGo, "Label", 1);
+            hud.skillIconSprite.AddRange(JobsHost.Many<UITexture>(hud.heroList, "SkillIcon", 3));
+            hud.heroDeadImages = JobsHost.Objects(hud.heroList, "HeroDead", 3);
+            JobsHost.Many<UILabel>(hud.endBattleButtonGo, "Label", 1);
             return hud;
         }
 
@@ -595,29 +476,29 @@ namespace Game.Tests
         public static DefenseHud DefenseHud()
         {
             DefenseHud hud = JobsHost.AddHud<DefenseHud>("Defense Hud");
-            Fill(hud);
+            JobsHost.Fill(hud);
             hud.battleDeployButtonPrefab = DeployButtonPrefab();
             HeroButtons(hud.heroGrid, hud.heroList, hud.heroDeployButtons, hud.skillButton);
-            hud.heroDeadImages = Objects(hud.heroList, "HeroDead", 3);
-            hud.skillIconTexture = Many<UITexture>(hud.heroList, "SkillIcon", 3);
-            hud.skillCooltimeLabels = Many<UILabel>(hud.heroList, "Cooltime", 3);
-            hud.skillCooltimeImage = Many<UISprite>(hud.heroList, "CooltimeImage", 3);
-            hud.cooltimeEffects = Objects(hud.heroList, "CooltimeEffect", 3);
-            hud.starGos = Objects(hud.gameObject, "Star", 3);
-            hud.wavePoint = Prefab<UISprite>("WavePoint");
+            hud.heroDeadImages = JobsHost.Objects(hud.heroList, "HeroDead", 3);
+            hud.skillIconTexture = JobsHost.Many<UITexture>(hud.heroList, "SkillIcon", 3);
+            hud.skillCooltimeLabels = JobsHost.Many<UILabel>(hud.heroList, "Cooltime", 3);
+            hud.skillCooltimeImage = JobsHost.Many<UISprite>(hud.heroList, "CooltimeImage", 3);
+            hud.cooltimeEffects = JobsHost.Objects(hud.heroList, "CooltimeEffect", 3);
+            hud.starGos = JobsHost.Objects(hud.gameObject, "Star", 3);
+            hud.wavePoint = JobsHost.Prefab<UISprite>("WavePoint");
             return hud;
         }
 
         // A battle window's three hero slots, each with its four equipment marks.
         public static BattleWindowHeroComponent[] HeroSlots(GameObject window)
         {
-            BattleWindowHeroComponent[] slots = Many<BattleWindowHeroComponent>(window, "HeroSlot", 3);
+            BattleWindowHeroComponent[] slots = JobsHost.Many<BattleWindowHeroComponent>(window, "HeroSlot", 3);
             foreach (BattleWindowHeroComponent slot in slots)
             {
-                slot.equipList = Objects(slot.gameObject, "Equip", 4);
-                slot.equipUITextureList = Many<UITexture>(slot.gameObject, "EquipTexture", 4);
-                slot.equipBackgroundList = Many<UISprite>(slot.gameObject, "EquipBackground", 4);
-                slot.equipItemLevelList = Many<UILabel>(slot.gameObject, "EquipLevel", 4);
+                slot.equipList = JobsHost.Objects(slot.gameObject, "Equip", 4);
+                slot.equipUITextureList = JobsHost.Many<UITexture>(slot.gameObject, "EquipTexture", 4);
+                slot.equipBackgroundList = JobsHost.Many<UISprite>(slot.gameObject, "EquipBackground", 4);
+                slot.equipItemLevelList = JobsHost.Many<UILabel>(slot.gameObject, "EquipLevel", 4);
             }
             return slots;
         }
@@ -627,17 +508,17 @@ namespace Game.Tests
         public static HadesMissionHud HadesHud()
         {
             HadesMissionHud hud = JobsHost.AddHud<HadesMissionHud>("hadesMission Hud");
-            Fill(hud);
+            JobsHost.Fill(hud);
             hud.battleDeployButtonPrefab = DeployButtonPrefab();
             HeroButtons(hud.heroGrid, hud.heroList, hud.heroDeployButtons, hud.heroSkillButtons);
-            hud.skillIconSprite.AddRange(Many<UITexture>(hud.heroList, "SkillIcon", 3));
-            hud.heroDeadImages = Objects(hud.heroList, "HeroDead", 3);
-            hud.skillCooltimeLabels = Many<UILabel>(hud.heroList, "Cooltime", 3);
-            hud.skillCooltimeImage = Many<UISprite>(hud.heroList, "CooltimeImage", 3);
-            hud.cooltimeEffects = Objects(hud.heroList, "CooltimeEffect", 3);
+            hud.skillIconSprite.AddRange(JobsHost.Many<UITexture>(hud.heroList, "SkillIcon", 3));
+            hud.heroDeadImages = JobsHost.Objects(hud.heroList, "HeroDead", 3);
+            hud.skillCooltimeLabels = JobsHost.Many<UILabel>(hud.heroList, "Cooltime", 3);
+            hud.skillCooltimeImage = JobsHost.Many<UISprite>(hud.heroList, "CooltimeImage", 3);
+            hud.cooltimeEffects = JobsHost.Objects(hud.heroList, "CooltimeEffect", 3);
             foreach (UISprite cooltime in hud.skillCooltimeImage) cooltime.gameObject.SetActive(false);
-            hud.reviveTroopSprite = Many<UISprite>(hud.gameObject, "ReviveTroop", 2);
-            hud.missionTalking.ballonList = Objects(hud.missionTalking.gameObject, "Balloon", 3);
+            hud.reviveTroopSprite = JobsHost.Many<UISprite>(hud.gameObject, "ReviveTroop", 2);
+            hud.missionTalking.ballonList = JobsHost.Objects(hud.missionTalking.gameObject, "Balloon", 3);
             hud.missionTalking.nextTimeList = new[] { 0.5f, 0.5f, 0.5f, 0.5f };
             return hud;
         }
@@ -652,7 +533,7 @@ namespace Game.Tests
             w.HermesTabGo.SetActive(false);
             w.WinningStreakTabGo.SetActive(false);
             w.MissionTabGo.SetActive(false);
-            w.troopGridContentPrefab = Prefab<TroopComponent>("TroopRow");
+            w.troopGridContentPrefab = JobsHost.Prefab<TroopComponent>("TroopRow");
         }
 
         // The mission window: the first chapter's page with a button for each of its missions (the
@@ -666,27 +547,27 @@ namespace Game.Tests
                 page.AddComponent<Animator>();
                 foreach (string id in new[] { "M1001", "M1002" })
                 {
-                    MissionButton button = Many<MissionButton>(page, id, 1)[0];
+                    MissionButton button = JobsHost.Many<MissionButton>(page, id, 1)[0];
                     button.gameObject.AddComponent<UIButtonMessage>();
                     button.gameObject.AddComponent<UICheckbox>();
                     button.missionIds = new List<string> { "", id };
-                    Objects(button.starsGo, "Star", 3);
+                    JobsHost.Objects(button.starsGo, "Star", 3);
                 }
                 return page;
             }));
             w.chapterPathList = new List<string> { chapter, "", "", "", "", "", "", "", "" };
-            MissionDifficultyButton normal = Many<MissionDifficultyButton>(w.difficultyButtonsRoot, "Difficulty", 1)[0];
+            MissionDifficultyButton normal = JobsHost.Many<MissionDifficultyButton>(w.difficultyButtonsRoot, "Difficulty", 1)[0];
             normal.difficulty = 1;
             w.missionDifficultyButtons = new List<MissionDifficultyButton> { normal };
-            Objects(w.starsGo, "Star", 3);
+            JobsHost.Objects(w.starsGo, "Star", 3);
         }
 
         // The attack result window: the victory and defeat banners, three stars, the bonus text on its own panel.
         public static void FillResultWindow(AttackBattleResultWindow w)
         {
-            w.bonusDescription.transform.SetParent(Objects(w.gameObject, "Bonus", 1)[0].transform, false);
-            w.resultGo = Objects(w.gameObject, "Result", 2);
-            w.starsGo = Objects(w.gameObject, "Star", 3);
+            w.bonusDescription.transform.SetParent(JobsHost.Objects(w.gameObject, "Bonus", 1)[0].transform, false);
+            w.resultGo = JobsHost.Objects(w.gameObject, "Result", 2);
+            w.starsGo = JobsHost.Objects(w.gameObject, "Star", 3);
         }
 
         // The player's village as it stands later in the game, kept by the server: a full nectar storage,

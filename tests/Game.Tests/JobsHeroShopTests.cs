@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using GameServer;
 using Player;
 using Player.Guild;
@@ -13,7 +12,6 @@ using RenriVo.GUI;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.BaseSystem.Achievement;
 using RenriVo.GUI.BaseSystem.Buttons;
-using RenriVo.GUI.BuildingMenu;
 using RenriVo.GUI.Components;
 using RenriVo.GUI.Components.ListComponent;
 using RenriVo.GUI.Components.ListComponentUtility;
@@ -24,7 +22,6 @@ using RenriVo.GUI.Windows;
 using Start;
 using UnityEngine;
 using Xunit;
-using Answer = System.Nullable<System.Collections.Generic.KeyValuePair<int, System.Collections.Generic.Dictionary<string, object>>>;
 
 namespace Game.Tests
 {
@@ -48,11 +45,11 @@ namespace Game.Tests
             {
                 Assert.True(StartScene.VillageUp);
                 village.Server.testAnswer = (r, p) => r.path != "/hero/summon_premium_hero" ? null
-                    : Reply("hero_uid", "h9", "hero_producttable_id", "knight_man_1", "gem_cost", 30);
-                HeroModels();
-                HeroSummonWindow window = Open<HeroSummonWindow>(null, w => Cards(w.optainedCardGrid, 3));
-                AddPopup<TwoButtonPopup>();
-                AddWindow<HeroSummonResultWindow>();
+                    : JobsHost.Answer("hero_uid", "h9", "hero_producttable_id", "knight_man_1", "gem_cost", 30);
+                JobsHost.HeroModels();
+                HeroSummonWindow window = Open<HeroSummonWindow>(null, w => JobsHost.Objects(w.optainedCardGrid.gameObject, "Card", 3));
+                JobsHost.AddPopup<TwoButtonPopup>("GUIPrefabs/Popups/TwoButtonPopup");
+                JobsHost.AddWindow<HeroSummonResultWindow>("GUIPrefabs/Windows/HeroSummonResultWindow");
                 int gems = Player.basicData.gem;
 
                 window.gameObject.SendMessage("OnClickPremiumHeroSummonButton");
@@ -78,9 +75,9 @@ namespace Game.Tests
             using (var village = new StartTitleTests.Village())
             {
                 Assert.True(StartScene.VillageUp);
-                HeroModels();
+                JobsHost.HeroModels();
                 GiveHeroes(village, ("h1", "knight_man_1", 0), ("h2", "knight_man_1", 100));
-                AddWindow<HeroEnhanceResultWindow>(w => Rows<AnimationIcon>(w.enhanceAnimationGroupGo, HeroEnhanceWindow.MAX_COUNT));
+                JobsHost.AddWindow<HeroEnhanceResultWindow>("GUIPrefabs/Windows/HeroEnhanceResultWindow", w => JobsHost.Many<AnimationIcon>(w.enhanceAnimationGroupGo, "AnimationIcon", HeroEnhanceWindow.MAX_COUNT));
                 HeroEnhanceWindow window = Open<HeroEnhanceWindow>(new HeroEnhanceWindow.InitArguments { targetHeroObjectId = "h1" }, w =>
                 {
                     w.availableHeroListComponentPrefab = HeroListPrefab();
@@ -117,7 +114,7 @@ namespace Game.Tests
             using (var village = new StartTitleTests.Village())
             {
                 Assert.True(StartScene.VillageUp);
-                HeroModels();
+                JobsHost.HeroModels();
                 GiveHeroes(village, ("h1", "knight_man_1", 0));
                 Give(village, "inventoryData", Player.inventoryData.Deserialize, "VER", 100L, "INVENTORY_EQUIPMENT_ITEMS",
                     Dict("i1", Dict("UID", "i1", "PID", "knight_man_sword_1", "TYPE", "EQUIPMENT")));
@@ -130,7 +127,7 @@ namespace Game.Tests
                     {
                         w.equippedList[i] = new GameObject("Slot" + i);
                         w.equippedList[i].transform.SetParent(w.transform, false);
-                        Fill(w.equippedList[i].AddComponent<UITexture>());
+                        JobsHost.Fill(w.equippedList[i].AddComponent<UITexture>());
                         w.equippedList[i].AddComponent<UISprite>();
                     }
                 });
@@ -158,7 +155,7 @@ namespace Game.Tests
             using (var village = new StartTitleTests.Village())
             {
                 Assert.True(StartScene.VillageUp);
-                HeroModels();
+                JobsHost.HeroModels();
                 Player.guildData.DeserializeGuildInfo(Dict("uid", 5L, "name", "Wolves", "guildtown", Dict("guardianData", Dict(
                     "LIST", Dict("g1", Dict("UID", "g1", "PID", "golem_giant_1", "EXP", 0L, "HP", 800L)), "PLACED", Dict()))));
                 foreach (GuildData.GuardianInfo hired in Player.guildData.guardianList.Values)
@@ -236,7 +233,7 @@ namespace Game.Tests
             {
                 HeroEquipmentComponent row = new GameObject("HeroEquipmentComponent").AddComponent<HeroEquipmentComponent>();
                 row.gameObject.AddComponent<UIButtonMessage>();
-                Fill(row);
+                JobsHost.Fill(row);
                 row.equipButton.AddComponent<BoxCollider>();
                 UIButtonMessage equip = row.equipButton.AddComponent<UIButtonMessage>();
                 equip.target = row.gameObject;
@@ -255,7 +252,7 @@ namespace Game.Tests
             return EngineLoop.MakeAsset(() =>
             {
                 HeroListComponent row = new GameObject("HeroListComponent").AddComponent<HeroListComponent>();
-                Fill(row);
+                JobsHost.Fill(row);
                 row.checkboxGo.AddComponent<UICheckbox>();
                 row.checkboxGo.AddComponent<UIButtonMessage>();
                 new GameObject("Tribe").AddComponent<UISprite>().transform.SetParent(row.checkboxGo.transform, false);
@@ -266,69 +263,11 @@ namespace Game.Tests
             });
         }
 
-        internal static Answer Reply(params object[] keysAndValues)
-        {
-            return new KeyValuePair<int, Dictionary<string, object>>(0, Dict(keysAndValues));
-        }
-
         // A window's prefab registered as start/ registers its own, then opened as its button opens it.
         internal static T Open<T>(object arg, Action<T> fill = null) where T : BaseWindow
         {
-            AddWindow(fill);
+            JobsHost.AddWindow<T>("GUIPrefabs/Windows/" + typeof(T).Name, fill);
             return WindowManager.instance.PushWindow<T>(arg, true);
-        }
-
-        internal static void AddWindow<T>(Action<T> fill = null) where T : BaseWindow
-        {
-            JobsHost.AddWindow<T>("GUIPrefabs/Windows/" + typeof(T).Name, w => { Fill(w); if (fill != null) fill(w); });
-        }
-
-        internal static void AddPopup<T>(Action<T> fill = null) where T : BasePopup
-        {
-            T popup = StartScene.AddPopup<T>("GUIPrefabs/Popups/" + typeof(T).Name).GetComponent<T>();
-            Fill(popup);
-            if (fill != null) fill(popup);
-        }
-
-        // A prefab's script as the prefab holds it: every reference a blank object of its type
-        // (StartScene.FillReferences), the program's and NGUI's components among them filled the same
-        // way, and a list of components holding one.
-        internal static void Fill(MonoBehaviour script, int depth = 2)
-        {
-            StartScene.FillReferences(script);
-            foreach (FieldInfo f in script.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
-            {
-                Type t = f.FieldType;
-                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && typeof(Component).IsAssignableFrom(t.GetGenericArguments()[0])
-                    && f.GetValue(script) == null)
-                {
-                    System.Collections.IList list = (System.Collections.IList)Activator.CreateInstance(t);
-                    GameObject child = new GameObject(f.Name);
-                    child.transform.SetParent(script.transform, false);
-                    list.Add(child.AddComponent(t.GetGenericArguments()[0]));
-                    f.SetValue(script, list);
-                }
-                else if (depth > 0 && (t.Assembly == typeof(Main).Assembly || t.Assembly == typeof(UIImageButton).Assembly) && f.GetValue(script) is MonoBehaviour own)
-                {
-                    Fill(own, depth - 1);
-                }
-            }
-        }
-
-        // The shipped heroes' skeleton prefabs (HeroResourceTable's bone, at heroani/<kind>/): the
-        // model's root bone under it.
-        internal static void HeroModels()
-        {
-            foreach (string kind in new[] { "sm", "st" })
-            {
-                string bone = "heroani_" + kind + "_model";
-                Resources.AddAsset("heroani/" + kind + "/" + bone, EngineLoop.MakeAsset(() =>
-                {
-                    GameObject go = new GameObject(bone);
-                    new GameObject("Bip001").transform.SetParent(go.transform, false);
-                    return go;
-                }));
-            }
         }
 
         // An image button of a prefab: its sprite as a child.
@@ -339,23 +278,6 @@ namespace Game.Tests
             UIImageButton button = go.AddComponent<UIImageButton>();
             button.target = background.AddComponent<UISprite>();
             return button;
-        }
-
-        // The cards a grid of the prefab holds.
-        internal static void Cards(Component grid, int count)
-        {
-            for (int i = 0; i < count; i++) new GameObject("Card" + i).transform.SetParent(grid.transform, false);
-        }
-
-        // The rows of a group the prefab holds, each with its script filled.
-        internal static void Rows<T>(GameObject group, int count) where T : MonoBehaviour
-        {
-            for (int i = 0; i < count; i++)
-            {
-                GameObject row = new GameObject(typeof(T).Name + i);
-                row.transform.SetParent(group.transform, false);
-                Fill(row.AddComponent<T>());
-            }
         }
     }
 
@@ -377,8 +299,8 @@ namespace Game.Tests
             using (var village = new StartTitleTests.Village())
             {
                 Assert.True(StartScene.VillageUp);
-                JobsHeroTests.AddPopup<TwoButtonPopup>();
-                JobsHeroTests.AddWindow<ShopWindow>(w =>
+                JobsHost.AddPopup<TwoButtonPopup>("GUIPrefabs/Popups/TwoButtonPopup");
+                JobsHost.AddWindow<ShopWindow>("GUIPrefabs/Windows/ShopWindow", w =>
                 {
                     Shop(w);
                     w.shopShieldGridContentPrefab = ShieldItemPrefab();
@@ -414,8 +336,8 @@ namespace Game.Tests
             {
                 Assert.True(StartScene.VillageUp);
                 Assert.Equal(JWWW.MyIni.MarketType.EDITOR, JWWW.instance.myIni.marketType);
-                JobsHeroTests.AddPopup<SystemOneButtonPopup>();
-                JobsHeroTests.AddWindow<ShopWindow>(w =>
+                JobsHost.AddPopup<SystemOneButtonPopup>("GUIPrefabs/Popups/SystemOneButtonPopup");
+                JobsHost.AddWindow<ShopWindow>("GUIPrefabs/Windows/ShopWindow", w =>
                 {
                     Shop(w);
                     w.shopGemGridContentPrefab = GemItemPrefab();
@@ -466,10 +388,10 @@ namespace Game.Tests
             return EngineLoop.MakeAsset(() =>
             {
                 ShopShieldProductItem item = new GameObject("ShopShieldProductItem").AddComponent<ShopShieldProductItem>();
-                item.productFrontLabels = Labels(item.gameObject, 3);
+                item.productFrontLabels = JobsHost.Many<UILabel>(item.gameObject, "Label", 3);
                 item.buttonComponents = new[] { new GameObject("Front") };
                 item.buttonComponents[0].transform.SetParent(item.transform, false);
-                JobsHeroTests.Fill(item);
+                JobsHost.Fill(item);
                 return item.gameObject;
             });
         }
@@ -481,21 +403,10 @@ namespace Game.Tests
                 ShopGemProductItem item = new GameObject("ShopGemProductItem").AddComponent<ShopGemProductItem>();
                 GameObject price = new GameObject("Price");
                 price.transform.SetParent(item.transform, false);
-                item.productFrontLabels = Labels(price, 3);
-                JobsHeroTests.Fill(item);
+                item.productFrontLabels = JobsHost.Many<UILabel>(price, "Label", 3);
+                JobsHost.Fill(item);
                 return item.gameObject;
             });
-        }
-
-        static UILabel[] Labels(GameObject parent, int count)
-        {
-            UILabel[] labels = new UILabel[count];
-            for (int i = 0; i < count; i++)
-            {
-                labels[i] = new GameObject("Label" + i).AddComponent<UILabel>();
-                labels[i].transform.SetParent(parent.transform, false);
-            }
-            return labels;
         }
     }
 
@@ -523,12 +434,12 @@ namespace Game.Tests
                     "ID", "m1", "CTIME", Now - 60000, "ETIME", Now + JWWW.TIME_VALUE_MILLISECOND_DAY,
                     "TITID", "CUSTOM", "TITLE", "Gift", "STRID", "CUSTOM", "MESSAGE", "Gems for you", "ITEM", JobsHeroTests.Dict("TYPE", "GEM", "CNT", 20))));
                 village.Server.GetPlayer(JWWW.instance.uid).state["serverInboxData"] = mail;
-                JobsHeroTests.AddWindow<InboxWindow>(w =>
+                JobsHost.AddWindow<InboxWindow>("GUIPrefabs/Windows/InboxWindow", w =>
                 {
                     // The tabs start hidden (the window shows one when it opens).
                     w.inboxTab.SetActive(false);
                     w.eventTab.SetActive(false);
-                    w.inboxListComponentPrefab = Prefab<InboxListComponent>();
+                    w.inboxListComponentPrefab = JobsHost.Prefab<InboxListComponent>();
                 });
                 int gems = Player.basicData.gem;
 
@@ -561,13 +472,13 @@ namespace Game.Tests
                 village.Server.GetPlayer(JWWW.instance.uid).state["dailyMissionData"] = JobsHeroTests.Dict(
                     "VER", 100L, "REFRESH_TS", Now + JWWW.TIME_VALUE_MILLISECOND_DAY, "IS_REWARDED", false, "RESET_COUNT", 0L,
                     "LIST", JobsHeroTests.Dict("DM01", JobsHeroTests.Dict("COUNT", 0L, "IS_REWARDED", false), "DM02", JobsHeroTests.Dict("COUNT", 1L, "IS_REWARDED", false)));
-                JobsHeroTests.AddWindow<DailyMissionWindow>(w =>
+                JobsHost.AddWindow<DailyMissionWindow>("GUIPrefabs/Windows/DailyMissionWindow", w =>
                 {
                     JobsHeroTests.Button(w.resetButtonGo);
-                    w.dailyMissionComponentPrefab = Prefab<DailyMissionComponent>(c => c.rewardComponentPrefab = Prefab<DailyMissionRewardComponent>());
+                    w.dailyMissionComponentPrefab = JobsHost.Prefab<DailyMissionComponent>(fill: c => c.rewardComponentPrefab = JobsHost.Prefab<DailyMissionRewardComponent>());
                 });
 
-                MenuHud().gameObject.SendMessage("OnClickDailyMissionButton");
+                JobsHost.MenuHud().gameObject.SendMessage("OnClickDailyMissionButton");
                 Assert.True(JobsHost.StepUntil(() => WindowManager.instance.curWindow is DailyMissionWindow));
                 DailyMissionComponent summon = Array.Find(WindowManager.instance.GetWindow<DailyMissionWindow>().componentGrid.GetComponentsInChildren<DailyMissionComponent>(),
                     c => c.dailyMissionItem.id == "DM02");
@@ -593,10 +504,10 @@ namespace Game.Tests
                 Assert.True(StartScene.VillageUp);
                 JobsHeroTests.Give(village, "achievementData", Player.achievementData.Deserialize, "VER", 101L, "ACHIEVEMENT_PROGRESS_LIST",
                     JobsHeroTests.Dict("upgrade_townhall", JobsHeroTests.Dict("COUNT", 1L, "STEP", 0L, "IS_COMPLETE", true)));
-                JobsHeroTests.AddWindow<AchievementWindow>(w => w.achievementComponentPrefab = Prefab<AchievementComponent>(c =>
+                JobsHost.AddWindow<AchievementWindow>("GUIPrefabs/Windows/AchievementWindow", w => w.achievementComponentPrefab = JobsHost.Prefab<AchievementComponent>(fill: c =>
                 {
-                    c.starGos = Objects(c.gameObject, 3);
-                    c.starAnimationGos = Objects(c.gameObject, 3);
+                    c.starGos = JobsHost.Objects(c.gameObject, "Object", 3);
+                    c.starAnimationGos = JobsHost.Objects(c.gameObject, "Object", 3);
                 }));
                 int exp = Player.basicData.exp;
 
@@ -639,11 +550,11 @@ namespace Game.Tests
                     answer["cloudaltar_item_id"] = "CA_1_GEM";
                     return new KeyValuePair<int, Dictionary<string, object>>(0, answer);
                 };
-                JobsHeroTests.AddPopup<CloudAltarResultPopup>();
-                JobsHeroTests.AddWindow<CloudAltarWindow>(w => w.cloudAltarItemComponentPrefab = Prefab<CloudAltarItemComponent>());
+                JobsHost.AddPopup<CloudAltarResultPopup>("GUIPrefabs/Popups/CloudAltarResultPopup");
+                JobsHost.AddWindow<CloudAltarWindow>("GUIPrefabs/Windows/CloudAltarWindow", w => w.cloudAltarItemComponentPrefab = JobsHost.Prefab<CloudAltarItemComponent>());
                 int nectar = Player.bgData.totalNectar;
 
-                MenuHud().gameObject.SendMessage("OnClickCloudAltar");
+                JobsHost.MenuHud().gameObject.SendMessage("OnClickCloudAltar");
                 CloudAltarWindow window = WindowManager.instance.GetWindow<CloudAltarWindow>();
                 Assert.Equal("300", window.requiredNectarlabel.text);
                 window.gameObject.SendMessage("OnClickSummonButton");
@@ -664,42 +575,6 @@ namespace Game.Tests
         static Dictionary<string, object> Part(StartTitleTests.Village village, string name)
         {
             return (Dictionary<string, object>)village.Server.GetPlayer(JWWW.instance.uid).state[name];
-        }
-
-        // The building menu HUD (NguiController's "Menu Hud") with its script, as its prefab holds it.
-        static BuildingMenuUi MenuHud()
-        {
-            GameObject menu = NguiController.instance.transform.Find("Menu Hud").gameObject;
-            BuildingMenuUi ui = menu.GetComponent<BuildingMenuUi>();
-            if (ui == null)
-            {
-                ui = menu.AddComponent<BuildingMenuUi>();
-                JobsHeroTests.Fill(ui);
-            }
-            return ui;
-        }
-
-        // A list row's prefab: its script filled as the prefab holds it.
-        static GameObject Prefab<T>(Action<T> fill = null) where T : MonoBehaviour
-        {
-            return EngineLoop.MakeAsset(() =>
-            {
-                T row = new GameObject(typeof(T).Name).AddComponent<T>();
-                if (fill != null) fill(row);
-                JobsHeroTests.Fill(row);
-                return row.gameObject;
-            });
-        }
-
-        static GameObject[] Objects(GameObject parent, int count)
-        {
-            GameObject[] objects = new GameObject[count];
-            for (int i = 0; i < count; i++)
-            {
-                objects[i] = new GameObject("Object" + i);
-                objects[i].transform.SetParent(parent.transform, false);
-            }
-            return objects;
         }
     }
 }

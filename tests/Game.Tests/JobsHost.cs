@@ -1,5 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
+using RenriVo.Controller;
 using RenriVo.GUI;
+using RenriVo.GUI.BaseSystem;
+using RenriVo.GUI.BuildingMenu;
+using RenriVo.GUI.Hud;
+using RenriVo.Manager;
 using Start;
 using UnityEngine;
 
@@ -7,8 +14,9 @@ namespace Game.Tests
 {
     /// <summary>
     /// What the job tests share on top of the village that StartTitleTests.Village brings up: the
-    /// mode HUDs and windows a job reaches, made as their prefabs would hold them, and stepping the
-    /// engine's frames until the program has done what a tap started.
+    /// mode HUDs, windows, popups and prefabs a job reaches, made as their prefabs would hold them,
+    /// the answers a test gives the server stand-in, and stepping the engine's frames until the
+    /// program has done what a tap started.
     /// </summary>
     static class JobsHost
     {
@@ -28,16 +36,29 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A window's prefab, registered in WindowManager as start/ registers its own; fill lets
-        /// the test set the fields the job's path reads before it is instantiated.
+        /// A window's prefab, registered in WindowManager as start/ registers its own, its script
+        /// filled as Fill fills it; fill lets the test set the fields the job's path reads before it
+        /// is instantiated.
         /// </summary>
-        public static GameObject AddWindow<T>(string path, Action<T> fill = null) where T : RenriVo.GUI.BaseSystem.BaseWindow
+        public static GameObject AddWindow<T>(string path, Action<T> fill = null) where T : BaseWindow
         {
             GameObject prefab = StartScene.AddWindow<T>(path);
             T window = prefab.GetComponent<T>();
-            StartScene.FillReferences(window);
+            Fill(window);
             if (fill != null) fill(window);
             return prefab;
+        }
+
+        /// <summary>
+        /// A popup's prefab, registered in PopupManager as start/ registers its own, its script
+        /// filled as Fill fills it; fill sets the fields the job's path reads.
+        /// </summary>
+        public static T AddPopup<T>(string path, Action<T> fill = null) where T : BasePopup
+        {
+            T popup = StartScene.AddPopup<T>(path).GetComponent<T>();
+            Fill(popup);
+            if (fill != null) fill(popup);
+            return popup;
         }
 
         /// <summary>
@@ -52,6 +73,149 @@ namespace Game.Tests
                 System.Threading.Thread.Sleep(1);
             }
             return done();
+        }
+
+        /// <summary>
+        /// An answer a test gives the server stand-in to send (village.Server.testAnswer): no error, and
+        /// data holding the given keys and values (key, value, key, value...).
+        /// </summary>
+        public static KeyValuePair<int, Dictionary<string, object>>? Answer(params object[] keysAndValues)
+        {
+            Dictionary<string, object> data = new Dictionary<string, object>();
+            for (int i = 0; i + 1 < keysAndValues.Length; i += 2) data[(string)keysAndValues[i]] = keysAndValues[i + 1];
+            return new KeyValuePair<int, Dictionary<string, object>>(0, data);
+        }
+
+        /// <summary>
+        /// The building menu HUD of the NguiHud scene ("Menu Hud", as NguiController finds it) with
+        /// its BuildingMenuUi, filled as Fill fills it (made on the first call).
+        /// </summary>
+        public static BuildingMenuUi MenuHud()
+        {
+            GameObject menu = NguiController.instance.transform.Find("Menu Hud").gameObject;
+            BuildingMenuUi ui = menu.GetComponent<BuildingMenuUi>();
+            if (ui == null)
+            {
+                ui = menu.AddComponent<BuildingMenuUi>();
+                Fill(ui);
+            }
+            return ui;
+        }
+
+        /// <summary>
+        /// What a change of mode shows, as the NguiHud scene and the base system's prefab hold it: the
+        /// building menu HUD, the loading screens under Hud that NguiController picks by name, the
+        /// panel the buttons over the buildings fade with, the shakes of a hit building in a battle
+        /// mode (one per footprint size) and the bars over troops, heroes and buildings.
+        /// </summary>
+        public static void ModeScreens()
+        {
+            MenuHud();
+            string[] names = { "LoadingBuild", "LoadingAttack", "LoadingCombineInfo", "LoadingEnhanceInfo", "LoadingEquipmentInfo",
+                "LoadingMultiselectInfo", "LoadingCollectionbookInfo", "LoadingTrojanhorseInfo", "LoadingNectarInfo",
+                "LoadingStrategyForVictoryInfo1", "LoadingStrategyForVictoryInfo2", "LoadingStrategyForVictoryInfo3", "LoadingStrategyForVictoryInfo4" };
+            foreach (string name in names)
+            {
+                LoadingUI loading = AddHud<LoadingUI>(name);
+                loading.gameObject.AddComponent<UIPanel>();
+                loading.uiSlider.foreground = new GameObject("Foreground").transform;
+                loading.uiSlider.foreground.SetParent(loading.uiSlider.transform, false);
+            }
+            NguiController ngui = NguiController.instance;
+            if (ngui.informationUiParent.GetComponent<UIPanel>() == null) ngui.informationUiParent.gameObject.AddComponent<UIPanel>();
+            ResourceManager resources = ResourceManager.instance;
+            foreach (List<AnimationClip> shakes in new[] { resources.shakeFromEastSet, resources.shakeFromWestSet, resources.shakeFromSouthSet, resources.shakeFromNorthSet })
+                while (shakes.Count < 6) shakes.Add(new AnimationClip());
+            ngui.uiProgressbarRes = "GUIPrefabs/Hud/UIProgressBar";
+            Resources.AddAsset(ngui.uiProgressbarRes, Prefab<UIProgressInfo>("UIProgressBar"));
+        }
+
+        /// <summary>
+        /// The heroes' model prefabs (HeroResourceTable's bone, at heroani/sm|st/heroani_..._model):
+        /// the root bone with the head and the right hand under it, named as the program finds them,
+        /// and the animator that plays them.
+        /// </summary>
+        public static void HeroModels()
+        {
+            foreach (string kind in new[] { "sm", "st" })
+            {
+                string bone = "heroani_" + kind + "_model";
+                Resources.AddAsset("heroani/" + kind + "/" + bone, EngineLoop.MakeAsset(() =>
+                {
+                    GameObject model = new GameObject(bone);
+                    model.AddComponent<Animator>();
+                    GameObject bip = new GameObject("Bip001");
+                    bip.transform.SetParent(model.transform, false);
+                    new GameObject("Bip001 Head").transform.SetParent(bip.transform, false);
+                    new GameObject("Bip001 R Hand").transform.SetParent(bip.transform, false);
+                    return model;
+                }));
+            }
+        }
+
+        /// <summary>
+        /// A script as its prefab holds it: every empty reference a blank object of its type
+        /// (StartScene.FillReferences), an empty list where a list is unset, and the program's
+        /// components among its references filled the same way, depth levels down.
+        /// </summary>
+        public static void Fill(MonoBehaviour script, int depth = 3)
+        {
+            StartScene.FillReferences(script);
+            foreach (FieldInfo f in script.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                if (f.GetValue(script) == null && f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>))
+                    f.SetValue(script, Activator.CreateInstance(f.FieldType));
+                if (depth == 0) continue;
+                MonoBehaviour inner = f.GetValue(script) as MonoBehaviour;
+                if (inner != null && inner != script && inner.GetType().Assembly == typeof(Main).Assembly) Fill(inner, depth - 1);
+            }
+        }
+
+        /// <summary>
+        /// A prefab holding a T filled as Fill fills it (a list row or a button the program
+        /// instantiates), named name (T's own name when none is given); fill sets what the job's
+        /// path reads.
+        /// </summary>
+        public static GameObject Prefab<T>(string name = null, Action<T> fill = null) where T : MonoBehaviour
+        {
+            return EngineLoop.MakeAsset(() =>
+            {
+                GameObject go = new GameObject(name ?? typeof(T).Name);
+                T script = go.AddComponent<T>();
+                Fill(script);
+                if (fill != null) fill(script);
+                return go;
+            });
+        }
+
+        /// <summary>
+        /// n children of parent named name0, name1..., each holding a T filled as Fill fills it.
+        /// </summary>
+        public static T[] Many<T>(GameObject parent, string name, int n) where T : MonoBehaviour
+        {
+            T[] made = new T[n];
+            for (int i = 0; i < n; i++)
+            {
+                GameObject go = new GameObject(name + i);
+                go.transform.SetParent(parent.transform, false);
+                made[i] = go.AddComponent<T>();
+                Fill(made[i]);
+            }
+            return made;
+        }
+
+        /// <summary>
+        /// n blank children of parent named name0, name1... (a prefab's stars, marks and slots).
+        /// </summary>
+        public static GameObject[] Objects(GameObject parent, string name, int n)
+        {
+            GameObject[] made = new GameObject[n];
+            for (int i = 0; i < n; i++)
+            {
+                made[i] = new GameObject(name + i);
+                made[i].transform.SetParent(parent.transform, false);
+            }
+            return made;
         }
     }
 }

@@ -26,8 +26,8 @@ using Received = GameServer.Server.Received;
 namespace Game.Tests
 {
     /// <summary>
-    /// What the settings and tutorial jobs share: the program's restart, popups made as their prefabs
-    /// hold them, and the device's preferences the jobs write put back afterwards.
+    /// What the settings and tutorial jobs share beyond JobsHost: the program's restart, and the
+    /// device's preferences the jobs write put back afterwards.
     /// </summary>
     public abstract class JobsSettingsBase
     {
@@ -73,22 +73,6 @@ namespace Game.Tests
                 }
                 return done();
             }, 3000);
-        }
-
-        // A popup's prefab (the popup's class and a UIPanel, inactive, every reference a blank object of its type), listed
-        // in the running PopupManager only: listed with start/'s popups it would open in later tests' starts too.
-        protected static void AddPopup<T>() where T : BasePopup
-        {
-            string path = "JobsSettings/" + typeof(T).Name;
-            Resources.AddAsset(path, EngineLoop.MakeAsset(() =>
-            {
-                GameObject go = new GameObject(typeof(T).Name);
-                go.SetActive(false);
-                StartScene.FillReferences((MonoBehaviour)go.AddComponent(typeof(T)));
-                go.AddComponent<UIPanel>();
-                return go;
-            }));
-            PopupManager.instance.WindowPrefabs.Add(new UILoadManager.WindowTypeInfo { path = path, typeName = typeof(T).Name });
         }
 
         // The popup of type T, when it is the one shown.
@@ -159,14 +143,9 @@ namespace Game.Tests
                 Assert.Equal(0f, settings.soundSlider.sliderValue);
 
                 // The language list: one entry a row of GlobalLanguageTable, each a list component as its prefab holds it.
-                GameObject entry = EngineLoop.MakeAsset(() =>
-                {
-                    GameObject go = new GameObject("LanguageListComponent");
-                    StartScene.FillReferences(go.AddComponent<LanguageListComponent>());
-                    return go;
-                });
+                GameObject entry = JobsHost.Prefab<LanguageListComponent>();
                 JobsHost.AddWindow<GlobalLanguageWindow>("GUIPrefabs/Window/GlobalLanguageWindow", w => w.languageListComponent = entry);
-                AddPopup<TwoButtonPopup>();
+                JobsHost.AddPopup<TwoButtonPopup>("GUIPrefabs/Popups/TwoButtonPopup");
                 Tap(settings, "OnClickLanguageButton");
                 GlobalLanguageWindow languages = Assert.IsType<GlobalLanguageWindow>(WindowManager.instance.curWindow);
                 // The settings window closed under the language window and saved the sound choice.
@@ -207,7 +186,7 @@ namespace Game.Tests
             {
                 GlobalSettingWindow settings = OpenSettings();
                 Assert.True(settings.qualityCheckMarkGo.activeSelf);
-                AddPopup<SystemTwoButtonPopup>();
+                JobsHost.AddPopup<SystemTwoButtonPopup>("GUIPrefabs/Popups/SystemTwoButtonPopup");
                 Tap(settings, "OnClickFastButton");
                 SystemTwoButtonPopup confirm = Shown<SystemTwoButtonPopup>();
                 Assert.NotNull(confirm);
@@ -240,7 +219,7 @@ namespace Game.Tests
                 Assert.False(settings.disconnectButton.activeSelf);
 
                 JobsHost.AddWindow<GlobalLoginWindow>("GUIPrefabs/Window/GlobalLoginWindow");
-                AddPopup<SystemOneButtonPopup>();
+                JobsHost.AddPopup<SystemOneButtonPopup>("GUIPrefabs/Popups/SystemOneButtonPopup");
                 Tap(settings, "OnClickConnectButton");
                 GlobalLoginWindow login = Assert.IsType<GlobalLoginWindow>(WindowManager.instance.curWindow);
                 Assert.True(login._googlePlayBtn.gameObject.activeSelf);
@@ -378,7 +357,7 @@ namespace Game.Tests
                 Assert.True(StepRestart(before, () => Shown<WelcomePopup>() != null, () =>
                 {
                     NguiController.instance.guideRes = "JobsTutorial/Guide";
-                    AddPopup<WelcomePopup>();
+                    JobsHost.AddPopup<WelcomePopup>("GUIPrefabs/Popups/WelcomePopup");
                 }));
 
                 // Closing the welcome notice asks for the daily login reward and starts the guide.

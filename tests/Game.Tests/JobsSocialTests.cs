@@ -10,12 +10,10 @@ using RenriVo.Controller;
 using RenriVo.GUI;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.BaseSystem.GuildDonation;
-using RenriVo.GUI.BuildingMenu;
 using RenriVo.GUI.Components;
 using RenriVo.GUI.Hud;
 using RenriVo.GUI.Popup;
 using RenriVo.GUI.Windows;
-using RenriVo.Manager;
 using Start;
 using UnityEngine;
 using Xunit;
@@ -80,7 +78,7 @@ namespace Game.Tests
                 JobsSocial.AddPopups();
                 OtherPlayer neighbour = new OtherPlayer(village.Server, "neighbour");
                 neighbour.Send("/game/change/nick", new Dictionary<string, object> { { "nickname", "Mira" } });
-                JobsSocial.AddModeScreens();
+                JobsHost.ModeScreens();
                 VisitHud hud = JobsHost.AddHud<VisitHud>("Visit Hud");
 
                 Main.instance.buildController.StartCoroutine(Main.instance.currentController.OnClickFriendVisit(neighbour.uid));
@@ -218,7 +216,7 @@ namespace Game.Tests
             using (var village = new StartTitleTests.Village())
             {
                 JobsSocial.AddPopups();
-                JobsSocial.AddModeScreens();
+                JobsHost.ModeScreens();
                 Player.Bg.BgData bgData = Main.instance.myPlayerDataManager.playerData.bgData;
                 JobsSocial.AddRepairedGuildHall(village.Server);
                 JobsHost.AddWindow<GuildGuestWindow>("GUIPrefabs/Windows/GuildGuestWindow", w =>
@@ -323,7 +321,7 @@ namespace Game.Tests
             using (var village = new StartTitleTests.Village())
             {
                 JobsSocial.AddPopups();
-                JobsSocial.AddModeScreens();
+                JobsHost.ModeScreens();
                 GuildWarHud warHud = JobsHost.AddHud<GuildWarHud>("GuildWarHud");
                 GuildWarProtectorButton slot = new GameObject("ProtectorA1").AddComponent<GuildWarProtectorButton>();
                 slot.transform.SetParent(warHud.transform, false);
@@ -331,12 +329,12 @@ namespace Game.Tests
                 StartScene.FillReferences(slot);
                 warHud.protectorButtonList = new[] { slot };
                 GuildAttackHud attackHud = JobsHost.AddHud<GuildAttackHud>("GuildAttackHud");
-                attackHud.battleDeployButtonPrefab = JobsSocial.Prefab<AttackDeployButton>("BattleDeployButton", b => b.gameObject.AddComponent<UIImageButton>().target = b.deployButtonImage);
+                attackHud.battleDeployButtonPrefab = JobsHost.Prefab<AttackDeployButton>("BattleDeployButton", b => b.gameObject.AddComponent<UIImageButton>().target = b.deployButtonImage);
                 // The controllers' resources as the Main prefab names them.
                 Main.instance.guildWarController.audioResourcePath = "Audio/AudioController_Build_Prefab";
                 Main.instance.guildAttackController.sceneryResourcePath = "System/Bg/Scenery/Scenery_Sky";
                 Main.instance.guildAttackController.jEffectResourcePath = "Effect/JEffect_GuildAttack_Prefab";
-                Resources.AddAsset("Effect/JEffect_GuildAttack_Prefab", JobsSocial.Prefab<JEffect>("JEffect_GuildAttack", e => e.listEffects = new List<JEffect.Effect>()));
+                Resources.AddAsset("Effect/JEffect_GuildAttack_Prefab", JobsHost.Prefab<JEffect>("JEffect_GuildAttack", e => e.listEffects = new List<JEffect.Effect>()));
 
                 // The player is in a guild (kept by the server, read into the village as the login reads it) with Mira.
                 OtherPlayer me = new OtherPlayer(village.Server, JWWW.instance.uid, JWWW.instance.sid);
@@ -347,8 +345,8 @@ namespace Game.Tests
                 mira.Send("/guild/join", new Dictionary<string, object> { { "guild_uid", guildUid } });
                 // The war season and its battlefield are the server's to reckon: the war is being readied, Mira guards slot A1.
                 village.Server.testAnswer = (r, p) =>
-                    r.path == "/guild/war/status" ? Answer("war", "READY", "guild", "STANDARD", "next", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + 3600000L)
-                    : r.path == "/guild/war/battlefield/read" ? Answer("info", new Dictionary<string, object> { { "guild_uid", guildUid }, { "name", "Lanterns" } },
+                    r.path == "/guild/war/status" ? JobsHost.Answer("war", "READY", "guild", "STANDARD", "next", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + 3600000L)
+                    : r.path == "/guild/war/battlefield/read" ? JobsHost.Answer("info", new Dictionary<string, object> { { "guild_uid", guildUid }, { "name", "Lanterns" } },
                         "protectors", new Dictionary<string, object> { { "FORT_A_1", new Dictionary<string, object> { { "uid", mira.uid }, { "nick", "Mira" }, { "lv", 1L } } } })
                     : null;
                 Assert.True(JobsHost.StepUntil(() => Main.instance.guildDataManager.guildWarStatus == GuildWarStatus.READY));
@@ -381,33 +379,18 @@ namespace Game.Tests
                 Assert.False(warHud.gameObject.activeSelf);
             }
         }
-
-        static KeyValuePair<int, Dictionary<string, object>>? Answer(params object[] keysAndValues)
-        {
-            Dictionary<string, object> data = new Dictionary<string, object>();
-            for (int i = 0; i + 1 < keysAndValues.Length; i += 2) data[(string)keysAndValues[i]] = keysAndValues[i + 1];
-            return new KeyValuePair<int, Dictionary<string, object>>(0, data);
-        }
     }
 
     /// <summary>What the social job tests share beyond JobsHost.</summary>
     file static class JobsSocial
     {
-        // A popup's prefab, registered in PopupManager as start/ registers its own, its references filled.
-        public static GameObject AddPopup<T>(string path) where T : BasePopup
-        {
-            GameObject prefab = StartScene.AddPopup<T>(path);
-            StartScene.FillReferences(prefab.GetComponent<T>());
-            return prefab;
-        }
-
         // The popups the social jobs show, registered as start/ registers its own, and NguiController's pool of
         // system messages; a popup the start put up meanwhile (the first visit's question on the graphics quality)
         // is answered.
         public static void AddPopups()
         {
-            AddPopup<OneButtonPopup>("GUIPrefabs/Popup/OneButtonPopup");
-            AddPopup<TwoButtonPopup>("GUIPrefabs/Popup/TwoButtonPopup");
+            JobsHost.AddPopup<OneButtonPopup>("GUIPrefabs/Popup/OneButtonPopup");
+            JobsHost.AddPopup<TwoButtonPopup>("GUIPrefabs/Popup/TwoButtonPopup");
             // The messages NguiController shows a few seconds over the screen, as its system message prefab holds them.
             for (int i = 0; i < 3; i++)
             {
@@ -439,7 +422,7 @@ namespace Game.Tests
             // The guild's name and mark over the hall: NguiHud's prefab for it and the parent it goes under.
             NguiController ngui = NguiController.instance;
             ngui.uiGuildInfoRes = "GUIPrefabs/Hud/UIGuildInfo";
-            Resources.AddAsset(ngui.uiGuildInfoRes, Prefab<UIGuildInfo>("UIGuildInfo"));
+            Resources.AddAsset(ngui.uiGuildInfoRes, JobsHost.Prefab<UIGuildInfo>("UIGuildInfo"));
             if (ngui.guildHeroInfoUIParent == null) ngui.guildHeroInfoUIParent = new GameObject("GuildHeroInfoUi").transform;
         }
 
@@ -464,34 +447,16 @@ namespace Game.Tests
             return PopupManager.instance.IsPopupActive() ? PopupManager.instance.curPopup : null;
         }
 
-        // A prefab holding T, its references filled.
-        public static GameObject Prefab<T>(string name, Action<T> fill = null) where T : MonoBehaviour
-        {
-            return EngineLoop.MakeAsset(() =>
-            {
-                GameObject go = new GameObject(name);
-                T script = go.AddComponent<T>();
-                StartScene.FillReferences(script);
-                if (fill != null) fill(script);
-                return go;
-            });
-        }
-
-        // A list row's prefab: an asset holding T with its references filled, each button with the child its
-        // position is taken from.
+        // A list row's prefab (JobsHost.Prefab), each button with the child its position is taken from.
         public static GameObject Row<T>() where T : MonoBehaviour
         {
-            return EngineLoop.MakeAsset(() =>
+            return JobsHost.Prefab<T>(fill: script =>
             {
-                GameObject row = new GameObject(typeof(T).Name);
-                T script = row.AddComponent<T>();
-                StartScene.FillReferences(script);
                 foreach (System.Reflection.FieldInfo f in typeof(T).GetFields())
                 {
                     GameObject button = f.GetValue(script) as GameObject;
                     if (button != null && f.Name.EndsWith("Button")) new GameObject("Icon").transform.SetParent(button.transform, false);
                 }
-                return row;
             });
         }
 
@@ -505,39 +470,6 @@ namespace Game.Tests
                 view.AddComponent<UIDraggablePanel>();
                 grid.transform.SetParent(view.transform, false);
             }
-        }
-
-        // What a change of mode shows, as the NguiHud scene and the base system's prefab hold it: the building menu
-        // of "Menu Hud", the loading screens under Hud that NguiController picks by name, and what the buildings of
-        // a battle mode take (shakes, bars).
-        public static void AddModeScreens()
-        {
-            Transform root = NguiController.instance.transform;
-            GameObject menu = root.Find("Menu Hud").gameObject;
-            if (menu.GetComponent<BuildingMenuUi>() == null) StartScene.FillReferences(menu.AddComponent<BuildingMenuUi>());
-            string[] names = { "LoadingBuild", "LoadingAttack", "LoadingCombineInfo", "LoadingEnhanceInfo", "LoadingEquipmentInfo",
-                "LoadingMultiselectInfo", "LoadingCollectionbookInfo", "LoadingTrojanhorseInfo", "LoadingNectarInfo",
-                "LoadingStrategyForVictoryInfo1", "LoadingStrategyForVictoryInfo2", "LoadingStrategyForVictoryInfo3", "LoadingStrategyForVictoryInfo4" };
-            foreach (string name in names)
-            {
-                GameObject loading = new GameObject(name);
-                loading.transform.SetParent(root.Find("Hud"), false);
-                loading.SetActive(false);
-                loading.AddComponent<UIPanel>();
-                LoadingUI ui = loading.AddComponent<LoadingUI>();
-                StartScene.FillReferences(ui);
-                ui.uiSlider.foreground = new GameObject("Foreground").transform;
-                ui.uiSlider.foreground.SetParent(ui.uiSlider.transform, false);
-            }
-            // The panel the buttons over the buildings fade in and out with.
-            if (NguiController.instance.informationUiParent.GetComponent<UIPanel>() == null) NguiController.instance.informationUiParent.gameObject.AddComponent<UIPanel>();
-            // The shakes of a hit building in a battle mode, one per footprint size.
-            ResourceManager resources = ResourceManager.instance;
-            foreach (List<AnimationClip> shakes in new[] { resources.shakeFromEastSet, resources.shakeFromWestSet, resources.shakeFromSouthSet, resources.shakeFromNorthSet })
-                while (shakes.Count < 6) shakes.Add(new AnimationClip());
-            // The bars over troops, heroes and buildings.
-            NguiController.instance.uiProgressbarRes = "GUIPrefabs/Hud/UIProgressBar";
-            Resources.AddAsset(NguiController.instance.uiProgressbarRes, Prefab<UIProgressInfo>("UIProgressBar"));
         }
     }
 }

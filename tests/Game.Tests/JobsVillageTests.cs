@@ -47,7 +47,7 @@ namespace Game.Tests
                     foreach (GameObject row in new[] { w.hitpointsGo, w.goldCapacityGo, w.goldProductionRateGo })
                         StartScene.FillReferences(row.AddComponent<UpgradeProgressBarSetting>());
                 });
-                JobsVillage.AddPopup<TwoButtonPopup>();
+                JobsHost.AddPopup<TwoButtonPopup>("GUIPrefabs/Popups/TwoButtonPopup");
                 BgData bg = JobsVillage.MyBg;
                 BuildController build = Main.instance.buildController;
                 int nectar = bg.totalNectar, gold = bg.totalGold, gem = Main.instance.myPlayerDataManager.playerData.GetGem();
@@ -145,7 +145,7 @@ namespace Game.Tests
                 BuildingMenuUi menu = JobsVillage.GiveBuildHuds();
                 int since = village.Server.Requests().Count;
                 EditHud hud = GiveEditMode();
-                JobsVillage.AddPopup<TwoButtonPopup>();
+                JobsHost.AddPopup<TwoButtonPopup>("GUIPrefabs/Popups/TwoButtonPopup");
                 BgObject hut = JobsVillage.MyBg.GetBgObjectsByBgType(BgType.BUILDERSHUT).First();
 
                 // The builder's hut's menu opens edit mode: the presets are asked for (none yet), so the layout
@@ -198,8 +198,8 @@ namespace Game.Tests
         }
 
         // What edit mode reads that the start leaves blank: the edit controller's resources as the Main prefab holds
-        // them (the build mode's), the build loading screens a town hall of level 1 shows, and the edit HUD with its
-        // three preset slots and the prefab of its inventory's entries.
+        // them (the build mode's), and the edit HUD with its three preset slots and the prefab of its inventory's
+        // entries (the build loading screens are JobsHost.ModeScreens', given with the build HUDs).
         static EditHud GiveEditMode()
         {
             BuildController build = Main.instance.buildController;
@@ -208,16 +208,9 @@ namespace Game.Tests
             edit.bgIslandCoverCloudNormalResourcePath = build.bgIslandCoverCloudNormalResourcePath;
             edit.jEffectResourcePath = build.jEffectResourcePath;
             edit.audioResourcePath = build.audioResourcePath;
-            for (int i = 1; i <= 3; i++)
-            {
-                LoadingUI loading = JobsHost.AddHud<LoadingUI>("LoadingStrategyForVictoryInfo" + i);
-                loading.gameObject.AddComponent<UIPanel>();
-                loading.uiSlider.foreground = new GameObject("Foreground").transform;
-                loading.uiSlider.foreground.SetParent(loading.uiSlider.transform, false);
-            }
             EditHud hud = JobsHost.AddHud<EditHud>("EditHud");
             hud.presetCheckboxList = Enumerable.Range(0, 3).Select(i => new GameObject("Preset" + i).AddComponent<UICheckbox>()).ToList();
-            hud.bgListComponentPrefab = JobsVillage.Prefab<BgListComponent>();
+            hud.bgListComponentPrefab = JobsHost.Prefab<BgListComponent>();
             return hud;
         }
     }
@@ -242,8 +235,8 @@ namespace Game.Tests
                 // The barrack window's train buttons and queue buttons are made from their prefabs.
                 JobsHost.AddWindow<BarrackWindow>("GUIPrefabs/Windows/BarrackWindow", w =>
                 {
-                    w.TroopTrainComponentPrefab = JobsVillage.Prefab<TroopTrainComponent>();
-                    w.queueComponentPrefab = JobsVillage.Prefab<BarrackQueueButton>();
+                    w.TroopTrainComponentPrefab = JobsHost.Prefab<TroopTrainComponent>();
+                    w.queueComponentPrefab = JobsHost.Prefab<BarrackQueueButton>();
                     w.queueGridGo.AddComponent<UIGrid>();
                 });
                 BgData bg = JobsVillage.MyBg;
@@ -296,7 +289,7 @@ namespace Game.Tests
                 JobsHost.AddWindow<LaboratoryWindow>("GUIPrefabs/Windows/LaboratoryWindow", w =>
                 {
                     StartScene.FillReferences(w.troopResearchInfo);
-                    w.troopResearchInfo.researchListPrefab = JobsVillage.Prefab<TroopResearchListComponent>();
+                    w.troopResearchInfo.researchListPrefab = JobsHost.Prefab<TroopResearchListComponent>();
                     w.troopResearchInfo.researchListPrefab.AddComponent<UIImageButton>();
                 });
                 JobsHost.AddWindow<TroopResearchWindow>("GUIPrefabs/Windows/TroopResearchWindow", w =>
@@ -305,7 +298,7 @@ namespace Game.Tests
                         StartScene.FillReferences(row.AddComponent<UpgradeProgressBarSetting>());
                     StartScene.FillReferences(w.researchButton);
                 });
-                JobsVillage.AddPopup<TwoButtonPopup>();
+                JobsHost.AddPopup<TwoButtonPopup>("GUIPrefabs/Popups/TwoButtonPopup");
                 BgData bg = JobsVillage.MyBg;
                 BgLaboratory lab = bg.GetBgObjectsByBgType(BgType.LABORATORY).Cast<BgLaboratory>().Single();
                 int nectar = bg.totalNectar, gem = Main.instance.myPlayerDataManager.playerData.GetGem();
@@ -353,7 +346,7 @@ namespace Game.Tests
     {
         // Prefabs on the build paths that the start leaves blank, by path: the build mode's effects (a gold mine's
         // collect throws coins, each on a curve; any other effect asked for is skipped), the 3x3 tile guide with its
-        // colour pulse, the progress bar over a building and the number a collect shows.
+        // colour pulse and the number a collect shows.
         static readonly Dictionary<string, Func<GameObject>> Prefabs = new Dictionary<string, Func<GameObject>>
         {
             { "Effect/JEffect_Build_Prefab", () =>
@@ -377,10 +370,8 @@ namespace Game.Tests
                 plane.AddComponent<JMaterialColorSinAnimation>();
                 return go;
             } },
-            { ProgressbarPath, () => Prefab<UIProgressInfo>() },
-            { NumberPath, () => Prefab<UIGoldNectarNumber>() },
+            { NumberPath, () => JobsHost.Prefab<UIGoldNectarNumber>() },
         };
-        const string ProgressbarPath = "GUIPrefabs/Hud/UIProgressbar";
         const string NumberPath = "GUIPrefabs/Hud/UIGoldNectar";
 
         // Registers the prefabs (before the village starts: the build mode makes its effects when it starts).
@@ -403,25 +394,6 @@ namespace Game.Tests
             }
         }
 
-        // A prefab holding a component of type T with its references filled (a window's list entry or button).
-        public static GameObject Prefab<T>() where T : MonoBehaviour
-        {
-            return EngineLoop.MakeAsset(() =>
-            {
-                GameObject go = new GameObject(typeof(T).Name);
-                StartScene.FillReferences(go.AddComponent<T>());
-                return go;
-            });
-        }
-
-        // A popup's prefab registered in PopupManager as the start registers its own, its references filled.
-        public static T AddPopup<T>() where T : BasePopup
-        {
-            T popup = StartScene.AddPopup<T>("GUIPrefabs/Popups/" + typeof(T).Name).GetComponent<T>();
-            StartScene.FillReferences(popup);
-            return popup;
-        }
-
         // Steps n frames: the windows and the menu show a change in their Update.
         public static void Frames(int n) { JobsHost.StepUntil(() => false, n); }
 
@@ -429,9 +401,10 @@ namespace Game.Tests
 
         /// <summary>
         /// The parts of the NguiHud scene the build paths read that the start leaves blank: the try-action buttons'
-        /// scripts, the fading panel of the information UI, the prefabs and parents of the progress bars and of the
-        /// numbers over buildings, the scene root's UIRoot, and the building menu HUD ("Menu Hud") with its buttons
-        /// and labels, its grid's slide tween and its delayed close.
+        /// scripts, what a change of mode shows (JobsHost.ModeScreens: the building menu HUD, the loading screens, the
+        /// fading panel of the information UI, the progress bars' prefab), the parent of the progress bars, the prefab
+        /// and parent of the numbers over buildings, the scene root's UIRoot, and the building menu's grid slide tween
+        /// and its delayed close.
         /// </summary>
         public static BuildingMenuUi GiveBuildHuds()
         {
@@ -442,21 +415,18 @@ namespace Game.Tests
                 b.uiImageButton = t.gameObject.AddComponent<UIImageButton>();
                 b.uiImageButton.target = t.gameObject.AddComponent<UISprite>();
             }
-            ngui.informationUiParent.gameObject.AddComponent<UIPanel>();
-            ngui.uiProgressbarRes = ProgressbarPath;
+            JobsHost.ModeScreens();
             ngui.progressbarUIParent = new GameObject("Progressbars").transform;
             ngui.progressbarUIParent.SetParent(ngui.transform, false);
             ngui.uiGoldNectarRes = NumberPath;
             ngui.guildHeroInfoUIParent = new GameObject("Numbers").transform;
             ngui.guildHeroInfoUIParent.SetParent(ngui.transform, false);
             ngui.gameObject.AddComponent<UIRoot>();
-            Transform hud = ngui.transform.Find("Menu Hud");
-            hud.gameObject.SetActive(false);
-            BuildingMenuUi menu = hud.gameObject.AddComponent<BuildingMenuUi>();
-            StartScene.FillReferences(menu);
+            BuildingMenuUi menu = JobsHost.MenuHud();
+            menu.gameObject.SetActive(false);
             menu.bgButtonGrid.gameObject.AddComponent<TweenPosition>();
-            CallbackInterval close = hud.gameObject.AddComponent<CallbackInterval>();
-            close.target = hud.gameObject;
+            CallbackInterval close = menu.gameObject.AddComponent<CallbackInterval>();
+            close.target = menu.gameObject;
             close.functionName = "DisableGameObject";
             return menu;
         }
