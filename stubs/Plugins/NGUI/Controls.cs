@@ -112,7 +112,6 @@ public class UICheckbox : MonoBehaviour
         set
         {
             Set(value);
-            if (!mStarted) startsChecked = value;
             if (!value || radioButtonRoot == null) return;
             foreach (UICheckbox other in radioButtonRoot.GetComponentsInChildren<UICheckbox>(true))
                 if (other != this && other.radioButtonRoot == radioButtonRoot) other.Set(false);
@@ -122,6 +121,7 @@ public class UICheckbox : MonoBehaviour
     void Set(bool value)
     {
         mChecked = value;
+        if (!mStarted) startsChecked = value;
         if (checkSprite != null) checkSprite.alpha = value ? 1f : 0f;
     }
 
