@@ -2,11 +2,14 @@
 // of OtherRequests. Guilds, invitations and chat channels live in this server's memory, shared by the players it has
 // seen (friendships, friend requests and chat blocks are kept with each player); a guild keeps what its members send
 // (name, description, symbol, notice, chat, donated troops and resources, guardian places, fort layout). A guild's town
-// starts empty and nothing in it is built, repaired or fought over by rules of this server: the guild war is always out
-// of season (status NONE), rankings are empty.
+// starts empty and nothing in it is built, repaired or fought over by rules of this server; rankings are empty. A guild
+// war has no season here: once two guilds have registered (/guild/war/register), the war between them is being readied
+// (status READY), each guild's registered protectors (else its members) holding its fort slots in order; no later phase
+// comes, and no score or loot is reckoned.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 
 namespace GameServer
 {
@@ -27,6 +30,10 @@ namespace GameServer
             public readonly Dictionary<string, object> campTroops = new Dictionary<string, object>();
             public readonly Dictionary<long, Dictionary<string, object>> hallTroops = new Dictionary<long, Dictionary<string, object>>();
             public long lastDonation, lastTake;
+            // The guild war: when the guild registered (0: not), its protectors as registered, the guild it is matched with.
+            public long registered;
+            public readonly List<long> protectors = new List<long>();
+            public long enemy;
         }
 
         static readonly SortedDictionary<long, GuildRecord> guilds = new SortedDictionary<long, GuildRecord>();
@@ -381,13 +388,100 @@ namespace GameServer
             return null;
         }
 
+        // The fort slots of a guild war's battlefield in order (the program's ProtectorSlot: fort, then place).
+        static readonly string[] protectorSlots = { "FORT_A_1", "FORT_A_2", "FORT_A_3", "FORT_B_1", "FORT_B_2", "FORT_B_3", "FORT_C_1", "FORT_C_2", "FORT_C_3", "FORT_C_4" };
+        static readonly long[] protectorSlotIds = { 10, 11, 12, 20, 21, 22, 30, 31, 32, 33 };
+
+        // The guild's protectors, slot by slot: the members it registered for the war that are still members, else all its
+        // members (in the order they joined).
+        static List<Player> Protectors(GuildRecord g)
+        {
+            List<long> uids = g.protectors.FindAll(uid => g.members.ContainsKey(uid));
+            if (uids.Count == 0) uids = g.members.Keys.OrderBy(uid => Long(g.members[uid], "joinedTime")).ToList();
+            List<Player> players = new List<Player>();
+            foreach (long uid in uids)
+            {
+                Player p = Known(uid, null);
+                if (p != null && players.Count < protectorSlots.Length) players.Add(p);
+            }
+            return players;
+        }
+
+        // The protector in a guild's slot (its ProtectorSlot number), or null.
+        static Player ProtectorIn(GuildRecord g, long slot)
+        {
+            int index = Array.IndexOf(protectorSlotIds, slot);
+            List<Player> protectors = g == null || index < 0 ? new List<Player>() : Protectors(g);
+            return index >= 0 && index < protectors.Count ? protectors[index] : null;
+        }
+
+        // The guild a guild is at war with, or null.
+        static GuildRecord EnemyOf(GuildRecord g)
+        {
+            return g == null ? null : GuildOf(g.enemy);
+        }
+
+        // A battlefield's side as the war map reads it: the guild's info, its forts (none destroyed) and its protectors.
+        static Dictionary<string, object> BattlefieldInfo(GuildRecord g, Player player)
+        {
+            List<Player> protectors = Protectors(g);
+            return D("guild_uid", g.uid, "name", Str(g.kept, "name"), "symbol", Str(g.kept, "symbol"), "numMembers", (long)g.members.Count,
+                "register", g.registered, "is_protector", protectors.Contains(player), "score", 0L, "war_score", 0L);
+        }
+
+        static Dictionary<string, object> Forts()
+        {
+            return D("FORT_A", D("destroy_rate", 0L), "FORT_B", D("destroy_rate", 0L), "FORT_C", D("destroy_rate", 0L));
+        }
+
+        static Dictionary<string, object> ProtectorSlots(GuildRecord g)
+        {
+            Dictionary<string, object> slots = D();
+            List<Player> protectors = Protectors(g);
+            for (int i = 0; i < protectors.Count; i++)
+            {
+                Dictionary<string, object> basic = Part(protectors[i].state, "basicData");
+                slots[protectorSlots[i]] = D("uid", protectors[i].uid, "nick", Str(basic, "NICKNAME"), "lv", Long(basic, "LEVEL"), "destroy_rate", 0L);
+            }
+            return slots;
+        }
+
         static Dictionary<string, object> GuildWar(string path, Dictionary<string, object> data, Player player)
         {
+            GuildRecord mine = MyGuild(player);
+            GuildRecord enemy = EnemyOf(mine);
             switch (path)
             {
                 case "/guild/war/status":
-                    // No guild war season runs on this server; the status holds for the next hour (the program asks again then).
-                    return D("war", "NONE", "guild", "STANDARD", "next", Now() + 3600000L, "is_reward", false);
+                    // A war being readied (READY), else none (NONE); either holds for the next hour, when the program asks again.
+                    return D("war", enemy != null ? "READY" : "NONE", "guild", "STANDARD", "next", Now() + 3600000L, "is_reward", false);
+                case "/guild/war/register":
+                    // The guild registers with its protectors, and is matched with the first other registered guild not yet matched.
+                    if (mine == null) return D();
+                    mine.registered = Now();
+                    mine.protectors.Clear();
+                    foreach (object uid in List(data, "protector_uid_list")) mine.protectors.Add(Convert.ToInt64(uid, CultureInfo.InvariantCulture));
+                    if (enemy == null)
+                    {
+                        foreach (GuildRecord other in guilds.Values)
+                        {
+                            if (other != mine && other.registered > 0 && EnemyOf(other) == null)
+                            {
+                                mine.enemy = other.uid;
+                                other.enemy = mine.uid;
+                                break;
+                            }
+                        }
+                    }
+                    return D();
+                case "/guild/war/battlefield/read":
+                    // The player's side, with the guild it is at war with.
+                    if (mine == null) return D();
+                    return enemy == null ? D("info", BattlefieldInfo(mine, player))
+                        : D("info", BattlefieldInfo(mine, player), "forts", Forts(), "protectors", ProtectorSlots(mine), "enemy_info", BattlefieldInfo(enemy, player));
+                case "/guild/war/battlefield/read_enemy":
+                    if (mine == null || enemy == null) return D();
+                    return D("my_info", BattlefieldInfo(mine, player), "info", BattlefieldInfo(enemy, player), "forts", Forts(), "protectors", ProtectorSlots(enemy));
                 case "/guild/war/register_request/cnt":
                     return D("request", 0L);
                 case "/guild/war/ranking/guild":
@@ -398,32 +492,28 @@ namespace GameServer
                     return D("members", g != null ? GuildInfo(g)["members"] : new List<object>());
                 }
                 case "/guild/war/protector/visit":
-                    // A guild's protector: a member's village (the first one seen other than the visitor), nothing to plunder.
-                {
-                    GuildRecord g = GuildOf(Long(data, "guild_uid"));
-                    Player protector = null;
-                    if (g != null) foreach (long uid in g.members.Keys) { if (uid != player.uid) protector = protector ?? Known(uid, null); }
-                    return D("protector", VillageOf(protector ?? player), "gold", 0L, "nectar", 0L, "aether", 0L, "is_lock", false);
-                }
+                    // The village of the protector in the slot asked (pos), nothing to plunder.
+                    return D("protector", VillageOf(ProtectorIn(GuildOf(Long(data, "guild_uid")), Long(data, "pos"))), "gold", 0L, "nectar", 0L, "aether", 0L, "is_lock", false);
                 case "/guild/war/fort/visit":
                 {
-                    GuildRecord g = GuildOf(Long(data, "guild_uid")) ?? MyGuild(player);
+                    GuildRecord g = GuildOf(Long(data, "guild_uid")) ?? mine;
                     return g != null ? D("guild_info", GuildInfo(g), "gold", 0L, "nectar", 0L, "aether", 0L, "is_lock", false) : D("gold", 0L, "nectar", 0L);
                 }
+                case "/guild/war/attack/end":
+                    // Kept in the attacker's battle log as the other battles are, against the protector of the slot; no score
+                    // or loot is reckoned.
+                    KeepAttackLog(player, data, ProtectorIn(GuildOf(Long(data, "guild_uid")), Long(data, "pos")));
+                    return D();
                 case "/guild/war/battlefield/battle_log":
-                case "/guild/war/battlefield/read":
-                case "/guild/war/battlefield/read_enemy":
                 case "/guild/war/battlefield/status":
                 case "/guild/war/battlefield/ready":
                 case "/guild/war/battlefield/save_selected_heroes":
                 case "/guild/war/protector/update":
-                case "/guild/war/register":
                 case "/guild/war/register_request":
                 case "/guild/war/reward":
                 case "/guild/war/attack/start":
-                case "/guild/war/attack/end":
                 case "/guild/war/visit/end":
-                    // Out of season: no battlefield, no scores or loot reckoned.
+                    // No battlefield state beyond the protectors, no scores or loot reckoned.
                     return D();
             }
             return null;

@@ -1,14 +1,17 @@
 // Stand-in for the game's server (a game server is not rebuilt): the answers to the requests other than the core ones in
-// Server.cs. Each answer holds the reply fields that the program's callback reads, taken from the request or from the
-// player's state; what the program sends to be kept (a nickname, a layout preset, settings, a guild's name...) is kept
-// and read back. Nothing is computed the way a game's server would: no battle results, no rewards, no random draws
-// (a summon or a wish gives nothing), no prices (gem costs stay the program's own). No purchase is ever paid: the store
-// paths are refused (Refusal). Guilds, chat channels, friendships and account links are kept in this server's memory,
-// shared by the players it has seen. Guild, guild war, friend and chat paths: OtherRequests.Social.cs.
+// Server.cs. Each answer holds the reply fields that the program's callback reads, taken from the request, from the
+// player's state or from the program's shipped tables (Resources/Table, read as the program reads them); what the
+// program sends to be kept (a nickname, a layout preset, settings, a guild's name...) is kept and read back. Nothing is
+// computed the way a game's server would: no battle results, no rewards, no odds of its own. A draw (a summon's hero, a
+// wish's item) is a plain random pick among the shipped rows of its kind, and a price is the program's own. No purchase
+// is ever paid: the store paths are refused (Refusal), as is a request for a player this server does not know. Guilds,
+// chat channels, friendships and account links are kept in this server's memory, shared by the players it has seen.
+// Guild, guild war, friend and chat paths: OtherRequests.Social.cs.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace GameServer
@@ -25,10 +28,27 @@ namespace GameServer
         // Every player that made a request, by uid: the other villages this server can show (visits, matches, friends).
         static readonly SortedDictionary<long, Player> seen = new SortedDictionary<long, Player>();
 
-        // The error code a request on path gets instead of an answer, or 0. The store purchases: the receipt is never
-        // taken as paid (on error 0 the program would add the product's gems itself).
-        public static int Refusal(string path)
+        // The program's Resources folder, whose Table/ holds the shipped tables this server reads (set by Server).
+        public static string resources;
+
+        static readonly Random random = new Random();
+
+        // Forgets every player, guild, link and chat kept so far: a new server starts empty.
+        public static void Forget()
         {
+            seen.Clear();
+            links.Clear();
+            guilds.Clear();
+            invitations.Clear();
+            channels.Clear();
+        }
+
+        // The error code a request on path gets instead of an answer, or 0 (player, the sender, is then one this server
+        // has seen). The store purchases: the receipt is never taken as paid (on error 0 the program would add the
+        // product's gems itself). A visit: the player visited must be one this server knows.
+        public static int Refusal(string path, Dictionary<string, object> data = null, Player player = null)
+        {
+            if (player != null) seen[player.uid] = player;
             switch (path)
             {
                 case "/shop/purchase/gem":
@@ -38,6 +58,10 @@ namespace GameServer
                 // The guardian a guild hires is named by the shop table, which this server does not have.
                 case "/guild/town/guardian/hire":
                     return Refused;
+                case "/game/visitread":
+                    return Known(Long(data, "target_uid"), null) == null ? Refused : 0;
+                case "/guild/war/protector/visit":
+                    return ProtectorIn(GuildOf(Long(data, "guild_uid")), Long(data, "pos")) == null ? Refused : 0;
             }
             return 0;
         }
@@ -48,10 +72,10 @@ namespace GameServer
         {
             if (data == null) data = new Dictionary<string, object>();
             if (player != null) seen[player.uid] = player;
-            if (Refusal(path) != 0)
+            if (Refusal(path, data) != 0)
             {
                 // Reached only when the caller did not ask Refusal first: fail the request rather than answer it as paid.
-                throw new InvalidOperationException(path + " is refused on this server (error " + Refusal(path) + ")");
+                throw new InvalidOperationException(path + " is refused on this server (error " + Refusal(path, data) + ")");
             }
             if (path.StartsWith("/auth/", StringComparison.Ordinal) || path == "/pkginfo") return Account(path, data, player);
             if (player == null) return null;
@@ -125,7 +149,7 @@ namespace GameServer
                     return parts;
                 }
                 case "/game/visitread":
-                    return VillageOf(Known(Long(data, "target_uid"), player));
+                    return VillageOf(Known(Long(data, "target_uid"), null));
                 case "/game/tutorialend":
                     Part(player.state, "tutorialData")["IS_COMPLETE"] = true;
                     if (Str(data, "nickname") != "") basic["NICKNAME"] = Str(data, "nickname");
@@ -182,9 +206,23 @@ namespace GameServer
                     // Harvested now; the statue's gems are the server's to reckon: none.
                     return D("LHT", Now(), "gem", 0);
                 case "/cloudaltar/pray":
-                    // The wish's item is a draw: none. The summon time is kept.
-                    basic["ALTAR_LAST_SUMMON_TIME"] = Now();
-                    return D("last_summon_time", Now());
+                {
+                    // The wish's item: one of the shipped rows of the altar's level (BgCloudAltarItemListTable), drawn at
+                    // random by the rows' weights; it waits in the player's server inbox (the result popup has the inbox
+                    // read again). The summon time is kept.
+                    long now = Now();
+                    basic["ALTAR_LAST_SUMMON_TIME"] = now;
+                    long level = Long(Building(player, "CLOUDALTAR"), "level");
+                    List<Dictionary<string, string>> items = Table("BgCloudAltarItemListTable").FindAll(r => Long(r, "cloudAltarLevel") == level && Long(r, "weight") > 0);
+                    long pick = random.Next((int)items.Sum(r => Long(r, "weight")));
+                    Dictionary<string, string> item = items.Find(r => (pick -= Long(r, "weight")) < 0);
+                    if (item == null) return D("last_summon_time", now);
+                    Dictionary<string, object> inbox = Part(Part(player.state, "serverInboxData"), "INBOX_ITEMS");
+                    string id = "altar-" + now.ToString(CultureInfo.InvariantCulture) + "-" + inbox.Count.ToString(CultureInfo.InvariantCulture);
+                    inbox[id] = D("ID", id, "CTIME", now, "ETIME", now + 7 * 86400000L, "TITID", "CloudAltarResultPopup_Item",
+                        "ITEM", D("TYPE", Str(item, "itemType"), "TID", Str(item, "tid"), "CNT", Str(item, "itemCount") == "" ? 1 : Long(item, "itemCount")));
+                    return D("cloudaltar_item_id", Str(item, "id"), "last_summon_time", now);
+                }
                 case "/inbox/get_item":
                     RemoveInboxItem(player, Str(data, "inbox_uid"), false);
                     return D();
@@ -252,7 +290,7 @@ namespace GameServer
                 case "/game/winning_streak/attackend":
                     // The battle as the program reports it is kept in the attacker's battle log, its replay at a file address
                     // the program downloads it from; the result itself (trophies, loot, rewards) is the server's to reckon: none.
-                    KeepAttackLog(player, data);
+                    KeepAttackLog(player, data, Known(Long(data, "matching_uid"), null));
                     return D();
                 case "/game/winning_streak/get_reward":
                 case "/mission/hades/end":
@@ -260,11 +298,25 @@ namespace GameServer
                     // program keeps what it counted itself.
                     return D();
                 case "/mission/hades/read":
-                    // The Hades battle: the player's own village against the village of the next player this server knows.
-                    return D("PlayerData", VillageOf(player), "EnemyData", VillageOf(Opponent(player, 0, player.uid)));
+                {
+                    // The Hades battle: the player's own village against Hades' island. The island's layout is the game
+                    // server's own data, which does not ship: here it is the village of the next player this server knows
+                    // (the player's own when there is none), held by the shipped boss heroes (HeroTypeInfoTable's BOSS
+                    // kind, at their first level) in place of its heroes.
+                    Dictionary<string, object> island = VillageOf(Opponent(player, 0, player.uid));
+                    HashSet<string> bosses = new HashSet<string>(Table("HeroTypeInfoTable").FindAll(r => Str(r, "heroCategory").ToUpperInvariant() == "BOSS").Select(r => Str(r, "heroType")));
+                    Dictionary<string, object> heroes = D();
+                    foreach (Dictionary<string, string> row in Table("HeroProductTable"))
+                    {
+                        if (bosses.Contains(Str(row, "heroType")) && Long(row, "level") == 1) heroes[Str(row, "id")] = D("HERO_ID", Str(row, "id"), "HERO_PRODUCTTABLE_ID", Str(row, "id"));
+                    }
+                    island["heroData"] = D("HERO_INFO_LIST", heroes);
+                    return D("PlayerData", VillageOf(player), "EnemyData", island);
+                }
                 case "/mission/hades/get_data":
-                    // Which Hades mission runs is the server's rotation: none.
-                    return D();
+                    // The Hades mission open: the first of the shipped HadesMissionTable, until the day's end (UTC), when the
+                    // program asks again.
+                    return D("hadesMID", Str(Table("HadesMissionTable").Find(r => true), "missionId"), "next_rotate_ts", (Now() / 86400000L + 1) * 86400000L);
                 case "/mission/hades/ranking":
                     return D("top", new List<object>());
                 case "/mission/special_mission_start":
@@ -276,9 +328,9 @@ namespace GameServer
             return null;
         }
 
-        // An attack log with the fields the program sent (enemy, start, destruction) and its replay, kept for a week; the
-        // loot, stars and trophies are the server's to reckon: none.
-        static void KeepAttackLog(Player player, Dictionary<string, object> data)
+        // An attack log with the fields the program sent (start, destruction) against enemy (null: one this server does not
+        // know) and its replay, kept for a week; the loot, stars and trophies are the server's to reckon: none.
+        static void KeepAttackLog(Player player, Dictionary<string, object> data, Player enemy)
         {
             Dictionary<string, object> logData = Part(player.state, "battleLogData");
             List<object> logs = Get(logData, "BATTLELOGS") as List<object> ?? new List<object>();
@@ -286,9 +338,8 @@ namespace GameServer
             long id = logs.Count + 1;
             string file = Path.Combine(Path.GetTempPath(), "GameServer-replay-" + player.uid.ToString(CultureInfo.InvariantCulture) + "-" + id.ToString(CultureInfo.InvariantCulture) + ".txt");
             File.WriteAllText(file, Str(data, "replayData"));
-            Player enemy = Known(Long(data, "matching_uid"), null);
             Dictionary<string, object> enemyBasic = enemy == null ? D() : Part(enemy.state, "basicData");
-            logs.Add(D("battle_id", id, "BATTLESTARTTIME", Long(data, "startTime"), "ENEMYUID", Long(data, "matching_uid"),
+            logs.Add(D("battle_id", id, "BATTLESTARTTIME", Long(data, "startTime"), "ENEMYUID", enemy == null ? Long(data, "matching_uid") : enemy.uid,
                 "ENEMYNICK", Str(enemyBasic, "NICKNAME"), "ENEMYLV", Long(enemyBasic, "LEVEL"), "ISDEFENSELOG", false,
                 "DESTROYEDRATE", Long(data, "destruction_rate"), "GOLD", 0, "NECTAR", 0, "STARSFROMBATTLE", 0, "MARBLE", 0, "TROPHY", 0,
                 "DEPLOY_COUNTS", new List<object>(), "DEPLOY_HEROINFO", new List<object>(),
@@ -310,15 +361,66 @@ namespace GameServer
             switch (path)
             {
                 case "/hero/summon_normal_hero":
+                {
+                    // A normal summon spends one of the cards the player's hero altar recharges: the base time the program
+                    // counts the cards from moves on by one recharge (from where the cards stop at the most).
+                    string hero = DrawHero(1, 4);
+                    if (hero == null) return D();
+                    Dictionary<string, object> heroData = Part(player.state, "heroData");
+                    Dictionary<string, string> altar = Building(player, "HEROALTAR");
+                    long recharge = Long(altar, "produce") * 60000L;
+                    Dictionary<string, object> answer = D("hero_uid", NewHero(player, hero), "hero_producttable_id", hero);
+                    if (recharge > 0)
+                    {
+                        long cardsMax = Long(Table("ConfigDataTable").Find(r => true), "summonMaxCount");
+                        heroData["NORMAL_SUMMON_BASETIME"] = Math.Max(Long(heroData, "NORMAL_SUMMON_BASETIME"), Now() - cardsMax * recharge) + recharge;
+                        answer["normal_summon_basetime"] = heroData["NORMAL_SUMMON_BASETIME"];
+                    }
+                    return answer;
+                }
                 case "/hero/summon_premium_hero":
+                {
+                    // Priced as the program prices it: the cost row of the premium summons made since the summon window
+                    // reset the count (HeroPremiumSummonCostTable).
+                    string hero = DrawHero(3, 6);
+                    if (hero == null) return D();
+                    Dictionary<string, object> heroData = Part(player.state, "heroData");
+                    long count = Bool(data, "reset") ? 0 : Long(heroData, "PREMIUM_SUMMON_COUNT") + 1;
+                    heroData["PREMIUM_SUMMON_COUNT"] = count;
+                    return D("hero_uid", NewHero(player, hero), "hero_producttable_id", hero, "gem_cost", PremiumSummonCost(count), "premium_summon_count", count);
+                }
                 case "/hero/summon_multi_premium_hero":
+                {
+                    // Ten premium draws for the program's price of ten (ConfigDataTable's premium10Price).
+                    List<object> summoned = new List<object>();
+                    for (int i = 0; i < 10; i++)
+                    {
+                        string hero = DrawHero(3, 6);
+                        if (hero != null) summoned.Add(D("UID", NewHero(player, hero), "PID", hero));
+                    }
+                    if (summoned.Count == 0) return D();
+                    return D("summoned_list", summoned, "gem_cost", Long(Table("ConfigDataTable").Find(r => true), "premium10Price"));
+                }
                 case "/hero/summon_hero_by_voucher":
                 case "/hero/summon_term_hero_by_voucher":
+                {
+                    // The voucher leaves the inbox; a hero for a term (the item's PERIOD, in seconds) holds from now.
+                    Dictionary<string, object> item = Get(RemoveInboxItem(player, Str(data, "inbox_item_id"), Bool(data, "is_ingame_inbox")), "ITEM") as Dictionary<string, object>;
+                    string hero = DrawHero(3, 6);
+                    if (hero == null) return D();
+                    Dictionary<string, object> answer = D("hero_uid", NewHero(player, hero), "hero_producttable_id", hero);
+                    if (item != null && item.ContainsKey("PERIOD"))
+                    {
+                        answer["term_start_ts"] = Now();
+                        answer["term_end_ts"] = Now() + Long(item, "PERIOD") * 1000L;
+                    }
+                    return answer;
+                }
                 case "/summon/dragon/wake":
                 case "/summon/dragon/charge/material":
                 case "/summon/wing":
                 case "/summon/wing_voucher":
-                    // A summon draws its hero, dragon or wing: none drawn (the program shows no result).
+                    // A dragon or wing summon draws what no shipped table lists: none drawn (the program shows no result).
                     return D();
                 case "/hero/summon_hero_by_gift":
                 case "/inbox/get_term_item":
@@ -365,6 +467,48 @@ namespace GameServer
                 hero["term_end_ts"] = now + Long(item, "PERIOD") * 1000L;
             }
             return hero;
+        }
+
+        // A hero drawn at random for a summon of the kind whose stars run from minGrade to maxGrade (the program's hero
+        // draw window names them: 1 to 4 for a normal summon, 3 to 6 for the others): the first level of a hero of the
+        // shipped HeroProductTable whose kind (HeroTypeInfoTable) is neither a guardian nor a boss. Null when there is none.
+        static string DrawHero(int minGrade, int maxGrade)
+        {
+            HashSet<string> notSummoned = new HashSet<string>();
+            foreach (Dictionary<string, string> type in Table("HeroTypeInfoTable"))
+            {
+                if (Str(type, "heroCategory").ToUpperInvariant() == "GUARDIAN" || Str(type, "heroCategory").ToUpperInvariant() == "BOSS") notSummoned.Add(Str(type, "heroType"));
+            }
+            List<string> heroes = new List<string>();
+            foreach (Dictionary<string, string> row in Table("HeroProductTable"))
+            {
+                long grade = Long(row, "grade");
+                if (Long(row, "level") == 1 && grade >= minGrade && grade <= maxGrade && !notSummoned.Contains(Str(row, "heroType"))) heroes.Add(Str(row, "id"));
+            }
+            return heroes.Count == 0 ? null : heroes[random.Next(heroes.Count)];
+        }
+
+        // A new hero of the product joins the player's kept heroes (readall's heroData); its uid.
+        static string NewHero(Player player, string productId)
+        {
+            Dictionary<string, object> heroData = Part(player.state, "heroData");
+            Dictionary<string, object> heroes = Part(heroData, "HERO_INFO_LIST");
+            long count = Long(heroData, "CREATED_HERO_COUNT");
+            do count++; while (heroes.ContainsKey(count.ToString(CultureInfo.InvariantCulture)));
+            heroData["CREATED_HERO_COUNT"] = count;
+            string uid = count.ToString(CultureInfo.InvariantCulture);
+            heroes[uid] = D("HERO_ID", uid, "HERO_EXP", 0L, "HERO_PRODUCTTABLE_ID", productId);
+            return uid;
+        }
+
+        // The gems of a premium summon as HeroData.GetHeroSummonCost reckons them: the first row of HeroPremiumSummonCostTable
+        // (by count) whose count reaches summonCount, else the last.
+        static long PremiumSummonCost(long summonCount)
+        {
+            List<Dictionary<string, string>> rows = Table("HeroPremiumSummonCostTable");
+            rows.Sort((a, b) => Long(a, "count").CompareTo(Long(b, "count")));
+            Dictionary<string, string> row = rows.Find(r => summonCount <= Long(r, "count")) ?? (rows.Count > 0 ? rows[rows.Count - 1] : null);
+            return Long(row, "gemCost");
         }
 
         // A slot limit raised by the count the program asks for, when the state holds the limit; else nothing to raise.
@@ -440,6 +584,51 @@ namespace GameServer
             object value = Get(d, key);
             if (value is bool) return (bool)value;
             return Long(d, key) != 0;
+        }
+
+        static string Str(Dictionary<string, string> row, string key)
+        {
+            string value;
+            return row != null && row.TryGetValue(key, out value) ? value : "";
+        }
+
+        static long Long(Dictionary<string, string> row, string key)
+        {
+            long result;
+            return long.TryParse(Str(row, key), NumberStyles.Integer, CultureInfo.InvariantCulture, out result) ? result : 0;
+        }
+
+        // The rows of a shipped table (Resources/Table/<name>.txt: a header line, then a row a line, tab- or
+        // comma-separated), each by its column names in any case; none when the table is missing.
+        static List<Dictionary<string, string>> Table(string name)
+        {
+            List<Dictionary<string, string>> rows = new List<Dictionary<string, string>>();
+            string file = Path.Combine(resources ?? "", "Table", name + ".txt");
+            string[] lines = File.Exists(file) ? File.ReadAllLines(file) : new string[0];
+            if (lines.Length == 0) return rows;
+            char separator = lines[0].IndexOf('\t') >= 0 ? '\t' : ',';
+            string[] keys = lines[0].Split(separator);
+            for (int i = 1; i < lines.Length; i++)
+            {
+                if (lines[i].Trim() == "") continue;
+                string[] cells = lines[i].Split(separator);
+                Dictionary<string, string> row = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                for (int k = 0; k < keys.Length; k++) row[keys[k].Trim()] = k < cells.Length ? cells[k].Trim() : "";
+                rows.Add(row);
+            }
+            return rows;
+        }
+
+        // The BgProductTable row of the player's first building of the type (bgType), or null.
+        static Dictionary<string, string> Building(Player player, string bgType)
+        {
+            List<Dictionary<string, string>> products = Table("BgProductTable");
+            foreach (object bg in (Get(Get(player.state, "bgData") as Dictionary<string, object>, "BGOBJECTS") as Dictionary<string, object> ?? D()).Values)
+            {
+                Dictionary<string, string> product = products.Find(r => Str(r, "id") == Str(bg as Dictionary<string, object>, "PID"));
+                if (Str(product, "bgType").ToUpperInvariant() == bgType) return product;
+            }
+            return null;
         }
 
         static List<object> List(Dictionary<string, object> d, string key)

@@ -51,7 +51,8 @@ namespace GameServer
             return 0;
         }
 
-        static string FindUpwards(string folder)
+        // The program's settings, Resources/MyIni.txt, in folder or above it; null when there is none.
+        internal static string FindUpwards(string folder)
         {
             for (DirectoryInfo d = new DirectoryInfo(folder); d != null; d = d.Parent)
             {

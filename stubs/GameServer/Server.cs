@@ -1,6 +1,6 @@
 // Stand-in for the game's server (a game server is not rebuilt): the core of it, an HTTP server on 127.0.0.1 that speaks
 // the program's protocol (src/RenriVo/AssistantSystem/J/JWWW.cs, JInOut/Encoder.cs) and answers the start path and the
-// village's periodic requests; every other path goes to OtherRequests.Answer.
+// village's periodic requests; every other path goes to OtherRequests.Answer (or is refused by OtherRequests.Refusal).
 // Protocol: a POST body is Base64 of the UTF-8 JSON {"uid", "sid", "data"}; the reply is {"error", "data", "sid"?} encoded
 // the same way. GET /RenriVo/sys/msg gives the server message encoded the same way; GET /notice/list gives a plain JSON array.
 // Players live in memory only: a new one starts from the new-player data file (NewPlayer.json beside the program).
@@ -33,6 +33,10 @@ namespace GameServer
         // The versions the server message names as minimum and current; the bundle version in MyIni or below it.
         public string version = "0";
 
+        // The program's Resources folder, whose Table/ holds the shipped tables the answers read: found as the settings
+        // are (Program), from the current folder and from the program's folder upwards.
+        public string resources = Path.GetDirectoryName(Program.FindUpwards(Directory.GetCurrentDirectory()) ?? Program.FindUpwards(AppContext.BaseDirectory) ?? "");
+
         // A test's own answer to a request, tried before the server's: (error, data), or null to let the server answer.
         public Func<Received, Player, KeyValuePair<int, Dictionary<string, object>>?> testAnswer;
 
@@ -54,6 +58,7 @@ namespace GameServer
 
         public void Start()
         {
+            OtherRequests.Forget();
             listener = new HttpListener();
             listener.Prefixes.Add(baseUrl + "/");
             listener.Start();
@@ -172,7 +177,8 @@ namespace GameServer
                 Reply(context, Encoded(own.Value.Key, own.Value.Value, null));
                 return;
             }
-            int refused = OtherRequests.Refusal(path);
+            OtherRequests.resources = resources;
+            int refused = OtherRequests.Refusal(path, r.data, player);
             if (refused != 0)
             {
                 Reply(context, Encoded(refused, null, null));

@@ -35,22 +35,22 @@ namespace Game.Tests
     {
         internal static PlayerData Player { get { return Main.instance.myPlayerDataManager.playerData; } }
 
-        // A summon is the server's draw: the test's server answers the premium summon with a
-        // knight for 30 gems. The confirm popup's first button sends it; the hero joins the player's
-        // heroes, the gems are spent and the result window shows the hero.
+        // A summon is the server's draw: the stand-in draws a hero of the premium kind (3 to 6 stars)
+        // from the shipped tables. The confirm popup's first button sends it; the hero joins the
+        // player's heroes (here and on the server), the program's price of a first premium summon is
+        // spent and the result window shows the hero.
         [Fact]
-        public void PremiumSummon_ServersHeroJoinsAndResultWindowShowsIt()
+        public void PremiumSummon_DrawnHeroJoinsAndResultWindowShowsIt()
         {
             using (var village = new StartTitleTests.Village())
             {
                 Assert.True(StartScene.VillageUp);
-                village.Server.testAnswer = (r, p) => r.path != "/hero/summon_premium_hero" ? null
-                    : JobsHost.Answer("hero_uid", "h9", "hero_producttable_id", "knight_man_1", "gem_cost", 30);
                 JobsHost.HeroModels();
                 HeroSummonWindow window = Open<HeroSummonWindow>(null, w => JobsHost.Objects(w.optainedCardGrid.gameObject, "Card", 3));
                 JobsHost.AddPopup<TwoButtonPopup>("GUIPrefabs/Popups/TwoButtonPopup");
                 JobsHost.AddWindow<HeroSummonResultWindow>("GUIPrefabs/Windows/HeroSummonResultWindow");
                 int gems = Player.basicData.gem;
+                int price = Player.heroData.GetHeroSummonCost(true, 0);
 
                 window.gameObject.SendMessage("OnClickPremiumHeroSummonButton");
                 PopupManager.instance.curPopup.gameObject.SendMessage("OnClickFirstButton");
@@ -58,9 +58,13 @@ namespace Game.Tests
 
                 Server.Received sent = village.Server.Requests().FindLast(r => r.path == "/hero/summon_premium_hero");
                 Assert.Equal(true, sent.data["reset"]);
-                HeroObject hero = Player.heroData.GetHeroObjectByHeroID("h9");
-                Assert.Equal("knight_man_1", hero.heroProductTable.id);
-                Assert.Equal(gems - 30, Player.basicData.gem);
+                HeroObject hero = Assert.Single(Player.heroData.heroObjects);
+                Assert.InRange(hero.heroProductTable.grade, 3, 6);
+                Dictionary<string, object> kept = (Dictionary<string, object>)((Dictionary<string, object>)((Dictionary<string, object>)
+                    village.Server.GetPlayer(JWWW.instance.uid).state["heroData"])["HERO_INFO_LIST"])[hero.id];
+                Assert.Equal(hero.heroProductTable.id, kept["HERO_PRODUCTTABLE_ID"]);
+                Assert.True(price > 0);
+                Assert.Equal(gems - price, Player.basicData.gem);
                 Assert.Equal(hero.heroName, WindowManager.instance.GetWindow<HeroSummonResultWindow>().heroNameLabel.text);
             }
         }
@@ -527,11 +531,11 @@ namespace Game.Tests
         }
 
         // A level-1 cloud altar: its menu button opens the altar, the wish button spends the wish's
-        // 300 nectar, syncs and prays; the test's server draws the altar's gem item (the draw is
-        // the real server's) on top of the stand-in's reply, the wish time is kept and the result
-        // popup shows the item.
+        // 300 nectar, syncs and prays; the stand-in draws one of the altar's level-1 items into the
+        // player's server inbox, the wish time is kept, the result popup shows the item and the
+        // inbox, read again, holds it.
         [Fact]
-        public void CloudAltar_WishSpendsNectarAndShowsTheDrawnItem()
+        public void CloudAltar_WishSpendsNectarShowsTheDrawnItemAndGrantsIt()
         {
             using (var village = new StartTitleTests.Village())
             {
@@ -543,13 +547,6 @@ namespace Game.Tests
                 ((Dictionary<string, object>)bgData["BGOBJECTS"])["8"] = JobsHeroTests.Dict("UID", "8", "PID", 901L, "TC", new List<object> { 32L, 20L });
                 Player.bgData.Deserialize((Dictionary<string, object>)MiniJSON.Json.Deserialize(MiniJSON.Json.Serialize(JobsHeroTests.Dict(
                     "VER", 101L, "CREATED_BGOBJECT_COUNT", 8L, "BGOBJECTS", JobsHeroTests.Dict("8", ((Dictionary<string, object>)bgData["BGOBJECTS"])["8"])))));
-                village.Server.testAnswer = (r, p) =>
-                {
-                    if (r.path != "/cloudaltar/pray") return null;
-                    Dictionary<string, object> answer = OtherRequests.Answer(r.path, r.data, p);
-                    answer["cloudaltar_item_id"] = "CA_1_GEM";
-                    return new KeyValuePair<int, Dictionary<string, object>>(0, answer);
-                };
                 JobsHost.AddPopup<CloudAltarResultPopup>("GUIPrefabs/Popups/CloudAltarResultPopup");
                 JobsHost.AddWindow<CloudAltarWindow>("GUIPrefabs/Windows/CloudAltarWindow", w => w.cloudAltarItemComponentPrefab = JobsHost.Prefab<CloudAltarItemComponent>());
                 int nectar = Player.bgData.totalNectar;
@@ -564,9 +561,20 @@ namespace Game.Tests
                 Assert.True(sent.FindLastIndex(r => r.path == "/sync/sync_gamedata") < sent.FindIndex(r => r.path == "/cloudaltar/pray"));
                 Assert.Equal(nectar - 300, Player.bgData.totalNectar);
                 Assert.Equal(Convert.ToInt64(Part(village, "basicData")["ALTAR_LAST_SUMMON_TIME"]), Player.basicData.summonCloudAltarBaseTime);
-                CloudAltarResultPopup result = Assert.IsType<CloudAltarResultPopup>(PopupManager.instance.curPopup);
-                Assert.Equal("5 gems", result.itemLabel.text);
+                Dictionary<string, object> item = (Dictionary<string, object>)((Dictionary<string, object>)Assert.Single(
+                    (Dictionary<string, object>)Part(village, "serverInboxData")["INBOX_ITEMS"]).Value)["ITEM"];
+                global::Player.Bg.BgCloudAltarItemListTable drawn = Assert.Single(global::Player.Bg.BgTable.instance.GetCloudAltarItemListTableList(1), t => t.itemType.ToString() == (string)item["TYPE"]);
+                Assert.Equal(drawn.itemCount, Convert.ToInt32(item["CNT"]));
+                // The popup shows the drawn item as the program shows that item.
+                UILabel shown = new GameObject("Shown").AddComponent<UILabel>();
+                NguiController.instance.SetItemInfo(new GameObject("Texture").AddComponent<UITexture>(), new GameObject("Sprite").AddComponent<UISprite>(), shown, drawn.GetProductItemInfo());
+                Assert.Equal(shown.text, Assert.IsType<CloudAltarResultPopup>(PopupManager.instance.curPopup).itemLabel.text);
                 Assert.True(window.uiButtonSummon.isEnabled);
+
+                bool read = false;
+                Player.inboxData.RefreshServerInboxData(() => read = true);
+                Assert.True(JobsHost.StepUntil(() => read));
+                Assert.Single(Player.inboxData.GetInboxItemList(), i => i.type == drawn.itemType);
             }
         }
 
