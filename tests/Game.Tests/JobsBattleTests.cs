@@ -200,14 +200,12 @@ namespace Game.Tests
                     w.troopGridContentPrefab = JobsHost.Prefab<TroopComponent>("TroopRow");
                     w.armyShipTroopsGrid.transform.SetParent(JobsHost.Many<UIDraggablePanel>(w.gameObject, "TroopPanel", 1)[0].transform, false);
                 });
-                // Hades' village, as the server reads it for the mission: Hades himself, and a builder's hut
-                // that marks the line his monsters come down.
-                village.Server.testAnswer = (r, p) => r.path == "/mission/hades/read"
-                    ? new KeyValuePair<int, Dictionary<string, object>>(0, new Dictionary<string, object> { { "PlayerData", new Dictionary<string, object>(p.state) }, { "EnemyData", Battle.HadesVillage() } })
-                    : (KeyValuePair<int, Dictionary<string, object>>?)null;
-
-                // The special mission window opens this window with the Hades mission the server rotates in.
-                HadesMissionBattleWindow window = WindowManager.instance.PushWindow<HadesMissionBattleWindow>("H1001");
+                // The special mission window opens this window with the Hades mission the server has open.
+                string missionId = null;
+                NetworkManager.instance.RequestHadesMissionStartData((error, data) => missionId = ((Dictionary<string, object>)data)["hadesMID"] as string);
+                Assert.True(JobsHost.StepUntil(() => missionId != null));
+                Assert.Equal("H1001", missionId);
+                HadesMissionBattleWindow window = WindowManager.instance.PushWindow<HadesMissionBattleWindow>(missionId);
                 Battle.Tap(window.gameObject, "OnClickAttackButton");
 
                 HadesMissionController hades = Main.instance.hadesMissionController;
