@@ -65,7 +65,8 @@ namespace Game.Tests
 
     /// <summary>
     /// Visiting another player's village: from the controller method a player's visit button calls, through the
-    /// server's read of that village to the visit mode, a friend request sent from its HUD, and the way back home.
+    /// server's read of that village to the visit mode, a friend request sent from its HUD, and the way back home;
+    /// a visit to a player the server does not know refused.
     /// </summary>
     [Collection("Engine")]
     public class JobsVisitTests
@@ -108,6 +109,13 @@ namespace Game.Tests
                     && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.ZOOM_COMPLETE && StartScene.TownHall != null));
                 Assert.Null(Main.instance.myPlayerDataManager.playerData.enemyPlayerData);
                 Assert.False(hud.gameObject.activeSelf);
+
+                // A player the server does not know: the visit is refused, and the village stays.
+                long unknown = neighbour.uid + 100;
+                Main.instance.buildController.StartCoroutine(Main.instance.currentController.OnClickFriendVisit(unknown));
+                Assert.True(JobsHost.StepUntil(() => village.Server.Requests().Exists(r => r.path == "/game/visitread" && Convert.ToInt64(r.data["target_uid"]) == unknown)));
+                Assert.False(JobsHost.StepUntil(() => Main.instance.gameMode != Main.GameModeType.BUILD, 120));
+                Assert.Null(Main.instance.myPlayerDataManager.playerData.enemyPlayerData);
             }
         }
     }
@@ -309,14 +317,15 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// Guild war and guild attack: the guild war map entered from the build HUD while the war is being readied, a
-    /// guild mate's protector slot visited (the guild attack mode, in its visit), back to the map and home.
+    /// Guild war and guild attack: two guilds registered for the war see it readied; the guild war map entered
+    /// from the build HUD, the enemy guild's map, its protector's slot reconnoitred (the guild attack mode, on the
+    /// protector's village), back to the map and home.
     /// </summary>
     [Collection("Engine")]
     public class JobsGuildWarTests
     {
         [Fact]
-        public void GuildWarMapAndAProtectorVisitAreEnteredAndLeft()
+        public void GuildWarReadiedBetweenTwoRegisteredGuildsAndTheEnemyProtectorIsAttacked()
         {
             using (var village = new StartTitleTests.Village())
             {
@@ -336,26 +345,28 @@ namespace Game.Tests
                 Main.instance.guildAttackController.jEffectResourcePath = "Effect/JEffect_GuildAttack_Prefab";
                 Resources.AddAsset("Effect/JEffect_GuildAttack_Prefab", JobsHost.Prefab<JEffect>("JEffect_GuildAttack", e => e.listEffects = new List<JEffect.Effect>()));
 
-                // The player is in a guild (kept by the server, read into the village as the login reads it) with Mira.
+                // The player's guild and Mira's each register for the war with its master as protector (as the
+                // masters' clients send it); the player's guild is read into the village as the login reads it.
                 OtherPlayer me = new OtherPlayer(village.Server, JWWW.instance.uid, JWWW.instance.sid);
                 long guildUid = Convert.ToInt64(me.Send("/guild/create", new Dictionary<string, object> { { "name", "Lanterns" }, { "symbol", "1" }, { "type", "PUBLIC" } })["cur_guild_uid"]);
-                Main.instance.myPlayerDataManager.playerData.basicData.Deserialize((Dictionary<string, object>)village.Server.GetPlayer(JWWW.instance.uid).state["basicData"]);
                 OtherPlayer mira = new OtherPlayer(village.Server, "mira");
                 mira.Send("/game/change/nick", new Dictionary<string, object> { { "nickname", "Mira" } });
-                mira.Send("/guild/join", new Dictionary<string, object> { { "guild_uid", guildUid } });
-                // The war season and its battlefield are the server's to reckon: the war is being readied, Mira guards slot A1.
-                village.Server.testAnswer = (r, p) =>
-                    r.path == "/guild/war/status" ? JobsHost.Answer("war", "READY", "guild", "STANDARD", "next", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + 3600000L)
-                    : r.path == "/guild/war/battlefield/read" ? JobsHost.Answer("info", new Dictionary<string, object> { { "guild_uid", guildUid }, { "name", "Lanterns" } },
-                        "protectors", new Dictionary<string, object> { { "FORT_A_1", new Dictionary<string, object> { { "uid", mira.uid }, { "nick", "Mira" }, { "lv", 1L } } } })
-                    : null;
+                long enemyUid = Convert.ToInt64(mira.Send("/guild/create", new Dictionary<string, object> { { "name", "Embers" }, { "symbol", "1" }, { "type", "PUBLIC" } })["cur_guild_uid"]);
+                me.Send("/guild/war/register", new Dictionary<string, object> { { "protector_uid_list", new List<object> { me.uid } } });
+                mira.Send("/guild/war/register", new Dictionary<string, object> { { "protector_uid_list", new List<object> { mira.uid } } });
+                Main.instance.myPlayerDataManager.playerData.basicData.Deserialize((Dictionary<string, object>)village.Server.GetPlayer(JWWW.instance.uid).state["basicData"]);
                 Assert.True(JobsHost.StepUntil(() => Main.instance.guildDataManager.guildWarStatus == GuildWarStatus.READY));
+                Assert.True(Main.instance.guildDataManager.guildWarNextTimestamp > JWWW.instance.serverTimestamp.GetCurrentServerTimestamp());
 
+                // The war map opens on the player's side, the player holding its first slot; the enemy tab reads Mira's side.
                 NguiController.instance.buildHud.GetComponent<BuildHud>().OnClickGuildWarMap();
                 Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.GUILD_WAR
-                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE && warHud.gameObject.activeSelf && slot.userNameLabel.text == "Mira", 3000));
+                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE && warHud.gameObject.activeSelf && slot.isMine, 3000));
                 Assert.True(warHud.mapFrameGo.activeSelf);
                 Assert.False(warHud.lobbyFrameGo.activeSelf);
+                Assert.Equal("Embers", Main.instance.guildDataManager.enemyGuildData.guildName);
+                warHud.gameObject.SendMessage("OnClickEnemyGuildMapTabButton");
+                Assert.True(JobsHost.StepUntil(() => slot.userNameLabel.text == "Mira"));
                 slot.gameObject.SendMessage("OnClickProtectorButton");
                 Assert.True(warHud.reconButtonGo.activeSelf);
                 warHud.gameObject.SendMessage("OnClickReconButton");
@@ -363,9 +374,10 @@ namespace Game.Tests
                 Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.GUILD_ATTACK
                     && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE && attackHud.gameObject.activeSelf, 3000));
                 Dictionary<string, object> visit = village.Server.Requests().FindLast(r => r.path == "/guild/war/protector/visit").data;
-                Assert.Equal(guildUid, Convert.ToInt64(visit["guild_uid"]));
+                Assert.Equal(enemyUid, Convert.ToInt64(visit["guild_uid"]));
                 Assert.Equal((long)ProtectorSlot.FORT_A_1, Convert.ToInt64(visit["pos"]));
                 Assert.Equal(mira.uid, Main.instance.myPlayerDataManager.playerData.enemyPlayerData.userId);
+                // The attack itself waits for the war's battle phases, which the stand-in does not run.
                 Assert.False(attackHud.attackBtnGo.activeSelf);
 
                 attackHud.OnClickBackButton();
