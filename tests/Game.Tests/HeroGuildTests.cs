@@ -97,14 +97,15 @@ namespace Game.Tests
             Assert.Equal(1, savedHero["TRANSCEND"]);
         }
 
-        // Exp sets the level from the grade's thresholds (200, 400, 800 for grade 2): below the next
+        // Exp sets the level from the grade's thresholds (0, 400, 800 for grade 2): below the next
         // threshold the level stays, reaching it moves the hero to that level's product row, and
-        // exp past the last threshold stops at the hero's last level.
+        // exp past the last threshold stops at the hero's last level. The exp bar runs from the
+        // level's threshold to the next one, full at the last level.
         [Theory]
-        [InlineData(399, "knight_man_1")]
-        [InlineData(400, "knight_man_2")]
-        [InlineData(5000, "knight_man_3")]
-        public void HeroGuild_HeroExp_LevelsUpByGradeThresholds(int exp, string expectedProduct)
+        [InlineData(50, "knight_man_1", 0.125f)]
+        [InlineData(400, "knight_man_2", 0f)]
+        [InlineData(5000, "knight_man_3", 1f)]
+        public void HeroGuild_HeroExp_LevelsUpByGradeThresholds(int exp, string expectedProduct, float expectedBar)
         {
             HeroObject hero = (HeroObject)BaseHeroObject.Create("h1", player.heroData, HeroTable.instance.heroProductTables["knight_man_1"]);
 
@@ -112,6 +113,7 @@ namespace Game.Tests
 
             Assert.Equal(expectedProduct, hero.heroProductTable.id);
             Assert.Equal(exp, hero.exp);
+            Assert.Equal(expectedBar, player.heroData.GetHeroCurrentExpPercentage(hero));
         }
 
         // A member's role, shown in the player's language, is the server's "role" (exact lower-case

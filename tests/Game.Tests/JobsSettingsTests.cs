@@ -142,40 +142,50 @@ namespace Game.Tests
                 Assert.False(Settings.instance.sound);
                 Assert.Equal(0f, settings.soundSlider.sliderValue);
 
-                // The language list: one entry a row of GlobalLanguageTable, each a list component as its prefab holds it.
-                GameObject entry = JobsHost.Prefab<LanguageListComponent>();
-                JobsHost.AddWindow<GlobalLanguageWindow>("GUIPrefabs/Window/GlobalLanguageWindow", w => w.languageListComponent = entry);
-                JobsHost.AddPopup<TwoButtonPopup>("GUIPrefabs/Popups/TwoButtonPopup");
-                Tap(settings, "OnClickLanguageButton");
-                GlobalLanguageWindow languages = Assert.IsType<GlobalLanguageWindow>(WindowManager.instance.curWindow);
+                TwoButtonPopup confirm = ChooseLanguage(settings, "KOR");
                 // The settings window closed under the language window and saved the sound choice.
                 Dictionary<string, object> saved = Json.Deserialize(PlayerPrefs.GetString(Settings.SETTINGSHASHKEY)) as Dictionary<string, object>;
                 Assert.False(saved.GetBool("sound"));
 
-                LanguageListComponent korean = languages.languageGrid.GetComponentsInChildren<LanguageListComponent>(true)
-                    .Single(c => c.language2DTexture.mainTexture.name == "KOR");
-                Tap(korean, "OnClickLanguageButton");
-                TwoButtonPopup confirm = Shown<TwoButtonPopup>();
-                Assert.NotNull(confirm);
-
-                // The Korean texts the restarted game reads (the shipped resources hold the English ones only).
-                string table = System.IO.Path.Combine(Environment.GetEnvironmentVariable("UNITY_RESOURCES_PATH"), "Table", "LocalizationTable_");
-                System.IO.File.WriteAllLines(table + "KOR.txt", System.IO.File.ReadAllLines(table + "ENG.txt").Select((line, i) =>
-                    i == 0 ? "ID\tKOR" : line.Split('\t')[0] + "\t" + (line.StartsWith("Popup_Confirm\t", StringComparison.Ordinal) ? "확인" : "")));
                 int sent = village.Server.Requests().Count;
                 Main before = Main.instance;
                 Tap(confirm, "OnClickFirstButton");
                 Assert.Equal("KOR", PlayerPrefs.GetString("LanguageCode"));
                 Assert.True(StepRestart(before, () => StartScene.VillageUp));
 
-                // The restarted game signs in in Korean and shows Korean texts.
+                // The restarted game signs in in Korean and shows the shipped Korean texts.
                 Received login = village.Server.Requests().Skip(sent).Single(r => r.path == "/auth/talvotor");
                 Assert.Equal("KOR", (login.data["device_info"] as Dictionary<string, object>)["language"]);
                 Assert.Equal(LocalizationTable.LanguageCodeType.KOR, LocalizationTable.instance.languageCode);
-                Assert.Equal("확인", LocalizationTable.instance.GetString(LocalizationType.Popup_Confirm));
+                string korean = LocalizationTable.instance.GetString(LocalizationType.Popup_Confirm);
+                Assert.Contains(korean, c => c >= '\uAC00' && c <= '\uD7A3');
                 Assert.False(Settings.instance.sound);
                 Assert.Equal(0f, Settings.instance.soundVolume);
+
+                // Choosing English brings the English texts back.
+                before = Main.instance;
+                Tap(ChooseLanguage(OpenSettings(), "ENG"), "OnClickFirstButton");
+                Assert.True(StepRestart(before, () => StartScene.VillageUp));
+                Assert.Equal(LocalizationTable.LanguageCodeType.ENG, LocalizationTable.instance.languageCode);
+                Assert.Equal("OK", LocalizationTable.instance.GetString(LocalizationType.Popup_Confirm));
             }
+        }
+
+        // The language list opened from the settings window (one entry a row of GlobalLanguageTable, each a list
+        // component as its prefab holds it); tapping the language's entry asks to restart in it.
+        static TwoButtonPopup ChooseLanguage(GlobalSettingWindow settings, string code)
+        {
+            GameObject entry = JobsHost.Prefab<LanguageListComponent>();
+            JobsHost.AddWindow<GlobalLanguageWindow>("GUIPrefabs/Window/GlobalLanguageWindow", w => w.languageListComponent = entry);
+            JobsHost.AddPopup<TwoButtonPopup>("GUIPrefabs/Popups/TwoButtonPopup");
+            Tap(settings, "OnClickLanguageButton");
+            GlobalLanguageWindow languages = Assert.IsType<GlobalLanguageWindow>(WindowManager.instance.curWindow);
+            LanguageListComponent chosen = languages.languageGrid.GetComponentsInChildren<LanguageListComponent>(true)
+                .Single(c => c.language2DTexture.mainTexture.name == code);
+            Tap(chosen, "OnClickLanguageButton");
+            TwoButtonPopup confirm = Shown<TwoButtonPopup>();
+            Assert.NotNull(confirm);
+            return confirm;
         }
 
         [Fact]
