@@ -46,6 +46,7 @@ namespace Start
             Resources.AddAsset(SystemMessagePath, EngineLoop.MakeAsset(MakeSystemMessage));
             Resources.AddAsset(IslandPath, EngineLoop.MakeAsset(MakeIsland));
             Resources.AddAsset(IslandPath + "_halftexture", EngineLoop.MakeAsset(MakeIsland));
+            TutorialPrefab.Register();
             EngineLoop.AddScene("Title", MakeTitle);
             EngineLoop.AddScene("NguiHud", MakeNguiHud);
             EngineLoop.AddScene("Reload", () => new GameObject("Reload").AddComponent<Reload>());
@@ -159,6 +160,7 @@ namespace Start
             ngui.informationUiParent = Child(root, "InformationUi", true).transform;
             ngui.tryActionButtonParent = Child(root, "TryActionButtons", true).transform;
             ngui.systemMessageParent = Child(root, "SystemMessages", true).transform;
+            ngui.tutorialHudParent = hud.transform;
 
             GameObject backCollider = EngineLoop.MakeAsset(() =>
             {
@@ -251,6 +253,7 @@ namespace Start
             build.guiTileGuide4x4Prefab = "System/Bg/GUITileGuide/GUITileGuide_4x4_Prefab";
             build.guiTileGuide5x5Prefab = "System/Bg/GUITileGuide/GUITileGuide_5x5_Prefab";
             build.guiTileGuide6x6Prefab = "System/Bg/GUITileGuide/GUITileGuide_6x6_Prefab";
+            TutorialPrefab.SetReferences(main.GetComponent<TutorialController>());
             return main.gameObject;
         }
 

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using LocalizationSystem;
 using MiniJSON;
 using Player.Guide;
 using Player.Hint;
+using Player.Troop;
 using Player.Tutorial;
 using RenriVo.AssistantSystem.DataUtility;
 using RenriVo.AssistantSystem.J;
@@ -14,6 +16,7 @@ using RenriVo.Controller.MainController;
 using RenriVo.GUI;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.Components;
+using RenriVo.GUI.Hud;
 using RenriVo.GUI.Popup;
 using RenriVo.GUI.Windows;
 using RenriVo.Manager;
@@ -242,84 +245,193 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// Issue 15, job 16: a player whose tutorial is not finished gets its first steps at the start, a player whose
+    /// Issue 15, job 16 (and issue 21): a player whose tutorial is not finished goes through it to the village, or resumes it, a player whose
     /// guide is not done gets the guide after the welcome notice, and one whose guide is done gets hints.
     /// </summary>
     [Collection("Engine")]
     public class JobsTutorialTests : JobsSettingsBase
     {
-        const string TutorialScenePath = "JobsTutorial/TutorialScene";
-
-        // The tutorial prefab: one child a step, named as TutorialControlTable names them, each with its configuration
-        // and action. The intro shows its picture until the player taps its button; the next step waits for build mode.
-        static GameObject MakeTutorialScene()
-        {
-            return EngineLoop.MakeAsset(() =>
-            {
-                GameObject scene = new GameObject("TutorialScene");
-                scene.AddComponent<UIPanel>();
-                GameObject intro = Step(scene, "Step01_Intro");
-                TutorialConfiguration introConfig = intro.GetComponent<TutorialConfiguration>();
-                introConfig.targetLabel = Child(intro, "Label").AddComponent<UILabel>();
-                introConfig.targetTexture = Child(intro, "Picture").AddComponent<UITexture>();
-                Child(intro, "Next").AddComponent<UIButtonMessage>();
-                intro.AddComponent<TutorialActionOnPressButton>().staticButtonPath = "Hud/TutorialScene/Step01_Intro/Next";
-                Step(scene, "Step02_EnterBuild").AddComponent<TutorialActionOnEnterMode>().mode = "BUILD";
-                Step(scene, "Step03_SelectTownHall").AddComponent<TutorialActionOnSelectBg>().bgType = "TOWNHALL";
-                return scene;
-            });
-        }
-
-        static GameObject Step(GameObject scene, string name)
-        {
-            GameObject step = Child(scene, name);
-            TutorialConfiguration config = step.AddComponent<TutorialConfiguration>();
-            config.staticGuiToDeactivatePath = new List<string>();
-            config.dynamicGuiPathToDeactivate = new List<string>();
-            config.staticGuiButtonToDisableTouchPath = new List<string>();
-            config.dynamicGuiButtonPathToDisableTouch = new List<string>();
-            return step;
-        }
-
         static Transform Hud(string path) { return NguiController.instance.transform.Find(path); }
 
+        // The step of the tutorial scene shown now.
+        static GameObject ShownStep(string name)
+        {
+            Transform step = Hud("Hud/TutorialScene/" + name);
+            return step != null && step.gameObject.activeInHierarchy ? step.gameObject : null;
+        }
+
+        // The new player's state kept by the server has the tutorial not finished, for the next read-all only.
+        static void TutorialNotFinished(StartTitleTests.Village village)
+        {
+            bool changed = false;
+            village.Server.testAnswer = (r, player) =>
+            {
+                if (r.path == "/game/readall" && !changed)
+                {
+                    changed = true;
+                    ((Dictionary<string, object>)player.state["tutorialData"])["IS_COMPLETE"] = false;
+                }
+                return null;
+            };
+        }
+
+        // The screens of the tutorial's modes, as the NguiHud scene and the Main prefab hold them: the build mode's
+        // (JobsVillage.GiveBuildHuds), the attack HUD with its deploy bar and hero bar, and the attack's resources.
+        static AttackHud MissionScreens()
+        {
+            JobsVillage.GiveBuildHuds();
+            AttackController attack = Main.instance.attackController;
+            attack.sceneryResourcePath = "System/Bg/Scenery/Scenery_EnemySky";
+            attack.bgIslandCoverCloudResourcePath = "System/Bg/Scenery/CoverCloud";
+            attack.jEffectResourcePath = "Effect/JEffect_Attack_Prefab";
+            Resources.AddAsset(attack.jEffectResourcePath, JobsHost.Prefab<JEffect>("JEffect_Attack"));
+            Main.instance.quarterMapSubController.missionIslandInspectorGo = "System/Bg/Island/MissionIsland";
+            if (JPool.instance == null) new GameObject("JPool").AddComponent<JPool>();
+            AttackHud hud = JobsHost.AddHud<AttackHud>("AttackHud");
+            JobsHost.Fill(hud);
+            hud.battleDeployButtonPrefab = JobsHost.Prefab<AttackDeployButton>("BattleDeployButton", b => b.gameObject.AddComponent<UIImageButton>().target = b.deployButtonImage);
+            foreach (GameObject slot in JobsHost.Objects(hud.heroGrid.gameObject, "HeroSlot", 3))
+            {
+                AttackDeployButton button = JobsHost.Many<AttackDeployButton>(JobsHost.Objects(slot, "Holder", 1)[0], "HeroDeployButton", 1)[0];
+                button.gameObject.AddComponent<UIImageButton>().target = button.deployButtonImage;
+                hud.heroDeployButtons.Add(button);
+                hud.heroSkillButtons.Add(JobsHost.Many<UIImageButton>(hud.heroList, "SkillButton", 1)[0]);
+            }
+            hud.skillIconSprite.AddRange(JobsHost.Many<UITexture>(hud.heroList, "SkillIcon", 3));
+            hud.heroDeadImages = JobsHost.Objects(hud.heroList, "HeroDead", 3);
+            hud.winStarGoLisit.AddRange(JobsHost.Objects(hud.gameObject, "WinStar", 3));
+            JobsHost.Many<UILabel>(hud.endBattleButtonGo, "Label", 1);
+            return hud;
+        }
+
+        // The mission window, which shows a mission's result: the first chapter's page with a button for each of its
+        // missions (the mission of difficulty 1 at index 1), the difficulty button and the three stars.
+        static void FillMissionWindow(MissionWindow w)
+        {
+            const string chapter = "GUIPrefabs/Windows/Mission/Chapter1";
+            Resources.AddAsset(chapter, EngineLoop.MakeAsset(() =>
+            {
+                GameObject page = new GameObject("Chapter1");
+                page.AddComponent<Animator>();
+                foreach (string id in new[] { "M1001", "M1002" })
+                {
+                    MissionButton button = JobsHost.Many<MissionButton>(page, id, 1)[0];
+                    button.gameObject.AddComponent<UIButtonMessage>();
+                    button.gameObject.AddComponent<UICheckbox>();
+                    button.missionIds = new List<string> { "", id };
+                    JobsHost.Objects(button.starsGo, "Star", 3);
+                }
+                return page;
+            }));
+            w.chapterPathList = new List<string> { chapter, "", "", "", "", "", "", "", "" };
+            MissionDifficultyButton normal = JobsHost.Many<MissionDifficultyButton>(w.difficultyButtonsRoot, "Difficulty", 1)[0];
+            normal.difficulty = 1;
+            w.missionDifficultyButtons = new List<MissionDifficultyButton> { normal };
+            JobsHost.Objects(w.starsGo, "Star", 3);
+        }
+
+        // A tap on the map at a world position, as JGUI hands it to the battle's controller in its frame.
+        static void TapMap(Vector3 pos)
+        {
+            JGUI.instance.fingerInputs[0] = new JGUI.FingerInput { fingerId = 0, touchPhase = TouchPhase.Ended, isRayhit = true, beganRayhitPosition = pos, currentRayhitPosition = pos };
+            typeof(BattleController).GetMethod("Update", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Main.instance.currentBattleController, null);
+            EngineLoop.Step();
+        }
+
         [Fact]
-        public void NewPlayerGetsTheTutorialsFirstSteps()
+        public void NewPlayerTapsThroughEveryStepToTheTutorialsEndAndTheVillageInBuildMode()
         {
             using (new SavedPrefs(new[] { "TUTORIAL_PROGRESS" }, "TUTORIAL_PROGRESS0", "TUTORIAL_PROGRESS1", "TUTORIAL_PROGRESS2"))
             using (StartTitleTests.Village village = new StartTitleTests.Village())
             {
-                Resources.AddAsset(TutorialScenePath, MakeTutorialScene());
-                ChangeOnReadAll(village, "tutorialData", "IS_COMPLETE", false);
+                JobsHost.AddWindow<MissionWindow>("GUIPrefabs/Windows/MissionWindow", FillMissionWindow);
+                JobsHost.AddWindow<NicknameAskWindow>("GUIPrefabs/Windows/NicknameAskWindow", w => w.nicknameInput.label = Child(w.nicknameInput.gameObject, "Label").AddComponent<UILabel>());
+                TutorialNotFinished(village);
 
-                // The player starts the game again, with the tutorial's references that the Main prefab and the NguiHud
-                // scene hold (start/ sets none of them).
+                // The player starts the game: the intro shows its picture until its button is tapped.
                 Main before = Main.instance;
                 Main.instance.Reload();
-                Assert.True(StepRestart(before, () => Hud("Hud/TutorialScene/Step01_Intro") != null, () =>
-                {
-                    TutorialController tutorial = Main.instance.GetComponent<TutorialController>();
-                    tutorial.tutorialScenePrefab = TutorialScenePath;
-                    tutorial.tutorialUpArrowPrefab = "JobsTutorial/ArrowUp";
-                    tutorial.tutorialDownArrowPrefab = "JobsTutorial/ArrowDown";
-                    tutorial.tutorialLeftArrwPrefab = "JobsTutorial/ArrowLeft";
-                    tutorial.tutorialNameForPreset1 = "Step02_EnterBuild";
-                    NguiController.instance.tutorialHudParent = Hud("Hud");
-                }));
-
-                GameObject intro = Hud("Hud/TutorialScene/Step01_Intro").gameObject;
-                Assert.True(Main.instance.tutorialController.enabled);
+                Assert.True(StepRestart(before, () => ShownStep("Step01_Intro") != null));
+                AttackHud hud = MissionScreens();
+                GameObject intro = ShownStep("Step01_Intro");
                 Assert.Equal(Main.GameModeLoadingState.LOADING, Main.instance.gameModeLoadingState);
                 Assert.False(NguiController.instance.buildHud.activeSelf);
-                Assert.True(intro.activeInHierarchy);
                 Assert.Equal("Tutorial_Intro", intro.GetComponent<TutorialConfiguration>().targetTexture.mainTexture.name);
-                Assert.False(Hud("Hud/TutorialScene/Step02_EnterBuild").gameObject.activeSelf);
-                Assert.False(Hud("Hud/TutorialScene/Step03_SelectTownHall").gameObject.activeSelf);
-
                 Tap(Hud("Hud/TutorialScene/Step01_Intro/Next"), "OnClick");
                 Assert.False(intro.activeSelf);
-                Assert.True(Hud("Hud/TutorialScene/Step02_EnterBuild").gameObject.activeSelf);
-                Assert.Equal("Step02_EnterBuild", PlayerPrefs.GetString("TUTORIAL_PROGRESS"));
+
+                // The attack mission starts; the player sends the five barbarians, the battle ends and the result's
+                // button brings the player home to the village in build mode.
+                AttackController attack = Main.instance.attackController;
+                Assert.True(JobsHost.StepUntil(() => ShownStep("Step03_Attack") != null && Main.instance.gameMode == Main.GameModeType.ATTACK_MISSION
+                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE && attack.state == BattleController.StateType.NORMAL && JGUI.instance.isGameInputAllowed, 600), "mission: " + Main.instance.gameMode + " " + Main.instance.gameModeLoadingState);
+                Assert.Equal("M1001", attack.currentMissionTable.id);
+                Player.PlayerData me = Main.instance.myPlayerDataManager.playerData;
+                AttackDeployButton barbarians = hud.deploybuttonsUiGrid.GetComponentsInChildren<AttackDeployButton>(true).Single(b => b.deployTroopType == TroopType.BARBARIAN);
+
+                Tap(barbarians, "Process");
+                for (int i = 0; i < 5; i++) TapMap(new Vector3(36.5f, 0f, -21.5f));
+                Assert.True(me.troopData.isAllTroopObjectsDeployed);
+                MissionWindow result = null;
+                Assert.True(JobsHost.StepUntil(() => (result = WindowManager.instance.curWindow as MissionWindow) != null, 6000), "battle " + attack.state);
+                Assert.Equal(BattleController.StateType.WIN, attack.state);
+                Tap(result, "OnClickReturnButton");
+
+                // Home, the village step waits for its button; the town hall step for the town hall to be selected.
+                Assert.True(JobsHost.StepUntil(() => ShownStep("Step04_Village") != null && Main.instance.gameMode == Main.GameModeType.BUILD
+                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.ZOOM_COMPLETE, 900), "home: " + Main.instance.gameMode + " " + Main.instance.gameModeLoadingState);
+                Assert.Equal("Step04_Village", PlayerPrefs.GetString("TUTORIAL_PROGRESS"));
+                me = Main.instance.myPlayerDataManager.playerData;
+                Assert.Equal(1000, me.bgData.totalGold);
+                Tap(Hud("Hud/TutorialScene/Step04_Village/Next"), "OnClick");
+                Assert.NotNull(ShownStep("Step05_SelectTownHall"));
+                Assert.Equal("Step05_SelectTownHall", PlayerPrefs.GetString("TUTORIAL_PROGRESS"));
+                Main.instance.buildController.OpenBgMenu(me.bgData.cachedBgTownHall);
+                EngineLoop.Step();
+
+                // The tutorial's end: the player's nickname goes to the server, which keeps the tutorial finished, and
+                // the village is read again and comes up in build mode.
+                NicknameAskWindow nickname = Assert.IsType<NicknameAskWindow>(WindowManager.instance.curWindow);
+                nickname.nicknameInput.text = "Newcomer";
+                Tap(nickname, "OnClickSubmitButton");
+                Assert.True(JobsHost.StepUntil(() => nickname.nicknameConfirmPopup.activeSelf, 60));
+                Assert.Equal("Newcomer", village.Server.Requests().Single(r => r.path == "/game/tutorialend").data["nickname"]);
+                Assert.False(PlayerPrefs.HasKey("TUTORIAL_PROGRESS"));
+                Tap(nickname, "OnClickNicknameConfirmButton");
+                Assert.True(JobsHost.StepUntil(() => StartScene.VillageUp && !Main.instance.tutorialController.enabled && Hud("Hud/TutorialScene") == null, 900));
+                Assert.True(Main.instance.myPlayerDataManager.isTutorialComplete);
+                Assert.Equal("Newcomer", Main.instance.myPlayerDataManager.playerData.basicData.nickname);
+
+                // The server kept it: the next start goes straight to the village.
+                before = Main.instance;
+                Main.instance.Reload();
+                Assert.True(StepRestart(before, () => StartScene.VillageUp));
+                Assert.False(Main.instance.tutorialController.enabled);
+            }
+        }
+
+        // A player who quits at the town hall step and starts again is asked to go on, and gets the step back on the
+        // village of the shipped preset (the first mission won, its gold in the storage), not the server's.
+        [Fact]
+        public void RelaunchMidTutorialResumesTheRecordedStepOnItsPresetVillage()
+        {
+            using (new SavedPrefs(new[] { "TUTORIAL_PROGRESS" }, "TUTORIAL_PROGRESS0", "TUTORIAL_PROGRESS1", "TUTORIAL_PROGRESS2"))
+            using (StartTitleTests.Village village = new StartTitleTests.Village())
+            {
+                JobsHost.AddPopup<TwoButtonPopup>("GUIPrefabs/Popups/TwoButtonPopup");
+                TutorialNotFinished(village);
+                PlayerPrefs.SetString("TUTORIAL_PROGRESS", "Step05_SelectTownHall");
+                Main before = Main.instance;
+                Main.instance.Reload();
+                Assert.True(StepRestart(before, () => StartScene.VillageUp && Shown<TwoButtonPopup>() != null));
+
+                Player.PlayerData me = Main.instance.myPlayerDataManager.playerData;
+                Assert.Equal(1000, me.bgData.totalGold);
+                Assert.NotNull(me.bgData.cachedBgTownHall.compBgObject);
+                Tap(Shown<TwoButtonPopup>(), "OnClickFirstButton");
+                Assert.True(JobsHost.StepUntil(() => ShownStep("Step05_SelectTownHall") != null, 60));
+                Assert.Null(ShownStep("Step01_Intro"));
+                Assert.Null(ShownStep("Step04_Village"));
             }
         }
 
