@@ -368,7 +368,6 @@ namespace Game.Tests
                 Assert.Equal("M1001", attack.currentMissionTable.id);
                 Player.PlayerData me = Main.instance.myPlayerDataManager.playerData;
                 AttackDeployButton barbarians = hud.deploybuttonsUiGrid.GetComponentsInChildren<AttackDeployButton>(true).Single(b => b.deployTroopType == TroopType.BARBARIAN);
-
                 Tap(barbarians, "Process");
                 for (int i = 0; i < 5; i++) TapMap(new Vector3(36.5f, 0f, -21.5f));
                 Assert.True(me.troopData.isAllTroopObjectsDeployed);
