@@ -171,6 +171,10 @@ public class AttackDeployButton : MonoBehaviour {
         {
             Main.instance.guildAttackController.isPressActiveButton = false;
         }
+        else if (Main.instance.gameMode == Main.GameModeType.HADES_MISSION)
+        {
+            Main.instance.hadesMissionController.isPressActiveButton = false;
+        }
 
         // The hero must be chosen before OnDeployButtonClick runs. Defense modes fall into the
         // final else and set the attack controller's hero.
@@ -184,6 +188,10 @@ public class AttackDeployButton : MonoBehaviour {
             else if (Main.instance.gameMode == Main.GameModeType.TRAINING)
             {
                 Main.instance.trainingController.selectedHero = currentHeroObject;
+            }
+            else if (Main.instance.gameMode == Main.GameModeType.HADES_MISSION)
+            {
+                Main.instance.hadesMissionController.selectedHero = currentHeroObject;
             }
             else
                 Main.instance.attackController.selectedHero = currentHeroObject;
@@ -204,6 +212,9 @@ public class AttackDeployButton : MonoBehaviour {
                 break;
             case Main.GameModeType.GUILD_ATTACK:
                 Main.instance.guildAttackController.OnDeployButtonClick(deployTroopType, _isPresetTroop);
+                break;
+            case Main.GameModeType.HADES_MISSION:
+                Main.instance.hadesMissionController.OnDeployButtonClick(deployTroopType, _isPresetTroop);
                 break;
         }
     }

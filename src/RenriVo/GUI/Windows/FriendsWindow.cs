@@ -1906,7 +1906,7 @@ namespace RenriVo.GUI.Windows
                 Dictionary<string, object> responseParam = responseData.GetObject("basicData") as Dictionary<string, object>;
                 // The recommended flag comes from the server reply, so the input field hides once
                 // it is accepted.
-                Main.instance.myPlayerDataManager.playerData.basicData.recommended = responseParam.GetBool("RECOMMENDATION");
+                Main.instance.myPlayerDataManager.playerData.basicData.recommended = responseParam.GetBool("RECOMMENDED");
                 // Zero forces a fetch on the next open of the tab.
                 _recommenderConnectedTime = 0;
                 InitInputField();
