@@ -161,12 +161,17 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
-        public void Mission_DefenseMissionStartsAndItsFirstWaveComes()
+        // Won: five barbarians go down on each wave as it comes in, and every wave's troops die. Lost: three
+        // barbarians by the town hall take the first wave, but the second outlasts its wave's time limit.
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void Mission_DefenseMissionStartsAndItsFirstWaveComes(bool won)
         {
             using (var village = new StartTitleTests.Village())
             {
                 DefenseHud hud = Battle.DefenseHud();
+                ((Dictionary<string, object>)((Dictionary<string, object>)village.Server.GetPlayer(JWWW.instance.uid).state["troopData"])["TROOPOBJECTS"])["BARBARIAN"] = 10;
                 MissionWindow window = OpenMissionWindow(village);
 
                 StartMission(window, "M1002");
@@ -181,8 +186,43 @@ namespace Game.Tests
                 Player.PlayerData me = Main.instance.myPlayerDataManager.playerData;
                 Assert.NotNull(me.bgData.cachedBgTownHall.compBgObject);
                 Assert.Single(defense.heroObjectsInHeroTemple);
-                Assert.True(JobsHost.StepUntil(() => defense.state == BattleController.StateType.BATTLE
-                    && me.enemyPlayerData.troopData.deployedTroopObjects.Count == 3, 300), "defense " + defense.state + " " + me.enemyPlayerData.troopData.deployedTroopObjects.Count);
+                List<TroopObject> enemies = me.enemyPlayerData.troopData.deployedTroopObjects;
+                Assert.True(JobsHost.StepUntil(() => defense.state == BattleController.StateType.BATTLE && enemies.Count == 3, 300), "defense " + defense.state + " " + enemies.Count);
+                int since = village.Server.Requests().Count;
+
+                AttackDeployButton barbarians = hud.deploybuttonsUiGrid.GetComponentsInChildren<AttackDeployButton>(true).Single(b => b.deployTroopType == TroopType.BARBARIAN);
+                Battle.Tap(barbarians.gameObject, "Process");
+                Vector3 first = won ? enemies[0].position : me.bgData.cachedBgTownHall.position + new Vector3(-3f, 0f, 0f);
+                for (int i = 0; i < (won ? 5 : 3); i++) Battle.TapMap(first);
+                // The first wave falls and the second (two barbarians) comes in.
+                Assert.True(JobsHost.StepUntil(() => enemies.Count == 5, 1500), "wave " + defense.currentWave + " " + enemies.Count);
+                if (won)
+                {
+                    JobsHost.StepUntil(() => false, 6);
+                    for (int i = 0; i < 5; i++) Battle.TapMap(enemies[4].position);
+                }
+
+                // The battle ends, and after the end's pause the mission window shows the result.
+                MissionWindow result = null;
+                Assert.True(JobsHost.StepUntil(() => (result = Battle.Live<MissionWindow>()) != null, 1500), "defense " + defense.state + " " + me.enemyPlayerData.troopData.deadTroopObjectCount);
+                Assert.Equal(won ? BattleController.StateType.WIN : BattleController.StateType.LOSE, defense.state);
+                Assert.Equal(won, result.missionSuccessFrameGo.activeSelf);
+                Assert.Equal(!won, result.missionFailedFrameGo.activeSelf);
+                Assert.Equal(won, me.missionData.GetMissionProgressInfo("M1002").isComplete);
+                if (!won)
+                {
+                    // Lost with the town hall standing: the two of the second wave were still alive.
+                    Assert.True(me.bgData.cachedBgTownHall.isAlive);
+                    Assert.Equal(3, me.enemyPlayerData.troopData.deadTroopObjectCount);
+                }
+
+                // Back home, the mission's end goes to the server with the next sync.
+                Battle.Tap(result.gameObject, "OnClickReturnButton");
+                Assert.True(JobsHost.StepUntil(() => StartScene.VillageUp, 900));
+                Assert.True(JobsHost.StepUntil(() => JobsVillage.Logs(village, since).Any(l => JobsVillage.Code(l) == (int)ActionLogType.MISSION_DEFENSE_END), 3000));
+                Dictionary<string, object> end = JobsVillage.Data(JobsVillage.Logs(village, since).Single(l => JobsVillage.Code(l) == (int)ActionLogType.MISSION_DEFENSE_END));
+                Assert.Equal("M1002", end["MISSION_ID"]);
+                Assert.Equal(won ? 100 : 55, Convert.ToInt32(end["DESTROY_RATE"]));
             }
         }
 
