@@ -226,6 +226,61 @@ namespace Game.Tests
             }
         }
 
+        // The Hades mission's deploy bar: a tap on a troop button and then on the map puts down that kind,
+        // each kind in turn; a tap on the hero's button and then on the map puts the hero down.
+        [Fact]
+        public void Mission_HadesMissionDeploysTheTroopKindAndTheHeroTapped()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                ((Dictionary<string, object>)((Dictionary<string, object>)village.Server.GetPlayer(JWWW.instance.uid).state["troopData"])["TROOPOBJECTS"])["ARCHER"] = 5;
+                Battle.ModeScreens();
+                Battle.LaterVillage(village);
+                HadesMissionHud hud = Battle.HadesHud();
+                JobsHost.AddWindow<HadesMissionBattleWindow>("GUIPrefabs/Windows/HadesMissionBattleWindow", w =>
+                {
+                    w.battleWindowComponents = Battle.HeroSlots(w.gameObject);
+                    w.troopGridContentPrefab = JobsHost.Prefab<TroopComponent>("TroopRow");
+                    w.armyShipTroopsGrid.transform.SetParent(JobsHost.Many<UIDraggablePanel>(w.gameObject, "TroopPanel", 1)[0].transform, false);
+                });
+                // Hades' village, as the server reads it for the mission (until the server answers it itself).
+                village.Server.testAnswer = (r, p) => r.path == "/mission/hades/read"
+                    ? new KeyValuePair<int, Dictionary<string, object>>(0, new Dictionary<string, object> { { "PlayerData", new Dictionary<string, object>(p.state) }, { "EnemyData", Battle.HadesVillage() } })
+                    : (KeyValuePair<int, Dictionary<string, object>>?)null;
+                // The ring the Main prefab's Hades controller puts under the selected hero.
+                HadesMissionController hades = Main.instance.hadesMissionController;
+                hades.heroSelectionPrefabRes = "Effect/HeroSelection";
+                Resources.AddAsset(hades.heroSelectionPrefabRes, EngineLoop.MakeAsset(() => new GameObject("HeroSelection")));
+                HadesMissionBattleWindow window = WindowManager.instance.PushWindow<HadesMissionBattleWindow>("H1001");
+                Battle.Tap(window.gameObject, "OnClickAttackButton");
+                Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.HADES_MISSION
+                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE && JGUI.instance.isGameInputAllowed, 600), "hades: " + Main.instance.gameMode + " " + Main.instance.gameModeLoadingState);
+                Assert.True(JobsHost.StepUntil(() => hades.state == BattleController.StateType.BATTLE, 600), "hades " + hades.state);
+
+                Player.PlayerData me = Main.instance.myPlayerDataManager.playerData;
+                Vector3 east = new Vector3(36.5f, 0f, -21.5f);
+                AttackDeployButton[] troopButtons = hud.deploybuttonsUiGrid.GetComponentsInChildren<AttackDeployButton>(true);
+                foreach (TroopType kind in new[] { TroopType.ARCHER, TroopType.BARBARIAN })
+                {
+                    Battle.Tap(troopButtons.Single(b => b.deployTroopType == kind).gameObject, "Process");
+                    Battle.TapMap(east);
+                    Assert.Equal(1, me.troopData.deployedTroopObjects.Count(t => t.troopType == kind));
+                }
+                Assert.Equal(2, me.troopData.deployedTroopObjects.Count);
+                Assert.Equal(0, me.heroData.deployedHeroObjectCount);
+
+                // The hero is the temple's knight, whom the battle window sent out.
+                AttackDeployButton heroButton = hud.heroDeployButtons[0];
+                Assert.Equal("knight_man_1", heroButton.currentHeroObject.heroProductTable.id);
+                Battle.Tap(heroButton.gameObject, "Process");
+                Assert.Same(heroButton.currentHeroObject, hades.selectedHero);
+                Battle.TapMap(east);
+                Assert.Equal(1, me.heroData.deployedHeroObjectCount);
+                Assert.True(heroButton.currentHeroObject.isDeployed);
+                Assert.Equal(2, me.troopData.deployedTroopObjects.Count);
+            }
+        }
+
         [Fact]
         public void Mission_HadesMissionStartsFromItsBattleWindow()
         {
