@@ -164,6 +164,52 @@ namespace Game.Tests
             }
         }
 
+        // The friends window's own recommender tab: the name sent, the server keeps the recommendation and
+        // the tab hides its name input, the player now marked as having named a recommender.
+        [Fact]
+        public void FriendsWindowRecommenderTabHidesItsInputOnceSent()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                JobsSocial.AddPopups();
+                OtherPlayer recommender = new OtherPlayer(village.Server, "recommender");
+                recommender.Send("/game/change/nick", new Dictionary<string, object> { { "nickname", "Mira" } });
+                JobsHost.AddWindow<FriendsWindow>("GUIPrefabs/Windows/FriendsWindow", w =>
+                {
+                    w.gameFriendTabButton.isChecked = true;
+                    w.friendsListComponentPrefab = JobsSocial.Row<FriendListComponent>();
+                    w.inputRewardDesc.font = w.inputRewardDesc.gameObject.AddComponent<UIFont>();
+                    new GameObject("Icon").transform.SetParent(w.InputRewardGemRoot.transform, false);
+                    JobsSocial.InScrollView(w.friendsListGrid, w.waitingFriendGrid, w.recommendGameFriendGrid);
+                    // The recommender tab's input panel stays hidden until the tab has read the player's state.
+                    w.InputPanel.SetActive(false);
+                });
+
+                NguiController.instance.buildHud.SendMessage("OnClickFriendButton");
+                FriendsWindow window = WindowManager.instance.GetWindow<FriendsWindow>();
+                window.gameObject.SendMessage("OnClickRecommenderTabButton");
+                Assert.True(JobsHost.StepUntil(() => window.InputPanel.activeSelf));
+                Assert.True(window.recommenderTab.activeSelf);
+                Assert.True(window.nicknameInputGo.activeSelf);
+                Assert.False(Main.instance.myPlayerDataManager.playerData.basicData.recommended);
+
+                // A guest is refused here; a player whose account is linked sends the name. (The platforms'
+                // sign-in is not on this machine, so the link the login would report is given.)
+                window.inputNickName.text = "Mira";
+                window.gameObject.SendMessage("OnClickRecommenderSubmitButton");
+                JobsHost.StepUntil(() => false, 5);
+                Assert.DoesNotContain(village.Server.Requests(), r => r.path == "/game/recommendation");
+                typeof(Main).GetField("_integrationOK", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(Main.instance, true);
+                window.gameObject.SendMessage("OnClickRecommenderSubmitButton");
+                Assert.True(JobsHost.StepUntil(() => JobsSocial.Popup() is OneButtonPopup));
+                Assert.Equal("Mira", village.Server.Requests().FindLast(r => r.path == "/game/recommendation").data["nickname"]);
+                Assert.Equal(1L, Convert.ToInt64(((Dictionary<string, object>)village.Server.GetPlayer(recommender.uid).state["basicData"])["RECOMMENDATION"]));
+                Assert.True(Main.instance.myPlayerDataManager.playerData.basicData.recommended);
+                Assert.False(window.nicknameInputGo.activeSelf);
+                Assert.True(window.rewardCompleteTextGo.activeSelf);
+            }
+        }
+
         [Fact]
         public void RecommenderIsNamedAndAGiftCodeIsRefusedEmptyThenSent()
         {
