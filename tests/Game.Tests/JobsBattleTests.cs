@@ -161,12 +161,17 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
-        public void Mission_DefenseMissionStartsAndItsFirstWaveComes()
+        // Won: five barbarians go down on each wave as it comes in, and every wave's troops die. Lost: three
+        // barbarians by the town hall take the first wave, but the second outlasts its wave's time limit.
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void Mission_DefenseMissionStartsAndItsFirstWaveComes(bool won)
         {
             using (var village = new StartTitleTests.Village())
             {
                 DefenseHud hud = Battle.DefenseHud();
+                ((Dictionary<string, object>)((Dictionary<string, object>)village.Server.GetPlayer(JWWW.instance.uid).state["troopData"])["TROOPOBJECTS"])["BARBARIAN"] = 10;
                 MissionWindow window = OpenMissionWindow(village);
 
                 StartMission(window, "M1002");
@@ -181,8 +186,98 @@ namespace Game.Tests
                 Player.PlayerData me = Main.instance.myPlayerDataManager.playerData;
                 Assert.NotNull(me.bgData.cachedBgTownHall.compBgObject);
                 Assert.Single(defense.heroObjectsInHeroTemple);
-                Assert.True(JobsHost.StepUntil(() => defense.state == BattleController.StateType.BATTLE
-                    && me.enemyPlayerData.troopData.deployedTroopObjects.Count == 3, 300), "defense " + defense.state + " " + me.enemyPlayerData.troopData.deployedTroopObjects.Count);
+                List<TroopObject> enemies = me.enemyPlayerData.troopData.deployedTroopObjects;
+                Assert.True(JobsHost.StepUntil(() => defense.state == BattleController.StateType.BATTLE && enemies.Count == 3, 300), "defense " + defense.state + " " + enemies.Count);
+                int since = village.Server.Requests().Count;
+
+                AttackDeployButton barbarians = hud.deploybuttonsUiGrid.GetComponentsInChildren<AttackDeployButton>(true).Single(b => b.deployTroopType == TroopType.BARBARIAN);
+                Battle.Tap(barbarians.gameObject, "Process");
+                Vector3 first = won ? enemies[0].position : me.bgData.cachedBgTownHall.position + new Vector3(-3f, 0f, 0f);
+                for (int i = 0; i < (won ? 5 : 3); i++) Battle.TapMap(first);
+                // The first wave falls and the second (two barbarians) comes in.
+                Assert.True(JobsHost.StepUntil(() => enemies.Count == 5, 1500), "wave " + defense.currentWave + " " + enemies.Count);
+                if (won)
+                {
+                    JobsHost.StepUntil(() => false, 6);
+                    for (int i = 0; i < 5; i++) Battle.TapMap(enemies[4].position);
+                }
+
+                // The battle ends, and after the end's pause the mission window shows the result.
+                MissionWindow result = null;
+                Assert.True(JobsHost.StepUntil(() => (result = Battle.Live<MissionWindow>()) != null, 1500), "defense " + defense.state + " " + me.enemyPlayerData.troopData.deadTroopObjectCount);
+                Assert.Equal(won ? BattleController.StateType.WIN : BattleController.StateType.LOSE, defense.state);
+                Assert.Equal(won, result.missionSuccessFrameGo.activeSelf);
+                Assert.Equal(!won, result.missionFailedFrameGo.activeSelf);
+                Assert.Equal(won, me.missionData.GetMissionProgressInfo("M1002").isComplete);
+                if (!won)
+                {
+                    // Lost with the town hall standing: the two of the second wave were still alive.
+                    Assert.True(me.bgData.cachedBgTownHall.isAlive);
+                    Assert.Equal(3, me.enemyPlayerData.troopData.deadTroopObjectCount);
+                }
+
+                // Back home, the mission's end goes to the server with the next sync.
+                Battle.Tap(result.gameObject, "OnClickReturnButton");
+                Assert.True(JobsHost.StepUntil(() => StartScene.VillageUp, 900));
+                Assert.True(JobsHost.StepUntil(() => JobsVillage.Logs(village, since).Any(l => JobsVillage.Code(l) == (int)ActionLogType.MISSION_DEFENSE_END), 3000));
+                Dictionary<string, object> end = JobsVillage.Data(JobsVillage.Logs(village, since).Single(l => JobsVillage.Code(l) == (int)ActionLogType.MISSION_DEFENSE_END));
+                Assert.Equal("M1002", end["MISSION_ID"]);
+                Assert.Equal(won ? 100 : 55, Convert.ToInt32(end["DESTROY_RATE"]));
+            }
+        }
+
+        // The Hades mission's deploy bar: a tap on a troop button and then on the map puts down that kind,
+        // each kind in turn; a tap on the hero's button and then on the map puts the hero down.
+        [Fact]
+        public void Mission_HadesMissionDeploysTheTroopKindAndTheHeroTapped()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                ((Dictionary<string, object>)((Dictionary<string, object>)village.Server.GetPlayer(JWWW.instance.uid).state["troopData"])["TROOPOBJECTS"])["ARCHER"] = 5;
+                Battle.ModeScreens();
+                Battle.LaterVillage(village);
+                HadesMissionHud hud = Battle.HadesHud();
+                JobsHost.AddWindow<HadesMissionBattleWindow>("GUIPrefabs/Windows/HadesMissionBattleWindow", w =>
+                {
+                    w.battleWindowComponents = Battle.HeroSlots(w.gameObject);
+                    w.troopGridContentPrefab = JobsHost.Prefab<TroopComponent>("TroopRow");
+                    w.armyShipTroopsGrid.transform.SetParent(JobsHost.Many<UIDraggablePanel>(w.gameObject, "TroopPanel", 1)[0].transform, false);
+                });
+                // Hades' village, as the server reads it for the mission (until the server answers it itself).
+                village.Server.testAnswer = (r, p) => r.path == "/mission/hades/read"
+                    ? new KeyValuePair<int, Dictionary<string, object>>(0, new Dictionary<string, object> { { "PlayerData", new Dictionary<string, object>(p.state) }, { "EnemyData", Battle.HadesVillage() } })
+                    : (KeyValuePair<int, Dictionary<string, object>>?)null;
+                // The ring the Main prefab's Hades controller puts under the selected hero.
+                HadesMissionController hades = Main.instance.hadesMissionController;
+                hades.heroSelectionPrefabRes = "Effect/HeroSelection";
+                Resources.AddAsset(hades.heroSelectionPrefabRes, EngineLoop.MakeAsset(() => new GameObject("HeroSelection")));
+                HadesMissionBattleWindow window = WindowManager.instance.PushWindow<HadesMissionBattleWindow>("H1001");
+                Battle.Tap(window.gameObject, "OnClickAttackButton");
+                Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.HADES_MISSION
+                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE && JGUI.instance.isGameInputAllowed, 600), "hades: " + Main.instance.gameMode + " " + Main.instance.gameModeLoadingState);
+                Assert.True(JobsHost.StepUntil(() => hades.state == BattleController.StateType.BATTLE, 600), "hades " + hades.state);
+
+                Player.PlayerData me = Main.instance.myPlayerDataManager.playerData;
+                Vector3 east = new Vector3(36.5f, 0f, -21.5f);
+                AttackDeployButton[] troopButtons = hud.deploybuttonsUiGrid.GetComponentsInChildren<AttackDeployButton>(true);
+                foreach (TroopType kind in new[] { TroopType.ARCHER, TroopType.BARBARIAN })
+                {
+                    Battle.Tap(troopButtons.Single(b => b.deployTroopType == kind).gameObject, "Process");
+                    Battle.TapMap(east);
+                    Assert.Equal(1, me.troopData.deployedTroopObjects.Count(t => t.troopType == kind));
+                }
+                Assert.Equal(2, me.troopData.deployedTroopObjects.Count);
+                Assert.Equal(0, me.heroData.deployedHeroObjectCount);
+
+                // The hero is the temple's knight, whom the battle window sent out.
+                AttackDeployButton heroButton = hud.heroDeployButtons[0];
+                Assert.Equal("knight_man_1", heroButton.currentHeroObject.heroProductTable.id);
+                Battle.Tap(heroButton.gameObject, "Process");
+                Assert.Same(heroButton.currentHeroObject, hades.selectedHero);
+                Battle.TapMap(east);
+                Assert.Equal(1, me.heroData.deployedHeroObjectCount);
+                Assert.True(heroButton.currentHeroObject.isDeployed);
+                Assert.Equal(2, me.troopData.deployedTroopObjects.Count);
             }
         }
 
