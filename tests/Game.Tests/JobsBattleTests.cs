@@ -243,10 +243,6 @@ namespace Game.Tests
                     w.troopGridContentPrefab = JobsHost.Prefab<TroopComponent>("TroopRow");
                     w.armyShipTroopsGrid.transform.SetParent(JobsHost.Many<UIDraggablePanel>(w.gameObject, "TroopPanel", 1)[0].transform, false);
                 });
-                // Hades' village, as the server reads it for the mission (until the server answers it itself).
-                village.Server.testAnswer = (r, p) => r.path == "/mission/hades/read"
-                    ? new KeyValuePair<int, Dictionary<string, object>>(0, new Dictionary<string, object> { { "PlayerData", new Dictionary<string, object>(p.state) }, { "EnemyData", Battle.HadesVillage() } })
-                    : (KeyValuePair<int, Dictionary<string, object>>?)null;
                 // The ring the Main prefab's Hades controller puts under the selected hero.
                 HadesMissionController hades = Main.instance.hadesMissionController;
                 hades.heroSelectionPrefabRes = "Effect/HeroSelection";
@@ -258,7 +254,7 @@ namespace Game.Tests
                 Assert.True(JobsHost.StepUntil(() => hades.state == BattleController.StateType.BATTLE, 600), "hades " + hades.state);
 
                 Player.PlayerData me = Main.instance.myPlayerDataManager.playerData;
-                Vector3 east = new Vector3(36.5f, 0f, -21.5f);
+                Vector3 east = new Vector3(36.5f, 0f, -40.5f);
                 AttackDeployButton[] troopButtons = hud.deploybuttonsUiGrid.GetComponentsInChildren<AttackDeployButton>(true);
                 foreach (TroopType kind in new[] { TroopType.ARCHER, TroopType.BARBARIAN })
                 {
@@ -694,14 +690,6 @@ namespace Game.Tests
             NetworkManager.instance.RequestReadAll((error, data) => Main.instance.buildController.Exit(Main.GameModeType.BUILD,
                 new Dictionary<string, object> { { "PLAYER_DATA", data }, { "IS_ZOOM", false } }));
             Assert.True(JobsHost.StepUntil(() => StartScene.VillageUp && Main.instance.myPlayerDataManager.playerData.bgData.cachedBgHeroTemple.Count == 1, 900));
-        }
-
-        public static Dictionary<string, object> HadesVillage()
-        {
-            Dictionary<string, object> hades = EnemyVillage(9002);
-            hades["heroData"] = new Dictionary<string, object> { { "HERO_INFO_LIST", new Dictionary<string, object> { { "H", new Dictionary<string, object> {
-                { "HERO_ID", "H" }, { "HERO_PRODUCTTABLE_ID", "hades_1" } } } } } };
-            return hades;
         }
 
         // Another player's village to attack: a town hall and a builder's hut.
