@@ -22,7 +22,7 @@ using UnityEngine;
 
 namespace Start
 {
-    public static class StartScene
+    public static partial class StartScene
     {
         // The windows and popups of the NguiHud scene's WindowManager and PopupManager: {path, typeName}.
         static readonly List<UILoadManager.WindowTypeInfo> windows = new List<UILoadManager.WindowTypeInfo>();
@@ -46,6 +46,7 @@ namespace Start
             Resources.AddAsset(SystemMessagePath, EngineLoop.MakeAsset(MakeSystemMessage));
             Resources.AddAsset(IslandPath, EngineLoop.MakeAsset(MakeIsland));
             Resources.AddAsset(IslandPath + "_halftexture", EngineLoop.MakeAsset(MakeIsland));
+            RegisterVillageHud();
             EngineLoop.AddScene("Title", MakeTitle);
             EngineLoop.AddScene("NguiHud", MakeNguiHud);
             EngineLoop.AddScene("Reload", () => new GameObject("Reload").AddComponent<Reload>());
@@ -174,6 +175,7 @@ namespace Start
             popupManager.backColliderPrefab = backCollider;
             popupManager.WindowPrefabs = new List<UILoadManager.WindowTypeInfo>(popups);
             popupManager.preloadWindowPrefabs = new List<UILoadManager.WindowTypeInfo>();
+            FillVillageHud(root, ngui, popupManager);
         }
 
         // ---- prefabs ----
@@ -240,7 +242,7 @@ namespace Start
 
             BuildController build = main.GetComponent<BuildController>();
             build.sceneryResourcePath = "System/Bg/Scenery/Scenery_Sky";
-            build.jEffectResourcePath = "Effect/JEffect_Build_Prefab";
+            build.jEffectResourcePath = BuildEffectsPath;
             build.audioResourcePath = "Audio/AudioController_Build_Prefab";
             build.bgIslandCoverCloudNormalResourcePath = "System/Bg/Scenery/CoverCloud";
             build.guiTileRangeObjectPrefab = "System/Bg/GUITileGuide/GUITileRange_Prefab";
