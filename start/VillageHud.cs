@@ -1,7 +1,8 @@
 // The engine's part for what the village shows over its buildings: the build mode's effects prefab (at
 // BuildController.jEffectResourcePath), the NguiHud scene's prefabs NguiController makes over buildings (touch action
-// button, gold/nectar number, progress bar, a hero's level) with their parents, the heroes' models, the HUD's atlas (blank sprites under the names the code
-// reads), and the system popups the start path enqueues. Art stays blank.
+// button, gold/nectar number, progress bar, a hero's level, a guild hall's guild and war marks) with their parents, the
+// heroes' models, the HUD's atlas (blank sprites under the names the code reads), and the system popups the start path
+// enqueues. Art stays blank.
 using System.Collections.Generic;
 using RenriVo.AssistantSystem.J;
 using RenriVo.AssistantSystem.JTransform;
@@ -21,6 +22,8 @@ namespace Start
         const string GoldNectarNumberPath = "GUIPrefabs/Hud/UIGoldNectar";
         const string ProgressBarPath = "GUIPrefabs/Hud/UIProgressBar";
         const string HeroInfoPath = "GUIPrefabs/Hud/UIHeroInfo";
+        const string GuildInfoPath = "GUIPrefabs/Hud/UIGuildInfo";
+        const string GuildWarEffectPath = "Effect/GuildWarEffect";
         static readonly UILoadManager.WindowTypeInfo[] systemPopups =
         {
             new UILoadManager.WindowTypeInfo { path = "GUIPrefabs/Popups/SystemOneButtonPopup", typeName = typeof(SystemOneButtonPopup).Name },
@@ -47,6 +50,14 @@ namespace Start
             }));
             Resources.AddAsset(ProgressBarPath, EngineLoop.MakeAsset(MakeProgressBar));
             Resources.AddAsset(HeroInfoPath, EngineLoop.MakeAsset(MakeHeroInfo));
+            Resources.AddAsset(GuildInfoPath, EngineLoop.MakeAsset(() =>
+            {
+                UIGuildInfo info = new GameObject("UIGuildInfo").AddComponent<UIGuildInfo>();
+                info.labelGuildName = Child(info.gameObject, "GuildName", true).AddComponent<UILabel>();
+                info.textureGuildMark = Child(info.gameObject, "GuildMark", true).AddComponent<UITexture>();
+                return info.gameObject;
+            }));
+            Resources.AddAsset(GuildWarEffectPath, EngineLoop.MakeAsset(() => new GameObject("GuildWarEffect")));
             foreach (string kind in new[] { "sm", "st" })
             {
                 string bone = "heroani_" + kind + "_model";
@@ -65,6 +76,8 @@ namespace Start
             ngui.uiGoldNectarRes = GoldNectarNumberPath;
             ngui.uiProgressbarRes = ProgressBarPath;
             ngui.uiHeroInfoRes = HeroInfoPath;
+            ngui.uiGuildInfoRes = GuildInfoPath;
+            ngui.guildWarEffectRes = GuildWarEffectPath;
             ngui.progressbarUIParent = Child(root, "Progressbars", true).transform;
             ngui.guildHeroInfoUIParent = Child(root, "GuildHeroInfoUi", true).transform;
             popupManager.WindowPrefabs.AddRange(systemPopups);

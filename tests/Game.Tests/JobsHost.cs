@@ -104,9 +104,9 @@ namespace Game.Tests
 
         /// <summary>
         /// What a change of mode shows, as the NguiHud scene and the base system's prefab hold it: the
-        /// building menu HUD, the loading screens under Hud that NguiController picks by name, the
-        /// panel the buttons over the buildings fade with, the shakes of a hit building in a battle
-        /// mode (one per footprint size) and the bars over troops, heroes and buildings.
+        /// building menu HUD, the loading screens under Hud that NguiController picks by name and the
+        /// shakes of a hit building in a battle mode (one per footprint size). The bars over troops,
+        /// heroes and buildings and the panel the buttons over them fade with are start/'s.
         /// </summary>
         public static void ModeScreens()
         {
@@ -121,37 +121,15 @@ namespace Game.Tests
                 loading.uiSlider.foreground = new GameObject("Foreground").transform;
                 loading.uiSlider.foreground.SetParent(loading.uiSlider.transform, false);
             }
-            NguiController ngui = NguiController.instance;
-            if (ngui.informationUiParent.GetComponent<UIPanel>() == null) ngui.informationUiParent.gameObject.AddComponent<UIPanel>();
             ResourceManager resources = ResourceManager.instance;
             foreach (List<AnimationClip> shakes in new[] { resources.shakeFromEastSet, resources.shakeFromWestSet, resources.shakeFromSouthSet, resources.shakeFromNorthSet })
                 while (shakes.Count < 6) shakes.Add(new AnimationClip());
-            ngui.uiProgressbarRes = "GUIPrefabs/Hud/UIProgressBar";
-            Resources.AddAsset(ngui.uiProgressbarRes, Prefab<UIProgressInfo>("UIProgressBar"));
         }
 
         /// <summary>
-        /// The heroes' model prefabs (HeroResourceTable's bone, at heroani/sm|st/heroani_..._model):
-        /// the root bone with the head and the right hand under it, named as the program finds them,
-        /// and the animator that plays them.
+        /// The heroes' model prefabs: start/ registers them with the village's other prefabs.
         /// </summary>
-        public static void HeroModels()
-        {
-            foreach (string kind in new[] { "sm", "st" })
-            {
-                string bone = "heroani_" + kind + "_model";
-                Resources.AddAsset("heroani/" + kind + "/" + bone, EngineLoop.MakeAsset(() =>
-                {
-                    GameObject model = new GameObject(bone);
-                    model.AddComponent<Animator>();
-                    GameObject bip = new GameObject("Bip001");
-                    bip.transform.SetParent(model.transform, false);
-                    new GameObject("Bip001 Head").transform.SetParent(bip.transform, false);
-                    new GameObject("Bip001 R Hand").transform.SetParent(bip.transform, false);
-                    return model;
-                }));
-            }
-        }
+        public static void HeroModels() { StartScene.Register(); }
 
         /// <summary>
         /// A script as its prefab holds it: every empty reference a blank object of its type

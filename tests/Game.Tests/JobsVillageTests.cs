@@ -71,7 +71,7 @@ namespace Game.Tests
 
                 BgGoldMine mine = Assert.Single(bg.GetBgObjectsByBgType(BgType.GOLDMINE).Cast<BgGoldMine>());
                 Assert.Equal(BaseController.StateType.NORMAL, build.state);
-                Assert.Equal("8", mine.id);
+                Assert.Equal("10", mine.id);
                 Assert.Equal(1, mine.bgProductTable.level);
                 Assert.Equal(nectar - 150, bg.totalNectar);
                 Assert.Same(mine, bg.GetTile(mine.tileCoord.x + 2, mine.tileCoord.y + 2));
@@ -344,24 +344,9 @@ namespace Game.Tests
     /// </summary>
     static class JobsVillage
     {
-        // Prefabs on the build paths that the start leaves blank, by path: the build mode's effects (a gold mine's
-        // collect throws coins, each on a curve; any other effect asked for is skipped), the 3x3 tile guide with its
-        // colour pulse and the number a collect shows.
+        // Prefabs on the build paths that the start leaves blank, by path: the 3x3 tile guide with its colour pulse.
         static readonly Dictionary<string, Func<GameObject>> Prefabs = new Dictionary<string, Func<GameObject>>
         {
-            { "Effect/JEffect_Build_Prefab", () =>
-            {
-                GameObject go = new GameObject("JEffect_Build_Prefab");
-                go.AddComponent<JEffect>().listEffects = new[] { "CollectGold01", "CollectGold02", "CollectGold03" }
-                    .Select(name => new JEffect.Effect { name = name, goEffectRes = "Effect/CollectGold", lifeTime = 3f }).ToList();
-                return go;
-            } },
-            { "Effect/CollectGold", () =>
-            {
-                JTransform_PositionYCurve coin = new GameObject("CollectGold").AddComponent<JTransform_PositionYCurve>();
-                coin.autoPlay = false;
-                return coin.gameObject;
-            } },
             { "System/Bg/GUITileGuide/GUITileGuide_3x3_Prefab", () =>
             {
                 GameObject go = new GameObject("GUITileGuide_3x3_Prefab");
@@ -370,11 +355,9 @@ namespace Game.Tests
                 plane.AddComponent<JMaterialColorSinAnimation>();
                 return go;
             } },
-            { NumberPath, () => JobsHost.Prefab<UIGoldNectarNumber>() },
         };
-        const string NumberPath = "GUIPrefabs/Hud/UIGoldNectar";
 
-        // Registers the prefabs (before the village starts: the build mode makes its effects when it starts).
+        // Registers the prefabs.
         public static void AddPrefabs()
         {
             foreach (var prefab in Prefabs)
@@ -401,10 +384,8 @@ namespace Game.Tests
 
         /// <summary>
         /// The parts of the NguiHud scene the build paths read that the start leaves blank: the try-action buttons'
-        /// scripts, what a change of mode shows (JobsHost.ModeScreens: the building menu HUD, the loading screens, the
-        /// fading panel of the information UI, the progress bars' prefab), the parent of the progress bars, the prefab
-        /// and parent of the numbers over buildings, the scene root's UIRoot, and the building menu's grid slide tween
-        /// and its delayed close.
+        /// scripts, what a change of mode shows (JobsHost.ModeScreens: the building menu HUD, the loading screens), the
+        /// scene root's UIRoot, and the building menu's grid slide tween and its delayed close.
         /// </summary>
         public static BuildingMenuUi GiveBuildHuds()
         {
@@ -416,11 +397,6 @@ namespace Game.Tests
                 b.uiImageButton.target = t.gameObject.AddComponent<UISprite>();
             }
             JobsHost.ModeScreens();
-            ngui.progressbarUIParent = new GameObject("Progressbars").transform;
-            ngui.progressbarUIParent.SetParent(ngui.transform, false);
-            ngui.uiGoldNectarRes = NumberPath;
-            ngui.guildHeroInfoUIParent = new GameObject("Numbers").transform;
-            ngui.guildHeroInfoUIParent.SetParent(ngui.transform, false);
             ngui.gameObject.AddComponent<UIRoot>();
             BuildingMenuUi menu = JobsHost.MenuHud();
             menu.gameObject.SetActive(false);

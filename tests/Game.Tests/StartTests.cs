@@ -14,7 +14,12 @@ using LocalizationSystem;
 using RenriVo.AssistantSystem.J;
 using RenriVo.Base;
 using RenriVo.Controller;
+using RenriVo.GUI;
+using RenriVo.GUI.BaseSystem;
+using RenriVo.GUI.Components;
+using RenriVo.GUI.Popup;
 using RenriVo.Manager;
+using Player.Hero;
 using Start;
 using UnityEngine;
 using Xunit;
@@ -80,8 +85,10 @@ namespace Game.Tests
         /// <summary>
         /// The village brought up for a test: the game-server stand-in on a free port (named in a copy of
         /// the shipped resources' settings, which UNITY_RESOURCES_PATH points at), start/'s scenes put up and
-        /// the frames stepped until the village is up (bounded). Dispose ends the start and the server and
-        /// points the resources back, also when the set-up threw.
+        /// the frames stepped until the village is up, or until up holds (bounded). newPlayer, when given, is
+        /// the new player's data the server starts from (as its --data file); with serverUp false the server
+        /// is not started and the port stays unanswered. Dispose ends the start and the server and points the
+        /// resources back, also when the set-up threw.
         /// </summary>
         public sealed class Village : IDisposable
         {
@@ -89,15 +96,17 @@ namespace Game.Tests
             readonly string _root = Path.Combine(Path.GetTempPath(), "start-village-" + Guid.NewGuid().ToString("N"));
             public readonly Server Server;
 
-            public Village()
+            public Village(string newPlayer = null, bool serverUp = true, Func<bool> up = null)
             {
                 TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
                 probe.Start();
                 int port = ((IPEndPoint)probe.LocalEndpoint).Port;
                 probe.Stop();
-                Server = new Server(port);
+                string newPlayerPath = newPlayer == null ? null : _root + ".json";
+                Server = new Server(port, newPlayerPath);
                 try
                 {
+                    if (newPlayer != null) File.WriteAllText(newPlayerPath, newPlayer);
                     string shipped = Path.Combine(AppContext.BaseDirectory, "Resources");
                     foreach (string file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
                     {
@@ -109,12 +118,13 @@ namespace Game.Tests
                     File.WriteAllText(ini, Regex.Replace(File.ReadAllText(ini), "(?m)^serverInfoURL *=.*$", "serverInfoURL = " + Server.baseUrl + Server.ServerMessagePath));
                     Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", _root);
                     Resources.UnloadAsset(Resources.Load("MyIni", typeof(TextAsset)));
-                    Server.Start();
+                    if (serverUp) Server.Start();
 
                     StartScene.Register();
                     StartScene.LoadTitle();
                     Stopwatch watch = Stopwatch.StartNew();
-                    for (int frame = 0; !StartScene.VillageUp && frame < 3000 && watch.ElapsedMilliseconds < 60000; frame++)
+                    up = up ?? (() => StartScene.VillageUp);
+                    for (int frame = 0; !up() && frame < 3000 && watch.ElapsedMilliseconds < 60000; frame++)
                     {
                         EngineLoop.Step();
                         Thread.Sleep(1);
@@ -140,19 +150,49 @@ namespace Game.Tests
                     }
                     Directory.Delete(_root, true);
                 }
+                File.Delete(_root + ".json");
                 Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", _resourcesBefore);
             }
         }
 
-        [Fact]
-        public void TitleReachesVillageOfServersUserData()
+        // A village a player has lived in, as the server keeps it, its times around now (server time, ms): one of each
+        // building kind the tables hold; a gold mine with gold left since an hour ago, past the harvest button's regen
+        // time; the gold storage full; the cloud altar being upgraded; six barbarians training in the barrack; the
+        // barbarian's research under way in the laboratory; a knight in the hero temple.
+        static string LivedInVillage(long now)
         {
-            using (Village village = new Village())
+            return ("{'tutorialData':{'IS_COMPLETE':true},'basicData':{'LEVEL':3,'EXP':40,'TROPHY':120,'NICKNAME':'Lived','GEM':500}," +
+                "'bgData':{'VER':101,'CREATED_BGOBJECT_COUNT':13,'BGOBJECTS':{" +
+                "'1':{'UID':'1','PID':102,'TC':[20,20]}," +
+                "'2':{'UID':'2','PID':201,'TC':[15,20],'GOLD':1000,'NECTAR':0}," +
+                "'3':{'UID':'3','PID':302,'TC':[26,20],'GOLD':0,'NECTAR':1500}," +
+                "'4':{'UID':'4','PID':501,'TC':[20,26]}," +
+                "'5':{'UID':'5','PID':401,'TC':[14,26],'TRAIN_START_TIME':" + (now - 5000) + ",'TRAIN_ELAPSED_TIME':0,'TRAIN_STOP':false,'TROOP_QUEUE':[['BARBARIAN',6]]}," +
+                "'6':{'UID':'6','PID':601,'TC':[26,26],'RESEARCH':{'TROOP':{'SLOT':1,'LIST':{'1':{'TYPE':'BARBARIAN','START_TS':" + (now - 10000) + "},'2':{'TYPE':null,'START_TS':null}}}}}," +
+                "'7':{'UID':'7','PID':1001,'DOCK_ID':0,'IS_REPAIRED':true}," +
+                "'8':{'UID':'8','PID':1201,'DOCK_ID':1,'IS_REPAIRED':true,'IS_REBUILT':false}," +
+                "'9':{'UID':'9','PID':1301,'TC':[34,22],'IS_REPAIRED':false}," +
+                "'10':{'UID':'10','PID':801,'TC':[14,14],'GOLD':300,'LASTTIME_HARVEST':" + (now - 3600000) + "}," +
+                "'11':{'UID':'11','PID':901,'TC':[20,14],'UPGRADE_START_TIME':" + (now - 30000) + "}," +
+                "'12':{'UID':'12','PID':1101,'TC':[26,14]}," +
+                "'13':{'UID':'13','PID':1401,'TC':[32,28]}}}," +
+                "'troopData':{'TROOP_LEVEL_LIST':{'BARBARIAN':1,'ARCHER':1,'BALLOON':1},'TROOPOBJECTS':{'BARBARIAN':5,'ARCHER':3},'TROOPOBJECTS_IN_TROJANHORSE':{}}," +
+                "'heroData':{'CREATED_HERO_COUNT':1,'HERO_INFO_LIST':{'1':{'HERO_ID':'1','HERO_PRODUCTTABLE_ID':'knight_man_1','HERO_EXP':0,'MY_BGHEROTEMPLE_ID':'12'}}}," +
+                "'serverInboxData':{'INBOX_ITEMS':{}}}").Replace('\'', '"');
+        }
+
+        // The start reaches the village of the server's user data, a lived-in one, and shows what its buildings are
+        // doing: the bars of the upgrade, the training and the research, the collect button over the gold mine (red:
+        // the gold storage is full) and the hero's level over the hero in the temple.
+        [Fact]
+        public void TitleReachesLivedInVillageOfServersUserData()
+        {
+            long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            using (Village village = new Village(LivedInVillage(now)))
             {
                 Assert.True(StartScene.VillageUp);
-                Assert.Equal(Main.GameModeType.BUILD, Main.instance.gameMode);
-                Assert.Equal(Main.GameModeLoadingState.ZOOM_COMPLETE, Main.instance.gameModeLoadingState);
-                BgTownHall townHall = Main.instance.myPlayerDataManager.playerData.bgData.cachedBgTownHall;
+                BgData bg = Main.instance.myPlayerDataManager.playerData.bgData;
+                BgTownHall townHall = bg.cachedBgTownHall;
                 Assert.Same(townHall.compBgObject.transform, StartScene.TownHall);
                 Dictionary<string, object> bgData = village.Server.GetPlayer(JWWW.instance.uid).state["bgData"] as Dictionary<string, object>;
                 Dictionary<string, object> saved = (bgData["BGOBJECTS"] as Dictionary<string, object>)[townHall.id] as Dictionary<string, object>;
@@ -162,6 +202,54 @@ namespace Game.Tests
                 {
                     Assert.Contains(path, paths);
                 }
+
+                List<BgType> kinds = new List<BgType>();
+                foreach (BgProductTable table in BgTable.instance.bgProductTables.Values) if (!kinds.Contains(table.bgType)) kinds.Add(table.bgType);
+                foreach (BgType kind in kinds) Assert.NotNull(Assert.Single(bg.GetBgObjectsByBgType(kind)).compBgObject);
+
+                Transform bars = NguiController.instance.progressbarUIParent;
+                Assert.True(((BgCloudAltar)bg.GetBgObject("11")).isBeingUpgraded);
+                Assert.True(((BgBarrack)bg.GetBgObject("5")).isTraining);
+                Assert.True(((BgLaboratory)bg.GetBgObject("6")).isResearching);
+                foreach (string bar in new[] { "UPGRADE11", "TRAIN5", "RESEARCH_TROOP6" })
+                {
+                    UIProgressInfo info = bars.Find(bar).GetComponent<UIProgressInfo>();
+                    Assert.InRange(info.progressSlider.sliderValue, 0.001f, 0.999f);
+                    Assert.NotEmpty(info.timeLabel.text);
+                }
+
+                Assert.True(bg.isGoldStorageFull);
+                TouchActionButton collect = null;
+                Assert.True(JobsHost.StepUntil(() => (collect = NguiController.instance.informationUiParent.GetComponentInChildren<TouchActionButton>()) != null, 30));
+                Assert.Equal("HudBgMenuIcon_Gold", collect.foreground1.spriteName);
+                Assert.EndsWith("Red", collect.background.target.spriteName);
+
+                HeroObject hero = ((BgHeroTemple)bg.GetBgObject("12")).currentHero;
+                Assert.NotNull(hero.compHeroObject);
+                Assert.Equal("Lv 1", NguiController.instance.guildHeroInfoUIParent.GetComponentInChildren<UIHeroInfo>().labelLevel.text);
+            }
+        }
+
+        // With the server unreachable the start stops at the server message: the server-error popup is up with its
+        // title and the error under its text, and its button restarts, which meets the same popup again.
+        [Fact]
+        public void ServerUnreachableShowsTheServerErrorPopupThatRestarts()
+        {
+            Func<SystemOneButtonPopup> shown = () => PopupManager.instance == null || !PopupManager.instance.IsPopupActive() ? null : PopupManager.instance.curPopup as SystemOneButtonPopup;
+            using (new Village(serverUp: false, up: () => shown() != null))
+            {
+                SystemOneButtonPopup popup = shown();
+                Assert.NotNull(popup);
+                Assert.True(popup.gameObject.activeInHierarchy);
+                Assert.Equal(LocalizationTable.instance.GetString(LocalizationType.ServerError_Title), popup.titleLabel.text);
+                string text = LocalizationTable.instance.GetString(LocalizationType.ServerError_DefaultErrorMsg) + "\n";
+                Assert.StartsWith(text, popup.descLabel.text);
+                Assert.True(popup.descLabel.text.Length > text.Length);
+                Assert.Null(Main.instance.myPlayerDataManager.playerData);
+
+                Main before = Main.instance;
+                popup.gameObject.SendMessage("OnClickOkButton");
+                Assert.True(JobsHost.StepUntil(() => Main.instance != null && Main.instance != before && shown() != null, 600));
             }
         }
     }
