@@ -5,7 +5,6 @@ using Player.Bg;
 using Player.Component.Utilities;
 using Player.Troop;
 using RenriVo.AssistantSystem.J;
-using RenriVo.AssistantSystem.JTransform;
 using RenriVo.Base;
 using RenriVo.Controller;
 using RenriVo.Controller.MainController;
