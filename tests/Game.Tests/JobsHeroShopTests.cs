@@ -543,10 +543,10 @@ namespace Game.Tests
                 // The altar, as readall would bring it: kept among the server's buildings of the
                 // player, and read into the village by the program's own BgData reader.
                 Dictionary<string, object> bgData = Part(village, "bgData");
-                bgData["CREATED_BGOBJECT_COUNT"] = 8L;
-                ((Dictionary<string, object>)bgData["BGOBJECTS"])["8"] = JobsHeroTests.Dict("UID", "8", "PID", 901L, "TC", new List<object> { 32L, 20L });
+                bgData["CREATED_BGOBJECT_COUNT"] = 10L;
+                ((Dictionary<string, object>)bgData["BGOBJECTS"])["10"] = JobsHeroTests.Dict("UID", "10", "PID", 901L, "TC", new List<object> { 32L, 20L });
                 Player.bgData.Deserialize((Dictionary<string, object>)MiniJSON.Json.Deserialize(MiniJSON.Json.Serialize(JobsHeroTests.Dict(
-                    "VER", 101L, "CREATED_BGOBJECT_COUNT", 8L, "BGOBJECTS", JobsHeroTests.Dict("8", ((Dictionary<string, object>)bgData["BGOBJECTS"])["8"])))));
+                    "VER", 101L, "CREATED_BGOBJECT_COUNT", 10L, "BGOBJECTS", JobsHeroTests.Dict("10", ((Dictionary<string, object>)bgData["BGOBJECTS"])["10"])))));
                 JobsHost.AddPopup<CloudAltarResultPopup>("GUIPrefabs/Popups/CloudAltarResultPopup");
                 JobsHost.AddWindow<CloudAltarWindow>("GUIPrefabs/Windows/CloudAltarWindow", w => w.cloudAltarItemComponentPrefab = JobsHost.Prefab<CloudAltarItemComponent>());
                 int nectar = Player.bgData.totalNectar;
