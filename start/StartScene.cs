@@ -255,6 +255,9 @@ namespace Start
             build.guiTileGuide4x4Prefab = "System/Bg/GUITileGuide/GUITileGuide_4x4_Prefab";
             build.guiTileGuide5x5Prefab = "System/Bg/GUITileGuide/GUITileGuide_5x5_Prefab";
             build.guiTileGuide6x6Prefab = "System/Bg/GUITileGuide/GUITileGuide_6x6_Prefab";
+            // The ring the battle modes put under the selected hero.
+            main.GetComponent<AttackController>().heroSelectionPrefabRes = "Effect/HeroSelection";
+            main.GetComponent<HadesMissionController>().heroSelectionPrefabRes = "Effect/HeroSelection";
             TutorialPrefab.SetReferences(main.GetComponent<TutorialController>());
             return main.gameObject;
         }

@@ -243,10 +243,7 @@ namespace Game.Tests
                     w.troopGridContentPrefab = JobsHost.Prefab<TroopComponent>("TroopRow");
                     w.armyShipTroopsGrid.transform.SetParent(JobsHost.Many<UIDraggablePanel>(w.gameObject, "TroopPanel", 1)[0].transform, false);
                 });
-                // The ring the Main prefab's Hades controller puts under the selected hero.
                 HadesMissionController hades = Main.instance.hadesMissionController;
-                hades.heroSelectionPrefabRes = "Effect/HeroSelection";
-                Resources.AddAsset(hades.heroSelectionPrefabRes, EngineLoop.MakeAsset(() => new GameObject("HeroSelection")));
                 HadesMissionBattleWindow window = WindowManager.instance.PushWindow<HadesMissionBattleWindow>("H1001");
                 Battle.Tap(window.gameObject, "OnClickAttackButton");
                 Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.HADES_MISSION
