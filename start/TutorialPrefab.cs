@@ -1,7 +1,7 @@
 // The engine's part of the tutorial: the tutorial scene's prefab (one child a step that TutorialControlTable lists, each with
 // its TutorialConfiguration and the program's TutorialAction the step waits for), the guide arrows' prefabs, and the
-// tutorial references the Main prefab's TutorialController holds. Art stays blank: each step shows its picture
-// (TutorialTextureTable) and the dialog steps a Next button.
+// tutorial references the Main prefab's TutorialController holds. Art stays blank: each step shows its label
+// (TutorialLabelTable) and picture (TutorialTextureTable), and the dialog steps a Next button.
 //
 // The steps: the intro (its Next), the attack mission M1001 started, the attack (troops deployed until the battle's end and
 // the way home to build mode), the village (its Next) and the town hall to select; then the program asks the nickname and
@@ -69,11 +69,13 @@ namespace Start
             return scene;
         }
 
-        // A step: its configuration with empty path lists, the map's touch, scroll and zoom left to the player.
+        // A step: its configuration with empty path lists and its label (TutorialLabelTable), the map's touch, scroll and
+        // zoom left to the player.
         static GameObject Step(GameObject scene, string name)
         {
             GameObject step = Child(scene, name);
             TutorialConfiguration config = step.AddComponent<TutorialConfiguration>();
+            config.targetLabel = Child(step, "Label").AddComponent<UILabel>();
             config.staticGuiToDeactivatePath = new List<string>();
             config.dynamicGuiPathToDeactivate = new List<string>();
             config.staticGuiButtonToDisableTouchPath = new List<string>();
@@ -83,14 +85,13 @@ namespace Start
             return step;
         }
 
-        // A step that shows its picture and label over the map and waits for its Next button.
+        // A step that shows its picture over the map and waits for its Next button.
         static GameObject Dialog(GameObject scene, string name)
         {
             GameObject step = Step(scene, name);
             TutorialConfiguration config = step.GetComponent<TutorialConfiguration>();
             config.disable3DTouch = true;
             config.targetTexture = Child(step, "Picture").AddComponent<UITexture>();
-            config.targetLabel = Child(step, "Label").AddComponent<UILabel>();
             Child(step, "Next").AddComponent<UIButtonMessage>();
             return step;
         }

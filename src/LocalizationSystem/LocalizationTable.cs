@@ -96,9 +96,9 @@ namespace LocalizationSystem
             // must stay below it.
             _localizatedStrings = new string[5576];
             
-            for (int i = 0; i < table.rowCount; ++i)
+            for (int i = 1; i < table.rowCount; ++i)
             {
-                _localizatedStrings[i] = table.GetValue(i, languageIndex);
+                _localizatedStrings[i - 1] = table.GetValue(i, languageIndex);
             }
             
             return true;

@@ -212,6 +212,7 @@ namespace Game.Tests
     {
         const string Header = "key\tKOR\tENG\r\n";
         const string Rows =
+            "AccountLinkPopUp_SubDesc2\t계정 연동\tLink to get gems\r\n" +
             "AccountLinkPopUp_SubDesc3\t계정 연결\tLink account\r\n" +
             "AchievementReward_InboxDesc\t업적 보상\tAchievement reward\r\n";
 
