@@ -158,6 +158,7 @@ namespace Game.Tests
                 Assert.Single(enemy.bgData.cachedBgGoldStorages);
                 Assert.True(hud.gameObject.activeSelf);
                 Assert.True(hud.missionTitleLabel.gameObject.activeSelf);
+                Assert.Equal("The first raid", hud.missionTitleLabel.text);
             }
         }
 

@@ -162,6 +162,7 @@ namespace Game.Tests
                 Assert.Equal(LocalizationTable.LanguageCodeType.KOR, LocalizationTable.instance.languageCode);
                 string korean = LocalizationTable.instance.GetString(LocalizationType.Popup_Confirm);
                 Assert.Contains(korean, c => c >= '\uAC00' && c <= '\uD7A3');
+                Assert.Equal("마을 회관", Main.instance.myPlayerDataManager.playerData.bgData.cachedBgTownHall.bgProductTable.name);
                 Assert.False(Settings.instance.sound);
                 Assert.Equal(0f, Settings.instance.soundVolume);
 
@@ -367,6 +368,7 @@ namespace Game.Tests
                 Assert.Equal(Main.GameModeLoadingState.LOADING, Main.instance.gameModeLoadingState);
                 Assert.False(NguiController.instance.buildHud.activeSelf);
                 Assert.Equal("Tutorial_Intro", intro.GetComponent<TutorialConfiguration>().targetTexture.mainTexture.name);
+                Assert.Equal("Welcome, chief! Bandits hold the land around us.", intro.GetComponent<TutorialConfiguration>().targetLabel.text);
                 Tap(Hud("Hud/TutorialScene/Step01_Intro/Next"), "OnClick");
                 Assert.False(intro.activeSelf);
 
