@@ -477,7 +477,6 @@ namespace Game.Tests
             NguiController.instance.uiHeroInfoRes = "GUIPrefabs/Hud/UIHeroInfo";
             Resources.AddAsset(NguiController.instance.uiHeroInfoRes, JobsHost.Prefab<UIHeroInfo>("UIHeroInfo"));
             // The knight's model.
-            JobsHost.HeroModels();
         }
 
         // The live (not prefab) instance of T in the scene.

@@ -45,7 +45,6 @@ namespace Game.Tests
             using (var village = new StartTitleTests.Village())
             {
                 Assert.True(StartScene.VillageUp);
-                JobsHost.HeroModels();
                 HeroSummonWindow window = Open<HeroSummonWindow>(null, w => JobsHost.Objects(w.optainedCardGrid.gameObject, "Card", 3));
                 JobsHost.AddPopup<TwoButtonPopup>("GUIPrefabs/Popups/TwoButtonPopup");
                 JobsHost.AddWindow<HeroSummonResultWindow>("GUIPrefabs/Windows/HeroSummonResultWindow");
@@ -79,7 +78,6 @@ namespace Game.Tests
             using (var village = new StartTitleTests.Village())
             {
                 Assert.True(StartScene.VillageUp);
-                JobsHost.HeroModels();
                 GiveHeroes(village, ("h1", "knight_man_1", 0), ("h2", "knight_man_1", 100));
                 JobsHost.AddWindow<HeroEnhanceResultWindow>("GUIPrefabs/Windows/HeroEnhanceResultWindow", w => JobsHost.Many<AnimationIcon>(w.enhanceAnimationGroupGo, "AnimationIcon", HeroEnhanceWindow.MAX_COUNT));
                 HeroEnhanceWindow window = Open<HeroEnhanceWindow>(new HeroEnhanceWindow.InitArguments { targetHeroObjectId = "h1" }, w =>
@@ -118,7 +116,6 @@ namespace Game.Tests
             using (var village = new StartTitleTests.Village())
             {
                 Assert.True(StartScene.VillageUp);
-                JobsHost.HeroModels();
                 GiveHeroes(village, ("h1", "knight_man_1", 0));
                 Give(village, "inventoryData", Player.inventoryData.Deserialize, "VER", 100L, "INVENTORY_EQUIPMENT_ITEMS",
                     Dict("i1", Dict("UID", "i1", "PID", "knight_man_sword_1", "TYPE", "EQUIPMENT")));
@@ -159,7 +156,6 @@ namespace Game.Tests
             using (var village = new StartTitleTests.Village())
             {
                 Assert.True(StartScene.VillageUp);
-                JobsHost.HeroModels();
                 Player.guildData.DeserializeGuildInfo(Dict("uid", 5L, "name", "Wolves", "guildtown", Dict("guardianData", Dict(
                     "LIST", Dict("g1", Dict("UID", "g1", "PID", "golem_giant_1", "EXP", 0L, "HP", 800L)), "PLACED", Dict()))));
                 foreach (GuildData.GuardianInfo hired in Player.guildData.guardianList.Values)

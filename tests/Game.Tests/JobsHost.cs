@@ -116,11 +116,6 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The heroes' model prefabs: start/ registers them with the village's other prefabs.
-        /// </summary>
-        public static void HeroModels() { StartScene.Register(); }
-
-        /// <summary>
         /// A script as its prefab holds it: every empty reference a blank object of its type
         /// (StartScene.FillReferences), an empty list where a list is unset, and the program's
         /// components among its references filled the same way, depth levels down.
