@@ -162,6 +162,8 @@ namespace Game.Tests
                 Server.Received accepted = village.Server.Requests().FindLast(r => r.path == "/friend/accept");
                 Assert.Equal(neighbour.uid, Convert.ToInt64(accepted.data["friend_uid"]));
                 Assert.True((bool)accepted.data["allow"]);
+                // The accept popup tells the friend slots left (50 less the one friend).
+                Assert.Equal("You can add 49 more friends.", ((OneButtonPopup)JobsSocial.Popup()).descLabel.text);
                 JobsSocial.Popup().gameObject.SendMessage("OnClickOkButton");
 
                 window.gameObject.SendMessage("OnClickGameFriendTabListButton");
@@ -306,6 +308,8 @@ namespace Game.Tests
                 Assert.Equal(gold - ConfigDataTable.instance.guildGenerateCost, bgData.totalGold);
                 Assert.False(guest.gameObject.activeSelf);
                 Assert.Equal("Lanterns", NguiController.instance.guildHeroInfoUIParent.GetComponentInChildren<UIGuildInfo>().labelGuildName.text);
+                // The guild chat's notice row of the creation.
+                Assert.Contains(guild.guildChatListTable.GetComponentsInChildren<ChatListComponent>(), c => c.messageLabel.text == "The guild was created.");
 
                 guild.InputMessageLabel.text = "Meet at the hall";
                 guild.gameObject.SendMessage("OnClickMsgSendButton");

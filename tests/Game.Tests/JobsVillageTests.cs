@@ -105,6 +105,7 @@ namespace Game.Tests
                 TwoButtonPopup popup = Assert.IsType<TwoButtonPopup>(PopupManager.instance.curPopup);
                 int price = int.Parse(popup.firstButtonLabelForPrice.text);
                 Assert.True(price > 0);
+                Assert.Equal("Finish Gold mine (Upgrade) now for " + price + " gems?", popup.descLabel.text);
                 popup.gameObject.SendMessage("OnClickFirstButton");
                 Assert.False(mine.isBeingUpgraded);
                 Assert.Equal(2, mine.bgProductTable.level);
