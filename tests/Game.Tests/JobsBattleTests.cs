@@ -189,6 +189,8 @@ namespace Game.Tests
                 Assert.Single(defense.heroObjectsInHeroTemple);
                 List<TroopObject> enemies = me.enemyPlayerData.troopData.deployedTroopObjects;
                 Assert.True(JobsHost.StepUntil(() => defense.state == BattleController.StateType.BATTLE && enemies.Count == 3, 300), "defense " + defense.state + " " + enemies.Count);
+                // The wave label names the wave and the mission's wave count.
+                Assert.True(JobsHost.StepUntil(() => hud.waveLabel.text == "Wave 1/2", 30), hud.waveLabel.text);
                 int since = village.Server.Requests().Count;
 
                 AttackDeployButton barbarians = hud.deploybuttonsUiGrid.GetComponentsInChildren<AttackDeployButton>(true).Single(b => b.deployTroopType == TroopType.BARBARIAN);
@@ -197,6 +199,7 @@ namespace Game.Tests
                 for (int i = 0; i < (won ? 5 : 3); i++) Battle.TapMap(first);
                 // The first wave falls and the second (two barbarians) comes in.
                 Assert.True(JobsHost.StepUntil(() => enemies.Count == 5, 1500), "wave " + defense.currentWave + " " + enemies.Count);
+                Assert.True(JobsHost.StepUntil(() => hud.waveLabel.text == "Wave 2/2", 30), hud.waveLabel.text);
                 if (won)
                 {
                     JobsHost.StepUntil(() => false, 6);
