@@ -113,11 +113,12 @@ namespace Game.Tests
     [Collection("Engine")]
     public class JobsMissionTests
     {
-        // Up to the mission window of the later village, as the player opens it from the battle window.
-        static MissionWindow OpenMissionWindow(StartTitleTests.Village village)
+        // Up to the mission window of the later village (or the new player's), as the player opens it from the
+        // battle window.
+        static MissionWindow OpenMissionWindow(StartTitleTests.Village village, bool later = true)
         {
             Battle.ModeScreens();
-            Battle.LaterVillage(village);
+            if (later) Battle.LaterVillage(village);
             JobsHost.AddWindow<BattleWindow>("GUIPrefabs/Windows/BattleWindow", Battle.FillBattleWindow);
             JobsHost.AddWindow<MissionWindow>("GUIPrefabs/Windows/MissionWindow", Battle.FillMissionWindow);
             Battle.Tap(NguiController.instance.buildHud, "OnClickBattleWindowButton");
@@ -140,10 +141,14 @@ namespace Game.Tests
         [Fact]
         public void Mission_AttackMissionStartsOnThePresetVillage()
         {
-            using (var village = new StartTitleTests.Village())
+            // The new player, the first mission not yet played.
+            string newPlayer = System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "NewPlayer.json"));
+            newPlayer = newPlayer.Insert(newPlayer.LastIndexOf('}'), ",\"missionData\":{\"VER\":100,\"NEXT_AVAILABLE_MISSION_ID\":\"M1001\",\"MISSION_PROGRESS_INFO_LIST\":{}}");
+            using (var village = new StartTitleTests.Village(newPlayer))
             {
                 AttackHud hud = Battle.AttackHud();
-                MissionWindow window = OpenMissionWindow(village);
+                MissionWindow window = OpenMissionWindow(village, false);
+                int nectar = Main.instance.myPlayerDataManager.playerData.bgData.totalNectar, since = village.Server.Requests().Count;
 
                 StartMission(window, "M1001");
 
@@ -159,6 +164,20 @@ namespace Game.Tests
                 Assert.True(hud.gameObject.activeSelf);
                 Assert.True(hud.missionTitleLabel.gameObject.activeSelf);
                 Assert.Equal("The first raid", hud.missionTitleLabel.text);
+
+                // The preset's nectar storage holds the mission's nectar; the player's five barbarians take the
+                // village and the player gets it.
+                Assert.Equal(500, enemy.bgData.totalNectar);
+                Battle.Tap(hud.deploybuttonsUiGrid.GetComponentsInChildren<AttackDeployButton>(true).Single(b => b.deployTroopType == TroopType.BARBARIAN).gameObject, "Process");
+                for (int i = 0; i < 5; i++) Battle.TapMap(new Vector3(36.5f, 0f, -21.5f));
+                MissionWindow result = null;
+                Assert.True(JobsHost.StepUntil(() => (result = Battle.Live<MissionWindow>()) != null, 6000), "mission " + attack.state + " " + enemy.bgData.destroyedRate);
+                Assert.Equal(BattleController.StateType.WIN, attack.state);
+                Battle.Tap(result.gameObject, "OnClickReturnButton");
+                Assert.True(JobsHost.StepUntil(() => StartScene.VillageUp, 900));
+                Assert.Equal(nectar + 500, Main.instance.myPlayerDataManager.playerData.bgData.totalNectar);
+                Assert.True(JobsHost.StepUntil(() => JobsVillage.Logs(village, since).Any(l => JobsVillage.Code(l) == (int)ActionLogType.MISSION_ATTACK_END), 3000));
+                Assert.Equal(500, Convert.ToInt32(JobsVillage.Data(JobsVillage.Logs(village, since).Single(l => JobsVillage.Code(l) == (int)ActionLogType.MISSION_ATTACK_END))["ACQUIRED_NECTAR"]));
             }
         }
 

@@ -370,7 +370,7 @@ namespace Game.Tests
 
         // The shop window's prefab: the close button sends its message, the product list scrolls,
         // each category's new-building count sits in its own badge.
-        static void Shop(ShopWindow w)
+        internal static void Shop(ShopWindow w)
         {
             w.closeButton.AddComponent<UIButtonMessage>();
             w.subWindow.AddComponent<UIDraggablePanel>();

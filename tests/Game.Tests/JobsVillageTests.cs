@@ -51,9 +51,10 @@ namespace Game.Tests
                 BuildController build = Main.instance.buildController;
                 int nectar = bg.totalNectar, gold = bg.totalGold, gem = Main.instance.myPlayerDataManager.playerData.GetGem();
 
-                // The build HUD's shop button counts the buildings the town hall allows more of: two gold mines.
+                // The build HUD's shop button counts the buildings the town hall allows more of: two gold mines, a
+                // builder's hut and the cloud altar.
                 BuildHud buildHud = NguiController.instance.buildHud.GetComponent<BuildHud>();
-                Assert.Equal("2", buildHud.newBgCountLabel.text);
+                Assert.Equal("4", buildHud.newBgCountLabel.text);
 
                 // The shop's card of the gold mine (its five front labels and its face) shows the price and the count;
                 // its button, tapped, puts the guide where the camera looks.
@@ -64,6 +65,7 @@ namespace Game.Tests
                 card.Init(ShopTable.instance.shopItems["BG_GOLDMINE"], true);
                 Assert.Equal("150", card.productFrontLabels[2].text);
                 Assert.Equal("0 / 2", card.productFrontLabels[4].text);
+                Assert.Equal("Mines gold over time. Collect it into your storages.", card.backDesc.text);
                 card.productButton.gameObject.SendMessage("OnClickShopProductButton");
                 Assert.Equal(BaseController.StateType.TRY_PRODUCT, build.state);
                 NguiController.instance.tryActionButtons[BaseTryActionOnBgButton.TryActionType.BUILD].gameObject.SendMessage("OnClickBuyProductButton");
@@ -75,7 +77,7 @@ namespace Game.Tests
                 Assert.Equal(nectar - 150, bg.totalNectar);
                 Assert.Same(mine, bg.GetTile(mine.tileCoord.x + 2, mine.tileCoord.y + 2));
                 JobsVillage.Frames(1);
-                Assert.Equal("1", buildHud.newBgCountLabel.text);
+                Assert.Equal("3", buildHud.newBgCountLabel.text);
 
                 // The mine produces with the frames' time; its menu's collect moves the gold to the storage.
                 Assert.True(JobsHost.StepUntil(() => mine.gold > 0, 900));
@@ -95,6 +97,27 @@ namespace Game.Tests
                 Assert.True(mine.isBeingUpgraded);
                 Assert.Equal(nectar - 150 - 300, bg.totalNectar);
                 Assert.Equal(0, bg.totalFreeBuilders);
+
+                // A second mine from the card now needs a builder: the builder popup's shop button opens the shop's
+                // builder tab, which sells the builder's hut.
+                JobsHost.AddPopup<BuilderPopup>("GUIPrefabs/Popups/BuilderPopup");
+                JobsHost.AddWindow<ShopWindow>("GUIPrefabs/Windows/ShopWindow", w =>
+                {
+                    JobsShopTests.Shop(w);
+                    w.shopBgGridContentPrefab = JobsHost.Prefab<ShopBgProductItem>(null, c =>
+                    {
+                        c.productFrontLabels = JobsHost.Many<UILabel>(c.gameObject, "Label", 5);
+                        c.buttonComponents = JobsHost.Objects(c.gameObject, "Front", 1);
+                    });
+                });
+                card.productButton.gameObject.SendMessage("OnClickShopProductButton");
+                NguiController.instance.tryActionButtons[BaseTryActionOnBgButton.TryActionType.BUILD].gameObject.SendMessage("OnClickBuyProductButton");
+                Assert.IsType<BuilderPopup>(PopupManager.instance.curPopup).gameObject.SendMessage("OnClickBuilderShopButton");
+                ShopWindow shop = Assert.IsType<ShopWindow>(WindowManager.instance.curWindow);
+                Assert.Equal(BgType.BUILDERSHUT, Assert.Single(shop.productGrid.GetComponentsInChildren<ShopBgProductItem>()).bgProductTable.bgType);
+                shop.gameObject.SendMessage("OnClickCloseButton");
+                NguiController.instance.tryActionButtons[BaseTryActionOnBgButton.TryActionType.CANCEL].gameObject.SendMessage("OnClickQuitTryProduct");
+                Assert.Equal(BaseController.StateType.NORMAL, build.state);
 
                 // Finish now (priced by the menu each frame): the menu asks for the gems in a popup; its first button
                 // pays them.
@@ -333,6 +356,18 @@ namespace Game.Tests
                 List<Dictionary<string, object>> logs = JobsVillage.Logs(village, since);
                 Assert.Equal("BARBARIAN", Convert.ToString(JobsVillage.Data(logs.Single(l => JobsVillage.Code(l) == 2101))["TROOPTYPE"]));
                 Assert.Equal(1, Convert.ToInt32(JobsVillage.Data(logs.Single(l => JobsVillage.Code(l) == 2102))["SLOT_NO"]));
+
+                // The archer's research comes next (its window names its favourite target): the nectar left falls
+                // short of it, and the popup's first button buys the rest with gems and starts it.
+                TroopResearchListComponent archer = laboratory.troopResearchInfo.researchGrid.GetComponentsInChildren<TroopResearchListComponent>().Single(c => c.name == "ARCHER");
+                Assert.Equal("800", archer.researchCostLabel.text);
+                archer.gameObject.SendMessage("OnClickResearchButton");
+                research = Assert.IsType<TroopResearchWindow>(WindowManager.instance.curWindow);
+                Assert.Equal("Any", research.favoriteTarget.text);
+                research.gameObject.SendMessage("Research");
+                PopupManager.instance.curPopup.gameObject.SendMessage("OnClickFirstButton");
+                Assert.Equal(TroopType.ARCHER, lab.bgResearchableTroopObject.mainResearchingItemType);
+                Assert.Equal(0, bg.totalNectar);
             }
         }
     }
