@@ -556,6 +556,9 @@ namespace GameServer
                     {
                         Of(player, "friends").Add(other);
                         Of(friend, "friends").Add(player.uid);
+                        // The pair's last interaction kept on both sides: the acceptance.
+                        Part(Kept(player), "friendsSince")[other.ToString(CultureInfo.InvariantCulture)] = Now();
+                        Part(Kept(friend), "friendsSince")[player.uid.ToString(CultureInfo.InvariantCulture)] = Now();
                     }
                     return D();
                 case "/friend/delete":
@@ -563,7 +566,11 @@ namespace GameServer
                     if (friend != null) Of(friend, "friends").Remove(player.uid);
                     return D();
                 case "/friend/list":
-                    return D("friendList", Profiles(Of(player, "friends")));
+                {
+                    List<object> friends = Profiles(Of(player, "friends"));
+                    foreach (Dictionary<string, object> f in friends) f["relationTime"] = Long(Part(Kept(player), "friendsSince"), Str(f, "uid"));
+                    return D("friendList", friends);
+                }
                 case "/friend/waiting":
                     return D("waitingList", Profiles(Of(player, "waiting")));
                 case "/friend/recommend":

@@ -25,6 +25,9 @@ namespace GameServer
         // ServerErrorType.Unknown: the program shows its message for it and goes on (no restart popup).
         const int Refused = 1;
 
+        // ServerErrorType.InvalidUid: a player this server does not know; the program shows its error popup.
+        const int UnknownPlayer = 3;
+
         // Every player that made a request, by uid: the other villages this server can show (visits, matches, friends).
         static readonly SortedDictionary<long, Player> seen = new SortedDictionary<long, Player>();
 
@@ -59,7 +62,7 @@ namespace GameServer
                 case "/guild/town/guardian/hire":
                     return Refused;
                 case "/game/visitread":
-                    return Known(Long(data, "target_uid"), null) == null ? Refused : 0;
+                    return Known(Long(data, "target_uid"), null) == null ? UnknownPlayer : 0;
                 case "/guild/war/protector/visit":
                     return ProtectorIn(GuildOf(Long(data, "guild_uid")), Long(data, "pos")) == null ? Refused : 0;
             }
@@ -209,19 +212,25 @@ namespace GameServer
                 {
                     // The wish's item: one of the shipped rows of the altar's level (BgCloudAltarItemListTable), drawn at
                     // random by the rows' weights; it waits in the player's server inbox (the result popup has the inbox
-                    // read again). The summon time is kept.
+                    // read again), its row naming the item in the program's words (a custom message, empty, which the row
+                    // puts after the amount). The summon time is the kept base CloudAltarWindow counts the wishes left from
+                    // (one a cooldown since the base, at most the level's summonCount, BgCloudAltarTable): a full altar
+                    // counts from summonCount cooldowns ago, and a wish moves the base one cooldown on.
                     long now = Now();
-                    basic["ALTAR_LAST_SUMMON_TIME"] = now;
                     long level = Long(Building(player, "CLOUDALTAR"), "level");
+                    Dictionary<string, string> altar = Table("BgCloudAltarTable").Find(r => Long(r, "level") == level);
+                    long cooltime = Long(altar, "summonCooltime");
+                    long last = Math.Max(Long(basic, "ALTAR_LAST_SUMMON_TIME"), now - Long(altar, "summonCount") * cooltime) + cooltime;
+                    basic["ALTAR_LAST_SUMMON_TIME"] = last;
                     List<Dictionary<string, string>> items = Table("BgCloudAltarItemListTable").FindAll(r => Long(r, "cloudAltarLevel") == level && Long(r, "weight") > 0);
                     long pick = random.Next((int)items.Sum(r => Long(r, "weight")));
                     Dictionary<string, string> item = items.Find(r => (pick -= Long(r, "weight")) < 0);
-                    if (item == null) return D("last_summon_time", now);
+                    if (item == null) return D("last_summon_time", last);
                     Dictionary<string, object> inbox = Part(Part(player.state, "serverInboxData"), "INBOX_ITEMS");
                     string id = "altar-" + now.ToString(CultureInfo.InvariantCulture) + "-" + inbox.Count.ToString(CultureInfo.InvariantCulture);
-                    inbox[id] = D("ID", id, "CTIME", now, "ETIME", now + 7 * 86400000L, "TITID", "CloudAltarResultPopup_Item",
+                    inbox[id] = D("ID", id, "CTIME", now, "ETIME", now + 7 * 86400000L, "TITID", "CloudAltarResultPopup_Item", "STRID", "CUSTOM", "MESSAGE", "",
                         "ITEM", D("TYPE", Str(item, "itemType"), "TID", Str(item, "tid"), "CNT", Str(item, "itemCount") == "" ? 1 : Long(item, "itemCount")));
-                    return D("cloudaltar_item_id", Str(item, "id"), "last_summon_time", now);
+                    return D("cloudaltar_item_id", Str(item, "id"), "last_summon_time", last);
                 }
                 case "/inbox/get_item":
                     RemoveInboxItem(player, Str(data, "inbox_uid"), false);

@@ -529,7 +529,7 @@ namespace Game.Tests
         // A level-1 cloud altar: its menu button opens the altar, the wish button spends the wish's
         // 300 nectar, syncs and prays; the stand-in draws one of the altar's level-1 items into the
         // player's server inbox, the wish time is kept, the result popup shows the item and the
-        // inbox, read again, holds it.
+        // inbox, read again, holds it, its row naming it. Each wish takes one of the altar's three.
         [Fact]
         public void CloudAltar_WishSpendsNectarShowsTheDrawnItemAndGrantsIt()
         {
@@ -545,13 +545,16 @@ namespace Game.Tests
                     "VER", 101L, "CREATED_BGOBJECT_COUNT", 10L, "BGOBJECTS", JobsHeroTests.Dict("10", ((Dictionary<string, object>)bgData["BGOBJECTS"])["10"])))));
                 JobsHost.AddPopup<CloudAltarResultPopup>("GUIPrefabs/Popups/CloudAltarResultPopup");
                 JobsHost.AddWindow<CloudAltarWindow>("GUIPrefabs/Windows/CloudAltarWindow", w => w.cloudAltarItemComponentPrefab = JobsHost.Prefab<CloudAltarItemComponent>());
+                Player.bgData.StoreNectar(300, out int _); // the new player's 500 pays one wish: enough for two
                 int nectar = Player.bgData.totalNectar;
 
                 JobsHost.MenuHud().gameObject.SendMessage("OnClickCloudAltar");
                 CloudAltarWindow window = WindowManager.instance.GetWindow<CloudAltarWindow>();
                 Assert.Equal("300", window.requiredNectarlabel.text);
+                Assert.Equal("3 / 3", window.summonCountLabel.text);
                 window.gameObject.SendMessage("OnClickSummonButton");
                 Assert.True(JobsHost.StepUntil(() => PopupManager.instance.IsPopupActive()));
+                Assert.True(JobsHost.StepUntil(() => window.summonCountLabel.text == "2 / 3", 3), window.summonCountLabel.text);
 
                 List<Server.Received> sent = village.Server.Requests();
                 Assert.True(sent.FindLastIndex(r => r.path == "/sync/sync_gamedata") < sent.FindIndex(r => r.path == "/cloudaltar/pray"));
@@ -570,7 +573,15 @@ namespace Game.Tests
                 bool read = false;
                 Player.inboxData.RefreshServerInboxData(() => read = true);
                 Assert.True(JobsHost.StepUntil(() => read));
-                Assert.Single(Player.inboxData.GetInboxItemList(), i => i.type == drawn.itemType);
+                InboxItem got = Assert.Single(Player.inboxData.GetInboxItemList(), i => i.type == drawn.itemType);
+                InboxListComponent row = UnityEngine.Object.Instantiate(JobsHost.Prefab<InboxListComponent>()).GetComponent<InboxListComponent>();
+                Assert.True(row.Init(got));
+                Assert.Equal("You got", row.nameLabel.text);
+                Assert.Contains(drawn.itemCount.ToString("#,0"), row.descLabel.text);
+
+                window.gameObject.SendMessage("OnClickSummonButton");
+                Assert.True(JobsHost.StepUntil(() => window.summonCountLabel.text == "1 / 3"), window.summonCountLabel.text);
+                Assert.Equal(nectar - 600, Player.bgData.totalNectar);
             }
         }
 

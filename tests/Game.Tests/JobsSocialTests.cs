@@ -110,12 +110,16 @@ namespace Game.Tests
                 Assert.Null(Main.instance.myPlayerDataManager.playerData.enemyPlayerData);
                 Assert.False(hud.gameObject.activeSelf);
 
-                // A player the server does not know: the visit is refused, and the village stays.
+                // A player the server does not know: the visit is refused as an unknown player, and the error popup shows it.
                 long unknown = neighbour.uid + 100;
                 Main.instance.buildController.StartCoroutine(Main.instance.currentController.OnClickFriendVisit(unknown));
-                Assert.True(JobsHost.StepUntil(() => village.Server.Requests().Exists(r => r.path == "/game/visitread" && Convert.ToInt64(r.data["target_uid"]) == unknown)));
-                Assert.False(JobsHost.StepUntil(() => Main.instance.gameMode != Main.GameModeType.BUILD, 120));
-                Assert.Null(Main.instance.myPlayerDataManager.playerData.enemyPlayerData);
+                Assert.True(JobsHost.StepUntil(() => JobsSocial.Popup() is SystemOneButtonPopup));
+                Assert.Equal(unknown, Convert.ToInt64(village.Server.Requests().FindLast(r => r.path == "/game/visitread").data["target_uid"]));
+                SystemOneButtonPopup error = (SystemOneButtonPopup)JobsSocial.Popup();
+                Assert.Equal("Server error", error.titleLabel.text);
+                Assert.StartsWith("This account was not found.", error.descLabel.text);
+                Assert.EndsWith("Code : 3", error.descLabel.text);
+                Assert.Equal(Main.GameModeType.BUILD, Main.instance.gameMode);
             }
         }
     }
@@ -167,6 +171,8 @@ namespace Game.Tests
                 window.gameObject.SendMessage("OnClickGameFriendTabListButton");
                 Assert.True(JobsHost.StepUntil(() => window.friendsListGrid.GetComponentInChildren<FriendListComponent>() != null));
                 Assert.Equal("Mira", window.friendsListGrid.GetComponentInChildren<FriendListComponent>().nicknameLabel.text);
+                // The last interaction: the acceptance, seconds ago.
+                Assert.Matches(@"^Last interaction \d+s ago$", window.friendsListGrid.GetComponentInChildren<FriendListComponent>().lastInteractionLabel.text);
                 Assert.False(window.noFriendLabel.gameObject.activeSelf);
                 Assert.True(Main.instance.myPlayerDataManager.playerData.socialData.IsFriend(neighbour.uid));
             }
