@@ -143,7 +143,6 @@ namespace Game.Tests
         {
             // The new player, the first mission not yet played.
             string newPlayer = System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "NewPlayer.json"));
-            newPlayer = newPlayer.Insert(newPlayer.LastIndexOf('}'), ",\"missionData\":{\"VER\":100,\"NEXT_AVAILABLE_MISSION_ID\":\"M1001\",\"MISSION_PROGRESS_INFO_LIST\":{}}");
             using (var village = new StartTitleTests.Village(newPlayer))
             {
                 AttackHud hud = Battle.AttackHud();
