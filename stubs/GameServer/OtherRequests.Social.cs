@@ -3,9 +3,11 @@
 // seen (friendships, friend requests and chat blocks are kept with each player); a guild keeps what its members send
 // (name, description, symbol, notice, chat, donated troops and resources, guardian places, fort layout). A guild's town
 // starts empty and nothing in it is built, repaired or fought over by rules of this server; rankings are empty. A guild
-// war has no season here: once two guilds have registered (/guild/war/register), the war between them is being readied
-// (status READY), each guild's registered protectors (else its members) holding its fort slots in order; no later phase
-// comes, and no score or loot is reckoned.
+// war has no season here: a guild not at war is registering (status REGISTER); once two guilds have registered
+// (/guild/war/register), the war between them goes through its phases (READY, WAR1, WAR2, SCORING, END), each as long as
+// Server's warPhase, and then both guilds register anew. Each guild's registered protectors (else its members) hold its
+// fort slots in order; a member's attacks, chosen heroes and fallen heroes are kept for the war; no score, loot or
+// destruction is reckoned.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -30,10 +32,12 @@ namespace GameServer
             public readonly Dictionary<string, object> campTroops = new Dictionary<string, object>();
             public readonly Dictionary<long, Dictionary<string, object>> hallTroops = new Dictionary<long, Dictionary<string, object>>();
             public long lastDonation, lastTake;
-            // The guild war: when the guild registered (0: not), its protectors as registered, the guild it is matched with.
+            // The guild war: when the guild registered (0: not), its protectors as registered, the guild it is matched with
+            // and when their war began; each member's part in it (Fighter).
             public long registered;
             public readonly List<long> protectors = new List<long>();
-            public long enemy;
+            public long enemy, warStart;
+            public readonly Dictionary<long, Dictionary<string, object>> fighters = new Dictionary<long, Dictionary<string, object>>();
         }
 
         static readonly SortedDictionary<long, GuildRecord> guilds = new SortedDictionary<long, GuildRecord>();
@@ -71,6 +75,7 @@ namespace GameServer
             info["numMembers"] = (long)members.Count;
             info["totalTrophy"] = totalTrophy;
             info["guildtown"] = g.town;
+            info["war"] = D("register", RegisterTime(g));
             return info;
         }
 
@@ -421,12 +426,59 @@ namespace GameServer
             return g == null ? null : GuildOf(g.enemy);
         }
 
-        // A battlefield's side as the war map reads it: the guild's info, its forts (none destroyed) and its protectors.
+        // The phases of a war in order, each warPhase long (ms, set by Server) from the war's start.
+        static readonly string[] warPhases = { "READY", "WAR1", "WAR2", "SCORING", "END" };
+        public static long warPhase = 180000;
+
+        // The phase (an index of warPhases) of the guild's war, or -1 when it is not at war. A war past its END is over: both
+        // its guilds are back to registering, unregistered.
+        static int WarPhase(GuildRecord g)
+        {
+            GuildRecord enemy = EnemyOf(g);
+            if (enemy == null) return -1;
+            long phase = (Now() - g.warStart) / warPhase;
+            if (phase < warPhases.Length) return (int)phase;
+            foreach (GuildRecord side in new[] { g, enemy })
+            {
+                side.registered = side.enemy = side.warStart = 0;
+                side.protectors.Clear();
+                side.fighters.Clear();
+            }
+            return -1;
+        }
+
+        // The war status as the program reads it (/guild/war/status, a battlefield side's "status"), "next" being when it
+        // ends and the program asks again: NONE without a guild; REGISTER for a guild not at war (UNREGISTERED until it
+        // registers), asked again a phase on; else the phase of its war. No reward.
+        static Dictionary<string, object> WarStatus(GuildRecord g)
+        {
+            int phase = g == null ? -1 : WarPhase(g);
+            if (phase >= 0) return D("war", warPhases[phase], "guild", "STANDARD", "next", g.warStart + (phase + 1) * warPhase, "is_reward", false);
+            return D("war", g == null ? "NONE" : "REGISTER", "guild", g == null || g.registered > 0 ? "STANDARD" : "UNREGISTERED",
+                "next", Now() + warPhase, "is_reward", false);
+        }
+
+        // The registration the program compares its members' joining times with: the guild's, else the one being made now.
+        static long RegisterTime(GuildRecord g)
+        {
+            return g.registered > 0 ? g.registered : Now();
+        }
+
+        // A member's part in the guild's war: the heroes chosen for its attacks, those fallen in them, the attacks started.
+        static Dictionary<string, object> Fighter(GuildRecord g, Player player)
+        {
+            Dictionary<string, object> f;
+            if (!g.fighters.TryGetValue(player.uid, out f)) g.fighters[player.uid] = f = D("selected_heroes", new List<object>(), "dead_heroes", new List<object>(), "attacks", 0L);
+            return f;
+        }
+
+        // A battlefield's side as the war map reads it: the guild's info and war status, its forts (none destroyed) and its
+        // protectors.
         static Dictionary<string, object> BattlefieldInfo(GuildRecord g, Player player)
         {
             List<Player> protectors = Protectors(g);
             return D("guild_uid", g.uid, "name", Str(g.kept, "name"), "symbol", Str(g.kept, "symbol"), "numMembers", (long)g.members.Count,
-                "register", g.registered, "is_protector", protectors.Contains(player), "score", 0L, "war_score", 0L);
+                "register", RegisterTime(g), "is_protector", protectors.Contains(player), "score", 0L, "war_score", 0L, "status", WarStatus(g));
         }
 
         static Dictionary<string, object> Forts()
@@ -449,14 +501,14 @@ namespace GameServer
         static Dictionary<string, object> GuildWar(string path, Dictionary<string, object> data, Player player)
         {
             GuildRecord mine = MyGuild(player);
-            GuildRecord enemy = EnemyOf(mine);
+            GuildRecord enemy = mine != null && WarPhase(mine) >= 0 ? EnemyOf(mine) : null;
             switch (path)
             {
                 case "/guild/war/status":
-                    // A war being readied (READY), else none (NONE); either holds for the next hour, when the program asks again.
-                    return D("war", enemy != null ? "READY" : "NONE", "guild", "STANDARD", "next", Now() + 3600000L, "is_reward", false);
+                    return WarStatus(mine);
                 case "/guild/war/register":
-                    // The guild registers with its protectors, and is matched with the first other registered guild not yet matched.
+                    // The guild registers with its protectors, and is matched with the first other registered guild not at
+                    // war: their war starts.
                     if (mine == null) return D();
                     mine.registered = Now();
                     mine.protectors.Clear();
@@ -465,10 +517,11 @@ namespace GameServer
                     {
                         foreach (GuildRecord other in guilds.Values)
                         {
-                            if (other != mine && other.registered > 0 && EnemyOf(other) == null)
+                            if (other != mine && WarPhase(other) < 0 && other.registered > 0)
                             {
                                 mine.enemy = other.uid;
                                 other.enemy = mine.uid;
+                                mine.warStart = other.warStart = Now();
                                 break;
                             }
                         }
@@ -499,19 +552,45 @@ namespace GameServer
                     GuildRecord g = GuildOf(Long(data, "guild_uid")) ?? mine;
                     return g != null ? D("guild_info", GuildInfo(g), "gold", 0L, "nectar", 0L, "aether", 0L, "is_lock", false) : D("gold", 0L, "nectar", 0L);
                 }
-                case "/guild/war/attack/end":
-                    // Kept in the attacker's battle log as the other battles are, against the protector of the slot; no score
-                    // or loot is reckoned.
-                    KeepAttackLog(player, data, ProtectorIn(GuildOf(Long(data, "guild_uid")), Long(data, "pos")));
+                case "/guild/war/battlefield/ready":
+                {
+                    // Before an attack: the member's tickets (ConfigDataTable's guildWarTicketCount, one an attack started),
+                    // the heroes it chose last and those fallen in its attacks.
+                    if (mine == null) return D();
+                    Dictionary<string, object> f = Fighter(mine, player);
+                    long tickets = Long(Table("ConfigDataTable").Find(r => true), "guildWarTicketCount");
+                    return D("ticket", Math.Max(0L, tickets - Long(f, "attacks")), "selected_heroes", f["selected_heroes"], "dead_heroes", f["dead_heroes"]);
+                }
+                case "/guild/war/battlefield/save_selected_heroes":
+                    if (mine != null) Fighter(mine, player)["selected_heroes"] = List(data, "selected_heroes");
                     return D();
+                case "/guild/war/attack/start":
+                    if (mine != null) Fighter(mine, player)["attacks"] = Long(Fighter(mine, player), "attacks") + 1;
+                    return D();
+                case "/guild/war/attack/end":
+                {
+                    // Kept in the attacker's battle log as the other battles are, against the protector of the slot; its
+                    // fallen heroes are kept. The heroes sent come back with the exp the player's data holds: score, loot
+                    // and destruction are the server's to reckon, none.
+                    KeepAttackLog(player, data, ProtectorIn(GuildOf(Long(data, "guild_uid")), Long(data, "pos")));
+                    if (mine != null)
+                    {
+                        List<object> dead = (List<object>)Fighter(mine, player)["dead_heroes"];
+                        foreach (object id in List(data, "deadHero")) if (!dead.Contains(id)) dead.Add(id);
+                    }
+                    Dictionary<string, object> kept = Get(Get(player.state, "heroData") as Dictionary<string, object>, "HERO_INFO_LIST") as Dictionary<string, object>;
+                    Dictionary<string, object> heroes = D();
+                    foreach (object id in List(data, "deployedHero"))
+                    {
+                        heroes[Convert.ToString(id, CultureInfo.InvariantCulture)] = D("EXP", Long(Get(kept, Convert.ToString(id, CultureInfo.InvariantCulture)) as Dictionary<string, object>, "HERO_EXP"));
+                    }
+                    return D("heroes", heroes, "score", 0L, "gold", 0L, "nectar", 0L, "aether", 0L);
+                }
                 case "/guild/war/battlefield/battle_log":
                 case "/guild/war/battlefield/status":
-                case "/guild/war/battlefield/ready":
-                case "/guild/war/battlefield/save_selected_heroes":
                 case "/guild/war/protector/update":
                 case "/guild/war/register_request":
                 case "/guild/war/reward":
-                case "/guild/war/attack/start":
                 case "/guild/war/visit/end":
                     // No battlefield state beyond the protectors, no scores or loot reckoned.
                     return D();

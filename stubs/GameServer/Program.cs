@@ -1,8 +1,9 @@
 // Stand-in for the game's server (a game server is not rebuilt): the console program that runs Server until Ctrl+C.
-//   dotnet run --project stubs/GameServer [-- --ini PATH] [--port N] [--data PATH]
+//   dotnet run --project stubs/GameServer [-- --ini PATH] [--port N] [--data PATH] [--war-phase SECONDS]
 // The port and the versions come from the program's settings, Resources/MyIni.txt (serverInfoURL, bundleVersion), found
 // by looking from the current folder and from the program's folder upwards; --ini names another file, --port overrides
-// the port, --data names another new-player data file (default NewPlayer.json beside the program).
+// the port, --data names another new-player data file (default NewPlayer.json beside the program), --war-phase the length
+// of a guild war's phase (default 180 seconds).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -42,6 +43,7 @@ namespace GameServer
             using (Server server = new Server(port, dataPath))
             {
                 if (ini.TryGetValue("bundleVersion", out text)) server.version = text;
+                if (options.TryGetValue("war-phase", out text)) server.warPhase = int.Parse(text);
                 server.Start();
                 Console.WriteLine("GameServer: listening at " + server.baseUrl + " (server message " + server.baseUrl + Server.ServerMessagePath + "); Ctrl+C stops it");
                 ManualResetEvent stop = new ManualResetEvent(false);

@@ -32,6 +32,8 @@ namespace GameServer
         public readonly string baseUrl;
         // The versions the server message names as minimum and current; the bundle version in MyIni or below it.
         public string version = "0";
+        // The length of a guild war's phase, in seconds.
+        public int warPhase = 180;
 
         // The program's Resources folder, whose Table/ holds the shipped tables the answers read: found as the settings
         // are (Program), from the current folder and from the program's folder upwards.
@@ -178,6 +180,7 @@ namespace GameServer
                 return;
             }
             OtherRequests.resources = resources;
+            OtherRequests.warPhase = warPhase * 1000L;
             int refused = OtherRequests.Refusal(path, r.data, player);
             if (refused != 0)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using GameServer;
@@ -7,13 +8,16 @@ using Player.Guild;
 using RenriVo.AssistantSystem.J;
 using RenriVo.Base;
 using RenriVo.Controller;
+using RenriVo.Controller.MainController;
 using RenriVo.GUI;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.BaseSystem.GuildDonation;
 using RenriVo.GUI.Components;
+using RenriVo.GUI.Components.GuildWar;
 using RenriVo.GUI.Hud;
 using RenriVo.GUI.Popup;
 using RenriVo.GUI.Windows;
+using RenriVo.Manager;
 using Start;
 using UnityEngine;
 using Xunit;
@@ -363,9 +367,12 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// Guild war and guild attack: two guilds registered for the war see it readied; the guild war map entered
-    /// from the build HUD, the enemy guild's map, its protector's slot reconnoitred (the guild attack mode, on the
-    /// protector's village), back to the map and home.
+    /// Guild war and guild attack: the war map entered from the build HUD during the registration, the master
+    /// choosing the protectors from its apply panel; with Mira's guild registered the war is readied, then its
+    /// first battle phase comes (a short phase on this server); the enemy protector's battle button on the war
+    /// map, the battle window's heroes and tickets, the guild attack on the protector's village, the hero and
+    /// troops deployed and the battle ended: the result goes to the server and the result window shows; back
+    /// through the war map to the village.
     /// </summary>
     [Collection("Engine")]
     public class JobsGuildWarTests
@@ -375,7 +382,7 @@ namespace Game.Tests
         {
             using (var village = new StartTitleTests.Village())
             {
-                JobsSocial.AddPopups();
+                village.Server.warPhase = 4;
                 JobsHost.ModeScreens();
                 GuildWarHud warHud = JobsHost.AddHud<GuildWarHud>("GuildWarHud");
                 GuildWarProtectorButton slot = new GameObject("ProtectorA1").AddComponent<GuildWarProtectorButton>();
@@ -385,57 +392,217 @@ namespace Game.Tests
                 warHud.protectorButtonList = new[] { slot };
                 GuildAttackHud attackHud = JobsHost.AddHud<GuildAttackHud>("GuildAttackHud");
                 attackHud.battleDeployButtonPrefab = JobsHost.Prefab<AttackDeployButton>("BattleDeployButton", b => b.gameObject.AddComponent<UIImageButton>().target = b.deployButtonImage);
+                JobsHost.Fill(attackHud.myInfo.AddComponent<GuildWarHudMyInfoUI>());
+                // Three hero buttons, each two levels under the hero grid, and their skill buttons with a selection ring.
+                foreach (GameObject heroSlot in JobsHost.Objects(attackHud.heroGrid.gameObject, "HeroSlot", 3))
+                {
+                    AttackDeployButton heroButton = JobsHost.Many<AttackDeployButton>(JobsHost.Objects(heroSlot, "Holder", 1)[0], "HeroDeployButton", 1)[0];
+                    heroButton.gameObject.AddComponent<UIImageButton>().target = heroButton.deployButtonImage;
+                    attackHud.heroDeployButtons.Add(heroButton);
+                    UIImageButton skill = JobsHost.Many<UIImageButton>(attackHud.heroList, "SkillButton", 1)[0];
+                    skill.target = JobsHost.Many<UISprite>(skill.gameObject, "Sprite", 1)[0];
+                    new GameObject("SelectedRing").transform.SetParent(skill.transform, false);
+                    attackHud.heroSkillButtons.Add(skill);
+                }
+                attackHud.skillIconSprite.AddRange(JobsHost.Many<UITexture>(attackHud.heroList, "SkillIcon", 3));
+                attackHud.heroDeadImages = JobsHost.Objects(attackHud.heroList, "HeroDead", 3);
                 // The controllers' resources as the Main prefab names them.
                 Main.instance.guildWarController.audioResourcePath = "Audio/AudioController_Build_Prefab";
                 Main.instance.guildAttackController.sceneryResourcePath = "System/Bg/Scenery/Scenery_Sky";
                 Main.instance.guildAttackController.jEffectResourcePath = "Effect/JEffect_GuildAttack_Prefab";
+                Main.instance.guildAttackController.heroSelectionPrefabRes = "Effect/HeroSelection";
                 Resources.AddAsset("Effect/JEffect_GuildAttack_Prefab", JobsHost.Prefab<JEffect>("JEffect_GuildAttack", e => e.listEffects = new List<JEffect.Effect>()));
+                // The level and skill shown over a hero in battle (NguiHud's prefab for it), and the pools of the shots.
+                NguiController.instance.uiHeroSkillInfoRes = "GUIPrefabs/Hud/UIHeroSkillInfo";
+                Resources.AddAsset(NguiController.instance.uiHeroSkillInfoRes, JobsHost.Prefab<UIHeroSkillInfo>("UIHeroSkillInfo"));
+                if (JPool.instance == null) new GameObject("JPool").AddComponent<JPool>();
+                JobsHost.AddWindow<GuildWarSelectUserWindow>("GUIPrefabs/Windows/GuildWarSelectUserWindow", w =>
+                {
+                    w.guildWarSelectUserGrid.AddComponent<UIGrid>();
+                    w.guildWarSelectUserComponent = JobsHost.Prefab<GuildWarSelectedUserComponent>("MemberRow");
+                });
+                JobsHost.AddWindow<GuildWarBattleWindow>("GUIPrefabs/Windows/GuildWarBattleWindow", w =>
+                {
+                    JobsSocial.InScrollView(w.troopGrid, w.heroGrid);
+                    w.troopGridContentPrefab = JobsHost.Prefab<TroopComponent>("TroopRow");
+                    w.heroGridContentPrefab = JobsHeroTests.HeroListPrefab();
+                    w.guildWarBattleWindowComponents = JobsHost.Many<GuildWarBattleWindowHeroComponent>(w.gameObject, "HeroSlot", 3);
+                    foreach (GuildWarBattleWindowHeroComponent heroSlot in w.guildWarBattleWindowComponents)
+                    {
+                        heroSlot.equipList = JobsHost.Objects(heroSlot.gameObject, "Equip", 4);
+                        heroSlot.equipUITextureList = JobsHost.Many<UITexture>(heroSlot.gameObject, "EquipTexture", 4);
+                        heroSlot.equipBackgroundList = JobsHost.Many<UISprite>(heroSlot.gameObject, "EquipBackground", 4);
+                        heroSlot.equipItemLevelList = JobsHost.Many<UILabel>(heroSlot.gameObject, "EquipLevel", 4);
+                    }
+                });
+                JobsHost.AddWindow<GuildAttackResultWindow>("GUIPrefabs/Windows/GuildAttackResultWindow", w =>
+                {
+                    w.resultGo = JobsHost.Objects(w.gameObject, "Result", 2);
+                    w.heroComponents = JobsHost.Many<AttackResultHeroComponent>(w.gameObject, "Hero", 3);
+                });
+                JobsHost.AddWindow<GuildAttackNextBattleWindow>("GUIPrefabs/Windows/GuildAttackNextBattleWindow",
+                    w => w.troopComponentPrefab = JobsHost.Prefab<RenriVo.GUI.Components.ListComponent.TroopListComponent>("DeadTroop"));
 
-                // The player's guild and Mira's each register for the war with its master as protector (as the
-                // masters' clients send it); the player's guild is read into the village as the login reads it.
+                // The player's guild of ten (its nine other members join it), and Mira's.
                 OtherPlayer me = new OtherPlayer(village.Server, JWWW.instance.uid, JWWW.instance.sid);
                 long guildUid = Convert.ToInt64(me.Send("/guild/create", new Dictionary<string, object> { { "name", "Lanterns" }, { "symbol", "1" }, { "type", "PUBLIC" } })["cur_guild_uid"]);
+                List<long> members = new List<long> { me.uid };
+                for (int i = 1; i < 10; i++)
+                {
+                    OtherPlayer member = new OtherPlayer(village.Server, "member" + i);
+                    member.Send("/guild/join", new Dictionary<string, object> { { "guild_uid", guildUid } });
+                    members.Add(member.uid);
+                }
                 OtherPlayer mira = new OtherPlayer(village.Server, "mira");
                 mira.Send("/game/change/nick", new Dictionary<string, object> { { "nickname", "Mira" } });
                 long enemyUid = Convert.ToInt64(mira.Send("/guild/create", new Dictionary<string, object> { { "name", "Embers" }, { "symbol", "1" }, { "type", "PUBLIC" } })["cur_guild_uid"]);
-                me.Send("/guild/war/register", new Dictionary<string, object> { { "protector_uid_list", new List<object> { me.uid } } });
+                // The village read again as the server keeps it: the guild's, with a hero temple holding a knight.
+                HeroInTemple(village.Server);
+                JobsSocial.AddPopups();
+                Assert.Equal(guildUid, Main.instance.myPlayerDataManager.playerData.basicData.guildUid);
+
+                // The war's registration: the build HUD shows the war's button, which opens the war map on the apply panel.
+                BuildHud buildHud = NguiController.instance.buildHud.GetComponent<BuildHud>();
+                Assert.True(InTime(() => Main.instance.guildDataManager.guildWarStatus == GuildWarStatus.REGISTER && buildHud.guildWarIconButtonGo.activeSelf, 10));
+                Assert.Equal(GuildWarGuildStatus.UNREGISTERED, Main.instance.guildDataManager.guildWarGuildStatus);
+                buildHud.OnClickGuildWarMap();
+                Assert.True(InTime(() => Main.instance.gameMode == Main.GameModeType.GUILD_WAR
+                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE && warHud.gameObject.activeSelf && !warHud.mapFrameGo.activeSelf, 20));
+                Assert.True(warHud.lobbyFrameGo.activeSelf);
+                Assert.True(warHud.guildWarGo.activeSelf);
+                Assert.True(warHud.warJoinMasterGo.activeSelf);
+
+                // The master applies: the members who joined before this registration are listed and chosen, all ten.
+                warHud.gameObject.SendMessage("OnClickGuildWarApplyButton");
+                GuildWarSelectUserWindow choose = WindowManager.instance.GetWindow<GuildWarSelectUserWindow>();
+                Assert.True(InTime(() => choose.selectedUserCountLabel.text == "10/10", 10));
+                Assert.True(choose.confirmButton.isEnabled);
+                Assert.Equal(10, choose.guildWarSelectUserGrid.GetComponentsInChildren<GuildWarSelectedUserComponent>().Count(row => row.isChecked));
+                choose.gameObject.SendMessage("OnClickConfirmButton");
+                Assert.True(InTime(() => warHud.guildWarAppliedGo.activeSelf && !choose.gameObject.activeSelf, 10));
+                List<object> protectors = (List<object>)village.Server.Requests().FindLast(r => r.path == "/guild/war/register").data["protector_uid_list"];
+                Assert.Equal(members, protectors.Select(uid => Convert.ToInt64(uid)).OrderBy(uid => uid));
+
+                // Half a phase before the program asks again, Mira's guild registers too, as her client sends it: the war
+                // is readied, the player holding the first fort slot (a popup tells so), and a phase later its first battle
+                // phase comes.
+                Assert.True(InTime(() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() >= Main.instance.guildDataManager.guildWarNextTimestamp - village.Server.warPhase * 500L, 10));
                 mira.Send("/guild/war/register", new Dictionary<string, object> { { "protector_uid_list", new List<object> { mira.uid } } });
-                Main.instance.myPlayerDataManager.playerData.basicData.Deserialize((Dictionary<string, object>)village.Server.GetPlayer(JWWW.instance.uid).state["basicData"]);
-                Assert.True(JobsHost.StepUntil(() => Main.instance.guildDataManager.guildWarStatus == GuildWarStatus.READY));
+                Assert.True(InTime(() => Main.instance.guildDataManager.guildWarStatus == GuildWarStatus.READY, 20));
+                Assert.True(InTime(() => warHud.mapFrameGo.activeSelf && slot.isPlaced && slot.isMine, 10));
+                Assert.Equal("Embers", Main.instance.guildDataManager.enemyGuildData.guildName);
+                Assert.IsType<OneButtonPopup>(JobsSocial.Popup()).gameObject.SendMessage("OnClickOkButton");
+                Assert.True(InTime(() => Main.instance.guildDataManager.guildWarStatus == GuildWarStatus.WAR1, 20));
                 Assert.True(Main.instance.guildDataManager.guildWarNextTimestamp > JWWW.instance.serverTimestamp.GetCurrentServerTimestamp());
 
-                // The war map opens on the player's side, the player holding its first slot; the enemy tab reads Mira's side.
-                NguiController.instance.buildHud.GetComponent<BuildHud>().OnClickGuildWarMap();
-                Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.GUILD_WAR
-                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE && warHud.gameObject.activeSelf && slot.isMine, 3000));
-                Assert.True(warHud.mapFrameGo.activeSelf);
-                Assert.False(warHud.lobbyFrameGo.activeSelf);
-                Assert.Equal("Embers", Main.instance.guildDataManager.enemyGuildData.guildName);
+                // The enemy map: Mira's slot offers the battle, whose window shows the war's tickets and the knight chosen.
                 warHud.gameObject.SendMessage("OnClickEnemyGuildMapTabButton");
-                Assert.True(JobsHost.StepUntil(() => slot.userNameLabel.text == "Mira"));
+                Assert.True(InTime(() => slot.isPlaced && slot.userNameLabel.text == "Mira", 10));
                 slot.gameObject.SendMessage("OnClickProtectorButton");
-                Assert.True(warHud.reconButtonGo.activeSelf);
-                warHud.gameObject.SendMessage("OnClickReconButton");
+                Assert.True(warHud.battleButtonGo.activeSelf);
+                Assert.False(warHud.reconButtonGo.activeSelf);
+                warHud.gameObject.SendMessage("OnClickBattleButton");
+                GuildWarBattleWindow battle = null;
+                Assert.True(InTime(() => (battle = WindowManager.instance.GetWindow<GuildWarBattleWindow>()) != null && battle.gameObject.activeSelf, 10));
+                Assert.Equal("(3/3)", battle.guildWarTicketCount.text);
+                Assert.Equal("1", battle.guildWarBattleWindowComponents[0].heroObject.id);
+                battle.gameObject.SendMessage("OnClickAttackButton");
 
+                // The guild attack on Mira's village with the knight: its attack button in the battle phase, the attack
+                // started, the knight and the barbarians deployed, the battle ended.
+                GuildAttackController attack = Main.instance.guildAttackController;
                 Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.GUILD_ATTACK
                     && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE && attackHud.gameObject.activeSelf, 3000));
+                Assert.Equal(new List<object> { "1" }, village.Server.Requests().FindLast(r => r.path == "/guild/war/battlefield/save_selected_heroes").data["selected_heroes"]);
                 Dictionary<string, object> visit = village.Server.Requests().FindLast(r => r.path == "/guild/war/protector/visit").data;
                 Assert.Equal(enemyUid, Convert.ToInt64(visit["guild_uid"]));
                 Assert.Equal((long)ProtectorSlot.FORT_A_1, Convert.ToInt64(visit["pos"]));
-                Assert.Equal(mira.uid, Main.instance.myPlayerDataManager.playerData.enemyPlayerData.userId);
-                // The attack itself waits for the war's battle phases, which the stand-in does not run.
-                Assert.False(attackHud.attackBtnGo.activeSelf);
+                Player.PlayerData mine = Main.instance.myPlayerDataManager.playerData;
+                Assert.Equal(mira.uid, mine.enemyPlayerData.userId);
+                Assert.True(attackHud.attackBtnGo.activeSelf);
+                attackHud.OnClickBattleButton();
+                Assert.IsType<TwoButtonPopup>(JobsSocial.Popup()).gameObject.SendMessage("OnClickFirstButton");
+                Assert.True(JobsHost.StepUntil(() => attack.state == BattleController.StateType.BATTLE));
+                Dictionary<string, object> started = village.Server.Requests().FindLast(r => r.path == "/guild/war/attack/start").data;
+                Assert.Equal(enemyUid, Convert.ToInt64(started["guild_uid"]));
+                // The knight's button is pressed first: a tap on the map puts him down, then the barbarians.
+                Assert.Equal("1", Assert.Single(attack.heroObjectsInHeroTemple).id);
+                Vector3 east = new Vector3(40.5f, 0f, -21.5f);
+                TapMap(east);
+                Assert.Equal(1, mine.heroData.deployedHeroObjectCount);
+                attackHud.troopDeploybuttonsUiGrid.GetComponentsInChildren<AttackDeployButton>(true).Single(b => b.deployTroopType == Player.Troop.TroopType.BARBARIAN).gameObject.SendMessage("Process");
+                for (int i = 0; i < 5; i++) TapMap(east);
+                Assert.True(mine.troopData.isAllTroopObjectsDeployed);
+                attackHud.OnClickEndBattleButton();
+                Assert.IsType<TwoButtonPopup>(JobsSocial.Popup()).gameObject.SendMessage("OnClickFirstButton");
 
-                attackHud.OnClickBackButton();
+                // The result: the battle as deployed goes to the server, and the window shows what it answers.
+                GuildAttackResultWindow result = null;
+                Assert.True(JobsHost.StepUntil(() => (result = WindowManager.instance.GetWindow<GuildAttackResultWindow>()) != null && result.gameObject.activeSelf
+                    && attack.attackResult != null, 600));
+                Dictionary<string, object> ended = village.Server.Requests().FindLast(r => r.path == "/guild/war/attack/end").data;
+                Assert.Equal(enemyUid, Convert.ToInt64(ended["guild_uid"]));
+                Assert.Equal((long)ProtectorSlot.FORT_A_1, Convert.ToInt64(ended["pos"]));
+                Assert.Equal(5L, Convert.ToInt64(Assert.Single((Dictionary<string, object>)ended["deployedTroop"]).Value));
+                Assert.Equal(new List<object> { "1" }, ended["deployedHero"]);
+                Assert.True(JobsHost.StepUntil(() => result.destroyedRateLabel.text == "0%"));
+                Assert.Equal("0", result.obtainedScore.text);
+                Assert.True(result.heroComponents[0].gameObject.activeSelf);
+                Assert.Equal(BattleController.StateType.LOSE, attack.state);
+
+                // Home: the result's return button offers the next battle, which is declined; back on the war map, its close
+                // button leads to the village.
+                result.gameObject.SendMessage("OnClickReturnHomeButton");
+                WindowManager.instance.GetWindow<GuildAttackNextBattleWindow>().gameObject.SendMessage("OnClickSecondButton");
                 Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.GUILD_WAR
                     && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE && warHud.gameObject.activeSelf, 3000));
                 Assert.False(attackHud.gameObject.activeSelf);
-
                 warHud.gameObject.SendMessage("OnClickCloseButton");
                 Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.BUILD
                     && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.ZOOM_COMPLETE && StartScene.TownHall != null, 3000));
                 Assert.False(warHud.gameObject.activeSelf);
             }
+        }
+
+        // The player's village as the server keeps it later: a hero temple holding the knight; read again and rebuilt as
+        // the program does on coming back from a battle.
+        static void HeroInTemple(Server server)
+        {
+            Dictionary<string, object> state = server.GetPlayer(JWWW.instance.uid).state;
+            Dictionary<string, object> bgData = (Dictionary<string, object>)state["bgData"];
+            ((Dictionary<string, object>)bgData["BGOBJECTS"])["10"] = new Dictionary<string, object> { { "UID", "10" }, { "PID", 1101 }, { "TC", new List<object> { 30, 14 } } };
+            bgData["CREATED_BGOBJECT_COUNT"] = 10;
+            state["heroData"] = new Dictionary<string, object>
+            {
+                { "CREATED_HERO_COUNT", 1 },
+                { "HERO_INFO_LIST", new Dictionary<string, object> { { "1", new Dictionary<string, object> {
+                    { "HERO_ID", "1" }, { "HERO_PRODUCTTABLE_ID", "knight_man_1" }, { "MY_BGHEROTEMPLE_ID", "10" } } } } },
+            };
+            NetworkManager.instance.RequestReadAll((error, data) => Main.instance.buildController.Exit(Main.GameModeType.BUILD,
+                new Dictionary<string, object> { { "PLAYER_DATA", data }, { "IS_ZOOM", false } }));
+            Assert.True(InTime(() => StartScene.VillageUp && Main.instance.myPlayerDataManager.playerData.bgData.cachedBgHeroTemple.Count == 1, 60));
+        }
+
+        // Steps the frames in real time, as start/ steps them: the program's clock of the server, which runs with the
+        // frames, is kept from running ahead of the server's. Until done holds or the seconds pass; gives done's last value.
+        static bool InTime(Func<bool> done, double seconds)
+        {
+            System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!done() && watch.Elapsed.TotalSeconds < seconds)
+            {
+                EngineLoop.Step();
+                long ahead = JWWW.instance.serverTimestamp.GetCurrentServerTimestamp() - DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+                if (ahead > 0) System.Threading.Thread.Sleep((int)Math.Min(ahead, 1000));
+            }
+            return done();
+        }
+
+        // A tap on the battle's map at a world position, as JGUI hands it to the mode's controller in its frame.
+        static void TapMap(Vector3 pos)
+        {
+            JGUI.instance.fingerInputs[0] = new JGUI.FingerInput { fingerId = 0, touchPhase = TouchPhase.Ended, isRayhit = true, beganRayhitPosition = pos, currentRayhitPosition = pos };
+            typeof(BattleController).GetMethod("Update", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(Main.instance.currentBattleController, null);
+            EngineLoop.Step();
         }
     }
 

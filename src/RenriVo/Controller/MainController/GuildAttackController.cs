@@ -781,6 +781,11 @@ namespace RenriVo.Controller.MainController
             {
                 this.myPlayerData = new PlayerData(Main.instance.myPlayerDataManager.userId, true);
                 myPlayerData.Deserialize(myPlayerDataDic);
+                // The heroes the battle window sent out, as this data's own hero objects.
+                foreach (HeroObject heroObject in Main.instance.myPlayerDataManager.playerData.heroData.attackHeroList)
+                {
+                    myPlayerData.heroData.attackHeroList.Add(myPlayerData.heroData.GetHeroObjectByHeroID(heroObject.id));
+                }
 
 				GuildData myGuildData = myPlayerData.SetGuildData(Main.instance.guildDataManager.myGuildData);
 				
