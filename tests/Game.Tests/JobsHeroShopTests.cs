@@ -494,8 +494,8 @@ namespace Game.Tests
 
         // The server's record of the town-hall achievement, its first star reached: the HUD's
         // achievement button lists it with its reward to claim, the claim button takes it; the
-        // 5 gems go to the inbox, the player gains the star's exp, the star shows and the claim is
-        // synced to the server.
+        // 5 gems go to the inbox, its row reading the reward's reason and the gems; the player gains
+        // the star's exp, the star shows and the claim is synced to the server.
         [Fact]
         public void Achievement_StarsRewardClaimed()
         {
@@ -519,6 +519,9 @@ namespace Game.Tests
 
                 InboxItemGem reward = Assert.IsType<InboxItemGem>(Assert.Single(Player.inboxData.GetInboxItemList()));
                 Assert.Equal(5, reward.count);
+                InboxListComponent inboxRow = UnityEngine.Object.Instantiate(JobsHost.Prefab<InboxListComponent>()).GetComponent<InboxListComponent>();
+                Assert.True(inboxRow.Init(reward));
+                Assert.Equal("Achievement reward: 5 gems", inboxRow.descLabel.text);
                 Assert.Equal(exp + 10, Player.basicData.exp);
                 Assert.False(row.claimRewardButtonGo.activeSelf);
                 Assert.True(JobsHost.StepUntil(() => village.Server.Requests().Exists(r => r.path == "/sync/sync_gamedata"
