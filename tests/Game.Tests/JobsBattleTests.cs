@@ -180,8 +180,9 @@ namespace Game.Tests
             }
         }
 
-        // Won: five barbarians go down on each wave as it comes in, and every wave's troops die. Lost: three
-        // barbarians by the town hall take the first wave, but the second outlasts its wave's time limit.
+        // Won: five barbarians go down on the first wave as it comes in, and five where the second comes in,
+        // and every wave's troops die. Lost: three barbarians by the town hall take the first wave, but the
+        // second outlasts its wave's time limit.
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
@@ -215,14 +216,18 @@ namespace Game.Tests
                 Battle.Tap(barbarians.gameObject, "Process");
                 Vector3 first = won ? enemies[0].position : me.bgData.cachedBgTownHall.position + new Vector3(-3f, 0f, 0f);
                 for (int i = 0; i < (won ? 5 : 3); i++) Battle.TapMap(first);
-                // The first wave falls and the second (two barbarians) comes in.
-                Assert.True(JobsHost.StepUntil(() => enemies.Count == 5, 1500), "wave " + defense.currentWave + " " + enemies.Count);
-                Assert.True(JobsHost.StepUntil(() => hud.waveLabel.text == "Wave 2/2", 30), hud.waveLabel.text);
+                // The first wave falls and the second begins; its two barbarians come in at its sector twenty
+                // seconds later, ten before its time limit.
+                Assert.True(JobsHost.StepUntil(() => hud.waveLabel.text == "Wave 2/2", 1500), hud.waveLabel.text + " " + enemies.Count);
                 if (won)
                 {
-                    JobsHost.StepUntil(() => false, 6);
-                    for (int i = 0; i < 5; i++) Battle.TapMap(enemies[4].position);
+                    // Barbarians put down on them as they walk off catch them only where they stop, at the hero or a
+                    // building; five waiting in the wave's sector are nearer, so the two go for them and fall there.
+                    Vector3 comingIn = defense.deploySectorList[defense.listCDefenseMissionWave.First(w => w.wave == 1).deploySector];
+                    for (int i = 0; i < 5; i++) Battle.TapMap(comingIn);
+                    Assert.True(me.troopData.isAllTroopObjectsDeployed);
                 }
+                Assert.True(JobsHost.StepUntil(() => enemies.Count == 5, 900), "wave " + defense.currentWave + " " + enemies.Count);
 
                 // The battle ends, and after the end's pause the mission window shows the result.
                 MissionWindow result = null;
