@@ -73,11 +73,11 @@ namespace Game.Tests
 
                 // The hero's button is pressed first; a tap on the map east of the builder's hut puts him down.
                 Vector3 east = new Vector3(36.5f, 0f, -21.5f);
-                Battle.TapMap(east);
+                JobsHost.TapMap(east);
                 Assert.Equal(1, me.heroData.deployedHeroObjectCount);
                 AttackDeployButton barbarians = hud.deploybuttonsUiGrid.GetComponentsInChildren<AttackDeployButton>(true).Single(b => b.deployTroopType == TroopType.BARBARIAN);
                 Battle.Tap(barbarians.gameObject, "Process");
-                for (int i = 0; i < 5; i++) Battle.TapMap(east);
+                for (int i = 0; i < 5; i++) JobsHost.TapMap(east);
                 Assert.True(me.troopData.isAllTroopObjectsDeployed);
                 Assert.Equal(5, me.troopData.deployedTroopObjects.Count(t => t.troopType == TroopType.BARBARIAN));
                 Assert.Equal(BattleController.StateType.BATTLE, attack.state);
@@ -168,7 +168,7 @@ namespace Game.Tests
                 // village and the player gets it.
                 Assert.Equal(500, enemy.bgData.totalNectar);
                 Battle.Tap(hud.deploybuttonsUiGrid.GetComponentsInChildren<AttackDeployButton>(true).Single(b => b.deployTroopType == TroopType.BARBARIAN).gameObject, "Process");
-                for (int i = 0; i < 5; i++) Battle.TapMap(new Vector3(36.5f, 0f, -21.5f));
+                for (int i = 0; i < 5; i++) JobsHost.TapMap(new Vector3(36.5f, 0f, -21.5f));
                 MissionWindow result = null;
                 Assert.True(JobsHost.StepUntil(() => (result = Battle.Live<MissionWindow>()) != null, 6000), "mission " + attack.state + " " + enemy.bgData.destroyedRate);
                 Assert.Equal(BattleController.StateType.WIN, attack.state);
@@ -215,7 +215,7 @@ namespace Game.Tests
                 AttackDeployButton barbarians = hud.deploybuttonsUiGrid.GetComponentsInChildren<AttackDeployButton>(true).Single(b => b.deployTroopType == TroopType.BARBARIAN);
                 Battle.Tap(barbarians.gameObject, "Process");
                 Vector3 first = won ? enemies[0].position : me.bgData.cachedBgTownHall.position + new Vector3(-3f, 0f, 0f);
-                for (int i = 0; i < (won ? 5 : 3); i++) Battle.TapMap(first);
+                for (int i = 0; i < (won ? 5 : 3); i++) JobsHost.TapMap(first);
                 // The first wave falls and the second begins; its two barbarians come in at its sector twenty
                 // seconds later, ten before its time limit.
                 Assert.True(JobsHost.StepUntil(() => hud.waveLabel.text == "Wave 2/2", 1500), hud.waveLabel.text + " " + enemies.Count);
@@ -224,7 +224,7 @@ namespace Game.Tests
                     // Barbarians put down on them as they walk off catch them only where they stop, at the hero or a
                     // building; five waiting in the wave's sector are nearer, so the two go for them and fall there.
                     Vector3 comingIn = defense.deploySectorList[defense.listCDefenseMissionWave.First(w => w.wave == 1).deploySector];
-                    for (int i = 0; i < 5; i++) Battle.TapMap(comingIn);
+                    for (int i = 0; i < 5; i++) JobsHost.TapMap(comingIn);
                     Assert.True(me.troopData.isAllTroopObjectsDeployed);
                 }
                 Assert.True(JobsHost.StepUntil(() => enemies.Count == 5, 900), "wave " + defense.currentWave + " " + enemies.Count);
@@ -283,7 +283,7 @@ namespace Game.Tests
                 foreach (TroopType kind in new[] { TroopType.ARCHER, TroopType.BARBARIAN })
                 {
                     Battle.Tap(troopButtons.Single(b => b.deployTroopType == kind).gameObject, "Process");
-                    Battle.TapMap(east);
+                    JobsHost.TapMap(east);
                     Assert.Equal(1, me.troopData.deployedTroopObjects.Count(t => t.troopType == kind));
                 }
                 Assert.Equal(2, me.troopData.deployedTroopObjects.Count);
@@ -294,7 +294,7 @@ namespace Game.Tests
                 Assert.Equal("knight_man_1", heroButton.currentHeroObject.heroProductTable.id);
                 Battle.Tap(heroButton.gameObject, "Process");
                 Assert.Same(heroButton.currentHeroObject, hades.selectedHero);
-                Battle.TapMap(east);
+                JobsHost.TapMap(east);
                 Assert.Equal(1, me.heroData.deployedHeroObjectCount);
                 Assert.True(heroButton.currentHeroObject.isDeployed);
                 Assert.Equal(2, me.troopData.deployedTroopObjects.Count);
@@ -399,8 +399,8 @@ namespace Game.Tests
                 // Two taps south of the village put two of them down; the end button ends the battle (after
                 // its popup) and the training result shows.
                 Vector3 south = new Vector3(20.5f, 0f, -40.5f);
-                Battle.TapMap(south);
-                Battle.TapMap(south);
+                JobsHost.TapMap(south);
+                JobsHost.TapMap(south);
                 Assert.Equal(1, training.troopCounts[TroopType.BARBARIAN]);
                 Assert.Equal(BattleController.StateType.BATTLE, training.state);
                 Battle.Tap(hud.gameObject, "OnClickEndBattleButton");
@@ -436,8 +436,8 @@ namespace Game.Tests
                 // Two barbarians go down east of the hut; the end button and its popup end the battle at once.
                 AttackDeployButton barbarians = attackHud.deploybuttonsUiGrid.GetComponentsInChildren<AttackDeployButton>(true).Single(b => b.deployTroopType == TroopType.BARBARIAN);
                 Battle.Tap(barbarians.gameObject, "Process");
-                Battle.TapMap(new Vector3(36.5f, 0f, -21.5f));
-                Battle.TapMap(new Vector3(36.5f, 0f, -22.5f));
+                JobsHost.TapMap(new Vector3(36.5f, 0f, -21.5f));
+                JobsHost.TapMap(new Vector3(36.5f, 0f, -22.5f));
                 Battle.Tap(attackHud.gameObject, "OnClickEndBattleButton");
                 Battle.Tap(Assert.IsType<TwoButtonPopup>(PopupManager.instance.curPopup).gameObject, "OnClickFirstButton");
                 AttackBattleResultWindow result = null;
@@ -515,17 +515,6 @@ namespace Game.Tests
         public static void Tap(GameObject target, string method)
         {
             target.SendMessage(method, null, SendMessageOptions.RequireReceiver);
-        }
-
-        // A tap on the map at a world position, as JGUI hands it to the mode's controller: a finger
-        // that has ended without dragging, its ray on the floor at pos. JGUI drops every finger no
-        // device reported at the start of its own update, which the engine runs before the
-        // controllers', so the controller is given its frame's update while the finger is there.
-        public static void TapMap(Vector3 pos)
-        {
-            JGUI.instance.fingerInputs[0] = new JGUI.FingerInput { fingerId = 0, touchPhase = TouchPhase.Ended, isRayhit = true, beganRayhitPosition = pos, currentRayhitPosition = pos };
-            typeof(BattleController).GetMethod("Update", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Main.instance.currentBattleController, null);
-            EngineLoop.Step();
         }
 
         // The button a deploy bar instantiates for each troop type.

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using RenriVo.AssistantSystem.J;
 using RenriVo.Controller;
+using RenriVo.Controller.MainController;
 using RenriVo.GUI;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.BuildingMenu;
@@ -59,6 +61,17 @@ namespace Game.Tests
             Fill(popup);
             if (fill != null) fill(popup);
             return popup;
+        }
+
+        // A tap on the map at a world position, as JGUI hands it to the mode's controller: a finger
+        // that has ended without dragging, its ray on the floor at pos. JGUI drops every finger no
+        // device reported at the start of its own update, which the engine runs before the
+        // controllers', so the controller is given its frame's update while the finger is there.
+        public static void TapMap(Vector3 pos)
+        {
+            JGUI.instance.fingerInputs[0] = new JGUI.FingerInput { fingerId = 0, touchPhase = TouchPhase.Ended, isRayhit = true, beganRayhitPosition = pos, currentRayhitPosition = pos };
+            typeof(BattleController).GetMethod("Update", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Main.instance.currentBattleController, null);
+            EngineLoop.Step();
         }
 
         /// <summary>

@@ -341,14 +341,6 @@ namespace Game.Tests
             JobsHost.Objects(w.starsGo, "Star", 3);
         }
 
-        // A tap on the map at a world position, as JGUI hands it to the battle's controller in its frame.
-        static void TapMap(Vector3 pos)
-        {
-            JGUI.instance.fingerInputs[0] = new JGUI.FingerInput { fingerId = 0, touchPhase = TouchPhase.Ended, isRayhit = true, beganRayhitPosition = pos, currentRayhitPosition = pos };
-            typeof(BattleController).GetMethod("Update", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Main.instance.currentBattleController, null);
-            EngineLoop.Step();
-        }
-
         [Fact]
         public void NewPlayerTapsThroughEveryStepToTheTutorialsEndAndTheVillageInBuildMode()
         {
@@ -381,7 +373,7 @@ namespace Game.Tests
                 Player.PlayerData me = Main.instance.myPlayerDataManager.playerData;
                 AttackDeployButton barbarians = hud.deploybuttonsUiGrid.GetComponentsInChildren<AttackDeployButton>(true).Single(b => b.deployTroopType == TroopType.BARBARIAN);
                 Tap(barbarians, "Process");
-                for (int i = 0; i < 5; i++) TapMap(new Vector3(36.5f, 0f, -21.5f));
+                for (int i = 0; i < 5; i++) JobsHost.TapMap(new Vector3(36.5f, 0f, -21.5f));
                 Assert.True(me.troopData.isAllTroopObjectsDeployed);
                 MissionWindow result = null;
                 Assert.True(JobsHost.StepUntil(() => (result = WindowManager.instance.curWindow as MissionWindow) != null, 6000), "battle " + attack.state);

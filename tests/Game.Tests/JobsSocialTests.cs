@@ -538,10 +538,10 @@ namespace Game.Tests
                 // The knight's button is pressed first: a tap on the map puts him down, then the barbarians.
                 Assert.Equal("1", Assert.Single(attack.heroObjectsInHeroTemple).id);
                 Vector3 east = new Vector3(40.5f, 0f, -21.5f);
-                TapMap(east);
+                JobsHost.TapMap(east);
                 Assert.Equal(1, mine.heroData.deployedHeroObjectCount);
                 attackHud.troopDeploybuttonsUiGrid.GetComponentsInChildren<AttackDeployButton>(true).Single(b => b.deployTroopType == Player.Troop.TroopType.BARBARIAN).gameObject.SendMessage("Process");
-                for (int i = 0; i < 5; i++) TapMap(east);
+                for (int i = 0; i < 5; i++) JobsHost.TapMap(east);
                 Assert.True(mine.troopData.isAllTroopObjectsDeployed);
                 attackHud.OnClickEndBattleButton();
                 Assert.IsType<TwoButtonPopup>(JobsSocial.Popup()).gameObject.SendMessage("OnClickFirstButton");
@@ -605,14 +605,6 @@ namespace Game.Tests
                 if (ahead > 0) System.Threading.Thread.Sleep((int)Math.Min(ahead, 1000));
             }
             return done();
-        }
-
-        // A tap on the battle's map at a world position, as JGUI hands it to the mode's controller in its frame.
-        static void TapMap(Vector3 pos)
-        {
-            JGUI.instance.fingerInputs[0] = new JGUI.FingerInput { fingerId = 0, touchPhase = TouchPhase.Ended, isRayhit = true, beganRayhitPosition = pos, currentRayhitPosition = pos };
-            typeof(BattleController).GetMethod("Update", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(Main.instance.currentBattleController, null);
-            EngineLoop.Step();
         }
     }
 
