@@ -377,8 +377,8 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// Guild war and guild attack: the war map entered from the build HUD during the registration, the master
-    /// choosing the protectors from its apply panel; with Mira's guild registered the war is readied, then its
+    /// Guild war and guild attack: the war map entered from the build HUD during the registration, the master's
+    /// apply refused while the guild is short of the member window's ten, then choosing the protectors from its apply panel; with Mira's guild registered the war is readied, then its
     /// first battle phase comes (a short phase on this server); the enemy protector's battle button on the war
     /// map, the battle window's heroes and tickets, the guild attack on the protector's village, the hero and
     /// troops deployed and the battle ended: the result goes to the server and the result window shows; back
@@ -453,16 +453,17 @@ namespace Game.Tests
                 JobsHost.AddWindow<GuildAttackNextBattleWindow>("GUIPrefabs/Windows/GuildAttackNextBattleWindow",
                     w => w.troopComponentPrefab = JobsHost.Prefab<RenriVo.GUI.Components.ListComponent.TroopListComponent>("DeadTroop"));
 
-                // The player's guild of ten (its nine other members join it), and Mira's.
+                // The player's guild of nine (eight other members join it; a ninth later), and Mira's.
                 OtherPlayer me = new OtherPlayer(village.Server, JWWW.instance.uid, JWWW.instance.sid);
                 long guildUid = Convert.ToInt64(me.Send("/guild/create", new Dictionary<string, object> { { "name", "Lanterns" }, { "symbol", "1" }, { "type", "PUBLIC" } })["cur_guild_uid"]);
                 List<long> members = new List<long> { me.uid };
-                for (int i = 1; i < 10; i++)
+                Action<int> join = i =>
                 {
                     OtherPlayer member = new OtherPlayer(village.Server, "member" + i);
                     member.Send("/guild/join", new Dictionary<string, object> { { "guild_uid", guildUid } });
                     members.Add(member.uid);
-                }
+                };
+                for (int i = 1; i < 9; i++) join(i);
                 OtherPlayer mira = new OtherPlayer(village.Server, "mira");
                 mira.Send("/game/change/nick", new Dictionary<string, object> { { "nickname", "Mira" } });
                 long enemyUid = Convert.ToInt64(mira.Send("/guild/create", new Dictionary<string, object> { { "name", "Embers" }, { "symbol", "1" }, { "type", "PUBLIC" } })["cur_guild_uid"]);
@@ -481,6 +482,17 @@ namespace Game.Tests
                 Assert.True(warHud.lobbyFrameGo.activeSelf);
                 Assert.True(warHud.guildWarGo.activeSelf);
                 Assert.True(warHud.warJoinMasterGo.activeSelf);
+
+                // With nine members the apply is refused (the shipped count is the member window's ten): a message, no
+                // window, no member list asked for. The ninth member joins; the lobby reads the guild again at its phase's end.
+                Assert.Equal(9, Main.instance.guildDataManager.myGuildData.memberCount);
+                int guildInfos = village.Server.Requests().Count(r => r.path == "/guild/info");
+                warHud.gameObject.SendMessage("OnClickGuildWarApplyButton");
+                Assert.Contains(NguiController.instance.systemMessageParent.GetComponentsInChildren<SystemMessage>(),
+                    m => m.label.text == LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildWarMap_CantApply));
+                Assert.False(InTime(() => WindowManager.instance.curWindow != null || village.Server.Requests().Count(r => r.path == "/guild/info") > guildInfos, 1));
+                join(9);
+                Assert.True(InTime(() => Main.instance.guildDataManager.myGuildData.memberCount == 10, 10));
 
                 // The master applies: the members who joined before this registration are listed and chosen, all ten.
                 warHud.gameObject.SendMessage("OnClickGuildWarApplyButton");
