@@ -34,6 +34,9 @@ namespace GameServer
         // The program's Resources folder, whose Table/ holds the shipped tables this server reads (set by Server).
         public static string resources;
 
+        // The folder the replay and preset files are written to, the serving Server's own (set by Server).
+        public static string files;
+
         static readonly Random random = new Random();
 
         // Forgets every player, guild, link and chat kept so far: a new server starts empty.
@@ -260,7 +263,7 @@ namespace GameServer
         {
             Dictionary<string, object> preset = Get(Kept(player), "preset") as Dictionary<string, object>;
             if (preset == null || Str(preset, "preset") == "") return D("ver", 0L, "url", "");
-            string file = Path.Combine(Path.GetTempPath(), "GameServer-preset-" + player.uid.ToString(CultureInfo.InvariantCulture) + ".txt");
+            string file = Path.Combine(files, "preset-" + player.uid.ToString(CultureInfo.InvariantCulture) + ".txt");
             File.WriteAllText(file, Str(preset, "preset"));
             return D("ver", Long(preset, "ver"), "url", new Uri(file).AbsoluteUri);
         }
@@ -345,7 +348,7 @@ namespace GameServer
             List<object> logs = Get(logData, "BATTLELOGS") as List<object> ?? new List<object>();
             logData["BATTLELOGS"] = logs;
             long id = logs.Count + 1;
-            string file = Path.Combine(Path.GetTempPath(), "GameServer-replay-" + player.uid.ToString(CultureInfo.InvariantCulture) + "-" + id.ToString(CultureInfo.InvariantCulture) + ".txt");
+            string file = Path.Combine(files, "replay-" + player.uid.ToString(CultureInfo.InvariantCulture) + "-" + id.ToString(CultureInfo.InvariantCulture) + ".txt");
             File.WriteAllText(file, Str(data, "replayData"));
             Dictionary<string, object> enemyBasic = enemy == null ? D() : Part(enemy.state, "basicData");
             logs.Add(D("battle_id", id, "BATTLESTARTTIME", Long(data, "startTime"), "ENEMYUID", enemy == null ? Long(data, "matching_uid") : enemy.uid,

@@ -47,6 +47,8 @@ namespace GameServer
         readonly Dictionary<long, Player> players = new Dictionary<long, Player>();
         readonly List<Received> received = new List<Received>();
         long nextUid = 1;
+        // This server's own folder under the temp folder (made by Start, removed by Stop): the replay and preset files.
+        string files;
         HttpListener listener;
         Thread thread;
 
@@ -61,6 +63,7 @@ namespace GameServer
         public void Start()
         {
             OtherRequests.Forget();
+            files = Directory.CreateTempSubdirectory("GameServer-").FullName;
             listener = new HttpListener();
             listener.Prefixes.Add(baseUrl + "/");
             listener.Start();
@@ -74,6 +77,7 @@ namespace GameServer
             listener.Close();
             listener = null;
             thread.Join();
+            Directory.Delete(files, true);
         }
 
         public void Dispose() { Stop(); }
@@ -180,6 +184,7 @@ namespace GameServer
                 return;
             }
             OtherRequests.resources = resources;
+            OtherRequests.files = files;
             OtherRequests.warPhase = warPhase * 1000L;
             int refused = OtherRequests.Refusal(path, r.data, player);
             if (refused != 0)
