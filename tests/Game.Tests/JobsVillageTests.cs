@@ -51,10 +51,10 @@ namespace Game.Tests
                 BuildController build = Main.instance.buildController;
                 int nectar = bg.totalNectar, gold = bg.totalGold, gem = Main.instance.myPlayerDataManager.playerData.GetGem();
 
-                // The build HUD's shop button counts the buildings the town hall allows more of: two gold mines, a
-                // builder's hut and the cloud altar.
+                // The build HUD's shop button counts the buildings the town hall allows more of that the shop sells:
+                // two gold mines and a builder's hut.
                 BuildHud buildHud = NguiController.instance.buildHud.GetComponent<BuildHud>();
-                Assert.Equal("4", buildHud.newBgCountLabel.text);
+                Assert.Equal("3", buildHud.newBgCountLabel.text);
 
                 // The shop's card of the gold mine (its five front labels and its face) shows the price and the count;
                 // its button, tapped, puts the guide where the camera looks.
@@ -77,7 +77,7 @@ namespace Game.Tests
                 Assert.Equal(nectar - 150, bg.totalNectar);
                 Assert.Same(mine, bg.GetTile(mine.tileCoord.x + 2, mine.tileCoord.y + 2));
                 JobsVillage.Frames(1);
-                Assert.Equal("3", buildHud.newBgCountLabel.text);
+                Assert.Equal("2", buildHud.newBgCountLabel.text);
 
                 // The mine produces with the frames' time; its menu's collect moves the gold to the storage.
                 Assert.True(JobsHost.StepUntil(() => mine.gold > 0, 900));
@@ -99,7 +99,8 @@ namespace Game.Tests
                 Assert.Equal(0, bg.totalFreeBuilders);
 
                 // A second mine from the card now needs a builder: the builder popup's shop button opens the shop's
-                // builder tab, which sells the builder's hut.
+                // builder tab, which sells the builder's hut for gems; the hut needs no builder, so its card's build tap
+                // places it, its gems paid, and its builder is free.
                 JobsHost.AddPopup<BuilderPopup>("GUIPrefabs/Popups/BuilderPopup");
                 JobsHost.AddWindow<ShopWindow>("GUIPrefabs/Windows/ShopWindow", w =>
                 {
@@ -114,10 +115,28 @@ namespace Game.Tests
                 NguiController.instance.tryActionButtons[BaseTryActionOnBgButton.TryActionType.BUILD].gameObject.SendMessage("OnClickBuyProductButton");
                 Assert.IsType<BuilderPopup>(PopupManager.instance.curPopup).gameObject.SendMessage("OnClickBuilderShopButton");
                 ShopWindow shop = Assert.IsType<ShopWindow>(WindowManager.instance.curWindow);
-                Assert.Equal(BgType.BUILDERSHUT, Assert.Single(shop.productGrid.GetComponentsInChildren<ShopBgProductItem>()).bgProductTable.bgType);
-                shop.gameObject.SendMessage("OnClickCloseButton");
-                NguiController.instance.tryActionButtons[BaseTryActionOnBgButton.TryActionType.CANCEL].gameObject.SendMessage("OnClickQuitTryProduct");
+                ShopBgProductItem hutCard = Assert.Single(shop.productGrid.GetComponentsInChildren<ShopBgProductItem>());
+                Assert.Equal(BgType.BUILDERSHUT, hutCard.bgProductTable.bgType);
+                int hutPrice = hutCard.bgProductTable.priceGem;
+                Assert.True(hutPrice > 0);
+                Assert.Equal(hutPrice.ToString(), hutCard.productFrontLabels[2].text);
+                hutCard.productButton.gameObject.SendMessage("OnClickShopProductButton");
+                NguiController.instance.tryActionButtons[BaseTryActionOnBgButton.TryActionType.BUILD].gameObject.SendMessage("OnClickBuyProductButton");
                 Assert.Equal(BaseController.StateType.NORMAL, build.state);
+                Assert.Equal(2, bg.GetBgTypeCount(BgType.BUILDERSHUT));
+                Assert.Equal(gem - hutPrice, Main.instance.myPlayerDataManager.playerData.GetGem());
+                Assert.Equal(1, bg.totalFreeBuilders);
+
+                // The shop's resource and army tabs sell only tile buildings, which the build tap places.
+                NguiController.instance.buildHud.SendMessage("OnClickShopButton");
+                shop = Assert.IsType<ShopWindow>(WindowManager.instance.curWindow);
+                foreach (string tab in new[] { "OnClickResource", "OnClickArmy" })
+                {
+                    shop.gameObject.SendMessage(tab);
+                    JobsVillage.Frames(1);
+                    Assert.All(shop.productGrid.GetComponentsInChildren<ShopBgProductItem>(), c => Assert.IsAssignableFrom<BgTileObject>(BgObject.Create("0", c.bgProductTable, bg)));
+                }
+                shop.gameObject.SendMessage("OnClickCloseButton");
 
                 // Finish now (priced by the menu each frame): the menu asks for the gems in a popup; its first button
                 // pays them.
@@ -132,15 +151,17 @@ namespace Game.Tests
                 popup.gameObject.SendMessage("OnClickFirstButton");
                 Assert.False(mine.isBeingUpgraded);
                 Assert.Equal(2, mine.bgProductTable.level);
-                Assert.Equal(gem - price, Main.instance.myPlayerDataManager.playerData.GetGem());
-                Assert.Equal(1, bg.totalFreeBuilders);
+                Assert.Equal(gem - hutPrice - price, Main.instance.myPlayerDataManager.playerData.GetGem());
+                Assert.Equal(2, bg.totalFreeBuilders);
 
                 // The periodic sync sends the action logs.
                 Assert.True(JobsHost.StepUntil(() => JobsVillage.Logs(village, since).Any(l => JobsVillage.Code(l) == 4102), 1200));
                 List<Dictionary<string, object>> logs = JobsVillage.Logs(village, since);
-                Dictionary<string, object> placed = JobsVillage.Data(logs.Single(l => JobsVillage.Code(l) == 4001));
+                // Two buildings placed: the mine, then the builder's hut.
+                List<Dictionary<string, object>> built = logs.Where(l => JobsVillage.Code(l) == 4001).Select(JobsVillage.Data).ToList();
+                Assert.Equal(new[] { 801L, 501L }, built.Select(d => Convert.ToInt64(d["BG_PRODUCTTABLE_ID"])));
+                Dictionary<string, object> placed = built[0];
                 Assert.Equal(mine.id, placed["BG_UID"]);
-                Assert.Equal(801L, Convert.ToInt64(placed["BG_PRODUCTTABLE_ID"]));
                 Assert.Equal(new[] { mine.tileCoord.x, mine.tileCoord.y }, ((List<object>)placed["TC"]).Select(Convert.ToInt32));
                 Dictionary<string, object> harvest = JobsVillage.Data(logs.Single(l => JobsVillage.Code(l) == 4201));
                 Assert.Equal(mined, Convert.ToInt32(harvest["HARVESTED_GOLD"]));
@@ -379,18 +400,17 @@ namespace Game.Tests
     /// </summary>
     static class JobsVillage
     {
-        // Prefabs on the build paths that the start leaves blank, by path: the 3x3 tile guide with its colour pulse.
-        static readonly Dictionary<string, Func<GameObject>> Prefabs = new Dictionary<string, Func<GameObject>>
-        {
-            { "System/Bg/GUITileGuide/GUITileGuide_3x3_Prefab", () =>
+        // Prefabs on the build paths that the start leaves blank, by path: the 3x3 and 2x2 tile guides with their colour
+        // pulse.
+        static readonly Dictionary<string, Func<GameObject>> Prefabs = new[] { "3x3", "2x2" }.ToDictionary(
+            size => "System/Bg/GUITileGuide/GUITileGuide_" + size + "_Prefab", size => (Func<GameObject>)(() =>
             {
-                GameObject go = new GameObject("GUITileGuide_3x3_Prefab");
+                GameObject go = new GameObject("GUITileGuide_" + size + "_Prefab");
                 GameObject plane = new GameObject("Plane");
                 plane.transform.SetParent(go.transform, false);
                 plane.AddComponent<JMaterialColorSinAnimation>();
                 return go;
-            } },
-        };
+            }));
 
         // Registers the prefabs.
         public static void AddPrefabs()
