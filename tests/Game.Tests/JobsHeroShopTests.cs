@@ -65,6 +65,8 @@ namespace Game.Tests
                 Assert.True(price > 0);
                 Assert.Equal(gems - price, Player.basicData.gem);
                 Assert.Equal(hero.heroName, WindowManager.instance.GetWindow<HeroSummonResultWindow>().heroNameLabel.text);
+                // Beside the retry's price, the next summon's saving on the first's price: none with one price tier.
+                Assert.Equal("Next summon: 0 gems off", WindowManager.instance.GetWindow<HeroSummonResultWindow>().discountRateLabel.text);
             }
         }
 
@@ -107,9 +109,10 @@ namespace Game.Tests
             }
         }
 
-        // A sword in the inventory: its row's equip button puts it on the knight (the weapon slot
-        // shows its damage bonus), it leaves the inventory, and the equip is sent in the next
-        // action-log sync with the item's uid.
+        // Two equal swords in the inventory: the first row's equip button puts its sword on the knight
+        // (the weapon slot shows its damage bonus), it leaves the inventory, and the equip is sent in
+        // the next action-log sync with the item's uid. The other sword's equip button asks first, the
+        // hand being held: it would replace the sword worn.
         [Fact]
         public void EquipItem_SwordFromInventoryOnTheHeroAndSynced()
         {
@@ -118,7 +121,8 @@ namespace Game.Tests
                 Assert.True(StartScene.VillageUp);
                 GiveHeroes(village, ("h1", "knight_man_1", 0));
                 Give(village, "inventoryData", Player.inventoryData.Deserialize, "VER", 100L, "INVENTORY_EQUIPMENT_ITEMS",
-                    Dict("i1", Dict("UID", "i1", "PID", "knight_man_sword_1", "TYPE", "EQUIPMENT")));
+                    Dict("i1", Dict("UID", "i1", "PID", "knight_man_sword_1", "TYPE", "EQUIPMENT"), "i2", Dict("UID", "i2", "PID", "knight_man_sword_1", "TYPE", "EQUIPMENT")));
+                JobsHost.AddPopup<TwoButtonPopup>("GUIPrefabs/Popups/TwoButtonPopup");
                 HeroObject knight = Player.heroData.GetHeroObjectByHeroID("h1");
                 HeroEquipmentManageWindow window = Open<HeroEquipmentManageWindow>(knight, w =>
                 {
@@ -138,20 +142,23 @@ namespace Game.Tests
                 row.equipButton.SendMessage("OnClick");
 
                 Assert.Equal("knight_man_sword_1", knight.slotEquipmentList[HeroEquipSlotType.HANDITEM].heroEquipmentProductTable.id);
-                Assert.Equal(0, Player.inventoryData.count);
+                Assert.Equal(1, Player.inventoryData.count);
                 Assert.Equal("+5", window.weaponBonus.text);
                 Assert.True(JobsHost.StepUntil(() => village.Server.Requests().Exists(r => r.path == "/sync/sync_gamedata"
                     && ((List<object>)r.data["action_logs"]).Exists(log => Equals(Data(log).GetValueOrDefault("INVENTORY_EQUIP_UID"), "i1"))), 1500));
+                window.itemListGrid.GetComponentInChildren<HeroEquipmentComponent>().equipButton.SendMessage("OnClick");
+                Assert.Equal("This replaces the equipped item.", Assert.IsType<TwoButtonPopup>(PopupManager.instance.curPopup).descLabel.text);
             }
         }
 
         // A guild master whose guild hired a golem guardian, at a fort's hero temple (reached from
         // the guild war's forts, which this host cannot bring up: the guild state a fort's read
         // gives is read in by the program's own readers, as GuildController does). The temple's
-        // window lists the golem; tapping it puts it in the first slot, which shows its name, and
-        // closing the window sends the placement; once the server has it, it is the saved one.
+        // window lists the golem; tapping it puts it in the first slot, which shows its name. Tapped
+        // again with the second slot chosen, it asks and yes moves it there; closing the window sends
+        // the placement; once the server has it, it is the saved one.
         [Fact]
-        public void PlaceGuardian_InTheFortTemplesFirstSlotAndSent()
+        public void PlaceGuardian_InTheFortTemplesFirstSlotMovedToTheSecondAndSent()
         {
             using (var village = new StartTitleTests.Village())
             {
@@ -161,6 +168,7 @@ namespace Game.Tests
                 foreach (GuildData.GuardianInfo hired in Player.guildData.guardianList.Values)
                     Player.heroData.AddGuardianHeroById(hired.uid, hired.pid, hired.exp, hired.hp);
                 Player.basicData.isMaster = true;
+                JobsHost.AddPopup<TwoButtonPopup>("GUIPrefabs/Popups/TwoButtonPopup");
                 GuardianHeroPlaceWindow window = Open<GuardianHeroPlaceWindow>(new GuardianHeroPlaceWindow.InitArguments { guildTownType = GuildTownType.FORT_A }, w =>
                 {
                     w.heroListComponentPrefab = HeroListPrefab();
@@ -180,11 +188,17 @@ namespace Game.Tests
                 golem.heroListComponent.checkboxGo.SendMessage("OnClick");
                 Assert.Equal(golem.buttonHeroObject.heroName, window.queueNameLabels[0].text);
                 Assert.Equal("g1", Player.guildData.GetGuardianPlaceInfo("1", "1"));
+                window.gameObject.SendMessage("OnClickSecondQueueButton");
+                golem.heroListComponent.checkboxGo.SendMessage("OnClick");
+                TwoButtonPopup move = Assert.IsType<TwoButtonPopup>(PopupManager.instance.curPopup);
+                Assert.Equal("This guardian is placed elsewhere. Move it here?", move.descLabel.text);
+                move.gameObject.SendMessage("OnClickFirstButton");
+                Assert.Equal(new[] { "Empty", golem.buttonHeroObject.heroName }, new[] { window.queueNameLabels[0].text, window.queueNameLabels[1].text });
                 window.gameObject.SendMessage("OnClickCloseButton");
                 Assert.True(JobsHost.StepUntil(() => village.Server.Requests().Exists(r => r.path == "/guild/town/guardian/place_to")));
 
                 Dictionary<string, object> placed = (Dictionary<string, object>)village.Server.Requests().Find(r => r.path == "/guild/town/guardian/place_to").data["placed_state"];
-                Assert.Equal("g1", ((Dictionary<string, object>)placed["1"])["1"]);
+                Assert.Equal("g1", ((Dictionary<string, object>)placed["1"])["2"]);
                 Assert.Null(WindowManager.instance.curWindow);
                 Assert.True(JobsHost.StepUntil(() => !Player.guildData.isPlacedInfoChanged));
             }
@@ -310,6 +324,7 @@ namespace Game.Tests
                 NguiController.instance.buildHud.SendMessage("OnClickShieldShop");
                 ShopShieldProductItem item = WindowManager.instance.GetWindow<ShopWindow>().productGrid.GetComponentInChildren<ShopShieldProductItem>();
                 Assert.Equal("100", item.productFrontLabels[1].text);
+                Assert.Equal("Cooldown 2d 0h", item.productFrontLabels[2].text); // no cooldown running: its full length
                 item.productButton.gameObject.SendMessage("OnClickShopProductButton");
                 PopupManager.instance.curPopup.gameObject.SendMessage("OnClickFirstButton");
                 Assert.True(JobsHost.StepUntil(() => Player.basicData.gem != gems));
