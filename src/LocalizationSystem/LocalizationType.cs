@@ -1288,5 +1288,6 @@ namespace LocalizationSystem
         TroopDesc_Barbarian,
         TroopDesc_Archer,
         TroopDesc_Balloon,
+        ShieldDesc_Shield,
     }
 }

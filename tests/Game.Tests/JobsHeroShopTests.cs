@@ -325,6 +325,7 @@ namespace Game.Tests
                 ShopShieldProductItem item = WindowManager.instance.GetWindow<ShopWindow>().productGrid.GetComponentInChildren<ShopShieldProductItem>();
                 Assert.Equal("100", item.productFrontLabels[1].text);
                 Assert.Equal("Cooldown 2d 0h", item.productFrontLabels[2].text); // no cooldown running: its full length
+                Assert.Equal("Keeps attackers off your village for a day.", item.backDesc.text);
                 item.productButton.gameObject.SendMessage("OnClickShopProductButton");
                 PopupManager.instance.curPopup.gameObject.SendMessage("OnClickFirstButton");
                 Assert.True(JobsHost.StepUntil(() => Player.basicData.gem != gems));

@@ -363,6 +363,10 @@ namespace Game.Tests
                 Assert.True(JobsHost.StepUntil(() => donation.donationTab.activeSelf && barbarian.troopSpriteImage.spriteName == "TroopCircleButton_barbarian"));
                 Assert.Contains(village.Server.Requests(), r => r.path == "/guild/camp/info");
                 Assert.Equal("x" + barbarians, barbarian.troopCountLabelUi.text);
+                // Nothing chosen yet: the donate button says what is missing and sends nothing.
+                donation.gameObject.SendMessage("OnClickDonationButton");
+                Assert.Contains(NguiController.instance.systemMessageParent.GetComponentsInChildren<SystemMessage>(), m => m.label.text == "Choose troops to send first.");
+                Assert.DoesNotContain(village.Server.Requests(), r => r.path == "/guild/camp/donate");
                 barbarian.gameObject.SendMessage("Process");
                 barbarian.gameObject.SendMessage("Process");
                 donation.gameObject.SendMessage("OnClickDonationButton");

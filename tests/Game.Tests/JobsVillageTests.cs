@@ -286,6 +286,9 @@ namespace Game.Tests
                 BgData bg = JobsVillage.MyBg;
                 BgBarrack barrack = bg.GetBgObjectsByBgType(BgType.BARRACK).Cast<BgBarrack>().Single();
                 int nectar = bg.totalNectar;
+                // An army one short of its room (as readall brings it): the two barbarians queued below would overfill it.
+                JobsHeroTests.Give(village, "troopData", Main.instance.myPlayerDataManager.playerData.troopData.Deserialize, "TROOP_LEVEL_LIST", JobsHeroTests.Dict("BARBARIAN", 1L),
+                    "TROOPOBJECTS", JobsHeroTests.Dict("BARBARIAN", (long)bg.totalTroopCapacity - 1), "TROOPOBJECTS_IN_TROJANHORSE", JobsHeroTests.Dict());
 
                 Main.instance.buildController.OpenBgMenu(barrack);
                 Assert.True(menu.bgTrainTroopButton.activeSelf);
@@ -304,6 +307,11 @@ namespace Game.Tests
                 Assert.Equal("2x", train.troopCountLabel.text);
                 BarrackQueueButton queued = window.queueButtons[TroopType.BARBARIAN].GetComponent<BarrackQueueButton>();
                 Assert.Equal("x2", queued.troopCountLabel.text);
+                // Finishing both at once would overfill the army: refused, saying why, no gems spent.
+                int gems = Main.instance.myPlayerDataManager.playerData.basicData.gem;
+                window.gameObject.SendMessage("FinishAllTraining");
+                Assert.Contains(NguiController.instance.systemMessageParent.GetComponentsInChildren<SystemMessage>(), m => m.label.text == "Training has stopped, or there is not enough room in the army ships.");
+                Assert.Equal(gems, Main.instance.myPlayerDataManager.playerData.basicData.gem);
                 queued.gameObject.SendMessage("OnClickTroopButton");
                 JobsVillage.Frames(2);
                 Assert.Equal(1, barrack.totalTrainingTroopCount);
