@@ -493,7 +493,7 @@ namespace Game.Tests
                 int guildInfos = village.Server.Requests().Count(r => r.path == "/guild/info");
                 warHud.gameObject.SendMessage("OnClickGuildWarApplyButton");
                 Assert.Contains(NguiController.instance.systemMessageParent.GetComponentsInChildren<SystemMessage>(),
-                    m => m.label.text == LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildWarMap_CantApply));
+                    m => m.label.text == "Your guild needs at least 10 members to apply.");
                 Assert.False(InTime(() => WindowManager.instance.curWindow != null || village.Server.Requests().Count(r => r.path == "/guild/info") > guildInfos, 1));
                 join(9);
                 Assert.True(InTime(() => Main.instance.guildDataManager.myGuildData.memberCount == 10, 10));
