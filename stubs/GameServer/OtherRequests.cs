@@ -467,11 +467,8 @@ namespace GameServer
             Dictionary<string, object> entry = RemoveInboxItem(player, Str(data, "inbox_item_id"), Bool(data, "is_ingame_inbox"));
             Dictionary<string, object> item = Get(entry, "ITEM") as Dictionary<string, object>;
             if (item == null || Str(item, "TID") == "") return D();
-            Dictionary<string, object> heroData = Part(player.state, "heroData");
-            long count = Long(heroData, "CREATED_HERO_COUNT") + 1;
-            heroData["CREATED_HERO_COUNT"] = count;
             long now = Now();
-            Dictionary<string, object> hero = D("hero_uid", count.ToString(CultureInfo.InvariantCulture), "hero_producttable_id", Str(item, "TID"),
+            Dictionary<string, object> hero = D("hero_uid", NewHeroUid(player), "hero_producttable_id", Str(item, "TID"),
                 "transcend", Long(item, "TRANSCEND"), "need_level", Long(item, "NEED_LEVEL"));
             if (item.ContainsKey("PERIOD"))
             {
@@ -503,14 +500,21 @@ namespace GameServer
         // A new hero of the product joins the player's kept heroes (readall's heroData); its uid.
         static string NewHero(Player player, string productId)
         {
-            Dictionary<string, object> heroData = Part(player.state, "heroData");
-            Dictionary<string, object> heroes = Part(heroData, "HERO_INFO_LIST");
-            long count = Long(heroData, "CREATED_HERO_COUNT");
-            do count++; while (heroes.ContainsKey(count.ToString(CultureInfo.InvariantCulture)));
-            heroData["CREATED_HERO_COUNT"] = count;
-            string uid = count.ToString(CultureInfo.InvariantCulture);
-            heroes[uid] = D("HERO_ID", uid, "HERO_EXP", 0L, "HERO_PRODUCTTABLE_ID", productId);
+            string uid = NewHeroUid(player);
+            Part(Part(player.state, "heroData"), "HERO_INFO_LIST")[uid] = D("HERO_ID", uid, "HERO_EXP", 0L, "HERO_PRODUCTTABLE_ID", productId);
             return uid;
+        }
+
+        // A new hero's uid in the program's form (HeroData.CreateUniqueHeroId: the user id, "_", the server time), the time
+        // stepped on while one of the player's heroes holds it; counted in CREATED_HERO_COUNT, as the program counts its own.
+        static string NewHeroUid(Player player)
+        {
+            Dictionary<string, object> heroData = Part(player.state, "heroData");
+            heroData["CREATED_HERO_COUNT"] = Long(heroData, "CREATED_HERO_COUNT") + 1;
+            string prefix = player.uid.ToString(CultureInfo.InvariantCulture) + "_";
+            long time = Now();
+            while (Part(heroData, "HERO_INFO_LIST").ContainsKey(prefix + time.ToString(CultureInfo.InvariantCulture))) time++;
+            return prefix + time.ToString(CultureInfo.InvariantCulture);
         }
 
         // The gems of a premium summon as HeroData.GetHeroSummonCost reckons them: the first row of HeroPremiumSummonCostTable

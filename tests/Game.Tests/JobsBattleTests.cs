@@ -33,11 +33,13 @@ namespace Game.Tests
     {
         // The later village (a hero in its temple) and the screens of an attack, up to the attack mode a match
         // found from the battle window's winning-streak tab starts: the attack button, its confirming popup,
-        // and the server's match (the test's own enemy village 9001).
-        internal static AttackHud EnterAttack(StartTitleTests.Village village)
+        // and the server's match (the test's own enemy village 9001). What a test has the player do in the
+        // village first runs before the battle window opens.
+        internal static AttackHud EnterAttack(StartTitleTests.Village village, Action inVillage = null)
         {
             Battle.ModeScreens();
             Battle.LaterVillage(village);
+            inVillage?.Invoke();
             AttackHud hud = Battle.AttackHud();
             JobsHost.AddWindow<BattleWindow>("GUIPrefabs/Windows/BattleWindow", Battle.FillBattleWindow);
             JobsHost.AddWindow<AttackBattleResultWindow>("GUIPrefabs/Windows/AttackBattleResultWindow", Battle.FillResultWindow);
@@ -427,13 +429,27 @@ namespace Game.Tests
         {
             using (var village = new StartTitleTests.Village())
             {
-                AttackHud attackHud = JobsAttackTests.EnterAttack(village);
+                // A premium summon (the stand-in's draw) gives knight_woman; placed in the hero temple, she goes
+                // to the attack in the knight's stead.
+                HeroObject summoned = null;
+                AttackHud attackHud = JobsAttackTests.EnterAttack(village, () =>
+                {
+                    Player.PlayerData me = Main.instance.myPlayerDataManager.playerData;
+                    Assert.True(me.heroData.SummonHero(true, hero => summoned = hero, true));
+                    Assert.True(JobsHost.StepUntil(() => summoned != null, 300));
+                    BgHeroTemple temple = me.bgData.cachedBgHeroTemple[0];
+                    temple.currentHero.currentBgHeroTemple = null;
+                    summoned.currentBgHeroTemple = temple;
+                });
+                Assert.Equal("knight_woman_1", summoned.heroProductTable.id);
                 JobsHost.AddPopup<TwoButtonPopup>("GUIPrefabs/Popup/TwoButtonPopup");
                 JobsHost.AddWindow<BattlelogWindow>("GUIPrefabs/Windows/BattlelogWindow", w => w.battleLogComponentPrefab = JobsHost.Prefab<BattlelogComponent>("BattleLog", row => JobsHost.Objects(row.infoButton, "Icon", 1)));
                 ReplayHud replayHud = JobsHost.AddHud<ReplayHud>("Replay Hud");
                 JobsHost.Fill(replayHud);
 
-                // Two barbarians go down east of the hut; the end button and its popup end the battle at once.
+                // She and two barbarians go down east of the hut; the end button and its popup end the battle at once.
+                JobsHost.TapMap(new Vector3(36.5f, 0f, -21.5f));
+                Assert.Equal(1, Main.instance.myPlayerDataManager.playerData.heroData.deployedHeroObjectCount);
                 AttackDeployButton barbarians = attackHud.deploybuttonsUiGrid.GetComponentsInChildren<AttackDeployButton>(true).Single(b => b.deployTroopType == TroopType.BARBARIAN);
                 Battle.Tap(barbarians.gameObject, "Process");
                 JobsHost.TapMap(new Vector3(36.5f, 0f, -21.5f));
@@ -456,9 +472,10 @@ namespace Game.Tests
                 Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.REPLAY
                     && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE && replayHud.gameObject.activeSelf, 600), "replay: " + Main.instance.gameMode + " " + Main.instance.gameModeLoadingState);
                 Assert.Equal(9001, replay.defenderPlayerData.userId);
-                // The recorded deploys come back: the two barbarians walk again.
-                Assert.True(JobsHost.StepUntil(() => replay.attackerPlayerData.troopData.deployedTroopObjects.Count(t => t.troopType == TroopType.BARBARIAN) == 2, 300),
-                    "replayed " + replay.attackerPlayerData.troopData.deployedTroopObjects.Count);
+                // The recorded deploys come back: the summoned hero and the two barbarians walk again.
+                Assert.True(JobsHost.StepUntil(() => replay.attackerPlayerData.troopData.deployedTroopObjects.Count(t => t.troopType == TroopType.BARBARIAN) == 2
+                    && replay.attackerPlayerData.heroData.deployedHeroObjectCount == 1, 300), "replayed " + replay.attackerPlayerData.troopData.deployedTroopObjects.Count);
+                Assert.Equal(summoned.id, replay.attackerPlayerData.heroData.deployedHeroObjects.Single().id);
             }
         }
     }
