@@ -7,7 +7,8 @@
 // (/guild/war/register), the war between them goes through its phases (READY, WAR1, WAR2, SCORING, END), each as long as
 // Server's warPhase, and then both guilds register anew. Each guild's registered protectors (else its members) hold its
 // fort slots in order; a member's attacks, chosen heroes and fallen heroes are kept for the war; no score, loot or
-// destruction is reckoned.
+// destruction is reckoned. A member takes from the guild camp what fits the member's guild hall by the troops' housing
+// space; the camp's room is campRoom.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -132,9 +133,24 @@ namespace GameServer
             return D("guild_info", GuildInfo(g), "town_type", townType, "is_master", g.masterUid == player.uid);
         }
 
+        // The guild camp's room in housing space (no shipped table holds it).
+        const long campRoom = 30;
+
         static Dictionary<string, object> Camp(GuildRecord g)
         {
-            return D("troops", g.campTroops, "last_donation_time", g.lastDonation);
+            return D("troops", g.campTroops, "troop_space", Space(g.campTroops), "troop_space_max", campRoom, "last_donation_time", g.lastDonation);
+        }
+
+        // The housing space of troops (KIND -> { level -> count }), each by its TroopProductTable row as the program finds it.
+        static long Space(Dictionary<string, object> troops)
+        {
+            return troops.Sum(kind => ((Dictionary<string, object>)kind.Value).Sum(lv => HousingSpace(kind.Key, lv.Key) * Long((Dictionary<string, object>)kind.Value, lv.Key)));
+        }
+
+        static long HousingSpace(string kind, string lv)
+        {
+            string resource = Str(Table("TroopResourceTable").Find(r => Str(r, "troopType") == kind), "id");
+            return Long(Table("TroopProductTable").Find(r => Str(r, "resourceId") == resource && Str(r, "level") == lv), "housingSpace");
         }
 
         static Dictionary<string, object> Guild(string path, Dictionary<string, object> data, Player player)
@@ -373,19 +389,30 @@ namespace GameServer
                     return D("guildcamp", Camp(mine));
                 case "/guild/camp/take":
                 {
-                    // The camp's troops go to the taking member's hall.
+                    // What fits the taking member's guild hall (its capacity less what it holds, by housing space) goes there;
+                    // the rest stays in the camp.
                     if (mine == null) return D("guildcamp", D(), "guildhall", D("troops", D()));
                     Dictionary<string, object> hall;
                     if (!mine.hallTroops.TryGetValue(player.uid, out hall)) mine.hallTroops[player.uid] = hall = D();
-                    foreach (KeyValuePair<string, object> kind in mine.campTroops)
+                    long room = Long(Building(player, "GUILDHALL"), "capacity"), free = room - Space(hall);
+                    foreach (KeyValuePair<string, object> kind in mine.campTroops.ToList())
                     {
-                        Dictionary<string, object> to = Part(hall, kind.Key);
-                        foreach (KeyValuePair<string, object> lv in (Dictionary<string, object>)kind.Value) to[lv.Key] = Long(to, lv.Key) + Long((Dictionary<string, object>)kind.Value, lv.Key);
+                        Dictionary<string, object> from = (Dictionary<string, object>)kind.Value;
+                        foreach (string lv in from.Keys.ToList())
+                        {
+                            long space = HousingSpace(kind.Key, lv), n = space > 0 ? Math.Min(Long(from, lv), free / space) : 0;
+                            if (n == 0) continue;
+                            Dictionary<string, object> to = Part(hall, kind.Key);
+                            to[lv] = Long(to, lv) + n;
+                            free -= n * space;
+                            from[lv] = Long(from, lv) - n;
+                            if (Long(from, lv) == 0) from.Remove(lv);
+                        }
+                        if (from.Count == 0) mine.campTroops.Remove(kind.Key);
                     }
-                    mine.campTroops.Clear();
                     mine.lastTake = Now();
                     Part(player.state, "basicData")["GUILD_TROOP_TAKE_TIME"] = mine.lastTake;
-                    return D("guildcamp", Camp(mine), "guildhall", D("troops", hall, "last_take_time", mine.lastTake));
+                    return D("guildcamp", Camp(mine), "guildhall", D("troops", hall, "troop_space", Space(hall), "troop_space_max", room, "last_take_time", mine.lastTake));
                 }
                 case "/guild/camp/complete/cooltime":
                     return D();

@@ -270,8 +270,8 @@ namespace Game.Tests
 
     /// <summary>
     /// The guild: created from the guild window the build HUD opens (the village holding a repaired guild
-    /// hall), a chat message sent and listed, the guild's town visited and left, and troops donated to the
-    /// guild's camp from the hall's menu.
+    /// hall), a chat message sent and listed, the guild's town visited and left, troops donated to the
+    /// guild's camp from the hall's menu and taken from the camp on the take tab.
     /// </summary>
     [Collection("Engine")]
     public class JobsGuildTests
@@ -353,6 +353,8 @@ namespace Game.Tests
                 {
                     w.shipToDonateButtons = JobsSocial.TroopButtons(w.donationShipGrid);
                     w.cancelDonataionButtons = JobsSocial.TroopButtons(w.donationTroopStationGrid);
+                    w.transferredTroopButton = JobsHost.Prefab<TransferredTroopButton>();
+                    JobsSocial.InScrollView(w.transferredTroopListGrid);
                 });
                 Player.Troop.TroopData troops = Main.instance.myPlayerDataManager.playerData.troopData;
                 int barbarians = troops.GetTroopObjectsByTroopType(Player.Troop.TroopType.BARBARIAN).Count;
@@ -367,6 +369,10 @@ namespace Game.Tests
                 donation.gameObject.SendMessage("OnClickDonationButton");
                 Assert.Contains(NguiController.instance.systemMessageParent.GetComponentsInChildren<SystemMessage>(), m => m.label.text == "Choose troops to send first.");
                 Assert.DoesNotContain(village.Server.Requests(), r => r.path == "/guild/camp/donate");
+                // A guild mate gives ten barbarians to the camp: with this player's two, more than the hall's room of 10.
+                OtherPlayer mate = new OtherPlayer(village.Server, "mate");
+                mate.Send("/guild/join", new Dictionary<string, object> { { "guild_uid", basic.guildUid } });
+                mate.Send("/guild/camp/donate", new Dictionary<string, object> { { "donated_troops", new List<object> { new Dictionary<string, object> { { "kind", "BARBARIAN" }, { "lv", 1 }, { "count", 10 } } } } });
                 barbarian.gameObject.SendMessage("Process");
                 barbarian.gameObject.SendMessage("Process");
                 donation.gameObject.SendMessage("OnClickDonationButton");
@@ -376,6 +382,15 @@ namespace Game.Tests
                 Assert.Equal("BARBARIAN", donated["kind"]);
                 Assert.Equal(2L, Convert.ToInt64(donated["count"]));
                 Assert.True(basic.guildTroopDonationTime > 0);
+
+                // The take tab: the camp's twelve; the take fills the hall to its room and the rest stays in the camp.
+                donation.gameObject.SendMessage("OnClickTransferTabButton");
+                Assert.True(JobsHost.StepUntil(() => donation.progressLabel.text == "Waiting 12/30" && donation.transferButtonGo.activeSelf));
+                Assert.Equal("Support troops 0/10", donation.guildHallCapacityLabel.text);
+                donation.gameObject.SendMessage("OnClickTransferButton");
+                Assert.True(JobsHost.StepUntil(() => donation.guildHallCapacityLabel.text == "Support troops 10/10"));
+                Assert.Contains(village.Server.Requests(), r => r.path == "/guild/camp/take");
+                Assert.Equal("Waiting 2/30", donation.progressLabel.text);
             }
         }
     }
