@@ -1289,5 +1289,10 @@ namespace LocalizationSystem
         TroopDesc_Archer,
         TroopDesc_Balloon,
         ShieldDesc_Shield,
+        HeroComment_KnightMan,
+        HeroComment_KnightWoman,
+        HeroComment_GolemGiant,
+        EquipName_KnightWomanSword1,
+        EquipName_KnightWomanArmor1,
     }
 }
