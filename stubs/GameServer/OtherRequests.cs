@@ -461,14 +461,14 @@ namespace GameServer
         }
 
         // The hero an inbox item names (a gift or a hero for a term): the item's TID, transcend step, term and level, given a
-        // new hero uid; the item leaves the inbox.
+        // new hero uid and kept among the player's heroes (as NewHero keeps them); the item leaves the inbox.
         static Dictionary<string, object> HeroFromInbox(Dictionary<string, object> data, Player player)
         {
             Dictionary<string, object> entry = RemoveInboxItem(player, Str(data, "inbox_item_id"), Bool(data, "is_ingame_inbox"));
             Dictionary<string, object> item = Get(entry, "ITEM") as Dictionary<string, object>;
             if (item == null || Str(item, "TID") == "") return D();
             long now = Now();
-            Dictionary<string, object> hero = D("hero_uid", NewHeroUid(player), "hero_producttable_id", Str(item, "TID"),
+            Dictionary<string, object> hero = D("hero_uid", NewHero(player, Str(item, "TID")), "hero_producttable_id", Str(item, "TID"),
                 "transcend", Long(item, "TRANSCEND"), "need_level", Long(item, "NEED_LEVEL"));
             if (item.ContainsKey("PERIOD"))
             {

@@ -306,8 +306,9 @@ namespace GameServer
             return reply;
         }
 
-        // Keeps the action logs not kept yet (a "seq" above the last one) and applies the two that carry plain state:
-        // TROOP_CURRNET_STATE (2001) gives the troops the program holds, BUILDING_MOVE (4005) new tile coordinates.
+        // Keeps the action logs not kept yet (a "seq" above the last one) and applies the three that carry plain state:
+        // TROOP_CURRNET_STATE (2001) gives the troops the program holds, BUILDING_MOVE (4005) new tile coordinates,
+        // HERO_TEMPLE_PLACED (1041) each temple's hero (empty when none): the kept heroes' MY_BGHEROTEMPLE_ID.
         // Everything else (costs, rewards, timers) is a game rule and is only kept.
         static void Sync(Player player, List<object> logs)
         {
@@ -339,6 +340,22 @@ namespace GameServer
                     {
                         Dictionary<string, object> bg = Get(objects, moved.Key) as Dictionary<string, object>;
                         if (bg != null && moved.Value is List<object>) bg["TC"] = moved.Value;
+                    }
+                }
+                else if (code == 1041)
+                {
+                    Dictionary<string, object> heroes = Get(Get(player.state, "heroData") as Dictionary<string, object>, "HERO_INFO_LIST") as Dictionary<string, object>;
+                    Dictionary<string, object> placed = Get(data, "PLACED_STATE") as Dictionary<string, object>;
+                    if (heroes == null || placed == null) continue;
+                    foreach (object hero in heroes.Values)
+                    {
+                        Dictionary<string, object> kept = hero as Dictionary<string, object>;
+                        if (kept != null && placed.ContainsKey(Get(kept, "MY_BGHEROTEMPLE_ID") as string ?? "")) kept.Remove("MY_BGHEROTEMPLE_ID");
+                    }
+                    foreach (KeyValuePair<string, object> temple in placed)
+                    {
+                        Dictionary<string, object> kept = Get(heroes, temple.Value as string) as Dictionary<string, object>;
+                        if (kept != null) kept["MY_BGHEROTEMPLE_ID"] = temple.Key;
                     }
                 }
             }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using GameServer;
 using Player;
+using Player.Bg;
 using Player.Guild;
 using Player.Hero;
 using Player.Inbox;
@@ -12,6 +13,7 @@ using RenriVo.GUI;
 using RenriVo.GUI.BaseSystem;
 using RenriVo.GUI.BaseSystem.Achievement;
 using RenriVo.GUI.BaseSystem.Buttons;
+using RenriVo.GUI.BuildingMenu;
 using RenriVo.GUI.Components;
 using RenriVo.GUI.Components.ListComponent;
 using RenriVo.GUI.Components.ListComponentUtility;
@@ -201,6 +203,55 @@ namespace Game.Tests
                 Assert.Equal("g1", ((Dictionary<string, object>)placed["1"])["2"]);
                 Assert.Null(WindowManager.instance.curWindow);
                 Assert.True(JobsHost.StepUntil(() => !Player.guildData.isPlacedInfoChanged));
+            }
+        }
+
+        // A village whose hero temple the knight guards: a premium summon (the stand-in's draw) gives
+        // knight_woman; the temple's menu opens the place-hero window, a tap on her row places her in
+        // the knight's stead. The temple holds her, the placement goes out in the next sync, and the
+        // server keeps her in that temple and the knight in none, as its next read gives them back.
+        [Fact]
+        public void PlaceHero_SummonedHeroPlacedInTheTempleFromItsMenuAndKept()
+        {
+            Dictionary<string, object> newPlayer = (Dictionary<string, object>)MiniJSON.Json.Deserialize(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "NewPlayer.json")));
+            Dictionary<string, object> bg = (Dictionary<string, object>)newPlayer["bgData"];
+            bg["CREATED_BGOBJECT_COUNT"] = 10L;
+            ((Dictionary<string, object>)bg["BGOBJECTS"])["10"] = Dict("UID", "10", "PID", 1101L, "TC", new List<object> { 26L, 14L });
+            newPlayer["heroData"] = Dict("CREATED_HERO_COUNT", 1L, "HERO_INFO_LIST", Dict("1", Dict("HERO_ID", "1", "HERO_PRODUCTTABLE_ID", "knight_man_1", "HERO_EXP", 0L, "MY_BGHEROTEMPLE_ID", "10")));
+            using (var village = new StartTitleTests.Village(MiniJSON.Json.Serialize(newPlayer)))
+            {
+                Assert.True(StartScene.VillageUp);
+                BuildingMenuUi menu = JobsVillage.GiveBuildHuds();
+                JobsHost.AddWindow<PlaceHeroWindow>("GUIPrefabs/Windows/PlaceHeroWindow", w =>
+                {
+                    w.heroListComponentPrefab = HeroListPrefab();
+                    w.gameObject.AddComponent<ControlModel>();
+                    HeroEquipmentListInfo slots = w.heroEquipmentListInfo;
+                    slots.equippedList = JobsHost.Objects(slots.gameObject, "Slot", 5);
+                    slots.equipmentTextureList = Array.ConvertAll(slots.equippedList, slot => slot.AddComponent<UITexture>());
+                    slots.equipmentSpriteBgList = Array.ConvertAll(slots.equippedList, slot => slot.AddComponent<UISprite>());
+                    slots.equipmentLevelList = JobsHost.Many<HeroEquipmentLevelInfo>(slots.gameObject, "Level", 5);
+                    slots.equipmentDefaultSpriteList = Array.ConvertAll(JobsHost.Objects(slots.gameObject, "Locked", 5), slot => slot.AddComponent<UISprite>());
+                });
+                HeroObject summoned = null;
+                Assert.True(Player.heroData.SummonHero(true, hero => summoned = hero, true));
+                Assert.True(JobsHost.StepUntil(() => summoned != null, 300));
+                BgHeroTemple temple = (BgHeroTemple)Player.bgData.GetBgObject("10");
+                int since = village.Server.Requests().Count;
+
+                Main.instance.buildController.OpenBgMenu(temple);
+                menu.gameObject.SendMessage("OnClickPlaceHero");
+                PlaceHeroWindow window = Assert.IsType<PlaceHeroWindow>(WindowManager.instance.curWindow);
+                PlaceListButtonMsgHandler row = Array.Find(window.heroListGrid.GetComponentsInChildren<PlaceListButtonMsgHandler>(), b => b.buttonHeroObject.id == summoned.id);
+                row.heroListComponent.checkboxGo.SendMessage("OnClick");
+
+                Assert.Same(summoned, temple.currentHero);
+                Assert.True(JobsHost.StepUntil(() => JobsVillage.Logs(village, since).Exists(l => JobsVillage.Code(l) == 1041), 1500));
+                Dictionary<string, object> placed = (Dictionary<string, object>)JobsVillage.Data(JobsVillage.Logs(village, since).FindLast(l => JobsVillage.Code(l) == 1041))["PLACED_STATE"];
+                Assert.Equal(summoned.id, placed["10"]);
+                Dictionary<string, object> kept = (Dictionary<string, object>)((Dictionary<string, object>)village.Server.GetPlayer(JWWW.instance.uid).state["heroData"])["HERO_INFO_LIST"];
+                Assert.Equal("10", ((Dictionary<string, object>)kept[summoned.id])["MY_BGHEROTEMPLE_ID"]);
+                Assert.False(((Dictionary<string, object>)kept["1"]).ContainsKey("MY_BGHEROTEMPLE_ID"));
             }
         }
 
@@ -437,9 +488,10 @@ namespace Game.Tests
 
         static long Now { get { return JWWW.instance.serverTimestamp.GetCurrentServerTimestamp(); } }
 
-        // Mail of 20 gems reaches the server's inbox; once the inbox's refresh time has passed,
-        // the HUD's inbox button reads it and opens the inbox, the row's receive button claims it;
-        // the server gives the item up, the gems are added and the item leaves the player's inbox.
+        // Mail of 20 gems and a hero gift reach the server's inbox; once the inbox's refresh time has
+        // passed, the HUD's inbox button reads them and opens the inbox, each row's receive button
+        // claims its item; the server gives the items up, the gems are added, the knight joins the
+        // player's heroes (here and on the server) and the items leave the player's inbox.
         [Fact]
         public void Inbox_ServerItemClaimedFromItsRow()
         {
@@ -448,7 +500,9 @@ namespace Game.Tests
                 Assert.True(StartScene.VillageUp);
                 Dictionary<string, object> mail = JobsHeroTests.Dict("INBOX_ITEMS", JobsHeroTests.Dict("m1", JobsHeroTests.Dict(
                     "ID", "m1", "CTIME", Now - 60000, "ETIME", Now + JWWW.TIME_VALUE_MILLISECOND_DAY,
-                    "TITID", "CUSTOM", "TITLE", "Gift", "STRID", "CUSTOM", "MESSAGE", "Gems for you", "ITEM", JobsHeroTests.Dict("TYPE", "GEM", "CNT", 20))));
+                    "TITID", "CUSTOM", "TITLE", "Gift", "STRID", "CUSTOM", "MESSAGE", "Gems for you", "ITEM", JobsHeroTests.Dict("TYPE", "GEM", "CNT", 20)), "m2", JobsHeroTests.Dict(
+                    "ID", "m2", "CTIME", Now - 60000, "ETIME", Now + JWWW.TIME_VALUE_MILLISECOND_DAY,
+                    "TITID", "CUSTOM", "TITLE", "Hero", "STRID", "CUSTOM", "MESSAGE", "A knight for you", "ITEM", JobsHeroTests.Dict("TYPE", "HERO_GIFT", "TID", "knight_man_1", "GT", "NORMAL_HERO"))));
                 village.Server.GetPlayer(JWWW.instance.uid).state["serverInboxData"] = mail;
                 JobsHost.AddWindow<InboxWindow>("GUIPrefabs/Windows/InboxWindow", w =>
                 {
@@ -457,19 +511,26 @@ namespace Game.Tests
                     w.eventTab.SetActive(false);
                     w.inboxListComponentPrefab = JobsHost.Prefab<InboxListComponent>();
                 });
+                JobsHost.AddWindow<HeroSummonResultWindow>("GUIPrefabs/Windows/HeroSummonResultWindow");
                 int gems = Player.basicData.gem;
 
                 // The server inbox is read again at most once a refresh interval (InboxData's timer).
                 Assert.True(JobsHost.StepUntil(() => !TimerManager.instance.IsTimerExist("serverInboxRefreshTimerKey"), (ConfigDataTable.instance.serverInboxRefreshInterval + 1) * 30));
                 NguiController.instance.buildHud.SendMessage("OnClickInboxButton");
                 Assert.True(JobsHost.StepUntil(() => WindowManager.instance.curWindow is InboxWindow));
-                InboxListComponent row = WindowManager.instance.GetWindow<InboxWindow>().inboxItemListGrid.GetComponentInChildren<InboxListComponent>();
-                Assert.Equal("Gift", row.nameLabel.text);
-                row.gameObject.SendMessage("OnClickReceiveButton");
+                InboxListComponent[] rows = WindowManager.instance.GetWindow<InboxWindow>().inboxItemListGrid.GetComponentsInChildren<InboxListComponent>();
+                Array.Find(rows, r => r.nameLabel.text == "Gift").gameObject.SendMessage("OnClickReceiveButton");
                 Assert.True(JobsHost.StepUntil(() => Player.basicData.gem != gems));
+                Array.Find(rows, r => r.nameLabel.text == "Hero").gameObject.SendMessage("OnClickReceiveButton");
+                Assert.True(JobsHost.StepUntil(() => WindowManager.instance.curWindow is HeroSummonResultWindow));
 
                 Assert.Equal("m1", village.Server.Requests().FindLast(r => r.path == "/inbox/get_item").data["inbox_uid"]);
+                Assert.Equal("m2", village.Server.Requests().FindLast(r => r.path == "/hero/summon_hero_by_gift").data["inbox_item_id"]);
                 Assert.Equal(gems + 20, Player.basicData.gem);
+                HeroObject hero = Assert.Single(Player.heroData.heroObjects);
+                Assert.Equal("knight_man_1", hero.heroProductTable.id);
+                Dictionary<string, object> kept = (Dictionary<string, object>)((Dictionary<string, object>)Part(village, "heroData")["HERO_INFO_LIST"])[hero.id];
+                Assert.Equal("knight_man_1", kept["HERO_PRODUCTTABLE_ID"]);
                 Assert.Empty(Player.inboxData.GetInboxItemList());
                 Assert.Empty((Dictionary<string, object>)mail["INBOX_ITEMS"]);
             }
