@@ -7,8 +7,8 @@
 // (/guild/war/register), the war between them goes through its phases (READY, WAR1, WAR2, SCORING, END), each as long as
 // Server's warPhase, and then both guilds register anew. Each guild's registered protectors (else its members) hold its
 // fort slots in order; a member's attacks, chosen heroes and fallen heroes are kept for the war; no score, loot or
-// destruction is reckoned. A member takes from the guild camp what fits the member's guild hall by the troops' housing
-// space; the camp's room is campRoom.
+// destruction is reckoned. A member gives troops from the troops it keeps and takes from the guild camp what fits the
+// member's guild hall by the troops' housing space, kept with its troops; the camp's room is campRoom.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -29,9 +29,8 @@ namespace GameServer
             public Dictionary<string, object> town;
             public readonly List<object> messages = new List<object>();
             public string notifyId = "", notifyMessage = "";
-            // Troops donated to the camp and troops taken into members' halls: KIND -> { level -> count }.
+            // Troops donated to the camp: KIND -> { level -> count }.
             public readonly Dictionary<string, object> campTroops = new Dictionary<string, object>();
-            public readonly Dictionary<long, Dictionary<string, object>> hallTroops = new Dictionary<long, Dictionary<string, object>>();
             public long lastDonation, lastTake;
             // The guild war: when the guild registered (0: not), its protectors as registered, the guild it is matched with
             // and when their war began; each member's part in it (Fighter).
@@ -145,6 +144,20 @@ namespace GameServer
         static long Space(Dictionary<string, object> troops)
         {
             return troops.Sum(kind => ((Dictionary<string, object>)kind.Value).Sum(lv => HousingSpace(kind.Key, lv.Key) * Long((Dictionary<string, object>)kind.Value, lv.Key)));
+        }
+
+        // The gems for a time left (ms) as BasicData.CalculateGemByTimeForDonation prices it from ConfigDataTable's
+        // donationTimeRange (seconds) and donationTimeToGem, past the last range at the last one's rate (a time past timeMax,
+        // a week, the program prices in parts: no cooldown comes near it).
+        static long DonationGems(long left)
+        {
+            Dictionary<string, string> config = Table("ConfigDataTable").Find(r => true);
+            long[] range = Enumerable.Range(1, 4).Select(n => Long(config, "donationTimeRange" + n)).ToArray();
+            long[] gem = Enumerable.Range(1, 4).Select(n => Long(config, "donationTimeToGem" + n)).ToArray();
+            long time = left / 1000;
+            int i = 1;
+            while (i < range.Length - 1 && time > range[i]) i++;
+            return time <= 0 ? 0 : time <= range[0] ? gem[0] : (time - range[i - 1]) / ((range[i] - range[i - 1]) / (gem[i] - gem[i - 1])) + gem[i - 1];
         }
 
         static long HousingSpace(string kind, string lv)
@@ -376,24 +389,26 @@ namespace GameServer
                 case "/guild/camp/info":
                     return mine != null ? D("guildcamp", Camp(mine)) : D("guildcamp", D());
                 case "/guild/camp/donate":
+                    // The troops given leave the giver's kept troops (troopData's TROOPOBJECTS: KIND -> count).
                     if (mine == null) return D("guildcamp", D());
                     foreach (object item in List(data, "donated_troops"))
                     {
-                        Dictionary<string, object> troop = item as Dictionary<string, object>;
+                        Dictionary<string, object> troop = item as Dictionary<string, object>, army = Part(Part(player.state, "troopData"), "TROOPOBJECTS");
                         Dictionary<string, object> levels = Part(mine.campTroops, Str(troop, "kind"));
                         string lv = Str(troop, "lv");
                         levels[lv] = Long(levels, lv) + Long(troop, "count");
+                        army[Str(troop, "kind")] = Long(army, Str(troop, "kind")) - Long(troop, "count");
                     }
                     mine.lastDonation = Now();
                     Part(player.state, "basicData")["GUILD_TROOP_DONA_TIME"] = mine.lastDonation;
                     return D("guildcamp", Camp(mine));
                 case "/guild/camp/take":
                 {
-                    // What fits the taking member's guild hall (its capacity less what it holds, by housing space) goes there;
-                    // the rest stays in the camp.
+                    // What fits the taking member's guild hall (its capacity less what it holds, by housing space) goes there,
+                    // kept with the member's troops as the program reads them (troopData's TROOPOBJECTS_IN_GUILDHALL: KIND ->
+                    // { level -> count }); the rest stays in the camp.
                     if (mine == null) return D("guildcamp", D(), "guildhall", D("troops", D()));
-                    Dictionary<string, object> hall;
-                    if (!mine.hallTroops.TryGetValue(player.uid, out hall)) mine.hallTroops[player.uid] = hall = D();
+                    Dictionary<string, object> hall = Part(Part(player.state, "troopData"), "TROOPOBJECTS_IN_GUILDHALL");
                     long room = Long(Building(player, "GUILDHALL"), "capacity"), free = room - Space(hall);
                     foreach (KeyValuePair<string, object> kind in mine.campTroops.ToList())
                     {
@@ -415,7 +430,19 @@ namespace GameServer
                     return D("guildcamp", Camp(mine), "guildhall", D("troops", hall, "troop_space", Space(hall), "troop_space_max", room, "last_take_time", mine.lastTake));
                 }
                 case "/guild/camp/complete/cooltime":
-                    return D();
+                {
+                    // The cooldown of the player's last donation or take (ConfigDataTable's for the player's role, as
+                    // DonationWindow reads it) ends now: its time moves back a cooldown, and the time that was left (at most
+                    // a cooldown) is paid from the kept gems as the program prices it.
+                    Dictionary<string, object> basic = Part(player.state, "basicData");
+                    string type = Str(data, "cooltime_type"), role = Str(basic, "GUILD_ROLE"), key = type == "donation" ? "GUILD_TROOP_DONA_TIME" : "GUILD_TROOP_TAKE_TIME";
+                    long cooltime = Long(Table("ConfigDataTable").Find(r => true), (type == "donation" ? "guildDonation_SendCoolTime" : "guildDonation_CoolTime")
+                        + (role == "master" ? "1" : role == "vice" || role == "elite" ? "2" : "3"));
+                    long now = Now(), gems = DonationGems(Math.Min(cooltime, Long(basic, key) + cooltime - now));
+                    basic[key] = now - cooltime;
+                    basic["GEM"] = Long(basic, "GEM") - gems;
+                    return D("actual_consumed_gems", gems, "current_guild_role", role, "cooltime_type", type);
+                }
             }
             return null;
         }

@@ -271,7 +271,7 @@ namespace Game.Tests
     /// <summary>
     /// The guild: created from the guild window the build HUD opens (the village holding a repaired guild
     /// hall), a chat message sent and listed, the guild's town visited and left, troops donated to the
-    /// guild's camp from the hall's menu and taken from the camp on the take tab.
+    /// guild's camp from the hall's menu and taken from the camp on the take tab, the take's cooldown finished now.
     /// </summary>
     [Collection("Engine")]
     public class JobsGuildTests
@@ -391,6 +391,20 @@ namespace Game.Tests
                 Assert.True(JobsHost.StepUntil(() => donation.guildHallCapacityLabel.text == "Support troops 10/10"));
                 Assert.Contains(village.Server.Requests(), r => r.path == "/guild/camp/take");
                 Assert.Equal("Waiting 2/30", donation.progressLabel.text);
+                // The server keeps the troops as the program reads them again: the army less the two given, the hall's ten.
+                Dictionary<string, object> keptTroops = (Dictionary<string, object>)state["troopData"], keptBasic = (Dictionary<string, object>)state["basicData"];
+                Assert.Equal(barbarians - 2L, Convert.ToInt64(((Dictionary<string, object>)keptTroops["TROOPOBJECTS"])["BARBARIAN"]));
+                Assert.Equal(10L, Convert.ToInt64(((Dictionary<string, object>)((Dictionary<string, object>)keptTroops["TROOPOBJECTS_IN_GUILDHALL"])["BARBARIAN"])["1"]));
+
+                // The take's finish-now: the gems it shows are spent, the role stays, the take's cooldown is over (as kept too).
+                Assert.True(JobsHost.StepUntil(() => donation.finishNowButtonGo.activeSelf && donation.finishNowGemLabel.text != ""));
+                int gems = basic.gem, price = int.Parse(donation.finishNowGemLabel.text);
+                Assert.True(price > 0);
+                donation.gameObject.SendMessage("OnClickFinishNowButton");
+                Assert.True(JobsHost.StepUntil(() => basic.gem == gems - price && !donation.finishNowButtonGo.activeSelf));
+                Assert.Equal("master", basic.guildRole);
+                Assert.Equal((long)basic.gem, Convert.ToInt64(keptBasic["GEM"]));
+                Assert.True(Convert.ToInt64(keptBasic["GUILD_TROOP_TAKE_TIME"]) <= JWWW.instance.serverTimestamp.GetCurrentServerTimestamp() - ConfigDataTable.instance.guildDonationCoolTime1);
             }
         }
     }
