@@ -8,7 +8,8 @@
 // Server's warPhase, and then both guilds register anew. Each guild's registered protectors (else its members) hold its
 // fort slots in order; a member's attacks, chosen heroes and fallen heroes are kept for the war; no score, loot or
 // destruction is reckoned. A member gives troops from the troops it keeps and takes from the guild camp what fits the
-// member's guild hall by the troops' housing space, kept with its troops; the camp's room is campRoom.
+// member's guild hall by the troops' housing space, kept with its troops; the camp's room is campRoom, a donation past
+// it refused (CampRefusal).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -138,6 +139,17 @@ namespace GameServer
         static Dictionary<string, object> Camp(GuildRecord g)
         {
             return D("troops", g.campTroops, "troop_space", Space(g.campTroops), "troop_space_max", campRoom, "last_donation_time", g.lastDonation);
+        }
+
+        // ServerErrorType.CampExceedGuildTroopCapacity: the program shows its message and reads the camp again.
+        const int CampFull = 7005;
+
+        // The refusal of a donation (/guild/camp/donate) that would pass the camp's room (nothing moves), else 0.
+        static int CampRefusal(Dictionary<string, object> data, Player player)
+        {
+            GuildRecord g = player == null ? null : MyGuild(player);
+            long given = List(data, "donated_troops").OfType<Dictionary<string, object>>().Sum(t => HousingSpace(Str(t, "kind"), Str(t, "lv")) * Long(t, "count"));
+            return g != null && Space(g.campTroops) + given > campRoom ? CampFull : 0;
         }
 
         // The housing space of troops (KIND -> { level -> count }), each by its TroopProductTable row as the program finds it.

@@ -66,6 +66,8 @@ namespace GameServer
                     return Refused;
                 case "/game/visitread":
                     return Known(Long(data, "target_uid"), null) == null ? UnknownPlayer : 0;
+                case "/guild/camp/donate":
+                    return CampRefusal(data, player);
                 case "/guild/war/protector/visit":
                     return ProtectorIn(GuildOf(Long(data, "guild_uid")), Long(data, "pos")) == null ? Refused : 0;
             }

@@ -271,7 +271,8 @@ namespace Game.Tests
     /// <summary>
     /// The guild: created from the guild window the build HUD opens (the village holding a repaired guild
     /// hall), a chat message sent and listed, the guild's town visited and left, troops donated to the
-    /// guild's camp from the hall's menu and taken from the camp on the take tab, the take's cooldown finished now.
+    /// guild's camp from the hall's menu and taken from the camp on the take tab, the take's cooldown finished now, a
+    /// donation past the camp's room refused.
     /// </summary>
     [Collection("Engine")]
     public class JobsGuildTests
@@ -405,6 +406,20 @@ namespace Game.Tests
                 Assert.Equal("master", basic.guildRole);
                 Assert.Equal((long)basic.gem, Convert.ToInt64(keptBasic["GEM"]));
                 Assert.True(Convert.ToInt64(keptBasic["GUILD_TROOP_TAKE_TIME"]) <= JWWW.instance.serverTimestamp.GetCurrentServerTimestamp() - ConfigDataTable.instance.guildDonationCoolTime1);
+
+                // The mate's 27 fill the camp to 29/30: after the donation's finish-now, the player's two are refused, nothing moves.
+                mate.Send("/guild/camp/donate", new Dictionary<string, object> { { "donated_troops", new List<object> { new Dictionary<string, object> { { "kind", "BARBARIAN" }, { "lv", 1 }, { "count", 27 } } } } });
+                donation.gameObject.SendMessage("OnClickDonationTabButton");
+                Assert.True(JobsHost.StepUntil(() => donation.donationTab.activeSelf && donation.donationFinishNowButtonGo.activeSelf));
+                donation.gameObject.SendMessage("OnClickDonationFinishNowButton");
+                Assert.True(JobsHost.StepUntil(() => barbarian.troopSpriteImage.spriteName == "TroopCircleButton_barbarian"));
+                barbarian.gameObject.SendMessage("Process");
+                barbarian.gameObject.SendMessage("Process");
+                donation.gameObject.SendMessage("OnClickDonationButton");
+                Assert.True(JobsHost.StepUntil(() => NguiController.instance.systemMessageParent.GetComponentsInChildren<SystemMessage>().Any(m => m.label.text == "The guild troop camp is full.")));
+                Assert.Equal(29L, Convert.ToInt64(((Dictionary<string, object>)mate.Send("/guild/camp/info", new Dictionary<string, object>())["guildcamp"])["troop_space"]));
+                Assert.Equal(barbarians - 2, troops.GetTroopObjectsByTroopType(Player.Troop.TroopType.BARBARIAN).Count);
+                Assert.Equal(barbarians - 2L, Convert.ToInt64(((Dictionary<string, object>)keptTroops["TROOPOBJECTS"])["BARBARIAN"]));
             }
         }
     }
