@@ -67,8 +67,9 @@ namespace RenriVo.Base
 		}
 
 		/// <summary>
-		/// Destroys every child of parent. With immediate they are gone at once, so a grid
-		/// repositioned right after no longer counts them; otherwise at the end of the frame.
+		/// Destroys every child of parent. With immediate they are gone at once; otherwise they
+		/// are taken off parent at once, so a grid repositioned right after no longer counts
+		/// them, and destroyed at the end of the frame.
 		/// </summary>
 		public static void DeleteChildObject(this GameObject parent, bool immediate = false)
 		{
@@ -87,6 +88,7 @@ namespace RenriVo.Base
 				}
 				else
 				{
+					child.transform.parent = null;
 					Object.Destroy(child);
 				}
 			}
