@@ -113,8 +113,11 @@ namespace Game.Tests
 
         // Two equal swords in the inventory: the first row's equip button puts its sword on the knight
         // (the weapon slot shows its damage bonus), it leaves the inventory, and the equip is sent in
-        // the next action-log sync with the item's uid. The other sword's equip button asks first, the
-        // hand being held: it would replace the sword worn.
+        // the next action-log sync with the item's uid. The shop tab then shows the knight's sword
+        // row; its purchase button and the popups' OK (the hand being held, a second asks) buy it: its
+        // 20 gems are spent, the bought sword is on the knight and the buy is sent in the next sync.
+        // The inventory tab shows the other sword's row again; its equip button asks first, the hand
+        // being held: it would replace the sword worn.
         [Fact]
         public void EquipItem_SwordFromInventoryOnTheHeroAndSynced()
         {
@@ -129,6 +132,7 @@ namespace Game.Tests
                 HeroEquipmentManageWindow window = Open<HeroEquipmentManageWindow>(knight, w =>
                 {
                     w.heroEquipmentPrefab = EquipmentRowPrefab();
+                    w.heroEquipmentShopPrefab = EquipmentRowPrefab();
                     w.equippedList = new GameObject[5];
                     for (int i = 0; i < 5; i++)
                     {
@@ -148,7 +152,24 @@ namespace Game.Tests
                 Assert.Equal("+5", window.weaponBonus.text);
                 Assert.True(JobsHost.StepUntil(() => village.Server.Requests().Exists(r => r.path == "/sync/sync_gamedata"
                     && ((List<object>)r.data["action_logs"]).Exists(log => Equals(Data(log).GetValueOrDefault("INVENTORY_EQUIP_UID"), "i1"))), 1500));
-                window.itemListGrid.GetComponentInChildren<HeroEquipmentComponent>().equipButton.SendMessage("OnClick");
+
+                int gems = Player.basicData.gem;
+                HeroEquipmentObject worn = knight.slotEquipmentList[HeroEquipSlotType.HANDITEM];
+                window.gameObject.SendMessage("OnClickShopTab");
+                EngineLoop.Step(); // the old rows are destroyed as the frame ends
+                HeroEquipmentComponent shop = Assert.Single(window.itemListGrid.GetComponentsInChildren<HeroEquipmentComponent>());
+                Assert.Equal("knight_man_sword_1", shop.name);
+                shop.buyButton.SendMessage("OnClick");
+                PopupManager.instance.curPopup.gameObject.SendMessage("OnClickFirstButton");
+                PopupManager.instance.curPopup.gameObject.SendMessage("OnClickFirstButton");
+                Assert.Equal(gems - 20, Player.basicData.gem);
+                Assert.NotSame(worn, knight.slotEquipmentList[HeroEquipSlotType.HANDITEM]);
+                Assert.Equal("knight_man_sword_1", knight.slotEquipmentList[HeroEquipSlotType.HANDITEM].heroEquipmentProductTable.id);
+                Assert.True(JobsHost.StepUntil(() => village.Server.Requests().Exists(r => r.path == "/sync/sync_gamedata"
+                    && ((List<object>)r.data["action_logs"]).Exists(log => Equals(Data(log).GetValueOrDefault("EQUIP_PRODUCTTABLE_ID"), "knight_man_sword_1"))), 1500));
+                window.gameObject.SendMessage("OnClickInventoryTab");
+                EngineLoop.Step();
+                Assert.Single(window.itemListGrid.GetComponentsInChildren<HeroEquipmentComponent>()).equipButton.SendMessage("OnClick");
                 Assert.Equal("This replaces the equipped item.", Assert.IsType<TwoButtonPopup>(PopupManager.instance.curPopup).descLabel.text);
             }
         }
@@ -291,7 +312,7 @@ namespace Game.Tests
         }
 
         // An equipment row's prefab (HeroEquipmentComponent): a tap on the row previews the item, its
-        // equip button sends OnClickEquipItem to the row.
+        // equip button sends OnClickEquipItem to the row, its buy button OnClickPurchaseButton.
         internal static GameObject EquipmentRowPrefab()
         {
             return EngineLoop.MakeAsset(() =>
@@ -303,6 +324,9 @@ namespace Game.Tests
                 UIButtonMessage equip = row.equipButton.AddComponent<UIButtonMessage>();
                 equip.target = row.gameObject;
                 equip.functionName = "OnClickEquipItem";
+                UIButtonMessage buy = row.buyButton.AddComponent<UIButtonMessage>();
+                buy.target = row.gameObject;
+                buy.functionName = "OnClickPurchaseButton";
                 new GameObject("Label").AddComponent<UILabel>().transform.SetParent(row.equipButton.transform, false);
                 Button(row.upgradeButton);
                 row.equippedLabel.AddComponent<UILabel>();
