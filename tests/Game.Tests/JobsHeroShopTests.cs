@@ -112,27 +112,28 @@ namespace Game.Tests
         }
 
         // Two equal swords in the inventory: the first row's equip button puts its sword on the knight
-        // (the weapon slot shows its damage bonus), it leaves the inventory, and the equip is sent in
-        // the next action-log sync with the item's uid. The shop tab then shows the knight's sword
-        // row; its purchase button and the popups' OK (the hand being held, a second asks) buy it: its
-        // 20 gems are spent, the bought sword is on the knight and the buy is sent in the next sync.
-        // The inventory tab shows the other sword's row again; its equip button asks first, the hand
-        // being held: it would replace the sword worn.
+        // woman (the weapon slot shows its damage bonus), it leaves the inventory, and the equip is
+        // sent in the next action-log sync with the item's uid. The shop tab then shows her sword's row
+        // (worn: no buy button) and her armour's; the armour's purchase button and the popup's OK buy
+        // it: its 20 gems are spent, the armour is on her, the buy is sent in the next sync and the
+        // rebuilt shop list shows both rows. The inventory tab shows the other sword's row again; its
+        // equip button asks first, the hand being held: it would replace the sword worn.
         [Fact]
         public void EquipItem_SwordFromInventoryOnTheHeroAndSynced()
         {
             using (var village = new StartTitleTests.Village())
             {
                 Assert.True(StartScene.VillageUp);
-                GiveHeroes(village, ("h1", "knight_man_1", 0));
+                GiveHeroes(village, ("h1", "knight_woman_1", 0));
                 Give(village, "inventoryData", Player.inventoryData.Deserialize, "VER", 100L, "INVENTORY_EQUIPMENT_ITEMS",
-                    Dict("i1", Dict("UID", "i1", "PID", "knight_man_sword_1", "TYPE", "EQUIPMENT"), "i2", Dict("UID", "i2", "PID", "knight_man_sword_1", "TYPE", "EQUIPMENT")));
+                    Dict("i1", Dict("UID", "i1", "PID", "knight_woman_sword_1", "TYPE", "EQUIPMENT"), "i2", Dict("UID", "i2", "PID", "knight_woman_sword_1", "TYPE", "EQUIPMENT")));
                 JobsHost.AddPopup<TwoButtonPopup>("GUIPrefabs/Popups/TwoButtonPopup");
                 HeroObject knight = Player.heroData.GetHeroObjectByHeroID("h1");
                 HeroEquipmentManageWindow window = Open<HeroEquipmentManageWindow>(knight, w =>
                 {
                     w.heroEquipmentPrefab = EquipmentRowPrefab();
                     w.heroEquipmentShopPrefab = EquipmentRowPrefab();
+                    w.itemListGrid.gameObject.AddComponent<UIPanel>().clipRange = new Vector4(0f, -100f, 400f, 400f); // two cells
                     w.equippedList = new GameObject[5];
                     for (int i = 0; i < 5; i++)
                     {
@@ -144,29 +145,28 @@ namespace Game.Tests
                 });
 
                 HeroEquipmentComponent row = window.itemListGrid.GetComponentInChildren<HeroEquipmentComponent>();
-                Assert.Equal("knight_man_sword_1", row.name);
+                Assert.Equal("knight_woman_sword_1", row.name);
                 row.equipButton.SendMessage("OnClick");
 
-                Assert.Equal("knight_man_sword_1", knight.slotEquipmentList[HeroEquipSlotType.HANDITEM].heroEquipmentProductTable.id);
+                Assert.Equal("knight_woman_sword_1", knight.slotEquipmentList[HeroEquipSlotType.HANDITEM].heroEquipmentProductTable.id);
                 Assert.Equal(1, Player.inventoryData.count);
                 Assert.Equal("+5", window.weaponBonus.text);
                 Assert.True(JobsHost.StepUntil(() => village.Server.Requests().Exists(r => r.path == "/sync/sync_gamedata"
                     && ((List<object>)r.data["action_logs"]).Exists(log => Equals(Data(log).GetValueOrDefault("INVENTORY_EQUIP_UID"), "i1"))), 1500));
 
                 int gems = Player.basicData.gem;
-                HeroEquipmentObject worn = knight.slotEquipmentList[HeroEquipSlotType.HANDITEM];
                 window.gameObject.SendMessage("OnClickShopTab");
                 EngineLoop.Step(); // the old rows are destroyed as the frame ends
-                HeroEquipmentComponent shop = Assert.Single(window.itemListGrid.GetComponentsInChildren<HeroEquipmentComponent>());
-                Assert.Equal("knight_man_sword_1", shop.name);
-                shop.buyButton.SendMessage("OnClick");
-                PopupManager.instance.curPopup.gameObject.SendMessage("OnClickFirstButton");
+                HeroEquipmentComponent[] shop = window.itemListGrid.GetComponentsInChildren<HeroEquipmentComponent>();
+                Assert.Equal(new[] { "knight_woman_sword_1", "knight_woman_armor_1" }, Array.ConvertAll(shop, r => r.name));
+                Assert.Equal(new[] { false, true }, Array.ConvertAll(shop, r => r.buyButton.activeSelf));
+                shop[1].buyButton.SendMessage("OnClick");
                 PopupManager.instance.curPopup.gameObject.SendMessage("OnClickFirstButton");
                 Assert.Equal(gems - 20, Player.basicData.gem);
-                Assert.NotSame(worn, knight.slotEquipmentList[HeroEquipSlotType.HANDITEM]);
-                Assert.Equal("knight_man_sword_1", knight.slotEquipmentList[HeroEquipSlotType.HANDITEM].heroEquipmentProductTable.id);
+                Assert.Equal("knight_woman_armor_1", knight.slotEquipmentList[HeroEquipSlotType.UPPER].heroEquipmentProductTable.id);
                 Assert.True(JobsHost.StepUntil(() => village.Server.Requests().Exists(r => r.path == "/sync/sync_gamedata"
-                    && ((List<object>)r.data["action_logs"]).Exists(log => Equals(Data(log).GetValueOrDefault("EQUIP_PRODUCTTABLE_ID"), "knight_man_sword_1"))), 1500));
+                    && ((List<object>)r.data["action_logs"]).Exists(log => Equals(Data(log).GetValueOrDefault("EQUIP_PRODUCTTABLE_ID"), "knight_woman_armor_1"))), 1500));
+                Assert.Equal(2, window.itemListGrid.GetComponentsInChildren<HeroEquipmentComponent>().Length);
                 window.gameObject.SendMessage("OnClickInventoryTab");
                 EngineLoop.Step();
                 Assert.Single(window.itemListGrid.GetComponentsInChildren<HeroEquipmentComponent>()).equipButton.SendMessage("OnClick");
