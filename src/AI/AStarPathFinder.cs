@@ -211,11 +211,12 @@ namespace AI
 			PathNode curNode = null;
 		    PathNode neighborNode;
 			PathNode findBestNode = startNode;
-			// The target area is measured in tile indices. For example, endPos (3,0,5) gives
-			// centre (5.5, 9.5); with range 2 this accepts tiles x 4..7 and y 8..11.
-			UnityEngine.Vector3 pos = endNodePos * 2.0f;
-			pos.x += -0.5f;
-			pos.z += -0.5f;
+			// The target area is measured in tile indices. For example, with tile size 0.5 and
+			// offset 0.25, endPos (3,0,5) gives centre (5.5, 9.5); with range 2 this accepts tiles
+			// x 4..7 and y 8..11.
+			UnityEngine.Vector3 pos = endNodePos;
+			pos.x = (pos.x - _offsetX) * _multiplyX;
+			pos.z = (pos.z - _offsetY) * _multiplyZ;
 			
 			VectorRect endRect = new VectorRect(pos, range);
 			
@@ -408,9 +409,9 @@ namespace AI
 			PathNode curNode = null;
 		    PathNode neighborNode;
 			PathNode findBestNode = startNode;
-			UnityEngine.Vector3 pos = endNodePos * 2.0f;
-			pos.x += -0.5f;
-			pos.z += -0.5f;
+			UnityEngine.Vector3 pos = endNodePos;
+			pos.x = (pos.x - _offsetX) * _multiplyX;
+			pos.z = (pos.z - _offsetY) * _multiplyZ;
 			
 			VectorRect endRect = new VectorRect(pos, range);
 			

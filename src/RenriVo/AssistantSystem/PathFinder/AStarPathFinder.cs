@@ -188,10 +188,9 @@ namespace RenriVo.AssistantSystem.PathFinder
 
 			PathNode lastNode = startNode;
 
-			// The goal box centre is the world end position doubled and shifted by half, compared
-			// against cell indices; the doubling matches cell coordinates only for a tile size of
-			// 0.5.
-			Vector3 rangePos = endNodePos * 2 + new Vector3(-0.5f, 0f, -0.5f);
+			// The goal box centre is the world end position in cell indices, compared against cell
+			// indices.
+			Vector3 rangePos = new Vector3((endNodePos.x - _offsetX) * _multiplyX, 0f, (endNodePos.z - _offsetY) * _multiplyZ);
 			VectorRect vectorRange = new VectorRect(rangePos, range);
 
 			while(_priorityQueue.Count > 0)
@@ -363,7 +362,7 @@ namespace RenriVo.AssistantSystem.PathFinder
 			
 			PathNode lastNode = startNode;
 			
-			Vector3 rangePos = endNodePos * 2 + new Vector3(-0.5f, 0f, -0.5f);
+			Vector3 rangePos = new Vector3((endNodePos.x - _offsetX) * _multiplyX, 0f, (endNodePos.z - _offsetY) * _multiplyZ);
 			VectorRect vectorRange = new VectorRect(rangePos, range);
 			
 			while(_priorityQueue.Count > 0)
