@@ -157,9 +157,11 @@ public class AddFriendComponent : MonoBehaviour
             popupArg.closeButtonArg = null;
             popupArg.closeButtonClilckHandler = CloseCurrentPopup;
 
-            // This assumes the FriendsWindow is open; a null check like the one above is not
-            // applied here.
-            WindowManager.instance.GetWindow<FriendsWindow>().DeleteFriendWaiting(_friendInfo.uid);
+            // The FriendsWindow may have been closed while the request was in flight.
+            if(friendsWindow != null)
+            {
+                friendsWindow.DeleteFriendWaiting(_friendInfo.uid);
+            }
             PopupManager.instance.Enqueue<OneButtonPopup>(popupArg);
         }
     }
