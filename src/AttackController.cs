@@ -1698,8 +1698,8 @@ public class AttackController : BattleController
         // The mission's hero experience is scaled by the destruction rate. Example: 200 experience
         // at 45% gives 90, split among the deployed heroes.
         float heroExpTotal = 0f;
-        // missionProgressInfo is assumed to be non-null here.
-        for (int i = 0; i < missionProgressInfo.rewardList.Count; i++)
+        // Without progress info there is no hero experience or gem reward to read.
+        for (int i = 0; missionProgressInfo != null && i < missionProgressInfo.rewardList.Count; i++)
         {
             if (missionProgressInfo.rewardList[i].type == MissionRewardType.HERO_EXP)
             {
@@ -1722,7 +1722,7 @@ public class AttackController : BattleController
             rewards.Add(expReward);
         }
         // The gem reward is paid only when the mission is completed.
-        if (isComplete)
+        if (isComplete && missionProgressInfo != null)
         {
             for (int j = 0; j < missionProgressInfo.rewardList.Count; j++)
             {
