@@ -1189,7 +1189,8 @@ public abstract class BaseController : MonoBehaviour
                     //BgObject : Quest/Collect
                     if (currentControllerType == ControllerType.BUILD && selectedBgObject.compBgObject.infoUiType == CompBgObject.InfoUiType.TOUCH_ACITON_BUTTON)
                     {
-                        if (selectedBgObject is BgGoldMine || selectedBgObject is BgFarm)
+                        if ((selectedBgObject is BgGoldMine && myPlayerData.bgData.isGoldStorageFull) ||
+                            (selectedBgObject is BgFarm && myPlayerData.bgData.isNectarStorageFull))
                             EnterSelectMoveMode(selectedBgObject);
                         else
                             selectedBgObject.compBgObject.RunTouchAction();
@@ -1197,7 +1198,8 @@ public abstract class BaseController : MonoBehaviour
                     //BgObject : Move Start
                     else
                     {
-                        if (currentControllerType == ControllerType.BUILD || !(selectedBgObject is BgTomb))
+                        if ((currentControllerType == ControllerType.BUILD || currentControllerType == ControllerType.EDIT) && !(selectedBgObject is BgTomb)
+                            || currentControllerType == ControllerType.GUILD && myPlayerData.guildData.isMyGuild)
                             EnterSelectMoveMode(selectedBgObject);
                         if (selectedBgObject is BgTileObject && !(selectedBgObject is BgObstacle) && !(_selectedBgObject is BgTomb))
                             CreateUndoDataForSelectOrDeselectObject(selectedBgObject as BgTileObject, null, true, true);

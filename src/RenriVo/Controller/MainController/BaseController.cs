@@ -1205,11 +1205,10 @@ namespace RenriVo.Controller.MainController
 
 						if (currentControllerType == ControllerType.BUILD &&
 							selectedBgObject.compBgObject.infoUiType == CompBgObject.InfoUiType.TOUCH_ACITON_BUTTON) {
-							// Unlike the NORMAL branch, these three types always enter selection
-							// here, whether their storage is full or not.
-							if (selectedBgObject is BgGoldMine ||
-								selectedBgObject is BgFarm ||
-								selectedBgObject is BgAetherSpring) {
+							// As in the NORMAL branch, only a full storage building enters selection.
+							if (selectedBgObject is BgGoldMine && myPlayerData.bgData.isGoldStorageFull ||
+								selectedBgObject is BgFarm && myPlayerData.bgData.isNectarStorageFull ||
+								selectedBgObject is BgAetherSpring && myPlayerData.bgData.isAetherStorageFull) {
 
 								// 터치되는 액션을 발생시키지 않고 선택 모드에 진입한다.
 								EnterSelectMoveMode(selectedBgObject);
@@ -1217,8 +1216,9 @@ namespace RenriVo.Controller.MainController
 								selectedBgObject.compBgObject.RunTouchAction();
 							}
 						} else {
-							if (currentControllerType == ControllerType.BUILD ||
-								!(selectedBgObject is BgTomb)) {
+							if ((currentControllerType == ControllerType.BUILD ||
+								currentControllerType == ControllerType.EDIT) && !(selectedBgObject is BgTomb) ||
+								currentControllerType == ControllerType.GUILD && myPlayerData.guildData.isMyGuild) {
 								EnterSelectMoveMode(selectedBgObject);
 							}
 
