@@ -175,7 +175,7 @@ public abstract class BaseEvent
         // Enum.Parse throws on unknown names, so an unrecognised category or subcategory yields
         // null instead of breaking the whole event list.
         try {
-            type = (BaseEvent.EventType)Enum.Parse(typeof(BaseEvent.EventType), dic.GetString("category").ToUpper() + "_" + dic.GetString("subCategory").ToUpper());
+            type = (BaseEvent.EventType)Enum.Parse(typeof(BaseEvent.EventType), dic.GetString("category").ToUpperInvariant() + "_" + dic.GetString("subCategory").ToUpperInvariant());
         }
         catch(Exception) {
             return null;
@@ -197,7 +197,7 @@ public abstract class BaseEvent
         id = dic.GetString("_id");
         category = dic.GetString("category");
         subCategory = dic.GetString("subCategory");
-        string str = category.ToUpper() + "_" + subCategory.ToUpper();
+        string str = category.ToUpperInvariant() + "_" + subCategory.ToUpperInvariant();
         // Parsed again here because subclass factories call Init directly; an unknown name would
         // throw at this point.
         eventType = (BaseEvent.EventType)Enum.Parse(typeof(BaseEvent.EventType), str);

@@ -802,7 +802,7 @@ namespace RenriVo.Manager
                 // Product keys are compared in upper case. DISCOUNT_BGUPGRADE and
                 // DISCOUNT_HEROEQUIPDISCOUNT also parse typeString as an enum name, which throws
                 // if no member has that name.
-                typeString = typeString.ToUpper();
+                typeString = typeString.ToUpperInvariant();
             }
 
             switch (eventType)

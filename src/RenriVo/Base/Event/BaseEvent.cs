@@ -231,7 +231,7 @@ namespace RenriVo.Base.Event
 				// The name is built as upper-cased category, an underscore, then upper-cased
 				// subCategory. For example, "discount" plus "shop" gives DISCOUNT_SHOP. An unknown
 				// combination returns null.
-				type = (EventType)Enum.Parse (typeof(EventType), (dic.GetString("category").ToUpper () + "_" + dic.GetString ("subCategory").ToUpper ()));
+				type = (EventType)Enum.Parse (typeof(EventType), (dic.GetString("category").ToUpperInvariant () + "_" + dic.GetString ("subCategory").ToUpperInvariant ()));
 			}
 			catch (Exception) {
 				return null;
@@ -257,7 +257,7 @@ namespace RenriVo.Base.Event
 			id = dic.GetString ("_id");
 			category = dic.GetString("category");
 			subCategory = dic.GetString("subCategory");
-			string catSub = category.ToUpper () + "_" + subCategory.ToUpper ();
+			string catSub = category.ToUpperInvariant () + "_" + subCategory.ToUpperInvariant ();
 			// This repeats the parse done in Create, so it throws here if Init is called directly
 			// with an unknown category.
 			eventType = (EventType)Enum.Parse (typeof(EventType), catSub);
@@ -321,7 +321,7 @@ namespace RenriVo.Base.Event
 							Bg.BgType bgType = Bg.BgType.NONE;
 
 							try {
-								bgType = (Bg.BgType)Enum.Parse (typeof(Bg.BgType), bgInfo.ElementAt (idx).ToString ().ToUpper ());
+								bgType = (Bg.BgType)Enum.Parse (typeof(Bg.BgType), bgInfo.ElementAt (idx).ToString ().ToUpperInvariant ());
 							}
 							catch (Exception) {
 								continue;

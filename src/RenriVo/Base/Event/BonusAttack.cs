@@ -29,7 +29,7 @@ namespace RenriVo.Base.Event
 				{
 					// Keys are upper-cased. Two keys that differ only in case make Add throw
 					// ArgumentException.
-					products.Add (Convert.ToString (item.Key.ToUpper ()), Convert.ToInt32 (item.Value));
+					products.Add (Convert.ToString (item.Key.ToUpperInvariant ()), Convert.ToInt32 (item.Value));
 				}
 			}
 			else

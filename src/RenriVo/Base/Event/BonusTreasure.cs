@@ -30,7 +30,7 @@ namespace RenriVo.Base.Event
 				{
 					// Keys are upper-cased. Keys that differ only in case collide, and Add then
 					// throws.
-					products.Add (Convert.ToString (item.Key).ToUpper (), Convert.ToInt32 (item.Value));
+					products.Add (Convert.ToString (item.Key).ToUpperInvariant (), Convert.ToInt32 (item.Value));
 				}
 			}
 			else

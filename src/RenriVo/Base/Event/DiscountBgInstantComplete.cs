@@ -32,7 +32,7 @@ namespace RenriVo.Base.Event
 					// Enum.Parse throw and aborts Init.
 					if (productsInfo [idx] != null) {
 						string id = Convert.ToString (productsInfo.ElementAt (idx));
-						products.Add((Bg.BgType)Enum.Parse(typeof(Bg.BgType), id.ToUpper()));
+						products.Add((Bg.BgType)Enum.Parse(typeof(Bg.BgType), id.ToUpperInvariant()));
 					}
 				}
 			}

@@ -36,7 +36,7 @@ namespace RenriVo.Base.Event
 					// startUpgrade in placement, which skips it.
 					if (productsInfo [idx] != null) {
 						string id = Convert.ToString (productsInfo.ElementAt (idx));
-						Bg.BgType bgType = (Bg.BgType)Enum.Parse (typeof(Bg.BgType), id.ToUpper ());
+						Bg.BgType bgType = (Bg.BgType)Enum.Parse (typeof(Bg.BgType), id.ToUpperInvariant ());
 						products.Add (bgType);
 					}
 				}

@@ -31,7 +31,7 @@ namespace RenriVo.Base.Event
 					// must upper-case too.
 					if (productsInfo [idx] != null) {
 						string id = Convert.ToString (productsInfo.ElementAt (idx));
-						products.Add(id.ToUpper());
+						products.Add(id.ToUpperInvariant());
 					}
 				}
 			}

@@ -56,7 +56,7 @@ namespace RenriVo.Base.Event
 				priority = dic.GetInt ("priority");
 			}
 			if (dic.ContainsKey ("productType")) {
-				productType = (EventShopProductType)Enum.Parse (typeof(EventShopProductType), dic.GetString ("productType").ToUpper ());
+				productType = (EventShopProductType)Enum.Parse (typeof(EventShopProductType), dic.GetString ("productType").ToUpperInvariant ());
 			}
 			if (dic.ContainsKey ("productId")) {
 				productId = dic.GetString ("productId");
@@ -65,7 +65,7 @@ namespace RenriVo.Base.Event
 				productCount = dic.GetInt ("productCount");
 			}
 			if (dic.ContainsKey ("costType")) {
-				costType = (NguiController.CostType)Enum.Parse (typeof(NguiController.CostType), dic.GetString ("costType").ToUpper ());
+				costType = (NguiController.CostType)Enum.Parse (typeof(NguiController.CostType), dic.GetString ("costType").ToUpperInvariant ());
 			}
 			if (dic.ContainsKey ("transcend")) {
 				transcend = dic.GetInt ("transcend");

@@ -30,7 +30,7 @@ namespace RenriVo.Base.Event
 			Dictionary<string, object> items = dic.ContainsKey ("products") ? dic.GetObject ("products") as Dictionary<string, object> : null;
 			if (items != null) {
 				foreach (KeyValuePair<string, object> item in items) {
-					products[item.Key.ToUpper ()] = Convert.ToInt32 (item.Value);
+					products[item.Key.ToUpperInvariant ()] = Convert.ToInt32 (item.Value);
 				}
 			}
 		}

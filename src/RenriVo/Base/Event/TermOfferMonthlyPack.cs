@@ -72,7 +72,7 @@ namespace RenriVo.Base.Event
 					continue;
 				}
 				ProductItemInfo productItemInfo = new ProductItemInfo ();
-				productItemInfo.inboxItemType = (InboxItemType)Enum.Parse (typeof(InboxItemType), item.GetString ("TYPE").ToUpper ());
+				productItemInfo.inboxItemType = (InboxItemType)Enum.Parse (typeof(InboxItemType), item.GetString ("TYPE").ToUpperInvariant ());
 				productItemInfo.tid = item.GetString ("TID");
 				if (item.ContainsKey ("CNT")) {
 					productItemInfo.itemCount = item.GetInt ("CNT");
