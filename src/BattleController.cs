@@ -110,6 +110,7 @@ public abstract class BattleController : UnityEngine.MonoBehaviour
     private bool _wasWarningMessageShown;
 
     private int _deployTroopObjectsIndex;
+    private int _deployTrojanHorseTroopObjectsIndex;
 
     private UnityEngine.Vector3 _myDeployedHeroPosition;
     private UnityEngine.Quaternion _myDeployedHeroRotation;
@@ -190,6 +191,7 @@ public abstract class BattleController : UnityEngine.MonoBehaviour
         _presetTroopObjectsInTrojanHorse.Clear();
         _deployedPresetTroopObjects.Clear();
         _deployTroopObjectsIndex = 0;
+        _deployTrojanHorseTroopObjectsIndex = 0;
         deployedTroopObjectsInDonationForDefender.Clear();
         totalPresetTroopCount = 0;
         selectedHero = null;
@@ -777,11 +779,10 @@ public abstract class BattleController : UnityEngine.MonoBehaviour
     {
         yield return new UnityEngine.WaitForSeconds(0.3f);
 
-        // Replaces the passenger list. _deployTroopObjectsIndex is shared with the donation
-        // coroutine, so overlapping horse and donation drops would interfere with each other's
-        // progress.
+        // Replaces the passenger list. The horse keeps its own index, apart from the donation
+        // coroutine.
         _troopObjectsInTrojanHorse = DeployTroopObjectInTrojanHorse(isPresetTroop);
-        _deployTroopObjectsIndex = 0;
+        _deployTrojanHorseTroopObjectsIndex = 0;
 
         StartCoroutine(DeployTroopObjectInTrojanHorse(pos));
     }
@@ -818,7 +819,7 @@ public abstract class BattleController : UnityEngine.MonoBehaviour
             || uiMode == UIModeType.WIN_ENTERING)
             isGameOver = true;
         
-        if (_troopObjectsInTrojanHorse.Count > _deployTroopObjectsIndex && isGameOver == false)
+        if (_troopObjectsInTrojanHorse.Count > _deployTrojanHorseTroopObjectsIndex && isGameOver == false)
         {
             // Spawn scatter is half the normal deployRandomPosition in each axis around the drop
             // point, then snapped to a walkable position.
@@ -828,14 +829,14 @@ public abstract class BattleController : UnityEngine.MonoBehaviour
             deployPos.z += UnityEngine.Random.Range(-deployRandomPosition, deployRandomPosition);
             deployPos = Main.instance.quarterMapSubController.GetWalkablePos(deployPos, false);
 
-            CreateTroopGoWithEffect(_troopObjectsInTrojanHorse[_deployTroopObjectsIndex], deployPos);
+            CreateTroopGoWithEffect(_troopObjectsInTrojanHorse[_deployTrojanHorseTroopObjectsIndex], deployPos);
 
-            _deployTroopObjectsIndex += 1;
+            _deployTrojanHorseTroopObjectsIndex += 1;
             StartCoroutine(DeployTroopObjectInTrojanHorse(pos));
         }
         else
         {
-            _deployTroopObjectsIndex = 0;
+            _deployTrojanHorseTroopObjectsIndex = 0;
             _troopObjectsInTrojanHorse.Clear();
         }
     }
