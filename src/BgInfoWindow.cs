@@ -256,9 +256,9 @@ public class BgInfoWindow : BaseWindow
             // Trojanhorse's hp is variable by trojanhorse's level.
             if (currentBgProductTable.bgType == BgType.TROJANHORSE)
             {
-                // The trojan horse bar uses the troop table for the player's cached trojan horse,
+                // The trojan horse bar uses the troop table for the selected trojan horse's level,
                 // with level raised to at least 1 because troop tables start at level 1.
-                int trojanhorseLevel = Main.instance.myPlayerDataManager.playerData.bgData.cachedTrojanHorse.bgProductTable.level;
+                int trojanhorseLevel = currentBgProductTable.level;
                 if (trojanhorseLevel < 1) trojanhorseLevel = 1;
 
                 Player.Troop.TroopProductTable troopProductTable = Player.Troop.TroopTable.instance.GetTroopProductTable(Player.Troop.TroopType.TROJANHORSE, trojanhorseLevel);

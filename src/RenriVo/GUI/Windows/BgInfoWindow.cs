@@ -231,10 +231,10 @@ namespace RenriVo.GUI.Windows {
             hitpointsGo.SetActive(_bgInfoTable.showHitpoints);
             if (_bgInfoTable.showHitpoints) {
                 // The Trojan horse shows troop hit points, not building hit points. Its level
-                // comes from the player's cached Trojan horse and is clamped to at least 1 for the
+                // comes from the selected Trojan horse and is clamped to at least 1 for the
                 // troop lookup.
                 if (currentProduct.bgType == BgType.TROJANHORSE) {
-                    int trojanHourseLevel = Main.instance.myPlayerDataManager.playerData.bgData.cachedTrojanHorse.bgProductTable.level;
+                    int trojanHourseLevel = currentProduct.level;
                     if (trojanHourseLevel < 1)
                         trojanHourseLevel = 1;
 
