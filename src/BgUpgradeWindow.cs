@@ -116,8 +116,9 @@ public class BgUpgradeWindow : BaseWindow
 
 		eventToDisplay = null;
 		EventManager.appliedEventInfo applied = EventManager.instance.GetAppliedEvent(BaseEvent.EventType.DISCOUNT_BGUPGRADE, currentBuilding.bgType.ToString());
-		// A discount counts only when its rate is above zero. _eventList is not cleared here, so
-		// entries from earlier Init calls stay in it and are also sent with the action log.
+		// A discount counts only when its rate is above zero. _eventList is cleared here, so
+		// only entries from this Init call are shown and sent with the action log.
+		_eventList.Clear();
 		if (applied.rate > 0)
 		{
 			_eventList.Add(applied);
@@ -823,7 +824,7 @@ public class BgUpgradeWindow : BaseWindow
 			initArg.descText = LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.EventEndPopup_Desc);
 			initArg.resourceType = BasePopup.ResourceType.NONE;
 			initArg.buttonClickHandler = Init;
-			initArg.buttonArg = _currentBgObject;
+			initArg.buttonArg = _initArg;
 			initArg.buttonText = LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.Popup_Confirm);
 			PopupManager.instance.Enqueue<OneButtonPopup>(initArg);
 

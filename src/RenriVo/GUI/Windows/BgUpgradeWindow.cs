@@ -124,6 +124,7 @@ namespace RenriVo.GUI.Windows
 			EventManager.appliedEventInfo eventInfo = EventManager.instance.GetAppliedEvent(BaseEvent.EventType.DISCOUNT_BGUPGRADE, false, selectedBuilding.bgType.ToString(), 1);
 			// Only a positive upgrade discount joins _eventList, so a zero-rate event never
 			// reaches the list of ids sent with an upgrade-and-finish request.
+			_eventList.Clear();
 			if (eventInfo.rate > 0) _eventList.Add(eventInfo);
 			if (_initArg.isUpgradeOnly)
 			{
@@ -865,7 +866,7 @@ namespace RenriVo.GUI.Windows
 				args.descText = LocalizationTable.instance.GetString(LocalizationType.EventEndPopup_Desc);
 				args.resourceType = BasePopup.ResourceType.NONE;
 				args.buttonClickHandler = new OneButtonPopup.OneButtonClickDelegate(Init);
-				args.buttonArg = _currentBgObject;
+				args.buttonArg = _initArg;
 				args.buttonText = LocalizationTable.instance.GetString(LocalizationType.Popup_Confirm);
 				PopupManager.instance.Enqueue<OneButtonPopup>(args, BasePopup.PopupType.NORMAL);
 				return;
