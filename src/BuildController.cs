@@ -984,6 +984,9 @@ public partial class BuildController : BaseController
 		case 5:
 			res = ResourceManager.instance.LoadResource<GameObject>(guiTileGuide5x5Prefab);
 			break;
+		case 6:
+			res = ResourceManager.instance.LoadResource<GameObject>(guiTileGuide6x6Prefab);
+			break;
 		default:
 			break;
 		}
@@ -1819,6 +1822,10 @@ public partial class BuildController : BaseController
 	{
 		if (errorType != ServerErrorType.NONE)
 		{
+			// The town is rebuilt from the current data, which also takes the loading HUD down.
+			SaveMyTempPlayerData();
+			Deactivate();
+			Activate(tempMyPlayerDataDic);
 			return;
 		}
 

@@ -1266,7 +1266,7 @@ namespace RenriVo.Controller.MainController
 			
 			// 타일 가이드
 			GameObject guiTileGuideGoResource = null;
-			// Only sizes 1..5 are mapped. Any other size leaves the resource null before it is
+			// Only sizes 1..6 are mapped. Any other size leaves the resource null before it is
 			// instantiated.
 			switch (triedBgTileSize)
 			{
@@ -1275,6 +1275,7 @@ namespace RenriVo.Controller.MainController
 			case 3: guiTileGuideGoResource = ResourceManager.instance.LoadResource<GameObject>(guiTileGuide3x3Prefab); break;
 			case 4: guiTileGuideGoResource = ResourceManager.instance.LoadResource<GameObject>(guiTileGuide4x4Prefab); break;
 			case 5: guiTileGuideGoResource = ResourceManager.instance.LoadResource<GameObject>(guiTileGuide5x5Prefab); break;
+			case 6: guiTileGuideGoResource = ResourceManager.instance.LoadResource<GameObject>(guiTileGuide6x6Prefab); break;
 			default: break;
 			}
 			
@@ -2006,9 +2007,13 @@ namespace RenriVo.Controller.MainController
 
 		private void ResponsePartialReadAllForAttack(ServerErrorType errorType, Dictionary<string, object> partialPlayerData)
 		{
-			// On failure the callback never runs and the loading HUD is left up.
+			// On failure build mode is reloaded from a fresh snapshot, as on a matching error.
 			if (errorType != ServerErrorType.Succeed)
+			{
+				SaveMyTempPlayerData();
+				Activate(tempMyPlayerDataDic, true);
 				return;
+			}
 
 			SaveMyTempPlayerData();
 
