@@ -1226,7 +1226,7 @@ public class BuildHud : Hud
         }
         else
         {
-            guildWarIconEffectGo.SetActive(true);
+            guildWarIconButtonGo.SetActive(true);
         }
 
         if (Main.instance.guildDataManager.guildWarStatus == GuildWarStatus.WAR1 || Main.instance.guildDataManager.guildWarStatus == GuildWarStatus.WAR2)
