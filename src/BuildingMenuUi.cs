@@ -483,6 +483,7 @@ public class BuildingMenuUi : MonoBehaviour
 
 		_bgUpgradeDiscountRate = 0;
 		_bgInstantCompleteDiscountRate = 0;
+		_discountBgUpgradeEvent = null;
 
 		selectedBuilding = currentBuilding;
 

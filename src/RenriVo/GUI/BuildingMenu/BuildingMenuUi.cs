@@ -536,6 +536,7 @@ namespace RenriVo.GUI.BuildingMenu
 			
 			_bgUpgradeDiscountRate = 0;
 			_bgInstantCompleteDiscountRate = 0;
+			_discountBgUpgradeEvent = null;
 			
 			selectedBuilding = currentBuilding;
 			    
