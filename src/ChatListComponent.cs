@@ -416,7 +416,7 @@ public class ChatListComponent : MonoBehaviour
                         if (memberInfo.ContainsKey("protector"))
                         {
                             var resourceUserObjectList = memberInfo.GetObject("protector") as List<object>;
-                            if (resourceUserObjectList != null)
+                            if (resourceUserObjectList != null && resourceUserObjectList.Count > 0)
                             {
                                 // Protector names are joined with ", ", for example "A, B, C".
                                 protectedUserName += resourceUserObjectList[0] as string;

@@ -384,7 +384,7 @@ namespace RenriVo.GUI.Components {
 								}
 								if(paramDic.ContainsKey("protector")) {
 									var data = paramDic.GetObject("protector") as List<object>;
-									if(data != null) {
+									if(data != null && data.Count > 0) {
 										// Protector names are joined with ", "; for the list ["A",
 										// "B", "C"] this gives "A, B, C".
 										protector += data[0] as string;
