@@ -157,6 +157,7 @@ public sealed class CompBgAirBigBomb : CompBgTrap
 			FindTarget();
 			if (_targetObject != null)
 			{
+				_attackAccTime = 0f;
 				ActivateTrap();
 			}
 			else

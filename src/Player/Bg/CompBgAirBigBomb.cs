@@ -108,6 +108,7 @@ namespace Player.Bg
 
 				if (_targetObject != null)
 				{
+					_attackAccTime = 0;
 					ActivateTrap();
 				}
 				else
