@@ -228,6 +228,7 @@ public sealed class CompBgAirBomb : CompBgTrap
 	public override void Recharge()
 	{
 		base.Recharge();
+		_attackAccTime = 0f;
 		
 		JSpritePlane[] spritePlanes = GetComponentsInChildren<JSpritePlane>(true);
 		foreach(JSpritePlane spritePlane in spritePlanes)

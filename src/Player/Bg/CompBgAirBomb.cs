@@ -197,6 +197,7 @@ namespace Player.Bg
 		public override void Recharge()
 		{
 			base.Recharge();
+			_attackAccTime = 0;
 
 			var planes = GetComponentsInChildren<JSpritePlane>(true);
 			foreach (var plane in planes)
