@@ -255,6 +255,8 @@ public sealed class CompBgBigBomb : CompBgTrap
     {
         base.Recharge();
 
+        _attackAccTime = 0.0f;
+
         // Recharge re-enables every plane regardless of the previous isCharged state.
         JSpritePlane[] jSpritePlanes = GetComponentsInChildren<JSpritePlane>(true);
         foreach (JSpritePlane jSpritePlane in jSpritePlanes)
