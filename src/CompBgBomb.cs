@@ -217,6 +217,7 @@ public sealed class CompBgBomb : CompBgTrap
     {
         base.Recharge();
 
+        _attackAccTime = 0.0f;
         _fireEffect.gameObject.SetActive(true);
     }
 

@@ -177,6 +177,7 @@ public sealed class CompBgBomb : CompBgTrap
 	public override void Recharge()
 	{
 		base.Recharge();
+		this._attackAccTime = 0f;
 		// Re-shows the fire effect hidden when the trap was disarmed.
 		this._fireEffect.gameObject.SetActive(true);
 	}
