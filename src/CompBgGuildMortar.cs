@@ -123,8 +123,8 @@ public sealed class CompBgGuildMortar : CompBgDefense
 		System.Collections.Generic.List<Player.Troop.TroopObject> list = null;
 		if(isAttackGround == true && isAttackAir == true)
 		{
-			// When both ground and air are allowed, only the air list is queried.
-			list =  enemyPlayerData.troopData.GetAliveDeployedAirTroopObjectsOrderByDistance(attackStartPos, this._bgProductTable.attackRange);
+			// When both ground and air are allowed, ground and air troops are queried together.
+			list = enemyPlayerData.troopData.GetAliveDeployedTroopObjectsOrderByDistance(attackStartPos, this._bgProductTable.attackRange);
 		}
 		else if(isAttackGround == true && isAttackAir == false)
 		{
