@@ -105,7 +105,18 @@ public sealed class CompBgMortar : CompBgDefense
 		
 		if(isGround == true && isAir == true)
 		{
-			troopObjectList = playerData.troopData.GetAliveDeployedAirTroopObjectsOrderByDistance(attackStartPosition, _bgProductTable.attackRange);
+			System.Collections.Generic.List<TroopObject> groundList = playerData.troopData.GetAliveDeployedGroundTroopObjectsOrderByDistance(attackStartPosition, _bgProductTable.attackRange);
+			System.Collections.Generic.List<TroopObject> airList = playerData.troopData.GetAliveDeployedAirTroopObjectsOrderByDistance(attackStartPosition, _bgProductTable.attackRange);
+			troopObjectList = new System.Collections.Generic.List<TroopObject>();
+			if(groundList != null)
+			{
+				troopObjectList.AddRange(groundList);
+			}
+			if(airList != null)
+			{
+				troopObjectList.AddRange(airList);
+			}
+			troopObjectList.Sort((a, b) => Vector3.Distance(a.transformTroop.position, attackStartPosition).CompareTo(Vector3.Distance(b.transformTroop.position, attackStartPosition)));
 		}
 		else if(isGround == true && isAir == false)
 		{
