@@ -490,13 +490,17 @@ public abstract class CompBgObject : MonoBehaviour
     }
 	
 	/// <summary>
-	/// Only build mode computes the UI type. In other modes it keeps its last value.
+	/// Only build mode computes the UI type. In other modes it is reset to NONE.
 	/// </summary>
 	protected virtual void Update()
 	{
 		if(Main.instance.gameMode == Main.GameModeType.BUILD)
 		{
 			UpdateInformationUi();
+		}
+		else
+		{
+			infoUiType = InfoUiType.NONE;
 		}
 	}
 	

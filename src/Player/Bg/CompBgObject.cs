@@ -335,6 +335,10 @@ namespace Player.Bg
                 // reads it.
                 UpdateInformationUi();
             }
+            else
+            {
+                infoUiType = InfoUiType.NONE;
+            }
         }
         
         /// <summary>
