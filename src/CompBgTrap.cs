@@ -127,14 +127,14 @@ public abstract class CompBgTrap : CompBgTileObject, IRecordable, ICompBgAttacka
 	}
 	
 	/// <summary>
-	/// Build mode only resyncs the triggered flag. Attack logic runs in the other modes, and only
+	/// Build and edit modes only resync the triggered flag. Attack logic runs in the other modes, and only
 	/// while the trap allows attacks.
 	/// </summary>
 	protected override void Update ()
 	{
 		base.Update ();
 		
-		if(Main.instance.gameMode == Main.GameModeType.BUILD)
+		if(Main.instance.gameMode == Main.GameModeType.BUILD || Main.instance.gameMode == Main.GameModeType.EDIT || Main.instance.gameMode == Main.GameModeType.EDIT_GUILD)
 		{
 			if(_bgTrap.isCharged == true && isTrapTriggered == true)
 			{
@@ -319,7 +319,7 @@ public abstract class CompBgTrap : CompBgTileObject, IRecordable, ICompBgAttacka
 				// Troops come nearest first. One that is too big is skipped, but a smaller one
 				// further away may still fit.
 				if(targetTroop.troopProductTable.housingSpace <= capacityLeft){
-					if(targetTroop.compTroopObject.fsm.currentState.stateId != Player.Troop.FSM.TroopStateType.MOVE_TO_POSITION || targetTroop.compTroopObject.fsm.currentState.stateId != Player.Troop.FSM.TroopStateType.MOVE_TO_POSITION_ATTACK){
+					if(targetTroop.compTroopObject.fsm.currentState.stateId != Player.Troop.FSM.TroopStateType.MOVE_TO_POSITION && targetTroop.compTroopObject.fsm.currentState.stateId != Player.Troop.FSM.TroopStateType.MOVE_TO_POSITION_ATTACK){
 						targetTroop.compTroopObject.MoveToTrap(centerPoint, OnTargetReachedHandler);
 						capacityLeft -= targetTroop.troopProductTable.housingSpace;
 						attractedTargets.Add(targetTroop);
