@@ -812,8 +812,7 @@ public class CompHeroObject : MonoBehaviour, ICompAttackable, ICompFindTarget, I
 				continue;
 			}
 			// A part can ask other slots to switch to their second (compressed) mesh, or to hide
-			// entirely. Every slot listed in compressPartsID must be present in goEquipList, or
-			// the lookup throws.
+			// entirely. Slots listed in compressPartsID that are not equipped are skipped.
 			if(goEquipList[(HeroEquipSlotType)i].goParts.GetComponent<HeroEquipResource_Compress>())
 			{
 				HeroEquipResource_Compress heroEquipResource_Compress = goEquipList[(HeroEquipSlotType)i].goParts.GetComponent<HeroEquipResource_Compress>();
@@ -823,6 +822,8 @@ public class CompHeroObject : MonoBehaviour, ICompAttackable, ICompFindTarget, I
 				{
 					for(int j = 0; j < compressPartsID.Length; j++)
 					{
+						if(!goEquipList.ContainsKey((HeroEquipSlotType)compressPartsID[j]) || goEquipList[(HeroEquipSlotType)compressPartsID[j]] == null || !goEquipList[(HeroEquipSlotType)compressPartsID[j]].goParts)
+							continue;
 						Component[] sMeshList = goEquipList[(HeroEquipSlotType)compressPartsID[j]].goParts.GetComponentsInChildren<SkinnedMeshRenderer>();
 
 						if(sMeshList.Length > 1)
@@ -840,7 +841,7 @@ public class CompHeroObject : MonoBehaviour, ICompAttackable, ICompFindTarget, I
 					{
 						// Slots listed for deletion are only hidden, never destroyed, so removing
 						// the part that asked for it and rearranging can bring them back.
-						if(goEquipList[(HeroEquipSlotType) deletePartsID[j]] != null && goEquipList[(HeroEquipSlotType) deletePartsID[j]].goParts)
+						if(goEquipList.ContainsKey((HeroEquipSlotType) deletePartsID[j]) && goEquipList[(HeroEquipSlotType) deletePartsID[j]] != null && goEquipList[(HeroEquipSlotType) deletePartsID[j]].goParts)
 						{
 							goEquipList[(HeroEquipSlotType)deletePartsID[j]].goParts.SetActive(false);
 						}
