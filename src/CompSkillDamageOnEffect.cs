@@ -200,6 +200,11 @@ public class CompSkillDamageOnEffect : CompSkillObject {
                 {
                     if (spot.damageApplied == false && deltaTime > spot.actionTime + spot.damageDelay)
                     {
+                        if (spot.clearDamageTargetList)
+                        {
+                            ClearTargetList();
+                        }
+
                         ApplyDamage(spot);
                         spot.damageApplied = true;
                     }
@@ -235,10 +240,9 @@ public class CompSkillDamageOnEffect : CompSkillObject {
                         {
                             if (se.scale > 0.1f)
                             {
-                                // This multiplies the instance's current scale again on every
-                                // cast, on top of the scale applied in Awake, so the size grows
-                                // with each use.
-                                se.goInstantiated.transform.localScale *= se.scale;
+                                // Sets the instance to the prefab scale times se.scale, the same
+                                // size as applied in Awake, on every cast.
+                                se.goInstantiated.transform.localScale = se.goEffect.transform.localScale * se.scale;
                             }
 
                             se.goInstantiated.transform.position = spot.trPosition.position;
@@ -250,8 +254,7 @@ public class CompSkillDamageOnEffect : CompSkillObject {
                     spot.fired = true;
 
                     // Damage and sound whose delay has already passed by the firing frame are
-                    // handled here. The target-list clear only happens on this path, not in the
-                    // delayed branch above.
+                    // handled here. The target-list clear also happens in the delayed branch above.
                     if (deltaTime > spot.actionTime + spot.damageDelay)
                     {
                         if (spot.clearDamageTargetList)
