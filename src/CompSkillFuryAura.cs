@@ -183,14 +183,22 @@ public class CompSkillFuryAura : CompSkillObject
     }
     
     /// <summary>
-    /// Only stops the visual effects and empties the list; attack values were already restored by
-    /// ResetTroopState.
+    /// Stops the visual effects, takes back the attack bonus of troops still in the list and
+    /// empties the list.
     /// </summary>
     private void RemoveAllEffect()
     {
         for (int i = 0; i < _affectedTroopObjects.Count; ++i)
         {
-            _affectedTroopObjects[i].compTroopObject.StopEffect();
+            TroopObject troopObject = _affectedTroopObjects[i];
+            float damageAdditionalRate = (troopObject.troopProductTable.attackDamage * skillTable.damageIncreaseRate);
+            troopObject.attackDamage -= (int)damageAdditionalRate;
+            if (skillTable.bgType == BgType.WALL)
+            {
+                troopObject.isAffectedByWallbreakingAura = false;
+            }
+
+            troopObject.compTroopObject.StopEffect();
         }
 
         _affectedTroopObjects.Clear();
