@@ -172,6 +172,9 @@ public class CompSkillHeroDamageOnEffect : CompSkillObject
 					// A spot already fired catches up on damage and sound whose delays have since
 					// passed.
 					if (eachSpot.damageApplied == false && passTime > eachSpot.actionTime + eachSpot.damageDelay) {
+						if(eachSpot.clearDamageTargetList) {
+							ClearTargetList();
+						}
 						ApplyDamage(eachSpot);
 						eachSpot.damageApplied = true;
 					}
@@ -197,9 +200,9 @@ public class CompSkillHeroDamageOnEffect : CompSkillObject
 		
 							if(eachSpotEffect.goEffect != null) {
 								if(eachSpotEffect.scale > 0.1f) {
-									// This multiplies onto the scale already applied in Awake, so
-									// it compounds on each firing.
-									eachSpotEffect.goInstantiated.transform.localScale *= eachSpotEffect.scale;
+									// This sets the prefab scale times the spot scale, so the size
+									// stays the same on each firing.
+									eachSpotEffect.goInstantiated.transform.localScale = eachSpotEffect.goEffect.transform.localScale * eachSpotEffect.scale;
 								}
 
 								eachSpotEffect.goInstantiated.transform.position = eachSpot.trPosition.position;
