@@ -110,9 +110,8 @@ public class CompSkillHeroDamageStraight : CompSkillObject
 				_moveInterval -= _skillTable.moveDamageInterval;
 			}
 			
-			// Translate works in local space, so the world direction is rotated by the object's
-			// rotation.
-			transform.Translate(_direction * _velocity * Time.deltaTime);
+			// The direction is in world space, so the move is applied in world space.
+			transform.Translate(_direction * _velocity * Time.deltaTime, Space.World);
 		}
 		else if (passTime < _skillTable.moveDuration + _skillTable.stayDuration) {
 			_stayInterval += Time.deltaTime;

@@ -99,9 +99,8 @@ namespace Player.Skill
                     // leaves 0.05, so timing doesn't drift. At most one hit lands per frame.
                     _moveInterval -= _skillTable.moveDamageInterval;
                 }
-                // Translate works in local space, so this relies on the object's rotation for the
-                // world direction.
-                this.transform.Translate(_direction * _velocity * Time.deltaTime);
+                // The direction is in world space, so the move is applied in world space.
+                this.transform.position += _direction * _velocity * Time.deltaTime;
             }
             else if (deltaTime < _skillTable.moveDuration + _skillTable.stayDuration)
             {
