@@ -164,19 +164,27 @@ public class CompSkillRadialDamageUp : CompSkillObject
         // Bonus is based on the table's base attack, not the current value, so a later removal
         // subtracts the same amount. Example: base 100, rate 0.2, current 130 gives 150.
         float increaseDamage = troopObject.troopProductTable.attackDamage * this.skillTable.damageIncreaseRate;
-        // Truncating to int means a fractional bonus is dropped, so add and remove stay balanced
-        // only when base times rate is a whole number.
-        troopObject.attackDamage = (int)(troopObject.attackDamage + increaseDamage);
+        // The bonus is truncated to int before it is added, so add and remove always move attack
+        // damage by the same whole amount.
+        troopObject.attackDamage = troopObject.attackDamage + (int)increaseDamage;
         
         PlayEffect(troopObject);
+        if (!troopEffectList.ContainsKey(troopObject))
+        {
+            troopEffectList.Add(troopObject, null);
+        }
     }
     
     private void ApplySkill(HeroObject heroObject)
     {
         float increaseDamage = heroObject.heroProductTable.attackDamage * this.skillTable.damageIncreaseRate;
-        heroObject.attackDamage = (int)(heroObject.attackDamage + increaseDamage);
+        heroObject.attackDamage = heroObject.attackDamage + (int)increaseDamage;
         
         PlayEffect(heroObject);
+        if (!heroEffectList.ContainsKey(heroObject))
+        {
+            heroEffectList.Add(heroObject, null);
+        }
     }
     
     /// <summary>
@@ -202,7 +210,7 @@ public class CompSkillRadialDamageUp : CompSkillObject
             {
                 // Subtracts the same base times rate that ApplySkill added.
                 float decreaseDamage = pair.Key.troopProductTable.attackDamage * this.skillTable.damageIncreaseRate;
-                pair.Key.attackDamage = (int)(pair.Key.attackDamage - decreaseDamage);
+                pair.Key.attackDamage = pair.Key.attackDamage - (int)decreaseDamage;
                 
                 if (pair.Value != null)
                 {
@@ -239,7 +247,7 @@ public class CompSkillRadialDamageUp : CompSkillObject
             if (isRelease)
             {
                 float decreaseDamage = pair.Key.heroProductTable.attackDamage * this.skillTable.damageIncreaseRate;
-                pair.Key.attackDamage = (int)(pair.Key.attackDamage - decreaseDamage);
+                pair.Key.attackDamage = pair.Key.attackDamage - (int)decreaseDamage;
                 
                 if (pair.Value != null)
                 {
@@ -272,8 +280,8 @@ public class CompSkillRadialDamageUp : CompSkillObject
 		
 		jEffectGo.transform.parent = troopObject.transformTroop;
 		
-		// Registered only when the effect spawned; if JEffect returns null the bonus is applied
-		// but the unit is not tracked, so it can be buffed again next frame.
+		// Registered here when the effect spawned; if JEffect returns null, ApplySkill registers
+		// the unit with no effect so it is still tracked.
 		this.troopEffectList.Add(troopObject, jEffectGo);
     }
     
