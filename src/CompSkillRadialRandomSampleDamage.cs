@@ -138,7 +138,9 @@ public class CompSkillRadialRandomSampleDamage : CompSkillObject {
 			if(hitItem.spot == null)	continue;
 			hitItem.spot.Destroy(destroy);
 		}
-		hitItemList.Clear();
+		if(destroy)	{
+			hitItemList.Clear();
+		}
 		
 		if(_rangeEffectGo != null)	{
 			if(destroy)	{
@@ -257,10 +259,10 @@ public class CompSkillRadialRandomSampleDamage : CompSkillObject {
 				se.goInstantiated.transform.position = hitPosition;
 				se.goInstantiated.transform.rotation = transform.rotation;
 				
-				// Scale multiplies the current scale and is never reset, so a reused effect grows
-				// on every cast; values at or below 0.1 are ignored.
+				// Scale is set from the prefab's scale, so a reused effect keeps its size on every
+				// cast; values at or below 0.1 are ignored.
 				if(se.scale > 0.1f)
-					se.goInstantiated.transform.localScale *= se.scale;
+					se.goInstantiated.transform.localScale = se.goEffect.transform.localScale * se.scale;
 				
 				if(!se.inheritRotation)
 					se.goInstantiated.transform.rotation = Quaternion.identity;
@@ -271,8 +273,8 @@ public class CompSkillRadialRandomSampleDamage : CompSkillObject {
 		}
 		
 		if(hitItem.spot.damageDelay > 0f)	{
-			// Timer IDs come from the spot name, so the same spot index on another instance of
-			// this skill shares the ID.
+			// Timer IDs combine this component's instance ID with the spot name, so they are
+			// unique for each component.
 			hitItem.spot.damageDelayTimerID = GetSpotDamageDelayTimerID(hitItem.spot);
 			
 			TimerManager.instance.AddTimerItem(TimerManager.TimerType.LocalGameTime, hitItem.spot.damageDelayTimerID, SpotDamageDelayTimerCallback, hitItem, (int)(hitItem.spot.damageDelay * 1000) );
@@ -340,10 +342,10 @@ public class CompSkillRadialRandomSampleDamage : CompSkillObject {
 	}
 	
 	string GetSpotDamageDelayTimerID(Spot s)	{
-		return "SpotDamageDelayTimer_" + s.name;
+		return "SpotDamageDelayTimer_" + GetInstanceID() + "_" + s.name;
 	}
 	string GetSpotSoundDelayTimerID(Spot s)	{
-		return "SpotSoundDelayTimer_" + s.name;
+		return "SpotSoundDelayTimer_" + GetInstanceID() + "_" + s.name;
 	}
 
 	string GetTimerID() {
