@@ -104,6 +104,7 @@ public class CompSkillShieldAura : CompSkillObject {
 	}
 	void RemoveAllEffect()	{
 		for(int i = 0;i < _affectedTroopObjects.Count;i++)	{
+			_affectedTroopObjects[i].damageReductionRate = 0;
 			_affectedTroopObjects[i].compTroopObject.StopEffect();
 		}
 		_affectedTroopObjects.Clear();
