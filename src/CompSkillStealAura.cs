@@ -119,6 +119,7 @@ public class CompSkillStealAura : CompSkillObject
     void RemoveAllEffect ()
     {
         for (int i = 0; i < _affectedTroopObjects.Count; i++) {
+            _affectedTroopObjects[i].attackDamage = _affectedTroopObjects[i].troopProductTable.attackDamage;
             _affectedTroopObjects[i].compTroopObject.StopEffect();
         }
         _affectedTroopObjects.Clear();
