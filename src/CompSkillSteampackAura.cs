@@ -115,6 +115,7 @@ public class CompSkillSteampackAura : CompSkillObject {
 	}
 	void RemoveAllEffect()	{
 		for(int i = 0;i < _affectedTroopObjects.Count;i++)	{
+			_affectedTroopObjects[i].movementSpeed = _affectedTroopObjects[i].orgMovementSpeed;
 			_affectedTroopObjects[i].compTroopObject.StopEffect();
 		}
 		_affectedTroopObjects.Clear();
