@@ -82,8 +82,8 @@ public class CompSkillThunderAura : CompSkillObject
     
     protected void OnDestroy () 
     {
-        // OnDestroy resets only troops that are out of range or dead; troops still inside range
-        // keep the added damage.
+        // ResetTroopState resets troops that are out of range or dead; RemoveAllEffect removes the
+        // added damage from troops still inside range.
         ResetTroopState();
         RemoveAllEffect();
         if (_passiveRangeEffectGo != null)
@@ -102,7 +102,7 @@ public class CompSkillThunderAura : CompSkillObject
                 // Subtracts exactly what ApplySkill added; with damageToAdd 5, 20 becomes 25 on
                 // entry and 20 again on exit, provided nothing else changed attackDamage
                 // meanwhile.
-                affectedObject.attackDamage = (int)(affectedObject.attackDamage - skillTable.damageToAdd);
+                affectedObject.attackDamage = affectedObject.attackDamage - (int)skillTable.damageToAdd;
                 affectedObject.compTroopObject.StopEffect();
                 _affectedTroopObjects.RemoveAt(i);
             }
@@ -112,7 +112,7 @@ public class CompSkillThunderAura : CompSkillObject
     void ApplySkill (TroopObject troopObject)
     {
         // The cast truncates, so a fractional damageToAdd is dropped; 20 + 5.7 gives 25.
-        troopObject.attackDamage = (int)(troopObject.attackDamage + skillTable.damageToAdd);
+        troopObject.attackDamage = troopObject.attackDamage + (int)skillTable.damageToAdd;
         PlayEffect(troopObject);
     }
 
@@ -125,6 +125,7 @@ public class CompSkillThunderAura : CompSkillObject
     void RemoveAllEffect ()
     {
         for (int i = 0; i < _affectedTroopObjects.Count; i++) {
+            _affectedTroopObjects[i].attackDamage = _affectedTroopObjects[i].attackDamage - (int)skillTable.damageToAdd;
             _affectedTroopObjects[i].compTroopObject.StopEffect();
         }
         _affectedTroopObjects.Clear();
