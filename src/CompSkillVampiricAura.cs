@@ -69,6 +69,10 @@ public class CompSkillVampiricAura : CompSkillObject
         
         ResetTroopState();
         
+        if (!heroObject.isAlive) {
+            return;
+        }
+        
         // Unlike the damage aura, the rate is reapplied every frame, which is harmless because it
         // is assigned, not added.
         var deployedObjects = heroObject.playerData.troopData.GetAliveDeployedTroopObjectsWithinDistance(heroObject.position, skillTable.range);
@@ -129,6 +133,7 @@ public class CompSkillVampiricAura : CompSkillObject
     void RemoveAllEffect ()
     {
         for (int i = 0; i < _affectedTroopObjects.Count; i++) {
+            _affectedTroopObjects[i].bloodSuckRate = 0.0f;
             _affectedTroopObjects[i].compTroopObject.StopEffect();
         }
         _affectedTroopObjects.Clear();
