@@ -315,7 +315,7 @@ public class DefenseMissionController : BattleController
 		myPlayerData.SetGuildData(guilddata);		
 		myPlayerData.troopData.SaveSnapshot();
 		
-		if (myPlayerData != null && missionTable.missionType != MissionType.SPECIAL_DEFENSE )
+		if (myPlayerData != null && missionTable != null && missionTable.missionType != MissionType.SPECIAL_DEFENSE )
 		{
 			MissionProgressInfo missionProgressInfo = myPlayerData.missionData.GetMissionProgressInfo(currentMissionTable.id); 
 			for ( int i = 0; i < missionProgressInfo.rewardList.Count; i++ ){

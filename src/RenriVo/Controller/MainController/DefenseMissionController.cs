@@ -285,7 +285,7 @@ namespace RenriVo.Controller.MainController
 			
 			//-------------------------
 			// 미션 보상
-			if (myPlayerData != null && missionTable.missionType != MissionType.SPECIAL_DEFENSE)
+			if (myPlayerData != null && missionTable != null && missionTable.missionType != MissionType.SPECIAL_DEFENSE)
 			{
 				MissionProgressInfo missionProgressInfo = this.myPlayerData.missionData.GetMissionProgressInfo(this.currentMissionTable.id);
 				
