@@ -518,6 +518,7 @@ public class EditController : BaseController
 		if (errorType != ServerErrorType.NONE)
 		{
 			NetworkManager.instance.ShowSystemMessageServerError(errorType);
+			NetworkManager.instance.RequestMyGuildTownRead(Main.instance.guildController.townType, ResponseGuildTownRead);
 			return;
 		}
 	}
@@ -800,6 +801,11 @@ public class EditController : BaseController
 			// NOTE. 2015-02-25. 다녀온 후 로비에서 세이브 임시 파일이 나오던 버그 확인됨. 따라서, 저장에 성공하면 임시 파일 지움.
 			DeleteTemporaryAllData();
 
+			StartCoroutine(ExitInterval());
+		}
+		else
+		{
+			NetworkManager.instance.ShowSystemMessageServerError(errorType);
 			StartCoroutine(ExitInterval());
 		}
 	}
@@ -1279,7 +1285,7 @@ public class EditController : BaseController
 			{
 				// Peek is called again after Pop, so the entry on top now is the one below the
 				// entry being undone.
-				UndoCommandData top = _undoCommandList.Peek();
+				UndoCommandData top = _undoCommandList.Count > 0 ? _undoCommandList.Peek() : new UndoCommandData(UndoCommandData.UndoCommandType.NONE);
 				if (top.type == UndoCommandData.UndoCommandType.MultiRotate ||
 					top.type == UndoCommandData.UndoCommandType.MultiMovePosition)
 				{

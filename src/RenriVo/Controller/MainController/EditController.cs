@@ -363,9 +363,8 @@ namespace RenriVo.Controller.MainController
                 }
                 else
                 {                    
-                    // Peek needs a non-empty stack. Undo pops this command first, so this reads
-                    // the entry below it.
-                    UndoCommandData undoData = _undoCommandList.Peek();
+                    // Undo pops this command first, so this reads the entry below it, if any.
+                    UndoCommandData undoData = _undoCommandList.Count > 0 ? _undoCommandList.Peek() : new UndoCommandData(UndoCommandData.UndoCommandType.NONE);
 
                     if(undoData.type == UndoCommandData.UndoCommandType.MultiRotate || 
                         undoData.type == UndoCommandData.UndoCommandType.MultiMovePosition)
@@ -930,12 +929,14 @@ namespace RenriVo.Controller.MainController
             else
             {
                 // In guild mode the request is sent, and the original data is overwritten with the
-                // edited layout right away, without waiting for the response.
+                // edited layout right away, without waiting for the response. On an error the town
+                // is read again from the server.
                 CreateBuildingMoveNetworkRequest((errorType, data) =>
                 {
                     if (errorType != ServerErrorType.NONE)
                     {
                         NetworkManager.instance.ShowSystemMessageServerError(errorType, 5f);
+                        NetworkManager.instance.RequestMyGuildTownRead(Main.instance.guildController.townType, ResponseGuildTownRead);
                         return;
                     }
                 });
@@ -1175,14 +1176,19 @@ namespace RenriVo.Controller.MainController
         }
 
         /// <summary>
-        /// Only on success is the local session deleted and the mode exited. An error leaves the
-        /// loading screen and the saved copy in place.
+        /// Only on success is the local session deleted. An error is shown and the saved copy
+        /// kept; the mode is exited either way.
         /// </summary>
         public void ResponsePresetSave(ServerErrorType errorType, Dictionary<string, object> data)
         {
             if (errorType == ServerErrorType.NONE)
             {
                 DeleteTemporaryAllData();
+                StartCoroutine(ExitInterval());
+            }
+            else
+            {
+                NetworkManager.instance.ShowSystemMessageServerError(errorType);
                 StartCoroutine(ExitInterval());
             }
         }
