@@ -29,6 +29,10 @@ public class EditGuildWindow : BaseWindow
     public delegate void EditGuildComplete();
     public event EditGuildComplete editCompleteHandler;
 
+    // Puts back the guild values held when the window opened; cleared once the server accepts the
+    // edit or the values are put back.
+    Action restoreEdit;
+
     public override void Init(System.Object windowInitArg)
     {
         base.Init(windowInitArg);
@@ -36,6 +40,23 @@ public class EditGuildWindow : BaseWindow
         // Any other argument type leaves the fields unfilled and no completion callback set.
         if(windowInitArg is InitArguments == false) return;
         InitArguments initData = (InitArguments)windowInitArg;
+
+        // Init runs again when the image picker closes, so only the first Init takes the values.
+        if (restoreEdit == null)
+        {
+            GuildData openedData = Main.instance.guildDataManager.myGuildData;
+            var savedDesc = openedData.guildDesc;
+            var savedType = openedData.guildType;
+            var savedTrophy = openedData.requiredTrophy;
+            var savedTextureId = openedData.guildTextureId;
+            restoreEdit = () =>
+            {
+                openedData.guildDesc = savedDesc;
+                openedData.guildType = savedType;
+                openedData.requiredTrophy = savedTrophy;
+                openedData.guildTextureId = savedTextureId;
+            };
+        }
 
         // Fields are filled before the callback is stored; both read only myGuildData.
         UpdateEditGuildInputField();
@@ -47,8 +68,18 @@ public class EditGuildWindow : BaseWindow
         base.Close();
     }
 
+    public override void BackButton()
+    {
+        OnClickCloseButton();
+    }
+
     void OnClickCloseButton()
     {
+        if (restoreEdit != null)
+        {
+            restoreEdit();
+            restoreEdit = null;
+        }
         WindowManager.instance.PopWindow();
     }
 
@@ -161,6 +192,7 @@ public class EditGuildWindow : BaseWindow
         {
             editCompleteHandler();
         }
+        restoreEdit = null;
         OnClickCloseButton();
     }
 

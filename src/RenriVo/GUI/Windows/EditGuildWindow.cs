@@ -28,6 +28,10 @@ namespace RenriVo.GUI.Windows
 
         public event EditGuildComplete editCompleteHandler;
 
+        // Puts back the guild values held when the window opened; cleared once the server accepts
+        // the edit or the values are put back.
+        System.Action restoreEdit;
+
         public override void Init(object windowInitArg)
         {
             base.Init(windowInitArg);
@@ -38,6 +42,23 @@ namespace RenriVo.GUI.Windows
                 return;
 
             InitArguments argument = (InitArguments)windowInitArg;
+
+            // Init runs again when the image picker closes, so only the first Init takes the values.
+            if (restoreEdit == null)
+            {
+                var openedData = Controller.Main.instance.guildDataManager.myGuildData;
+                var savedDesc = openedData.guildDesc;
+                var savedType = openedData.guildType;
+                var savedTrophy = openedData.requiredTrophy;
+                var savedTextureId = openedData.guildTextureId;
+                restoreEdit = () =>
+                {
+                    openedData.guildDesc = savedDesc;
+                    openedData.guildType = savedType;
+                    openedData.requiredTrophy = savedTrophy;
+                    openedData.guildTextureId = savedTextureId;
+                };
+            }
 
             UpdateEditGuildInputField();
 
@@ -54,6 +75,11 @@ namespace RenriVo.GUI.Windows
         public override void Close()
         {
             base.Close ();
+        }
+
+        public override void BackButton()
+        {
+            OnClickCloseButton();
         }
 
         [Beebyte.Obfuscator.SkipRename]
@@ -82,6 +108,11 @@ namespace RenriVo.GUI.Windows
         [Beebyte.Obfuscator.SkipRename]
         void OnClickCloseButton()
         {
+            if (restoreEdit != null)
+            {
+                restoreEdit();
+                restoreEdit = null;
+            }
             BaseSystem.WindowManager.instance.PopWindow();
         }
 
@@ -205,6 +236,7 @@ namespace RenriVo.GUI.Windows
             // Invoked without a null check, so Init must have been given an InitArguments carrying
             // a callback.
             this.editCompleteHandler();
+            restoreEdit = null;
             this.OnClickCloseButton();
         }
 
