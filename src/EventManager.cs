@@ -245,7 +245,7 @@ public class EventManager : MonoBehaviour
 					evt.titleType = dic.GetString("title_type");
 				}
 
-				if(evt.titleType.Equals("table_code"))
+				if(string.Equals(evt.titleType, "table_code"))
 				{
 					string titleCode = null;
 
@@ -263,11 +263,11 @@ public class EventManager : MonoBehaviour
 						evt.title = "Title";
 					}
 				}
-				else if(evt.titleType.Equals("custom_eng"))
+				else if(string.Equals(evt.titleType, "custom_eng"))
 				{
 					evt.title = dic.GetString("title_ENG");
 				}
-				else if(evt.titleType.Equals("custom_15"))
+				else if(string.Equals(evt.titleType, "custom_15"))
 				{
 					string key = "title_" + LocalizationSystem.LocalizationTable.instance.languageCode.ToString();
 
@@ -799,7 +799,8 @@ public class EventManager : MonoBehaviour
 			break;
 			case BaseEvent.EventType.DISCOUNT_TROOPINSTANTCOMPLETE:
 
-				if(Main.instance.myPlayerDataManager.playerData.boostingData.troopBoostingData.expiredTime 
+				if(Main.instance.myPlayerDataManager.playerData.boostingData != null
+					&& Main.instance.myPlayerDataManager.playerData.boostingData.troopBoostingData.expiredTime 
 				    > JWWW.instance.serverTimestamp.GetCurrentServerTimestamp())
 				{
 					evt.boostingType = "TROOP_QC";

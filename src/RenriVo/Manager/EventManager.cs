@@ -346,10 +346,9 @@ namespace RenriVo.Manager
                             {
                                 noticeEvent.titleType = rawNotice.GetString("title_type");
                             }
-                            // If the title_type key is missing, titleType stays null and this
-                            // Equals call throws, so the server has to send title_type on every
-                            // notice.
-                            if (noticeEvent.titleType.Equals("table_code"))
+                            // If the title_type key is missing, titleType stays null and no
+                            // title branch matches.
+                            if (string.Equals(noticeEvent.titleType, "table_code"))
                             {
                                 string titleCode = null;
                                 if (rawNotice.ContainsKey("title_code"))
@@ -366,11 +365,11 @@ namespace RenriVo.Manager
                                     noticeEvent.title = "Title";
                                 }
                             }
-                            else if (noticeEvent.titleType.Equals("custom_eng"))
+                            else if (string.Equals(noticeEvent.titleType, "custom_eng"))
                             {
                                 noticeEvent.title = rawNotice.GetString("title_ENG");
                             }
-                            else if (noticeEvent.titleType.Equals("custom_15"))
+                            else if (string.Equals(noticeEvent.titleType, "custom_15"))
                             {
                                 // Looks for a title in the current language first, then the ENG
                                 // title, then an empty string.
