@@ -146,7 +146,12 @@ public class FacebookWrapper : ISocialPlatform
     {
         FB.API("me/permissions", HttpMethod.GET, (result) =>
         {
-            // On error the callback is never invoked, so a share caller waits forever.
+            // On error a share caller gets false.
+            if (result.Error != null)
+            {
+                if (haveToShare && callback != null) callback(false);
+                return;
+            }
             if (result.Error == null)
             {
                 var jsonObj = Json.Deserialize(result.Text) as Dictionary<string, object>;
@@ -223,14 +228,16 @@ public class FacebookWrapper : ISocialPlatform
                 string token = jsonObj.GetString("access_token");
                 _accessToken = token;
 
-                // Loads the account first if needed; if that load fails the callback is never
-                // invoked.
+                // Loads the account first if needed; if that load fails the callback gets
+                // false.
                 if (!_LoadedAccount)
                 {
                     LoadAccount((success) =>
                     {
                         if (success)
                             GetCurrentPermissions(true, arg, callback);
+                        else if (callback != null)
+                            callback(false);
                     });
                 }else
                 {

@@ -194,6 +194,7 @@ namespace RenriVo.Manager.GameService.Facebook
 						else if( callback != null ) callback(false);
 					}
 				}
+				else if( haveToShare == true && callback != null ) callback(false);
 				
 			});	// FB 서버에서 유저 권한을 받음
 		}
@@ -240,6 +241,7 @@ namespace RenriVo.Manager.GameService.Facebook
 					{
 						LoadAccount((bool isLoggedIn) => {
 							if( isLoggedIn == true ) GetCurrentPermissions(true, arg, callback);
+							else if( callback != null ) callback(false);
 						});	// 공유 이전이지만 게시권한 획득 후 서버에서 계정관련해서 인증절차 요청
 					}
 					else
