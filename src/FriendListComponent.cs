@@ -104,7 +104,8 @@ public class FriendListComponent : MonoBehaviour
 		_totalBoostingData = Main.instance.myPlayerDataManager.playerData.socialData.GetTotalBoostingDataByUid(friendInfo.uid);
 		
 		// Keeps the earliest boosting entry; its amount and type feed the timer display. _minTime
-		// is not reset here, so a repeated Init only picks entries older than the earlier minimum.
+		// is reset here, so a repeated Init picks the earliest of the current entries.
+		_minTime = long.MaxValue;
 		for (int i = 0; i < _totalBoostingData.Count; i++)
 		{
 			if (_minTime > _totalBoostingData[i].boostingTime)
