@@ -379,11 +379,12 @@ public class GameServiceManager : MonoBehaviour {
     {
         if (!CanUseThisManager())
             return;
-        // A callback for a service that is not signed in is called here and then again by the
-        // switch below, so it can fire twice.
+        // A callback for a service that is not signed in is called here once, and the switch
+        // below is skipped.
         if (!GetAuthenticated(type) && callback != null)
         {
             callback(true, type);
+            return;
         }
 
         switch(type)
@@ -397,8 +398,7 @@ public class GameServiceManager : MonoBehaviour {
                 });
                 break;
             }
-            // Only Facebook supports sign-out; every other type reports false, even after the true
-            // above.
+            // Only Facebook supports sign-out; every other signed-in type reports false.
             default:
             {
                 if (callback != null)

@@ -644,6 +644,7 @@ namespace RenriVo.Manager.GameService
             {
                 if(callback != null)
                     callback(true, type);
+                return;
             }
 
             switch (type)
