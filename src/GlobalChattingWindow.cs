@@ -841,16 +841,17 @@ public class GlobalChattingWindow : BaseWindow {
 				if (_isRefreshingChat == false) {
 					_isRefreshingChat = true;
 					string msgOid = PlayerPrefs.GetString("MSG_OID");
-					// With no stored MSG_OID, no request is sent, yet _isRefreshingChat stays
-					// true. Later calls then return at the top until DidOnChatList or
-					// DidGetChatNews clears the flag.
+					// With no stored MSG_OID, the full list is requested instead, and
+					// DidOnChatList clears the flag.
 					if(string.IsNullOrEmpty(msgOid) == false) {
 						Dictionary<string, object> reqParam = new Dictionary<string, object>();
 						reqParam.Add("msg_oid", msgOid);
 						reqParam.Add("guild_uid", Main.instance.myPlayerDataManager.playerData.basicData.guildUid);
 						NetworkManager.instance.RequestChatNews(reqParam, DidGetChatNews);
 					} else {
-						// 아직 가져오지 않은 메세지가 없을 경우. 그냥 넘어가
+						NetworkManager.instance.RequestGuildChatList(
+							Main.instance.myPlayerDataManager.playerData.basicData.guildUid,
+							DidOnChatList);
                     }
                 }
 			}
@@ -865,6 +866,8 @@ public class GlobalChattingWindow : BaseWindow {
     /// </summary>
     private void DidOnChatList(ServerErrorType errorType, object data) {
         if(errorType != ServerErrorType.NO_ERROR) {
+			_isRefreshingChat = false;
+			Main.instance.myPlayerDataManager.playerData.basicData.SetChatConnectedTime(JWWW.instance.serverTimestamp.GetCurrentServerTimestamp());
 			if (errorType == ServerErrorType.GuildNotInMember) {
 				BanGuildUser();
 			} else {
@@ -890,7 +893,7 @@ public class GlobalChattingWindow : BaseWindow {
             PlayerPrefs.Save();
         }
 			
-		// The flag is cleared only on success. On an error return it stays set, the same as in
+		// The flag is cleared here on success and in the error branch above, the same as in
 		// DidGetChatNews.
 		_isRefreshingChat = false;
         Main.instance.myPlayerDataManager.playerData.basicData.SetChatConnectedTime(JWWW.instance.serverTimestamp.GetCurrentServerTimestamp());
@@ -1048,11 +1051,13 @@ public class GlobalChattingWindow : BaseWindow {
 	}
 	
 	/// <summary>
-	/// On error the refreshing flag is left set, so later refreshes return early. On success the
-	/// connected time is reset first, so Update waits one caching interval before polling again.
+	/// The refreshing flag is cleared and the connected time is reset first, so Update waits one
+	/// caching interval before polling again.
 	/// </summary>
 	private void DidGetChatNews(ServerErrorType errorType, object data) {
 		if(errorType != ServerErrorType.NO_ERROR) {
+			_isRefreshingChat = false;
+			Main.instance.myPlayerDataManager.playerData.basicData.SetChatConnectedTime(JWWW.instance.serverTimestamp.GetCurrentServerTimestamp());
 			return;
 		}
 		

@@ -934,13 +934,17 @@ namespace RenriVo.GUI.Windows
                         _msg_oid = PlayerPrefs.GetString("MSG_OID");
                     }
 
-                    // No news request is made without a known message id.
+                    // Without a known message id the full list is requested instead.
                     if (!string.IsNullOrEmpty(_msg_oid))
                     {
                         Dictionary<string, object> param = new Dictionary<string, object>();
                         param.Add("msg_oid", _msg_oid);
                         param.Add("guild_uid", Main.instance.myPlayerDataManager.playerData.basicData.guildUid);
                         NetworkManager.instance.RequestChatNews(param, DidGetChatNews);
+                    }
+                    else
+                    {
+                        NetworkManager.instance.RequestGuildChatList(Main.instance.myPlayerDataManager.playerData.basicData.guildUid, DidOnChatList);
                     }
                 }
             }
