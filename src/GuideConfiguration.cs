@@ -72,9 +72,13 @@ public class GuideConfiguration : MonoBehaviour
             {
                 if (IsTargetContextMatch())
                 {
-                    // A dynamic path with a context filter returns _staticGui, which is null here
-                    // because the static branch above did not return.
-                    return _staticGui;
+                    // A dynamic path with a context filter is looked up only while the context matches.
+                    Transform findTransform = nguiController.transform.FindChild(dynamicGuiPath);
+                    if (findTransform != null)
+                    {
+                        _uiPanel = RenriVoUtility.GetComponentInParents<UIPanel>(findTransform);
+                        return findTransform.gameObject;
+                    }
                 }
                 else
                 {
