@@ -311,8 +311,8 @@ public class GuildAttackResultWindow : BaseWindow
 		// per-troop gem price.
 		_totalNeedGem += (int)Main.instance.myPlayerDataManager.playerData.basicData.CalculateGemByTime(worktime);
 		
-		// The discounted values are the ones compared with the player's nectar below; the
-		// undiscounted totals are what OnReviveTroops actually spends.
+		// The discounted values are the ones compared with the player's nectar below and are
+		// what OnReviveTroops actually spends.
 		_totalDiscountNeedGem = EventManager.instance.CalcDiscountedValue(_totalNeedGem, ConfigDataTable.instance.nextBattleGemDiscountRate);
 		_totalDiscountNeedNectar = EventManager.instance.CalcDiscountedValue(_totalNeedNectar, ConfigDataTable.instance.nextBattleNectarDiscountRate);
 
@@ -345,16 +345,17 @@ public class GuildAttackResultWindow : BaseWindow
 			if (playerData.basicData.reviveItemCount > 0)
 			{
 				_totalNeedGem = 0;
+				_totalDiscountNeedGem = 0;
 				
 				Main.instance.myPlayerDataManager.playerData.basicData.reviveItemCount -= 1;
 			}
 		}
 		
 		// Only gems are checked here; nectar is spent without checking the balance.
-		if(_totalNeedGem <= Main.instance.myPlayerDataManager.playerData.basicData.gem)
+		if(_totalDiscountNeedGem <= Main.instance.myPlayerDataManager.playerData.basicData.gem)
 		{
-			playerData.bgData.SpendNectar(_totalNeedNectar);
-			playerData.basicData.UseGem(_totalNeedGem);
+			playerData.bgData.SpendNectar(_totalDiscountNeedNectar);
+			playerData.basicData.UseGem(_totalDiscountNeedGem);
 
 			EventManager.appliedEventInfo appliedEvent = EventManager.instance.GetAppliedEvent(BaseEvent.EventType.DISCOUNT_INSTANTATTACK);
 			

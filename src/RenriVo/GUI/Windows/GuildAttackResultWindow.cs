@@ -424,10 +424,10 @@ namespace RenriVo.GUI.Windows
                 }
             }
 
-            // The affordability check compares the full gem price with the player's gems, but the
-            // amount actually spent is the discounted gems along with the discounted resources. If
-            // a revive item was used, both gem values are 0, so the check always passes.
-            if (_totalNeedGem <= Controller.Main.instance.myPlayerDataManager.playerData.basicData.gem)
+            // The affordability check compares the discounted gems, the amount actually spent
+            // along with the discounted resources, with the player's gems. If a revive item was
+            // used, both gem values are 0, so the check always passes.
+            if (_totalDiscountNeedGem <= Controller.Main.instance.myPlayerDataManager.playerData.basicData.gem)
             {
                 playerData.bgData.SpendNectar(_totalDiscountNeedNectar);
                 playerData.bgData.SpendAether(_totalDiscountNeedAether);
