@@ -393,7 +393,7 @@ public class GuildController : BaseController
 		{
 			_guildTownData.bgData.UpdateCanDeployArea(false);
 		}
-		// Exit clears this flag again, so only one exit can start per activation.
+		// Exit clears this flag again, so only one exit can be in progress at a time.
 		_isExitAllowed = true;
 		GuildTownHud guildTownHud = NguiController.instance.guildTownHud.GetComponent<GuildTownHud>();
 		if(guildTownHud != null)
@@ -562,7 +562,7 @@ public class GuildController : BaseController
 		
 		// 가이드라인 생성
 		GameObject guiTileGuidePrefab = null;
-		// Tile sizes 1 to 5 each map to their own guide prefab.
+		// Tile sizes 1 to 6 each map to their own guide prefab.
 		switch(gridSize)
 		{
 			case 1:
@@ -579,6 +579,9 @@ public class GuildController : BaseController
 				break;
 			case 5:
 				guiTileGuidePrefab = ResourceManager.instance.LoadResource<GameObject>(guiTileGuide5x5Prefab);
+				break;
+			case 6:
+				guiTileGuidePrefab = ResourceManager.instance.LoadResource<GameObject>(guiTileGuide6x6Prefab);
 				break;
 		}
 		
@@ -668,7 +671,7 @@ public class GuildController : BaseController
 		}
 		
 		_isPlaceableBgGuide = true;
-		if(myPlayerData.enemyPlayerData.bgData.CheckAvailableTile(_bgGuideTileCoord.x, _bgGuideTileCoord.y,tileSize,tileSize ,eachBgObject))
+		if(myPlayerData.bgData.CheckAvailableTile(_bgGuideTileCoord.x, _bgGuideTileCoord.y,tileSize,tileSize ,eachBgObject))
 		{
 			_isPlaceableBgGuide = true;
 			_guiTileGuideGo.GetComponentsInChildren<JMaterialColorSinAnimation>(true)[0].ChangeColor(new Color(0.2f, 1f, 0f));
@@ -828,6 +831,7 @@ public class GuildController : BaseController
 		// On any error the switch is abandoned here.
 		if(errorType != ServerErrorType.SUCCESS)
 		{
+			_isExitAllowed = true;
 			return;
 		}
 		

@@ -810,7 +810,7 @@ namespace RenriVo.Controller.MainController
 
 			// The second check decides only the colour of the guide. It ends on this return, where
 			// true means the first check passed.
-			if (myPlayerData.enemyPlayerData.bgData.CheckAvailableTile(_bgGuideTileCoord.x, _bgGuideTileCoord.y, tileSize, tileSize, eachBgObject) == true)
+			if (myPlayerData.bgData.CheckAvailableTile(_bgGuideTileCoord.x, _bgGuideTileCoord.y, tileSize, tileSize, eachBgObject) == true)
 			{
 				_isPlaceableBgGuide = true;
 				JMaterialColorSinAnimation colorSinAnim = _guiTileGuideGo.GetComponentsInChildren<JMaterialColorSinAnimation>(true)[0];
@@ -990,8 +990,8 @@ namespace RenriVo.Controller.MainController
 		#region Exit
 		public override void Exit(Main.GameModeType modeType, System.Object argument)
 		{
-			// This flag makes Exit run only once per entry. Later calls do nothing until the next
-			// zoom completes.
+			// This flag lets only one exit be in progress at a time. Calls before the entry zoom
+			// completes do nothing.
 			if (_isExitAllowed == true)
 			{
 				_isExitAllowed = false;
@@ -1014,10 +1014,12 @@ namespace RenriVo.Controller.MainController
 
 		private void ResponsePartialReadBasicData (ServerErrorType errorType, Dictionary<string, System.Object> partialPlayerData)
 		{
-			// On a server error nothing happens, and since _isExitAllowed has already been
-			// cleared, further Exit calls are ignored as well.
+			// On a server error nothing happens, and Exit is allowed again.
 			if (errorType != ServerErrorType.NONE)
+			{
+				_isExitAllowed = true;
 				return;
+			}
 
 			_myPlayerDataDicBackup.Remove("basicData");
 			_myPlayerDataDicBackup.Add("basicData", partialPlayerData["basicData"]);
