@@ -515,7 +515,7 @@ public class GuildData : BaseData
                     // "master".
                     guildUser.guildStatus = "member";
                     if (JWWW.instance.serverTimestamp.GetElapsedDayFromTimestamp(guildUser.joinedTime) < 7) guildUser.guildStatus = "newbie";
-                    for (int j = 0; j < this.masterList.Count; ++j)
+                    for (int j = 0; this.masterList != null && j < this.masterList.Count; ++j)
                         if (this.masterList[j] == guildUser.uid) { guildUser.guildStatus = "master"; break; }
                 }
                 
