@@ -70,7 +70,8 @@ public class GuildDonationRankingListComponent : MonoBehaviour {
                     amountLabel.text = info.starAmount.ToString();
                     // A member whose role resolves to NEWBIE is shown a cap of 0 instead of
                     // maxDailyStarAmount.
-                    amountLabelForDailyStar.text = string.Format(LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildTownLeaderBoard_DailyDonation), info.dailyStarAmount, (roleType == Player.Guild.GuildUserRoleType.NEWBIE) ? 0 : info.maxDailyStarAmount);
+                    if(amountLabelForDailyStar != null)
+                        amountLabelForDailyStar.text = string.Format(LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildTownLeaderBoard_DailyDonation), info.dailyStarAmount, (roleType == Player.Guild.GuildUserRoleType.NEWBIE) ? 0 : info.maxDailyStarAmount);
                     starIcon.SetActive(true);
                     amountLabel.gameObject.SetActive(true);
                     gemIcon.SetActive(false);
@@ -146,7 +147,7 @@ public class GuildDonationRankingListComponent : MonoBehaviour {
         else
         {
             userRankingListBackSprite.color = new Color(210f / 255f, 214f / 255f, 217f / 255f);
-            infoButton.SetActive(false);
+            infoButton.SetActive(true);
             // Places the info button just to the right of the nickname text: the nickname's x
             // position, plus its scaled width, plus the button's scaled offset.
             float infoButtonSidePivot = infoButton.transform.localScale.x * infoButton.transform.GetChild(0).localScale.x;

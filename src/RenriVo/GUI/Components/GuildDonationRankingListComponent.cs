@@ -93,9 +93,10 @@ namespace RenriVo.GUI.Components
                             amountLabelForDailyStar.gameObject.SetActive(true);
                         }
                         amountLabel.text = info.starAmount.ToString();
-                        // amountLabelForDailyStar is checked for null above but written here
-                        // without a check, so Star rows need this label assigned.
-                        amountLabelForDailyStar.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.GuildTownLeaderBoard_DailyDonation), info.dailyStarAmount, roleType == GuildUserRoleType.NEWBIE ? 0 : info.maxDailyStarAmount);
+                        if (amountLabelForDailyStar != null)
+                        {
+                            amountLabelForDailyStar.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.GuildTownLeaderBoard_DailyDonation), info.dailyStarAmount, roleType == GuildUserRoleType.NEWBIE ? 0 : info.maxDailyStarAmount);
+                        }
                         starIcon.SetActive(true);
                         amountLabel.gameObject.SetActive(true);
                         gemIcon.SetActive(false);
@@ -181,9 +182,7 @@ namespace RenriVo.GUI.Components
             else
             {
                 userRankingListBackSprite.color = new Color(210 / 255f, 214 / 255f, 217 / 255f);
-                // The info button is positioned after the nickname but kept hidden on every row
-                // here.
-                infoButton.SetActive(false);
+                infoButton.SetActive(true);
 
                 float width = infoButton.transform.localScale.x * infoButton.transform.GetChild(0).localScale.x;
                 float x = nicknameLabel.transform.localPosition.x + width + nicknameLabel.transform.localScale.x * nicknameLabel.relativeSize.x;
