@@ -251,6 +251,7 @@ public class GuildInfoWindow : BaseWindow
 
 	public void DidEditGuildComplete() {
 
+		_guildInfoConnectedTime = 0;
 		RefreshGuildInfo ();
 	}
 

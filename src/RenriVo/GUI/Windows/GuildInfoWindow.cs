@@ -451,6 +451,7 @@ namespace RenriVo.GUI.Windows
 		
 		public void DidEditGuildComplete()
 		{	
+			_guildInfoConnectedTime = 0;
 			RefreshGuildInfo();
 		}
 		
