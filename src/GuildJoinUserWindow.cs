@@ -164,6 +164,8 @@ public class GuildJoinUserWindow : BaseWindow
             if (_isEditComplete)
             {
                 _isEditComplete = false;
+                Main.instance.myPlayerDataManager.playerData.basicData.ResetGuildInfoConnectedTime();
+                infoTab.SetActive(false);
                 OnClickInfoTabButton();
                 return;
             }
@@ -302,9 +304,13 @@ public class GuildJoinUserWindow : BaseWindow
     public void OnClickChatTabButton()
     {
         // Returns if chat is already open, so a repeated click does not start another request or
-        // coroutine.
+        // coroutine. A list whose connected time was reset is still fetched again.
         if (chatTab.activeSelf)
         {
+            if (Main.instance.myPlayerDataManager.playerData.basicData.chatListConnectedTime == 0)
+            {
+                RefreshChatList();
+            }
             return;
         }
 
@@ -445,8 +451,8 @@ public class GuildJoinUserWindow : BaseWindow
     /// </summary>
     public void RefreshChatList()
     {
-        // Only one chat request can be in flight. The flag is cleared in DidOnChatList, and in
-        // DidGetChatNews on success only.
+        // Only one chat request can be in flight. The flag is cleared in DidOnChatList and in
+        // DidGetChatNews.
         if (_isRefreshingChat == true)
         {
             return;
@@ -645,12 +651,12 @@ case GuildMsgType.HERO:
     /// </summary>
     private void DidGetChatNews(ServerErrorType errorType, object data)
     {
+        _isRefreshingChat = false;
+
         if (errorType != ServerErrorType.Success)
         {
             return;
         }
-
-        _isRefreshingChat = false;
 
         Main.instance.myPlayerDataManager.playerData.basicData.SetChatConnectedTime(JWWW.instance.serverTimestamp.GetCurrentServerTimestamp());
 
@@ -684,6 +690,8 @@ case GuildMsgType.HERO:
     {
         if (errorType != ServerErrorType.Success)
         {
+            _isRefreshingChat = false;
+
             // A membership error while loading chat is treated as a ban, which clears guild state
             // and closes every window.
             if (errorType == ServerErrorType.GuildNotInMember)
@@ -1352,7 +1360,10 @@ case GuildMsgType.HERO:
         }
 
         RenriVoUtility.DeleteChildObject(guildSearchListGrid.gameObject);
-        _guildSearchList.Clear();
+        if (_guildSearchList != null)
+        {
+            _guildSearchList.Clear();
+        }
 
         // The list is replaced by the response. A null or empty result shows the no-match message.
         _guildSearchList = data as List<GuildListComponent.GuildListInfo>;

@@ -160,6 +160,8 @@ namespace RenriVo.GUI.Windows
 				if (this._isEditComplete)
 				{
 					this._isEditComplete = false;
+					Main.instance.myPlayerDataManager.playerData.basicData.ResetGuildInfoConnectedTime();
+					this.infoTab.SetActive(false);
 					this.OnClickInfoTabButton();
 					return;
 				}
