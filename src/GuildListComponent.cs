@@ -109,10 +109,11 @@ public class GuildListComponent : MonoBehaviour {
             guildTypeLabel.text = LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildGuestWindow_GuildType_Closed);
         }
         
-        Player.Social.GuildLogoTable guildLogoTable;
-        // Unlike the guildSymbolTexture property, this does not check for a null id first. If no
+        Player.Social.GuildLogoTable guildLogoTable = null;
+        // Like the guildSymbolTexture property, this skips the lookup when there is no id. If no
         // logo is found, the texture already on the row stays in place.
-        Player.Social.SocialTable.instance.guildLogoTables.TryGetValue(_guildListInfo.guildTextureId, out guildLogoTable);
+        if (!string.IsNullOrEmpty(_guildListInfo.guildTextureId))
+            Player.Social.SocialTable.instance.guildLogoTables.TryGetValue(_guildListInfo.guildTextureId, out guildLogoTable);
         if ( guildLogoTable != null )
         {
             guildIconTexture.mainTexture = guildLogoTable.logoTexture;

@@ -125,10 +125,11 @@ namespace RenriVo.GUI.Components
 				guildTypeLabel.text = LocalizationSystem.LocalizationTable.instance.GetString (LocalizationSystem.LocalizationType.GuildGuestWindow_GuildType_Closed); 
 			}
 
-			Player.Social.GuildLogoTable guildLogoTable;
-			// With no matching logo the texture is left as it was, so a reused row can keep the
-			// previous guild's logo.
-			Player.Social.SocialTable.instance.guildLogoTables.TryGetValue( _guildListInfo.guildTextureId, out guildLogoTable );
+			Player.Social.GuildLogoTable guildLogoTable = null;
+			// With no id or no matching logo the texture is left as it was, so a reused row can keep
+			// the previous guild's logo.
+			if (!string.IsNullOrEmpty(_guildListInfo.guildTextureId))
+				Player.Social.SocialTable.instance.guildLogoTables.TryGetValue( _guildListInfo.guildTextureId, out guildLogoTable );
 			if(guildLogoTable != null)
 				guildIconTexture.mainTexture = guildLogoTable.logoTexture;
 

@@ -74,9 +74,10 @@ namespace RenriVo.GUI.Components
 			trophyLabel.text = _guildRankInfo.totalTrophy.ToString ();
 			guildnameLabel.text = _guildRankInfo.guildName;
 
-			Player.Social.GuildLogoTable guildLogoTable;
-			// An unknown id leaves the previous texture in place.
-			Player.Social.SocialTable.instance.guildLogoTables.TryGetValue( _guildRankInfo.guildTextureId, out guildLogoTable );
+			Player.Social.GuildLogoTable guildLogoTable = null;
+			// A missing or unknown id leaves the previous texture in place.
+			if(!string.IsNullOrEmpty(_guildRankInfo.guildTextureId))
+				Player.Social.SocialTable.instance.guildLogoTables.TryGetValue( _guildRankInfo.guildTextureId, out guildLogoTable );
 			if(guildLogoTable != null)
 				guildImage.mainTexture = guildLogoTable.logoTexture;
 
