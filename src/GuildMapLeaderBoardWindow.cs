@@ -263,9 +263,12 @@ public class GuildMapLeaderBoardWindow : MonoBehaviour {
 		
 		if(index < _contributionRankingList.Count)
 		{
-			// This indexer throws KeyNotFoundException when a ranked id is not among the members,
-			// so every id in the contribution ranking must also appear in "members".
-			com.Init(_guildTownUserRankingList[_contributionRankingList[index]], index + 1, GuildDonationRankingListComponent.RankType.Contribution);
+			// A ranked id that is not among the members leaves the row uninitialised, as in the
+			// initial rows.
+			if(_guildTownUserRankingList.ContainsKey(_contributionRankingList[index]) == true)
+			{
+				com.Init(_guildTownUserRankingList[_contributionRankingList[index]], index + 1, GuildDonationRankingListComponent.RankType.Contribution);
+			}
 			return true;
 		}
 		
