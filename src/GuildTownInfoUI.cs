@@ -75,15 +75,16 @@ public class GuildTownInfoUI : MonoBehaviour
         }
 
         int totalStarCapacity = guildData.guildStarCapacity;
-        if (_prevStarCapacity != totalStarCapacity)
+        bool starCapacityChanged = _prevStarCapacity != totalStarCapacity;
+        if (starCapacityChanged)
         {
-            // The capacity is stored here, so the star check below fires only for a star change.
+            // The capacity is stored here; the star check below also fires when the capacity changed.
             _prevStarCapacity = totalStarCapacity;
             UpdateStarMaxUI(totalStarCapacity);
         }
 
         int starValue = guildData.guildStar;
-        if (_prevStar != starValue || _prevStarCapacity != totalStarCapacity)
+        if (_prevStar != starValue || starCapacityChanged)
         {
             _prevStar = starValue;
             _prevStarCapacity = totalStarCapacity;

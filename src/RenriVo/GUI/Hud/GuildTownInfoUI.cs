@@ -81,16 +81,15 @@ namespace RenriVo.GUI.Hud {
             }
 
             int guildStarCapacity = guildData.guildStarCapacity;
-            if (_prevStarCapacity != guildStarCapacity) {
+            bool starCapacityChanged = _prevStarCapacity != guildStarCapacity;
+            if (starCapacityChanged) {
                 _prevStarCapacity = guildStarCapacity;
-                // _prevStarCapacity is already updated here, so the capacity part of the next
-                // condition is always false. A star redraw then happens only when the star count
-                // changes.
+                // The star redraw below also happens when the capacity changed.
                 UpdateStarMaxUI(guildStarCapacity);
             }
 
             int guildStar = guildData.guildStar;
-            if (_prevStar != guildStar || _prevStarCapacity != guildStarCapacity) {
+            if (_prevStar != guildStar || starCapacityChanged) {
                 _prevStar = guildStar;
                 _prevStarCapacity = guildStarCapacity;
                 UpdateStarBarUI(_prevStar, _prevStarCapacity);
