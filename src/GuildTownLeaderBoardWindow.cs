@@ -627,8 +627,8 @@ public class GuildTownLeaderBoardWindow : BaseWindow
 		Main.instance.myPlayerDataManager.playerData.basicData.OutGuildTextureImage(guildImage, Main.instance.guildDataManager.myGuildData.guildTextureId);
 
 		userContributionRankingListGrid.onItemChangeHandler = OnItemChangeHandlerForContribution;
-		// Unlike the other tabs, this one arranges with a count of 0 and not the list length.
-		userContributionRankingListGrid.ArrangeChildObjects(0);
+		// Like the other tabs, this one arranges with the list length.
+		userContributionRankingListGrid.ArrangeChildObjects(_contributionRankingList.Count);
 	}
 
 	bool OnItemChangeHandlerForContribution(GameObject obj, int index)
