@@ -242,9 +242,9 @@ public class GuildWarBattleWindow : BaseWindow
             if(_myPlayerData.heroData.GetHeroObjectListInTemple().Count > 0 )
 			{
                 List<HeroObject> heroObjects = _myPlayerData.heroData.GetHeroObjectListInTemple();
-                // Free slots are counted from the placed heroes, not usable temples, so this can
-                // exceed open slots.
-                heroTempleCount = heroObjects.Count;
+                // Free slots are counted from usable temples, so placed heroes never exceed open
+                // slots.
+                heroTempleCount = _heroTempleCount;
                 for(int i=0;i<heroObjects.Count;++i)
 				{
 					heroObject = heroObjects[i];

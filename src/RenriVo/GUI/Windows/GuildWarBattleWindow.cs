@@ -250,9 +250,9 @@ namespace RenriVo.GUI.Windows {
                 List<HeroObject> heroObjectListInTemple = _myPlayerData.heroData.GetHeroObjectListInTemple();
 
                 if (heroObjectListInTemple.Count > 0) {
-                    // This counts temple heroes, not usable slots. If it exceeds _heroTempleCount,
-                    // the slot index goes negative.
-                    heroTempleCount = heroObjectListInTemple.Count;
+                    // Free slots are counted from usable temples, so placed heroes never exceed
+                    // open slots.
+                    heroTempleCount = _heroTempleCount;
 
                     for (int i = 0; i < heroObjectListInTemple.Count; i++) {
                         heroObject = heroObjectListInTemple[i];
