@@ -20,6 +20,7 @@ public class GuildWarContributionRankingBoard : MonoBehaviour {
   public UITexture guildImage;
 
   private GuildData _guildData = null;
+  private string _enemyGuildNameFormat = null;
 
   private Dictionary<long, GuildTownLeaderBoardWindow.GuildTownUserRankingData> _guildTownUserRankingList = new Dictionary<long, GuildTownLeaderBoardWindow.GuildTownUserRankingData>();
   private List<GuildRankingListComponent.GuildRankInfo> _guildRankingList = new List<GuildRankingListComponent.GuildRankInfo>();
@@ -37,10 +38,13 @@ public class GuildWarContributionRankingBoard : MonoBehaviour {
     allyContributionInfoGo.SetActive(!isEnemy);
     enemyContributionInfoGo.SetActive(isEnemy);
 
-    // The label's own text is used as the format string, so calling this twice on the same board
-    // formats an already formatted string and the placeholder is gone.
+    // The label's original text is kept as the format string, so calling this again on the same
+    // board still finds the placeholder.
     if (isEnemy) {
-      enemyGuildNameLabel.text = string.Format(enemyGuildNameLabel.text, _guildData.guildName);
+      if (_enemyGuildNameFormat == null) {
+        _enemyGuildNameFormat = enemyGuildNameLabel.text;
+      }
+      enemyGuildNameLabel.text = string.Format(_enemyGuildNameFormat, _guildData.guildName);
     }
 
     RenriVoUtility.DeleteChildObject(userContributionRankingListGrid.gameObject, true);

@@ -28,6 +28,8 @@ namespace RenriVo.GUI.Components.GuildWar
 		private Dictionary<long,RenriVo.GUI.Windows.GuildTownLeaderBoardWindow.GuildTownUserRankingData> _guildTownUserRankingList = new Dictionary<long, RenriVo.GUI.Windows.GuildTownLeaderBoardWindow.GuildTownUserRankingData>();
 		private List<GuildRankingListComponent.GuildRankInfo> _guildRankingList = new List<GuildRankingListComponent.GuildRankInfo>();
 		private List<int> _contributionRankingList = new List<int>();
+		// The label's original text, kept as the format string for later calls.
+		private string _enemyGuildNameFormat = null;
 		
 		public void CreateGuildWarContributionList( GuildData guildData )
 		{
@@ -40,7 +42,11 @@ namespace RenriVo.GUI.Components.GuildWar
 			enemyContributionInfoGo.SetActive( isGuildWarEnemy );
 			
 			if( isGuildWarEnemy )
-				enemyGuildNameLabel.text = string.Format( enemyGuildNameLabel.text, _guildData.guildName );
+			{
+				if( _enemyGuildNameFormat == null )
+					_enemyGuildNameFormat = enemyGuildNameLabel.text;
+				enemyGuildNameLabel.text = string.Format( _enemyGuildNameFormat, _guildData.guildName );
+			}
 			
 			// Clears the previous guild's rows before the request, so stale rows are not shown
 			// while waiting.
