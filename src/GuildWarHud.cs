@@ -1147,7 +1147,7 @@ public class GuildWarHud : Hud
                 else
                 {
                     message_each += string.Format(LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildWarMapWindow_ReconEnemyVill),
-                            this._guildWarStatusMessageList[i].attackerName, (this._guildWarBaseButtonList[this._guildWarStatusMessageList[0].uid.ToString()] as GuildWarProtectorButton).protectorInfo.nickName);
+                            this._guildWarStatusMessageList[i].attackerName, (this._guildWarBaseButtonList[this._guildWarStatusMessageList[i].uid.ToString()] as GuildWarProtectorButton).protectorInfo.nickName);
                 }
             }
             else if (this._guildWarStatusMessageList[0].status == GuildWarSlotStatus.ATTACK)
@@ -1322,7 +1322,7 @@ public class GuildWarHud : Hud
                 else
                 {
                     message_each += string.Format(LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildWarMapWindow_MonitoringMemberVill),
-                            this._guildWarStatusMessageList[i].attackerName, (this._guildWarBaseButtonList[this._guildWarStatusMessageList[0].uid.ToString()] as GuildWarProtectorButton).protectorInfo.nickName);
+                            this._guildWarStatusMessageList[i].attackerName, (this._guildWarBaseButtonList[this._guildWarStatusMessageList[i].uid.ToString()] as GuildWarProtectorButton).protectorInfo.nickName);
                 }
             }
             else if (this._guildWarStatusMessageList[0].status == GuildWarSlotStatus.ATTACK)

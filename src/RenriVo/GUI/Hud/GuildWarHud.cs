@@ -1319,7 +1319,7 @@ namespace RenriVo.GUI.Hud {
                     }
                     else
                     {
-                        mapMessage += string.Format(LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildWarMapWindow_ReconEnemyVill), _guildWarStatusMessageList[i].attackerName, (_guildWarBaseButtonList[_guildWarStatusMessageList[0].uid.ToString()] as GuildWarProtectorButton).protectorInfo.nickName);		// "적 {0}님이 {1} 마을을 정찰 중!" 
+                        mapMessage += string.Format(LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildWarMapWindow_ReconEnemyVill), _guildWarStatusMessageList[i].attackerName, (_guildWarBaseButtonList[_guildWarStatusMessageList[i].uid.ToString()] as GuildWarProtectorButton).protectorInfo.nickName);		// "적 {0}님이 {1} 마을을 정찰 중!" 
                     }
                 }
                 else if (_guildWarStatusMessageList[0].status == GuildWarSlotStatus.ATTACK)
@@ -1508,7 +1508,7 @@ namespace RenriVo.GUI.Hud {
                     }
                     else
                     {//마을 방문 메세지
-                        mapMessage += string.Format(LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildWarMapWindow_MonitoringMemberVill), _guildWarStatusMessageList[i].attackerName, (_guildWarBaseButtonList[_guildWarStatusMessageList[0].uid.ToString()] as GuildWarProtectorButton).protectorInfo.nickName);		// "아군 {0}님이 {1} 보호막을 감시 중!" 
+                        mapMessage += string.Format(LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildWarMapWindow_MonitoringMemberVill), _guildWarStatusMessageList[i].attackerName, (_guildWarBaseButtonList[_guildWarStatusMessageList[i].uid.ToString()] as GuildWarProtectorButton).protectorInfo.nickName);		// "아군 {0}님이 {1} 보호막을 감시 중!" 
                     }
                 }
                 else if (_guildWarStatusMessageList[0].status == GuildWarSlotStatus.ATTACK)
