@@ -358,7 +358,7 @@ public class GuildWarMapWindow : BaseWindow
       }
     }
     // Recon is blocked for a little over 5 seconds of frame time after _isReconAllowed is cleared.
-    // Only the cooldown code here clears or sets it.
+    // The recon button clears it, and the cooldown code here sets it again.
     if (this._isReconAllowed)
       return;
     this._reconAllowTime += Time.deltaTime;
@@ -772,6 +772,7 @@ public class GuildWarMapWindow : BaseWindow
   {
     if (!((UnityEngine.Object) this._curSlotButton != (UnityEngine.Object) null) || !this._isReconAllowed)
       return;
+    this._isReconAllowed = false;
     Main.instance.guildAttackController.guildTownType = GuildTownType.NONE;
     Main.instance.guildAttackController.guildProtectorSlot = ProtectorSlot.NONE;
     Main.instance.guildAttackController.guildUid = this.currentGuildInfo.guildUid;
