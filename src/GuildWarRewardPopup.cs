@@ -26,7 +26,7 @@ public class GuildWarRewardPopup : BasePopup
         winGo.SetActive(result == isWin);
         loseGo.SetActive(!result);
 
-        foreach (var elem in GuildWarRewardTable.instance.guildWarRewardList)
+        foreach (var elem in GuildWarRewardTable.instance.guildWarWinRewardList)
         {
             var rewardRecord = elem.Value;
 
