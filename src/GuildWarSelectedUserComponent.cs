@@ -37,12 +37,13 @@ public class GuildWarSelectedUserComponent : MonoBehaviour {
     }
 
     rankLabel.text = string.Empty;
-    // Names of 8 or more characters are cut to 8 plus "..."; this rewrites the nickname on the
-    // shared info object, so calling Init again with it appends another "...".
-    if (_guildUserInfo.nickName.Length >= 8) {      
-      _guildUserInfo.nickName = _guildUserInfo.nickName.Substring(0, 8) + "...";
+    // Names of 8 or more characters are shown cut to 8 plus "..."; the shared info object
+    // keeps the full nickname.
+    string displayName = _guildUserInfo.nickName;
+    if (displayName.Length >= 8) {      
+      displayName = displayName.Substring(0, 8) + "...";
     }
-    nameLabel.text = _guildUserInfo.nickName;
+    nameLabel.text = displayName;
     positionLabel.text = _guildUserInfo.guildStatus;
   }
 

@@ -61,14 +61,14 @@ namespace RenriVo.GUI.Components.GuildWar
 
             rankLabel.text = string.Empty;
 
-            // Names of 8 or more characters are cut to 8 and get "..." added, e.g. a 10-character
-            // name shows as 8 plus "...". This also rewrites the stored info, which
-            // GetGuildUserInfo returns afterwards.
-            if (_guildUserInfo.nickName.Length >= 8)            
+            // Names of 8 or more characters are shown cut to 8 and get "..." added, e.g. a
+            // 10-character name shows as 8 plus "...". The stored info keeps the full nickname.
+            string displayName = _guildUserInfo.nickName;
+            if (displayName.Length >= 8)            
             {
-                _guildUserInfo.nickName = _guildUserInfo.nickName.Substring(0, 8)+ "...";                
+                displayName = displayName.Substring(0, 8)+ "...";                
             }
-            nameLabel.text = _guildUserInfo.nickName;            
+            nameLabel.text = displayName;            
             positionLabel.text = _guildUserInfo.guildStatus;            
         }
 
