@@ -112,6 +112,7 @@ public class HeroEnhanceMaterial : MonoBehaviour
         isDispatchedHero = false;
 		_heroListComponent.cooltimeImage.gameObject.SetActive(false);
 		_heroListComponent.newOrPlacedSprite.gameObject.SetActive(false);
+		_heroListComponent.checkboxGo.GetComponent<UICheckbox>().enabled = true;
 
         _heroEnhanceMaterial = heroEnhanceMaterial;
         _count = count;
@@ -163,6 +164,7 @@ public class HeroEnhanceMaterial : MonoBehaviour
 				return;
 
             _heroLevel = heroObject.heroProductTable.level;
+            _heroGrade = (int)heroObject.heroProductTable.grade;
 
             _normalHeroFaceTexture = heroObject.heroResourceTable.heroFaceTexture;
 			_heroListComponent.mainTexture.mainTexture = _normalHeroFaceTexture;
