@@ -845,7 +845,7 @@ public class HeroEnhanceWindow : BaseWindow
 		}
 		// When the restored total equals the owned count, the grade had dropped out of the bottom
 		// list at zero and must be re-added as an entry.
-		if(expStonesTopCount == expStonesBaseCount){
+		if(expStonesTopCount == expStonesBaseCount && !_materialHeroObjectList.Exists(m => m is ExpStone && (m as ExpStone).grade == expStone.grade)){
 			_materialHeroObjectList.Add(expStone);			
 			// A new cell is only created while the material list still fits in the panel; beyond
 			// that the circular grid reuses cells and only needs a refresh.
@@ -1032,6 +1032,8 @@ public class HeroEnhanceWindow : BaseWindow
 		
 		
 		
+		bottomHeroEnhanceMaterialGrid.Refresh();
+		
 		// Set after the deletes above, which subtract each material from the running total.
 		_totalExpectedHeroExp = enhanceExp;
 		
@@ -1042,6 +1044,7 @@ public class HeroEnhanceWindow : BaseWindow
 		HeroEnhanceResultWindow.InitArguments initArgs = new HeroEnhanceResultWindow.InitArguments();
 		initArgs.beforeEnhanceHeroInfo = _beforeEnhanceHeroInfo;
 		initArgs.afterEnhanceHeroInfo = _afterEnhanceHeroInfo;
+		_beforeEnhanceHeroInfo = _afterEnhanceHeroInfo;
 		initArgs.targetHeroObject = enhanceResultHeroObject;
 		initArgs.materialHeroObjects = materialList;
 		initArgs.jackpotId = jackpotId;
@@ -1349,9 +1352,9 @@ public class HeroEnhanceWindow : BaseWindow
 						}
 					}
 				}
-				// Shown stone count is the owned count captured at Init minus how many of that
+				// Shown stone count is the owned count minus how many of that
 				// grade sit in the top list, e.g. 5 owned and 2 selected shows 3.
-				obj.GetComponent<HeroEnhanceMaterial>().Init(_materialHeroObjectList[index], _expStoneCount[expStone.grade] - count, HeroEnhanceMaterial.ContentsType.IMAGEBUTTON_CONTENTS);	
+				obj.GetComponent<HeroEnhanceMaterial>().Init(_materialHeroObjectList[index], Main.instance.myPlayerDataManager.playerData.expStonesData.GetExpStonesCount(expStone.grade) - count, HeroEnhanceMaterial.ContentsType.IMAGEBUTTON_CONTENTS);	
 				return true;				
 				
 			}
