@@ -91,6 +91,7 @@ public class HeroEquipmentComponent : MonoBehaviour
 		else
 		{
 			_heroEquipmentVoucherTable = HeroTable.instance.GetHeroEquipmentVoucherTable(productTableId);
+			_heroEquipmentProductTable = null;
 			HeroTypeInfoTable heroTypeInfoTable;
 			if (canEquip)
 			{
@@ -120,9 +121,9 @@ public class HeroEquipmentComponent : MonoBehaviour
 			}
 		}
 
-		// A voucher of neither weapon nor armor type still holds its voucher table, so this check
-		// does not stop it, and the later steps read the still-null product table.
-		if (_heroEquipmentProductTable == null && _heroEquipmentVoucherTable == null )
+		// A voucher of neither weapon nor armor type leaves the product table null, so this check
+		// stops it before the later steps read the product table.
+		if (_heroEquipmentProductTable == null)
 		{
 			return;
 		}
