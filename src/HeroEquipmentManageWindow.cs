@@ -377,13 +377,13 @@ public class HeroEquipmentManageWindow : BaseWindow
             {
                 heroObject.EquipmentSlot(slotType, equipmentProductTable);
             }
-            // This reads heroObject.id even when the lookup above returned null.
-            HeroObject realHeroObject = Main.instance.myPlayerDataManager.playerData.heroData.GetHeroObjectByHeroID(heroObject.id);
+            // This looks the hero up again by the preview copy's id.
+            HeroObject realHeroObject = Main.instance.myPlayerDataManager.playerData.heroData.GetHeroObjectByHeroID(_heroObjectTemp.id);
             HeroEquipmentResourceTable heroEquipmentResourceTable = HeroTable.instance.GetHeroEquipmentResourceTable(equipmentProductTable.resourceId);
 
             // The real hero's in-scene model changes only if it has one. The preview copy is
             // always changed.
-            if (realHeroObject.compHeroObject != null)
+            if (realHeroObject != null && realHeroObject.compHeroObject != null)
             {
                 realHeroObject.compHeroObject.ChangeParts(slotType, heroEquipmentResourceTable);
             }

@@ -647,11 +647,11 @@ namespace RenriVo.GUI.Windows
 				}
 
 				// orig
-				HeroObject orig_heroObj = Main.instance.myPlayerDataManager.playerData.heroData.GetHeroObjectByHeroID( heroObj.id );
-				// The body-type resource is resolved once from the stored hero and used for both
-				// models.
-				HeroEquipmentResourceTable equipmentResourceTable = orig_heroObj.GetEquipmentResourceTableByBodyType(heroEquipmentObject.heroEquipmentProductTable);
-				if( orig_heroObj.compHeroObject != null )
+				HeroObject orig_heroObj = Main.instance.myPlayerDataManager.playerData.heroData.GetHeroObjectByHeroID( _UIHeroObject.id );
+				// The body-type resource is resolved once from the UI copy, which has the stored
+				// hero's body, and used for both models.
+				HeroEquipmentResourceTable equipmentResourceTable = _UIHeroObject.GetEquipmentResourceTableByBodyType(heroEquipmentObject.heroEquipmentProductTable);
+				if( orig_heroObj != null && orig_heroObj.compHeroObject != null )
 				{
 					orig_heroObj.compHeroObject.ChangeParts(slotType, equipmentResourceTable);
 				}
