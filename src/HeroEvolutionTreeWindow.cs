@@ -232,7 +232,7 @@ public class HeroEvolutionTreeWindow : BaseWindow
 	{
 		HeroTypeInfoTable heroTypeInfoTable = HeroTable.instance.GetHeroTypeInfoTable(_selectedHeroProductTable.heroType);
 		
-		if (heroTypeInfoTable.heroEquipmentList1.Count > 0) {
+		if (heroTypeInfoTable.heroEquipmentList1.Count > 2) {
 			HeroEquipmentProductTable weaponProductTable = HeroTable.instance.GetEquipmentProductTable(heroTypeInfoTable.heroEquipmentList1[2]);			
 			SetEquippedThumbnail(weaponProductTable, weaponIcon, weaponBack);
 			_weaponProductTable = weaponProductTable;
@@ -250,7 +250,7 @@ public class HeroEvolutionTreeWindow : BaseWindow
 		weaponDefault.gameObject.SetActive(!weaponGo.activeSelf);
 		
 		int plusHp = 0;
-		if (heroTypeInfoTable.heroEquipmentList2.Count > 0) {
+		if (heroTypeInfoTable.heroEquipmentList2.Count > 2) {
 			HeroEquipmentProductTable firstArmorProductTable = HeroTable.instance.GetEquipmentProductTable(heroTypeInfoTable.heroEquipmentList2[2]);
 			SetEquippedThumbnail(firstArmorProductTable, armorFirstIcon, armorFirstBack);
 			armorFirstGo.SetActive(true);
@@ -267,7 +267,7 @@ public class HeroEvolutionTreeWindow : BaseWindow
 		}
 		armorFirstDefault.gameObject.SetActive(!armorFirstGo.activeSelf);
 		
-		if (heroTypeInfoTable.heroEquipmentList3.Count > 0) {
+		if (heroTypeInfoTable.heroEquipmentList3.Count > 2) {
 			HeroEquipmentProductTable secondArmorProductTable = HeroTable.instance.GetEquipmentProductTable(heroTypeInfoTable.heroEquipmentList3[2]);
 			SetEquippedThumbnail(secondArmorProductTable, armorSecondIcon, armorSecondBack);
 			armorSecondGo.SetActive(true);
@@ -280,7 +280,7 @@ public class HeroEvolutionTreeWindow : BaseWindow
 		}
 		armorSecondDefault.gameObject.SetActive(!armorSecondGo.activeSelf);
 		
-		if (heroTypeInfoTable.heroEquipmentList4.Count > 0) {
+		if (heroTypeInfoTable.heroEquipmentList4.Count > 2) {
 			HeroEquipmentProductTable thirdArmorProductTable = HeroTable.instance.GetEquipmentProductTable(heroTypeInfoTable.heroEquipmentList4[2]);
 			SetEquippedThumbnail(thirdArmorProductTable, armorThirdIcon, armorThirdBack);
 			armorThirdGo.SetActive(true);

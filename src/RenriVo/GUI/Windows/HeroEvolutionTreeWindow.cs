@@ -261,9 +261,9 @@ namespace RenriVo.GUI.Windows
             HeroTypeInfoTable heroTypeTable = HeroTable.instance.GetHeroTypeInfoTable (_selectedHeroProductTable.heroType);
 
             // 무기는 최대 값
-            if (heroTypeTable.heroEquipmentList1.Count > 0) {
-                // Any list that is not empty is read at index 2, so it needs at least three
-                // entries.
+            if (heroTypeTable.heroEquipmentList1.Count > 2) {
+                // A list is read at index 2 only when it has at least three entries; a shorter
+                // one leaves its slot hidden.
                 HeroEquipmentProductTable productTable = HeroTable.instance.GetEquipmentProductTable (heroTypeTable.heroEquipmentList1 [2]);
                 SetEquippedThumbnail (productTable, weaponIcon, weaponBack);
 
@@ -288,7 +288,7 @@ namespace RenriVo.GUI.Windows
 
             int hpBonus = 0;
 
-            if (heroTypeTable.heroEquipmentList2.Count > 0) {
+            if (heroTypeTable.heroEquipmentList2.Count > 2) {
                 HeroEquipmentProductTable productTable = HeroTable.instance.GetEquipmentProductTable (heroTypeTable.heroEquipmentList2 [2]);
                 SetEquippedThumbnail (productTable, armorFirstIcon, armorFirstBack);
                 armorFirstGo.SetActive (true);
@@ -309,7 +309,7 @@ namespace RenriVo.GUI.Windows
 
             armorFirstDefault.gameObject.SetActive (!armorFirstGo.activeSelf);
 
-            if (heroTypeTable.heroEquipmentList3.Count > 0) {
+            if (heroTypeTable.heroEquipmentList3.Count > 2) {
                 HeroEquipmentProductTable productTable = HeroTable.instance.GetEquipmentProductTable (heroTypeTable.heroEquipmentList3 [2]);
                 SetEquippedThumbnail (productTable, armorSecondIcon, armorSecondBack);
                 armorSecondGo.SetActive (true);
@@ -326,7 +326,7 @@ namespace RenriVo.GUI.Windows
 
             armorSecondDefault.gameObject.SetActive (!armorSecondGo.activeSelf);
 
-            if (heroTypeTable.heroEquipmentList4.Count > 0) {
+            if (heroTypeTable.heroEquipmentList4.Count > 2) {
                 HeroEquipmentProductTable productTable = HeroTable.instance.GetEquipmentProductTable (heroTypeTable.heroEquipmentList4 [2]);
                 SetEquippedThumbnail (productTable, armorThirdIcon, armorThirdBack);
                 armorThirdGo.SetActive (true);
