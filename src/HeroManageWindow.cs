@@ -113,9 +113,13 @@ public class HeroManageWindow : BaseWindow
             heroListGo.SetActive(_showHeroList);
 
             // With no hero id given, as after a sale, the first hero of the sorted list is
-            // selected. This indexing expects the list to be non-empty.
+            // selected. An empty list ends Init here with no hero selected.
             if (cachedSelectedHero == null)
             {
+                if (_heroObjectList.Count == 0)
+                {
+                    return;
+                }
                 cachedSelectedHero = _heroObjectList.ElementAt(0);
                 targetInfoComponent.Init();
                 targetInfoComponent.ChangeHero(cachedSelectedHero.id);
@@ -726,7 +730,10 @@ public class HeroManageWindow : BaseWindow
             if (_btnHandlerList[i].buttonHeroObject.state == HeroState.COMBINE_COMPLETE_AND_STANDBY)
             {
                 SetCombineDoneSummaryUI (_btnHandlerList[i].buttonHeroObject);
-                _currListButtonMsgHandler.heroListComponent.checkboxGo.GetComponent<UICheckbox> ().isChecked = false;
+                if (_currListButtonMsgHandler != null)
+                {
+                    _currListButtonMsgHandler.heroListComponent.checkboxGo.GetComponent<UICheckbox> ().isChecked = false;
+                }
                 _btnHandlerList [i].heroListComponent.checkboxGo.GetComponent<UICheckbox> ().isChecked = true;
                 break;
             }

@@ -156,9 +156,10 @@ namespace RenriVo.GUI.Windows
             }
 
             // With no selected hero, for example after a sale, the first hero in sort order is
-            // selected. ElementAt(0) throws if the filtered list is empty.
+            // selected. An empty filtered list ends Init here with no hero selected.
             if(cachedSelectedHero == null)
             {
+                if(_heroObjectList.Count == 0) return;
                 cachedSelectedHero = _heroObjectList.ElementAt(0);
                 targetInfoComponent.Init();
                 targetInfoComponent.ChangeHero(cachedSelectedHero.id);
