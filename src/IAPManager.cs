@@ -273,6 +273,7 @@ public class IAPManager : MonoBehaviour
 				appstoreId = data.appstoreId;
 
 			List<StoreKitTransaction> storeKitTransactionList = UnityPluginManager.instance.GetAllSavedTransactions();
+			if(storeKitTransactionList != null)
 			foreach(StoreKitTransaction transaction in storeKitTransactionList)
 			{
 			}
