@@ -63,9 +63,9 @@ public class InboxListComponent : MonoBehaviour
                         message = string.Format(
                                        LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.HudResource_Gold),
                                        gold.count.ToString("#,0"));
-                        // Format with no arguments still parses braces, so a custom message
-                        // containing a literal "{" or "}" throws FormatException.
-                        message += string.Format(inboxItem.message);
+                        // The custom message is appended as is, so any braces in it are shown
+                        // literally.
+                        message += inboxItem.message;
                     }
                     else
                     {
@@ -93,7 +93,7 @@ public class InboxListComponent : MonoBehaviour
                         message = string.Format(
                                        LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.HudResource_Nectar),
                                        nectar.count.ToString("#,0"));
-                        message += string.Format(inboxItem.message);
+                        message += inboxItem.message;
                     }
                     else
                     {
@@ -167,7 +167,7 @@ public class InboxListComponent : MonoBehaviour
                         message = string.Format(
                                        LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.HudResource_Gem),
                                        gem.count.ToString("#,0"));
-                        message += string.Format(inboxItem.message);
+                        message += inboxItem.message;
                     }
                     else
                     {
@@ -193,7 +193,7 @@ public class InboxListComponent : MonoBehaviour
                     Player.Hero.HeroEquipmentProductTable heroEquipmentTable = Player.Hero.HeroTable.instance.GetHeroEquipmentProductTable(equipment.tid);
                     if (inboxItem.hasCustomMessage)
                     {
-                        message = string.Format(inboxItem.message);
+                        message = inboxItem.message;
                     }
                     else
                     {
@@ -213,7 +213,7 @@ public class InboxListComponent : MonoBehaviour
                     Player.Hero.HeroEquipmentVoucherTable heroEquipmentVoucherTable = Player.Hero.HeroTable.instance.GetHeroEquipmentVoucherTable(weaponVocher.tid);
                     if (inboxItem.hasCustomMessage)
                     {
-                        message = string.Format(inboxItem.message);
+                        message = inboxItem.message;
                     }
                     else
                     {
@@ -233,7 +233,7 @@ public class InboxListComponent : MonoBehaviour
                     Player.Hero.HeroEquipmentVoucherTable heroEquipmentVoucherTable = Player.Hero.HeroTable.instance.GetHeroEquipmentVoucherTable(armorVoucher.tid);
                     if (inboxItem.hasCustomMessage)
                     {
-                        message = string.Format(inboxItem.message);
+                        message = inboxItem.message;
                     }
                     else
                     {
@@ -265,7 +265,7 @@ public class InboxListComponent : MonoBehaviour
                     inboxItemBackgroundSprite.spriteName = "TicketBaseBig_Resource";
                     if (inboxItem.hasCustomMessage)
                     {
-                        message = string.Format(inboxItem.message);
+                        message = inboxItem.message;
                     }
                     else
                     {
@@ -283,7 +283,7 @@ public class InboxListComponent : MonoBehaviour
                     inboxItemBackgroundSprite.spriteName = "TicketBaseBig_Resource";
                     if (inboxItem.hasCustomMessage)
                     {
-                        message = string.Format(inboxItem.message);
+                        message = inboxItem.message;
                     }
                     else
                     {
@@ -336,7 +336,7 @@ public class InboxListComponent : MonoBehaviour
                     
                     if (inboxItem.hasCustomMessage)
                     {
-                        message = string.Format(inboxItem.message);
+                        message = inboxItem.message;
                     }
                     else
                     {
@@ -358,7 +358,7 @@ public class InboxListComponent : MonoBehaviour
                             // For custom messages the key name is prefixed without a count, unlike
                             // the resource cases.
                             message = LocalizationTable.instance.GetString(LocalizationType.Hellgate_Key);
-                            message += string.Format(inboxItem.message);
+                            message += inboxItem.message;
                         }
                         else
                         {

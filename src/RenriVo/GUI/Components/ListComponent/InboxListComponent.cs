@@ -75,13 +75,11 @@ namespace RenriVo.GUI.Components.ListComponent
 					inboxItemTexture.mainTexture = ResourceManager.instance.LoadResource<Texture2D>("Icon/Result/GoldNoTrim");
 					inboxItemBackgroundSprite.spriteName = "TicketBaseBig_Resource";
 					// With a custom message, the amount comes from the localized resource string
-					// and the message is appended. Formatting with no arguments means the message
-					// must hold no {n} placeholders, and any literal braces must be doubled, or
-					// string.Format throws.
+					// and the message is appended as is, so any braces in it are shown literally.
 					if (inboxItem.hasCustomMessage)
 					{
 						text = string.Format(LocalizationTable.instance.GetString(LocalizationType.HudResource_Gold), inboxItemGold.count.ToString("#,0"));
-						text += string.Format(inboxItem.message, new object[0]);
+						text += inboxItem.message;
 					}
 					else
 					{
@@ -106,7 +104,7 @@ namespace RenriVo.GUI.Components.ListComponent
 					if (inboxItem.hasCustomMessage)
 					{
 						text = string.Format(LocalizationTable.instance.GetString(LocalizationType.HudResource_Nectar), inboxItemNectar.count.ToString("#,0"));
-						text += string.Format(inboxItem.message, new object[0]);
+						text += inboxItem.message;
 					}
 					else
 					{
@@ -127,7 +125,7 @@ namespace RenriVo.GUI.Components.ListComponent
 					if (inboxItem.hasCustomMessage)
 					{
 						text = string.Format(LocalizationTable.instance.GetString(LocalizationType.HudResource_Aether), inboxItemAether.count.ToString("#,0"));
-						text += string.Format(inboxItem.message, new object[0]);
+						text += inboxItem.message;
 					}
 					else
 					{
@@ -202,7 +200,7 @@ namespace RenriVo.GUI.Components.ListComponent
 					if (inboxItem.hasCustomMessage)
 					{
 						text = string.Format(LocalizationTable.instance.GetString(LocalizationType.HudResource_Gem), inboxItemGem.count.ToString("#,0"));
-						text += string.Format(inboxItem.message, new object[0]);
+						text += inboxItem.message;
 					}
 					else
 					{
@@ -228,7 +226,7 @@ namespace RenriVo.GUI.Components.ListComponent
 					HeroEquipmentProductTable heroEquipmentProductTable = HeroTable.instance.GetHeroEquipmentProductTable(inboxItemEquipment.tid);
 					if (inboxItem.hasCustomMessage)
 					{
-						text = string.Format(inboxItem.message, new object[0]);
+						text = inboxItem.message;
 					}
 					else
 					{
@@ -251,7 +249,7 @@ namespace RenriVo.GUI.Components.ListComponent
 					HeroEquipmentVoucherTable heroEquipmentVoucherTable = HeroTable.instance.GetHeroEquipmentVoucherTable(inboxItemWeaponVoucher.tid);
 					if (inboxItem.hasCustomMessage)
 					{
-						text = string.Format(inboxItem.message, new object[0]);
+						text = inboxItem.message;
 					}
 					else
 					{
@@ -274,7 +272,7 @@ namespace RenriVo.GUI.Components.ListComponent
 					HeroEquipmentVoucherTable heroEquipmentVoucherTable2 = HeroTable.instance.GetHeroEquipmentVoucherTable(inboxItemArmorVoucher.tid);
 					if (inboxItem.hasCustomMessage)
 					{
-						text = string.Format(inboxItem.message, new object[0]);
+						text = inboxItem.message;
 					}
 					else
 					{
@@ -307,7 +305,7 @@ namespace RenriVo.GUI.Components.ListComponent
 					inboxItemBackgroundSprite.spriteName = "TicketBaseBig_Resource";
 					if (inboxItem.hasCustomMessage)
 					{
-						text = string.Format(inboxItem.message, new object[0]);
+						text = inboxItem.message;
 					}
 					else
 					{
@@ -334,7 +332,7 @@ namespace RenriVo.GUI.Components.ListComponent
 					inboxItemBackgroundSprite.spriteName = "TicketBaseBig_Resource";
 					if (inboxItem.hasCustomMessage)
 					{
-						text = string.Format(inboxItem.message, new object[0]);
+						text = inboxItem.message;
 					}
 					else
 					{
@@ -355,7 +353,7 @@ namespace RenriVo.GUI.Components.ListComponent
 					inboxItemBackgroundSprite.spriteName = "TicketBaseBig_Resource";
 					if (inboxItem.hasCustomMessage)
 					{
-						text = string.Format(inboxItem.message, new object[0]);
+						text = inboxItem.message;
 					}
 					else
 					{
@@ -406,7 +404,7 @@ namespace RenriVo.GUI.Components.ListComponent
 					string text4 = string.Format(LocalizationTable.instance.GetString(LocalizationType.SpecialHero_Voucher), heroProductTable.grade, text3);
 					if (inboxItem.hasCustomMessage)
 					{
-						text = string.Format(inboxItem.message, new object[0]);
+						text = inboxItem.message;
 					}
 					else
 					{
@@ -428,7 +426,7 @@ namespace RenriVo.GUI.Components.ListComponent
 						// The ticket count is not shown in either branch; only the key's name is
 						// used.
 						text = LocalizationTable.instance.GetString(LocalizationType.Hellgate_Key);
-						text += string.Format(inboxItem.message, new object[0]);
+						text += inboxItem.message;
 					}
 					else
 					{
@@ -464,7 +462,7 @@ namespace RenriVo.GUI.Components.ListComponent
 					string arg = string.Format(LocalizationTable.instance.GetString(LocalizationType.TimeLimitHero_InboxDesc), heroProductTableFromTypeAndLevel.grade, heroProductTableFromTypeAndLevel.GetTranscendName(inboxItemTermHero.transcend), JWWW.instance.serverTimestamp.GetRemainingTimeToOneString(inboxItemTermHero.period, false));
 					if (inboxItem.hasCustomMessage)
 					{
-						text = string.Format(inboxItem.message, new object[0]);
+						text = inboxItem.message;
 					}
 					else
 					{
@@ -498,7 +496,7 @@ namespace RenriVo.GUI.Components.ListComponent
 					string arg2 = string.Format(LocalizationTable.instance.GetString(LocalizationType.TermGrowthHero_InboxDesc), heroProductTableFromTypeAndLevel2.grade, heroProductTableFromTypeAndLevel2.GetTranscendName(inboxItemTermGrowthHero.transcend), JWWW.instance.serverTimestamp.GetRemainingTimeToOneString(inboxItemTermGrowthHero.period, false), inboxItemTermGrowthHero.getLevel);
 					if (inboxItem.hasCustomMessage)
 					{
-						text = string.Format(inboxItem.message, new object[0]);
+						text = inboxItem.message;
 					}
 					else
 					{
@@ -522,7 +520,7 @@ namespace RenriVo.GUI.Components.ListComponent
 					BgTrapAutoRefillProductTable bgTrapAutoRefillProductTable = BgTable.instance.bgTrapAutoRefillProductTable[inboxItemTrapAutoRefill.tid];
 					if (inboxItem.hasCustomMessage)
 					{
-						text = string.Format(inboxItem.message, new object[0]);
+						text = inboxItem.message;
 					}
 					else
 					{
@@ -548,7 +546,7 @@ namespace RenriVo.GUI.Components.ListComponent
 					inboxItemBackgroundSprite.spriteName = "TicketBaseBig_Resource";
 					if (inboxItem.hasCustomMessage)
 					{
-						text = string.Format(inboxItem.message, new object[0]);
+						text = inboxItem.message;
 					}
 					else
 					{
@@ -569,7 +567,7 @@ namespace RenriVo.GUI.Components.ListComponent
 					HeroEquipmentProductTable heroEquipmentProductTable2 = HeroTable.instance.GetHeroEquipmentProductTable(inboxItemWing.tid);
 					if (inboxItem.hasCustomMessage)
 					{
-						text = string.Format(inboxItem.message, new object[0]);
+						text = inboxItem.message;
 					}
 					else
 					{
@@ -584,7 +582,7 @@ namespace RenriVo.GUI.Components.ListComponent
 					HeroEquipmentVoucherTable heroEquipmentVoucherTable3 = HeroTable.instance.GetHeroEquipmentVoucherTable(inboxItemWingVoucher.tid);
 					if (inboxItem.hasCustomMessage)
 					{
-						text = string.Format(inboxItem.message, new object[0]);
+						text = inboxItem.message;
 					}
 					else
 					{
