@@ -53,9 +53,10 @@ public class InventoryGridContent : MonoBehaviour {
 			if(item.type == InventoryItemTpye.EQUIPMENT)
 			{
 				HeroEquipmentProductTable equipTable = HeroTable.instance.GetEquipmentProductTable(itemData.productTableId);
-				_itemName = equipTable.name;
+				button_Equip.SetActive(true);
 				if(equipTable != null)
 				{
+					_itemName = equipTable.name;
 					SetItemGrade(equipTable.grade);
 
 					SetItemImage(true);
@@ -80,7 +81,7 @@ public class InventoryGridContent : MonoBehaviour {
 				button_Equip.SetActive(false);
 
 				HeroEquipmentVoucherTable heroEquipmentVoucherTable = HeroTable.instance.GetHeroEquipmentVoucherTable(item.productTableId);
-				_itemName = heroEquipmentVoucherTable.name;
+				_itemName = heroEquipmentVoucherTable != null ? heroEquipmentVoucherTable.name : string.Empty;
 				if(heroEquipmentVoucherTable != null)
 				{
 					itemNameLabel.text = heroEquipmentVoucherTable.name;
@@ -223,7 +224,7 @@ public class InventoryGridContent : MonoBehaviour {
 		}
 		
 		//프랍 교체.
-		if(heroObject.compHeroObject != null)
+		if(heroObject != null && heroObject.compHeroObject != null)
 		{
 			HeroEquipmentProductTable equipmentProductTable = HeroTable.instance.GetEquipmentProductTable(itemData.productTableId);
 			if(equipmentProductTable != null)
