@@ -89,6 +89,10 @@ public class JGUI : MonoBehaviour {
                 beganPoint = currentPoint;
                 beganMatrixPoint = currentMatrixPoint;
                 beganRayhitPosition = currentRayhitPosition;
+                deltaPoint = currentPoint;
+                deltaMatrixPoint = currentMatrixPoint;
+                deltaMatrixPointAvg = Vector2.zero;
+                deltaRayhitPosition = currentRayhitPosition;
             }
             deltaPoint = currentPoint - deltaPoint;
             deltaMatrixPoint = currentMatrixPoint - deltaMatrixPoint;

@@ -74,6 +74,10 @@ namespace RenriVo.AssistantSystem.J
 					beganPoint = currentPoint;
 					beganMatrixPoint = currentMatrixPoint;
 					beganRayhitPosition = currentRayhitPosition;
+					deltaPoint = currentPoint;
+					deltaMatrixPoint = currentMatrixPoint;
+					deltaMatrixPointAvg = Vector2.zero;
+					deltaRayhitPosition = currentRayhitPosition;
 				}
 				
 				
