@@ -120,7 +120,7 @@ public class JSprite : MonoBehaviour {
 			// whose entries start as zeroed Color values.
 			_originalColors = _mesh.colors;
 			if (_mesh.colors.Length > 0) {
-				_currentColors = _originalColors;
+				_currentColors = (Color[])_originalColors.Clone();
 			} else {
             	_currentColors = new Color[_mesh.vertexCount];
 			}
@@ -342,6 +342,7 @@ public class JSprite : MonoBehaviour {
     /// 0.75..1.
     /// </summary>
     public virtual void SetSpriteInfo (JSpriteInfo spriteInfo) {
+		_currentJSpriteInfo = spriteInfo;
 		float x = spriteInfo.x;
 		float y = spriteInfo.y;
 		float w = spriteInfo.width;

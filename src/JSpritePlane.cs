@@ -122,6 +122,7 @@ public class JSpritePlane : JSprite
     public override void SetSpriteInfo(JSpriteInfo jSpriteInfo)
     {
         if (jSpriteInfo == null) return;
+        _currentJSpriteInfo = jSpriteInfo;
         float w = jSpriteInfo.width;
         float h = jSpriteInfo.height;
         float oW = jSpriteInfo.oWidth;

@@ -157,7 +157,7 @@ namespace RenriVo.AssistantSystem.J {
                 // the vertex count is created instead.
                 if (_mesh.colors.Length > 0)
                 {
-                    _currentColors = _originalColors;
+                    _currentColors = (Color[])_originalColors.Clone();
                 } else {
                     _currentColors = new Color[_mesh.vertexCount];
                 }
@@ -544,6 +544,7 @@ namespace RenriVo.AssistantSystem.J {
 		
 		public virtual void SetSpriteInfo(JSpriteInfo spriteInfo)
 		{
+			_currentJSpriteInfo = spriteInfo;
 			float _x = spriteInfo.x;
 			float _y = spriteInfo.y;
 			float _w = spriteInfo.width;

@@ -107,6 +107,7 @@ namespace RenriVo.AssistantSystem.J {
 
         public override void SetSpriteInfo( JSpriteInfo jSpriteInfo ) {
             if( jSpriteInfo == null ) { return; }
+            _currentJSpriteInfo = jSpriteInfo;
             if( _sprDataManageType == DataManageType.Outside ) {
                 // Uses the arrays from JSpriteDataInfo as they are, so the frame must have been
                 // through PreCalcVertexInfo first.
