@@ -49,12 +49,11 @@ public class JSpriteVertexColorAnimator : MonoBehaviour {
 
 	void OnEnable()
 	{
-		// The curves cover 0 to _halfTime, but they are evaluated with a 0 to 1 ratio, so they
-		// clamp at "to" whenever _halfTime is below 1.
+		// The curves cover 0 to 1, matching the 0 to 1 ratio they are evaluated with.
 		_halfTime = time *0.5f;
-		_linearInterpolationR = AnimationCurve.Linear(0.0f,from.x,_halfTime,to.x);
-		_linearInterpolationG = AnimationCurve.Linear(0.0f,from.y,_halfTime,to.y);
-		_linearInterpolationB = AnimationCurve.Linear(0.0f,from.z,_halfTime,to.z);
+		_linearInterpolationR = AnimationCurve.Linear(0.0f,from.x,1.0f,to.x);
+		_linearInterpolationG = AnimationCurve.Linear(0.0f,from.y,1.0f,to.y);
+		_linearInterpolationB = AnimationCurve.Linear(0.0f,from.z,1.0f,to.z);
 		_currentLoopCount = 0;
 		_accumTime = 0f;
 	}
