@@ -49,9 +49,8 @@ public class JTransform_LocalScaleCurve : MonoBehaviour {
 			else
             {
 				lifeTimeX = curveX.keys[curveX.length-1].time;
-				// The start value here adds the curve to the rest scale, but Update multiplies by
-				// it, so the first frame may jump.
-				localScaleX = _orginalLocalScale.x + curveX.Evaluate(0);
+				// The start value here multiplies the rest scale by the curve, as Update does.
+				localScaleX = _orginalLocalScale.x * curveX.Evaluate(0);
 			}
 		}
 		
@@ -62,7 +61,7 @@ public class JTransform_LocalScaleCurve : MonoBehaviour {
 			else
             {
 				lifeTimeY = curveY.keys[curveY.length-1].time;
-				localScaleY = _orginalLocalScale.y + curveY.Evaluate(0);
+				localScaleY = _orginalLocalScale.y * curveY.Evaluate(0);
 			}
 		}
 		
@@ -73,7 +72,7 @@ public class JTransform_LocalScaleCurve : MonoBehaviour {
 			else
             {
 				lifeTimeZ = curveZ.keys[curveZ.length-1].time;
-				localScaleZ = _orginalLocalScale.z + curveZ.Evaluate(0);
+				localScaleZ = _orginalLocalScale.z * curveZ.Evaluate(0);
 			}
 		}
 		

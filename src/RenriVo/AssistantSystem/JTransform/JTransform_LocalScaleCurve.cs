@@ -77,10 +77,9 @@ namespace RenriVo.AssistantSystem.JTransform {
                 else
                 {
                     lifeTimeX = curveX.keys[curveX.length - 1].time;
-                    // Before playing, the scale is the start scale plus the curve's value at 0,
-                    // while Update multiplies instead. So a curve starting at 1 adds 1 here and
-                    // leaves the scale unchanged there.
-                    localScaleX = _orginalLocalScale.x + curveX.Evaluate(0);
+                    // Before playing, the scale is the start scale times the curve's value at 0,
+                    // as Update does.
+                    localScaleX = _orginalLocalScale.x * curveX.Evaluate(0);
                 }
             }
             if (y && curveY != null)
@@ -90,7 +89,7 @@ namespace RenriVo.AssistantSystem.JTransform {
                 else
                 {
                     lifeTimeY = curveY.keys[curveY.length - 1].time;
-			        localScaleY = _orginalLocalScale.y + curveY.Evaluate(0);
+			        localScaleY = _orginalLocalScale.y * curveY.Evaluate(0);
                 }
             }
             if (z && curveZ != null)
@@ -100,7 +99,7 @@ namespace RenriVo.AssistantSystem.JTransform {
                 else
                 {
                     lifeTimeZ = curveZ.keys[curveZ.length - 1].time;
-                    localScaleZ = _orginalLocalScale.z + curveZ.Evaluate(0);
+                    localScaleZ = _orginalLocalScale.z * curveZ.Evaluate(0);
                 }
             }
 
