@@ -19,10 +19,10 @@ public class JTransform_Path : MonoBehaviour {
 	
 	public void  Play ()
 	{
-			// The tween length is fixed at 7; tweenTime is not read here.
+			// The tween length is taken from tweenTime.
 			iTween.MoveTo(gameObject, iTween.Hash(
 				"path", path,
-				"time", 7,
+				"time", tweenTime,
 				"orienttopath", true,
 				"looktime", .6,
 				"easetype",easeType,

@@ -18,11 +18,11 @@ namespace RenriVo.AssistantSystem.JTransform {
         }
 
         public void Play() {
-            // The duration is fixed at 7 here; tweenTime is not read.
+            // The duration is taken from tweenTime.
             iTween.MoveTo(gameObject, 
                 iTween.Hash(
                     "path", path,
-                    "time", 7,
+                    "time", tweenTime,
                     "orienttopath", true,
                     "looktime", .6,
                     "easetype", easeType,
