@@ -20,6 +20,7 @@ public class JTransform_ShakeRandomRange : MonoBehaviour {
 	// Use this for initialization
 	void Awake () {
 		_transform = transform;
+		_localPosition = _transform.localPosition;
 	}
 	
 	public void Play(){
