@@ -283,10 +283,18 @@ public class KakaoFriendListComponent : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// data is cast to bool without checking errorType, so the server must always send a bool here.
+	/// data is cast to bool only when errorType is NONE and data is a bool; otherwise the boost buttons return.
 	/// </summary>
 	void DidOnClickProduceGoldNectar(ServerErrorType errorType, object data)
 	{
+		if(errorType != ServerErrorType.NONE || !(data is bool))
+		{
+			if(errorType != ServerErrorType.NONE)
+				NetworkManager.instance.ShowSystemMessageServerError(errorType);
+			boostingGoldBtn.SetActive(true);
+			boostingNectarBtn.SetActive(true);
+			return;
+		}
 		bool success = (bool)data;
 		
 		if(success)
