@@ -393,17 +393,22 @@ public class KakaoUnitySDK : MonoBehaviour, ISocialFriends
         }
         else
         {
-            if (download.texture != null)
+            Texture2D downloadedTexture = download.texture;
+            if (downloadedTexture != null)
             {
                 // An image whose width or height is 8 is not applied; both sides must differ from
                 // 8 because of the &&.
-                if (download.texture.width != 8 && download.texture.height != 8)
+                if (downloadedTexture.width != 8 && downloadedTexture.height != 8)
                 {
                     if (uiTexture != null)
                     {
-                        uiTexture.mainTexture = download.texture;
+                        uiTexture.mainTexture = downloadedTexture;
+                        downloadedTexture = null;
                     }
                 }
+
+                if (downloadedTexture != null)
+                    Destroy(downloadedTexture);
 
                 // The download is disposed only when a texture came back; on error or null texture
                 // it is not disposed here.
