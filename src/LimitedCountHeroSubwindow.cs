@@ -202,11 +202,13 @@ public class LimitedCountHeroSubwindow : MonoBehaviour
 			List<string> equipmentList = HeroTable.instance.GetSpecialHeroTypeInfoTable(_limitedCountEvent.products[i]).heroEquipmentList;
 			HeroObject heroObject = Main.instance.myPlayerDataManager.playerData.heroData.CreateUIHero(heroModel[i], heroProductTables[i], heroProductTables[i].id, true);
 			
-			// These totals are reset for every product, so after the loop they hold only the last
-			// product's equipment bonus. SetStatus reads them, yet it shows stats for the first
-			// product.
-			damageByItem = 0;
-			hpByItem = 0;
+			// These totals hold only the first product's equipment bonus, which SetStatus shows
+			// together with the first product's stats.
+			if(i == 0)
+			{
+				damageByItem = 0;
+				hpByItem = 0;
+			}
 			
 			for(int j=0; j<equipmentList.Count; j++)
 			{
@@ -214,12 +216,12 @@ public class LimitedCountHeroSubwindow : MonoBehaviour
 				// Dictionary.Add throws if two items in one equipment list share a slot type.
 				heroObject.slotEquipmentList.Add(equipmentProductTable.heroEquipmentResourceTable.slotType, equipmentProductTable);
 				
-				// A hand item adds to damage. Every other slot adds to hp.
-				if(equipmentProductTable.heroEquipmentResourceTable.slotType == HeroEquipSlotType.HANDITEM)
+				// For the first product, a hand item adds to damage. Every other slot adds to hp.
+				if(i == 0 && equipmentProductTable.heroEquipmentResourceTable.slotType == HeroEquipSlotType.HANDITEM)
 				{
 					damageByItem += equipmentProductTable.attackDamage;
 				}
-				else
+				else if(i == 0)
 				{
 					hpByItem += equipmentProductTable.hp;
 				}

@@ -81,10 +81,13 @@ namespace RenriVo.GUI.Components.Shop
 				normalProductTableList.Add(HeroTable.instance.GetHeroProductTableFromTypeAndLevel(HeroTable.instance.GetSpecialHeroTypeInfoTable(_limitedCountEvent.products[i]).heroType, 30));
 				List<string> equipmentList = HeroTable.instance.GetSpecialHeroTypeInfoTable(_limitedCountEvent.products[i]).heroEquipmentList;
 				HeroObject newHeroObject = Controller.Main.instance.myPlayerDataManager.playerData.heroData.CreateUIHero(heroModel[i], normalProductTableList[i], normalProductTableList[i].id, true);
-				// Item bonuses are reset per product, so after the loop they hold only the last
-				// product's totals, which SetStatus then appends.
-				damageByItem = 0;
-				hpByItem = 0;
+				// Item bonuses hold only the first product's totals, which SetStatus appends to
+				// the first product's stats.
+				if(i == 0)
+				{
+					damageByItem = 0;
+					hpByItem = 0;
+				}
 				HeroEquipmentObject heroEquipmentObject = null;
 				for(int j = 0; j < equipmentList.Count; ++j)
 				{
@@ -97,11 +100,11 @@ namespace RenriVo.GUI.Components.Shop
 
 					// Weapons add to damage, everything else to hp. For example a 40-damage weapon
 					// and two 100-hp armours give +40 damage and +200 hp.
-					if(heroEquipmentProductTable.isWeapon)
+					if(i == 0 && heroEquipmentProductTable.isWeapon)
 					{
 						damageByItem += heroEquipmentProductTable.attackDamage;
 					}
-					else
+					else if(i == 0)
 					{
 						hpByItem += heroEquipmentProductTable.hp;
 					}
