@@ -90,8 +90,8 @@ public class LoadingTipTable : RenriVo.Base.Table {
     }
 
     /// <summary>
-    /// Returns an empty string only if the table is empty. An unknown level falls back to 1, and a
-    /// missing level 1 or an empty tip list throws.
+    /// Returns an empty string if the table or the level's tip list is empty. An unknown level falls
+    /// back to 1, and a missing level 1 throws.
     /// </summary>
     public string GetRandomTip(int townhallLevel) {
         if(dicTipData.Count == 0) {
@@ -100,6 +100,10 @@ public class LoadingTipTable : RenriVo.Base.Table {
 
         if(!dicTipData.ContainsKey(townhallLevel)) {
             townhallLevel = 1;
+        }
+
+        if(dicTipData[townhallLevel].tipList.Count == 0) {
+            return string.Empty;
         }
 
         // Integer Random.Range excludes its upper bound, so the index stays within the list.
