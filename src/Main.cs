@@ -2425,7 +2425,12 @@ public class Main : MonoBehaviour
     public void Quit()
     {
         buildController.enabled = false;
-        Invoke("QuitRightNow", 0.5f);
+        Invoke("QuitAfterDelay", 0.5f);
+    }
+
+    private void QuitAfterDelay()
+    {
+        QuitRightNow(null);
     }
 
     public void QuitRightNow(object arg)

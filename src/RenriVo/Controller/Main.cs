@@ -2398,7 +2398,13 @@ namespace RenriVo.Controller
 		{
 			buildController.enabled = false;
 			// wait for hide notice
-			Invoke("QuitRightNow", 0.5f);
+			Invoke("QuitAfterDelay", 0.5f);
+		}
+		
+		[SkipRename]
+		private void QuitAfterDelay()
+		{
+			QuitRightNow(null);
 		}
 		
 		[SkipRename]
