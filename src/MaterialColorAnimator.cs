@@ -50,9 +50,8 @@ public class MaterialColorAnimator : MonoBehaviour {
 	void OnEnable()
 	{
 		_halfTime = time *0.5f;
-		// The curve spans 0 to _halfTime but is sampled with a 0 to 1 ratio, the same as in
-		// JSpriteVertexColorAnimator.
-		_linearInterpolation = AnimationCurve.Linear(0.0f,from,_halfTime,to);
+		// The curve spans 0 to 1 and is sampled with a 0 to 1 ratio.
+		_linearInterpolation = AnimationCurve.Linear(0.0f,from,1f,to);
 		_currentLoopCount = 0;
 		_accumTime = 0f;
 	}
