@@ -217,9 +217,10 @@ public class MissionWindow : BaseWindow
         Dictionary<string, MissionInfoTable> missionInfoTables = MissionTable.instance.missionInfoTables;
 
         _curChapterNumber = 1;
-        // Open on the chapter of the next playable mission. If nextAvailableMissionId is not in
-        // the table, the dictionary lookup throws.
-        _curChapterNumber = missionInfoTables[missionData.nextAvailableMissionId].chapter;
+        // Open on the chapter of the next playable mission, or chapter 1 when there is none. If
+        // nextAvailableMissionId is not in the table, the dictionary lookup throws.
+        if (!string.IsNullOrEmpty(missionData.nextAvailableMissionId))
+            _curChapterNumber = missionInfoTables[missionData.nextAvailableMissionId].chapter;
         // Chapters beyond the cached array have no object. The window then shows frames but no
         // chapter.
         if (_curChapterNumber > chapterGos.Count())
@@ -706,17 +707,20 @@ public class MissionWindow : BaseWindow
             _isChapterTransitioned = false;
         }
 
-        MissionProgressInfo nextMissionProgressInfo = missionData.GetMissionProgressInfo(missionData.nextAvailableMissionId);
-        MissionButton nextMissionButton = GetMissionButtonByMissionId(missionData.nextAvailableMissionId);
-
-        // The next mission is shown as locked for now, so the unlock animation can reveal it after
-        // the result animation finishes.
-        if (!nextMissionProgressInfo.isLocked && !nextMissionProgressInfo.isComplete)
+        if (!string.IsNullOrEmpty(missionData.nextAvailableMissionId))
         {
-            unlockEffectGo.SetActive(false);
-            nextMissionButton.lockStateGo.SetActive(true);
-            nextMissionButton.openStateGo.SetActive(false);
-            nextMissionButton.doneStateGo.SetActive(false);
+            MissionProgressInfo nextMissionProgressInfo = missionData.GetMissionProgressInfo(missionData.nextAvailableMissionId);
+            MissionButton nextMissionButton = GetMissionButtonByMissionId(missionData.nextAvailableMissionId);
+
+            // The next mission is shown as locked for now, so the unlock animation can reveal it after
+            // the result animation finishes.
+            if (!nextMissionProgressInfo.isLocked && !nextMissionProgressInfo.isComplete)
+            {
+                unlockEffectGo.SetActive(false);
+                nextMissionButton.lockStateGo.SetActive(true);
+                nextMissionButton.openStateGo.SetActive(false);
+                nextMissionButton.doneStateGo.SetActive(false);
+            }
         }
 
         int playerTotalGem = 0;
@@ -1641,15 +1645,18 @@ public class MissionWindow : BaseWindow
         yield return new WaitForSeconds(0.5f);
 
         MissionData missionData = Main.instance.myPlayerDataManager.playerData.missionData;
-        MissionProgressInfo nextMissionProgressInfo = missionData.GetMissionProgressInfo(missionData.nextAvailableMissionId);
-        MissionButton nextMissionButton = GetMissionButtonByMissionId(missionData.nextAvailableMissionId);
-
-        if (!nextMissionProgressInfo.isLocked && !nextMissionProgressInfo.isComplete)
+        if (!string.IsNullOrEmpty(missionData.nextAvailableMissionId))
         {
-            unlockEffectGo.SetActive(true);
-            nextMissionButton.lockStateGo.SetActive(false);
-            nextMissionButton.openStateGo.SetActive(false);
-            nextMissionButton.doneStateGo.SetActive(false);
+            MissionProgressInfo nextMissionProgressInfo = missionData.GetMissionProgressInfo(missionData.nextAvailableMissionId);
+            MissionButton nextMissionButton = GetMissionButtonByMissionId(missionData.nextAvailableMissionId);
+
+            if (!nextMissionProgressInfo.isLocked && !nextMissionProgressInfo.isComplete)
+            {
+                unlockEffectGo.SetActive(true);
+                nextMissionButton.lockStateGo.SetActive(false);
+                nextMissionButton.openStateGo.SetActive(false);
+                nextMissionButton.doneStateGo.SetActive(false);
+            }
         }
 
         gameObject.GetComponent<UIPanel>().Refresh();

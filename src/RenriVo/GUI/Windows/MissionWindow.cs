@@ -428,7 +428,7 @@ namespace RenriVo.GUI.Windows
 
 			// 현재 가능한 chapter 값을 셋팅.
 			_currentChapter = MIN_CHAPTER;
-			if (!missionInfoTables.ContainsKey(missionData.nextAvailableMissionId))
+			if (string.IsNullOrEmpty(missionData.nextAvailableMissionId) || !missionInfoTables.ContainsKey(missionData.nextAvailableMissionId))
 			{
 				return;
 			}
@@ -2088,15 +2088,18 @@ namespace RenriVo.GUI.Windows
 			yield return new WaitForSeconds(0.5f);
 
 			MissionData missionData = Main.instance.myPlayerDataManager.playerData.missionData;
-			MissionProgressInfo nextMissionProgressInfo = missionData.GetMissionProgressInfo(missionData.nextAvailableMissionId);
-			MissionButton nextMissionButton = GetMissionButtonByMissionId(missionData.nextAvailableMissionId, missionData.availableDifficulty);
-
-			if (!nextMissionProgressInfo.isLocked && !nextMissionProgressInfo.isComplete)
+			if (!string.IsNullOrEmpty(missionData.nextAvailableMissionId))
 			{
-				unlockEffectGo.SetActive(true);
-				nextMissionButton.lockStateGo.SetActive(false);
-				nextMissionButton.openStateGo.SetActive(false);
-				nextMissionButton.doneStateGo.SetActive(false);
+				MissionProgressInfo nextMissionProgressInfo = missionData.GetMissionProgressInfo(missionData.nextAvailableMissionId);
+				MissionButton nextMissionButton = GetMissionButtonByMissionId(missionData.nextAvailableMissionId, missionData.availableDifficulty);
+
+				if (!nextMissionProgressInfo.isLocked && !nextMissionProgressInfo.isComplete)
+				{
+					unlockEffectGo.SetActive(true);
+					nextMissionButton.lockStateGo.SetActive(false);
+					nextMissionButton.openStateGo.SetActive(false);
+					nextMissionButton.doneStateGo.SetActive(false);
+				}
 			}
 
 			gameObject.GetComponent<UIPanel>().Refresh();
