@@ -76,7 +76,7 @@ public class MyHeroListButtonMsgHandler : MonoBehaviour {
 		// "배치됨" 도 표시
 		if(buttonHeroObject.currentBgHeroTemple != null && buttonHeroObject.currentBgHeroTempleId != string.Empty)
 		{
-			buttonHeroListComponent.newOrPlacedSprite.gameObject.SetActive(true);
+			buttonHeroListComponent.newOrPlacedSprite.gameObject.SetActive(active);
 			buttonHeroListComponent.newOrPlacedSprite.spriteName = "CommonButton_PlaceButton_Normal";
 		}
 		else
@@ -88,7 +88,7 @@ public class MyHeroListButtonMsgHandler : MonoBehaviour {
 		
 		if(buttonHeroObject.isNewHero)
 		{
-			buttonHeroListComponent.newOrPlacedSprite.gameObject.SetActive(true);
+			buttonHeroListComponent.newOrPlacedSprite.gameObject.SetActive(active);
 			buttonHeroListComponent.newOrPlacedSprite.spriteName = "CommonButton_NewButton_Normal";
 		}
 
