@@ -255,7 +255,7 @@ public class MyHeroWindow : BaseWindow
 			_curBtnMsgHandler.buttonHeroListComponent.selectedEffectGo.SetActive(true);
 		}
 	
-		if (heroManageButton.activeSelf == false)
+		if (heroManageButton.activeSelf == false && btnMsgHandler.buttonHeroObject != null)
 		{
 			heroManageButton.SetActive(true);
 		}
