@@ -679,8 +679,10 @@ public partial class NetworkManager : MonoBehaviour
 	{
 		
 		// Success or failure, the server dictionary is handed to the callback with errorcode and
-		// isSuccess added. A null body would throw on Add when a callback is given.
+		// isSuccess added. A null body is replaced by an empty dictionary.
 		Dictionary<string, object> recvData = item.objDownloaded as Dictionary<string, object>;
+		if (recvData == null)
+			recvData = new Dictionary<string, object>();
 		if (callback != null)
 		{
 			if(CheckServerError(item) == false)
