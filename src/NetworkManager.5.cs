@@ -677,9 +677,9 @@ public partial class NetworkManager : MonoBehaviour {
                 friendInfo.nick = friendInfoDic["nick"] as string;
                 friendInfo.trophy = System.Convert.ToInt32(friendInfoDic["trophy"]);
                 friendInfo.uid = System.Convert.ToInt32(friendInfoDic["uid"]);
-                // guild_uid is narrowed to int here before being stored into the long field, so a
-                // guild uid above int.MaxValue (2,147,483,647) throws during parsing.
-                friendInfo.guildUid = System.Convert.ToInt32(friendInfoDic["guild_uid"]);
+                // guild_uid is converted to long to match the long field, so a guild uid above
+                // int.MaxValue (2,147,483,647) is parsed without overflow.
+                friendInfo.guildUid = System.Convert.ToInt64(friendInfoDic["guild_uid"]);
                 friendInfo.guildName = friendInfoDic["guild_name"] as string;
                 friendInfo.guildTextureId = friendInfoDic["guild_symbol"] as string;
                 waitingList.Add(friendInfo);
