@@ -155,9 +155,12 @@ public class NextBattleWindow : BaseWindow
             secondButtonClickHandler = _initArgs.secondButtonClickHandler;
         }
         
-        // Restores the earlier choice on reopen; the revive item makes the gem cost 0, hence the
-        // label override below.
-        reviveItemCheckBox.isChecked = _initArgs.isReviveItemChecked;
+        // Restores the earlier choice on reopen when the revive item is still usable; the revive
+        // item makes the gem cost 0, hence the label override below.
+        reviveItemCheckBox.isChecked = _initArgs.isReviveItemChecked
+            && Main.instance.myPlayerDataManager.playerData.basicData.reviveItemCount > 0
+            && Main.instance.myPlayerDataManager.playerData.basicData.guildUid > 0
+            && _initArgs.gem > 0;
         
         // reviveItemCheckBox isChecked handling
         if (reviveItemCheckBox.isChecked)

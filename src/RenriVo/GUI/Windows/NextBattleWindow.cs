@@ -195,8 +195,13 @@ namespace RenriVo.GUI.Windows
             }
 
             // The checkbox and the labels below are used without null checks, so they must be
-            // assigned in the prefab.
-            reviveItemCheckBox.isChecked = _initArgs.isReviveItemChecked;
+            // assigned in the prefab. The earlier choice is kept only while a revive item is
+            // still usable, as for enabling the checkbox below.
+            reviveItemCheckBox.isChecked = _initArgs.isReviveItemChecked &&
+                (Main.instance.myPlayerDataManager.playerData.basicData.purchasedReviveItem > 0 ||
+                 Main.instance.myPlayerDataManager.playerData.basicData.reviveItemCount      > 0 &&
+                 Main.instance.myPlayerDataManager.playerData.basicData.guildUid             > 0) &&
+                _initArgs.gem > 0;
 
             // When the revive item is preselected, the gem cost shows 0. Nectar and aether keep
             // their discounted values until the checkbox is toggled.
