@@ -799,7 +799,7 @@ public class NguiController : MonoBehaviour
 	{
 		// 로딩을 사용하지 않기로 설정되어 있다면, 진행하지 않는다.
 		if (ignoreLoading) {
-			yield return null;
+			yield break;
 		}
 
 		// 오브젝트가 없는 것인지 확인한다.
@@ -847,7 +847,7 @@ public class NguiController : MonoBehaviour
 	{
 		// 로딩을 사용하지 않기로 설정되어 있다면, 진행하지 않는다.
 		if (ignoreLoading) {
-			yield return null;
+			yield break;
 		}
 
 		// Asking again for the loading type already shown does nothing.

@@ -979,7 +979,7 @@ namespace RenriVo.GUI
 		{
 			if( ignoreLoading )
 			{
-				yield return null;
+				yield break;
 			}
 
 			// With no loading screen open there is nothing to drive, so the coroutine ends at
@@ -1023,7 +1023,7 @@ namespace RenriVo.GUI
 		{
 			if( ignoreLoading )
 			{
-				yield return null;
+				yield break;
 			}
 
 			// Asking again for the loading type that is already showing does nothing, so its hint
