@@ -94,6 +94,8 @@ public class OneButtonPopup : BasePopup
 		
 		// A close handler is kept only when closing is allowed. Back still calls
 		// OnClickCloseButton, which always dequeues.
+		closeButtonClilckHandler = null;
+		_closeDelegateParam = null;
 		if(enableCloseByUser == true)
 		{
 			if (baseArg.closeButtonClilckHandler != null)
@@ -108,8 +110,8 @@ public class OneButtonPopup : BasePopup
 	{
 		base.Close();
 		
-		titleLabel.text = null;
-		descLabel.text = null;
+		if (titleLabel != null) titleLabel.text = null;
+		if (descLabel != null) descLabel.text = null;
 		mainButtonResourceSprite.spriteName = null;
 		mainButtonLabel.text = null;
 	}
