@@ -1257,9 +1257,9 @@ namespace Player.Basic
                 else
                 {
                     // Example with timeMax 86400: 200000 s costs CalculateGemByTime(27200) + 2 ×
-                    // CalculateGemByTime(86400). The recursive calls receive seconds, not
-                    // milliseconds, and divide by 1000 again.
-                    return CalculateGemByTime(time % timeMax) + Mathf.FloorToInt((time / timeMax) * (CalculateGemByTime(timeMax)));
+                    // CalculateGemByTime(86400). The recursive calls receive milliseconds, so the
+                    // seconds are scaled back up before the call.
+                    return CalculateGemByTime((time % timeMax) * 1000L) + Mathf.FloorToInt((time / timeMax) * (CalculateGemByTime(timeMax * 1000L)));
                 }
             }
         }
@@ -1291,7 +1291,7 @@ namespace Player.Basic
                 }
                 else
                 {
-                    return CalculateGemByTimeForDonation(time % timeMax) + Mathf.FloorToInt((time / timeMax) * (CalculateGemByTimeForDonation(timeMax)));
+                    return CalculateGemByTimeForDonation((time % timeMax) * 1000L) + Mathf.FloorToInt((time / timeMax) * (CalculateGemByTimeForDonation(timeMax * 1000L)));
                 }
             }
 
@@ -1326,7 +1326,7 @@ namespace Player.Basic
                 {
                     // The remainder is cast to int. This is lossless because it is below timeMax,
                     // which is an int.
-                    return CalculateGemByTimeForHeroQuest((int)(time % timeMax)) + Mathf.FloorToInt((time / timeMax) * (CalculateGemByTimeForHeroQuest(timeMax)));
+                    return CalculateGemByTimeForHeroQuest((int)(time % timeMax) * 1000L) + Mathf.FloorToInt((time / timeMax) * (CalculateGemByTimeForHeroQuest(timeMax * 1000L)));
                 }
             }
 
