@@ -177,8 +177,8 @@ namespace Player.BattleLog
         }
 
         /// <summary>
-        /// The key names must match Deserialize, including the lowercase "battle_id". Flags such as
-        /// isWon and the replay publisher are not written, so they are lost on a save and reload.
+        /// The key names must match Deserialize, including the lowercase "battle_id". The replay
+        /// publisher is not written, so it is lost on a save and reload.
         /// </summary>
         public virtual Dictionary<string, object> Serialize()
         {
@@ -210,6 +210,7 @@ namespace Player.BattleLog
             dic.Add("GEM", acquiredDefenceWinRewardGem);
             dic.Add("MYTROPHY", myTrohpy);
             dic.Add("MODE", gameMode);
+            dic.Add("IS_WON", _isWon);
             dic.Add("REPLAY_URL", replayURL);
             dic.Add("REVENGED", revenged);
             dic.Add("EXPIRATIONTIME", expirationTime);
