@@ -673,9 +673,9 @@ namespace Player.Bg
 					{
 						if(i == 0)
 						{
-							// If no troop of this entry fits, the whole duration carries over.
-							// After an earlier fit, the leftover is already set.
-							this.adjustingStartTime = duration;
+							// If no troop of this entry fits, the time left after earlier entries
+							// carries over. After an earlier fit, the leftover is already set.
+							this.adjustingStartTime = duration - (elapsedTime - troopTrainTime);
 						}
 						
 						return;
