@@ -602,8 +602,8 @@ namespace Player.Bg
 		}
 
 		/// <summary>
-		/// Returns on the first foreign cell found: true if it is in tileSelectedList, false if
-		/// not. Cells after it are not checked.
+		/// Returns false on the first foreign cell not in tileSelectedList; cells held by selected
+		/// objects are passed over.
 		/// </summary>
 		public bool CheckTileWithList(int x, int y, int width, int height, BgTileObject value, List<BgTileObject> tileSelectedList)
 		{
@@ -629,7 +629,7 @@ namespace Player.Bg
 						{
 							if (tileSelectedList.Exists(selectedValue => selectedValue == targetObject))
 							{
-								return true;
+								continue;
 							}
 							else
 							{
@@ -3659,6 +3659,7 @@ namespace Player.Bg
 						{
 							targetBgObject = bgObjectList[i];
 						}
+						break;
 					}
 				}
 			}
@@ -3789,8 +3790,8 @@ namespace Player.Bg
 		}
 
 		/// <summary>
-		/// Picks up to count distinct garrisons at random. A filtered pick stays in the pool and is
-		/// retried.
+		/// Picks up to count distinct garrisons at random. A filtered pick is dropped from the pool
+		/// and another is tried.
 		/// </summary>
 		public List<BgObject> GetRandomGarrisonObjects(List<BgType> filter, int count)
 		{
@@ -3810,8 +3811,13 @@ namespace Player.Bg
 
 			for (int i = 0; i < iterationCount; ++i)
 			{
-				// The top bound is exclusive, so the last index is never picked.
-				int ranIndex = UnityEngine.Random.Range(0, originalGarrisonObjList.Count - 1);
+				if (originalGarrisonObjList.Count == 0)
+				{
+					break;
+				}
+
+				// The top bound is exclusive, so every index can be picked.
+				int ranIndex = UnityEngine.Random.Range(0, originalGarrisonObjList.Count);
 				BgObject selectedBgInstance = originalGarrisonObjList[ranIndex];
 
 				bool isFiltered = false;
@@ -3840,6 +3846,7 @@ namespace Player.Bg
 				}
 				else
 				{
+					originalGarrisonObjList.RemoveAt(ranIndex);
 					--i;
 				}
 			}
