@@ -141,16 +141,18 @@ namespace Player.Bg
             try
             {
                 // A type code that Init never registered leaves a null slot here. Invoking it
-                // throws NullReferenceException, which the catch swallows, so the caller receives
-                // null. If Init throws after construction, the partly set up object is still
-                // returned, because bgObj was already assigned.
+                // throws NullReferenceException, which the catch logs, so the caller receives
+                // null. If Init throws after construction, the partly set up object is discarded
+                // and null is returned.
                 bgObj = _createDelegates[(int)bgProductTable.bgType]();
                 bgObj.Init(bgObjectId, bgProductTable, bgData);
                 // Set after Init, so anything Init does cannot yet see the forced flag.
                 bgObj._forcedLevelUpToOne = forcedLevelUpToOne;
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Debug.LogException(e);
+                bgObj = null;
             }
             return bgObj;
         }
