@@ -171,11 +171,11 @@ namespace Player.Bg {
 			int nectarToStore = 0;
 			int goldToStore = 0;
 			removeStartTime = 0;
-			// Refunds gold in full when there is a gold price, otherwise the nectar price, but
-			// never both.
+			// Refunds the gold price and the nectar price in full, each when it is set.
 			if( _bgObject.bgProductTable.priceGold > 0 ) {
 				Main.instance.myPlayerDataManager.playerData.bgData.StoreGold( _bgObject.bgProductTable.priceGold, out goldToStore );
-			}else {
+			}
+			if( _bgObject.bgProductTable.priceNectar > 0 ) {
 				Main.instance.myPlayerDataManager.playerData.bgData.StoreNectar( _bgObject.bgProductTable.priceNectar, out nectarToStore );
 			}
 			_bgObject.bgData.FreeBuilder( _bgObject, true );
