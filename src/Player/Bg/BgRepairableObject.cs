@@ -252,6 +252,11 @@ namespace Player.Bg
 
             BgProductTable currentBgProductTable = this._bgObject.bgData.GetNextUpgradeBgProductTable(this._bgObject.bgProductTable);
 
+            if (currentBgProductTable == null)
+            {
+                return;
+            }
+
             // A builder is held only for timed repairs, so it is freed only when upgradeTime is
             // above zero.
             if (currentBgProductTable.upgradeTime > 0)
@@ -259,12 +264,7 @@ namespace Player.Bg
                 this._bgObject.bgData.FreeBuilder(this._bgObject, false);
             }
 
-            // The refund is read from the table after the repair target unless that target is
-            // level 1.
-            if (currentBgProductTable.level != 1)
-            {
-                currentBgProductTable = this._bgObject.bgData.GetNextUpgradeBgProductTable(currentBgProductTable);
-            }
+            // The refund is read from the repair target table, the one Repair charged.
 
             // Half the price is refunded with integer division. Example: a price of 75 gold
             // returns 37. Gold is checked first here, while Repair checks nectar first.
