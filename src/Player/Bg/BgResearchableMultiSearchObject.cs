@@ -219,6 +219,7 @@ namespace Player.Bg
 						// directly, with no CheckResearchable and without resetting the type to
 						// NONE.
 						this._mainResearchTime = 0;
+						this.isResearching = this._subResearchTime != 0;
 
 						// Throws when the type has no entry in levelList.
 						levelList[mainResearchingItemType]++;
@@ -288,6 +289,7 @@ namespace Player.Bg
 					else
 					{
 						this._subResearchTime = 0;
+						this.isResearching = this._mainResearchTime != 0;
 
 						levelList[subResearchingItemType]++;
 					}
@@ -337,9 +339,8 @@ namespace Player.Bg
 		}
 
 		/// <summary>
-		/// Fills the main slot first, then the sub slot if it is unlocked. The timestamp is set
-		/// before the table is looked up, so a maxed-out type returns false with the slot already
-		/// marked as started.
+		/// Fills the main slot first, then the sub slot if it is unlocked. The table is looked up
+		/// first, so a maxed-out type returns false without starting the slot.
 		/// </summary>
 		public bool Research(ResearchType researchType)
 		{
@@ -354,18 +355,24 @@ namespace Player.Bg
             BgMultiSearchTable currentBgMultiSearchTable = null;
 			if (this._mainResearchTime == 0)
 			{
+				currentBgMultiSearchTable = this.researchData.GetNextUpgradeMultiSearchTable(this.mainResearchingItemType);
+				if (currentBgMultiSearchTable != null)
+				{
                 this.mainResearchTime = JWWW.instance.serverTimestamp.GetCurrentServerTimestamp();
 
-				currentBgMultiSearchTable = this.researchData.GetNextUpgradeMultiSearchTable(this.mainResearchingItemType);
                 RenriVo.Manager.NetworkManager.instance.RequestActionLogMultiSearchResearchStart(this.mainResearchingItemType, eventId);
+				}
 
             }
 			else if (this.researchSlot > 1 && this._subResearchTime == 0)
 			{
+				currentBgMultiSearchTable = this.researchData.GetNextUpgradeMultiSearchTable(this.subResearchingItemType);
+				if (currentBgMultiSearchTable != null)
+				{
                 this.subResearchTime = JWWW.instance.serverTimestamp.GetCurrentServerTimestamp();
 
-				currentBgMultiSearchTable = this.researchData.GetNextUpgradeMultiSearchTable(this.subResearchingItemType);
 				RenriVo.Manager.NetworkManager.instance.RequestActionLogMultiSearchResearchStart(this.subResearchingItemType, eventId);
+				}
 
 			}
 			else
