@@ -131,7 +131,7 @@ namespace Player.Bg {
                     // Remaining time is the upgrade time minus the time elapsed since the start.
                     // For example, 600 minus 650 elapsed gives -50, which means the research is
                     // finished. When there is no next-level table, the remaining time is treated
-                    // as 0 and the research counts as finished.
+                    // as 0 and the slot is cleared without a level-up.
                     long key = (table != null) ? (table.upgradeTime - num) : 0L;
                     this.isResearching = (key > 0L) ? true : false;
                     if (this.isResearching) {
@@ -146,7 +146,10 @@ namespace Player.Bg {
                         // applied here and the timestamp is cleared. The callback path does not
                         // run in this case. mainResearchingItemType is not reset here.
                         this._mainResearchTime = 0L;
-                        this.levelList[this.mainResearchingItemType]++;
+                        this.isResearching = (this.subResearchTime != 0L);
+                        if (table != null) {
+                            this.levelList[this.mainResearchingItemType]++;
+                        }
                     }
                 }
             }
@@ -186,7 +189,10 @@ namespace Player.Bg {
                         }
                     } else {
                         this._subResearchTime = 0L;
-                        this.levelList[this.subResearchingItemType]++;
+                        this.isResearching = (this.mainResearchTime != 0L);
+                        if (table != null) {
+                            this.levelList[this.subResearchingItemType]++;
+                        }
                     }
                 }
             }
@@ -237,18 +243,22 @@ namespace Player.Bg {
                 // next-level table for this same item type.
                 this.mainResearchTime = JWWW.instance.serverTimestamp.GetCurrentServerTimestamp();
                 table = this.troopData.GetNextUpgradeTroopProductTable(this.mainResearchingItemType);
-                NetworkManager.instance.RequestActionLogTroopResearchStart(this.mainResearchingItemType, eventId);
+                if (table != null) {
+                    NetworkManager.instance.RequestActionLogTroopResearchStart(this.mainResearchingItemType, eventId);
+                }
             } else {
                 if ((this.researchSlot <= 1) || (this.subResearchTime != 0L)) {
                     return false;
                 }
                 this.subResearchTime = JWWW.instance.serverTimestamp.GetCurrentServerTimestamp();
                 table = this.troopData.GetNextUpgradeTroopProductTable(this.subResearchingItemType);
-                NetworkManager.instance.RequestActionLogTroopResearchStart(this.subResearchingItemType, eventId);
+                if (table != null) {
+                    NetworkManager.instance.RequestActionLogTroopResearchStart(this.subResearchingItemType, eventId);
+                }
             }
             if (table != null) {
                 // Both costs are spent after the discount is applied. If there is no next level,
-                // nothing is spent, but the slot's start time has already been set.
+                // nothing is spent or logged, and the setter has already cleared the slot.
                 Main.instance.myPlayerDataManager.playerData.bgData.SpendNectar(EventManager.instance.CalcDiscountedValue(table.upgradeNectar, rate));
                 Main.instance.myPlayerDataManager.playerData.bgData.SpendAether(EventManager.instance.CalcDiscountedValue(table.upgradeAether, rate));
             } else {
