@@ -200,9 +200,10 @@ public sealed class CompBgBigBomb : CompBgTrap
 		if (this.isTrapTriggered && !this.isTrapExploded)
 		{
 			this._attackAccTime += Time.deltaTime;
-			// Fires once accumulated time passes the interval; the timer is not reset here.
+			// Fires once accumulated time passes the interval; the timer is reset on firing.
 			if (this._attackAccTime > this._attackInterval)
 			{
+				this._attackAccTime = 0f;
 				this.AttackTargetsInRange();
 			}
 		}
