@@ -22,6 +22,7 @@ public sealed class CompBgCannon : CompBgDefense
 	/// 30 frames used in UpdateRotateTower.
 	/// </summary>
 	private Vector3[] _effectStartPositions = new Vector3[30];
+	private bool _hasEffectStartPositions;
 	private const string EFFECT_START_POSITIONS_GO_NAME = "effectposition/";
 
 	private float _shakeTowerStartTime;
@@ -62,6 +63,7 @@ public sealed class CompBgCannon : CompBgDefense
 		_bgCannon = bgObject as BgCannon;
 
 		base.Init(bgObject);
+		_hasEffectStartPositions = false;
 
 		// Muzzle points and the sprite are only set up when the product table level is above zero.
 		if (_bgCannon.bgProductTable.level > 0)
@@ -83,6 +85,7 @@ public sealed class CompBgCannon : CompBgDefense
 				}
 				// The marker objects are only position sources and are hidden once read.
 				effectPositionGo.SetActive(false);
+				_hasEffectStartPositions = true;
 			}
 			else
 			{
@@ -127,14 +130,15 @@ public sealed class CompBgCannon : CompBgDefense
 	{
 		// Muzzle position follows the frame last chosen in UpdateRotateTower, so rotation must run
 		// before a shot to aim correctly.
-		GameObject shotGo = JPool.instance.Spawn(_bgProductTable.shotName, _effectStartPositions[_currentSprite], Quaternion.identity, Vector3.one * 0.2f);
+		Vector3 startPosition = _hasEffectStartPositions ? _effectStartPositions[_currentSprite] : centerPoint;
+		GameObject shotGo = JPool.instance.Spawn(_bgProductTable.shotName, startPosition, Quaternion.identity, Vector3.one * 0.2f);
 		if (shotGo != null)
 		{
 			CompShot compShot = shotGo.GetComponent<CompShot>();
 			compShot.Shoot(_bgObject, _targetObject);
 			if (!string.IsNullOrEmpty(_bgProductTable.shotFireJEffectName))
 			{
-				JEffect.instance.Play(_bgProductTable.shotFireJEffectName, _effectStartPositions[_currentSprite], Quaternion.identity, Vector3.one);
+				JEffect.instance.Play(_bgProductTable.shotFireJEffectName, startPosition, Quaternion.identity, Vector3.one);
 			}
 		}
 

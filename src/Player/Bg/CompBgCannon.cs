@@ -24,6 +24,7 @@ namespace Player.Bg
 		/// it only when the "effectposition" child exists.
 		/// </summary>
 		private Vector3[] _effectStartPositions = new Vector3[30];
+		private bool _hasEffectStartPositions;
 		private GameObject _rotationDummyGo;
 		private Transform _rotationDummyGoTransform;
 		private JSpritePlane _compJSprite;
@@ -76,6 +77,7 @@ namespace Player.Bg
 			_bgCannon = bgObject as BgCannon;
 
 			base.Init(bgObject);
+			_hasEffectStartPositions = false;
 
 			// 포신이 움직이는 타워인지 검사. level이 0부터 시작
 			if (_bgCannon.bgProductTable.level > 0)
@@ -104,6 +106,7 @@ namespace Player.Bg
 					// The parent is enabled only so Find can reach children and world positions
 					// can be read, then hidden again.
 					effectPositionGo.SetActive(false);
+					_hasEffectStartPositions = true;
 				}
 				else
 				{
@@ -156,7 +159,8 @@ namespace Player.Bg
 		{
 			// Spawn point follows the sprite direction currently shown, so the shot leaves from
 			// the visible barrel.
-			GameObject shotGo = JPool.instance.Spawn(_bgProductTable.shotName, _effectStartPositions[_currentSprite], Quaternion.identity,
+			Vector3 startPosition = _hasEffectStartPositions ? _effectStartPositions[_currentSprite] : centerPoint;
+			GameObject shotGo = JPool.instance.Spawn(_bgProductTable.shotName, startPosition, Quaternion.identity,
 														Vector3.one * 0.2f);
 			if (shotGo != null)
 			{
@@ -167,7 +171,7 @@ namespace Player.Bg
 
 				if (!string.IsNullOrEmpty(_bgProductTable.shotFireJEffectName))
 				{
-					JEffect.instance.Play(_bgProductTable.shotFireJEffectName, _effectStartPositions[_currentSprite], Quaternion.identity, Vector3.one);
+					JEffect.instance.Play(_bgProductTable.shotFireJEffectName, startPosition, Quaternion.identity, Vector3.one);
 				}
 			}
 
