@@ -83,9 +83,9 @@ namespace Player.Bg
             }
             
             List<Player.Troop.TroopObject> list = null;
-            // With both ground and air set, only the air list is asked for.
+            // With both ground and air set, ground and air troops are asked for together.
             if( isAttackGround && isAttackAir ) {
-                list = playerData.troopData.GetAliveDeployedAirTroopObjectsOrderByDistance(attackStartPosition, _bgObject.attackRange);
+                list = playerData.troopData.GetAliveDeployedTroopObjectsOrderByDistance(attackStartPosition, _bgObject.attackRange);
             }
             else if( isAttackGround && !isAttackAir ) {
                 list = playerData.troopData.GetAliveDeployedGroundTroopObjectsOrderByDistance(attackStartPosition, _bgObject.attackRange);
