@@ -145,8 +145,8 @@ public abstract class CompBgTileObject : CompBgObject
         }
 #endregion
 
-        // Damaged objects start with their model hidden.
-        if(bgObject is Player.Common.Interface.IDestructible && (bgObject as Player.Common.Interface.IDestructible).progressHP != 1f)
+        // Objects that are already destroyed start with their model hidden.
+        if(bgObject is Player.Common.Interface.IDestructible && (bgObject as Player.Common.Interface.IDestructible).progressHP <= 0f)
         {
             resourceGo.SetActive(false);
         }

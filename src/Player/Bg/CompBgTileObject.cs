@@ -180,8 +180,8 @@ namespace Player.Bg
 				}
 			}
 
-			// Objects that are not at full HP start with their model hidden.
-			if(bgObject is IDestructible && (bgObject as IDestructible).progressHP != 1f) {
+			// Objects that are already destroyed start with their model hidden.
+			if(bgObject is IDestructible && (bgObject as IDestructible).progressHP <= 0f) {
 				resourceGo.SetActive(false);
 			}
 
