@@ -174,7 +174,7 @@ namespace Player.Bg
 		{
 			base.UpdateMono();
 
-			if (Main.instance.gameMode == Main.GameModeType.BUILD || Main.instance.gameMode == Main.GameModeType.EDIT)
+			if (Main.instance.gameMode == Main.GameModeType.BUILD || Main.instance.gameMode == Main.GameModeType.EDIT || Main.instance.gameMode == Main.GameModeType.EDIT_GUILD)
 			{
 				// Rearms a trap in build or edit once it has been recharged, reversing the flag
 				// set in Init.
