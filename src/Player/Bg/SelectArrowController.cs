@@ -302,7 +302,7 @@ namespace Player.Bg
                     SetGuideArrowPos(position, true);
 
                     int listCount = Main.instance.currentController.multiSelectableObjectGroup.bgMultiSelectableObjectList.Count;
-                    for (int i = 0; i < listCount; i++)
+                    for (int i = 0; i < listCount && i < floorSelectedTileList.Count; i++)
                     {
                         floorSelectedTileList[i].SetActive(true);
                     }
@@ -396,7 +396,7 @@ namespace Player.Bg
             SetGuideArrowPos(position, true);
 
             int listCount = Main.instance.currentController.multiSelectableObjectGroup.bgMultiSelectableObjectList.Count;
-            for (int i = 0; i < listCount; i++)
+            for (int i = 0; i < listCount && i < floorSelectedTileList.Count; i++)
             {
                 floorSelectedTileList[i].SetActive(true);
             }
