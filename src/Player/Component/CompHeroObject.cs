@@ -1090,6 +1090,9 @@ namespace Player.Component
                             // HeroEquipSlotType and looked up in goEquipList.
                             foreach(int partID in countPartsID)
                             {
+                                if (!goEquipList.ContainsKey((HeroEquipSlotType)partID) || goEquipList[(HeroEquipSlotType)partID] == null || !goEquipList[(HeroEquipSlotType)partID].goParts)
+                                    continue;
+
                                 UnityEngine.Component[] tempSmrs = goEquipList[(HeroEquipSlotType)partID].goParts.GetComponentsInChildren<SkinnedMeshRenderer>();
 
                                 // A compressed part must carry at least two skinned renderers. The
@@ -1110,7 +1113,7 @@ namespace Player.Component
                         {
                             for (int k = 0; k < removePartsID.Length; k++)
                             {
-                                if (goEquipList[(HeroEquipSlotType)removePartsID[k]] != null)
+                                if (goEquipList.ContainsKey((HeroEquipSlotType)removePartsID[k]) && goEquipList[(HeroEquipSlotType)removePartsID[k]] != null)
                                 {
                                     if ((bool)goEquipList[(HeroEquipSlotType)removePartsID[k]].goParts)
                                     {
@@ -2680,7 +2683,7 @@ namespace Player.Component
             {
                 if (GoEffectCompleteSleep == null)
                 {
-                    GoEffectSleep = JEffect.instance.Play("Bg_Sleeping_Beauty_hero", transform.position, Quaternion.identity, Vector3.one);
+                    GoEffectCompleteSleep = JEffect.instance.Play("Bg_Sleeping_Beauty_hero", transform.position, Quaternion.identity, Vector3.one);
                 }
             }
         }
