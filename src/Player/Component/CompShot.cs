@@ -267,6 +267,11 @@ namespace Player.Component {
                 // each frame so it still hits the same spot while the target moves.
                 _targetPositionOffset = targetPos - targetGo.transform.position;
             }
+            else
+            {
+                _targetTransform = null;
+                _targetPositionOffset = Vector3.zero;
+            }
 
             _startPosition = transform.position;
             _startTime = Time.time;
