@@ -29,6 +29,7 @@ namespace Player.Component.Utilities {
 		private float _startTime = 0f;
 		private Material _tileCanDeployMaterial;								//可部署地板材質
 		private int verticesLength;
+		private int verticesWidth;
 
 		//取得可部署區域的meshFilter, 綁定材質
 		void Awake() {
@@ -65,15 +66,15 @@ namespace Player.Component.Utilities {
 			_mesh.Clear();
 			_mesh.vertices = vertices;
 			verticesLength = _mesh.vertices.Length;
+			verticesWidth = BgData.MAP_WIDTH;
 		}
 
 		public void ChangeArea(int width, int height){
 			BgData.ChangeMapSize(width, height);
 			
 			int verticesL = BgData.MAP_WIDTH * BgData.MAP_HEIGHT * 4;
-			// Vertices are rebuilt only when the tile count changes; a size change keeping width
-			// times height still reuses the old grid.
-			if(verticesLength != verticesL){
+			// Vertices are rebuilt when the tile count or the row width changes.
+			if(verticesLength != verticesL || verticesWidth != BgData.MAP_WIDTH){
 				this.CreateVertices();
 			}
 		}
