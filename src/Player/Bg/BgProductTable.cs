@@ -403,7 +403,7 @@ namespace Player.Bg
                 value.desc = LocalizationSystem.LocalizationTable.instance.GetString(isBuildModeOnly);
 
                 isBuildModeOnly = table.GetValue(i, moveSpeedKeyIndex);
-                value.moveSpeed = !string.IsNullOrEmpty(isBuildModeOnly) ? Convert.ToSingle(isBuildModeOnly) : 0;
+                value.moveSpeed = !string.IsNullOrEmpty(isBuildModeOnly) ? Convert.ToSingle(isBuildModeOnly, System.Globalization.CultureInfo.InvariantCulture) : 0;
 
                 isBuildModeOnly = table.GetValue(i, hpKeyIndex);
                 value.hp = !string.IsNullOrEmpty(isBuildModeOnly) ? Convert.ToInt32(isBuildModeOnly) : 0;
@@ -441,10 +441,10 @@ namespace Player.Bg
                 value.isAttackAir = !string.IsNullOrEmpty(isBuildModeOnly) ? Convert.ToInt32(isBuildModeOnly) > 0 : false;
 
                 isBuildModeOnly = table.GetValue(i, attackIntervalKeyIndex);
-                value.attackInterval = !string.IsNullOrEmpty(isBuildModeOnly) ? Convert.ToSingle(isBuildModeOnly) : 0;
+                value.attackInterval = !string.IsNullOrEmpty(isBuildModeOnly) ? Convert.ToSingle(isBuildModeOnly, System.Globalization.CultureInfo.InvariantCulture) : 0;
 
                 isBuildModeOnly = table.GetValue(i, splashRangeKeyIndex);
-                value.splashRange = !string.IsNullOrEmpty(isBuildModeOnly) ? Convert.ToSingle(isBuildModeOnly) : 0;
+                value.splashRange = !string.IsNullOrEmpty(isBuildModeOnly) ? Convert.ToSingle(isBuildModeOnly, System.Globalization.CultureInfo.InvariantCulture) : 0;
 
                 value.shotName = table.GetValue(i, shotNameKeyIndex);
                 if (!string.IsNullOrEmpty(value.shotName))

@@ -12,7 +12,7 @@ namespace Player.Guardian
 		// 1. skill checker create.
 		public void Init(Player.Hero.BaseHeroObject baseHeroObject, string value, SkillChecker parent)
 		{
-			this.value = Convert.ToSingle(value);
+			this.value = Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 			_heroObject = baseHeroObject;
 		}
 		

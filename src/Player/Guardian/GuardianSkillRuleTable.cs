@@ -49,7 +49,7 @@ namespace Player.Guardian
                 // Only "t" in any letter case counts as true; an empty cell is false.
                 instance.loop = string.IsNullOrEmpty(value) == false ? value.ToLower().Equals("t") : false;
                 value = table.GetValue(i, columnCoolTime);
-                instance.coolTime = string.IsNullOrEmpty(value) == false ? System.Convert.ToSingle(value) : 0.0f;
+                instance.coolTime = string.IsNullOrEmpty(value) == false ? System.Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture) : 0.0f;
 
                 int count = 0;
                 // Reads SkillTrigger1/Value1, SkillTrigger2/Value2, and so on, stopping at the

@@ -184,7 +184,7 @@ namespace Player.Mission
 
 				hadesMissionTable.missionId = table.GetValue(rowIndex, missionIdKey);
 
-				hadesMissionTable.attackTime = System.Convert.ToSingle(table.GetValue(rowIndex, attackTimeKey));
+				hadesMissionTable.attackTime = System.Convert.ToSingle(table.GetValue(rowIndex, attackTimeKey), System.Globalization.CultureInfo.InvariantCulture);
 
 				// The sector text is upper-cased before enum parsing, so the table may use any
 				// case. An unknown name throws.

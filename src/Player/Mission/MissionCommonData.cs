@@ -273,9 +273,9 @@ namespace Player.Mission
 											: (DefenseWaveType)System.Enum.Parse(typeof(DefenseWaveType), table.GetValue(r, computeType).ToUpper()));
 				
 				tempValue = table.GetValue(r, lifeTimeKey);
-				defenseMissionWave.lifeTime = !string.IsNullOrEmpty(tempValue) ? System.Convert.ToSingle(tempValue) : 0;
+				defenseMissionWave.lifeTime = !string.IsNullOrEmpty(tempValue) ? System.Convert.ToSingle(tempValue, System.Globalization.CultureInfo.InvariantCulture) : 0;
 				// The time column has no blank guard, so an empty cell fails Convert.ToSingle.
-				defenseMissionWave.time = System.Convert.ToSingle(table.GetValue(r, timeStampKey));
+				defenseMissionWave.time = System.Convert.ToSingle(table.GetValue(r, timeStampKey), System.Globalization.CultureInfo.InvariantCulture);
 				defenseMissionWave.name = table.GetValue(r, nameKey);
 				defenseMissionWave.deploySector = (DeploySector)System.Enum.Parse(typeof(DeploySector), table.GetValue(r, deploySectorKey).ToUpper());
 
@@ -288,7 +288,7 @@ namespace Player.Mission
 				defenseMissionWave.count = System.Convert.ToInt32(table.GetValue(r, troopCountKey));
 
 				tempValue = table.GetValue(r, timeLimitKey);
-				defenseMissionWave.timeLimit = !string.IsNullOrEmpty(tempValue) ? System.Convert.ToSingle(table.GetValue(r, timeLimitKey)) : 0;
+				defenseMissionWave.timeLimit = !string.IsNullOrEmpty(tempValue) ? System.Convert.ToSingle(table.GetValue(r, timeLimitKey), System.Globalization.CultureInfo.InvariantCulture) : 0;
 
 				tempValue = table.GetValue(r, goldRewardKey);
 				defenseMissionWave.goldReward = !string.IsNullOrEmpty(tempValue) ? System.Convert.ToInt32(table.GetValue(r, goldRewardKey)) : 0;

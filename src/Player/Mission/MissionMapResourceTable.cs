@@ -68,16 +68,16 @@ namespace Player.Mission
 					BgData.MAP_HEIGHT;
 
 				value = table.GetValue(i,scrollMinXIndex);
-				missionMapResourceTable.scrollMinX = !string.IsNullOrEmpty(value) ? Convert.ToSingle(value) : 
+				missionMapResourceTable.scrollMinX = !string.IsNullOrEmpty(value) ? Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture) : 
 					0f;
 				value = table.GetValue(i,scrollMaxXIndex);
-				missionMapResourceTable.scrollMaxX = !string.IsNullOrEmpty(value) ? Convert.ToSingle(value) : 
+				missionMapResourceTable.scrollMaxX = !string.IsNullOrEmpty(value) ? Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture) : 
 					0f;
 				value = table.GetValue(i,scrollMinZIndex);
-				missionMapResourceTable.scrollMinZ = !string.IsNullOrEmpty(value) ? Convert.ToSingle(value) : 
+				missionMapResourceTable.scrollMinZ = !string.IsNullOrEmpty(value) ? Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture) : 
 					0f;
 				value = table.GetValue(i,scrollMaxZIndex);
-				missionMapResourceTable.scrollMaxZ = !string.IsNullOrEmpty(value) ? Convert.ToSingle(value) : 
+				missionMapResourceTable.scrollMaxZ = !string.IsNullOrEmpty(value) ? Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture) : 
 					0f;
 
 				// A duplicate id throws on Add and stops the load.

@@ -19,9 +19,9 @@ namespace Player.Skill
       string value;
       
       value = table.GetValue(row, "startDamage", true);
-      this.startDamage = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.startDamage = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "endDamage", true);
-      this.endDamage = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.endDamage = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 
       // The base parse must run first because it fills desc and skillDamageDesc, which are both
       // used here as template and argument.
@@ -47,11 +47,11 @@ namespace Player.Skill
       value = table.GetValue(row, "lifeTime", true);
       // lifeTime is read again here from the row and overwrites whatever the base parse stored,
       // before it is used in the description.
-      this.lifeTime = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.lifeTime = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "interval", true);
-      this.interval = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.interval = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "damage", true);
-      this.damage = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.damage = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 
       // The description template takes lifeTime as argument 0 and the localized damage text as
       // argument 1.
@@ -85,9 +85,9 @@ namespace Player.Skill
       
       string value;
       value = table.GetValue(row, "damageIncreaseRate", true);
-      this.damageIncreaseRate = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.damageIncreaseRate = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "range", true);
-      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 
       // Rates are stored as fractions and shown as percents: 0.3 is formatted as 30.
       desc = string.Format(this.desc, damageIncreaseRate*100);
@@ -111,11 +111,11 @@ namespace Player.Skill
       string value;
       
       value = table.GetValue(row, "timeBetweenPulses", true);
-      this.timeBetweenPulses = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.timeBetweenPulses = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "healingPerPulse", true);
-      this.healingPerPulse = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.healingPerPulse = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "range", true);
-      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 
       // Only the healing per pulse is shown; interval and range are not in the text.
       desc = string.Format(this.desc, healingPerPulse);
@@ -138,9 +138,9 @@ namespace Player.Skill
       string value;
 
       value = table.GetValue(row, "startDamage", true);
-      this.startDamage = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.startDamage = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "endDamage", true);
-      this.endDamage = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.endDamage = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 
       desc = string.Format(this.desc, LocalizationSystem.LocalizationTable.instance.GetString(skillDamageDesc));
     }
@@ -169,21 +169,21 @@ namespace Player.Skill
       base.Parse(table, row);
       string value;
       value = table.GetValue(row, "moveDuration", true);
-      this.moveDuration = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.moveDuration = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "moveDamageInterval", true);
-      this.moveDamageInterval = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.moveDamageInterval = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "moveDamage", true);
-      this.moveDamage = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.moveDamage = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "stayDuration", true);
-      this.stayDuration = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.stayDuration = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "stayDamageInterval", true);
-      this.stayDamageInterval = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.stayDamageInterval = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "stayDamage", true);
-      this.stayDamage = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.stayDamage = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "range", true);
-      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "skillScale", true);
-      this.skillScale = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.skillScale = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       // All eight columns fall back to 0 when blank, so a row missing an interval keeps a zero
       // interval here.
       desc = string.Format(this.desc, LocalizationSystem.LocalizationTable.instance.GetString(skillDamageDesc));
@@ -231,7 +231,7 @@ namespace Player.Skill
       string value;
 
       value = table.GetValue(row, "dmgPercent", true);
-      this.dmgPercent = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.dmgPercent = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 
       desc = string.Format(this.desc, LocalizationSystem.LocalizationTable.instance.GetString(skillDamageDesc));
     }
@@ -264,19 +264,19 @@ namespace Player.Skill
       string value = string.Empty;
 
       value = table.GetValue(row, "minimumRange", true);
-      this.minimumRange = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.minimumRange = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "damage", true);
-      this.damage = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.damage = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "hpRatioForSize", true);
-      this.hpRatioForSize = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.hpRatioForSize = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "maximumRange", true);
-      this.maximumRange = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.maximumRange = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "maximumSize", true);
-      this.maximumSize = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.maximumSize = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "lifeTime", true);
-      this.lifeTime = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.lifeTime = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "coolTime", true);
-      this.coolTime = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.coolTime = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
     }
 
     public static SkillCommonTable Create()
@@ -295,9 +295,9 @@ namespace Player.Skill
       string value;
       
       value = table.GetValue(row, "damageIncreaseRate", true);
-      this.damageIncreaseRate = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.damageIncreaseRate = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "range", true);
-      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       // lifeTime comes from the base parse, so the template expects duration as argument 0 and the
       // percent rate as argument 1.
       desc = string.Format(this.desc, this.lifeTime, damageIncreaseRate*100);
@@ -319,7 +319,7 @@ namespace Player.Skill
       string value;
       
       value = table.GetValue(row, "freezeRange", true);
-      this.freezeRange = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.freezeRange = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 
       // Only the base lifeTime is shown; freezeRange does not appear in the description.
       desc = string.Format(this.desc, this.lifeTime);
@@ -343,11 +343,11 @@ namespace Player.Skill
       string value;
       
       value = table.GetValue(row, "timeBetweenPulses", true);
-      this.timeBetweenPulses = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.timeBetweenPulses = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "healingPerPulse", true);
-      this.healingPerPulse = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.healingPerPulse = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "range", true);
-      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 
       desc = string.Format(this.desc, healingPerPulse);
     }
@@ -370,7 +370,7 @@ namespace Player.Skill
       value = table.GetValue(row, "range", true);
       // Unlike most columns, range has no empty-cell fallback, so a blank cell makes
       // Convert.ToSingle throw.
-      this.range = Convert.ToSingle(value);
+      this.range = Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 
       desc = string.Format(this.desc, this.lifeTime);
     }
@@ -390,7 +390,7 @@ namespace Player.Skill
 
       value = table.GetValue(row, "range", true);
       // Range has no empty-cell fallback here either; a blank cell throws instead of becoming 0.
-      this.range = Convert.ToSingle(value);
+      this.range = Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 
       desc = string.Format(this.desc, this.lifeTime);
     }
@@ -409,10 +409,10 @@ namespace Player.Skill
       string value;
       
       value = table.GetValue(row, "range", true);
-      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       // coolTime is read again from this row and replaces the value set by the base parse.
       value = table.GetValue(row, "coolTime", true);
-      this.coolTime = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.coolTime = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       // Range and coolTime are not shown; the description only gets the base lifeTime.
       desc = string.Format(this.desc, this.lifeTime);
     }
@@ -439,22 +439,22 @@ namespace Player.Skill
       string value = string.Empty;
 
       value = table.GetValue(row, "range", true);
-      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "hitRange", true);
-      this.hitRange = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.hitRange = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "damagePerHit", true);
-      this.damagePerHit = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.damagePerHit = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "totalHit", true);
       // The hit count must be an integer; a decimal value throws.
       this.totalHit = string.IsNullOrEmpty(value) ? 0 : Convert.ToInt32(value);
       value = table.GetValue(row, "effectTime", true);
-      this.effectTime = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.effectTime = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "damageDelay", true);
-      this.damageDelay = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.damageDelay = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       // The audio id is kept as read, with no fallback, so it may be empty.
       this.spotEffectAudioId = table.GetValue(row, "spotEffectAudioId", true);
       value = table.GetValue(row, "spotEffectAudioDelayTime", true);
-      this.spotEffectAudioDelayTime = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.spotEffectAudioDelayTime = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 
       desc = string.Format(this.desc, LocalizationSystem.LocalizationTable.instance.GetString(skillDamageDesc));
     }
@@ -480,18 +480,18 @@ namespace Player.Skill
       string value = string.Empty;
 
       value = table.GetValue(row, "range", true);
-      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "summonDelay", true);
-      this.summonDelay = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.summonDelay = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "troopTotalCount", true);
       this.troopTotalCount = string.IsNullOrEmpty(value) ? 0 : Convert.ToInt32(value);
       // coolTime is read again from this row and replaces the base value, and is needed before the
       // clamp below.
       value = table.GetValue(row, "coolTime", true);
-      this.coolTime = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.coolTime = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 
       value = table.GetValue(row, "troopLifeTime", true);
-      this.troopLifeTime = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.troopLifeTime = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       // The clamp keeps troopLifeTime between 0 and coolTime, so coolTime must be read before it;
       // a row with no coolTime gives 0 and forces troopLifeTime to 0. Example: troopLifeTime 12
       // with coolTime 8 becomes 8.
@@ -549,7 +549,7 @@ namespace Player.Skill
       string value;
 
       value = table.GetValue(row, "damage", true);
-      this.damage = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.damage = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "range", true);
       // Range is parsed as an integer, so a decimal value such as 2.5 in the table makes
       // Convert.ToInt32 throw.
@@ -577,9 +577,9 @@ namespace Player.Skill
       string value;
       
       value = table.GetValue(row, "rangeMultiplier", true);
-      this.rangeMultiplier = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.rangeMultiplier = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "range", true);
-      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       // The multiplier is shown as a percent: 0.2 is formatted as 20.
       desc = string.Format(this.desc, this.rangeMultiplier*100);
     }
@@ -602,7 +602,7 @@ namespace Player.Skill
       value = table.GetValue(row, "ratio", true);
       // The table column holds a percentage, stored here as a fraction: a value of 25 becomes
       // 0.25, and the description multiplies it back to show 25.
-      this.reflectRatio = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value) * 0.01f;
+      this.reflectRatio = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture) * 0.01f;
 
       // Shows the ratio as a percent again, so the text matches the number typed in the table.
       desc = string.Format(this.desc, reflectRatio * 100);
@@ -624,9 +624,9 @@ namespace Player.Skill
       string value;
       
       value = table.GetValue(row, "damageReductionRate", true);
-      this.damageReductionRate = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.damageReductionRate = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "range", true);
-      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 
       // The reduction rate is shown as a percent: 0.15 is formatted as 15.
       desc = string.Format(this.desc, damageReductionRate*100);
@@ -649,9 +649,9 @@ namespace Player.Skill
       string value;
       
       value = table.GetValue(row, "damageIncreaseRate", true);
-      this.damageIncreaseRate = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.damageIncreaseRate = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "range", true);
-      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 
       desc = string.Format(this.desc, damageIncreaseRate*100);
     }
@@ -674,11 +674,11 @@ namespace Player.Skill
       string value;
       
       value = table.GetValue(row, "movementSpeedIncreaseRate", true);
-      this.movementSpeedIncreaseRate = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.movementSpeedIncreaseRate = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "attackIntervalWithdrawRate", true);
-      this.attackIntervalWithdrawRate = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.attackIntervalWithdrawRate = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "range", true);
-      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 
       // Only the movement speed rate is shown, as a percent; the attack interval rate is not in
       // the text.
@@ -705,9 +705,9 @@ namespace Player.Skill
       string value;
       
       value = table.GetValue(row, "range", true);
-      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "explosionRange", true);
-      this.explosionRange = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.explosionRange = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
     }
     public static SkillCommonTable Create()
     {
@@ -727,14 +727,14 @@ namespace Player.Skill
       string value;
       
       value = table.GetValue(row, "range", true);
-      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "summonDelay", true);
-      this.summonDelay = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.summonDelay = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "summonCount", true);
       this.summonCount = string.IsNullOrEmpty(value) ? 0 : Convert.ToInt32(value);
       // coolTime is read again from this row and replaces the value set by the base parse.
       value = table.GetValue(row, "coolTime", true);
-      this.coolTime = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.coolTime = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "troopId", true);
       this.troopId = string.IsNullOrEmpty(value) ? 0 : Convert.ToInt32(value);
 
@@ -762,9 +762,9 @@ namespace Player.Skill
       value = table.GetValue(row, "troopId", true);
       this.troopId = string.IsNullOrEmpty(value) ? 0 : Convert.ToInt32(value);
       value = table.GetValue(row, "range", true);
-      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.range = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "summonInterval", true);
-      this.summonInterval = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value);
+      this.summonInterval = string.IsNullOrEmpty(value) ? 0 : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
       value = table.GetValue(row, "summonCount", true);
       this.summonCount = string.IsNullOrEmpty(value) ? 0 : Convert.ToInt32(value);
       value = table.GetValue(row, "maxSummonCount", true);

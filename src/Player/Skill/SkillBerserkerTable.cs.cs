@@ -15,9 +15,9 @@ namespace Player.Skill
 
 			string value = table.GetValue(row, "speedIncreaseRate", true);
 			// A missing or empty cell reads as 0, so the stat is unchanged.
-			speedIncreaseRate = string.IsNullOrEmpty(value) ? 0f : Convert.ToSingle(value);
+			speedIncreaseRate = string.IsNullOrEmpty(value) ? 0f : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
             value = table.GetValue(row, "attackIntervaldecreaseRate", true);
-			attackIntervalDecreaseRate = string.IsNullOrEmpty(value) ? 0f : Convert.ToSingle(value);
+			attackIntervalDecreaseRate = string.IsNullOrEmpty(value) ? 0f : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
             // The description gets the speed rate as a percent. Example: 0.25 shows as 25.
             desc = string.Format(desc, speedIncreaseRate*100f);
 

@@ -66,7 +66,7 @@ namespace Player.Skill
 
 			{
 				string value = table.GetValue(row, "delay", false);
-				delay = string.IsNullOrEmpty(value) ? 0f : Convert.ToSingle(value);
+				delay = string.IsNullOrEmpty(value) ? 0f : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			skillType = (SkillType)Enum.Parse(typeof(SkillType), table.GetValue(row, "skillType", true).ToUpper());
 			{
@@ -80,11 +80,11 @@ namespace Player.Skill
 			shortDesc = LocalizationTable.instance.GetString(tableKey);
 			{
 				string value = table.GetValue(row, "lifeTime", false);
-				lifeTime = string.IsNullOrEmpty(value) ? 0f : Convert.ToSingle(value);
+				lifeTime = string.IsNullOrEmpty(value) ? 0f : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			{
 				string value = table.GetValue(row, "coolTime", false);
-				coolTime = string.IsNullOrEmpty(value) ? 0f : Convert.ToSingle(value);
+				coolTime = string.IsNullOrEmpty(value) ? 0f : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 				// coolTime is raised to at least lifeTime. Example: lifeTime 10 and coolTime 6
 				// give 10, so the executor never leaves Executing before the effect ends.
 				if (coolTime < lifeTime)

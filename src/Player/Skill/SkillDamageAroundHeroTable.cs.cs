@@ -19,12 +19,12 @@ namespace Player.Skill
 
 			{
 				string value = table.GetValue(row, "damage", true);
-				damage = string.IsNullOrEmpty(value) ? 0f : Convert.ToSingle(value);
+				damage = string.IsNullOrEmpty(value) ? 0f : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			{
 				string value = table.GetValue(row, "damageInterval", true);
 				// The table column is named damageInterval but is stored as tick.
-				tick = string.IsNullOrEmpty(value) ? 0f : Convert.ToSingle(value);
+				tick = string.IsNullOrEmpty(value) ? 0f : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			{
 				string value = table.GetValue(row, "range", true);
@@ -33,11 +33,11 @@ namespace Player.Skill
 			}
 			{
 				string value = table.GetValue(row, "bloodsuckrate", true);
-				bloodSuckRate = string.IsNullOrEmpty(value)? 0f : Convert.ToSingle(value);
+				bloodSuckRate = string.IsNullOrEmpty(value)? 0f : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			{
 				string value = table.GetValue(row,"targetdamage", true);
-				targetHeroDamage = string.IsNullOrEmpty(value)? 0f : Convert.ToSingle(value);
+				targetHeroDamage = string.IsNullOrEmpty(value)? 0f : Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 			}
             // Fills the localized description with lifeTime, so the text must use {0} for the
             // duration.

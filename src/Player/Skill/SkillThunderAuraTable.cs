@@ -21,10 +21,10 @@ namespace Player.Skill
 			string temp;
 			
 			temp = table.GetValue(row, "damageToAdd", true);
-			damageToAdd = !string.IsNullOrEmpty(temp) ? System.Convert.ToSingle(temp) : 0f;
+			damageToAdd = !string.IsNullOrEmpty(temp) ? System.Convert.ToSingle(temp, System.Globalization.CultureInfo.InvariantCulture) : 0f;
 			
 			temp = table.GetValue(row, "range", true);
-			range = !string.IsNullOrEmpty(temp) ? System.Convert.ToSingle(temp) : 0f;
+			range = !string.IsNullOrEmpty(temp) ? System.Convert.ToSingle(temp, System.Globalization.CultureInfo.InvariantCulture) : 0f;
 			
 			// The description text is used as a format string with damageToAdd as argument {0}, so
 			// it must hold no stray braces.

@@ -24,19 +24,19 @@ namespace Player.Skill
 			string	temp;
 			
 			temp = table.GetValue(row, "splashRange", true);
-			splashRange = !string.IsNullOrEmpty(temp) ? System.Convert.ToSingle(temp) : 0f;
+			splashRange = !string.IsNullOrEmpty(temp) ? System.Convert.ToSingle(temp, System.Globalization.CultureInfo.InvariantCulture) : 0f;
 			
 			temp = table.GetValue(row, "movementSpeedIncreaseRate", true);
-			movementSpeedIncreaseRate = !string.IsNullOrEmpty(temp) ? System.Convert.ToSingle(temp) : 0f;
+			movementSpeedIncreaseRate = !string.IsNullOrEmpty(temp) ? System.Convert.ToSingle(temp, System.Globalization.CultureInfo.InvariantCulture) : 0f;
 			
 			temp = table.GetValue(row, "attackSpeedIncreaseRate", true);
-			attackSpeedIncreaseRate = !string.IsNullOrEmpty(temp) ? System.Convert.ToSingle(temp) : 0f;
+			attackSpeedIncreaseRate = !string.IsNullOrEmpty(temp) ? System.Convert.ToSingle(temp, System.Globalization.CultureInfo.InvariantCulture) : 0f;
 			
 			temp = table.GetValue(row, "selfHealRate", true);
-			selfHealRate = !string.IsNullOrEmpty(temp) ? System.Convert.ToSingle(temp) : 0f;
+			selfHealRate = !string.IsNullOrEmpty(temp) ? System.Convert.ToSingle(temp, System.Globalization.CultureInfo.InvariantCulture) : 0f;
 			
 			temp = table.GetValue(row, "selfHealInterval", true);
-			selfHealInterval = !string.IsNullOrEmpty(temp) ? System.Convert.ToSingle(temp) : 0f;
+			selfHealInterval = !string.IsNullOrEmpty(temp) ? System.Convert.ToSingle(temp, System.Globalization.CultureInfo.InvariantCulture) : 0f;
 			
 			// Only lifeTime, read by base.Parse, is put into the description as {0}. None of the
 			// fields parsed here appear in it.

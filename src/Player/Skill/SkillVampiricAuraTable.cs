@@ -18,12 +18,12 @@ namespace Player.Skill
 			string temp;
 			
 			temp = table.GetValue(row, "bloodSuckingRate", true);
-			bloodSuckingRate = !string.IsNullOrEmpty(temp) ? System.Convert.ToSingle(temp) : 0f;
+			bloodSuckingRate = !string.IsNullOrEmpty(temp) ? System.Convert.ToSingle(temp, System.Globalization.CultureInfo.InvariantCulture) : 0f;
 			// Negative rates from the table are clamped to 0.
 			if (bloodSuckingRate < 0) bloodSuckingRate = 0;
 			
 			temp = table.GetValue(row, "range", true);
-			range = !string.IsNullOrEmpty(temp) ? System.Convert.ToSingle(temp) : 0f;
+			range = !string.IsNullOrEmpty(temp) ? System.Convert.ToSingle(temp, System.Globalization.CultureInfo.InvariantCulture) : 0f;
 			
 			// The rate is shown as a percent. For example, 0.15 is shown as 15 in the description.
 			desc		= string.Format(desc, bloodSuckingRate * 100f);

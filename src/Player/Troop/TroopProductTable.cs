@@ -270,14 +270,14 @@ namespace Player.Troop
                 value = t.GetValue(index, key_hp);
                 // Rounds a float cell half up, e.g. "12.5" becomes 13. This holds only for
                 // non-negative values, because the cast truncates toward zero.
-                d.hp = (int)(((!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value) : 0f) + 0.5f);
+                d.hp = (int)(((!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture) : 0f) + 0.5f);
                 value = t.GetValue(index, key_attackDamage);
-                d.attackDamage = (int)(((!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value) : 0f) + 0.5f);
+                d.attackDamage = (int)(((!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture) : 0f) + 0.5f);
                 value = t.GetValue(index, key_isGroundTroop);
                 // Only "T" or "t" reads as true. Any other text, including "TRUE", is false.
                 d.isGroundTroop = (!string.IsNullOrEmpty(value)) ? (value.ToUpper().Equals("T")) : false;
                 value = t.GetValue(index, key_housingSpace);
-                d.housingSpace = (int)(((!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value) : 0f) + 0.5f);
+                d.housingSpace = (int)(((!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture) : 0f) + 0.5f);
                 value = t.GetValue(index, key_isAttackGround);
                 d.isAttackGround = (!string.IsNullOrEmpty(value)) ? (value.ToUpper().Equals("T")) : false;
                 value = t.GetValue(index, key_isAttackAir);
@@ -285,24 +285,24 @@ namespace Player.Troop
                 value = t.GetValue(index, key_numAttackBeforeDestruction);
                 d.numAttackBeforeDestruction = (!string.IsNullOrEmpty(value)) ? Convert.ToInt32(value) : 0;
                 value = t.GetValue(index, key_attackInterval);
-                d.attackInterval = (!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value) : 0f;
+                d.attackInterval = (!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture) : 0f;
                 value = t.GetValue(index, key_attackAniTime);
-                d.attackAniTime = (!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value) : 0f;
+                d.attackAniTime = (!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture) : 0f;
                 value = t.GetValue(index, key_movementSpeed);
-                d.movementSpeed = (!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value) : 0f;
+                d.movementSpeed = (!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture) : 0f;
                 value = t.GetValue(index, key_damageMultiplier);
-                d.damageMultiplier = (!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value) : 0f;
+                d.damageMultiplier = (!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture) : 0f;
                 value = t.GetValue(index, key_attackRange);
-                d.attackRange = (!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value) : 0f;
+                d.attackRange = (!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture) : 0f;
                 value = t.GetValue(index, key_splashDamageRange);
-                d.splashDamageRange = (!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value) : 0f;
+                d.splashDamageRange = (!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture) : 0f;
                 value = t.GetValue(index, key_isRangeAttack);
                 d.isRangeAttack = (!string.IsNullOrEmpty(value)) ? (value.ToUpper().Equals("T")) : false;
                 value = t.GetValue(index, key_isHeroTargetPriorityHigh);
                 d.isHeroTargetPriorityHigh = (!string.IsNullOrEmpty(value)) ? (value.ToUpper().Equals("T")) : false;
                 value = t.GetValue(index, key_heroSearchRange);
                 // An empty cell gives 1000 here, not 0.
-                d.heroSearchRange = (!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value) : 1000f;
+                d.heroSearchRange = (!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture) : 1000f;
                 value = t.GetValue(index, key_shotName);
                 d.shotName = value;
                 value = t.GetValue(index, key_deploySoundId);
@@ -348,7 +348,7 @@ namespace Player.Troop
                 value = t.GetValue(index, key_chainCount);
                 d.chainCount = ((!string.IsNullOrEmpty(value)) ? Convert.ToInt32(value) : 0);
                 value = t.GetValue(index, key_chainRange);
-                d.chainRange = ((!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value) : 0f);
+                d.chainRange = ((!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture) : 0f);
                 // The chain list is built from attackDamage as already rounded above, so
                 // attackDamage must be parsed before this step.
                 if (d.chainCount != 0)
@@ -372,11 +372,11 @@ namespace Player.Troop
                 }
 
                 value = t.GetValue(index, key_bloodSuckRate);
-                d.bloodSuckRate = ((!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value) : 0f);
+                d.bloodSuckRate = ((!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture) : 0f);
                 value = t.GetValue(index, key_hadesMissionReviveCost);
                 d.hadesMissionReviveCost = ((!string.IsNullOrEmpty(value)) ? Convert.ToInt32(value) : 0);
                 value = t.GetValue(index, key_produceCoolTime);
-                d.produceCoolTime = ((!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value) : 0f);
+                d.produceCoolTime = ((!string.IsNullOrEmpty(value)) ? Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture) : 0f);
                 tableList.Add(d.id, d);
             }
             return tableList;

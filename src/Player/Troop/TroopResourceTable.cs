@@ -62,11 +62,11 @@ namespace Player.Troop
 
                 d.thumnailName = t.GetValue(index, key_thumnailName);
                 d.modelType = (ModelType)Enum.Parse(typeof(ModelType), t.GetValue(index, key_modelType).ToUpper());
-                d.scale = Convert.ToSingle(t.GetValue(index, key_scale));
-                d.yOffset = Convert.ToSingle(t.GetValue(index, key_yOffset));
-                d.rangeAttackYOffset = Convert.ToSingle(t.GetValue(index, key_rangeAttackYOffset));
-                d.effectYOffset = Convert.ToSingle(t.GetValue(index, key_effectYOffset));
-                d.attackDelay = Convert.ToSingle(t.GetValue(index, key_attackDelay));
+                d.scale = Convert.ToSingle(t.GetValue(index, key_scale), System.Globalization.CultureInfo.InvariantCulture);
+                d.yOffset = Convert.ToSingle(t.GetValue(index, key_yOffset), System.Globalization.CultureInfo.InvariantCulture);
+                d.rangeAttackYOffset = Convert.ToSingle(t.GetValue(index, key_rangeAttackYOffset), System.Globalization.CultureInfo.InvariantCulture);
+                d.effectYOffset = Convert.ToSingle(t.GetValue(index, key_effectYOffset), System.Globalization.CultureInfo.InvariantCulture);
+                d.attackDelay = Convert.ToSingle(t.GetValue(index, key_attackDelay), System.Globalization.CultureInfo.InvariantCulture);
                 d.troopType = (TroopType)Enum.Parse(typeof(TroopType), t.GetValue(index, key_troopType).ToUpper());
 
                 // resourceName must have at least two '_'-separated parts. For "A_B_C" the path is

@@ -852,9 +852,9 @@ namespace RenriVo.Base
             // The project's own table parser over the raw text; GetValue takes a row index and a
             // column name.
             var csv = new RenriVo.AssistantSystem.J.JInOut.Table(tableText);
-            // Convert.ToSingle and the other Convert calls parse with the current culture, so a
-            // decimal comma or point in the cell must match the device culture.
-            fsmNextStateDelay = Convert.ToSingle(csv.GetValue(1, "fsmNextStateDelay"));
+            // Decimal cells are read with the invariant culture, so they hold a decimal point on
+            // every device.
+            fsmNextStateDelay = Convert.ToSingle(csv.GetValue(1, "fsmNextStateDelay"), System.Globalization.CultureInfo.InvariantCulture);
             // The table gives this in seconds; multiplying by 1000 stores milliseconds, so 180
             // becomes 180000. Values above about 2,147,483 seconds overflow an int.
             attackScoutTime = Convert.ToInt32(csv.GetValue(1, "attackScoutTime"))*1000;
@@ -863,9 +863,9 @@ namespace RenriVo.Base
             attackTime = Convert.ToInt32(csv.GetValue(1, "attackTime")) * 1000;
             // Stored in milliseconds: the table value in seconds times 1000.
             hadesMissionTime = Convert.ToInt32(csv.GetValue(1, "hadesMissionTime")) * 1000;
-            autoDeployIntervalTime = Convert.ToSingle(csv.GetValue(1, "autoDeployIntervalTime"));
-            autoDeployStartTime = Convert.ToSingle(csv.GetValue(1, "autoDeployStartTime"));
-            deployRandomPosition = Convert.ToSingle(csv.GetValue(1, "deployRandomPosition"));
+            autoDeployIntervalTime = Convert.ToSingle(csv.GetValue(1, "autoDeployIntervalTime"), System.Globalization.CultureInfo.InvariantCulture);
+            autoDeployStartTime = Convert.ToSingle(csv.GetValue(1, "autoDeployStartTime"), System.Globalization.CultureInfo.InvariantCulture);
+            deployRandomPosition = Convert.ToSingle(csv.GetValue(1, "deployRandomPosition"), System.Globalization.CultureInfo.InvariantCulture);
             // The table gives a whole-number percentage; times 0.01 stores a fraction, so 150
             // becomes 1.5. A decimal in the cell makes Convert.ToInt32 round it to the nearest
             // integer first, halves going to even.
@@ -937,15 +937,15 @@ namespace RenriVo.Base
             recoverPercentageForNormalBgObject= Convert.ToInt32(csv.GetValue(1, "recoverPercentageForNormalBgObject"));
             villagerMovementSpeed = Convert.ToInt32(csv.GetValue(1, "villagerMovementSpeed"));
             villagerStandProbability = Convert.ToInt32(csv.GetValue(1, "villagerStandProbability"));
-            doubleTouchedIntervalTime = Convert.ToSingle(csv.GetValue(1, "doubleTouchedIntervalTime"));
-            scrollMinX = Convert.ToSingle(csv.GetValue(1, "scrollMinX"));
-            scrollMaxX = Convert.ToSingle(csv.GetValue(1, "scrollMaxX"));
-            scrollMinZ = Convert.ToSingle(csv.GetValue(1, "scrollMinZ"));
-            scrollMaxZ = Convert.ToSingle(csv.GetValue(1, "scrollMaxZ"));
-            guildFortScrollMinX = Convert.ToSingle(csv.GetValue(1, "guildFortScrollMinX"));
-            guildFortScrollMaxX = Convert.ToSingle(csv.GetValue(1, "guildFortScrollMaxX"));
-            guildFortScrollMinZ = Convert.ToSingle(csv.GetValue(1, "guildFortScrollMinZ"));
-            guildFortScrollMaxZ = Convert.ToSingle(csv.GetValue(1, "guildFortScrollMaxZ"));
+            doubleTouchedIntervalTime = Convert.ToSingle(csv.GetValue(1, "doubleTouchedIntervalTime"), System.Globalization.CultureInfo.InvariantCulture);
+            scrollMinX = Convert.ToSingle(csv.GetValue(1, "scrollMinX"), System.Globalization.CultureInfo.InvariantCulture);
+            scrollMaxX = Convert.ToSingle(csv.GetValue(1, "scrollMaxX"), System.Globalization.CultureInfo.InvariantCulture);
+            scrollMinZ = Convert.ToSingle(csv.GetValue(1, "scrollMinZ"), System.Globalization.CultureInfo.InvariantCulture);
+            scrollMaxZ = Convert.ToSingle(csv.GetValue(1, "scrollMaxZ"), System.Globalization.CultureInfo.InvariantCulture);
+            guildFortScrollMinX = Convert.ToSingle(csv.GetValue(1, "guildFortScrollMinX"), System.Globalization.CultureInfo.InvariantCulture);
+            guildFortScrollMaxX = Convert.ToSingle(csv.GetValue(1, "guildFortScrollMaxX"), System.Globalization.CultureInfo.InvariantCulture);
+            guildFortScrollMinZ = Convert.ToSingle(csv.GetValue(1, "guildFortScrollMinZ"), System.Globalization.CultureInfo.InvariantCulture);
+            guildFortScrollMaxZ = Convert.ToSingle(csv.GetValue(1, "guildFortScrollMaxZ"), System.Globalization.CultureInfo.InvariantCulture);
             // Read as an integer and widened to float, so a fractional cell value is rounded
             // before it is stored.
             broadcastingWaitingTime = Convert.ToInt32(csv.GetValue(1, "broadcastingWaitingTime"));
@@ -1212,7 +1212,7 @@ namespace RenriVo.Base
             everyplayRecordingWarningTime = Convert.ToInt32(csv.GetValue(1, "everyplayRecordingWarningTime"));
             everyplayRecordingStopTime = Convert.ToInt32(csv.GetValue(1, "everyplayRecordingStopTime"));
 
-            MoveToMousePosTime = Convert.ToSingle(csv.GetValue(1, "MoveToMousePosTime"));
+            MoveToMousePosTime = Convert.ToSingle(csv.GetValue(1, "MoveToMousePosTime"), System.Globalization.CultureInfo.InvariantCulture);
 
             vipWarningDay = Convert.ToInt32(csv.GetValue(1, "vipWarningDay"));
 

@@ -94,7 +94,7 @@ namespace RenriVo.Base
                 record.name = LocalizationSystem.LocalizationTable.instance.GetString( table.GetValue(i, nameIndex ) );
                 record.trackingName = table.GetValue(i, trackingNameIndex );
                 record.thumbnailPath = table.GetValue(i, thumbnailPathIndex );
-                record.cost = (float)System.Convert.ToDouble( table.GetValue( i, costIndex ) );
+                record.cost = (float)System.Convert.ToDouble( table.GetValue( i, costIndex ) , System.Globalization.CultureInfo.InvariantCulture);
                 record.gems = System.Convert.ToInt32( table.GetValue(i, gemsIndex ) );
 				record.vipPoint = System.Convert.ToInt32( table.GetValue(i, vipPointIndex ) );
 				record.imagePath = table.GetValue(i, imagePathIndex );
@@ -326,7 +326,7 @@ namespace RenriVo.Base
                 record.productId = System.Convert.ToInt32(table.GetValue(i, productIdIndex));
                 record.name = LocalizationSystem.LocalizationTable.instance.GetString(table.GetValue(i, nameIndex));
                 record.thumbnailPath = table.GetValue(i, thumbnailPathIndex);
-                record.showLimit = System.Convert.ToSingle(table.GetValue(i, showLimitIndex));
+                record.showLimit = System.Convert.ToSingle(table.GetValue(i, showLimitIndex), System.Globalization.CultureInfo.InvariantCulture);
                 record.percentage = System.Convert.ToInt32(table.GetValue(i, percentageIndex));
                 int productType = System.Convert.ToInt32(table.GetValue(i, resourceTypeIndex));
                 // Values other than 1, 2 or 3 leave productType at the enum's default value, with
