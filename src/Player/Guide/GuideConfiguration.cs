@@ -66,11 +66,7 @@ namespace Player.Guide
             {
                 if (IsGuideTargetRelationCheckRequired())
                 {
-                    if (IsTargetContextMatch())
-                    {
-                        return _staticGui;
-                    }
-                    else
+                    if (IsTargetContextMatch() == false)
                     {
                         return null;
                     }
