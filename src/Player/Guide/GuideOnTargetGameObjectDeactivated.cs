@@ -57,7 +57,7 @@ namespace Player.Guide
                 }
             }
 
-            if (_staticGameObject.activeSelf == false)
+            if (_staticGameObject != null && _staticGameObject.activeSelf == false)
             {
                 return true;
             }
