@@ -976,6 +976,7 @@ namespace Player.Guild
                 }
             }
 
+            masterList = new List<long>();
             if (dic.ContainsKey("master"))
             {
                 List<object> listUid = dic.GetObject("master") as List<object>;
@@ -1049,8 +1050,8 @@ namespace Player.Guild
                             info.guildStatus = "newbie";
 
 
-                        // masterList is null if this dictionary had no "master" key, in which case
-                        // a member with no "role" throws here.
+                        // masterList is empty if this dictionary had no "master" key, in which case
+                        // no member is matched as master here.
                         for (int j = 0; j < masterList.Count; j++)
                         {
                             if (masterList[j] == info.uid)
@@ -1089,8 +1090,8 @@ namespace Player.Guild
                     {
                         List<object> buffList = buffData.GetObject("LIST") as List<object>;
 
-                        // This path does not skip repeated troop types, unlike
-                        // DeserializeBuffData, so two buff ids for one troop type make Add throw.
+                        // Like DeserializeBuffData, this path keeps only the first buff id for
+                        // each troop type.
                         if (_activeBuffList.Count > 0)
                             _activeBuffList.Clear();            // 일단 제거하고 보유중인 버프만 넣는다, 반복문 도는 숫자도 작으니
 
@@ -1098,7 +1099,7 @@ namespace Player.Guild
                         {
                             string id = buffList[i] as string;
                             GuildBuffTable table = GuildTable.instance.GetBuffTableFromId(id);
-                            if (table != null)
+                            if (table != null && _activeBuffList.ContainsKey(table.troopType) == false)
                                 _activeBuffList.Add(table.troopType, table);
                         }
                     }
