@@ -178,7 +178,7 @@ namespace Player.Guild
 						}
 						
 						// check leader
-						for (int j = 0; j < this.masterList.Count; j++)
+						for (int j = 0; this.masterList != null && j < this.masterList.Count; j++)
 						{
 							if (this.masterList[j] == user.uid)
 							{

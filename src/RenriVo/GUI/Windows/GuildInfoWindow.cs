@@ -191,10 +191,8 @@ namespace RenriVo.GUI.Windows
 								guildUserInfo.guildStatus = "newbie";
 							}
 														
-							// masterList is only assigned when "master" is present, so a response
-							// with members that lack a role but no "master" key reaches this loop
-							// with masterList unset.
-							for(int j = 0 ; j < masterList.Count ; ++j)
+							// masterList is only assigned when "master" is present.
+							for(int j = 0 ; masterList != null && j < masterList.Count ; ++j)
 							{									
 								if(masterList[j] == guildUserInfo.uid)
 								{
