@@ -445,8 +445,7 @@ namespace Player.Guild
 	public static class GuildTournamentRewardTable
 	{
 		/// <summary>
-		/// Static list that is never cleared, so every call to Parse appends another full set of
-		/// rows to the entries already there.
+		/// Static list that each successful load clears and fills again with a full set of rows.
 		/// </summary>
 		public static List<int> guildTournamentReward = new List<int>();
 
@@ -466,6 +465,7 @@ namespace Player.Guild
 
 
 			RenriVo.AssistantSystem.J.JInOut.Table table = new RenriVo.AssistantSystem.J.JInOut.Table(rewardAsset.text);
+			guildTournamentReward.Clear();
 			// Unlike the other parsers this loop starts at row 0 and reads column 1, so a header
 			// row is read as data too. When int.TryParse fails it sets value to 0, so both
 			// branches add an entry and each row yields exactly one list item.
