@@ -17,7 +17,7 @@ namespace Player.Hero.FSM
 {
     /// <summary>
     /// Every 0.5 s, scans nearby tracking cells and enemy tiles for a target. It then reports
-    /// REACHED_TARGET when within attackRange + fixedRange, and drops the target beyond 12 units.
+    /// REACHED_TARGET when within attackRange + fixedRange (fixedRange alone for a tile), and drops the target beyond 12 units.
     /// </summary>
     public class SearchTarget : BaseHeroFSM//, IStateStrategy<HeroTransitionType, HeroStateType>
     {
@@ -88,9 +88,9 @@ namespace Player.Hero.FSM
                 }
 
                 float _distance = Vector3.Distance(_compHeroObject.attackablePosition, _compHeroObject.targetObject.attackablePosition);
-                // fixedRange comes from the last FindTarget call. For a tile it adds half the
-                // tile's inner size, so range is measured to the tile's edge.
-                if (_distance < _baseHeroObject.heroProductTable.attackRange + fixedRange)
+                // fixedRange comes from the last FindTarget call. For a tile it already holds
+                // attackRange plus half the tile's inner size, so range is measured to the tile's edge.
+                if (_distance < (_compHeroObject.targetObject is BgObject ? 0f : _baseHeroObject.heroProductTable.attackRange) + fixedRange)
                 {
                     _compHeroObject.fsm.PerformTransition(HeroTransitionType.REACHED_TARGET, true);
                 }
@@ -155,7 +155,7 @@ namespace Player.Hero.FSM
                     }
 
                     // Sets IsMoveableTarget and fixedRange only for kinds the hero can attack.
-                    // Otherwise the values from an earlier target are kept.
+                    // Other candidates are skipped.
                     if (_baseHeroObject.heroProductTable.isAttackGround && targetList[i].isGroundType
                         || _baseHeroObject.heroProductTable.isAttackAir && !targetList[i].isGroundType)
                     {
@@ -172,6 +172,10 @@ namespace Player.Hero.FSM
                             _compHeroObject.IsMoveableTarget = true;
                             fixedRange = 1.0f;
                         }
+                    }
+                    else
+                    {
+                        continue;
                     }
 
                     // The candidate is taken only when this check returns true. The end point is
