@@ -101,9 +101,10 @@ namespace Player.Hero.Handler
 
 				if(_findPathFinished != null)
 				{
-					_findPathFinished(token, path);
-					// Cleared so each request fires its callback only once.
+					PathFinder.FindPathFinished finished = _findPathFinished;
+					// Cleared before delivery so each request fires its callback only once.
 					_findPathFinished = null;
+					finished(token, path);
 				}
 			}
 		}

@@ -94,9 +94,10 @@ namespace Player.Hero.Handler
 
                 if (_findPathFinished != null)
                 {
-                    _findPathFinished(token, path);
-                    // Cleared after delivery so one request reaches the caller at most once.
+                    PathFinder.FindPathFinished finished = _findPathFinished;
+                    // Cleared before delivery so one request reaches the caller at most once.
                     _findPathFinished = null;
+                    finished(token, path);
                 }
 
             }
