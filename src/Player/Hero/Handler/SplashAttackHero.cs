@@ -106,8 +106,10 @@ namespace Player.Hero.Handler
 			}
 
 			// heroList stays null when the hero can hit neither ground nor air.
-			foreach (BaseHeroObject hero in heroList) {
-				(hero.compHeroObject as IDestructible).Damage(_baseHeroObject.attackDamage, transform.forward, _baseHeroObject.compHeroObject);
+			if (heroList != null) {
+				foreach (BaseHeroObject hero in heroList) {
+					(hero.compHeroObject as IDestructible).Damage(_baseHeroObject.attackDamage, transform.forward, _baseHeroObject.compHeroObject);
+				}
 			}
 		}
 		
