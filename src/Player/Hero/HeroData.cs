@@ -2137,6 +2137,37 @@ namespace Player.Hero
 					foreach (KeyValuePair<string, object> current in dictionary2)
 					{
 						HeroEquipSlotType key = (HeroEquipSlotType)((int)Enum.Parse(typeof(HeroEquipSlotType), current.Key.ToUpper()));
+						Dictionary<string, object> dictionary3 = current.Value as Dictionary<string, object>;
+						if (dictionary3 != null)
+						{
+							HeroEquipmentObject heroEquipmentObject = new HeroEquipmentObject();
+							if (dictionary3.ContainsKey("PID"))
+							{
+								string key2 = dictionary3.GetString("PID");
+								HeroEquipmentProductTable heroEquipmentProductTable = HeroTable.instance.heroEquipmentProductTables[key2];
+								if (heroEquipmentProductTable != null)
+								{
+									heroEquipmentObject.heroEquipmentProductTable = heroEquipmentProductTable;
+								}
+							}
+							if (dictionary3.ContainsKey("UP_LV"))
+							{
+								heroEquipmentObject.upgradeLevel = dictionary3.GetInt("UP_LV");
+							}
+							if (dictionary3.ContainsKey("SPEED"))
+							{
+								heroEquipmentObject.wingSpeedBase = dictionary3.GetFloat("SPEED");
+							}
+							if (dictionary3.ContainsKey("HP"))
+							{
+								heroEquipmentObject.wingHpBase = dictionary3.GetInt("HP");
+							}
+							if (dictionary3.ContainsKey("DAMAGE"))
+							{
+								heroEquipmentObject.wingDamageBase = dictionary3.GetInt("DAMAGE");
+							}
+							dictionary.Add(key, heroEquipmentObject);
+						}
 					}
 				}
 				if (dicData.ContainsKey("is_limited"))
@@ -2152,8 +2183,7 @@ namespace Player.Hero
 			if (!string.IsNullOrEmpty(productId))
 			{
 				heroObject = this.CreateNewHeroById(heroId, productId);
-				// Init runs again with the empty equipment map; the equipment keys are parsed but
-				// nothing is added to the map.
+				// Init runs again with the equipment map parsed from the reply.
 				heroObject.Init(heroId, this, heroObject.heroProductTable, dictionary, string.Empty);
 				heroObject.isLimited = flag;
 				heroObject.transcendStep = num;
