@@ -160,7 +160,7 @@ namespace Player.Hero
 				row.coolTime = string.IsNullOrEmpty(valueStr) ? 0 : System.Convert.ToInt32(valueStr) * 1000;
 				
 				valueStr = table.GetValue(i, colMovementSpeed);
-				row.movementSpeed = string.IsNullOrEmpty(valueStr) ? 0.0f : System.Convert.ToSingle(valueStr);
+				row.movementSpeed = string.IsNullOrEmpty(valueStr) ? 0.0f : System.Convert.ToSingle(valueStr, System.Globalization.CultureInfo.InvariantCulture);
 				
 				valueStr = table.GetValue(i, colIsGroundHero);
 				// Only "T", in either case, means true; any other non-empty text is false.
@@ -175,19 +175,19 @@ namespace Player.Hero
 				row.isAttackAir = string.IsNullOrEmpty(valueStr) ? false : true;
 				
 				valueStr = table.GetValue(i, colAttackRange);
-				row.attackRange = string.IsNullOrEmpty(valueStr) ? 0.0f : System.Convert.ToSingle(valueStr);
+				row.attackRange = string.IsNullOrEmpty(valueStr) ? 0.0f : System.Convert.ToSingle(valueStr, System.Globalization.CultureInfo.InvariantCulture);
 				
 				valueStr = table.GetValue(i, colAttackInterval);
-				row.attackInterval = string.IsNullOrEmpty(valueStr) ? 0.0f : System.Convert.ToSingle(valueStr);
+				row.attackInterval = string.IsNullOrEmpty(valueStr) ? 0.0f : System.Convert.ToSingle(valueStr, System.Globalization.CultureInfo.InvariantCulture);
 				
 				valueStr = table.GetValue(i, colAttackAniTime);
-				row.attackAniTime = string.IsNullOrEmpty(valueStr) ? 0.0f : System.Convert.ToSingle(valueStr);
+				row.attackAniTime = string.IsNullOrEmpty(valueStr) ? 0.0f : System.Convert.ToSingle(valueStr, System.Globalization.CultureInfo.InvariantCulture);
 				
 				valueStr = table.GetValue(i, colSplashDamageRange);
-				row.splashDamageRange = string.IsNullOrEmpty(valueStr) ? 0.0f : System.Convert.ToSingle(valueStr);
+				row.splashDamageRange = string.IsNullOrEmpty(valueStr) ? 0.0f : System.Convert.ToSingle(valueStr, System.Globalization.CultureInfo.InvariantCulture);
 				
 				valueStr = table.GetValue(i, colDamageMultiplier);
-				row.damageMultiplier = string.IsNullOrEmpty(valueStr) ? 0.0f : System.Convert.ToSingle(valueStr);
+				row.damageMultiplier = string.IsNullOrEmpty(valueStr) ? 0.0f : System.Convert.ToSingle(valueStr, System.Globalization.CultureInfo.InvariantCulture);
 				
 				valueStr = table.GetValue(i, colFavoriteTargetBgType);
 				// The cell is uppercased before Enum.Parse, so its text must match a
@@ -221,9 +221,8 @@ namespace Player.Hero
 				row.shotName = valueStr;
 				
 				valueStr = table.GetValue(i, colSellPriceNectar);
-				// Unlike the other numeric columns, there is no empty check here, so
-				// Convert.ToInt32 throws on an empty sell price.
-				row.sellPriceNectar = System.Convert.ToInt32(valueStr);
+				// Like the other numeric columns, an empty sell price reads as 0.
+				row.sellPriceNectar = string.IsNullOrEmpty(valueStr) ? 0 : System.Convert.ToInt32(valueStr);
 				
 				valueStr = table.GetValue(i, colPriceGem);
 				row.priceGem = string.IsNullOrEmpty(valueStr) ? 0 : System.Convert.ToInt32(valueStr);
