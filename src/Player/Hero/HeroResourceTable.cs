@@ -114,7 +114,7 @@ namespace Player.Hero
 				
 				row.id = table.GetValue(i, colId);
 				row.heroFaceTextureName = table.GetValue(i, colThumbnail);//Icon 없이 Thumbnail사용한다.
-				row.rangeAttackDamageYOffset = System.Convert.ToSingle(table.GetValue(i, colRangeAttackDamageYOffset));
+				row.rangeAttackDamageYOffset = System.Convert.ToSingle(table.GetValue(i, colRangeAttackDamageYOffset), System.Globalization.CultureInfo.InvariantCulture);
 				row._bone = table.GetValue(i, colBone);
 				row._controller = table.GetValue(i, colController);
 				for (int j=0;j<heroEquipSlotTypeNames.Length;j++)
