@@ -62,7 +62,7 @@ namespace Player.Hero
                 {
                     string str = ii.ToString();
                     value = J_Table.GetValue(i, str, true);
-                    rowData._probabilityList.Add(string.IsNullOrEmpty(value) ? 0.0f : System.Convert.ToSingle(value));
+                    rowData._probabilityList.Add(string.IsNullOrEmpty(value) ? 0.0f : System.Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture));
                 }
 
                 tableDic.Add(rowData);

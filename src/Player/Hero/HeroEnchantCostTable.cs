@@ -58,11 +58,11 @@ namespace Player.Hero
                 string value    = J_Table.GetValue(i, gradeIndex);
                 rowData.grade   = string.IsNullOrEmpty(value) ?     0    : System.Convert.ToInt32(value);
                 value           = J_Table.GetValue(i, nectarRateIndex);
-                // Convert.ToSingle parses using the current culture, so the decimal separator in
-                // the table has to match it.
-                rowData.nectarRate = string.IsNullOrEmpty(value) ?   0f   : System.Convert.ToSingle(value);
+                // Convert.ToSingle parses using the invariant culture, so the decimal separator in
+                // the table is a point.
+                rowData.nectarRate = string.IsNullOrEmpty(value) ?   0f   : System.Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
                 value           = J_Table.GetValue(i, aetherRateIndex);
-                rowData.aetherRate = string.IsNullOrEmpty(value) ?   0f   : System.Convert.ToSingle(value);
+                rowData.aetherRate = string.IsNullOrEmpty(value) ?   0f   : System.Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
 
                 tableDic.Add(rowData.id, rowData);
             }

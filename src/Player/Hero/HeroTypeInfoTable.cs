@@ -128,9 +128,9 @@ namespace Player.Hero
 				valueString = table.GetValue(i, heroPortalEnergyIndex);
 				info.portalEnergy = !string.IsNullOrEmpty(valueString) ? Convert.ToInt32(valueString) : 0;
 				valueString = table.GetValue(i, produceCoolTimeIndex);
-				// The cool time is read with Convert.ToSingle, which follows the current culture's
+				// The cool time is read with Convert.ToSingle using the invariant culture's
 				// decimal separator.
-				info.produceCoolTime = !string.IsNullOrEmpty(valueString) ? Convert.ToSingle(valueString) : 0.0f;
+				info.produceCoolTime = !string.IsNullOrEmpty(valueString) ? Convert.ToSingle(valueString, System.Globalization.CultureInfo.InvariantCulture) : 0.0f;
 				valueString = table.GetValue(i, heroCommentIndex);
 				if (!string.IsNullOrEmpty(valueString))
 					info.heroCommentList.Add(valueString);

@@ -76,7 +76,7 @@ namespace Player.Hero
 				valueString = table.GetValue(i, hpIndex);
 				info.hp = Convert.ToInt32(valueString);
 				valueString = table.GetValue(i, speedIndex);
-				info.speed = Convert.ToSingle(valueString);
+				info.speed = Convert.ToSingle(valueString, System.Globalization.CultureInfo.InvariantCulture);
 				valueString = table.GetValue(i, damageIndex);
 				info.damage = Convert.ToInt32(valueString);
 				valueString = table.GetValue(i, costStoneGradeIndex);
