@@ -50,10 +50,11 @@ namespace Player.Hero
 			}
 
 			// "_all" fits every hero; otherwise the body tag in the item id must also appear in
-			// the hero type. Since "_woman" contains "_man", a "_man" wing also matches "_woman"
-			// heroes.
+			// the hero type. Since "_woman" contains "_man", the "_man" check excludes "_woman" on
+			// both sides.
 			if (equipProductTableId.Contains("_all") ||
-				(equipProductTableId.Contains("_man") && heroProductTable.heroType.Contains("_man")) ||
+				(equipProductTableId.Contains("_man") && !equipProductTableId.Contains("_woman") &&
+					heroProductTable.heroType.Contains("_man") && !heroProductTable.heroType.Contains("_woman")) ||
 				(equipProductTableId.Contains("_woman") && heroProductTable.heroType.Contains("_woman")) ||
 				(equipProductTableId.Contains("_giant") && heroProductTable.heroType.Contains("_giant")) ||
 				(equipProductTableId.Contains("_dragon") && heroProductTable.heroType.Contains("_dragon"))) {
