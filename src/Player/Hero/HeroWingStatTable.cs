@@ -54,13 +54,12 @@ namespace Player.Hero
 				valueString = table.GetValue(i, minIndex);
 				// min, max and weight have no empty-cell default; a blank cell makes the
 				// conversion fail or yield a value that is not checked.
-				info.min = Convert.ToSingle(valueString);
+				info.min = Convert.ToSingle(valueString, System.Globalization.CultureInfo.InvariantCulture);
 				valueString = table.GetValue(i, maxIndex);
-				info.max = Convert.ToSingle(valueString);
+				info.max = Convert.ToSingle(valueString, System.Globalization.CultureInfo.InvariantCulture);
 				valueString = table.GetValue(i, weightIndex);
-				// weight is parsed as an integer and stored in a float, so a fractional weight
-				// such as "1.5" throws.
-				info.weight = Convert.ToInt32(valueString);
+				// weight is parsed as a float, like min and max.
+				info.weight = Convert.ToSingle(valueString, System.Globalization.CultureInfo.InvariantCulture);
 
 				dictionary.Add(info.id, info);
 			}
