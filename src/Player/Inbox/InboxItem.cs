@@ -20,6 +20,8 @@ namespace Player.Inbox
 
         private long _expirationTime;
 
+        private string _armedTimerId;
+
         protected string _title = string.Empty;
 
         protected string _message = string.Empty;
@@ -65,18 +67,20 @@ namespace Player.Inbox
             }
             set
             {
-                _expirationTime = value;
-                if (TimerManager.instance.IsTimerExist(GetTimerId()))
+                if (_armedTimerId != null && TimerManager.instance.IsTimerExist(_armedTimerId))
                 {
-                    TimerManager.instance.RemoveTimerItem(GetTimerId());
+                    TimerManager.instance.RemoveTimerItem(_armedTimerId);
                 }
+                _armedTimerId = null;
+                _expirationTime = value;
                 if (value != 0L && RenriVo.Controller.Main.instance.gameMode == RenriVo.Controller.Main.GameModeType.BUILD)
                 {
                     long remainingTime = JWWW.instance.serverTimestamp.GetRemainingTime(_expirationTime);
                     // Items already past expiry get no timer; IsExpired hides them instead.
                     if (remainingTime > 0)
                     {
-                        TimerManager.instance.AddTimerItem(TimerManager.TimerType.ServerTime, GetTimerId(), OnExpired, this, remainingTime);
+                        _armedTimerId = GetTimerId();
+                        TimerManager.instance.AddTimerItem(TimerManager.TimerType.ServerTime, _armedTimerId, OnExpired, this, remainingTime);
                     }
                 }
             }
