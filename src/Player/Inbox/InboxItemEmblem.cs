@@ -69,7 +69,6 @@ namespace Player.Inbox
                     }
                     catch (Exception e)
                     {
-                        int tmpCount = itemDic.GetInt("CNT");
                         isValid = false;
                     }
                 }

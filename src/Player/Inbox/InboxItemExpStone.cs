@@ -37,13 +37,17 @@ namespace Player.Inbox
 		#region protected method
 		
         /// <summary>
-        /// If AddExpStones fails the method returns without calling the callback, so the caller
-        /// never hears success or failure.
+        /// If AddExpStones fails the callback is invoked with a failure result, so the caller
+        /// always hears success or failure.
         /// </summary>
         protected override void ApplyInboxReward (InboxItem.ApplyInboxRewardDelegate callback, InboxItemOpenError errorType, object arg)
         {
             if (!RenriVo.Controller.Main.instance.myPlayerDataManager.playerData.expStonesData.AddExpStones(grade, count))
+            {
+                if (callback != null)
+                    callback(false, errorType);
                 return;
+            }
             if (callback != null)
                 callback(true, errorType);
         }
@@ -68,7 +72,6 @@ namespace Player.Inbox
                     }
                     catch (Exception e)
                     {
-                        int tmpCount = itemDic.GetInt("CNT");
                         isValid = false;
                     }
                 }
