@@ -51,9 +51,9 @@ namespace Player.Inbox
         protected override void ApplyInboxReward(ApplyInboxRewardDelegate callback, InboxItemOpenError errorType, object arg)
         {
             BgHellGate hellgate = Main.instance.myPlayerDataManager.playerData.bgData.GetBgObjectsByBgType(BgType.HELLGATE).ElementAt( 0) as BgHellGate;
-            // Rewinds the ticket base time by one production period; produce is in minutes and the
-            // time in ms, e.g. produce 30 gives 1,800,000. The count field is not used here.
-            Main.instance.myPlayerDataManager.playerData.specialMissionData.ticketBaseTime -= (hellgate.bgProductTable.produce * 60 * 1000);
+            // Rewinds the ticket base time by one production period per ticket; produce is in minutes and the
+            // time in ms, e.g. produce 30 gives 1,800,000. A count below one grants one period.
+            Main.instance.myPlayerDataManager.playerData.specialMissionData.ticketBaseTime -= (Math.Max(1, count) * hellgate.bgProductTable.produce * 60 * 1000);
 
             if (callback != null)
             {
