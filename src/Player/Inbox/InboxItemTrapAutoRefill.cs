@@ -111,10 +111,14 @@ namespace Player.Inbox
                         return isValid;
                     }
                 }
+                else
+                {
+                    isValid = false;
+                }
             }
             else
             {
-                // Missing ITEM is invalid; an ITEM block without TID keeps the base result.
+                // Missing ITEM is invalid; an ITEM block without TID is invalid too.
                 isValid = false;
             }
 
