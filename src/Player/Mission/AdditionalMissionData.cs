@@ -61,8 +61,8 @@ namespace Player.Mission
 			var troopCountKey = table.GetKeyIndex("DeployCount", true);
 			int tempTroopStageId = 0;
 			int subStageId = 0;
-			// Starts at 0, so a first row whose objectLineIndex is also 0 never creates a line
-			// table, and the Add at the end would then hit a null reference.
+			// Starts at 0; a first row whose objectLineIndex is also 0 still opens a line table
+			// because no line table exists yet.
 			int groupIndex = 0;
 			HadesMissionLineDeployTroopData hadesMissionLineDeployTroopData = null;
 			HadesMissionLineDeployTable hadesMissionLineDeployTable = null;
@@ -73,7 +73,7 @@ namespace Player.Mission
 				// Whichever missionId is on the row that opens a group files the whole group under
 				// that id.
 				string stageId = table.GetValue(r, stageKey);
-				if (groupIndex != tempGroupIndex)
+				if (hadesMissionLineDeployTable == null || groupIndex != tempGroupIndex)
 				{
 					groupIndex = tempGroupIndex;
 
