@@ -364,8 +364,8 @@ namespace Player.Mission
 				// Add life time if no one
 				// 일부 지정된 웨이브만 라이프타임을 지정한 경우
 				float defaultLifeTime = 0;
-				// The first positive lifeTime in file order becomes every wave's lifeTime, which
-				// overwrites any other values that were given. If none is positive, all stay 0.
+				// The first positive lifeTime in file order is given to every wave whose lifeTime
+				// is not positive, and given values are kept. If none is positive, all stay 0.
 				foreach (var defenseMissionWave in waveList)
 				{
 					if (defenseMissionWave.lifeTime > 0)
@@ -379,7 +379,8 @@ namespace Player.Mission
 				{
 					foreach (var defenseMissionWave in waveList)
 					{
-						defenseMissionWave.lifeTime = defaultLifeTime;
+						if (defenseMissionWave.lifeTime <= 0)
+							defenseMissionWave.lifeTime = defaultLifeTime;
 					}
 				}
 
@@ -436,7 +437,7 @@ namespace Player.Mission
 	}
 	/// <summary>
 	/// One spawn row of a defense wave. Several rows can share a wave number, and after parsing
-	/// they carry the same lifeTime and rewards.
+	/// they carry the same rewards.
 	/// </summary>
 	public class DefenseMissionWave
 	{
