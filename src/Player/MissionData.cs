@@ -95,7 +95,7 @@ namespace Player
 
         /// <summary>
         /// Progress is created on first request. If the id is not in the mission table, null is
-        /// stored under that id.
+        /// returned and nothing is stored.
         /// </summary>
         public MissionProgressInfo GetMissionProgressInfo(string missionId)
         {
@@ -103,7 +103,10 @@ namespace Player
             if (_missionProgressList.TryGetValue(missionId, out returnValue) == false)
             {
                 returnValue                 = CreateMissionProgressInfo(missionId);
-                _missionProgressList.Add(missionId, returnValue);
+                if (returnValue != null)
+                {
+                    _missionProgressList.Add(missionId, returnValue);
+                }
             }
             return returnValue;
         }
