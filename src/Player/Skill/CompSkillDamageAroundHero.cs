@@ -176,6 +176,7 @@ namespace Player.Skill
             }
 
             List<IDestructible> damageTarget = new List<IDestructible>();
+            List<IDestructible> scaledTarget = new List<IDestructible>();
 
             // Range zero hits only the target heroes themselves. Any positive range also hits
             // every opposing object on the surrounding tiles.
@@ -272,6 +273,7 @@ namespace Player.Skill
                     {
                         if(damageTarget.Remove(v.compHeroObject) == true)
                         {
+                            scaledTarget.Add(v.compHeroObject);
                             v.compHeroObject.Damage((int)(_skillTable.damage * _skillTable.targetHeroDamage), Vector3.forward, null);
                         }
                     }
@@ -279,6 +281,9 @@ namespace Player.Skill
             }
 
             
+
+            // Centre heroes already hit with scaled damage stay out of the full damage pass.
+            damageTarget.RemoveAll(t => scaledTarget.Contains(t));
 
             // Every collected target takes the full table damage once per tick, however many
             // target areas overlap it.
@@ -334,11 +339,13 @@ namespace Player.Skill
                             if(targetHeroObjects[i].isMine == false)
                             {
                                 targetHeroObjects.Remove(targetHeroObjects[i]);
+                                _instanceSkillEffect = _instanceSkillEffect.Where((e, k) => k != i).ToArray();
                             }
                         }
                         else
                         {
                             targetHeroObjects.Remove(targetHeroObjects[i]);
+                            _instanceSkillEffect = _instanceSkillEffect.Where((e, k) => k != i).ToArray();
                         }
                     }
                     else
