@@ -188,6 +188,9 @@ namespace Player.Skill
                         // plus its own delay.
                         if (!spot.damageApplied && deltaTime > spot.actionTime + spot.damageDelay)
                         {
+                            if (spot.clearDamageTargetList)
+                                ClearTargetList();
+
                             ApplyDamage(spot);
                             spot.damageApplied = true;
                         }
@@ -216,11 +219,11 @@ namespace Player.Skill
 
                                 if (spotEffect.goEffect != null)
                                 {
-                                    // The instance was already scaled in Awake, so each firing
-                                    // multiplies the scale again.
+                                    // The scale is set from the prefab each firing, so it does not
+                                    // compound across uses.
                                     if(spotEffect.scale > 0.1f)
                                     {
-                                        spotEffect.goInstantiated.transform.localScale *= spotEffect.scale;
+                                        spotEffect.goInstantiated.transform.localScale = spotEffect.goEffect.transform.localScale * spotEffect.scale;
                                     }
 
                                     spotEffect.goInstantiated.transform.position = spot.trPosition.position;
@@ -231,8 +234,8 @@ namespace Player.Skill
 
                             spot.fired = true;
 
-                            // clearDamageTargetList is honoured only when damage lands in the same
-                            // frame the spot fires, not on the delayed path above.
+                            // clearDamageTargetList is honoured here when damage lands in the same
+                            // frame the spot fires, and on the delayed path above otherwise.
                             if (deltaTime > spot.actionTime + spot.damageDelay)
                             {
                                 if (spot.clearDamageTargetList)
