@@ -177,7 +177,14 @@ namespace Player.Skill
         {
             for (int i = 0; i < _affectedTroopObjects.Count; i++)
             {
-                _affectedTroopObjects[i].compTroopObject.StopEffect();
+                Troop.TroopObject troopObject = _affectedTroopObjects[i];
+                float damageIncreaseValue = troopObject.troopProductTable.attackDamage * skillTable.damageIncreaseRate;
+                troopObject.attackDamage -= (int)damageIncreaseValue;
+                if (skillTable.bgType == Bg.BgType.WALL)
+                {
+                    troopObject.isAffectedByWallbreakingAura = false;
+                }
+                troopObject.compTroopObject.StopEffect();
             }
             _affectedTroopObjects.Clear();
         }
