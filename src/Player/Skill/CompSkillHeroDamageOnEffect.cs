@@ -190,6 +190,10 @@ namespace Player.Skill {
 					if (s.fired) {
 						if (!s.damageApplied) {
 							if (deltaTime > (s.actionTime + s.damageDelay)) {
+								if (s.clearDamageTargetList) {
+									ClearTargetList();
+								}
+
 								ApplyDamage(s);
 								s.damageApplied = true;
 							}
@@ -230,10 +234,9 @@ namespace Player.Skill {
 								{
 									if(t.scale > 0.1f)
 									{
-										// Multiplies the current scale again on every fire, so
-										// each recast compounds it: scale 2 gives x4 on the second
-										// cast.
-										t.goInstantiated.transform.localScale *= t.scale;
+										// Sets the prefab's scale times the spot scale, so
+										// repeated casts keep the same size.
+										t.goInstantiated.transform.localScale = t.goEffect.transform.localScale * t.scale;
 									}
 									
 									t.goInstantiated.transform.position = s.trPosition.position;
