@@ -176,6 +176,9 @@ namespace Player.Skill
                         // 1.5 s.
                         if (!s.damageApplied && total > s.actionTime + s.damageDelay)
                         {
+                            if(s.clearDamageTargetList){
+                                ClearTargetList();
+                            }
                             ApplyDamage(s);
                             s.damageApplied = true;
                         }
@@ -215,10 +218,9 @@ namespace Player.Skill
                                         //Change the size of the effect
                                         if (spotEffect.scale > 0.1f)
                                         {
-                                            // Scale is multiplied again on each firing, on top of
-                                            // the Awake scaling. With scale 2 the first cast shows
-                                            // 4x, the next 8x.
-                                            spotEffect.goInstantiated.transform.localScale = spotEffect.goInstantiated.transform.localScale * spotEffect.scale;
+                                            // Scale is set from the prefab's scale on each firing,
+                                            // so repeated casts keep the same size.
+                                            spotEffect.goInstantiated.transform.localScale = spotEffect.goEffect.transform.localScale * spotEffect.scale;
                                         }
 
                                         spotEffect.goInstantiated.transform.position = s.trPosition.position;
@@ -231,8 +233,8 @@ namespace Player.Skill
                             }
 
                             // Damage and sound may land on the same frame the spot fires when
-                            // their delays have already passed. Only this path clears the target
-                            // list, when clearDamageTargetList is set.
+                            // their delays have already passed. Both damage paths clear the target
+                            // list first, when clearDamageTargetList is set.
                             if (total > s.actionTime + s.damageDelay)
                             {
                                 if(s.clearDamageTargetList){
