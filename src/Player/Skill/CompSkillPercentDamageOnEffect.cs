@@ -158,6 +158,9 @@ namespace Player.Skill
                     {
                         if (!s.damageApplied && total > s.actionTime + s.damageDelay)
                         {
+                            if(s.clearDamageTargetList){
+                                ClearTargetList();
+                            }
                             ApplyDamage(s);
                             s.damageApplied = true;
                         }
@@ -196,7 +199,7 @@ namespace Player.Skill
                                         //Change the size of the effect
                                         if (spotEffect.scale > 0.1f)
                                         {
-                                            spotEffect.goInstantiated.transform.localScale = spotEffect.goInstantiated.transform.localScale * spotEffect.scale;
+                                            spotEffect.goInstantiated.transform.localScale = spotEffect.goEffect.transform.localScale * spotEffect.scale;
                                         }
 
                                         spotEffect.goInstantiated.transform.position = s.trPosition.position;
