@@ -49,7 +49,7 @@ namespace Player.Skill
 			// Starting scales are taken here so that Update can interpolate from them toward the
 			// table maximums.
 			_bombSizeSnapshot = skillBombGo.transform.localScale.x;
-			_skillRangeSnapshot = _rangeEffectGo.transform.localScale.x;
+			_skillRangeSnapshot = _rangeEffectGo != null ? _rangeEffectGo.transform.localScale.x : _skillTable.minimumRange;
 		}
 		
 		public override void Destroy(bool forceDestruction = true)
