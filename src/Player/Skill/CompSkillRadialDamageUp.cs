@@ -22,6 +22,8 @@ namespace Player.Skill
 		
 		private List<Player.Troop.TroopObject> _affectedTroopObjectList = new List<Player.Troop.TroopObject>();
 		private List<Player.Hero.BaseHeroObject> _affectedHeroObjectList = new List<Player.Hero.BaseHeroObject>();
+		private Dictionary<Player.Troop.TroopObject, int> _troopBonusMap = new Dictionary<Player.Troop.TroopObject, int>();
+		private Dictionary<Player.Hero.BaseHeroObject, int> _heroBonusMap = new Dictionary<Player.Hero.BaseHeroObject, int>();
 		
 		public float lifeTime
 		{
@@ -59,8 +61,8 @@ namespace Player.Skill
 		public override void Destroy (bool forceDestruction = true)
 		{
 			base.Destroy (forceDestruction);
-			ResetTroopState(forceDestruction);
-			ResetHeroState(forceDestruction);
+			ResetTroopState(true);
+			ResetHeroState(true);
 			
 			if( _rangeEffectGo != null )
 			{
@@ -151,16 +153,20 @@ namespace Player.Skill
 			// The troop bonus is based on the table's base attack, e.g. 100 * 0.2 adds 20 each
 			// time it is applied.
 			float increaseDamage = troopObject.troopProductTable.attackDamage * skillTable.damageIncreaseRate;
+			int beforeDamage = troopObject.attackDamage;
 			troopObject.attackDamage = (int)(troopObject.attackDamage + increaseDamage);
+			_troopBonusMap[troopObject] = troopObject.attackDamage - beforeDamage;
 			troopObject.compTroopObject.PlayFlickerEffect();
 			_affectedTroopObjectList.Add(troopObject);
 		}
 		
 		void ApplySkill(BaseHeroObject heroObject)
 		{
-			// The hero bonus is based on the current attack, so repeated applications compound,
-			// e.g. 100 becomes 120, then 144.
-			heroObject.attackDamage += (int)(heroObject.attackDamage * skillTable.damageIncreaseRate);
+			// The hero bonus is based on the current attack, e.g. 100 becomes 120; the bonus is
+			// kept so the reset takes back exactly that amount.
+			int bonus = (int)(heroObject.attackDamage * skillTable.damageIncreaseRate);
+			heroObject.attackDamage += bonus;
+			_heroBonusMap[heroObject] = bonus;
 			_affectedHeroObjectList.Add(heroObject);
 		}
 		void ResetTroopState(bool isForce = false)
@@ -175,6 +181,12 @@ namespace Player.Skill
 					if( !obj.isAlive || distance > skillTable.range || isForce )
 					{
 						obj.compTroopObject.StopEffect();
+						int troopBonus;
+						if( _troopBonusMap.TryGetValue(obj, out troopBonus) )
+						{
+							obj.attackDamage -= troopBonus;
+							_troopBonusMap.Remove(obj);
+						}
 						_affectedTroopObjectList.RemoveAt(i);
 					}
 				}
@@ -192,6 +204,12 @@ namespace Player.Skill
 					
 					if( !obj.isAlive || distance > skillTable.range || isForce )
 					{
+						int heroBonus;
+						if( _heroBonusMap.TryGetValue(obj, out heroBonus) )
+						{
+							obj.attackDamage -= heroBonus;
+							_heroBonusMap.Remove(obj);
+						}
 						_affectedHeroObjectList.RemoveAt(i);
 					}
 				}
