@@ -87,7 +87,7 @@ namespace Player.Skill {
             }
             
             // Tag the troop objects which are affected
-            _affectedTroopObjectList = Main.instance.myPlayerDataManager.playerData.troopData.GetAliveDeployedTroopObjectsWithinDistance(pos, _skillTable.range);
+            _affectedTroopObjectList = _playerData.troopData.GetAliveDeployedTroopObjectsWithinDistance(pos, _skillTable.range);
 
             int count = _affectedTroopObjectList.Count;
             for (int i = 0; i < count; i++)
