@@ -52,6 +52,12 @@ namespace Player.Skill {
 			base.Destroy(forceDestruction);
 
             _timeStart = 0.0f;
+            for (int i = 0; i < _affectedTileObjectList.Count; i++)
+            {
+                BgWall wall = _affectedTileObjectList[i] as BgWall;
+                if (wall != null) wall.compBgWall.penaltyModifier = 1;
+            }
+            _affectedTileObjectList.Clear();
             _affectedTroopObjectList.Clear();
             if(_rangeEffectGo != null) {
                 if(forceDestruction) Destroy(_rangeEffectGo);
@@ -137,8 +143,7 @@ namespace Player.Skill {
 
             foreach(TroopObject troopObject in troopList)
             {
-                // Each troop would get ApplySkill once while tracked, but nothing in the shown
-                // code adds it to the list, so in practice it runs every frame.
+                // Each troop gets ApplySkill once while tracked.
                 if (!_affectedTroopObjectList.Contains(troopObject))
                 {
                     ApplySkill(troopObject);
@@ -200,6 +205,7 @@ namespace Player.Skill {
                 }
             }
 
+            _affectedTroopObjectList.Add(troopObject);
             // The flicker plays every time ApplySkill runs, not only the first time.
             troopObject.compTroopObject.PlayFlickerEffect();
         }
@@ -208,7 +214,7 @@ namespace Player.Skill {
 			if(_affectedTroopObjectList != null) {
 				TroopObject troopObject;
 				int count = _affectedTroopObjectList.Count;
-				for(int i = 0; i < count; i++) {
+				for(int i = count - 1; i >= 0; i--) {
 					troopObject = _affectedTroopObjectList[i];
 
                     // When isForce is true, every entry is released without checking distance or
@@ -224,8 +230,7 @@ namespace Player.Skill {
 						if(troopObject != null) 
                         {
 							troopObject.compTroopObject.StopEffect();
-                            // Removing while walking forward with a fixed count shifts the later
-                            // entries, so one can be skipped and the index can run past the end.
+                            // Walking backwards keeps removal from shifting entries not yet visited.
                             _affectedTroopObjectList.Remove(troopObject);					
                         }
 					}					
