@@ -184,7 +184,8 @@ namespace Player.Skill
                     hitItem.spot.Destroy(forceDestruction);
             }
             // Clearing the pool means the next InitAxes call must instantiate every effect again.
-            hitItemList.Clear();
+            if (forceDestruction)
+                hitItemList.Clear();
 
             if (_rangeEffectGo != null)
             {
@@ -327,11 +328,11 @@ namespace Player.Skill
                     spotEffect.goInstantiated.transform.position = appPos;
                     spotEffect.goInstantiated.transform.rotation = transform.rotation;
 
-                    // The multiply is applied to the existing localScale, so the scale builds up
-                    // each time the effect is reused; values up to 0.1 are ignored.
+                    // The scale is set from the prefab's scale, so a reused effect keeps its size;
+                    // values up to 0.1 are ignored.
                     if (spotEffect.scale > 0.1f)
                     {
-                        spotEffect.goInstantiated.transform.localScale *= spotEffect.scale;
+                        spotEffect.goInstantiated.transform.localScale = spotEffect.goEffect.transform.localScale * spotEffect.scale;
                     }
 
                     if (!spotEffect.inheritRotation)
@@ -341,8 +342,8 @@ namespace Player.Skill
                 }
             }
 
-            // A spot's timer ID is built from its name alone, so two components running at once
-            // can share IDs for the same spot index.
+            // A spot's timer ID combines this component's instance ID with the spot name, so it
+            // is unique for each component.
             if (hitItem.spot.damageDelay > 0)
             {
                 hitItem.spot.damageDelayTimerID = GetSpotDamageDelayTimerID(hitItem.spot);
@@ -435,11 +436,11 @@ namespace Player.Skill
         #region Private Methods
         private string GetSpotDamageDelayTimerID(Spot s)
         {
-            return "SpotDamageDelayTimer_" + s.name;
+            return "SpotDamageDelayTimer_" + GetInstanceID() + "_" + s.name;
         }
         private string GetSpotSoundDelayTimerID(Spot s)
         {
-            return "SpotSoundDelayTimer_" + s.name;
+            return "SpotSoundDelayTimer_" + GetInstanceID() + "_" + s.name;
         }
         private string GetTimerID()
         {
