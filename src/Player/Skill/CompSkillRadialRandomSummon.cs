@@ -282,16 +282,16 @@ namespace Player.Skill
 
                 // With no spots, one troop per wave is placed around pos itself.
                 int spotCount = (summonSpot.Length == 0) ? 1 : summonSpot.Length;
-                // Walks the spots from last to first. The counter only moves on when a troop is
-                // placed, so a failed placement repeats the same spot with a new random offset.
+                // Walks the spots from last to first. The counter moves on after every attempt, so
+                // a troop that cannot be placed is skipped for this wave.
                 while (spotCount > 0)
                 {
                     var deployPos = pos;
                     if (summonSpot.Length > 0)
                     {
-                        // The spot's local offset is added without rotation, so the spot layout is
-                        // not turned with the hero even though the root transform is.
-                        deployPos += summonSpot[spotCount - 1].transform.localPosition;
+                        // The spot's local offset is turned by the root rotation, so the spot layout
+                        // follows the hero's facing like the spot markers do.
+                        deployPos += transform.rotation * summonSpot[spotCount - 1].transform.localPosition;
                     }
 
                     // The jitter is a square of side 2 * range around the point, not a circle, so
@@ -320,11 +320,8 @@ namespace Player.Skill
                     }
                     troopData.DeployExternalTroopObject(troopObject);
 
-                    // Retry
-                    if (CreateTroopGoWithEffect(troopObject, deployPos))
-                    {
-                        --spotCount;
-                    }
+                    CreateTroopGoWithEffect(troopObject, deployPos);
+                    --spotCount;
                 }
                 
                 _summonIndex ++;
@@ -400,6 +397,11 @@ namespace Player.Skill
 
         private void OnTroopLifeTimeDone(object arg)
         {
+            if (_summonedTroopList == null)
+            {
+                return;
+            }
+
             foreach (var summonedTroop in _summonedTroopList)
             {
                 if (summonedTroop.isAlive)
