@@ -142,8 +142,9 @@ namespace Player.Skill
 
             for (int i = 0; i < _affectedTroopObjects.Count; i++)
             {
-                // After the reset, only troops still in range stay in the list. Their effect is
-                // stopped here without giving back their attack range.
+                // After the reset, only troops still in range stay in the list. Their attack range
+                // is given back and their effect is stopped here.
+                _affectedTroopObjects[i].attackRange = _affectedTroopObjects[i].troopProductTable.attackRange;
                 _affectedTroopObjects[i].compTroopObject.StopEffect();
             }
 
