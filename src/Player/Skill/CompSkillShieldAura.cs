@@ -106,8 +106,8 @@ namespace Player.Skill
         protected void OnDestroy()
         {
             ResetTroopState();
-            // Troops still in range only have their effect stopped. Their damageReductionRate is
-            // not reset here.
+            // Troops still in range have their effect stopped. Their damageReductionRate is
+            // reset as well.
             RemoveAllEffect();
 
             if (_passiveRangeEffectGo != null)
@@ -168,6 +168,7 @@ namespace Player.Skill
         {
             for (int i = 0; i < _affectedTroopObjects.Count; i++)
             {
+                _affectedTroopObjects[i].damageReductionRate = 0;
                 _affectedTroopObjects[i].compTroopObject.StopEffect();
             }
 
