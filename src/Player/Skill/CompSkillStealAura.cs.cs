@@ -140,6 +140,7 @@ namespace Player.Skill
 		{
 			for (int i=0; i<_affectedTroopObjects.Count; i++)
 			{
+				_affectedTroopObjects[i].attackDamage = _affectedTroopObjects[i].troopProductTable.attackDamage;
 				_affectedTroopObjects[i].compTroopObject.StopEffect();
 			}
 
