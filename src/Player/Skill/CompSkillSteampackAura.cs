@@ -126,8 +126,7 @@ namespace Player.Skill
         protected void OnDestroy()
         {
             ResetTroopState();
-            // Troops still in range only have their effect stopped. Their movement speed is not
-            // reset here.
+            // Troops still in range have their effect stopped and their movement speed reset.
             RemoveAllEffect();
 
             if (_passiveRangeEffectGo != null)
@@ -196,6 +195,7 @@ namespace Player.Skill
         {
             for (int i = 0; i < _affectedTroopObjects.Count; i++)
             {
+                _affectedTroopObjects[i].movementSpeed = _affectedTroopObjects[i].orgMovementSpeed;
                 _affectedTroopObjects[i].compTroopObject.StopEffect();
             }
 
