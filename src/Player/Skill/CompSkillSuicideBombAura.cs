@@ -124,7 +124,7 @@ namespace Player.Skill
                     // Null entries are skipped.
                     if (affectedTroopObject != null)
                     {
-                        affectedTroopObject.isAffectedBySkillInvisible = false;                        
+                        affectedTroopObject.isAffectedBySuicideBombAura = false;                        
                         affectedTroopObject.compTroopObject.StopEffect();                                      
                     }
                 }
