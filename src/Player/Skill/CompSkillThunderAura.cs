@@ -83,8 +83,8 @@ namespace Player.Skill
 
         protected void OnDestroy()
         {
-            // Reverts only troops that are out of range or dead. Troops still in range keep the
-            // bonus, and RemoveAllEffect then only stops their effects.
+            // Reverts only troops that are out of range or dead. Troops still in range are
+            // reverted by RemoveAllEffect, which also stops their effects.
             ResetTroopState();
             RemoveAllEffect();
             if (_passiveRangeEffectGo != null)
@@ -101,9 +101,9 @@ namespace Player.Skill
                 if (distance <= skillTable.range && affectedObj.isAlive)
                     continue;
 
-                // The result is cast to int, so any fractional part of damageToAdd is truncated on
-                // each add and each remove.
-                affectedObj.attackDamage = (int)(affectedObj.attackDamage - skillTable.damageToAdd);
+                // damageToAdd is truncated to int before it is added or removed, so both move
+                // attack damage by the same whole amount.
+                affectedObj.attackDamage = affectedObj.attackDamage - (int)skillTable.damageToAdd;
                 affectedObj.compTroopObject.StopEffect();
                 _affectedTroopObjects.RemoveAt(i);
             }
@@ -111,7 +111,7 @@ namespace Player.Skill
 
         private void ApplySkill(TroopObject troopObject)
         {
-            troopObject.attackDamage = (int)(troopObject.attackDamage + skillTable.damageToAdd);
+            troopObject.attackDamage = troopObject.attackDamage + (int)skillTable.damageToAdd;
             PlayEffect(troopObject);
         }
 
@@ -125,7 +125,9 @@ namespace Player.Skill
         {
             for (int i = 0; i < _affectedTroopObjects.Count; i++)
             {
-                _affectedTroopObjects[i].compTroopObject.StopEffect();
+                var affectedObj = _affectedTroopObjects[i];
+                affectedObj.attackDamage = affectedObj.attackDamage - (int)skillTable.damageToAdd;
+                affectedObj.compTroopObject.StopEffect();
             }
 
             _affectedTroopObjects.Clear();
