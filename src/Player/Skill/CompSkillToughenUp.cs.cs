@@ -22,6 +22,7 @@ namespace Player.Skill
 
 		private float _skillDeltaTime = 0f;
 		private float _healIntervalDeltaTime = 0f;
+		private Coroutine _toughenUpRoutine = null;
 
 		/// <summary>
 		/// Animator speed read at Init. Buffed animation speed is computed from it, and Destroy
@@ -130,7 +131,11 @@ namespace Player.Skill
 			// Both timers restart on every use, so a repeated use gets the full lifeTime again.
 			_skillDeltaTime = 0f;
 			_healIntervalDeltaTime = 0f;
-			StartCoroutine(DoToughenUp());
+			if (_toughenUpRoutine != null)
+			{
+				StopCoroutine(_toughenUpRoutine);
+			}
+			_toughenUpRoutine = StartCoroutine(DoToughenUp());
 		}
 
 		private System.Collections.IEnumerator DoToughenUp()
