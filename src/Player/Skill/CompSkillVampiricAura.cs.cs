@@ -147,6 +147,7 @@ namespace Player.Skill
 		{
 			for (int i=0; i<_affectedTroopObjects.Count; i++)
 			{
+				_affectedTroopObjects[i].bloodSuckRate = 0f;
 				_affectedTroopObjects[i].compTroopObject.StopEffect();
 			}
 
