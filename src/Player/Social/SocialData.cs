@@ -551,8 +551,12 @@ namespace Player.Social
 		{
 			foreach (SocialBoostingData info in boostingDataList)
 			{
-				if (_userInfoCache.ContainsKey(info.fuid))
+				if (info.fuid == uid && _userInfoCache.ContainsKey(info.fuid))
 				{
+					totalSocialBoostingCount--;
+					if (info.isMine)
+						mySocialBoostingCount--;
+					
 					boostingDataList.Remove(info);
 					break;
 				}
