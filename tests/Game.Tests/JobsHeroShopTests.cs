@@ -560,6 +560,26 @@ namespace Game.Tests
             }
         }
 
+        // A mail of gems whose custom message has braces: the inbox, read again, shows it in its row as sent.
+        [Fact]
+        public void Inbox_CustomMessageWithBracesShownInItsRow()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                Assert.True(StartScene.VillageUp);
+                village.Server.GetPlayer(JWWW.instance.uid).state["serverInboxData"] = JobsHeroTests.Dict("INBOX_ITEMS", JobsHeroTests.Dict("m1", JobsHeroTests.Dict(
+                    "ID", "m1", "CTIME", Now - 60000, "ETIME", Now + JWWW.TIME_VALUE_MILLISECOND_DAY,
+                    "TITID", "CUSTOM", "TITLE", "Gift", "STRID", "CUSTOM", "MESSAGE", " for you {Summer event}", "ITEM", JobsHeroTests.Dict("TYPE", "GEM", "CNT", 20))));
+
+                bool read = false;
+                Player.inboxData.RefreshServerInboxData(() => read = true, true);
+                Assert.True(JobsHost.StepUntil(() => read));
+                InboxListComponent row = UnityEngine.Object.Instantiate(JobsHost.Prefab<InboxListComponent>()).GetComponent<InboxListComponent>();
+                Assert.True(row.Init(Assert.Single(Player.inboxData.GetInboxItemList())));
+                Assert.EndsWith(" for you {Summer event}", row.descLabel.text);
+            }
+        }
+
         // Today's missions as the server holds them, the hero summon done: the daily mission
         // button reads them and opens the window, the mission's receive button claims its reward;
         // the server is asked for that mission, it shows as rewarded and its 500 nectar wait in
