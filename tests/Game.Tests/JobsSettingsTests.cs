@@ -253,6 +253,18 @@ namespace Game.Tests
                 Assert.Same(login, WindowManager.instance.curWindow);
             }
         }
+
+        // Signing out of a store service the player is not signed in to answers once, as done.
+        [Fact]
+        public void SignOutOfAServiceNotSignedInAnswersOnce()
+        {
+            using (new StartTitleTests.Village())
+            {
+                List<bool> answers = new List<bool>();
+                GameServiceManager.instance.Disconnect(GameServiceManager.GameServiceType.GooglePlay, (success, type) => answers.Add(success));
+                Assert.Equal(new[] { true }, answers);
+            }
+        }
     }
 
     /// <summary>
