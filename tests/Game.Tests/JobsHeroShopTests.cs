@@ -72,6 +72,29 @@ namespace Game.Tests
             }
         }
 
+        // A knight's evolution tree: the shipped table lists one weapon for the knight, so its weapon
+        // slot stays hidden (no third-grade weapon to show) and the window still opens.
+        [Fact]
+        public void EvolutionTree_KnightWithOneWeaponOpens()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                GiveHeroes(village, ("h1", "knight_man_1", 0));
+                HeroEvolutionTreeWindow window = Open<HeroEvolutionTreeWindow>(Player.heroData.GetHeroObjectByHeroID("h1"), w =>
+                {
+                    w.heroListComponentPrefab = HeroListPrefab();
+                    w.heroListComponentPrefab.GetComponent<HeroListComponent>().imageButtonGo.AddComponent<UIButtonMessage>();
+                    GameObject panel = new GameObject("HeroListPanel");
+                    panel.AddComponent<UIPanel>();
+                    panel.AddComponent<UIDraggablePanel>();
+                    panel.transform.SetParent(w.transform, false);
+                    w.heroListGrid.transform.SetParent(panel.transform, false);
+                });
+                Assert.False(window.weaponGo.activeSelf);
+                Assert.True(window.weaponDefault.gameObject.activeSelf);
+            }
+        }
+
         // Two knights: the target's enhance window lists the other as material. Its checkbox picks
         // it, the normal enhance button sends the request; the material hero is used up (here and
         // on the server), the nectar the window priced is spent and the result window shows the
