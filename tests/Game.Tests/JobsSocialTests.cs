@@ -422,6 +422,27 @@ namespace Game.Tests
                 Assert.Equal(barbarians - 2L, Convert.ToInt64(((Dictionary<string, object>)keptTroops["TROOPOBJECTS"])["BARBARIAN"]));
             }
         }
+
+        // A guild made without a mark is listed in the guild window like any other.
+        [Fact]
+        public void GuildWithoutAMarkIsListed()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                JobsSocial.AddPopups();
+                JobsSocial.AddRepairedGuildHall(village.Server);
+                JobsHost.AddWindow<GuildGuestWindow>("GUIPrefabs/Windows/GuildGuestWindow", w =>
+                {
+                    w.recommendTabButton.isChecked = true;
+                    w.guildRecommendListComponent = JobsSocial.Row<GuildListComponent>();
+                    JobsSocial.InScrollView(w.guildRecommendListGrid, w.invitationListGrid, w.guildSearchListGrid);
+                });
+                new OtherPlayer(village.Server, "founder").Send("/guild/create", new Dictionary<string, object> { { "name", "Plain" }, { "type", "PUBLIC" } });
+                NguiController.instance.buildHud.GetComponent<BuildHud>().OnClickGuildButton();
+                GuildGuestWindow guest = WindowManager.instance.GetWindow<GuildGuestWindow>();
+                Assert.True(JobsHost.StepUntil(() => guest.guildRecommendListGrid.GetComponentsInChildren<GuildListComponent>().Any(r => r.guildnameLabel.text == "Plain" && r.guildStatusLabel.text == "1/50")));
+            }
+        }
     }
 
     /// <summary>
