@@ -533,6 +533,7 @@ namespace Game.Tests
                     members.Add(member.uid);
                 };
                 for (int i = 1; i < 9; i++) join(i);
+                new OtherPlayer(village.Server, "member1").Send("/game/change/nick", new Dictionary<string, object> { { "nickname", "Lamplighter" } });
                 OtherPlayer mira = new OtherPlayer(village.Server, "mira");
                 mira.Send("/game/change/nick", new Dictionary<string, object> { { "nickname", "Mira" } });
                 long enemyUid = Convert.ToInt64(mira.Send("/guild/create", new Dictionary<string, object> { { "name", "Embers" }, { "symbol", "1" }, { "type", "PUBLIC" } })["cur_guild_uid"]);
@@ -569,6 +570,9 @@ namespace Game.Tests
                 Assert.True(InTime(() => choose.selectedUserCountLabel.text == "10/10", 10));
                 Assert.True(choose.confirmButton.isEnabled);
                 Assert.Equal(10, choose.guildWarSelectUserGrid.GetComponentsInChildren<GuildWarSelectedUserComponent>().Count(row => row.isChecked));
+                // A long nickname is cut on its row only; the guild's member keeps the full one.
+                Assert.Contains(choose.guildWarSelectUserGrid.GetComponentsInChildren<GuildWarSelectedUserComponent>(), row => row.nameLabel.text == "Lampligh...");
+                Assert.Contains(Main.instance.guildDataManager.myGuildData.memberList, m => m.nickName == "Lamplighter");
                 choose.gameObject.SendMessage("OnClickConfirmButton");
                 Assert.True(InTime(() => warHud.guildWarAppliedGo.activeSelf && !choose.gameObject.activeSelf, 10));
                 List<object> protectors = (List<object>)village.Server.Requests().FindLast(r => r.path == "/guild/war/register").data["protector_uid_list"];
