@@ -260,6 +260,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Battle_Log_LostDefenseStaysLostAfterASaveAndReload()
+        {
+            Dictionary<string, object> stored = new Player.BattleLog.BattleLog().Serialize();
+            stored["ISDEFENSELOG"] = true;
+            stored["IS_WON"] = true;
+            var log = new Player.BattleLog.BattleLog();
+            log.Deserialize(stored);
+            var reloaded = new Player.BattleLog.BattleLog();
+
+            reloaded.Deserialize(log.Serialize());
+
+            Assert.False(log.isWon);
+            Assert.False(reloaded.isWon);
+        }
+
+        [Fact]
         public void Battle_Replay_MalformedReplayText()
         {
             ReplayManager replays = ReplayManager.instance;
