@@ -221,6 +221,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void VillageTroopResearchStaysOnWhileTheMainSlotRunsAndTheSubSlotFinishedAway()
+        {
+            var list = new Dictionary<string, object> {
+                { "1", new Dictionary<string, object> { { "TYPE", "BARBARIAN" }, { "START_TS", Now } } },
+                { "2", new Dictionary<string, object> { { "TYPE", "ARCHER" }, { "START_TS", Now - 7200000 } } } };
+            var research = new Dictionary<string, object> { { "TROOP", new Dictionary<string, object> { { "SLOT", 2 }, { "LIST", list } } } };
+            _player.troopData.troopLevels[TroopType.ARCHER] = 1;
+            LoadVillage(Building("1", 101, 10, 10), Building("2", 601, 20, 20, ("RESEARCH", research)));
+
+            Assert.Equal(2, _player.troopData.troopLevels[TroopType.ARCHER]);
+            Assert.True(((BgLaboratory)_player.bgData.GetBgObject("2")).isResearching);
+        }
+
+        [Fact]
+        public void VillageGemPriceOfAWaitPastTheMaximumIsTheSumOfItsParts()
+        {
+            Main.instance.myPlayerDataManager.isTutorialComplete = true;
+            Player.Basic.BasicData basic = _player.basicData;
+
+            Assert.Equal(basic.CalculateGemByTime(86400000L) + basic.CalculateGemByTime(604800000L), basic.CalculateGemByTime(691200000L));
+        }
+
+        [Fact]
         public void VillageTableTamperCheckFindsAChangedValue()
         {
             BgProductTable storage = BgTable.instance.bgProductTables[201];
