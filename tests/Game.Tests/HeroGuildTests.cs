@@ -150,6 +150,51 @@ namespace Game.Tests
             Assert.All(members, m => Assert.Equal(5L, m.guildUid));
         }
 
+        // A reply without a master list (a new guild's) still loads its members, each without a
+        // role being a member.
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void HeroGuild_GuildInfo_MembersLoadWithoutMasterList(bool myGuild)
+        {
+            Dictionary<string, object> server = Server("{'uid':5,'name':'Wolves','members':[{'uid':11,'joinedTime':" + (Now - 30 * JWWW.TIME_VALUE_MILLISECOND_DAY) + "}]}");
+
+            List<GuildUserInfo> members;
+            if (myGuild)
+            {
+                GuildData guild = new GuildData(player);
+                guild.DeserializeGuildInfo(server);
+                members = guild.memberList;
+            }
+            else
+            {
+                GuildInfo guild = new GuildInfo();
+                guild.DeserializeGuildInfo(server);
+                members = guild.memberList;
+            }
+
+            Assert.Equal("Member", Assert.Single(members).guildStatus);
+        }
+
+        // On a device whose locale writes decimals with a comma the hero table still reads its
+        // point decimals: the knight's attack animation takes 0.5 s.
+        [Fact]
+        public void HeroGuild_HeroTable_PointDecimalsOnACommaLocale()
+        {
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            try
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                HeroTable.instance.LoadHeroProductTable();
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+
+            Assert.Equal(0.5f, HeroTable.instance.heroProductTables["knight_man_1"].attackAniTime);
+        }
+
         // The server's inbox read becomes server inbox items; expired, unknown and negative entries
         // are dropped, and server items are not saved with the local ones.
         [Fact]
