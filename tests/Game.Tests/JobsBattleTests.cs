@@ -105,6 +105,33 @@ namespace Game.Tests
                 Assert.Equal(new[] { "101", "501" }, destroyed.Keys.OrderBy(k => k));
             }
         }
+
+        // When the read of the troops and heroes before the match fails, the village comes back
+        // instead of the attack's loading screen staying up.
+        [Fact]
+        public void Attack_TroopReadFails_VillageComesBack()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                Battle.ModeScreens();
+                Battle.LaterVillage(village);
+                JobsHost.AddWindow<BattleWindow>("GUIPrefabs/Windows/BattleWindow", Battle.FillBattleWindow);
+                JobsHost.AddPopup<SystemTwoButtonPopup>("GUIPrefabs/Popup/SystemTwoButtonPopup");
+                village.Server.testAnswer = (r, p) => r.path == "/game/partialread"
+                    ? new KeyValuePair<int, Dictionary<string, object>>(1, null) : (KeyValuePair<int, Dictionary<string, object>>?)null;
+                Battle.Tap(NguiController.instance.buildHud, "OnClickBattleWindowButton");
+                BattleWindow battleWindow = Battle.Live<BattleWindow>();
+                Battle.Tap(battleWindow.gameObject, "OnClickTabWinningStreakButton");
+                Battle.Tap(battleWindow.gameObject, "OnClickAttackButton");
+                Battle.Tap(Assert.IsType<SystemTwoButtonPopup>(PopupManager.instance.curPopup).gameObject, "OnClickFirstButton");
+                FieldInfo loading = typeof(NguiController).GetField("_loadingType", BindingFlags.Instance | BindingFlags.NonPublic);
+                Assert.True(JobsHost.StepUntil(() => village.Server.Requests().Exists(r => r.path == "/game/partialread"), 600));
+                Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.BUILD
+                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE
+                    && (NguiController.LoadingType)loading.GetValue(NguiController.instance) == NguiController.LoadingType.NONE, 600),
+                    "loading: " + loading.GetValue(NguiController.instance) + " " + Main.instance.gameModeLoadingState);
+            }
+        }
     }
 
     /// <summary>
