@@ -241,6 +241,29 @@ namespace Game.Tests
             }
         }
 
+        // When the server refuses the presets on leaving, the village still comes back.
+        [Fact]
+        public void Edit_PresetSaveFails_VillageComesBack()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                BuildingMenuUi menu = JobsVillage.GiveBuildHuds();
+                EditHud hud = GiveEditMode();
+                JobsHost.AddPopup<TwoButtonPopup>("GUIPrefabs/Popups/TwoButtonPopup");
+                village.Server.testAnswer = (r, p) => r.path == "/game/preset/save"
+                    ? new KeyValuePair<int, Dictionary<string, object>>(1, null) : (KeyValuePair<int, Dictionary<string, object>>?)null;
+                Main.instance.buildController.OpenBgMenu(JobsVillage.MyBg.GetBgObjectsByBgType(BgType.BUILDERSHUT).First());
+                menu.gameObject.SendMessage("OnClickEditMode");
+                Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.EDIT && Main.instance.townEditController.enabled));
+                hud.gameObject.SendMessage("OnClickLoadButton");
+                PopupManager.instance.curPopup.gameObject.SendMessage("OnClickFirstButton");
+                hud.gameObject.SendMessage("OnClickExitButton");
+                Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.BUILD
+                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.ZOOM_COMPLETE), Main.instance.gameMode + " " + Main.instance.gameModeLoadingState);
+                Assert.Contains(village.Server.Requests(), r => r.path == "/game/preset/save");
+            }
+        }
+
         // What edit mode reads that the start leaves blank: the edit controller's resources as the Main prefab holds
         // them (the build mode's), and the edit HUD with its three preset slots and the prefab of its inventory's
         // entries (the build loading screens are JobsHost.ModeScreens', given with the build HUDs).
