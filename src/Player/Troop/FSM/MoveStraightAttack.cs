@@ -64,11 +64,12 @@ namespace Player.Troop.FSM
 			int x = Mathf.FloorToInt(pos.x);
 			int y = Mathf.FloorToInt(-pos.z);
 
-			// Leaving the map bounds destroys the troop; the method does not return here, so the
-			// tile lookup below still runs for that position.
+			// Leaving the map bounds destroys the troop and ends this step, so no tile lookup
+			// runs for that position.
 			if (x < 0 || x > BgData.MAP_WIDTH || y < 0 || y > BgData.MAP_HEIGHT){
 				_compTroopObject.Destruct();
 				_compTroopObject.fsm.PerformTransition (TroopTransitionType.REACHED_TARGET, true);
+				return;
 			}
 
             var tileIndex = new IntVector2();
