@@ -16,6 +16,7 @@ namespace Player.Troop.FSM
 	public class MoveToPosition : BaseTroopFSM
 	{
 		private int _token;
+		private bool _waitingForPath = false;
 		private bool isReached = false;
         private Vector3 _cachedPosition = Vector3.zero;
 
@@ -35,6 +36,7 @@ namespace Player.Troop.FSM
 
             isReached = false;
 
+			_waitingForPath = true;
 			_token = _compTroopObject.findTargetHandler.FindPath(FoundPath, false, 2);
 		}
 		
@@ -61,11 +63,15 @@ namespace Player.Troop.FSM
 
 		public override void Exit ()
 		{
+			_waitingForPath = false;
 			_compTroopObject.Stop ();
 		}
 
 		public void FoundPath (int token, List<Vector3> path)
 		{
+			if (!_waitingForPath || token != _token)
+				return;
+
 			CheckPath(ref path);
 			_compTroopObject.SetPath (path);
 			_compTroopObject.Move ();
