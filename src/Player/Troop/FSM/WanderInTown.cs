@@ -29,6 +29,7 @@ namespace Player.Troop.FSM
 		private float _elapsedTime;
 		private float _alphaTime =  0.8f;
 		private int _token = -1;
+		private int _run;
 
 		private CurrentState _cureentState = CurrentState.REACHED_TARGET;
 
@@ -97,6 +98,7 @@ namespace Player.Troop.FSM
 		{
 			_waiting = false;
 			_token = -1;
+			_run++;
 		}
 		
 		/// <summary>
@@ -105,6 +107,7 @@ namespace Player.Troop.FSM
 		/// </summary>
 		private IEnumerator SetNewPositionInterval ()
 		{
+			var run = _run;
 			_compTroopObject.Stop ();
 			
 
@@ -122,6 +125,8 @@ namespace Player.Troop.FSM
 			
 			_waiting = true;
 			yield return new WaitForSeconds (TimeInterval);
+			if (run != _run)
+				yield break;
 
 			if(_cureentState == CurrentState.STAY_TOWNHALL)
 			{
