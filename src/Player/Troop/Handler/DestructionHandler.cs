@@ -192,16 +192,16 @@ namespace Player.Troop.Handler
 				
 				if(_compTroopObject.targetObject is BgObject) {
 					if(attacker is CompHeroObject || attacker is CompTroopObject) {
-						_compTroopObject.SetTargetAndFindPath(attacker as IDestructible);
-						
-						_compTroopObject.fsm.PerformTransition(TroopTransitionType.LOST_TARGET);
+						// A destroyed troop is not retargeted; the troops around it still counter.
+						if(!isDestructed) {
+							_compTroopObject.SetTargetAndFindPath(attacker as IDestructible);
+							
+							_compTroopObject.fsm.PerformTransition(TroopTransitionType.LOST_TARGET);
+						}
 						
 						_compTroopObject.troopObject.troopData.CounterAttackAllTroopObjectsWithinDistance(_compTroopObject.attackablePosition,
 						                                                                                  ConfigDataTable.instance.airTroopObjectCounterAttackRange,
 						                                                                                  attacker);
-						
-						// Reports not destroyed here even if Destruct ran above.
-						isDestructed = false;
 					}
 				}
 			}
