@@ -263,9 +263,9 @@ namespace Player.Troop.Handler
             {
                 return (_compTroopObject.targetObject as BgObject).position;
             }
-            else if (_compTroopObject.targetObject is TroopObject)
+            else if (_compTroopObject.targetObject is CompTroopObject)
             {
-                return (_compTroopObject.targetObject as TroopObject).compTroopObject.transform.position;
+                return (_compTroopObject.targetObject as CompTroopObject).transform.position;
             }
             else if (_compTroopObject.targetObject is CompHeroObject)
             {
