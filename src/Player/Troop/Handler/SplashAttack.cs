@@ -105,10 +105,10 @@ namespace Player.Troop.Handler
 					}
 				} 
 				
-				// These lists are null when the troop attacks neither ground nor air, and foreach
-				// would then throw.
+				// These lists are null when the troop attacks neither ground nor air, so an empty
+				// list is iterated instead.
 				List<TroopObject> possibleTroopsToAttack = GetPossibleTroopsToAttack(_compTroopObject.transform.localPosition, _troopObject.troopProductTable.splashDamageRange);
-				foreach(TroopObject troopObject in possibleTroopsToAttack) {
+				foreach(TroopObject troopObject in possibleTroopsToAttack ?? new List<TroopObject>()) {
 					troopObject.compTroopObject.Damage(_troopObject.attackDamage, transform.forward, _compTroopObject);
 					
 					if(_troopObject.canSuckBlood) {
@@ -117,7 +117,7 @@ namespace Player.Troop.Handler
 				}
 				
 				List<BaseHeroObject> possibleHerosToAttack = GetPossibleHerosToAttack(_compTroopObject.transform.localPosition, _troopObject.troopProductTable.splashDamageRange);
-				foreach(BaseHeroObject heroObject in possibleHerosToAttack) {
+				foreach(BaseHeroObject heroObject in possibleHerosToAttack ?? new List<BaseHeroObject>()) {
 					heroObject.compHeroObject.Damage(_troopObject.attackDamage, transform.forward, _compTroopObject);
 					
 					if(_troopObject.canSuckBlood) {
