@@ -1572,8 +1572,8 @@ namespace Player.Troop
                             break;
                         }
                     }
-                    // Unknown type and level pairs are skipped in the army list; in the horse list
-                    // below there is no such check, so objects are created even when tpt is null.
+                    // Unknown type and level pairs are skipped in the army list and in the horse
+                    // list below.
                     if (tpt != null)
                     {
                         for (var i = 0; i < count; i++)
@@ -1611,9 +1611,12 @@ namespace Player.Troop
                             break;
                         }
                     }
-                    for (var i = 0; i < count; i++)
+                    if (tpt != null)
                     {
-                        CreateTroopObjectInTrojanHorse("T" + ++createdTroopObjectCount, tpt, this);
+                        for (var i = 0; i < count; i++)
+                        {
+                            CreateTroopObjectInTrojanHorse("T" + ++createdTroopObjectCount, tpt, this);
+                        }
                     }
                 }
             }
