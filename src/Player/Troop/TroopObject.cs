@@ -71,8 +71,8 @@ namespace Player.Troop
 
         private SecureInt _hpValue = new SecureInt(false);
         /// <summary>
-        /// Writes clamp to 0..maxHp only once maxHp is positive. SetupHp assigns hp before maxHp,
-        /// so the first value there goes in unclamped and then becomes the cap.
+        /// Writes clamp to 0..maxHp only once maxHp is positive. SetupHp sets maxHp first and
+        /// then fills hp up to it.
         /// </summary>
         public int hp { get { return _hpValue.value; } set { _hpValue.value = value; if (maxHp > 0) { _hpValue.value = Mathf.Clamp(_hpValue.value, 0, maxHp); } } }
 
@@ -570,8 +570,8 @@ namespace Player.Troop
                 }
             }
 
-            hp = troopProductTable.hp + (int)hpBonus;
-            maxHp = hp;
+            maxHp = troopProductTable.hp + (int)hpBonus;
+            hp = maxHp;
         }
         void SetupAttackDamage()
         {
