@@ -77,7 +77,7 @@ namespace Player.Troop
             foreach (var item in _troopProductTables)
 			{
 				// Products with an unknown resourceId keep a null troopResourceTable. The lookups
-				// below dereference it, so they would throw on such a product.
+				// below skip such a product.
 				if (!_troopResourceTableList.ContainsKey(item.Value.resourceId))
 				{
 					continue;
@@ -118,7 +118,7 @@ namespace Player.Troop
 
             foreach (var item in _troopProductTables)
             {
-                if ((item.Value.troopResourceTable.troopType == troopType) && (item.Value.level == level))
+                if ((item.Value.troopResourceTable != null) && (item.Value.troopResourceTable.troopType == troopType) && (item.Value.level == level))
                 {
                     table = item.Value;
                     break;
@@ -137,7 +137,7 @@ namespace Player.Troop
 
             foreach (var item in _troopProductTables)
             {
-                if (item.Value.troopResourceTable.troopType == troopType && item.Value.level > level)
+                if (item.Value.troopResourceTable != null && item.Value.troopResourceTable.troopType == troopType && item.Value.level > level)
                 {
                     level = item.Value.level;
                 }
