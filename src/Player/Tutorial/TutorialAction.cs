@@ -60,7 +60,7 @@ namespace Player.Tutorial
 
                 if (_missionTable == null)
                 {
-                    yield return null;
+                    yield break;
                 }
             }
             else
