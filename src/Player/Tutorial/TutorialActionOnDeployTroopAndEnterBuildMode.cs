@@ -226,7 +226,7 @@ public class TutorialActionOnDeployTroopAndEnterBuildMode : TutorialAction {
         // the deploy button instead.
         if (Main.instance.myPlayerDataManager.playerData.heroData.isAllDeployedHeroObjectsDead) {
             // deactivate skillGuideEffect
-            if (skillGuideEffect.activeSelf) {
+            if (skillGuideEffect != null && skillGuideEffect.activeSelf) {
                 skillGuideEffect.SetActive(false);
             } else {
             }
@@ -238,6 +238,7 @@ public class TutorialActionOnDeployTroopAndEnterBuildMode : TutorialAction {
                 // frame.
                 if (!_isTroopDeployGuidePlaying) {
                     _isTroopDeployGuidePlaying = true;
+                    RestoreButtonMessage(_enabledGuiGo);
                     SetPressButton(null, _troopDeployButton, guideArrowTextKey);
                     BackupButtonMessage(_troopDeployButton);
                 } else {
@@ -292,7 +293,7 @@ public class TutorialActionOnDeployTroopAndEnterBuildMode : TutorialAction {
     } // end BackupButtonMessage
 
     /// <summary>
-    /// Only UIButtonMessage is handled here.
+    /// UIButtonMessage wins when both components exist, matching BackupButtonMessage.
     /// </summary>
     private void RestoreButtonMessage(GameObject guiComponent) {
         if (guiComponent == null) {
@@ -306,6 +307,13 @@ public class TutorialActionOnDeployTroopAndEnterBuildMode : TutorialAction {
             uiButtonMessage.includeChildren = _buttonIncludeChildrenBackup;
             uiButtonMessage.target = _buttonTargetBackup;
         } else {
+            UIButtonRepeatMessage uiButtonRepeatMessage = guiComponent.GetComponent<UIButtonRepeatMessage>();
+            if (uiButtonRepeatMessage != null) {
+                uiButtonRepeatMessage.functionName = _buttonFunctionNameBackup;
+                uiButtonRepeatMessage.includeChildren = _buttonIncludeChildrenBackup;
+                uiButtonRepeatMessage.target = _buttonTargetBackup;
+            } else {
+            }
         }
     } // end RestoreButtonMessage
 
