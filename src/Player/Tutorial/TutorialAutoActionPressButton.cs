@@ -88,10 +88,9 @@ namespace Player.Tutorial
 				else
 				{
 					Main.instance.tutorialController.TutorialActionComplete();		
+					return;
 				}
 				
-				// This runs after the else branch too, so a button without a message component
-				// completes the step twice.
 				Main.instance.tutorialController.TutorialActionComplete();		
 			}
 			else
