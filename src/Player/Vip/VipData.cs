@@ -113,7 +113,10 @@ namespace Player.Vip
 			// perks, and refresh the VIP button in build mode.
 			if (prevGrade != this.grade)
 			{
-				MainController.instance.myPlayerDataManager.playerData.inboxData.RefreshServerInboxData(NguiController.instance.buildHud.GetComponent<BuildHud>().CheckInboxCount, true);
+				if (NguiController.instance.buildHud != null)
+				{
+					MainController.instance.myPlayerDataManager.playerData.inboxData.RefreshServerInboxData(NguiController.instance.buildHud.GetComponent<BuildHud>().CheckInboxCount, true);
+				}
 
 				//VIP 등급이 바뀐경우.
 				SetCurrentVipRewardTable();
