@@ -114,7 +114,7 @@ public class PlayerInfoUI : MonoBehaviour
 
     protected virtual void OnEnable()
     {
-        if (null != playerId)
+        if (null != playerId && null != Main.instance.myPlayerDataManager.playerData)
         {
             playerId.text = string.Format("{0}", Main.instance.myPlayerDataManager.playerData.basicData.nickname);
         }
@@ -223,8 +223,11 @@ public class PlayerInfoUI : MonoBehaviour
 
         if ((nextLevel - 1) >= Player.Basic.BasicTable.instance.maxLevel)
         {
-            // This branch relies on _playerExpTable having been set by an earlier call. On the
-            // first call it may still be unset.
+            // On the first call _playerExpTable may still be unset, so the max level entry is looked up.
+            if (_playerExpTable == null)
+            {
+                Player.Basic.BasicTable.instance.playerExpTables.TryGetValue(Player.Basic.BasicTable.instance.maxLevel, out _playerExpTable);
+            }
             realExp = _playerExpTable.accumulateExp;
             needExp = _playerExpTable.accumulateExp;
 
