@@ -119,8 +119,6 @@ public class PopupManager : UILoadManager
                     prevPopup.gameObject.SetActive(false);
                 }
 
-                // No back collider or input lock is set here because the non-empty queue already
-                // set them.
                 BasePopup newPopup = GetPopup<T>();
                 if (null == newPopup)
                     return;
@@ -129,6 +127,12 @@ public class PopupManager : UILoadManager
                 newPopup.popupType = BasePopup.PopupType.SYSTEM;
                 newPopup.Init(arg);
                 newPopup.GetComponent<UIPanel>().Refresh();
+
+                // The back collider may be hidden behind a normal popup held while popupActive is
+                // false, so it is shown here too.
+                JGUI.instance.isGameInputAllowed = false;
+                this._cachedBackCollider.SetActive(true);
+                this._cachedBackCollider.gameObject.GetComponent<UIPanel>().Refresh();
 
                 PopupContainer container = new PopupContainer(newPopup.GetType(), arg);
                 this._popupList.Insert(0, container);
@@ -232,7 +236,7 @@ public class PopupManager : UILoadManager
         if (null == curPopup)
             return;
 
-        curPopup.gameObject.SetActive(true);
+        curPopup.gameObject.SetActive(BasePopup.PopupType.SYSTEM == curPopup.popupType || popupActive);
         curPopup.Init(popup.arg);
         curPopup.GetComponent<UIPanel>().Refresh();
     }
