@@ -678,6 +678,7 @@ public class QuarterMapSubController : MonoBehaviour
     /// </summary>
     public void TweenZoom(float fromZoomSize, float toZoomSize, float tweenTime)
     {
+        _tweenZoomCallback = null;
         _isTweenZoom = true;
         _enablePanDuringTweenZoom = true;
         _tweenZoomStartTime = Time.time;
@@ -691,6 +692,7 @@ public class QuarterMapSubController : MonoBehaviour
 
     public void TweenZoom(float toZoomSize, float tweenTime)
     {
+        _tweenZoomCallback = null;
         _isTweenZoom = true;
         _enablePanDuringTweenZoom = true;
         _tweenZoomStartTime = Time.time;
@@ -1020,6 +1022,7 @@ public class QuarterMapSubController : MonoBehaviour
         if (quarterMapGo != null)
         {
             Destroy(quarterMapGo);
+            quarterMapGo = null;
         }
     }
 
@@ -1396,7 +1399,10 @@ public class QuarterMapSubController : MonoBehaviour
 
     public void HideCanDeployArea()
     {
-        _undeployableArea.HideCanDeployArea();
+        if (_undeployableArea != null)
+        {
+            _undeployableArea.HideCanDeployArea();
+        }
     }
 
     public void UpdateCanDeployArea(bool setUnHideable, bool[,] tileCanDeploy)
