@@ -75,11 +75,17 @@ public class RecommenderWindow : BaseWindow
 	}
 
 	/// <summary>
-	/// errorType is not checked here. The handler expects param to hold a "basicData" dictionary,
+	/// On an error the message is shown and nothing else is done. Otherwise the handler expects param to hold a "basicData" dictionary,
 	/// which is deserialized into the local player data before the UI is built from it.
 	/// </summary>
 	private void DidGetMyRecommendation(ServerErrorType errorType, object param)
 	{
+		if (errorType != RenriVo.Base.ServerErrorType.NONE)
+		{
+			NguiController.instance.SystemMessage(NetworkManager.instance.GetErrorMessage(errorType), 5);
+			return;
+		}
+
 		Dictionary<string, object> paramDic = param as Dictionary<string, object>;
 
 		Dictionary<string, object> basicDataDic = paramDic.GetObject("basicData") as Dictionary<string, object>;
