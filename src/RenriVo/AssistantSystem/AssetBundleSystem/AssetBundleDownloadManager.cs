@@ -345,24 +345,27 @@ namespace RenriVo.AssistantSystem.AssetBundleSystem
         }
 
         /// <summary>
-        /// Reports the request currently being loaded; with zero requests the clamp gives -1 and
-        /// indexing throws.
+        /// Reports the request currently being loaded; with no requests left it reports 1.
         /// </summary>
         public float GetLocalLoadProgress()
         {
-            int currentIndex = Mathf.Clamp(_localLoadedCount, 0, countToLocalLoad - 1);
             var assetBundleRequests = _localLoadingRequests.Values.ToList();
+            if (assetBundleRequests.Count == 0)
+                return 1f;
+            int currentIndex = Mathf.Clamp(_localLoadedCount, 0, assetBundleRequests.Count - 1);
             return assetBundleRequests[currentIndex].progress;
         }
 
         /// <summary>
-        /// Clamped by countToDownload, which counts only uncached bundles, while the list holds all
-        /// bundles, so the index can refer to a cached entry.
+        /// Clamped by the number of requests, which includes cached bundles, so the index follows
+        /// the request being waited on; with no requests left it reports 1.
         /// </summary>
         public float GetCurrentDownloadProgress()
         {
-            int currentIndex = Mathf.Clamp(_downloadedCount, 0, countToDownload - 1);
             var downloadingWWWList = _downloadingWWWs.Values.ToList();
+            if (downloadingWWWList.Count == 0)
+                return 1f;
+            int currentIndex = Mathf.Clamp(_downloadedCount, 0, downloadingWWWList.Count - 1);
             return downloadingWWWList[currentIndex].progress;
         }
 
@@ -384,8 +387,10 @@ namespace RenriVo.AssistantSystem.AssetBundleSystem
 
         public long GetSizeOfLocalLoadAssetBundle()
         {
-            int currentIndex = Mathf.Clamp(_localLoadedCount, 0, countToLocalLoad - 1);
             var nameList = _localLoadingRequests.Keys.ToList();
+            if (nameList.Count == 0)
+                return 0;
+            int currentIndex = Mathf.Clamp(_localLoadedCount, 0, nameList.Count - 1);
             string name = nameList[currentIndex];
             AssetBundleInfo info = null;
 
@@ -409,8 +414,10 @@ namespace RenriVo.AssistantSystem.AssetBundleSystem
         /// </summary>
         public long GetSizeOfDownloadingAssetBundle()
         {
-            int currentIndex = Mathf.Clamp(_downloadedCount, 0, countToDownload - 1);
             var nameList = _downloadingWWWs.Keys.ToList();
+            if (nameList.Count == 0)
+                return 0;
+            int currentIndex = Mathf.Clamp(_downloadedCount, 0, nameList.Count - 1);
             string name = nameList[currentIndex];
             AssetBundleInfo info = null;
 
