@@ -289,6 +289,24 @@ namespace UnityEngine
         public Vector3 extents;
 
         public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
+
+        public Vector3 size { get { return extents * 2f; } }
+    }
+
+    // An affine transform, kept as where it sends the three axes and the origin.
+    public struct Matrix4x4
+    {
+        internal static readonly Matrix4x4 identity = new Matrix4x4(Vector3.right, Vector3.up, Vector3.forward, Vector3.zero);
+
+        internal Vector3 xAxis, yAxis, zAxis, origin;
+
+        internal Matrix4x4(Vector3 xAxis, Vector3 yAxis, Vector3 zAxis, Vector3 origin)
+        {
+            this.xAxis = xAxis;
+            this.yAxis = yAxis;
+            this.zAxis = zAxis;
+            this.origin = origin;
+        }
     }
 
     public static class Mathf

@@ -326,6 +326,8 @@ namespace UnityEngine
     {
         public static Color color;
 
+        public static Matrix4x4 matrix = Matrix4x4.identity;
+
         public static void DrawCube(Vector3 center, Vector3 size) { }
 
         public static void DrawWireCube(Vector3 center, Vector3 size) { }

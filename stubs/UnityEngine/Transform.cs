@@ -40,6 +40,15 @@ namespace UnityEngine
 
         Vector3 lossyScale { get { return parentT == null ? localScale : Vector3.Scale(parentT.lossyScale, localScale); } }
 
+        public Matrix4x4 localToWorldMatrix
+        {
+            get
+            {
+                Vector3 origin = position;
+                return new Matrix4x4(TransformPoint(Vector3.right) - origin, TransformPoint(Vector3.up) - origin, TransformPoint(Vector3.forward) - origin, origin);
+            }
+        }
+
         public Transform parent { get { return parentT; } set { SetParent(value, true); } }
 
         internal Transform root { get { return parentT == null ? this : parentT.root; } }

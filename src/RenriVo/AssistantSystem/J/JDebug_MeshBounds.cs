@@ -14,8 +14,8 @@ public class JDebug_MeshBounds : MonoBehaviour
 	
 	void OnDestroy()
 	{
-		// Destroys the shared mesh asset, affecting every user of it.
-		Destroy(_mesh);
+		// Releases the reference only; the shared mesh asset stays intact for its other users.
+		_mesh = null;
 	}
 	
 	void Start ()
@@ -31,8 +31,18 @@ public class JDebug_MeshBounds : MonoBehaviour
 		
 	void OnDrawGizmos()
 	{
-		// Adds only position, ignoring rotation and scale; extents are passed as the cube size.
-		Gizmos.DrawWireCube(_mesh.bounds.center+transform.position,_mesh.bounds.extents);
+		if (_mesh == null)
+		{
+			MeshFilter filter = GetComponent<MeshFilter>();
+			if (filter == null || filter.sharedMesh == null)
+				return;
+			_mesh = filter.sharedMesh;
+		}
+		// Draws the bounds in the object's local space, so position, rotation and scale apply.
+		Matrix4x4 previousMatrix = Gizmos.matrix;
+		Gizmos.matrix = transform.localToWorldMatrix;
+		Gizmos.DrawWireCube(_mesh.bounds.center,_mesh.bounds.size);
+		Gizmos.matrix = previousMatrix;
 	}
 }
 } // RenriVo.AssistantSystem.J
