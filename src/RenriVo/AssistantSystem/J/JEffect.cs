@@ -58,8 +58,7 @@ namespace RenriVo.AssistantSystem.J
 				}
 				_dicEffect.Add (effect.name, effect);
 				if (effect.isJPool) {
-					// The pool is created under the effect name when jPoolName is empty, but Play,
-					// Allocate and DeletePool use jPoolName as it stands.
+					// The pool is created under the effect name when jPoolName is empty.
 					string poolName = string.IsNullOrEmpty (effect.jPoolName) ? effect.name : effect.jPoolName;
 					GameObject objInPool = ResourceManager.instance.LoadResource<GameObject> (effect.goEffectRes);
 					if (objInPool != null) {
@@ -87,7 +86,7 @@ namespace RenriVo.AssistantSystem.J
 			if (_dicEffect.TryGetValue (name, out JEffect.Effect recordEffect)) {
 				GameObject go;
 				if (recordEffect.isJPool) {
-					go = JPool.instance.Spawn (recordEffect.jPoolName, position, rotation, Vector3.Scale (scale, recordEffect.scale));
+					go = JPool.instance.Spawn (string.IsNullOrEmpty (recordEffect.jPoolName) ? recordEffect.name : recordEffect.jPoolName, position, rotation, Vector3.Scale (scale, recordEffect.scale));
 					if (go != null && recordEffect.lifeTime > 0.0f) {
 						// Pooled effects return to the pool after lifeTime seconds instead of
 						// being destroyed; a lifeTime of zero leaves them live.
@@ -118,7 +117,7 @@ namespace RenriVo.AssistantSystem.J
 		{
 			if (_dicEffect.TryGetValue (p_name, out JEffect.Effect recordEffect)) {
 				if (recordEffect.isJPool) {
-					JPool.instance.Allocate (recordEffect.jPoolName, count);
+					JPool.instance.Allocate (string.IsNullOrEmpty (recordEffect.jPoolName) ? recordEffect.name : recordEffect.jPoolName, count);
 				}
 			}
 		}
@@ -129,7 +128,7 @@ namespace RenriVo.AssistantSystem.J
 				return;
 			if (!effectRecord.isJPool)
 				return;
-			JPool.instance.EnableUpdateCull (effectRecord.jPoolName, bIsEnable);
+			JPool.instance.EnableUpdateCull (string.IsNullOrEmpty (effectRecord.jPoolName) ? effectRecord.name : effectRecord.jPoolName, bIsEnable);
 			
 		}
 	
@@ -138,7 +137,7 @@ namespace RenriVo.AssistantSystem.J
 			foreach (JEffect.Effect effectRecord in listEffects) {
 				if (!effectRecord.isJPool) 
 					continue;
-				JPool.instance.EnableUpdateCull (effectRecord.jPoolName, bIsEnable);
+				JPool.instance.EnableUpdateCull (string.IsNullOrEmpty (effectRecord.jPoolName) ? effectRecord.name : effectRecord.jPoolName, bIsEnable);
 			}
 		}
 
@@ -168,7 +167,7 @@ namespace RenriVo.AssistantSystem.J
 				_dicEffect.Remove (effectRecord.name);
 				if (effectRecord.isJPool && effectRecord.isPoolCreatedByMe) { 
 					if (JPool.instance != null) {
-						JPool.instance.DeletePool (effectRecord.jPoolName);
+						JPool.instance.DeletePool (string.IsNullOrEmpty (effectRecord.jPoolName) ? effectRecord.name : effectRecord.jPoolName);
 						ResourceManager.instance.RemoveResource<GameObject>(effectRecord.goEffectRes);
 					}
 				}
@@ -181,7 +180,8 @@ namespace RenriVo.AssistantSystem.J
 			_dicEffect = null;
 			listEffects = null;
 			instanciatedEffects = null;
-			instance = null;
+			if (instance == this)
+				instance = null;
 		}
 	}
 }
