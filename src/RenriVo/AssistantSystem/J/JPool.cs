@@ -300,7 +300,7 @@ namespace RenriVo.AssistantSystem.J
 
         /// <summary>
         /// With isAdditionalAllocate, an existing pool grows and is returned; otherwise a duplicate
-        /// name returns null. A null from Pool.CreatePool is still stored under the name.
+        /// name returns null. A null from Pool.CreatePool is returned without being stored.
         /// </summary>
         public Pool CreatePool(GameObject goPooling, string poolName, int initialCount, bool bIsCull=true, bool isAdditionalAllocate=false)
         {
@@ -315,7 +315,7 @@ namespace RenriVo.AssistantSystem.J
                 else
                 {
                     Pool pool = Pool.CreatePool(goPooling, poolName, initialCount, bIsCull);
-                    _pools.Add(poolName, pool);
+                    if(pool != null) { _pools.Add(poolName, pool); }
                     return pool;
                 }
             }
@@ -328,7 +328,7 @@ namespace RenriVo.AssistantSystem.J
                 else
                 {
                     Pool pool = Pool.CreatePool(goPooling, poolName, initialCount, bIsCull);
-                    _pools.Add(poolName, pool);
+                    if(pool != null) { _pools.Add(poolName, pool); }
                     return pool;
                 }
             }
