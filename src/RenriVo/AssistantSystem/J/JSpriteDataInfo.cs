@@ -150,12 +150,6 @@ namespace RenriVo.AssistantSystem.J {
 				_listSpriteInfo.Clear();
 			}
 			if( _listAnimationInfo != null ) {
-				for( int i = 0; i < _listAnimationInfo.Count; ++i ) {
-					if( _listAnimationInfo[i].listEachAnimSprite != null ) {
-						_listAnimationInfo[i].listEachAnimSprite.Clear();
-						_listAnimationInfo[i].listEachAnimSprite = null;
-					}
-				}
 				_listAnimationInfo.Clear();
 			}
 			_listSpriteInfo = null;

@@ -102,8 +102,8 @@ namespace RenriVo.AssistantSystem.J {
 		}
 
 		/// <summary>
-		/// The info object takes the asset's lists directly, not copies, so PreCalcVertexInfo
-		/// writes into the frame objects of the loaded asset.
+		/// The info object takes copies of the asset's lists, but the frame objects in them are
+		/// shared, so PreCalcVertexInfo writes into the frame objects of the loaded asset.
 		/// </summary>
 		private bool LoadJSpriteData( string jsprDataFileName, bool bResourcesUnloadAsset ){
 			if( string.IsNullOrEmpty( jsprDataFileName ) ) { return false; }
@@ -125,8 +125,8 @@ namespace RenriVo.AssistantSystem.J {
 			jSpriteData._goDeepName = loadedJSpriteData.goDeepName;
 			jSpriteData._width = loadedJSpriteData.width;
 			jSpriteData._height = loadedJSpriteData.height;
-			jSpriteData._listSpriteInfo = loadedJSpriteData.listSpriteInfo;
-			jSpriteData._listAnimationInfo = loadedJSpriteData.listAnimationInfo;
+			jSpriteData._listSpriteInfo = new List<JSprite.JSpriteInfo>( loadedJSpriteData.listSpriteInfo );
+			jSpriteData._listAnimationInfo = new List<JSprite.JSpriteAnimationInfo>( loadedJSpriteData.listAnimationInfo );
 			loadedJSpriteData = null;
 			if( bResourcesUnloadAsset ) {
 				Resources.UnloadAsset( loadedJSpriteData );
