@@ -49,7 +49,13 @@ public class JTransform_PositionFrom : MonoBehaviour {
 		if(useColorTweenAtStart && _renderer != null){
 			// The start colour is set first so the fade always begins from colorFrom.
 			_renderer.material.SetColor (colorParameterName, colorFrom);
-			iTween.ColorTo (gameObject, colorTo, colorTweenTime);
+			iTween.ValueTo (gameObject, iTween.Hash("from", colorFrom, "to", colorTo, "time", colorTweenTime, "onupdatetarget", gameObject, "onupdate", "Update_ColorTween"));
+		}
+	}
+	
+	void Update_ColorTween (Color color) {
+		if(_renderer != null){
+			_renderer.material.SetColor (colorParameterName, color);
 		}
 	}
 	

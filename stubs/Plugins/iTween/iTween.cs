@@ -1,4 +1,4 @@
-// Stand-in for iTween (outside plug-in): tweens a GameObject's position, scale or colour over time.
+// Stand-in for iTween (outside plug-in): tweens a GameObject's position, scale or colour, or a colour value, over time.
 // Each call adds an iTween component that the engine stand-in's frame loop updates; on the last frame
 // it sends the "oncomplete" message and removes itself. Hash keys are read case-insensitively.
 // "looktime" is not smoothed: with "orienttopath" the object faces the next point at once.
@@ -17,7 +17,7 @@ public class iTween : MonoBehaviour
         easeInOutBounce
     }
 
-    enum Kind { Move, Scale, Color }
+    enum Kind { Move, Scale, Color, Value }
 
     public bool isPaused;
 
@@ -33,6 +33,7 @@ public class iTween : MonoBehaviour
     float[] lengths;     // path length up to each point
     Renderer colorRenderer;
     Color fromColor, toColor;
+    Color currentValue;
 
     public static Hashtable Hash(params object[] args)
     {
@@ -85,6 +86,14 @@ public class iTween : MonoBehaviour
         if (t.colorRenderer != null && t.colorRenderer.material != null)
             t.fromColor = t.colorRenderer.material.GetColor("_Color");
         t.toColor = color;
+    }
+
+    // Tweens a colour from "from" to "to" and hands each frame's value to the "onupdate" method.
+    public static void ValueTo(GameObject target, Hashtable args)
+    {
+        iTween t = Launch(target, Kind.Value, args);
+        t.fromColor = (Color)args["from"];
+        t.toColor = (Color)args["to"];
     }
 
     public static void Stop(GameObject target)
@@ -152,16 +161,21 @@ public class iTween : MonoBehaviour
         elapsed += Time.deltaTime;
         float progress = duration <= 0f ? 1f : Mathf.Clamp01(elapsed / duration);
         Apply(Ease(progress));
-        Message("onupdate", "onupdatetarget");
+        Message("onupdate", "onupdatetarget", kind == Kind.Value ? (object)currentValue : null);
         if (progress < 1f)
             return;
         running = false;
-        Message("oncomplete", "oncompletetarget");
+        Message("oncomplete", "oncompletetarget", null);
         Destroy(this);
     }
 
     void Apply(float v)
     {
+        if (kind == Kind.Value)
+        {
+            currentValue = Color.LerpUnclamped(fromColor, toColor, v);
+            return;
+        }
         if (kind == Kind.Color)
         {
             if (colorRenderer != null && colorRenderer.material != null)
@@ -187,13 +201,13 @@ public class iTween : MonoBehaviour
             transform.LookAt(isLocal && transform.parent != null ? transform.parent.TransformPoint(points[leg]) : points[leg]);
     }
 
-    void Message(string methodKey, string targetKey)
+    void Message(string methodKey, string targetKey, object value)
     {
         if (!args.Contains(methodKey))
             return;
         GameObject target = args.Contains(targetKey) ? (GameObject)args[targetKey] : gameObject;
         if (target != null)
-            target.SendMessage((string)args[methodKey], SendMessageOptions.DontRequireReceiver);
+            target.SendMessage((string)args[methodKey], value, SendMessageOptions.DontRequireReceiver);
     }
 
     float Ease(float t)

@@ -66,7 +66,22 @@ namespace RenriVo.AssistantSystem.JTransform {
 				// Reading renderer.material gives this object its own material copy, so the colour
 				// fade does not touch the shared material.
 				_renderer.material.SetColor( colorParameterName, colorFrom );
-                iTween.ColorTo( gameObject, colorTo, colorTweenTime );
+                iTween.ValueTo( gameObject,
+                    iTween.Hash(
+                        "from", colorFrom,
+                        "to", colorTo,
+                        "time", colorTweenTime,
+                        "onupdatetarget", gameObject,
+                        "onupdate", "Update_ColorTween"
+                    )
+                );
+            }
+        }
+
+        [SkipRename]
+        private void Update_ColorTween( Color color ) {
+            if( _renderer != null ) {
+                _renderer.material.SetColor( colorParameterName, color );
             }
         }
 
