@@ -285,25 +285,34 @@ namespace RenriVo.AssistantSystem.PathFinder
 
 		public void ResizeGrid(int width, int height)
 		{
-			gridWidth = width;
-			gridHeight = height;
-			
-			_astarPathFinder.ResizeGrid(width, height);
+			lock(_lockForPathNode)
+			{
+				gridWidth = width;
+				gridHeight = height;
+				
+				_astarPathFinder.ResizeGrid(width, height);
+			}
 		}
 
 
 		public void ClearPathState()
 		{
-			_astarPathFinder.ClearPathState();
+			lock(_lockForPathNode)
+			{
+				_astarPathFinder.ClearPathState();
+			}
 		}
 
 		public void SetPotentialField()
 		{
 			// Node states are cleared first so previously searched cells are not skipped; seeds
 			// must be added with SetPotentialField(goal) beforehand.
-			_astarPathFinder.ClearPathState();
-			_astarPathFinder.SetPotentialField();
-			_astarPathFinder.SetVectorField();
+			lock(_lockForPathNode)
+			{
+				_astarPathFinder.ClearPathState();
+				_astarPathFinder.SetPotentialField();
+				_astarPathFinder.SetVectorField();
+			}
 		}
 
 		public void SetPotentialField(IntVector2 goal)
