@@ -216,13 +216,13 @@ namespace RenriVo.Controller.MainController
 				// PlayerData.GuildData을 New data에 set 하기 위함
 				GuildData guildData = myPlayerData.guildData;
 				// A GuildData object is only built here when the new PlayerData does not have one
-				// yet. In that case it is deserialized from myPlayerDataDic, which can be null on
-				// this path when the caller passed none.
+				// yet. In that case it is deserialized from _myPlayerDataDicBackup, which is
+				// always set above, even when the caller passed no dictionary.
 				if (guildData == null)
 				{
 					guildData = new GuildData(myPlayerData);
 					Main.instance.guildDataManager.myGuildData		= guildData;
-					guildData.Deserialize(myPlayerDataDic);
+					guildData.Deserialize(_myPlayerDataDicBackup);
 					guildData.ArrangeData();
 				}
 				
