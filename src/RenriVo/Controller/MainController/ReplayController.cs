@@ -145,7 +145,7 @@ namespace RenriVo.Controller.MainController
 
 		protected IEnumerator ActivateInterval()
 		{
-			// Setup waits for the download to finish; on failure _parsedReplayData stays as it was
+			// Setup waits for the download to finish; on failure _parsedReplayData is null
 			// and SetupReplay decides what happens.
 			yield return StartCoroutine (ParseReplayData ());
 			StartCoroutine (ReplayBegin ());
@@ -599,6 +599,10 @@ namespace RenriVo.Controller.MainController
 		/// </summary>
 		private void DestroyHeroShot()
 		{
+			if (attackerPlayerData == null || defenderPlayerData == null)
+			{
+				return;
+			}
 			foreach (HeroObject current in attackerPlayerData.heroData.heroObjects)
 			{
 				if (string.IsNullOrEmpty (current.heroProductTable.shotPrefabFullPath) || string.IsNullOrEmpty (current.currentBgHeroTempleId) || current.sleepStartTime != 0L)
@@ -837,8 +841,9 @@ namespace RenriVo.Controller.MainController
 
 		private IEnumerator ParseReplayData()
 		{
-			// An empty URL or a download error ends without parsing. On the first run that leaves
+			// An empty URL or a download error ends without parsing. That leaves
 			// _parsedReplayData null, which SetupReplay treats as invalid data.
+			this._parsedReplayData = null;
 			if (this._replayUrl.Length == 0)
 			{
 				yield break;
