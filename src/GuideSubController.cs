@@ -154,6 +154,7 @@ public class GuideSubController : MonoBehaviour
         for (int i = 0; i < _guideList.Count; i++)
         {
             GuideBase guide = _guideList[i];
+            int groupStartIndex = i;
             _currentGuideIndex = i;
 
             while (guide.IsUseNextGuideForConditionCheck())
@@ -170,7 +171,7 @@ public class GuideSubController : MonoBehaviour
             bool isChecked = guide.IsGuideConditionSatisfied();
             if (isChecked == false)
             {
-                _currentGuideIndex = i;
+                _currentGuideIndex = groupStartIndex;
                 break;
             }
         }

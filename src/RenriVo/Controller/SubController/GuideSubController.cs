@@ -161,6 +161,7 @@ namespace RenriVo.Controller.SubController
 			for(int i = 0 ; i < _guideList.Count ; ++i) 
 			{
 				GuideBase guide = _guideList[i];
+				int groupStartIndex = i;
 				_currentGuideIndex = i;
 				while( guide.IsUseNextGuideForConditionCheck() )
 				{
@@ -176,7 +177,7 @@ namespace RenriVo.Controller.SubController
 					
 				if( guide.IsGuideConditionSatisfied() == false ) 
 				{
-					_currentGuideIndex = i ;
+					_currentGuideIndex = groupStartIndex ;
 					break;
 				}
 			}
