@@ -685,6 +685,8 @@ namespace RenriVo.Controller.SubController
 
 		public void TweenZoom(float fromZoomSize, float toZoomSize, float tweenTime)
 		{
+			_tweenZoomCallback = null;
+
 			this._isTweenZoom = true;
 			this._enablePanDuringTweenZoom = true;
 			this._tweenZoomStartTime = Time.time;
@@ -1055,6 +1057,7 @@ namespace RenriVo.Controller.SubController
 			if (quarterMapGo != null)
 			{
 				Destroy(quarterMapGo);
+				quarterMapGo = null;
 			}
 		}
 
