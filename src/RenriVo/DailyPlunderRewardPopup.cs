@@ -82,9 +82,9 @@ namespace RenriVo
 					
 					Player.Guild.DailyRankingReward info = null;
 					
-					// Reuses rows for keys 1 up to count minus 1; for a table of 10, indexes 0 to
-					// 8 fill ranks 1 to 9.
-					if(index + 1 < Player.Guild.GuildTable.instance.dailyRankingReward.Count)
+					// Reuses rows for keys 1 up to count; for a table of 10, indexes 0 to
+					// 9 fill ranks 1 to 10.
+					if(index < Player.Guild.GuildTable.instance.dailyRankingReward.Count)
 					{
 						Player.Guild.GuildTable.instance.dailyRankingReward.TryGetValue((index + 1).ToString(), out info);
 						
