@@ -130,6 +130,10 @@ namespace RenriVo.GUI.BaseSystem
 					newPopup.Init(arg);
                     newPopup.GetComponent<UIPanel>().Refresh();
 
+                    JGUI.instance.isGameInputAllowed = false;
+                    _cachedBackCollider.SetActive(true);
+                    _cachedBackCollider.gameObject.GetComponent<UIPanel>().Refresh();
+
                     PopupContainer newPopupInList = new PopupContainer(newPopup.GetType(), arg);
                     // Inserting at the front makes SYSTEM popups stack: the latest one shows, and
                     // each Dequeue returns to the one beneath it.
@@ -242,9 +246,9 @@ namespace RenriVo.GUI.BaseSystem
                     return;
                 }
 
-				// The next popup is shown regardless of popupActive or its type, and Init resets
-				// it with the arg it was queued with.
-				firstPopupRemainInList.gameObject.SetActive(true);
+				// A NORMAL popup is shown only while popupActive is true, and Init resets it with
+				// the arg it was queued with.
+				firstPopupRemainInList.gameObject.SetActive(firstPopupRemainInList.popupType == BasePopup.PopupType.SYSTEM || popupActive);
 				firstPopupRemainInList.Init(firstPopupRemainInTheList.arg);
                 firstPopupRemainInList.GetComponent<UIPanel>().Refresh();
 			}
