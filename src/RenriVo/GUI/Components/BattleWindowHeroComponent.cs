@@ -71,6 +71,7 @@ namespace RenriVo.GUI.Components{
                     }
                 } else {
                     SetHeroModel();
+                    SetTermHero();
                 }
             }
 
@@ -110,12 +111,11 @@ namespace RenriVo.GUI.Components{
                 heroNameGo.SetActive(false);
             }
 
-            // SetTermHero runs before SetHeroModel, and DestroyHeroModel inside SetHeroModel hides
-            // the term label again, so after Init the label stays hidden until ChangeHero runs
-            // SetTermHero after the model.
-            SetTermHero();
-            
+            // SetHeroModel runs before SetTermHero, so the term label hidden by DestroyHeroModel
+            // inside SetHeroModel is shown again.
             SetHeroModel();
+            
+            SetTermHero();
 
             SetEquipments();
         }
