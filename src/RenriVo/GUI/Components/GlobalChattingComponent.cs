@@ -61,7 +61,7 @@ namespace RenriVo.GUI.Components
                 levelLabel.text       = _chatInfo.userInfo.level.ToString();
                 // Strips whatever RenriVoUtility.regEx matches from the message before it is
                 // displayed.
-                messageLabel.text     = Base.RenriVoUtility.regEx.Replace( string.Format( _chatInfo.message ), string.Empty );
+                messageLabel.text     = Base.RenriVoUtility.regEx.Replace( _chatInfo.message, string.Empty );
 
                 string postedTime = AssistantSystem.J.JWWW.instance.serverTimestamp.GetRemainingTimeToShortString( AssistantSystem.J.JWWW.instance.serverTimestamp.GetDuration( _chatInfo.created_ts ), false );
 
