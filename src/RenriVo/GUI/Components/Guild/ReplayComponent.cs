@@ -62,9 +62,8 @@ namespace RenriVo.GUI.Components.Guild
             nicknameLabel.text = _chatInfo.userInfo.nickName;
             levelLabel.text = _chatInfo.userInfo.level.ToString();
             guildStatusLabel.text = "(" + _chatInfo.userInfo.guildStatus + ")";
-            // The message is passed through string.Format with no arguments, so a stray brace in
-            // chat text throws a FormatException here.
-            messageLabel.text = RenriVoUtility.regEx.Replace(string.Format(_chatInfo.msg), string.Empty);
+            // The message text is used as sent, so braces in chat text are shown literally.
+            messageLabel.text = RenriVoUtility.regEx.Replace(_chatInfo.msg, string.Empty);
 
             string passedTimeStr = JWWW.instance.serverTimestamp.GetRemainingTimeToShortString(JWWW.instance.serverTimestamp.GetDuration(_chatInfo.createdTime), false);
 
