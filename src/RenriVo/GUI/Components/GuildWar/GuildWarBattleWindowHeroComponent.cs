@@ -278,6 +278,8 @@ namespace RenriVo.GUI.Components.GuildWar
         void SetEquippedThumbnail(Player.Hero.HeroEquipSlotType equipSlotType, Player.Hero.HeroObject heroObject, UITexture equipmentIcon, UISprite background, UILabel levelLabel)
         {
             levelLabel.gameObject.SetActive(false);
+            equipmentIcon.gameObject.SetActive(true);
+            background.gameObject.SetActive(true);
             // Reads _heroObject, not the heroObject parameter. A missing slot shows the slot-type
             // placeholder icon.
             if (_heroObject.slotEquipmentList.ContainsKey(equipSlotType))
