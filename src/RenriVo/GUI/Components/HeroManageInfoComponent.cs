@@ -150,6 +150,12 @@ namespace RenriVo.GUI.Components
 
             if (showDefaultHero == true)
             {
+                if (cachedPrevHero != null)
+                {
+                    cachedPrevHero.DestroyHeroGo();
+                    cachedPrevHero = null;
+                }
+
                 // Level 1 product table for the same hero type, used for the preview model, level
                 // and grade.
                 Player.Hero.HeroProductTable t_hpt = HeroTable.instance.GetHeroProductTable(heroObject.heroProductTable.heroType, 1);
