@@ -558,7 +558,7 @@ namespace RenriVo.GUI.Components.ListComponent
 				{
 					InboxItemWing inboxItemWing = inboxItem as InboxItemWing;
 					// No null check follows the cast. A mismatched class throws here instead of
-					// returning false, and the same holds for WING_VOUCHER below.
+					// returning false.
 					if (!HeroTable.instance.heroEquipmentProductTables.ContainsKey(inboxItemWing.tid))
 					{
 						return false;
@@ -578,6 +578,14 @@ namespace RenriVo.GUI.Components.ListComponent
 				case InboxItemType.WING_VOUCHER:
 				{
 					InboxItemWingVoucher inboxItemWingVoucher = inboxItem as InboxItemWingVoucher;
+					if (inboxItemWingVoucher == null)
+					{
+						return false;
+					}
+					if (!HeroTable.instance.heroEquipmentVoucherTables.ContainsKey(inboxItemWingVoucher.tid))
+					{
+						return false;
+					}
 					SetEquipmentVoucherThumbnail(inboxItemWingVoucher.tid);
 					HeroEquipmentVoucherTable heroEquipmentVoucherTable3 = HeroTable.instance.GetHeroEquipmentVoucherTable(inboxItemWingVoucher.tid);
 					if (inboxItem.hasCustomMessage)
@@ -601,6 +609,10 @@ namespace RenriVo.GUI.Components.ListComponent
 					if (emblemTable != null)
 					{
 						inboxItemTexture.mainTexture = emblemTable.thumbnailTexture;
+					}
+					if (emblemTable == null)
+					{
+						return false;
 					}
 					inboxItemBackgroundSprite.spriteName = "TicketBaseBig_Resource";
 					if (inboxItem.hasCustomMessage)
