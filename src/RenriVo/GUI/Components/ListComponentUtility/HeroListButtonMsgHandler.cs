@@ -169,7 +169,7 @@ namespace RenriVo.GUI.Components.ListComponentUtility
                 NguiController.instance.SystemMessage(LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildWarBattleWindow_DeadHeroDesc), 5f);
                 return;
             }
-            if (_isDispatchedHero)
+            if (_isDispatchedHero || (_isExpiredHero && _checkBox.isChecked))
             {
                 _checkBox.isChecked = false;
                 _battleHeroInfo.isChecked = false;
