@@ -91,6 +91,7 @@ namespace RenriVo.GUI.Components
 			{
 				starsGo.transform.GetChild(i).gameObject.SetActive(false);
 			}
+			starPresentGo.SetActive(false);
 			
 			if(selectedRingGo != null)
 			{
@@ -151,6 +152,7 @@ namespace RenriVo.GUI.Components
 			_specialRewardGameObjectForTexture.transform.localPosition = specialRewardSprite.gameObject.transform.localPosition;
 			_specialRewardGameObjectForTexture.transform.localScale = specialRewardSprite.gameObject.transform.localScale;
 			_specialRewardGameObjectForTexture.name = "SpecialRewardGO";
+			_specialRewardGameObjectForTexture.SetActive(true);
 			// Put on the GUI layer so the NGUI camera renders it.
 			_specialRewardGameObjectForTexture.layer = LayerMask.NameToLayer("2DGUI");
 			
@@ -177,12 +179,14 @@ namespace RenriVo.GUI.Components
 				specialRewardButtonGo.SetActive(true);
 				specialRewardSprite.gameObject.SetActive(true);
 				specialRewardSprite.spriteName = "CommonIcon_Resource_Gem";
+				if(_specialRewardGameObjectForTexture != null) _specialRewardGameObjectForTexture.SetActive(false);
 			}
 			else if(infoTable.aetherReward > 0)
 			{
 				specialRewardButtonGo.SetActive(true);
 				specialRewardSprite.gameObject.SetActive(true);
 				specialRewardSprite.spriteName = "CommonIcon_Resource_Aether";
+				if(_specialRewardGameObjectForTexture != null) _specialRewardGameObjectForTexture.SetActive(false);
 			}
 			else if(infoTable.equipmentVoucherCount > 0)
 			{
