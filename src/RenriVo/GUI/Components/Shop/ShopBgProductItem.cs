@@ -49,6 +49,11 @@ namespace RenriVo.GUI.Components.Shop
 		{
 			// when component becomes activated, reset to front state
 			transform.localEulerAngles = Vector3.zero;
+			Vector3 resetScale = transform.localScale;
+			resetScale.x = 1f;
+			transform.localScale = resetScale;
+			if (isClicked || !isFront)
+				ActivateComponent (false);
 			isClicked = false;
 			isFront = true;
 		}
