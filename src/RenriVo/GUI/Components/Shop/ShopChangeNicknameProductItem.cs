@@ -43,11 +43,17 @@ namespace RenriVo.GUI.Components.Shop
 		{
 			// when component becomes activated, reset to front state
 			transform.localEulerAngles = Vector3.zero;
+			transform.localScale = new Vector3 (1f, transform.localScale.y, transform.localScale.z);
+			ActivateComponent (false);
 			isClicked = false;
 			isFront = true;
 		}
 		
 		void Update() {
+			if (_changeNicknameProductTable == null) {
+				return;
+			}
+
 			// While on cooldown the label counts down the time left. After it ends, the label
 			// shows the full cooldown length and the overlay is cleared.
 			if (_endTime > JWWW.instance.serverTimestamp.GetCurrentServerTimestamp ()) {
