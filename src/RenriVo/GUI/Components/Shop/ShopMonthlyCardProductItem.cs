@@ -161,6 +161,10 @@ namespace RenriVo.GUI.Components.Shop
 				// Repurchase entries open the detail window without checking time or count here.
 				GUI.BaseSystem.WindowManager.instance.GetWindow<GUI.Windows.ShopWindow>().ShowMonthlyCardSubwindow(_shopId, _inAppPurchaseProductTable);
 			}
+			else if (_monthlyCardFirstEvent == null)
+			{
+				return;
+			}
 			else if (_monthlyCardFirstEvent.startTime > AssistantSystem.J.JWWW.instance.serverTimestamp.GetCurrentServerTimestamp()
 				 		|| _monthlyCardFirstEvent.endTime < AssistantSystem.J.JWWW.instance.serverTimestamp.GetCurrentServerTimestamp())
 			{
