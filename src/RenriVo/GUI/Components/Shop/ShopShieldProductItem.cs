@@ -50,14 +50,22 @@ namespace RenriVo.GUI.Components.Shop
 		private void OnEnable()
 		{
 			base.transform.localEulerAngles = Vector3.zero;
+			if (_isClicked)
+			{
+				base.transform.localScale = new Vector3(1f, framTransform.localScale.y, framTransform.localScale.z);
+			}
+			ActivateComponent(false);
 			_isClicked = false;
 			_isFront = true;
 		}
 
 		private void Update()
 		{
-			// Update assumes Init found a table; with an unknown product id _shieldProductTable is
-			// null and this throws every frame.
+			// With an unknown product id _shieldProductTable is null and there is nothing to update.
+			if (_shieldProductTable == null)
+			{
+				return;
+			}
 			if (_shieldProductTable.duration == 86400000)
 			{
 				if (Controller.Main.instance.myPlayerDataManager.playerData.basicData.shieldCoolTime1 > JWWW.instance.serverTimestamp.GetCurrentServerTimestamp())
