@@ -78,6 +78,7 @@ namespace RenriVo.GUI.Components
             _currentState = 1;
             _selectedCount = 0;
             _selectedBoxIndex = -1;
+            _prevSelectedBoxIndex = -1;
 
             selectBoxLabel.gameObject.SetActive(false);
             for (int i = 0; i < 3; ++i)
