@@ -70,8 +70,8 @@ namespace RenriVo.GUI
                 if (_heroObject.slotEquipmentList.ContainsKey(slotType))
                 {
                     _weaponObject = _heroObject.slotEquipmentList[slotType];
-                    // The key can exist with a null value. The slot then keeps its old texture and
-                    // background and shows level 0.
+                    // The key can exist with a null value. The slot then shows the empty-slot icon
+                    // below and level 0.
                     if (_weaponObject != null)
                     {
                         equipmentTextureList[0].mainTexture = _weaponObject.heroEquipmentProductTable.thumbnail;
@@ -79,7 +79,7 @@ namespace RenriVo.GUI
                         upgradeLevel = _weaponObject.upgradeLevel;
                     }
                 }
-                else
+                if (_weaponObject == null)
                 {
                     // For an empty slot the icon path is built from the slot type name in lower
                     // case, e.g. a slot type WEAPON loads
@@ -118,7 +118,7 @@ namespace RenriVo.GUI
                         upgradeLevel2 = _firstArmorObject.upgradeLevel;
                     }
                 }
-                else
+                if (_firstArmorObject == null)
                 {
                     equipmentTextureList[1].mainTexture = ResourceManager.instance.LoadResource<Texture2D>("hero/texture/CommonIcon_HeroParts_" + slotType.ToString().ToLower());
                     equipmentSpriteBgList[1].spriteName = "CommonButton_BigBase_BigStroke2";
@@ -151,7 +151,7 @@ namespace RenriVo.GUI
                         upgradeLevel3 = _secondArmorObject.upgradeLevel;
                     }
                 }
-                else
+                if (_secondArmorObject == null)
                 {
                     equipmentTextureList[2].mainTexture = ResourceManager.instance.LoadResource<Texture2D>("hero/texture/CommonIcon_HeroParts_" + slotType.ToString().ToLower());
                     equipmentSpriteBgList[2].spriteName = "CommonButton_BigBase_BigStroke2";
@@ -183,7 +183,7 @@ namespace RenriVo.GUI
                         upgradeLevel4 = _thirdArmorObject.upgradeLevel;
                     }
                 }
-                else
+                if (_thirdArmorObject == null)
                 {
                     equipmentTextureList[3].mainTexture = ResourceManager.instance.LoadResource<Texture2D>("hero/texture/CommonIcon_HeroParts_" + slotType.ToString().ToLower());
                     equipmentSpriteBgList[3].spriteName = "CommonButton_BigBase_BigStroke2";

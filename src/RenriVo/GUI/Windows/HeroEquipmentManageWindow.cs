@@ -394,8 +394,8 @@ namespace RenriVo.GUI.Windows
 					return;
 
 				HeroEquipSlotType slotType = HeroTable.instance.GetEquipmentProductTable(heroTypeTable.heroEquipmentList1[0]).heroEquipmentResourceTable.slotType;
-				// A key that is present with a null value leaves the slot showing its old icon.
-				// Only a missing key shows the empty-slot placeholder.
+				// A missing key or a key that is present with a null value shows the empty-slot
+				// placeholder.
 				if (orgHeroObject.slotEquipmentList.ContainsKey(slotType))
 				{
 					_weaponObject = orgHeroObject.slotEquipmentList[slotType];
@@ -416,7 +416,7 @@ namespace RenriVo.GUI.Windows
 						}
 					}
 				}
-				else
+				if (_weaponObject == null)
 				{
 					equippedList[0].GetComponentInChildren<UITexture>().mainTexture = ResourceManager.instance.LoadResource<Texture2D>("hero/texture/CommonIcon_HeroParts_" + slotType.ToString().ToLower());
 					equippedList[0].GetComponentInChildren<UISprite>().spriteName = "CommonButton_BigBase_BigStroke2";
@@ -453,7 +453,7 @@ namespace RenriVo.GUI.Windows
 						}
 					}
 				}
-				else
+				if (_firstArmorObject == null)
 				{
 					equippedList[1].GetComponentInChildren<UITexture>().mainTexture = ResourceManager.instance.LoadResource<Texture2D>("hero/texture/CommonIcon_HeroParts_" + slotType.ToString().ToLower());
 					equippedList[1].GetComponentInChildren<UISprite>().spriteName = "CommonButton_BigBase_BigStroke2";
@@ -490,7 +490,7 @@ namespace RenriVo.GUI.Windows
 						}
 					}
 				}
-				else
+				if (_secondArmorObject == null)
 				{
 					equippedList[2].GetComponentInChildren<UITexture>().mainTexture = ResourceManager.instance.LoadResource<Texture2D>("hero/texture/CommonIcon_HeroParts_" + slotType.ToString().ToLower());
 					equippedList[2].GetComponentInChildren<UISprite>().spriteName = "CommonButton_BigBase_BigStroke2";
@@ -527,7 +527,7 @@ namespace RenriVo.GUI.Windows
 						}
 					}
 				}
-				else
+				if (_thirdArmorObject == null)
 				{
 					equippedList[3].GetComponentInChildren<UITexture>().mainTexture = ResourceManager.instance.LoadResource<Texture2D>("hero/texture/CommonIcon_HeroParts_" + slotType.ToString().ToLower());
 					equippedList[3].GetComponentInChildren<UISprite>().spriteName = "CommonButton_BigBase_BigStroke2";
