@@ -243,7 +243,7 @@ namespace RenriVo.GUI
 						startButton.SetActive(false);
 						cancelButton.SetActive(false);
 						finishButton.SetActive(false);
-						rewardButton.SetActive(true);
+						rewardButton.SetActive(false);
 						break;
 					default:
 						break;
