@@ -38,9 +38,6 @@ namespace RenriVo.GUI
                 BackgroundTexture.gameObject.SetActive(true);
                 lockSpriteGo.SetActive(true);
                 labelGo.SetActive(true);
-                // Deactivates the background that was activated three lines above, so it ends up
-                // hidden in both branches.
-                BackgroundTexture.gameObject.SetActive(false);
             }
         }
 
