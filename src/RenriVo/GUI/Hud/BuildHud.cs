@@ -1405,9 +1405,13 @@ namespace RenriVo.GUI.Hud
 						KeyValuePair<string, RenriVo.Base.Event.BaseEvent> keyValuePair5 = enumerator5.Current;
 						if (keyValuePair5.Value.startTime < JWWW.instance.serverTimestamp.GetCurrentServerTimestamp() && keyValuePair5.Value.endTime > JWWW.instance.serverTimestamp.GetCurrentServerTimestamp())
 						{
-							// No break here, so the last active shop event decides the gem icon.
+							// The first active treasure event shows the gem icon and stops the search.
 							bool active2 = keyValuePair5.Value.eventType == RenriVo.Base.Event.BaseEvent.EventType.BONUS_TREASURE || keyValuePair5.Value.eventType == RenriVo.Base.Event.BaseEvent.EventType.FIRSTBONUS_TREASURE;
 							this.gemEventIcon.SetActive(active2);
+							if (active2)
+							{
+								break;
+							}
 						}
 					}
 				}
