@@ -136,11 +136,11 @@ namespace RenriVo.GUI.Hud
 
         /// <summary>
         /// Resetting the previous amounts forces the resource bars to redraw after the HUD is
-        /// re-enabled. Unlike InitUI, this line reads playerData without a null check.
+        /// re-enabled. Like InitUI, this skips reading playerData while it is null.
         /// </summary>
         protected virtual void OnEnable()
         {
-            if( playerId != null ) {
+            if( playerId != null && Main.instance.myPlayerDataManager.playerData != null ) {
                 playerId.text = string.Format( "{0}", Main.instance.myPlayerDataManager.playerData.basicData.nickname );
             }
 
@@ -227,9 +227,12 @@ namespace RenriVo.GUI.Hud
             int nextLevel = Main.instance.myPlayerDataManager.playerData.basicData.level + 1;
             int playerExpNow = 0;
             int playerExpNeedExpNext = 0;
-            // At max level, _playerExpTable must already hold a row from an earlier call; on a
-            // first call it is still null.
+            // At max level, _playerExpTable holds a row from an earlier call; on a first call it
+            // is still null, so the max-level row is loaded here.
             if( ( nextLevel - 1 ) >= BasicTable.instance.maxLevel ) {
+                if( _playerExpTable == null ) {
+                    BasicTable.instance.playerExpTables.TryGetValue( BasicTable.instance.maxLevel, out _playerExpTable );
+                }
                 playerExpNow = _playerExpTable.accumulateExp;
                 playerExpNeedExpNext = _playerExpTable.accumulateExp;
                 nextLevel = BasicTable.instance.maxLevel;
