@@ -2853,7 +2853,10 @@ namespace RenriVo.GUI
 					}
 					
 					itemBackgroundSprite.spriteName = "TicketBaseBig_Resource";
-					desc = string.Format(emblemTable.inboxName, item.itemCount.ToString( "#,0" ));
+					if( emblemTable != null )
+					{
+						desc = string.Format(emblemTable.inboxName, item.itemCount.ToString( "#,0" ));
+					}
 					break;
 				}
 
