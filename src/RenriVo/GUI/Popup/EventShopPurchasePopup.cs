@@ -344,6 +344,9 @@ namespace RenriVo.GUI.Popup
 					needResourceHandler = PopupHelper.instance.NeedGemPopup;
 				}
 				break;
+			case ResourceType.NONE:
+				bEnough = true;
+				break;
 			}
 			
 			return bEnough;
