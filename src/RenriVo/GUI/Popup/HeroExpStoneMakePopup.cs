@@ -50,6 +50,9 @@ namespace RenriVo.GUI.Popup {
 			base.Init (arg);
 
 			isOnclick = false;
+			_heroExpStoneMakeTable = null;
+			_requiredCnt = 0;
+			_makeCnt = 0;
 
 			_heroExpStoneComponent = (HeroExpStoneComponent)arg;
 
@@ -63,8 +66,8 @@ namespace RenriVo.GUI.Popup {
 			// table.
 			if(_nextHeroExpStoneTable.grade == 1)
 			{//1로부터 생성될 수 없으면
-				// An early return leaves _requiredCnt at its previous value. On a fresh popup that
-				// is 0, and RefreshStoneCnt would then divide by zero.
+				// An early return leaves _requiredCnt at 0, which RefreshStoneCnt treats as having
+				// nothing to craft.
 				return;
 			}
 
@@ -124,6 +127,10 @@ namespace RenriVo.GUI.Popup {
 		}
 
 		void RefreshStoneCnt(){
+			if(_heroExpStoneMakeTable == null || _requiredCnt <= 0)
+			{
+				return;
+			}
 			// This is the maximum number of crafts the held crystals allow. For example, 11 held
 			// with 4 per craft allows 2.
 			int expStoneCnt = _currentCnt / _requiredCnt;
