@@ -37,8 +37,8 @@ namespace RenriVo.GUI.Popup
         private int _resourcesAmount;
         private int _gemAmount;
         /// <summary>
-        /// Set from the label text at confirm and sent as-is by Donate. Only one of gold and nectar
-        /// is parsed per confirm, so the other keeps whatever value it already holds.
+        /// Set from the label text at confirm and sent as-is by Donate. All three are cleared at the
+        /// start of each confirm, so only the amounts picked for that confirm are sent.
         /// </summary>
         private int _donationGoldAmount;
         private int _donationNectarAmount;
@@ -138,6 +138,9 @@ namespace RenriVo.GUI.Popup
         {
             // Builds a summary such as "<gold text> and <gem text>" for the confirmation dialog. A
             // picker left at NONE contributes nothing.
+            _donationGoldAmount = 0;
+            _donationNectarAmount = 0;
+            _donationGemAmount = 0;
             string resourceText = string.Empty;
             if (_resourcesAmount != (int)ResourcesAmountType.NONE)
             {
