@@ -145,13 +145,9 @@ namespace RenriVo.GUI.Popup
             {
                 closeButton.gameObject.SetActive(this.enableCloseByUser);
             }
-            // A close handler is ignored when closing is disabled, so any handler from an earlier
-            // Init stays in place.
-            if (this.enableCloseByUser && t.closeButtonClilckHandler != null)
-            {
-                _closeDelegateParam = t.closeButtonArg;
-                closeButtonClilckHandler = t.closeButtonClilckHandler;
-            }
+            // A close handler is ignored when closing is disabled.
+            _closeDelegateParam = this.enableCloseByUser ? t.closeButtonArg : null;
+            closeButtonClilckHandler = this.enableCloseByUser ? t.closeButtonClilckHandler : null;
             // The base popup is initialised only after all fields are set, unlike
             // TrapAutoRefillPopup, which calls the base first.
             base.Init(arg);
