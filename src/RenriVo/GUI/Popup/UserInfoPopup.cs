@@ -192,7 +192,6 @@ namespace RenriVo.GUI.Popup
 					
 					if(string.IsNullOrEmpty(remainingTime)){
 						lastVisitTimeLabel.text = LocalizationTable.instance.GetString(LocalizationType.FriendWindow_LastInteractionNone);
-						return;
 					}else{
 						lastVisitTimeLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.FriendWindow_LastInteraction), remainingTime);
 					}
