@@ -618,11 +618,12 @@ public class AttackBattleResultWindow : BaseWindow
 		}
 		
 		int averageBonusExp = 0;
-		if(deployedHeroObjectKeys.Count > 0)
+		if(deployedHeroObjectKeys.Count - maxLevelHeroCount > 0)
 		{
-			// The average is truncated. Example: 10 total over 3 heroes gives 3. Max-level heroes
-			// show this average as bonus experience; other heroes show their own gain.
-			averageBonusExp = (int)((float)totalExpAddValue / (float)deployedHeroObjectKeys.Count);
+			// The average over heroes below max level is truncated. Example: 10 total over 3 such
+			// heroes gives 3. Max-level heroes show this average as bonus experience; other heroes
+			// show their own gain.
+			averageBonusExp = (int)((float)totalExpAddValue / (float)(deployedHeroObjectKeys.Count - maxLevelHeroCount));
 		}
 		
 		for(int i = 0; i < heroComponents.Count(); i++)

@@ -500,6 +500,7 @@ namespace RenriVo.GUI.Windows
 
                 // Creating the boxes and marking the result as opened happen together, so Init and
                 // Update skip the reveal after this.
+                bool isFirstApply = !_initArguments.isOpened;
                 if (!_initArguments.isOpened)
                 {
                     ActivateThreeTreasureBox(_initArguments.alreadyWin, Main.instance.attackController.attackResult);
@@ -523,9 +524,15 @@ namespace RenriVo.GUI.Windows
                 showInNormalBattle.SetActive(true);
 
                 // This also adds the trophies to player data, so it must run only once per result.
-                // The isOpened guard above gives no such protection here, since this call is
-                // outside it.
-                UpdateObtainedTrophy(_initArguments.trophy);
+                // A result that was already opened only refreshes the label.
+                if (isFirstApply)
+                {
+                    UpdateObtainedTrophy(_initArguments.trophy);
+                }
+                else
+                {
+                    obtainedTrophy.text     = _initArguments.trophy.ToString();
+                }
 
                 UpdateHeroExp(Main.instance.attackController.attackResult);
                 NguiController.instance.attackHud.GetComponent<AttackHud>().myInfo.GetComponent<AttackModeMyInfoUI>()
@@ -875,8 +882,8 @@ namespace RenriVo.GUI.Windows
                 if (i < deployedHeroUIDList.Count)
                 {
                     HeroObject heroObject   = initialHeroData.GetHeroObjectByHeroID(deployedHeroUIDList[i]);
-                    // Max-level heroes are counted here but never used afterward. Their display
-                    // value comes from the average computed below.
+                    // Max-level heroes gain nothing themselves, so they are left out of the
+                    // average below, which is also their display value.
                     if (heroObject.isMaxLevel)
                     {
                         ++maxLevelHeroCount;
@@ -894,11 +901,11 @@ namespace RenriVo.GUI.Windows
             }
             
             int maxLevelHeroExpUp   = 0;
-            if (deployedHeroUIDList.Count > 0)
+            if (deployedHeroUIDList.Count - maxLevelHeroCount > 0)
             {
-                // Average gain across all deployed heroes, truncated. For example, 301 experience
-                // over 3 heroes gives 100. With no deployed heroes it stays 0.
-                maxLevelHeroExpUp   = (int)((float)totalExpUp / (float)deployedHeroUIDList.Count);
+                // Average gain across the deployed heroes below max level, truncated. For example,
+                // 301 experience over 3 such heroes gives 100. With none it stays 0.
+                maxLevelHeroExpUp   = (int)((float)totalExpUp / (float)(deployedHeroUIDList.Count - maxLevelHeroCount));
             }
             
             for (int i = 0; i < heroComponents.Count(); ++i)
