@@ -321,10 +321,8 @@ namespace RenriVo.GUI.Windows
 
         private void EnableAllRepeatingTrainButton()
         {
-            // The loop casts indices 0..Count-1 to TroopType, so it assumes the trained types are
-            // exactly the first Count enum values. A gap throws KeyNotFoundException.
-            for (var i = 0; i < _troopTrainComponentList.Count; i++) {
-                var repeator = _troopTrainComponentList[(TroopType)i].gameObject.GetComponent<UIButtonRepeatMessage>();
+            foreach (var trainComponent in _troopTrainComponentList.Values) {
+                var repeator = trainComponent.gameObject.GetComponent<UIButtonRepeatMessage>();
                 if (repeator != null)
                     repeator.enabled = true;
             }
@@ -339,8 +337,8 @@ namespace RenriVo.GUI.Windows
 
         private void DisableAllRepeatingTrainButton()
         {
-            for (var i = 0; i < _troopTrainComponentList.Count; i++) {
-                var repeator = _troopTrainComponentList[(TroopType)i].gameObject.GetComponent<UIButtonRepeatMessage>();
+            foreach (var trainComponent in _troopTrainComponentList.Values) {
+                var repeator = trainComponent.gameObject.GetComponent<UIButtonRepeatMessage>();
                 if (repeator != null)
                     repeator.enabled = false;
             }
@@ -610,9 +608,9 @@ namespace RenriVo.GUI.Windows
 
         public void SetButtonState()
         {
-            for (var i = 0; i < _troopTrainComponentList.Count; i++)
+            foreach (var trainComponent in _troopTrainComponentList.Values)
             {
-                _troopTrainComponentList[(TroopType)i].SetButtonState(CheckButtonState(_troopTrainComponentList[(TroopType)i].cachedProductTable));
+                trainComponent.SetButtonState(CheckButtonState(trainComponent.cachedProductTable));
             }
 
             // Finishing at once is blocked if troops held plus queued housing would exceed total
@@ -672,7 +670,9 @@ namespace RenriVo.GUI.Windows
 
         public void SetTrainingCount(TroopType troopType, int count, bool isExist = true)
         {
-            _troopTrainComponentList[troopType].SetTroopCount(count);
+            TroopTrainComponent trainComponent;
+            if (_troopTrainComponentList.TryGetValue(troopType, out trainComponent))
+                trainComponent.SetTroopCount(count);
         }
 
         public void SetTrainingRemainTime ()
