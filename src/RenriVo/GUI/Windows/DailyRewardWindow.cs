@@ -106,7 +106,7 @@ namespace RenriVo.GUI.Windows
 
 
 			// Arguments are captured only once per open; Init can run again on the same window and
-			// keeps the first set until OnClickCloseButton clears _initArgs.
+			// keeps the first set until a close clears _initArgs.
 			if (_initArgs == null)
 			{
 				_initArgs = (InitArguments)windowInitArg;
@@ -472,6 +472,7 @@ namespace RenriVo.GUI.Windows
 			else
 			{
 				// close
+				_initArgs = null;
 				DestroyRewardComponents();
 				WindowManager.instance.PopWindow(null);
 			}
