@@ -1372,6 +1372,8 @@ namespace RenriVo.GUI.Windows
 		[SkipRename]
 		private void OnClickFinishNowButton()
 		{
+			if (_isFinishNowButtonPressed)
+				return;
 			_isFinishNowButtonPressed = true;
 			FinishNowPopup(_requireFinishGem, "taking");
 		}
@@ -1473,6 +1475,8 @@ namespace RenriVo.GUI.Windows
 		[SkipRename]
 		private void OnClickDonationFinishNowButton()
 		{
+			if (_isFinishNowButtonPressed)
+				return;
 			_isFinishNowButtonPressed = true;
 			FinishNowPopup(_requireFinishGem, "donation");
 		}
