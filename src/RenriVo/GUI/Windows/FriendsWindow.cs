@@ -1179,6 +1179,14 @@ namespace RenriVo.GUI.Windows
 
         private void DidGetSocialGameFriendList(ServerErrorType error, object arg)
         {
+            if (error.IsError())
+            {
+                NguiController.instance.skipHideProgressDialog = false;
+                NguiController.instance.HideProgressDialog(false); // 로딩창 리소스 삭제
+                _connectingTimeSocialFriends = 0;
+                NetworkManager.instance.ShowSystemMessageServerError(error);
+                return;
+            }
             // The coroutine replaces this list with the server reply.
             if (_socialGameFriendList != null)
             {
@@ -1747,6 +1755,11 @@ namespace RenriVo.GUI.Windows
         private void DidGetMyRecommendation(ServerErrorType errorType, object param)
         {
             #region Sheet 12. BL
+            if (errorType.IsError())
+            {
+                NetworkManager.instance.ShowSystemMessageServerError(errorType);
+                return;
+            }
 
             Dictionary<string, object> responseData = param as Dictionary<string, object>;
             // Only the basicData part of the reply is applied to the local player.
