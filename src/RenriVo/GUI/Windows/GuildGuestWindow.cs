@@ -454,8 +454,8 @@ namespace RenriVo.GUI.Windows
 				// 길드 만드는데 필요한 cost 체크
 				int guildGenerateCost = ConfigDataTable.instance.guildGenerateCost;
 
-				// A cost of zero or less skips both the gold check and the request, so nothing is
-				// sent to the server in that case.
+				// A cost of zero or less skips the gold check, and the request is sent directly in
+				// that case.
 				if(guildGenerateCost > 0)
 				{
 					// Gold is only checked here, not spent. The local amount is reduced in
@@ -479,6 +479,10 @@ namespace RenriVo.GUI.Windows
 
 						return;
 					}
+				}
+				else
+				{
+					NetworkManager.instance.SyncActionLogData(CreateGuild, true, false, true);
 				}
 			}
 		}
