@@ -1444,7 +1444,7 @@ namespace RenriVo.GUI.Windows
 
 			RenriVoUtility.DeleteChildObject(this.guildSearchListGrid.gameObject);
 
-			this._guildSearchList.Clear();
+			if (this._guildSearchList != null) this._guildSearchList.Clear();
 			// A result that is not a list becomes null and is treated like an empty result.
 			this._guildSearchList = data as List<GuildListComponent.GuildListInfo>;
 
