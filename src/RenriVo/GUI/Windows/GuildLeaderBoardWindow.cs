@@ -121,6 +121,7 @@ namespace RenriVo.GUI.Windows
 
 
 		List<GuildRankingListComponent.GuildRankInfo> 	_guildRankingList	= new List<GuildRankingListComponent.GuildRankInfo>();
+		List<GuildRankingListComponent.GuildRankInfo> 	_guildWarRankingList	= new List<GuildRankingListComponent.GuildRankInfo>();
 		List<GuildUserInfo> _heroRankingList	= new List<GuildUserInfo>();
 		List<GuildUserInfo> _userStarRankingList = new List<GuildUserInfo>();
 		List<GuildUserInfo> _userResourceRankingList = new List<GuildUserInfo>();
@@ -129,6 +130,7 @@ namespace RenriVo.GUI.Windows
 		/// 0 means no deadline has been received yet, and the guild countdown stops on seeing it.
 		/// </summary>
 		long				_guildTournamentEndTime = 0;
+		long				_guildWarTournamentEndTime = 0;
 
         /// <summary>
         /// Shared by the daily-win and daily-plunder tabs; 0 means unknown.
@@ -202,14 +204,23 @@ namespace RenriVo.GUI.Windows
 				case TabType.GUILDWAR_RANKING:
 					// No deactivation is done before this call, so if the guild-war tab is already
 					// active in the scene, the handler returns without loading anything. The same
-					// applies to the daily-win and daily-plunder cases below. HERO_RANKING has no
-					// case, so the window then opens with no tab chosen by this switch.
+					// applies to the daily-win and daily-plunder cases below.
 					this.OnClickGuildWarRankingTabButton();
 					this.userRankingTabButton.isChecked = false;
 					this.GuildRankingTabButton.isChecked = false;
 					this.GuildWarRankingTabButton.isChecked = true;
 					this.starRankingTabButton.isChecked = false;
 					this.heroRankingTabButton.isChecked = false;
+					this.resourceRankingTabButton.isChecked = false;
+					break;
+				case TabType.HERO_RANKING:
+					this.heroRankingTab.SetActive(false);
+					this.OnClickHeroRankingTabButton();
+					this.userRankingTabButton.isChecked = false;
+					this.GuildRankingTabButton.isChecked = false;
+					this.GuildWarRankingTabButton.isChecked = false;
+					this.heroRankingTabButton.isChecked = true;
+					this.starRankingTabButton.isChecked = false;
 					this.resourceRankingTabButton.isChecked = false;
 					break;
 				case TabType.DAILY_WIN:
@@ -617,8 +628,7 @@ namespace RenriVo.GUI.Windows
 		}
 		
 		/// <summary>
-		/// Clears and refills _guildRankingList, which the guild-war tab also uses. Whichever of
-		/// the two tabs fetched last owns its contents. Entries without "name" are skipped, so
+		/// Clears and refills _guildRankingList. Entries without "name" are skipped, so
 		/// ranks in the list can have gaps.
 		/// </summary>
 		public void callbackGuildRankingList(ServerErrorType errorType, object p_object)
@@ -761,10 +771,9 @@ namespace RenriVo.GUI.Windows
             this.starRankingTab.SetActive(false);
 			this.resourceRankingTab.SetActive(false);
 
-			// This fetch decision checks _guildRankingList, which the guild tab also fills. A
-			// filled guild list can therefore make a cached guild-war build use guild data until
-			// the timer expires.
-			if(Main.instance.myPlayerDataManager.playerData.basicData.guildWarRankingConnectedTime == 0 || this._guildRankingList.Count == 0)
+			// This fetch decision checks _guildWarRankingList, which only the guild-war callback
+			// fills.
+			if(Main.instance.myPlayerDataManager.playerData.basicData.guildWarRankingConnectedTime == 0 || this._guildWarRankingList.Count == 0)
 			{
 				NetworkManager.instance.RequestGuildWarLeaderBoard(this.callbackGuildWarRankingList);
 			}
@@ -793,9 +802,9 @@ namespace RenriVo.GUI.Windows
 		{
 			GuildRankingListComponent item = obj.GetComponent<GuildRankingListComponent>();
 			
-			if(index < this._guildRankingList.Count)
+			if(index < this._guildWarRankingList.Count)
 			{
-				item.Init(this._guildRankingList[index]);
+				item.Init(this._guildWarRankingList[index]);
 				
 				return true;
 			}
@@ -812,7 +821,7 @@ namespace RenriVo.GUI.Windows
 		/// </summary>
 		public void callbackGuildWarRankingList(ServerErrorType errorType, object p_object)
 		{
-			this._guildRankingList.Clear();
+			this._guildWarRankingList.Clear();
 			
 			Dictionary<string, object> toDecode = p_object as Dictionary<string, object>;
 			
@@ -863,16 +872,21 @@ namespace RenriVo.GUI.Windows
 						guildInfo.totalTrophy = info.GetInt("score");
 						guildInfo.guildTextureId = info.GetString("symbol");
 						
-						this._guildRankingList.Add(guildInfo);
+						this._guildWarRankingList.Add(guildInfo);
 					}
 				}
 			}
 			
 			if(toDecode.ContainsKey("tournament_deadline"))
 			{
-				this._guildTournamentEndTime = toDecode.GetLong("tournament_deadline");
+				this._guildWarTournamentEndTime = toDecode.GetLong("tournament_deadline");
 				
-				this.guildTournamentRemainTime.text = JWWW.instance.serverTimestamp.GetRemainingTimeToShortString(JWWW.instance.serverTimestamp.GetRemainingTime(this._guildTournamentEndTime));
+				this.guildWarTournamentRemainTime.text = JWWW.instance.serverTimestamp.GetRemainingTimeToShortString(JWWW.instance.serverTimestamp.GetRemainingTime(this._guildWarTournamentEndTime));
+
+				if(!base.IsInvoking("RefreshRemainingTimeForGuildRanking"))
+				{
+					base.InvokeRepeating("RefreshRemainingTimeForGuildRanking", 0, 1f);
+				}
 			}
 
 			Main.instance.myPlayerDataManager.playerData.basicData.SetGuildRankingListConnectedTime(JWWW.instance.serverTimestamp.GetCurrentServerTimestamp());
@@ -895,13 +909,13 @@ namespace RenriVo.GUI.Windows
 			
 			RenriVo.Base.RenriVoUtility.DeleteChildObject(guildRankingListGrid.gameObject, true);
 
-			int length = Mathf.Min(this._guildRankingList.Count, 10);
+			int length = Mathf.Min(this._guildWarRankingList.Count, 10);
 
 			for(int i=0;i<length;i++)
 			{
 				GameObject clone = GameObject.Instantiate(this.guildWarRankingListComponent) as GameObject;
 				GuildRankingListComponent myGuildInformer = clone.GetComponent<GuildRankingListComponent>();
-				myGuildInformer.Init(this._guildRankingList[i]);
+				myGuildInformer.Init(this._guildWarRankingList[i]);
 				
 				myGuildInformer.transform.parent = guildRankingListGrid.transform;
 				myGuildInformer.transform.localPosition = Vector3.zero;
@@ -1521,11 +1535,17 @@ namespace RenriVo.GUI.Windows
 		}
 
 		/// <summary>
-		/// An end time of 0 or below stops this timer and shows the plain label text. The timer
-		/// therefore stops on its first tick if no deadline was ever received.
+		/// A guild end time of 0 or below shows the plain label text. The timer stops when neither
+		/// the guild nor the guild-war end time is above 0, so it stops on its first tick if no
+		/// deadline was ever received.
 		/// </summary>
 		public void RefreshRemainingTimeForGuildRanking()
 		{
+			if(this._guildWarTournamentEndTime > 0)
+			{
+				this.guildWarTournamentRemainTime.text = JWWW.instance.serverTimestamp.GetRemainingTimeToShortString(JWWW.instance.serverTimestamp.GetRemainingTime(this._guildWarTournamentEndTime));
+			}
+
 			if(this._guildTournamentEndTime > 0)
 			{
 				this.guildTournamentRemainTime.text = JWWW.instance.serverTimestamp.GetRemainingTimeToShortString(JWWW.instance.serverTimestamp.GetRemainingTime(this._guildTournamentEndTime));
@@ -1533,7 +1553,10 @@ namespace RenriVo.GUI.Windows
 			else
 			{
 				this.guildTournamentRemainTime.text = LocalizationTable.instance.GetString(LocalizationType.GuildLeaderBoardWindow_RemainTime);
-				base.CancelInvoke("RefreshRemainingTimeForGuildRanking");
+				if(this._guildWarTournamentEndTime <= 0)
+				{
+					base.CancelInvoke("RefreshRemainingTimeForGuildRanking");
+				}
 			}
 		}
 	}
