@@ -598,7 +598,7 @@ namespace RenriVo.GUI.Windows
 			Main.instance.myPlayerDataManager.playerData.basicData.OutGuildTextureImage(guildImage, Main.instance.guildDataManager.myGuildData.guildTextureId);
 
 			userContributionRankingListGrid.onItemChangeHandler = onItemChangeHandlerForContribution;
-			userContributionRankingListGrid.ArrangeChildObjects(0, true);
+			userContributionRankingListGrid.ArrangeChildObjects(_contributionRankingList.Count, true);
 		}
 
 		/// <summary>
