@@ -162,11 +162,11 @@ public class GuildAttackResultWindow : BaseWindow
 		
 		// 레벨이 MAX이면 남은 용사 수로 나누어 풀게이지 차는 경험치 균등 배분
 		var devidedEvenlyExp = 0;
-		if (heroList.Count > 0)
+		if (heroList.Count - maxCount > 0)
 		{
-			// Even share of the total gain, truncated. Example: 250 gained across 3 heroes gives
-			// 83 each.
-			devidedEvenlyExp = (int)(additionalExp / (float)heroList.Count);
+			// Even share of the total gain among heroes below max level, truncated. Example: 250
+			// gained across 3 such heroes gives 83 each.
+			devidedEvenlyExp = (int)(additionalExp / (float)(heroList.Count - maxCount));
 		}
 		
 		for (int i = 0; i < heroComponents.Count(); ++i)

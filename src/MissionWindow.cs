@@ -766,8 +766,8 @@ public class MissionWindow : BaseWindow
             }
 
             int avgHeroExpGotOnMaxLevelHeroes = 0;
-            if (deployedHeroObjectIdList.Count > 0)
-                avgHeroExpGotOnMaxLevelHeroes = (int)(((float)totalHeroExp) / deployedHeroObjectIdList.Count);
+            if (deployedHeroObjectIdList.Count - numOfMaxLevelHeroes > 0)
+                avgHeroExpGotOnMaxLevelHeroes = (int)(((float)totalHeroExp) / (deployedHeroObjectIdList.Count - numOfMaxLevelHeroes));
 
             for (int i = 0; i < resultHeroComponentsForSuccess.Count(); ++i)
             {
@@ -842,8 +842,8 @@ public class MissionWindow : BaseWindow
             }
 
             int avgHeroExpGotOnMaxLevelHeroes = 0;
-            if (deployedHeroObjectIdList.Count > 0)
-                avgHeroExpGotOnMaxLevelHeroes = (int)(((float)totalHeroExp) / deployedHeroObjectIdList.Count);
+            if (deployedHeroObjectIdList.Count - numOfMaxLevelHeroes > 0)
+                avgHeroExpGotOnMaxLevelHeroes = (int)(((float)totalHeroExp) / (deployedHeroObjectIdList.Count - numOfMaxLevelHeroes));
 
             for (int i = 0; i < resultHeroComponentsForSuccess.Count(); ++i)
             {
@@ -1003,8 +1003,8 @@ public class MissionWindow : BaseWindow
             }
 
             int avgHeroExpGotOnMaxLevelHeroes = 0;
-            if (deployedHeroObjectIdList.Count > 0)
-                avgHeroExpGotOnMaxLevelHeroes = (int)(((float)totalHeroExp) / deployedHeroObjectIdList.Count);
+            if (deployedHeroObjectIdList.Count - numOfMaxLevelHeroes > 0)
+                avgHeroExpGotOnMaxLevelHeroes = (int)(((float)totalHeroExp) / (deployedHeroObjectIdList.Count - numOfMaxLevelHeroes));
 
             for (int i = 0; i < resultHeroComponentsForFailed.Count(); ++i)
             {
@@ -1077,8 +1077,8 @@ public class MissionWindow : BaseWindow
             }
 
             int avgHeroExpGotOnMaxLevelHeroes = 0;
-            if (deployedHeroObjectIdList.Count > 0)
-                avgHeroExpGotOnMaxLevelHeroes = (int)(((float)totalHeroExp) / deployedHeroObjectIdList.Count);
+            if (deployedHeroObjectIdList.Count - numOfMaxLevelHeroes > 0)
+                avgHeroExpGotOnMaxLevelHeroes = (int)(((float)totalHeroExp) / (deployedHeroObjectIdList.Count - numOfMaxLevelHeroes));
 
             for (int i = 0; i < resultHeroComponentsForFailed.Count(); ++i)
             {

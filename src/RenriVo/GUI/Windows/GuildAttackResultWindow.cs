@@ -229,12 +229,12 @@ namespace RenriVo.GUI.Windows
                 }
             }
 
-            // Gained experience is summed over all heroes and split evenly, with integer
-            // truncation. For example, gains of 10 and 5 across two heroes give 7 each. Only
-            // max-level heroes show this share; the others show their own gain.
+            // Gained experience is summed over all heroes and split evenly among those below max
+            // level, with integer truncation. For example, gains of 10 and 5 across two heroes
+            // give 7 each. Only max-level heroes show this share; the others show their own gain.
             int addExpForEach = 0;
-            if (heroIdList.Count > 0)
-                addExpForEach = (int)((float)sumHeroTotalExpChanged / (float)heroIdList.Count);
+            if (heroIdList.Count - maxLevelHeroObjectCount > 0)
+                addExpForEach = (int)((float)sumHeroTotalExpChanged / (float)(heroIdList.Count - maxLevelHeroObjectCount));
 
             for (int i = 0; i < heroComponents.Count(); ++i)
             {

@@ -275,8 +275,9 @@ namespace RenriVo.GUI.Windows
             }
 
             int avrBeforeAfterExp = 0;
-            if (deployedHeroId.Count > 0)
-                avrBeforeAfterExp = (int)((float)totalBeforeAfterExp / (float)deployedHeroId.Count);
+            int gainHeroCount = deployedHeroId.Count - totalMaxLevelCount;
+            if (gainHeroCount > 0)
+                avrBeforeAfterExp = (int)((float)totalBeforeAfterExp / (float)gainHeroCount);
 
             for (int i = 0; i < heroComponents.Length; i++)
             {

@@ -1131,12 +1131,13 @@ namespace RenriVo.GUI.Windows
 				}
 
 				int deployedHeroExp = 0;
-				if (deployedHeroIds.Count > 0)
+				if (deployedHeroIds.Count - maxHero > 0)
 				{
-					// This is the average exp gained per deployed hero, truncated toward zero. For
-					// example, gains of 100, 100 and 50 over 3 heroes give 83. Heroes with no
-					// match in the temple list add nothing but still count in the divisor.
-					deployedHeroExp = (int)((float)totalRestExp / (float)deployedHeroIds.Count);
+					// This is the average exp gained per deployed hero below max level, truncated
+					// toward zero. For example, gains of 100, 100 and 50 over 3 such heroes give
+					// 83. Heroes with no match in the temple list add nothing but still count in
+					// the divisor.
+					deployedHeroExp = (int)((float)totalRestExp / (float)(deployedHeroIds.Count - maxHero));
 				}
 
 				for (int resultHeroIndex = 0; resultHeroIndex < resultHeroComponentsForSuccess.Count(); resultHeroIndex++)
@@ -1209,11 +1210,11 @@ namespace RenriVo.GUI.Windows
 				}
 
 				int deployedHeroExp = 0;
-				if (deployedHeroIds.Count > 0)
+				if (deployedHeroIds.Count - maxHero > 0)
 				{
 					// This is the same per-hero average as in the attack branch, computed from the
 					// defence controller's start exp and its temple heroes.
-					deployedHeroExp = (int)((float)totalRestExp / (float)deployedHeroIds.Count);
+					deployedHeroExp = (int)((float)totalRestExp / (float)(deployedHeroIds.Count - maxHero));
 				}
 
 				for (int resultHeroIndex = 0; resultHeroIndex < resultHeroComponentsForSuccess.Count(); resultHeroIndex++)
@@ -1483,12 +1484,12 @@ namespace RenriVo.GUI.Windows
 				}
 
 				int deployedHeroExp = 0;
-				if (deployedHeroIds.Count > 0)
+				if (deployedHeroIds.Count - maxHero > 0)
 				{
 					// This is the per-hero average exp gain on defeat. Like the other branches, it
 					// loops over the success component count but fills the failed components
 					// below.
-					deployedHeroExp = (int)((float)totalRestExp / (float)deployedHeroIds.Count);
+					deployedHeroExp = (int)((float)totalRestExp / (float)(deployedHeroIds.Count - maxHero));
 				}
 
 				for (int resultHeroIndex = 0; resultHeroIndex < resultHeroComponentsForFailed.Count(); resultHeroIndex++)
@@ -1559,9 +1560,9 @@ namespace RenriVo.GUI.Windows
 				}
 
 				int deployedHeroExp = 0;
-				if (deployedHeroIds.Count > 0)
+				if (deployedHeroIds.Count - maxHero > 0)
 				{
-					deployedHeroExp = (int)((float)totalRestExp / (float)deployedHeroIds.Count);
+					deployedHeroExp = (int)((float)totalRestExp / (float)(deployedHeroIds.Count - maxHero));
 				}
 
 				for (int resultHeroIndex = 0; resultHeroIndex < resultHeroComponentsForFailed.Count(); resultHeroIndex++)
