@@ -246,7 +246,7 @@ namespace RenriVo.GUI.Windows
 						
 						foreach(BgHeroTemple bgHeroTemple in _bgHeroTempleList)
 						{
-							if(bgHeroTemple.currentHero == null)
+							if(bgHeroTemple.currentHero == null && bgHeroTemple.bgProductTable.level >= 1)
 							{
 								emptyBgHeroTemple = bgHeroTemple;
 								break;
