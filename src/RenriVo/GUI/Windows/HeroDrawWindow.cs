@@ -39,7 +39,9 @@ public class HeroDrawWindow : BaseWindow
 		HeroData _playerHeroData = Controller.Main.instance.myPlayerDataManager.playerData.heroData;
 
         // Only the last DISCOUNT_HEROSUMMON event in the iteration order is kept; with none, the
-        // id and rate stay at whatever this instance held before.
+        // id and rate are cleared.
+        _discountEventId = null;
+        _discountRate = 0;
         foreach (KeyValuePair<string, Base.Event.BaseEvent> eventPair in Manager.EventManager.instance.heroEvent)
         {
             if (eventPair.Value.eventType == Base.Event.BaseEvent.EventType.DISCOUNT_HEROSUMMON)
