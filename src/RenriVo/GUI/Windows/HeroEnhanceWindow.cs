@@ -199,6 +199,10 @@ namespace RenriVo.GUI.Windows
 			
 			Hero.HeroData heroData = Controller.Main.instance.myPlayerDataManager.playerData.heroData as Hero.HeroData;
 			Hero.HeroObject targetHeroObject = heroData.GetHeroObjectByHeroID(_initArgs.targetHeroObjectId);
+			if (targetHeroObject == null)
+			{
+				return;
+			}
 			
 			_targetHero = Controller.Main.instance.myPlayerDataManager.playerData.heroData.CreateUIHero(heroModel.gameObject, targetHeroObject.heroProductTable, targetHeroObject.id, true);
 
@@ -221,13 +225,6 @@ namespace RenriVo.GUI.Windows
 				}
 			}
 			#endregion
-			
-			// This check comes after targetHeroObject is already read above, so it only guards the
-			// setup that follows.
-			if (targetHeroObject == null)
-			{
-				return;
-			}
 			
 			if (targetHeroObject.isMaxLevel == true)
 			{
@@ -1196,13 +1193,13 @@ namespace RenriVo.GUI.Windows
 					heroEnhanceMaterial.transform.localScale = new Vector3(1, 1, 1);
 					heroEnhanceMaterial.transform.localPosition = Vector3.zero;
 
-					if (heroEnhanceMaterial.Init(expStone, 0, OnClickHeroEnhanceListButton, HeroEnhanceMaterial.ContentsType.IMAGEBUTTON_CONTENTS) == true)
+					if (heroEnhanceMaterial.Init(expStone, 1, OnClickHeroEnhanceListButton, HeroEnhanceMaterial.ContentsType.IMAGEBUTTON_CONTENTS) == true)
 					{
 						_bottomHeroEnhanceMaterialList.Add(heroEnhanceMaterial);
 						
-						// The cell is set to 0 after Init, because the top-list entry has not yet
-						// let go of its last stone when this runs.
-						heroEnhanceMaterial.count = 0;
+						// The cell is set to 1 after Init, for the one stone just returned from
+						// the top list.
+						heroEnhanceMaterial.count = 1;
 						
 						SortHeroObjectList(_materialHeroObjectList);
 						bottomHeroEnhanceMaterialGrid.ArrangeChildObjects(_bottomHeroEnhanceMaterialList.Count, true);
