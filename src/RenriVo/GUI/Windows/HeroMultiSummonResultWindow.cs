@@ -337,9 +337,9 @@ namespace RenriVo.GUI.Windows
             bonusHeroGradePanel.gameObject.SetActive(true);
             bonusHeroNameLabel.gameObject.SetActive(true);
 
-            // Setting the index past the count makes a later Init fall through to the
+            // Setting the index to the count makes a later Init fall through to the
             // finished-buttons branch instead of revealing again.
-            initArg.nextIndex = initArg.summonedHeroList.Count + 1;
+            initArg.nextIndex = initArg.summonedHeroList.Count;
             initArg.isSkip = false;
 
             resultButtonFrameGo.SetActive(true);
