@@ -382,7 +382,10 @@ namespace RenriVo.GUI.Windows
 				initArguments.resourceType = BasePopup.ResourceType.NONE;
 				// Confirming re-runs Init, which rebuilds prices without the expired discount
 				// before the player can try again.
-				initArguments.buttonClickHandler = Init;
+				initArguments.buttonClickHandler = delegate(System.Object arg) {
+					PopupManager.instance.Dequeue();
+					Init(arg);
+				};
 				initArguments.buttonArg = null;
 				initArguments.buttonText = LocalizationTable.instance.GetString(LocalizationType.Popup_Confirm);
 				PopupManager.instance.Enqueue<OneButtonPopup>(initArguments, BasePopup.PopupType.NORMAL);

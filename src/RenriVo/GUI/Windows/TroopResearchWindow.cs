@@ -318,7 +318,10 @@ namespace RenriVo.GUI.Windows
                 popupArg.titleText = LocalizationTable.instance.GetString(LocalizationType.EventEndPopup_Title);
                 popupArg.descText = LocalizationTable.instance.GetString(LocalizationType.EventEndPopup_Desc);
                 popupArg.resourceType = BasePopup.ResourceType.NONE;
-                popupArg.buttonClickHandler = Init;
+                popupArg.buttonClickHandler = delegate(System.Object arg) {
+                    PopupManager.instance.Dequeue();
+                    Init(arg);
+                };
                 popupArg.buttonArg=_currentTroopType;
                 popupArg.buttonText = LocalizationTable.instance.GetString(LocalizationType.Popup_Confirm);
                 PopupManager.instance.Enqueue<OneButtonPopup>(popupArg);
