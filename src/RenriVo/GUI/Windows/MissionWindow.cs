@@ -555,8 +555,8 @@ namespace RenriVo.GUI.Windows
 
 			long deadTroopTrainTime = 0;
 
-			List<TroopObject> deadTroopObjects = null;
-			List<HeroObject> heroObjectsInHeroTemple = null;
+			List<TroopObject> deadTroopObjects = new List<TroopObject>();
+			List<HeroObject> heroObjectsInHeroTemple = new List<HeroObject>();
 
 			// Get dead troops and heroes.
 			if (MissionTable.instance.missionInfoTables.ContainsKey(_doneMissionId))
@@ -1980,7 +1980,7 @@ namespace RenriVo.GUI.Windows
 					}
 				}
 
-				List<HeroObject> heroObjectsInHeroTemple = null;
+				List<HeroObject> heroObjectsInHeroTemple = new List<HeroObject>();
 				if (Main.instance.gameMode == Main.GameModeType.ATTACK_MISSION)
 				{
 					heroObjectsInHeroTemple = Main.instance.attackController.heroObjectsInHeroTemple;
