@@ -332,11 +332,12 @@ namespace RenriVo.GUI.Windows
 							break;
 						}
 
-						// For any other cost type in upgrade-and-finish mode, the full gem cost of
-						// the selection is passed rather than the shortfall.
+						// For any other cost type in upgrade-and-finish mode, the gem shortfall
+						// for the whole selection is passed.
 						int gemCount =
 							Main.instance.myPlayerDataManager.playerData.bgData.GetUpgradeAndFinishCost(
-								selectedObject.costType, selectedObject.bgObjectList);
+								selectedObject.costType, selectedObject.bgObjectList)
+							- Controller.Main.instance.myPlayerDataManager.playerData.basicData.gem;
 
 						PopupHelper.instance.NeedGemPopup(
 							gemCount, 
