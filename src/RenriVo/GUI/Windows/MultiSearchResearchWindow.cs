@@ -63,8 +63,8 @@ namespace RenriVo.GUI.Windows
 	
 			this.discountResearchEventGo.SetActive(false);
 
-			// The applied event is fetched without a period check. An expired discount is caught
-			// later, in Update and in Research.
+			// The applied event is fetched without a period check. An expired discount is dropped
+			// below, and one that ends while the window is open is caught in Update and in Research.
 			EventManager.appliedEventInfo eventInfo = EventManager.instance
 				.GetAppliedEvent(BaseEvent.EventType.DISCOUNT_MULTISEARCHUPGRADE, checkValidPeriod: false);
 
@@ -79,9 +79,17 @@ namespace RenriVo.GUI.Windows
 
 				this._discountEndTime = discountResearchEvent.endTime;
 
-				this.discountResearchEventGo.SetActive(true);
-				this.discountResearchEventLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.DiscountEvent_Discount),
-					this._discountRate);
+				if(JWWW.instance.serverTimestamp.GetCurrentServerTimestamp() > this._discountEndTime)
+				{
+					this._discountRate = 0;
+					this._discountEndTime = 0;
+				}
+				else
+				{
+					this.discountResearchEventGo.SetActive(true);
+					this.discountResearchEventLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.DiscountEvent_Discount),
+						this._discountRate);
+				}
 			}
 
 			MultiSearchResearchType researchType = (MultiSearchResearchType) windowInitArg;
@@ -282,7 +290,10 @@ namespace RenriVo.GUI.Windows
 					popupInitArg.titleText = LocalizationTable.instance.GetString (LocalizationType.EventEndPopup_Title);
 					popupInitArg.descText =  LocalizationTable.instance.GetString (LocalizationType.EventEndPopup_Desc);
 					popupInitArg.resourceType = BasePopup.ResourceType.NONE;
-					popupInitArg.buttonClickHandler = this.Init;
+					popupInitArg.buttonClickHandler = delegate(System.Object arg) {
+						PopupManager.instance.Dequeue();
+						this.Init(arg);
+					};
 					popupInitArg.buttonArg = this._researchItemType;
 					popupInitArg.buttonText = LocalizationTable.instance.GetString(LocalizationType.Popup_Confirm);
 
@@ -292,6 +303,9 @@ namespace RenriVo.GUI.Windows
 			}
 
 			BgMultiSearchTable nextBgMultiSearchTable = this._researchData.GetNextUpgradeMultiSearchTable(this._researchItemType);
+
+			if(nextBgMultiSearchTable == null)
+				return;
 
 			bool isAether;
 			int researchCost;
