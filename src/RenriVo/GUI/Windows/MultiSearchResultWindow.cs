@@ -306,6 +306,7 @@ namespace RenriVo.GUI.Windows {
             NguiController.instance.HideProgressDialog();
             isLandList1.SetActive(false);
             isLandList2.SetActive(true);
+            isLandList3.SetActive(false);
             UIGo.SetActive(false);
         }
 
