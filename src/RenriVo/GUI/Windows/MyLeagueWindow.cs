@@ -84,7 +84,7 @@ namespace RenriVo.GUI.Windows
 				}
 				else if (subLeagueTables.Count == 5)
 				{
-					secondLeagueInfoLabel.text = LocalizationTable.instance.GetString(subLeagueTables[1].localizationId) + ":";
+					secondLeagueInfoLabel.text = LocalizationTable.instance.GetString(subLeagueTables[getMyLeagueTableNumber].localizationId) + ":";
 					secondLeagueScoreLabel.text = subLeagueTables[getMyLeagueTableNumber].rankingPoint + "+";
 				}
 			}
