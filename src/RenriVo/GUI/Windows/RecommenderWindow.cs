@@ -91,11 +91,16 @@ namespace RenriVo.GUI.Windows
 		}
 
 		/// <summary>
-		/// Server callback: errorType is not checked, so a failed request with no "basicData" entry
-		/// reaches Deserialize with a missing dictionary.
+		/// Server callback: a failed request shows the server's error message and leaves the
+		/// player's basic data untouched.
 		/// </summary>
 		void DidGetMyRecommendation(ServerErrorType errorType, object param)
 		{
+			if (errorType != ServerErrorType.SUCCESS)
+			{
+				NguiController.instance.SystemMessage(NetworkManager.instance.GetErrorMessage(errorType), 5f);
+				return;
+			}
 			// basicData is deserialized before InitInputField because that method reads
 			// recommended and recommendation from it.
 			Dictionary<string, object> basicDataDic = (param as Dictionary<string, object>).GetObject("basicData") as Dictionary<string, object>;
