@@ -1003,6 +1003,12 @@ namespace RenriVo.GUI.Windows {
             bool rtn = false;
 
             if (isChecked) {
+                // An expired hero returns false before it takes a slot.
+                if (heroObject.state == Hero.HeroState.EXPIRED_HERO) {
+                    NguiController.instance.SystemMessage(LocalizationTable.instance.GetString(LocalizationType.SystemMessage_ExpireHero), 5f);
+                    return false;
+                }
+
                 for (int i = 0; i < _heroTempleCount ; i++) {
                     if (battleWindowHeroComponents[i] != null) {
                         rtn = battleWindowHeroComponents[i].isEmptyHeroObject;
@@ -1011,12 +1017,6 @@ namespace RenriVo.GUI.Windows {
                             break;
                         }
                     }
-                }
-
-                // An expired hero returns false after the slot loop above has already run.
-                if (heroObject.state == Hero.HeroState.EXPIRED_HERO) {
-                    NguiController.instance.SystemMessage(LocalizationTable.instance.GetString(LocalizationType.SystemMessage_ExpireHero), 5f);
-                    return false;
                 }
             }
             else {

@@ -506,6 +506,13 @@ namespace RenriVo.GUI.Windows
 
             if (isChecked) //체크가 됐을 때만 수행
             {
+                // The expiry check comes before placement, so an expired hero takes no slot.
+                if (heroObject.state == Player.Hero.HeroState.EXPIRED_HERO)
+                {
+                    NguiController.instance.SystemMessage(LocalizationTable.instance.GetString(LocalizationType.SystemMessage_ExpireHero));
+                    return false;
+                }
+
                 // A checked hero goes into the first empty unlocked slot. When every slot is full,
                 // isChanged stays false and the hero is not placed.
                 for (int i = 0; i < _heroTempleCount; i++)
@@ -521,14 +528,6 @@ namespace RenriVo.GUI.Windows
                         }
                     }
 
-                }
-
-                // The expiry check comes after placement, so an expired hero may already be in a
-                // slot when false is returned.
-                if (heroObject.state == Player.Hero.HeroState.EXPIRED_HERO)
-                {
-                    NguiController.instance.SystemMessage(LocalizationTable.instance.GetString(LocalizationType.SystemMessage_ExpireHero));
-                    return false;
                 }
             }
             else //체크가 해제 됐을때

@@ -396,6 +396,13 @@ namespace RenriVo.GUI.Windows
 
 			if(isChecked)
 			{
+				// This check runs before a slot is filled, so an expired hero takes no slot.
+				if(heroObject.state == HeroState.EXPIRED_HERO)
+				{
+					NguiController.instance.SystemMessage(LocalizationTable.instance.GetString(LocalizationType.SystemMessage_ExpireHero), 5);
+					return false;
+				}
+
 				for(int i=0 ; i<_heroTempleCount ; i++)
 				{
 					if(battleWindowHeroComponents[i] != null)
@@ -407,14 +414,6 @@ namespace RenriVo.GUI.Windows
 							break;
 						}
 					}
-				}
-
-				// This check runs after the slot was already filled, so an expired hero stays in a
-				// slot even though false is returned.
-				if(heroObject.state == HeroState.EXPIRED_HERO)
-				{
-					NguiController.instance.SystemMessage(LocalizationTable.instance.GetString(LocalizationType.SystemMessage_ExpireHero), 5);
-					return false;
 				}
 			}
 			else

@@ -344,6 +344,13 @@ namespace RenriVo.GUI.Windows
 			// when every slot is full.
 			if (isChecked)
 			{
+                // This expiry check runs before the hero is placed in a slot.
+                if (heroObject.state == HeroState.EXPIRED_HERO)
+                {
+                    NguiController.instance.SystemMessage(LocalizationTable.instance.GetString(LocalizationType.SystemMessage_ExpireHero), 5f);
+                    return false;
+                }
+
 				for (int i = 0; i < _heroTempleCount; i++)
 				{
 					if (this.battleWindowHeroComponents[i] != null)
@@ -357,13 +364,6 @@ namespace RenriVo.GUI.Windows
 						}
 					}
 				}
-
-                // This expiry check runs after the hero has already been placed in a slot.
-                if (heroObject.state == HeroState.EXPIRED_HERO)
-                {
-                    NguiController.instance.SystemMessage(LocalizationTable.instance.GetString(LocalizationType.SystemMessage_ExpireHero), 5f);
-                    return false;
-                }
 			}
 			else
 			{

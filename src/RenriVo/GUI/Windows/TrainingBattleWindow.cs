@@ -668,6 +668,12 @@ namespace RenriVo.GUI.Windows
             bool isChanged = false;
 
             if (isChecked) {
+                // isChanged == false 반환 시 스크롤한 영웅을 다시 원 위치시본다
+                if (heroObject.state == HeroState.EXPIRED_HERO) {
+                    NguiController.instance.SystemMessage (LocalizationTable.instance.GetString(LocalizationType.SystemMessage_ExpireHero), 5f);
+                    return false;
+                }
+
                 for( int heroTempleIndex = 0; heroTempleIndex < _heroTempleCount; ++heroTempleIndex)
                 {
                     if(battleWindowHeroComponents[heroTempleIndex] != null)
@@ -678,12 +684,6 @@ namespace RenriVo.GUI.Windows
                             break;
                         }
                     }
-                }
-
-                // isChanged == false 반환 시 스크롤한 영웅을 다시 원 위치시본다
-                if (heroObject.state == HeroState.EXPIRED_HERO) {
-                    NguiController.instance.SystemMessage (LocalizationTable.instance.GetString(LocalizationType.SystemMessage_ExpireHero), 5f);
-                    return false;
                 }
             }
             else {
@@ -735,7 +735,7 @@ namespace RenriVo.GUI.Windows
             TroopProductTable troopProductTable = _myPlayerData.troopData.GetCurrentLevelTroopProductTable(troopType);
 
             // Returning units go back into the ship grid, and a new entry there must call the
-            // trojan handler to match the entries made in OnClickArmyShipTroopButton.
+            // ship handler to match the entries made in OnClickTrainingTroopButton.
             if (_armyShipTroopObject.ContainsKey (troopType)) {
                 // SELF 있던 와꾸 증가
                 TroopComponent trainingTroopComponent = _armyShipTroopObject [troopType].GetComponent<TroopComponent> ();
@@ -756,9 +756,9 @@ namespace RenriVo.GUI.Windows
                 _armyShipTroopObject.Add (troopType, troopComponentObject);
 
                 SelectTroopListButtonMsgHandler selectTroopListButtonMsgHandler = troopComponentObject.GetComponent<SelectTroopListButtonMsgHandler> ();
-                // A ship entry created on this path is wired to OnClickTrojanHorseTroopButton, not
-                // OnClickArmyShipTroopButton, unlike entries made in OnClickTrainingTroopButton.
-                selectTroopListButtonMsgHandler.Init (OnClickTrojanHorseTroopButton, troopType);
+                // A ship entry created on this path is wired to OnClickArmyShipTroopButton, like
+                // entries made in OnClickTrainingTroopButton.
+                selectTroopListButtonMsgHandler.Init (OnClickArmyShipTroopButton, troopType);
 
                 armyShipTroopsGrid.repositionNow = true;
             }
