@@ -102,6 +102,7 @@ namespace RenriVo.GUI.Windows
             _retryDiscountGem = ConfigDataTable.instance.winningStreakRechallenge;
             // The banner is shown only when an applied discount event exists; Update relies on
             // _discountEvent being set whenever the banner is active.
+            _discountEvent = null;
             this.discountEventGo.SetActive(eventInfo.eventId != null);
             if (this.discountEventGo.activeSelf && EventManager.instance.battleEvent.ContainsKey(eventInfo.eventId))
             {
@@ -111,6 +112,7 @@ namespace RenriVo.GUI.Windows
                 // affordability check, tracking and UseGem.
                 _retryDiscountGem = EventManager.instance.CalcDiscountedValue(_retryDiscountGem, eventInfo.rate);
             }
+            this.discountEventGo.SetActive(_discountEvent != null);
 
             _uiDraggablePanel = grid.transform.parent.GetComponent<UIDraggablePanel>();
 
@@ -173,9 +175,7 @@ namespace RenriVo.GUI.Windows
         private void CreateWinningStreakComponent()
         {
             RenriVoUtility.DeleteChildObject(grid.gameObject);
-            LeagueTable targetLeagueTable = null;
-            LeagueTable currentLeagueTable = Controller.Main.instance.myPlayerDataManager.playerData.basicData.GetMyLeagueTable(_winningStreakInfo.trophy, out targetLeagueTable);
-            winningStreakRewardTableList = AttackTable.instance.GetWinningStreakRewardTable(currentLeagueTable);
+            winningStreakRewardTableList = AttackTable.instance.GetWinningStreakRewardTable(_winningStreakLeagueTable);
 
             if (winningStreakRewardTableList.Count == 0)
             {
