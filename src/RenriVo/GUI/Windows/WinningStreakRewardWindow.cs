@@ -68,6 +68,7 @@ namespace RenriVo.GUI.Windows
             LeagueTable targetLeagueTable = null;
             LeagueTable currentLeagueTable = Controller.Main.instance.myPlayerDataManager.playerData.basicData.GetMyLeagueTable(_initArgs.trophy, out targetLeagueTable);
             List<WinningStreakRewardTable> rewardList = AttackTable.instance.GetWinningStreakRewardTable(currentLeagueTable);
+            winningStreakRewardTableList.Clear();
 
             // Takes one reward row per win, capped at 30; this assumes the league's table holds at
             // least that many rows.
