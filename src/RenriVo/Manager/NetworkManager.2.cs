@@ -464,9 +464,8 @@ namespace RenriVo.Manager
                             case MissionRewardType.AETHER:
                                 rewardItemAcquired = RenriVo.Controller.Main.instance.myPlayerDataManager.playerData.inboxData.CreateInboxItem(InboxItemType.AETHER, false, true, acquiredRewardCount);
                                 break;
-                            // One voucher inbox item is created per unit of count;
-                            // rewardItemAcquired keeps only the last, so only that one gets the
-                            // title, message and expiry set below.
+                            // One voucher inbox item is created per unit of count, and each one
+                            // gets the title, message and expiry.
                             case MissionRewardType.EQUIPMENT_VOUCHER:
                                 for (int j = 0; j < acquiredRewardCount; j++)
                                 {
@@ -497,6 +496,13 @@ namespace RenriVo.Manager
                                         {
                                             (rewardItemAcquired as InboxItemWingVoucher).tid = voucherProducttableId;
                                         }
+                                    }
+
+                                    if (rewardItemAcquired != null)
+                                    {
+                                        rewardItemAcquired.title = rewardInboxTitle;
+                                        rewardItemAcquired.message = rewardInboxMessage;
+                                        rewardItemAcquired.expirationTime = JWWW.instance.serverTimestamp.GetCurrentServerTimestamp() + ConfigDataTable.instance.defaultTime;
                                     }
                                 }
                                 break;
