@@ -719,12 +719,14 @@ namespace RenriVo.Manager
         }
 
         /// <summary>
-        /// On a server error this returns without invoking the callback. Unlike transcend, the
-        /// caller gets no error code from here.
+        /// On a server error the callback gets the error code with null data, as with transcend.
         /// </summary>
         public void ResponseCombineHero( WWWItem item, object callbackFunction )
         {
-            if (CheckServerError(item) == false) {
+            if (item == null || CheckServerError(item) == false) {
+                if (callbackFunction != null) {
+                    ((DelegateCallbackDictionary)callbackFunction).Invoke(item != null ? (ServerErrorType)item.gameServerResponseError : ServerErrorType.InvalidParameter, null);
+                }
                 return;
             }
 
@@ -790,9 +792,9 @@ namespace RenriVo.Manager
         /// </summary>
         public void ResponseTranscendHero( WWWItem item, object callbackFunction )
         {
-            if (CheckServerError(item) == false) {
+            if (item == null || CheckServerError(item) == false) {
                 if (callbackFunction != null) {
-                    ((DelegateCallbackDictionary)callbackFunction).Invoke((ServerErrorType)item.gameServerResponseError, null);
+                    ((DelegateCallbackDictionary)callbackFunction).Invoke(item != null ? (ServerErrorType)item.gameServerResponseError : ServerErrorType.InvalidParameter, null);
                 }
                 return;
             }
