@@ -302,10 +302,10 @@ namespace RenriVo.Manager
 
             foreach (TroopObject deadTroopObject in Main.instance.attackController.deadTroopObjects)
             {
-                // Unlike the deployed count, this loop does not skip troops marked isDonationTroop
-                // or troops with a null product table. A dead troop without a table throws here.
+                // Unlike the deployed count, this loop does not skip troops marked isDonationTroop.
                 if (deadTroopObject.isExternal) continue;
                 if (deadTroopObject.troopType == TroopType.DONATION) continue;
+                if (deadTroopObject.troopProductTable == null) continue;
 
                 string troopProductId = deadTroopObject.troopProductTable.id.ToString();
 
