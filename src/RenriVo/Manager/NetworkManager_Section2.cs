@@ -239,12 +239,12 @@ namespace RenriVo.Manager
             //Dead Troops
             Dictionary<string, object> deadTroopData = new Dictionary<string, object>();
             // Dead troops come from the attack controller's list, not from the deployed list, and
-            // unlike the deployed count they are not filtered for donated troops or a missing
-            // product table.
+            // unlike the deployed count they are not filtered for donated troops.
             foreach (TroopObject troopObject in Controller.Main.instance.attackController.deadTroopObjects)
             {
                 if (troopObject.isExternal) continue;
                 if (troopObject.troopType == TroopType.DONATION) continue;
+                if (troopObject.troopProductTable == null) continue;
                 string troopId = troopObject.troopProductTable.id.ToString();
                 if (deadTroopData.ContainsKey(troopId))
                 {
@@ -690,10 +690,13 @@ namespace RenriVo.Manager
 							BoxReward(box, i.ToString(), dailyRewardList);
 						}
 
-						// With fewer than nine boxes no window is shown and the method returns
-						// before hiding the progress dialog.
+						// With fewer than nine boxes no window is shown; the progress dialog is
+						// hidden and the method returns.
 						if (dailyRewardList.Count < 9)
+						{
+							NguiController.instance.HideProgressDialog();
 							return; //없는 보상을 0 이라는 직접적인 표현으로 팝업창에 표시 하지 않습니다.
+						}
 
 						bool isNextDailyRewardWindow = (bool)p_object;
 						if (isNextDailyRewardWindow)
