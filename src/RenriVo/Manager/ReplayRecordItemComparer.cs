@@ -18,8 +18,8 @@ namespace RenriVo.Manager
 		
 		/// <summary>
 		/// 리플레이 데이터를 정렬할 때 쓰이는 비교 메서드.
-		/// 만약 타임 스탬프가 같다면 음수를 반환하도록 한다.
-		/// 음수를 넘겨줘야 넣은 순서대로 정렬됨.
+		/// 만약 타임 스탬프가 같다면 0을 반환하도록 한다.
+		/// 타임 스탬프가 같은 항목끼리의 순서는 보장되지 않음.
 		/// </summary>
 		/// <param name="item1">
 		/// A <see cref="ReplayRecordItem"/>
@@ -32,10 +32,10 @@ namespace RenriVo.Manager
 		/// </returns>
 		public int Compare (ReplayRecordItem item1, ReplayRecordItem item2)
 		{
-			// Returning -1 for equal timestamps keeps the order the items were added in. It also
-			// means Compare(a, a) is not 0, which a sort algorithm may not expect.
+			// Returning 0 for equal timestamps keeps the comparer consistent, so Compare(a, a) is 0
+			// as a sort algorithm expects.
 			if (item1.timeStamp == item2.timeStamp) {
-				return -1;
+				return 0;
 			} else {
 				return item1.timeStamp.CompareTo (item2.timeStamp);
 			}
