@@ -222,12 +222,12 @@ namespace RenriVo.Manager
                 // Everything from the first dot on is dropped, so "ui/a.b.prefab" becomes "ui/a".
                 path = path.Split('.')[0];
 
-                string assetKey = string.Empty;
+                string assetKey = path;
 
                 int index = path.LastIndexOf('/');
 
-                // A path with no folder gets an empty key. For example
-                // "assets/resources/ui/btn.prefab" gives the key "btn", but "btn.prefab" gives "".
+                // A path with no folder uses the whole name as its key. For example
+                // "assets/resources/ui/btn.prefab" gives the key "btn", and "btn.prefab" gives "btn".
                 if (index > 0)
                 {
                     assetKey = path.Substring(index + 1, path.Length - 1 - index);
@@ -268,8 +268,8 @@ namespace RenriVo.Manager
 
         /// <summary>
         /// The path is matched case-sensitively against "Assets/Resources/", unlike RegisterAssets,
-        /// which lower-cases first. Only the file name is used for the bundle lookup, so two
-        /// folders that hold the same file name share one bundle entry.
+        /// which lower-cases first. The file name selects the bundle entry list, and the folder
+        /// picks the matching asset within it.
         /// </summary>
         private Object LoadResource(string assetPath, Type type)
         {
@@ -287,7 +287,7 @@ namespace RenriVo.Manager
                 assetPath = assetPath.Substring(0, index);
             }
 
-            string assetKey = string.Empty;
+            string assetKey = assetPath;
 
             index = assetPath.LastIndexOf('/');
 
@@ -330,7 +330,8 @@ namespace RenriVo.Manager
                         {
                             assetBundleName = assetInfoList[i].assetBundleName;
 
-                            if (! string.IsNullOrEmpty(assetBundleName))
+                            if (! string.IsNullOrEmpty(assetBundleName)
+                                && GetBundleLookupPath(assetInfoList[i].assetPath) == assetPath.ToLower())
                             {
                                 // Bundle entries are tried in registration order, and the first
                                 // load that returns non-null wins.
@@ -358,6 +359,18 @@ namespace RenriVo.Manager
             }
 
             return res;
+        }
+
+        private static string GetBundleLookupPath(string assetName)
+        {
+            string path = assetName.ToLower();
+
+            if (path.StartsWith("assets/resources/"))
+            {
+                path = path.Substring(17);
+            }
+
+            return path.Split('.')[0];
         }
 
         /// <summary>
