@@ -847,6 +847,8 @@ public partial class NetworkManager: MonoBehaviour
 	/// <param name="dataList">Data list.</param>
 	public void GetChatMsg(List<System.Object> dataList, ref Dictionary<string, GlobalChattingWindow.ChattingUserMsg> dicChatUserMsg)
 	{
+		if(dataList == null)
+			return;
 		// Builds one entry per message, keyed by message id; a second message with an id already
 		// present is dropped, so the first one wins.
 		for(int i = 0; i < dataList.Count; i++)

@@ -29,7 +29,8 @@ namespace RenriVo
 				// it is non-null.
 				if(!CheckServerError(item))
 				{
-					(callbackFunction as JWWW.DelegateCallbackDictionary)((ServerErrorType)item.gameServerResponseError, null);
+					if(callbackFunction != null)
+						(callbackFunction as JWWW.DelegateCallbackDictionary)((ServerErrorType)item.gameServerResponseError, null);
 					return;
 				}
 				
@@ -57,7 +58,8 @@ namespace RenriVo
 			{
 				if(!CheckServerError(item))
 				{
-					(callbackObject as JWWW.DelegateCallbackDictionary)((ServerErrorType)item.gameServerResponseError, null);
+					if(callbackObject != null)
+						(callbackObject as JWWW.DelegateCallbackDictionary)((ServerErrorType)item.gameServerResponseError, null);
 					return;
 				}
 				
@@ -78,7 +80,8 @@ namespace RenriVo
 			{
 				if(!CheckServerError(item))
 				{
-					(callbackObject as JWWW.DelegateCallbackDictionary)((ServerErrorType)item.gameServerResponseError, null);
+					if(callbackObject != null)
+						(callbackObject as JWWW.DelegateCallbackDictionary)((ServerErrorType)item.gameServerResponseError, null);
 					return;
 				}
 				
@@ -99,7 +102,8 @@ namespace RenriVo
 			{
 				if(!CheckServerError(item))
 				{
-					(callbackObject as JWWW.DelegateCallbackObjectData)((ServerErrorType)item.gameServerResponseError, null);
+					if(callbackObject != null)
+						(callbackObject as JWWW.DelegateCallbackObjectData)((ServerErrorType)item.gameServerResponseError, null);
 					return;
 				}
 				
@@ -188,7 +192,8 @@ namespace RenriVo
 				// otherwise. The response body is thrown away.
 				if(!CheckServerError(item))
 				{
-					(callbackFunction as JWWW.DelegateCallbackObjectData)((ServerErrorType)item.gameServerResponseError, false);
+					if(callbackFunction != null)
+						(callbackFunction as JWWW.DelegateCallbackObjectData)((ServerErrorType)item.gameServerResponseError, false);
 					return;
 				}
 				
@@ -209,7 +214,8 @@ namespace RenriVo
 			{
 				if(!CheckServerError(item))
 				{
-					(callbackObject as JWWW.DelegateCallbackObjectData)((ServerErrorType)item.gameServerResponseError, null);
+					if(callbackObject != null)
+						(callbackObject as JWWW.DelegateCallbackObjectData)((ServerErrorType)item.gameServerResponseError, null);
 					return;
 				}
 				
@@ -281,7 +287,8 @@ namespace RenriVo
 			{
 				if(!CheckServerError(item))
 				{
-					(callbackObject as JWWW.DelegateCallbackObjectData)((ServerErrorType)item.gameServerResponseError, null);
+					if(callbackObject != null)
+						(callbackObject as JWWW.DelegateCallbackObjectData)((ServerErrorType)item.gameServerResponseError, null);
 					return;
 				}
 				
@@ -484,6 +491,8 @@ namespace RenriVo
 			public void GetChatMsg(List<object>dataList, ref Dictionary<string, GlobalChattingWindow.ChattingUserMsg> dicChatUserMsg)
 			{
 				// The entries are expected to be dictionaries. Null entries are skipped.
+				if(dataList == null)
+					return;
 				for (int i = 0; i < dataList.Count; i ++)
 				{
 					if(dataList[i] == null)
@@ -546,8 +555,8 @@ namespace RenriVo
 				item.Unload(true);
 				
 				Dictionary<string, GlobalChattingWindow.ChattingUserMsg> dicChatUserMsg = new Dictionary<string, GlobalChattingWindow.ChattingUserMsg>();
-				// A response without msgs gives null here, and GetChatMsg reads dataList.Count on
-				// it.
+				// A response without msgs gives null here, which GetChatMsg treats as no
+				// messages.
 				GetChatMsg(chatMsgData, ref dicChatUserMsg);
 					
 				if(callbackFunction != null)
@@ -633,7 +642,8 @@ namespace RenriVo
 				// empty, for success. Callers can tell the two apart by null.
 				if(!CheckServerError(item) || item.objDownloaded == null)
 				{
-					(callbackFunction as JWWW.DelegateCallback<object>) (null);
+					if(callbackFunction != null)
+						(callbackFunction as JWWW.DelegateCallback<object>) (null);
 					return;
 				}
 				var dic = item.objDownloaded as Dictionary<string, object>;
