@@ -605,6 +605,9 @@ public class ReplayController : MonoBehaviour {
 	
 	private void DestroyHeroShot()
 	{
+		if(attackerPlayerData == null || defenderPlayerData == null) {
+			return;
+		}
 		foreach(HeroObject hero in attackerPlayerData.heroData.heroObjects) {
 			// shotPrefabFullPath가 없는 경우에도 풀은 생성하지 않았기 때문에 풀은 제외한다.	(샷이 없으니 평타만 칠 것이다.)
 			// 배치된 히어로만 풀 제거
@@ -813,6 +816,7 @@ public class ReplayController : MonoBehaviour {
 	{
 		// Length throws if _replayUrl is null. An empty URL leaves the parse result null, which
 		// SetupReplay reports.
+		this._parsedReplayData = null;
 		if(this._replayUrl.Length == 0) { // replayUrl이 없다면 리턴.
 			yield break;
 		}
