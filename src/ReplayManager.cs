@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using MiniJSON;
 using ICSharpCode;
 using System.IO;
@@ -268,7 +269,7 @@ public class ReplayManager
 		// items at 12.5 and 40.0 give a battle time of 27.5 seconds.
 		if(_currentRecordingItemList.Count > 0)
 		{
-			_currentRecordingItemList.Sort((ReplayRecordItem cmp1, ReplayRecordItem cmp2) => { return cmp1.timeStamp.CompareTo(cmp2.timeStamp); } );
+			_currentRecordingItemList = _currentRecordingItemList.OrderBy(item => item.timeStamp).ToList();
 			
 			float startTime = _currentRecordingItemList[0].timeStamp;
 			float endTime = _currentRecordingItemList[_currentRecordingItemList.Count-1].timeStamp;
