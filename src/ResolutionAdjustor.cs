@@ -22,7 +22,7 @@ public class ResolutionAdjustor : MonoBehaviour
         int baseHeight = (int)ResolutionAdjustor.BASE_HEIGHT;
         // This is the screen's width-to-height ratio, written as width times 720 over height times
         // 720.
-        float currentAspectRatio = ((float)Screen.width) * (baseHeight / ((float)Screen.height));
+        float currentAspectRatio = (((float)Screen.width) * baseHeight) / (((float)Screen.height) * baseHeight);
 
         if (currentAspectRatio < targetAspectRatio)
             baseHeight = (int)((targetAspectRatio / currentAspectRatio) * ResolutionAdjustor.BASE_HEIGHT);
