@@ -125,6 +125,9 @@ public class ResourcesDonationPopup : BasePopup {
 
 	private void OnClickConfirmButton() {
 		string donationItems = string.Empty;
+		_donationGoldAmount = 0;
+		_donationNectarAmount = 0;
+		_donationGemAmount = 0;
 		// The amount is read back from the label text, so the label must hold only the digits
 		// written by the pickers; a failed parse aborts without a message.
 		if (_resourcesAmount != (int)ResourcesAmountType.NONE) {
@@ -202,8 +205,7 @@ public class ResourcesDonationPopup : BasePopup {
 
 	private void Donate(object arg) {
 		// Gold and nectar cannot both be nonzero here because only one resource ordinal is
-		// selected at a time; unselected amounts are sent as 0 unless an earlier confirm left a
-		// value.
+		// selected at a time; unselected amounts are sent as 0.
 		NetworkManager.instance.RequestResourcesDonationToGuild(_donationGoldAmount, _donationNectarAmount, _donationGemAmount,
 			this.DidOnRequestResoucresDonationToGuild);
 	}
