@@ -9,7 +9,12 @@ public class Shake : MonoBehaviour {
 
 	float _fSpeed = 10f;
 
+	Vector3 _vBasePos;
+
 	public void DoShake () {
+		if (!_isShaking) {
+			_vBasePos = transform.position;
+		}
 		_isShaking = true;
 		_fShakeValue = 0.3f;
 	}
@@ -22,13 +27,14 @@ public class Shake : MonoBehaviour {
 
 
 		float offset = Mathf.Sin (Time.time*_fSpeed)*_fShakeValue;
-		// Offsets build on the current position each frame.
-		transform.position = new Vector3 (transform.position.x, transform.position.y + offset, transform.position.z);
+		// Offsets are applied to the position held when the shake began.
+		transform.position = new Vector3 (_vBasePos.x, _vBasePos.y + offset, _vBasePos.z);
 		// Fades 0.2 per second, so a shake from 0.3 lasts 1.5 seconds.
 		_fShakeValue -= Time.deltaTime * 0.2f;
 
 		if (_fShakeValue < 0f) {
 			_isShaking = false;
+			transform.position = _vBasePos;
 		}
 	}
 }
