@@ -80,7 +80,7 @@ public class ShopBgProductButton : MonoBehaviour {
 				// The gem price is kept aside for placement only when the button is attached under
 				// a parent; a zero price leaves the previous value.
 				if (transform.parent != null) {
-					int priceGem = _bgProductTable.priceGem;
+					int priceGem = _levelOneProductTable.priceGem;
 					if (priceGem != 0) {
 						Main.instance.myPlayerDataManager.playerData.basicData.tempGem = priceGem;
 					}

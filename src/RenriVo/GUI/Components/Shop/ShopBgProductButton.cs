@@ -87,7 +87,7 @@ namespace RenriVo.GUI.Components.Shop
 				// The gem price is stored as tempGem only for a button that has a parent, and a
 				// zero price leaves any earlier value in place.
 				if (transform.parent != null) {
-					int gem = _bgProductTable.priceGem;
+					int gem = _levelOneProductTable.priceGem;
 					if (gem != 0) {
 						Main.instance.myPlayerDataManager.playerData.basicData.tempGem = gem;
 					}
