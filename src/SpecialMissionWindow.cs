@@ -409,6 +409,8 @@ public class SpecialMissionWindow : BaseWindow
 	{
 		if(errorType != ServerErrorType.SERVER_SUCCESS)
 		{
+			_isOnHeroPreparedCallbackCalled = false;
+			_isStartMissionButtonPressed = false;
 			return;
 		}		
 
