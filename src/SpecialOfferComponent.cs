@@ -21,26 +21,27 @@ public class SpecialOfferComponent : MonoBehaviour
     {
         this.products = dicData;
 
-        // count is limited to 4, but nested loops below push i further, so slots can go past index
-        // 4.
-        for (int i = 0; i < Mathf.Min(count, 4); i++)
+        // count is limited to 4, but nested loops below push the slot offset further, so slots can
+        // go past index 4.
+        int extra = 0;
+        for (int i = 0; i + extra < Mathf.Min(count, 4); i++)
         {
             // ElementAt follows Dictionary enumeration order, so the on-screen order depends on
             // how dicData was filled.
             if (this.products.ElementAt(i).Key == "GOLD")
             {
-                productTextures[i + 1].mainTexture = ResourceManager.instance.LoadResource<Texture2D>("Icon/Result/GoldNoTrim");
-                productLabel[i + 1].text = Convert.ToInt32(this.products.ElementAt(i).Value).ToString("#,0");
+                productTextures[i + extra + 1].mainTexture = ResourceManager.instance.LoadResource<Texture2D>("Icon/Result/GoldNoTrim");
+                productLabel[i + extra + 1].text = Convert.ToInt32(this.products.ElementAt(i).Value).ToString("#,0");
             }
             else if (this.products.ElementAt(i).Key == "NECTAR")
             {
-                productTextures[i + 1].mainTexture = ResourceManager.instance.LoadResource<Texture2D>("Icon/Result/NectarNoTrim");
-                productLabel[i + 1].text = Convert.ToInt32(this.products.ElementAt(i).Value).ToString("#,0");
+                productTextures[i + extra + 1].mainTexture = ResourceManager.instance.LoadResource<Texture2D>("Icon/Result/NectarNoTrim");
+                productLabel[i + extra + 1].text = Convert.ToInt32(this.products.ElementAt(i).Value).ToString("#,0");
             }
             else if (this.products.ElementAt(i).Key == "GEM")
             {				
-				productTextures[i + 1].mainTexture = ResourceManager.instance.LoadResource<Texture2D>("Icon/Result/GemNoTrim");
-                productLabel[i + 1].text = Convert.ToInt32(this.products.ElementAt(i).Value).ToString("#,0");
+				productTextures[i + extra + 1].mainTexture = ResourceManager.instance.LoadResource<Texture2D>("Icon/Result/GemNoTrim");
+                productLabel[i + extra + 1].text = Convert.ToInt32(this.products.ElementAt(i).Value).ToString("#,0");
             }
             else if (this.products.ElementAt(i).Key == "HEROEQUIP")
             {                
@@ -56,17 +57,16 @@ public class SpecialOfferComponent : MonoBehaviour
                     equipmentTable = HeroTable.instance.GetEquipmentProductTable(products2.ElementAt(j).Key.ToLower());
                     productCount = products2.ElementAt(j).Value;
 
-					productTextures[i + 1].mainTexture = equipmentTable.thumbnail;
-                    productLabel[i + 1].text = string.Format(LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.OfferHero_Equip), equipmentTable.name, productCount);
+					productTextures[i + extra + 1].mainTexture = equipmentTable.thumbnail;
+                    productLabel[i + extra + 1].text = string.Format(LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.OfferHero_Equip), equipmentTable.name, productCount);
 
                     // Each sub-entry takes the next slot. Example: two equipment entries at i=0
-                    // fill slots 1 and 2, and after i -= 1 and the loop's i++ the outer index is
-                    // 2. As a result the next outer key read is index 2 of products, which skips
-                    // over the key at index 1.
-                    i += 1;
+                    // fill slots 1 and 2, and extra ends at 1, so the next outer key read is
+                    // index 1 of products and it goes to slot 3.
+                    extra += 1;
                 }
 
-                i -= 1;
+                extra -= 1;
             }
             else if (this.products.ElementAt(i).Key == "HEROWEAPON" || this.products.ElementAt(i).Key == "HEROARMOR")
             {
@@ -82,13 +82,13 @@ public class SpecialOfferComponent : MonoBehaviour
                     equipmentVoucherTable = HeroTable.instance.GetHeroEquipmentVoucherTable(products2.ElementAt(j).Key.ToUpper());
                     productCount = products2.ElementAt(j).Value;
                     
-                    productTextures[i + 1].mainTexture = equipmentVoucherTable.thumbnail;
-                    productLabel[i + 1].text = string.Format(LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.OfferHero_Equip), equipmentVoucherTable.name, productCount);
+                    productTextures[i + extra + 1].mainTexture = equipmentVoucherTable.thumbnail;
+                    productLabel[i + extra + 1].text = string.Format(LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.OfferHero_Equip), equipmentVoucherTable.name, productCount);
 
-                    i += 1;
+                    extra += 1;
                 }
 
-                i -= 1;
+                extra -= 1;
             }
             else if (this.products.ElementAt(i).Key == "HERO")
             {
@@ -100,14 +100,14 @@ public class SpecialOfferComponent : MonoBehaviour
                 {
                     heroSummonVoucherTable = HeroTable.instance.GetHeroSummonVoucherTable(products2.ElementAt(j).Key);
                     
-                    productTextures[i + 1].mainTexture = heroSummonVoucherTable.thumbnail;
+                    productTextures[i + extra + 1].mainTexture = heroSummonVoucherTable.thumbnail;
                     // The count is formatted straight into the table's own name string, not
                     // through a localization template.
-                    productLabel[i + 1].text = string.Format(heroSummonVoucherTable.specialOfferName, products2.ElementAt(j).Value);
+                    productLabel[i + extra + 1].text = string.Format(heroSummonVoucherTable.specialOfferName, products2.ElementAt(j).Value);
 
-                    i += 1;
+                    extra += 1;
                 }
-                i -= 1;
+                extra -= 1;
             }
             else if (this.products.ElementAt(i).Key == "BOOSTINGCOUPON")
             {
@@ -119,12 +119,12 @@ public class SpecialOfferComponent : MonoBehaviour
                 {
                     boostingCouponTable = Player.Boosting.Tables.BoostingTable.instance.GetBoostingTable(products3.ElementAt(j).Key);
 
-                    productTextures[i + 1].mainTexture = boostingCouponTable.thumbnail;
-                    productLabel[i + 1].text = string.Format(LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.SpecialOfferWindow_CouponTypeCount), boostingCouponTable.specialOfferName, products3.ElementAt(j).Value);
+                    productTextures[i + extra + 1].mainTexture = boostingCouponTable.thumbnail;
+                    productLabel[i + extra + 1].text = string.Format(LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.SpecialOfferWindow_CouponTypeCount), boostingCouponTable.specialOfferName, products3.ElementAt(j).Value);
 
-                    i += 1;
+                    extra += 1;
                 }
-                i -= 1;
+                extra -= 1;
             }
 			
         }
