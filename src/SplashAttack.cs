@@ -101,6 +101,7 @@ public class SplashAttack : AttackHandler {
 			List<TroopObject> closestTroops = GetPossibleTroopsToAttack (_compTroopObject.transform.localPosition, _troopObject.troopProductTable.splashDamageRange);
 			// Life-steal is added once per troop hit, so healing grows with the number of units in
 			// range.
+			if (closestTroops != null)
 			foreach (TroopObject troopObject in closestTroops) {
 				(troopObject.compTroopObject as IDestructible).Damage (_troopObject.attackDamage, transform.forward, _troopObject);
 				if (_troopObject.canSuckBlood) {
@@ -110,6 +111,7 @@ public class SplashAttack : AttackHandler {
 			
 			//Dmg HeroObjects
 			List<HeroObject> closestHeros = GetPossibleHerosToAttack (_compTroopObject.transform.localPosition, _troopObject.troopProductTable.splashDamageRange);
+			if (closestHeros != null)
 			foreach (HeroObject heroObject in closestHeros) {
 				(heroObject.compHeroObject as IDestructible).Damage (_troopObject.attackDamage, transform.forward, _troopObject);
 				if (_troopObject.canSuckBlood) {
