@@ -100,12 +100,16 @@ public class SystemTwoButtonPopup : BasePopup
 			secondButtonClickHandler = getArg.secondButtonClickHandler;
 		}
 
-		// With no close handler given, the one from an earlier Init stays set and fires on the
-		// next close.
+		// With no close handler given, any handler from an earlier Init is cleared.
 		if (getArg.closeButtonClilckHandler != null)
 		{
 			_closeDelegateParam = getArg.closeButtonArg;
 			closeButtonClilckHandler = getArg.closeButtonClilckHandler;
+		}
+		else
+		{
+			_closeDelegateParam = null;
+			closeButtonClilckHandler = null;
 		}
 
 		popupUpdateHandler = getArg.updateDelegate;
