@@ -38,6 +38,7 @@ public class ThreeTreasureBox : MonoBehaviour
 		_currentState = 1;
 		_selectedCount = 0;
 		_selectedBoxIndex = -1;
+		_prevSelectedBoxIndex = -1;
 		selectBoxLabel.gameObject.SetActive(false);
 
 		for (int i = 0; i < 3; ++i)
