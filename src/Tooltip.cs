@@ -71,6 +71,7 @@ public class Tooltip : MonoBehaviour
             return;
 
         this._target = 1f;
+        this._timer = 0f;
 
         textLabel.text = text;
 

@@ -59,6 +59,7 @@ namespace RenriVo.GUI.BaseSystem
             {
                 // A target of 1 starts the fade-in handled in Update.
                 _target = 1.0f;
+                _timer = 0f;
                 textLabel.text = text;
                 _position = Input.mousePosition;
 
