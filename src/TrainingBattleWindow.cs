@@ -596,7 +596,7 @@ public class TrainingBattleWindow : BaseWindow
 			_armyShipTroopObject.Add(troopType, gameObjcet);
 			
 			SelectTroopListButtonMsgHandler troopListButtonMsg = gameObjcet.GetComponent<SelectTroopListButtonMsgHandler>();
-			troopListButtonMsg.Init(this.OnClickTrojanHorseTroopButton, troopType);
+			troopListButtonMsg.Init(this.OnClickArmyShipTroopButton, troopType);
 			
 			armyShipTroopsGrid.repositionNow = true;
 		}
