@@ -273,8 +273,8 @@ public class TroopResearchWindow : BaseWindow
 	/// </summary>
 	public void Research()
 	{
-		// The discount ran out while the window was open. The popup's confirm re-runs Init, but it
-		// passes the laboratory instead of a TroopType, so Init only runs its base part.
+		// The discount ran out while the window was open. The popup's confirm re-runs Init with
+		// the current troop type, so the window is set up again without the discount.
 		if( _discountEvent != null && JWWW.instance.serverTimestamp.GetCurrentServerTimestamp() > _discountEvent.endTime )
 		{
 			OneButtonPopup.InitArguments arg = new OneButtonPopup.InitArguments();
@@ -283,7 +283,7 @@ public class TroopResearchWindow : BaseWindow
 			arg.descText = LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.EventEndPopup_Desc);
 			arg.resourceType = BasePopup.ResourceType.NONE;
 			arg.buttonClickHandler = Init;
-			arg.buttonArg = _bgLaboratory;
+			arg.buttonArg = _currentTroopType;
 			arg.buttonText = LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.Popup_Confirm);
 			
 			PopupManager.instance.Enqueue<OneButtonPopup>(arg);
