@@ -36,7 +36,7 @@ public class TutorialActionActivateMission : TutorialAction
             _missionTable = MissionTable.instance.GetMissionInfoTable(missionTableId);
             if (_missionTable == null)
             {
-                yield return null;
+                yield break;
             }
         }
         else
