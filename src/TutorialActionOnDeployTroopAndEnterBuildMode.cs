@@ -288,12 +288,20 @@ public class TutorialActionOnDeployTroopAndEnterBuildMode : TutorialAction
 
         UIButtonMessage buttonMessage = guiComponent.GetComponent<UIButtonMessage>();
 
-        // Only UIButtonMessage is restored; a UIButtonRepeatMessage keeps pointing at this object.
+        UIButtonRepeatMessage repeatButtonMessage = guiComponent.GetComponent<UIButtonRepeatMessage>();
+
+        // Either message component is restored to its backed-up target and function.
         if (buttonMessage != null)
         {
             buttonMessage.functionName = _buttonFunctionNameBackup;
             buttonMessage.includeChildren = _buttonIncludeChildrenBackup;
             buttonMessage.target = _buttonTargetBackup;
+        }
+        else if (repeatButtonMessage != null)
+        {
+            repeatButtonMessage.functionName = _buttonFunctionNameBackup;
+            repeatButtonMessage.includeChildren = _buttonIncludeChildrenBackup;
+            repeatButtonMessage.target = _buttonTargetBackup;
         }
     }
 
