@@ -102,6 +102,8 @@ public class TutorialActionOnTrainTroop : TutorialAction
    {
       base.TutorialEnd();
       
+      RollbackTrainTroopButtonMessage();
+      
       // Restores only the values that were saved; a step that never found the UI camera leaves it
       // untouched.
       if (_nguiCameraLayerBackup != int.MinValue)

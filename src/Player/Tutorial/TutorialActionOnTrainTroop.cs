@@ -109,6 +109,8 @@ namespace Player.Tutorial
 		{
 			base.TutorialEnd();
 			
+			RollbackTrainTroopButtonMessage();
+			
 			// this gui camera setting
 			if( _nguiCameraLayerBackup != int.MinValue )
 			{
