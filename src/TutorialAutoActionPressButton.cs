@@ -81,9 +81,9 @@ public class TutorialAutoActionPressButton : TutorialAction
          }
          else
          {
-            // When the button has no message component, completion is reported here and again
-            // below.
+            // When the button has no message component, completion is reported here only once.
             Main.instance.tutorialController.TutorialActionComplete();
+            return;
          }
          
          Main.instance.tutorialController.TutorialActionComplete();
