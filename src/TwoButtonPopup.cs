@@ -98,12 +98,16 @@ public class TwoButtonPopup : BasePopup
 			closeButton.gameObject.SetActive(enableCloseByUser);	
 		}
 
-		// When closing is disabled, a handler kept from an earlier Init stays set and still runs
-		// from BackButton.
+		// When closing is disabled or no handler is given, a handler from an earlier Init is cleared.
 		if (enableCloseByUser && getArg.closeButtonClilckHandler != null)
 		{
 			_closeDelegateParam = getArg.closeButtonArg;
 			closeButtonClilckHandler = getArg.closeButtonClilckHandler;
+		}
+		else
+		{
+			_closeDelegateParam = null;
+			closeButtonClilckHandler = null;
 		}
 
 		// base.Init runs last, after the frame-rate option and close flag are set, so it reads
