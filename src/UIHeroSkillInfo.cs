@@ -36,12 +36,21 @@ public class UIHeroSkillInfo : MonoBehaviour {
 			// Throws if the hero has no current active skill table.
 			textureSkill.mainTexture = heroObject.currentHeroActiveSkillTable.iconTexture;
 
-			if( _effectObject != null )
+			if( _effectObject == null )
 			{
 					_effectObject = Instantiate( effectPrefab, heroObject.position, Quaternion.identity ) as GameObject;
 			}
 
 			Hide();
+		}
+
+		// The effect is not a child of this object, so it goes with it here.
+		void OnDestroy()
+		{
+			if( _effectObject != null )
+			{
+					Destroy( _effectObject );
+			}
 		}
 
 		/// <summary>
