@@ -118,6 +118,7 @@ public class UndeployableArea : MonoBehaviour
 		public void ShowTileCanDeploy ()
 		{
 				if (Main.instance.screenshotMode) {
+						_isShow = false;
 						gameObject.SetActive (false);
 						return;
 				}
@@ -133,6 +134,7 @@ public class UndeployableArea : MonoBehaviour
 
 		public void HideCanDeployArea ()
 		{
+				_isShow = false;
 				gameObject.SetActive (false);
 		}
 

@@ -166,6 +166,7 @@ namespace Player.Component.Utilities {
 			// In screenshot mode the overlay is hidden and no fade starts.
 			if(Main.instance.screenshotMode)
 			{
+				_isShow = false;
 				gameObject.SetActive(false);
 				return;
 			}
@@ -178,6 +179,7 @@ namespace Player.Component.Utilities {
 		}
 
 		public void HideCanDeployArea() {
+			_isShow = false;
 			gameObject.SetActive(false);
 		}
 
