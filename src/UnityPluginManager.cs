@@ -116,6 +116,10 @@ public class UnityPluginManager : MonoBehaviour {
 		
 		// notifcation
 		EtceteraAndroidManager.notificationReceivedEvent += NotificationReceivedEvent;
+
+		// iOS photo album
+		EtceteraManager.saveImageToPhotoAlbumSucceededEvent += saveImageToPhotoAlbumSucceededEvent;
+		EtceteraManager.saveImageToPhotoAlbumFailedEvent += saveImageToPhotoAlbumFailedEvent;
 	}
 	
 	/// <summary>
@@ -169,6 +173,10 @@ public class UnityPluginManager : MonoBehaviour {
 		
 		// notifcation
 		EtceteraAndroidManager.notificationReceivedEvent -= NotificationReceivedEvent;
+
+		// iOS photo album
+		EtceteraManager.saveImageToPhotoAlbumSucceededEvent -= saveImageToPhotoAlbumSucceededEvent;
+		EtceteraManager.saveImageToPhotoAlbumFailedEvent -= saveImageToPhotoAlbumFailedEvent;
 	}
 
 	public void Init() {
@@ -428,7 +436,12 @@ public class UnityPluginManager : MonoBehaviour {
 		_screenshotFilePath = Path.Combine(Application.persistentDataPath, screenshotFilename);
 		_completeTakeScreenshotCallbackFunction = callbackFunction;
 		StartCoroutine(saveScreenshot(delegate(string path) {
-			// Saves to the Android gallery whatever the platform; the result is not checked and
+			if (Application.platform == RuntimePlatform.IPhonePlayer) {
+				// The photo album events run the callback and remove the temporary file.
+				EtceteraBinding.saveImageToPhotoAlbum(path);
+				return;
+			}
+			// Saves to the Android gallery; the result is not checked and
 			// the callback runs either way.
 			bool succeed = EtceteraAndroid.saveImageToGallery(path, "RenriVo");
 			if (_completeTakeScreenshotCallbackFunction != null) {

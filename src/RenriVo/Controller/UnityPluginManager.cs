@@ -134,6 +134,8 @@ namespace RenriVo.Controller
 			EtceteraAndroidManager.askForReviewRemindMeLaterEvent += AskForReviewRemindMeLaterEvent;
 			EtceteraAndroidManager.askForReviewWillOpenMarketEvent += AskForReviewWillOpenMarketEvent;
 			EtceteraAndroidManager.notificationReceivedEvent += NotificationReceivedEvent;
+			EtceteraManager.saveImageToPhotoAlbumSucceededEvent += saveImageToPhotoAlbumSucceededEvent;
+			EtceteraManager.saveImageToPhotoAlbumFailedEvent += saveImageToPhotoAlbumFailedEvent;
 		}
 
 		private void UnregistEventPlugin()
@@ -168,6 +170,8 @@ namespace RenriVo.Controller
 			EtceteraAndroidManager.askForReviewRemindMeLaterEvent -= AskForReviewRemindMeLaterEvent;
 			EtceteraAndroidManager.askForReviewWillOpenMarketEvent -= AskForReviewWillOpenMarketEvent;
 			EtceteraAndroidManager.notificationReceivedEvent -= NotificationReceivedEvent;
+			EtceteraManager.saveImageToPhotoAlbumSucceededEvent -= saveImageToPhotoAlbumSucceededEvent;
+			EtceteraManager.saveImageToPhotoAlbumFailedEvent -= saveImageToPhotoAlbumFailedEvent;
 		}
 
 		public void Init()
@@ -499,8 +503,14 @@ namespace RenriVo.Controller
 			StartCoroutine(saveScreenshot(
 				delegate (string path)
 				{
-					// The gallery save runs on every platform this coroutine reaches, then the
-					// caller is told it finished without waiting for a result.
+					if (Application.platform == RuntimePlatform.IPhonePlayer)
+					{
+						// The photo album events run the callback and remove the temporary file.
+						EtceteraBinding.saveImageToPhotoAlbum(path);
+						return;
+					}
+					// Elsewhere the gallery save runs, then the caller is told it finished
+					// without waiting for a result.
 					EtceteraAndroid.saveImageToGallery(path, "RenriVo");
 					if (_completeTakeScreenshotCallbackFunction != null)
 					{

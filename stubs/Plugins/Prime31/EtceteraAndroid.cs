@@ -1,7 +1,7 @@
-// Stand-in for Prime31's Etcetera plug-in for Android (outside SDK): device dialogs, local
-// notifications and the photo gallery, which are not rebuilt. No dialog opens and no notification
-// is posted, so none of the manager's events is raised; each scheduled notification still gets its
-// own id.
+// Stand-in for Prime31's Etcetera plug-in for Android and iOS (outside SDK): device dialogs, local
+// notifications, the photo gallery and the iOS photo album, which are not rebuilt. No dialog opens,
+// no notification is posted and no image is saved, so none of the managers' events is raised; each
+// scheduled notification still gets its own id.
 using System;
 
 namespace Prime31
@@ -62,5 +62,16 @@ namespace Prime31
         public static event Action askForReviewRemindMeLaterEvent;
         public static event Action askForReviewWillOpenMarketEvent;
         public static event Action<string> notificationReceivedEvent;
+    }
+
+    public static class EtceteraBinding
+    {
+        public static void saveImageToPhotoAlbum(string filePath) { }
+    }
+
+    public static class EtceteraManager
+    {
+        public static event Action saveImageToPhotoAlbumSucceededEvent;
+        public static event Action<string> saveImageToPhotoAlbumFailedEvent;
     }
 }
