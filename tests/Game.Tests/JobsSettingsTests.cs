@@ -450,6 +450,35 @@ namespace Game.Tests
             }
         }
 
+        // The attack step of a tutorial whose prefab names the hero's skill button guides that button first, its tap
+        // rerouted to the step; with no hero deployed the step moves on to the deploy button, and the skill button
+        // gets its own handler back.
+        [Fact]
+        public void AttackStepGivesTheSkillButtonItsHandlerBackWhenItMovesOnToTheDeployButton()
+        {
+            using (new SavedPrefs(new[] { "TUTORIAL_PROGRESS" }, "TUTORIAL_PROGRESS0", "TUTORIAL_PROGRESS1", "TUTORIAL_PROGRESS2"))
+            using (StartTitleTests.Village village = new StartTitleTests.Village())
+            {
+                JobsHost.AddWindow<MissionWindow>("GUIPrefabs/Windows/MissionWindow", FillMissionWindow);
+                TutorialNotFinished(village);
+                Main before = Main.instance;
+                Main.instance.Reload();
+                Assert.True(StepRestart(before, () => ShownStep("Step01_Intro") != null));
+                AttackHud hud = MissionScreens();
+                UIButtonMessage skill = hud.heroSkillButtons[0].gameObject.AddComponent<UIButtonMessage>();
+                skill.target = hud.gameObject;
+                skill.functionName = "OnClickFirstHeroSkill";
+                Hud("Hud/TutorialScene/Step03_Attack").GetComponent<TutorialActionOnDeployTroopAndEnterBuildMode>().skillButtonPath = "Hud/AttackHud/heroList/SkillButton0";
+                Tap(Hud("Hud/TutorialScene/Step01_Intro/Next"), "OnClick");
+
+                Assert.True(JobsHost.StepUntil(() => ShownStep("Step03_Attack") != null && Main.instance.gameMode == Main.GameModeType.ATTACK_MISSION
+                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE, 600), "mission: " + Main.instance.gameMode + " " + Main.instance.gameModeLoadingState);
+                EngineLoop.Step();
+                Assert.Same(hud.gameObject, skill.target);
+                Assert.Equal("OnClickFirstHeroSkill", skill.functionName);
+            }
+        }
+
         // The guide prefab (NguiController's guide resource): one guide, upgrading the town hall, whose one step points
         // an arrow at the town hall.
         static GameObject MakeGuide()
