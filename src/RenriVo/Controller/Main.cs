@@ -1292,9 +1292,12 @@ namespace RenriVo.Controller
 			}
 			yield return StartCoroutine(GameServiceManager.instance.RequestVerificationInformation(type));
 			Dictionary<string, object> verificationInfo = GameServiceManager.instance.GetVerificationInformation(type);
-			// Unlike the 0x004 and 0x005 paths, this one leaves _waitingForGidFromServer set.
+			// Like the 0x004 and 0x005 paths, this one clears _waitingForGidFromServer.
 			if(verificationInfo == null)
 			{
+				NguiController.instance.skipHideProgressDialog = false;
+				NguiController.instance.HideProgressDialog(false);
+				_waitingForGidFromServer = false;
 				StartCoroutine(ShowGameServiceLoginFailPopup(type, "0x011"));
 				yield break;
 			}
