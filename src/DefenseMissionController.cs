@@ -542,6 +542,7 @@ public class DefenseMissionController : BattleController
 				_totalDefenses++;
 		}
 		_totalAliveDefenses = _totalDefenses;
+		_defenseHud.destroyedRateLabel.text = _totalAliveDefenses + " / " + _totalDefenses;
 		
 		WhiteInOut.instance.WhiteIn(1);
 		
@@ -1100,6 +1101,7 @@ public class DefenseMissionController : BattleController
 						if(!defense.isBeingUpgraded && defense.isAlive)
 							_totalAliveDefenses++;
 					}
+					_defenseHud.destroyedRateLabel.text = _totalAliveDefenses + " / " + _totalDefenses;
 				}
 				
 				if(currentMissionTable.missionType == MissionType.SPECIAL_DEFENSE)

@@ -590,6 +590,7 @@ namespace RenriVo.Controller.MainController
 				}
 			}
 			this._totalAliveDefenses = this._totalDefenses;
+			_defenseHud.destroyedRateLabel.text = _totalAliveDefenses + " / " + _totalDefenses;
 
 			GUI.WhiteInOut.WhiteInOut.instance.WhiteIn(1f);
 			
@@ -1298,6 +1299,7 @@ namespace RenriVo.Controller.MainController
 								this._totalAliveDefenses++;
 							}
 						}
+						_defenseHud.destroyedRateLabel.text = _totalAliveDefenses + " / " + _totalDefenses;
 					}
 					
 					if (this.currentMissionTable.missionType == MissionType.SPECIAL_DEFENSE)
