@@ -708,6 +708,7 @@ namespace RenriVo.Controller.MainController
                 // 임시로 저장된 애들이 있는지 확인부터...
                 if (CheckTemporaryAllData(serverPresetVer) == true)
                 {
+                    _serverSelectedSlot = _originalPlayerData.basicData.currentSelectedPresetSlot;
                     _savedCurrentStatus = false;
                     _editHud.ActivateSlot(_currentSelectedSlot);
                     return;
