@@ -505,6 +505,39 @@ namespace Game.Tests
                 Assert.Equal(summoned.id, replay.attackerPlayerData.heroData.deployedHeroObjects.Single().id);
             }
         }
+
+        // A battle log whose replay file is gone: the replay's error popup takes the player back to the village.
+        [Fact]
+        public void Replay_ReplayFileGone_PopupReturnsToVillage()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                Battle.ModeScreens();
+                JobsHost.AddPopup<SystemOneButtonPopup>("GUIPrefabs/Popups/SystemOneButtonPopup");
+                JobsHost.AddWindow<BattlelogWindow>("GUIPrefabs/Windows/BattlelogWindow", w => w.battleLogComponentPrefab = JobsHost.Prefab<BattlelogComponent>("BattleLog", row => JobsHost.Objects(row.infoButton, "Icon", 1)));
+                string gone = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "replay-gone-" + Guid.NewGuid().ToString("N") + ".txt");
+                Dictionary<string, object> state = village.Server.GetPlayer(JWWW.instance.uid).state;
+                state["battleLogData"] = new Dictionary<string, object> { { "BATTLELOGS", new List<object> { new Dictionary<string, object> {
+                    { "battle_id", 1 }, { "BATTLESTARTTIME", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() }, { "ENEMYUID", 9001 }, { "ENEMYLV", 1 },
+                    { "ISDEFENSELOG", false }, { "DESTROYEDRATE", 100 }, { "STARSFROMBATTLE", 3 }, { "MARBLE", 0 }, { "TROPHY", 0 },
+                    { "DEPLOY_COUNTS", new List<object>() }, { "DEPLOY_HEROINFO", new List<object>() },
+                    { "REPLAY_URL", new Uri(gone).AbsoluteUri }, { "EXPIRATIONTIME", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + 7 * 86400000L } } } } };
+                NetworkManager.instance.RequestReadAll((error, data) => Main.instance.buildController.Exit(Main.GameModeType.BUILD,
+                    new Dictionary<string, object> { { "PLAYER_DATA", data }, { "IS_ZOOM", false } }));
+                Assert.True(JobsHost.StepUntil(() => StartScene.VillageUp && Main.instance.myPlayerDataManager.playerData.battleLogData.Count == 1, 900));
+
+                Battle.Tap(NguiController.instance.buildHud, "OnClickBattleLogButton");
+                BattlelogWindow log = Battle.Live<BattlelogWindow>();
+                Battle.Tap(log.gameObject, "OnClickAttackLogTab");
+                Battle.Tap(Assert.Single(log.attackLogGrid.GetComponentsInChildren<BattlelogComponent>(true)).gameObject, "OnReplayButtonClick");
+                SystemOneButtonPopup error = null;
+                Assert.True(JobsHost.StepUntil(() => PopupManager.instance.IsPopupActive() && (error = PopupManager.instance.curPopup as SystemOneButtonPopup) != null, 600), "replay: " + Main.instance.gameMode + " " + Main.instance.gameModeLoadingState);
+                Assert.Equal(Main.GameModeType.REPLAY, Main.instance.gameMode);
+
+                Battle.Tap(error.gameObject, "OnClickOkButton");
+                Assert.True(JobsHost.StepUntil(() => StartScene.VillageUp, 900), "back: " + Main.instance.gameMode + " " + Main.instance.gameModeLoadingState);
+            }
+        }
     }
 
     /// <summary>What the battle jobs share: the HUDs and windows as their prefabs hold them, taps, and the data.</summary>
