@@ -381,11 +381,12 @@ namespace RenriVo.Manager.GameService
                 case GameServiceManager.GameServiceType.Line:
                 {
                     result = new Dictionary<string, object>();
-                    // All of these types send the Google Play server auth code, and "authcode" is
-                    // present even when empty. access_token is added only when that code is empty,
-                    // for example after a failed GetServerAuthCode cleared it.
-                    result.Add("authcode", this._googlePlayGamesServerAuthCode);
-                    if(string.IsNullOrEmpty(this._googlePlayGamesServerAuthCode))
+                    // Only Google Play sends its server auth code; the other types send it empty.
+                    // "authcode" is present even when empty. access_token is added only when that
+                    // code is empty, for example after a failed GetServerAuthCode cleared it.
+                    string authCode = (type == GameServiceManager.GameServiceType.GooglePlay) ? this._googlePlayGamesServerAuthCode : string.Empty;
+                    result.Add("authcode", authCode);
+                    if(string.IsNullOrEmpty(authCode))
                         result.Add("access_token", GetAccessToken(type));
                 }
                 break;
