@@ -299,6 +299,31 @@ namespace Game.Tests
             }
         }
 
+        // Two knights to combine, the server refusing the combine (not enough gems): the combine's
+        // caller (the combine window's button) is told it failed, with no hero, and both knights stay.
+        [Fact]
+        public void Combine_RefusedByTheServerTellsTheCallerNoHero()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                Assert.True(StartScene.VillageUp);
+                GiveHeroes(village, ("h1", "knight_man_1", 0), ("h2", "knight_man_1", 0));
+                village.Server.testAnswer = (r, p) => r.path == "/hero/combine_hero"
+                    ? new KeyValuePair<int, Dictionary<string, object>>((int)JWWW.ServerErrorType.NotEnoughGem, new Dictionary<string, object>())
+                    : (KeyValuePair<int, Dictionary<string, object>>?)null;
+                bool told = false;
+                HeroObject combined = null;
+
+                Assert.True(Player.heroData.CombineHero(Player.heroData.GetHeroObjectByHeroID("h1"), Player.heroData.GetHeroObjectByHeroID("h2"), hero => { told = true; combined = hero; }));
+                Assert.True(JobsHost.StepUntil(() => told));
+
+                Assert.True(village.Server.Requests().Exists(r => r.path == "/hero/combine_hero"));
+                Assert.Null(combined);
+                Assert.NotNull(Player.heroData.GetHeroObjectByHeroID("h1"));
+                Assert.NotNull(Player.heroData.GetHeroObjectByHeroID("h2"));
+            }
+        }
+
         // ---- helpers (shared by the classes of this file) ----
 
         internal static Dictionary<string, object> Dict(params object[] keysAndValues)
@@ -729,6 +754,36 @@ namespace Game.Tests
                 window.gameObject.SendMessage("OnClickSummonButton");
                 Assert.True(JobsHost.StepUntil(() => window.summonCountLabel.text == "1 / 3"), window.summonCountLabel.text);
                 Assert.Equal(nectar - 600, Player.bgData.totalNectar);
+            }
+        }
+
+        // The server's daily login reward holds three boxes, fewer than the nine the window shows:
+        // the HUD's daily reward button asks for it, no window opens and the progress dialog the
+        // request put up goes away.
+        [Fact]
+        public void DailyReward_FewerThanNineBoxesHidesTheProgressDialog()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                Assert.True(StartScene.VillageUp);
+                // The NguiHud scene's progress dialog: the indicator it shows and hides.
+                NguiController.instance.progressDialog = new GameObject("ProgressDialog");
+                ProgressDialog progress = NguiController.instance.progressDialog.AddComponent<ProgressDialog>();
+                progress.progressObj = new GameObject("Progress");
+                village.Server.testAnswer = (r, p) => r.path == "/game/dailyreward"
+                    ? new KeyValuePair<int, Dictionary<string, object>>(0, JobsHeroTests.Dict("rewards", JobsHeroTests.Dict("max_select_box", 1L, "continuous_cnt", 1L, "cnt", 1L,
+                        "box", JobsHeroTests.Dict("0", JobsHeroTests.Dict("gold", 100L), "1", JobsHeroTests.Dict("nectar", 100L), "2", JobsHeroTests.Dict("gem", 1L)))))
+                    : (KeyValuePair<int, Dictionary<string, object>>?)null;
+                long answered = JWWW.instance.lastNetworkSuceededTime;
+
+                NguiController.instance.buildHud.SendMessage("OnClickDailyRewardButton");
+                Assert.True(progress.progressObj.activeSelf);
+                Assert.True(JobsHost.StepUntil(() => JWWW.instance.lastNetworkSuceededTime != answered));
+
+                List<Server.Received> sent = village.Server.Requests();
+                Assert.Equal("/game/dailyreward", sent[sent.Count - 1].path);
+                Assert.False(WindowManager.instance.curWindow is DailyRewardWindow);
+                Assert.False(progress.progressObj.activeSelf);
             }
         }
 
