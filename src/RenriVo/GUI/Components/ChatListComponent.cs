@@ -65,9 +65,8 @@ namespace RenriVo.GUI.Components {
 				nicknameLabel.text = _chatInfo.userInfo.nickName;
 				levelLabel.text = _chatInfo.userInfo.level.ToString();
 				guildStatusLabel.text = "(" + _chatInfo.userInfo.guildStatus +")";
-				// string.Format with no arguments still parses braces, so a player message
-				// containing a lone '{' or '}' throws FormatException here.
-				messageLabel.text = RenriVoUtility.regEx.Replace(string.Format(_chatInfo.msg), string.Empty);
+				// The player message is used as typed, so any braces in it are shown literally.
+				messageLabel.text = RenriVoUtility.regEx.Replace(_chatInfo.msg, string.Empty);
 			}
 			else 
 			if(_chatInfo.type == GuildMsgType.HISTORY) {
