@@ -173,6 +173,8 @@ namespace RenriVo.GUI.Components.GuildWar
 		private void ResponseGuildWarRankingContribution( ServerErrorType errorType, object p_object )
 		{
 			Dictionary<string, object> dicData = p_object as Dictionary<string, object>;
+			if( dicData == null )
+				return;
 			// Both collections are cleared so a repeated request replaces the data instead of
 			// merging into it.
 			_guildTownUserRankingList.Clear();
