@@ -443,6 +443,40 @@ namespace Game.Tests
                 Assert.True(JobsHost.StepUntil(() => guest.guildRecommendListGrid.GetComponentsInChildren<GuildListComponent>().Any(r => r.guildnameLabel.text == "Plain" && r.guildStatusLabel.text == "1/50")));
             }
         }
+
+        // A guild chat message with braces in it is shown as typed.
+        [Fact]
+        public void GuildChatMessageWithBracesIsShownAsTyped()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                JobsSocial.AddPopups();
+                JobsSocial.AddRepairedGuildHall(village.Server);
+                JobsHost.AddWindow<GuildGuestWindow>("GUIPrefabs/Windows/GuildGuestWindow", w =>
+                {
+                    w.recommendTabButton.isChecked = true;
+                    w.guildRecommendListComponent = JobsSocial.Row<GuildListComponent>();
+                    JobsSocial.InScrollView(w.guildRecommendListGrid, w.invitationListGrid, w.guildSearchListGrid);
+                });
+                JobsHost.AddWindow<GuildJoinUserWindow>("GUIPrefabs/Windows/GuildJoinUserWindow", w =>
+                {
+                    w.guildChatListComponent = JobsSocial.Row<ChatListComponent>();
+                });
+                NguiController.instance.buildHud.GetComponent<BuildHud>().OnClickGuildButton();
+                GuildGuestWindow guest = WindowManager.instance.GetWindow<GuildGuestWindow>();
+                Assert.True(JobsHost.StepUntil(() => village.Server.Requests().Exists(r => r.path == "/guild/recommend")));
+                guest.OnClickCreateGuildTabButton();
+                guest.DidOnClickSelectGuildImageButton("1");
+                guest.createInputNameLabel.text = "Lanterns";
+                guest.OnClickCreateGuildButton();
+                GuildJoinUserWindow guild = WindowManager.instance.GetWindow<GuildJoinUserWindow>();
+                Assert.True(JobsHost.StepUntil(() => guild != null && guild.gameObject.activeSelf && guild.guildChatListTable.GetComponentInChildren<ChatListComponent>() != null));
+
+                guild.InputMessageLabel.text = "Raid at {9} or }10{";
+                guild.gameObject.SendMessage("OnClickMsgSendButton");
+                Assert.True(JobsHost.StepUntil(() => Array.Exists(guild.guildChatListTable.GetComponentsInChildren<ChatListComponent>(), c => c.messageLabel.text == "Raid at {9} or }10{")));
+            }
+        }
     }
 
     /// <summary>
