@@ -821,8 +821,8 @@ public class GuildWarHud : Hud
     }
 
     /// <summary>
-    /// The first fetch loads the full list; after that only a news check is made once the cache is
-    /// stale, and only when a last message id is stored.
+    /// The first fetch loads the full list; after that a news check is made once the cache is
+    /// stale, or the full list again when no last message id is stored.
     /// </summary>
     private void RefreshGuildChatList()
     {
@@ -853,9 +853,7 @@ public class GuildWarHud : Hud
                 }
                 else 
                 {
-                    // 공지는 매번 새롭게 확인해야함.
-                    // 기존코드와 같이 chat_list를 호출할경우 폐기될 대화보다 새 대화가 있을 수 있으니, 
-                    // 이제부터 chat_list는 최초 진입 이후 호출하지 않음.
+                    NetworkManager.instance.RequestGuildChatList(Main.instance.myPlayerDataManager.playerData.basicData.guildUid, new JWWW.DelegateCallbackObjectData(this.ResponseGuildChatList));
                 }
             }
         }
@@ -1100,8 +1098,7 @@ public class GuildWarHud : Hud
         }
 
         // Entries are ordered by start time ascending, so index 0 is the earliest action still in
-        // progress; the effect loop below marks every entry, but the text loop reads the slot and
-        // kind from index 0 in several places.
+        // progress; the effect loop below marks every entry.
         this._guildWarStatusMessageList.Sort((cmp1, cmp2) => { return cmp1.startTime.CompareTo(cmp2.startTime); });
 
         for (int i = 0; i < this._guildWarStatusMessageList.Count; i++)
@@ -1125,9 +1122,7 @@ public class GuildWarHud : Hud
                 // treated as guardian slots and looked up as GuildWarProtectorButton.
                 if (this._guildWarStatusMessageList[i].uid < 10)
                 {
-                    // The fort name comes from the fort type of the earliest entry, while the
-                    // attacker name comes from the current entry.
-                    Player.Guild.GuildTownType fortNumber = (Player.Guild.GuildTownType)this._guildWarStatusMessageList[0].uid;
+                    Player.Guild.GuildTownType fortNumber = (Player.Guild.GuildTownType)this._guildWarStatusMessageList[i].uid;
                     switch (fortNumber)
                     {
                         case GuildTownType.FORT_A:
@@ -1150,11 +1145,11 @@ public class GuildWarHud : Hud
                             this._guildWarStatusMessageList[i].attackerName, (this._guildWarBaseButtonList[this._guildWarStatusMessageList[i].uid.ToString()] as GuildWarProtectorButton).protectorInfo.nickName);
                 }
             }
-            else if (this._guildWarStatusMessageList[0].status == GuildWarSlotStatus.ATTACK)
+            else if (this._guildWarStatusMessageList[i].status == GuildWarSlotStatus.ATTACK)
             {
-                if (this._guildWarStatusMessageList[0].uid < 10)
+                if (this._guildWarStatusMessageList[i].uid < 10)
                 {
-                    Player.Guild.GuildTownType fortNumber = (Player.Guild.GuildTownType)this._guildWarStatusMessageList[0].uid;
+                    Player.Guild.GuildTownType fortNumber = (Player.Guild.GuildTownType)this._guildWarStatusMessageList[i].uid;
                     switch (fortNumber)
                     {
                         case GuildTownType.FORT_A:
@@ -1174,7 +1169,7 @@ public class GuildWarHud : Hud
                 else
                 {
                     message_each += string.Format(LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildWarMapWindow_AttackEnemyVill),
-                            this._guildWarStatusMessageList[i].attackerName, (this._guildWarBaseButtonList[this._guildWarStatusMessageList[0].uid.ToString()] as GuildWarProtectorButton).protectorInfo.nickName);
+                            this._guildWarStatusMessageList[i].attackerName, (this._guildWarBaseButtonList[this._guildWarStatusMessageList[i].uid.ToString()] as GuildWarProtectorButton).protectorInfo.nickName);
                 }
             }
 
@@ -1302,7 +1297,7 @@ public class GuildWarHud : Hud
                 // slots whose nickname comes from the matching protector button.
                 if (this._guildWarStatusMessageList[i].uid < 10)
                 {
-                    Player.Guild.GuildTownType fortNumber = (Player.Guild.GuildTownType)this._guildWarStatusMessageList[0].uid;
+                    Player.Guild.GuildTownType fortNumber = (Player.Guild.GuildTownType)this._guildWarStatusMessageList[i].uid;
                     switch (fortNumber)
                     {
                         case GuildTownType.FORT_A:
@@ -1325,11 +1320,11 @@ public class GuildWarHud : Hud
                             this._guildWarStatusMessageList[i].attackerName, (this._guildWarBaseButtonList[this._guildWarStatusMessageList[i].uid.ToString()] as GuildWarProtectorButton).protectorInfo.nickName);
                 }
             }
-            else if (this._guildWarStatusMessageList[0].status == GuildWarSlotStatus.ATTACK)
+            else if (this._guildWarStatusMessageList[i].status == GuildWarSlotStatus.ATTACK)
             {
-                if (this._guildWarStatusMessageList[0].uid < 10)
+                if (this._guildWarStatusMessageList[i].uid < 10)
                 {
-                    Player.Guild.GuildTownType fortNumber = (Player.Guild.GuildTownType)this._guildWarStatusMessageList[0].uid;
+                    Player.Guild.GuildTownType fortNumber = (Player.Guild.GuildTownType)this._guildWarStatusMessageList[i].uid;
                     switch (fortNumber)
                     {
                         case GuildTownType.FORT_A:
@@ -1349,7 +1344,7 @@ public class GuildWarHud : Hud
                 else
                 {
                     message_each += string.Format(LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildWarMapWindow_AttackMemberVill),
-                            this._guildWarStatusMessageList[i].attackerName, (this._guildWarBaseButtonList[this._guildWarStatusMessageList[0].uid.ToString()] as GuildWarProtectorButton).protectorInfo.nickName);
+                            this._guildWarStatusMessageList[i].attackerName, (this._guildWarBaseButtonList[this._guildWarStatusMessageList[i].uid.ToString()] as GuildWarProtectorButton).protectorInfo.nickName);
                 }
             }
 
@@ -1556,6 +1551,7 @@ public class GuildWarHud : Hud
         if (ServerErrorType.NONE != errorType)
         {
             NetworkManager.instance.ShowSystemMessageServerError(errorType, 5f);
+            this._isRefreshing = false;
             return;
         }
 
@@ -1667,6 +1663,7 @@ public class GuildWarHud : Hud
         if (ServerErrorType.NONE != errorType)
         {
             NetworkManager.instance.ShowSystemMessageServerError(errorType, 5f);
+            this._isRefreshing = false;
             return;
         }
 

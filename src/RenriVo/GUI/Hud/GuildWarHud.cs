@@ -743,8 +743,8 @@ namespace RenriVo.GUI.Hud {
                 {
                     NetworkManager.instance.RequestGuildWarBattlefieldReadAlly(ResponseGuildWarBattlefieldAlly);
                 }
-                // If a battlefield request fails, the error handlers return before clearing this
-                // flag, and periodic refreshes stop until a successful response arrives.
+                // If a battlefield request fails, the error handlers also clear this flag, so
+                // periodic refreshes carry on.
                 _isRefreshing = true;
                 _mapRefreshTimer = 0.0f;
             }
@@ -1001,14 +1001,17 @@ namespace RenriVo.GUI.Hud {
                         _msg_oid = PlayerPrefs.GetString("MSG_OID");
                     }
 
-                    // When no id is stored, no news request goes out, and _isChatRefreshing stays
-                    // set until a full list response clears it.
+                    // When no id is stored, the full list is requested instead of the news.
                     if (!string.IsNullOrEmpty(_msg_oid))
                     {
                         Dictionary<string, object> ht = new Dictionary<string, object>();
                         ht.Add("msg_oid", _msg_oid);
                         ht.Add("guild_uid", Main.instance.myPlayerDataManager.playerData.basicData.guildUid);
                         NetworkManager.instance.RequestChatNews(ht, DidGetChatNews);
+                    }
+                    else
+                    {
+                        NetworkManager.instance.RequestGuildChatList(Main.instance.myPlayerDataManager.playerData.basicData.guildUid, ResponseGuildChatList);
                     }
                 }
             }
@@ -1170,8 +1173,27 @@ namespace RenriVo.GUI.Hud {
                 protectorButtonList[i].ChangeButtonState(false);
             }
             // The status message list is cleared together with the effects. Both status message
-            // handlers append to it without clearing, so this reset keeps entries from one map
-            // from mixing with the next.
+            // handlers also clear it before appending, so entries from one map do not mix with
+            // the next.
+            _guildWarStatusMessageList.Clear();
+        }
+
+        /// <summary>
+        /// Turns off every attack and recon effect on both button arrays and empties the pending
+        /// status messages, leaving the selection highlight as it is.
+        /// </summary>
+        private void ResetStatusEffects()
+        {
+            for (int i = 0; i < fortButtonList.Length; i++)
+            {
+                fortButtonList[i].attackEffectGo.SetActive(false);
+                fortButtonList[i].reconEffectGo.SetActive(false);
+            }
+            for (int i = 0; i < protectorButtonList.Length; i++)
+            {
+                protectorButtonList[i].attackEffectGo.SetActive(false);
+                protectorButtonList[i].reconEffectGo.SetActive(false);
+            }
             _guildWarStatusMessageList.Clear();
         }
 
@@ -1214,6 +1236,8 @@ namespace RenriVo.GUI.Hud {
                 return;
             }
 
+
+            ResetStatusEffects();
 
             // Only keys that match a registered slot button ID are read. Other keys, such as
             // "guild_uid", fail the ContainsKey test and are skipped, so int.Parse below only sees
@@ -1300,7 +1324,7 @@ namespace RenriVo.GUI.Hud {
                     // owner's nickname.
                     if (_guildWarStatusMessageList[i].uid < (int)GuildTownType.PROTECTOR_SLOT_MAX)
                     {
-                        GuildTownType resultSlotType = (GuildTownType)_guildWarStatusMessageList[0].uid;
+                        GuildTownType resultSlotType = (GuildTownType)_guildWarStatusMessageList[i].uid;
                         switch (resultSlotType)
                         {
                             case GuildTownType.FORT_A:
@@ -1322,11 +1346,11 @@ namespace RenriVo.GUI.Hud {
                         mapMessage += string.Format(LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildWarMapWindow_ReconEnemyVill), _guildWarStatusMessageList[i].attackerName, (_guildWarBaseButtonList[_guildWarStatusMessageList[i].uid.ToString()] as GuildWarProtectorButton).protectorInfo.nickName);		// "적 {0}님이 {1} 마을을 정찰 중!" 
                     }
                 }
-                else if (_guildWarStatusMessageList[0].status == GuildWarSlotStatus.ATTACK)
+                else if (_guildWarStatusMessageList[i].status == GuildWarSlotStatus.ATTACK)
                 {
-                    if (_guildWarStatusMessageList[0].uid < (int)GuildTownType.PROTECTOR_SLOT_MAX)
+                    if (_guildWarStatusMessageList[i].uid < (int)GuildTownType.PROTECTOR_SLOT_MAX)
                     {
-                        GuildTownType resultSlotType = (GuildTownType)_guildWarStatusMessageList[0].uid;
+                        GuildTownType resultSlotType = (GuildTownType)_guildWarStatusMessageList[i].uid;
                         switch (resultSlotType)
                         {
                             case GuildTownType.FORT_A:
@@ -1345,7 +1369,7 @@ namespace RenriVo.GUI.Hud {
                     }
                     else
                     {
-                        mapMessage += string.Format(LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildWarMapWindow_AttackEnemyVill), _guildWarStatusMessageList[i].attackerName, (_guildWarBaseButtonList[_guildWarStatusMessageList[0].uid.ToString()] as GuildWarProtectorButton).protectorInfo.nickName);		// "적 {0}님이 {1} 마을에 공격 중!" 
+                        mapMessage += string.Format(LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildWarMapWindow_AttackEnemyVill), _guildWarStatusMessageList[i].attackerName, (_guildWarBaseButtonList[_guildWarStatusMessageList[i].uid.ToString()] as GuildWarProtectorButton).protectorInfo.nickName);		// "적 {0}님이 {1} 마을에 공격 중!" 
                     }
                 }
 
@@ -1405,6 +1429,8 @@ namespace RenriVo.GUI.Hud {
                 guildWarStatusMessageLabel.text = LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildWarMapWindow_DefaultMessage); 		// "승패를 가르는 공방 중!" 
                 return;
             }
+
+            ResetStatusEffects();
 
             foreach (string key in statusMessage.Keys)
             {
@@ -1489,7 +1515,7 @@ namespace RenriVo.GUI.Hud {
                     // owner's nickname.
                     if (_guildWarStatusMessageList[i].uid < (int)GuildTownType.PROTECTOR_SLOT_MAX)
                     {//근거지 방문 메세지				
-                        GuildTownType resultSlotType = (GuildTownType)_guildWarStatusMessageList[0].uid;
+                        GuildTownType resultSlotType = (GuildTownType)_guildWarStatusMessageList[i].uid;
                         switch (resultSlotType)
                         {
                             case GuildTownType.FORT_A:
@@ -1511,11 +1537,11 @@ namespace RenriVo.GUI.Hud {
                         mapMessage += string.Format(LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildWarMapWindow_MonitoringMemberVill), _guildWarStatusMessageList[i].attackerName, (_guildWarBaseButtonList[_guildWarStatusMessageList[i].uid.ToString()] as GuildWarProtectorButton).protectorInfo.nickName);		// "아군 {0}님이 {1} 보호막을 감시 중!" 
                     }
                 }
-                else if (_guildWarStatusMessageList[0].status == GuildWarSlotStatus.ATTACK)
+                else if (_guildWarStatusMessageList[i].status == GuildWarSlotStatus.ATTACK)
                 {//마을을 공격한 사용자가 있는 경우			
-                    if (_guildWarStatusMessageList[0].uid < (int)GuildTownType.PROTECTOR_SLOT_MAX)
+                    if (_guildWarStatusMessageList[i].uid < (int)GuildTownType.PROTECTOR_SLOT_MAX)
                     {//근거지 공격 메세지				
-                        GuildTownType resultSlotType = (GuildTownType)_guildWarStatusMessageList[0].uid;
+                        GuildTownType resultSlotType = (GuildTownType)_guildWarStatusMessageList[i].uid;
                         switch (resultSlotType)
                         {
                             case GuildTownType.FORT_A:
@@ -1534,7 +1560,7 @@ namespace RenriVo.GUI.Hud {
                     }
                     else
                     {//마을 공격 메세지
-                        mapMessage += string.Format(LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildWarMapWindow_AttackMemberVill), _guildWarStatusMessageList[i].attackerName, (_guildWarBaseButtonList[_guildWarStatusMessageList[0].uid.ToString()] as GuildWarProtectorButton).protectorInfo.nickName);		// "아군 {0}님이 {1} 보호막을 공격 중!" 
+                        mapMessage += string.Format(LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.GuildWarMapWindow_AttackMemberVill), _guildWarStatusMessageList[i].attackerName, (_guildWarBaseButtonList[_guildWarStatusMessageList[i].uid.ToString()] as GuildWarProtectorButton).protectorInfo.nickName);		// "아군 {0}님이 {1} 보호막을 공격 중!" 
                     }
                 }
 
@@ -1766,6 +1792,7 @@ namespace RenriVo.GUI.Hud {
             if (errorType != ServerErrorType.NONE)
             {
                 NetworkManager.instance.ShowSystemMessageServerError(errorType, 5f);
+                _isRefreshing = false;
                 return;
             }
 
@@ -1892,6 +1919,7 @@ namespace RenriVo.GUI.Hud {
             if (errorType != ServerErrorType.NONE)
             {
                 NetworkManager.instance.ShowSystemMessageServerError(errorType, 5f);
+                _isRefreshing = false;
                 return;
             }
 

@@ -485,6 +485,10 @@ namespace RenriVo.GUI.Windows
 						dic.Add("guild_uid", Main.instance.myPlayerDataManager.playerData.basicData.guildUid);
 						NetworkManager.instance.RequestChatNews(dic, DidGetChatNews);
 					}
+					else
+					{
+						NetworkManager.instance.RequestGuildChatList((object)Main.instance.myPlayerDataManager.playerData.basicData.guildUid, DidOnChatList);
+					}
 				}
 			}
 
