@@ -265,6 +265,26 @@ namespace Game.Tests
                 Assert.Equal(new[] { true }, answers);
             }
         }
+
+        // The two-button popup is one object used again: a question asked with no close handler after one that had a
+        // close handler runs nothing of the earlier one when it is closed.
+        [Fact]
+        public void ClosingAReusedTwoButtonPopupRunsNoEarlierCloseHandler()
+        {
+            using (new StartTitleTests.Village())
+            {
+                JobsHost.AddPopup<TwoButtonPopup>("GUIPrefabs/Popups/TwoButtonPopup");
+                int closed = 0;
+                PopupManager.instance.Enqueue<TwoButtonPopup>(new TwoButtonPopup.InitArguments { titleText = "Buy", descText = "Buy it?", closeButtonClilckHandler = arg => closed++ });
+                Tap(Shown<TwoButtonPopup>(), "OnClickCloseButton");
+                Assert.Equal(1, closed);
+
+                PopupManager.instance.ShowMessageYesNo("Leave", "Leave the guild?");
+                Tap(Shown<TwoButtonPopup>(), "OnClickCloseButton");
+                Assert.Null(Shown<TwoButtonPopup>());
+                Assert.Equal(1, closed);
+            }
+        }
     }
 
     /// <summary>
