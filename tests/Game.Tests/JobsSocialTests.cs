@@ -477,6 +477,43 @@ namespace Game.Tests
                 Assert.True(JobsHost.StepUntil(() => Array.Exists(guild.guildChatListTable.GetComponentsInChildren<ChatListComponent>(), c => c.messageLabel.text == "Raid at {9} or }10{")));
             }
         }
+
+        // The take's finish-now tapped twice before the server replies: one paid request is sent.
+        [Fact]
+        public void TakeFinishNowTappedTwiceSendsOneRequest()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                JobsSocial.AddPopups();
+                JobsSocial.AddRepairedGuildHall(village.Server);
+                JobsHost.AddWindow<DonationWindow>("GUIPrefabs/Windows/DonationWindow", w =>
+                {
+                    w.shipToDonateButtons = JobsSocial.TroopButtons(w.donationShipGrid);
+                    w.cancelDonataionButtons = JobsSocial.TroopButtons(w.donationTroopStationGrid);
+                    w.transferredTroopButton = JobsHost.Prefab<TransferredTroopButton>();
+                    JobsSocial.InScrollView(w.transferredTroopListGrid);
+                });
+                // The player's guild, and a take just made: its cooldown runs, on the server and in the program.
+                OtherPlayer me = new OtherPlayer(village.Server, JWWW.instance.uid, JWWW.instance.sid);
+                Player.Basic.BasicData basic = Main.instance.myPlayerDataManager.playerData.basicData;
+                basic.guildUid = Convert.ToInt64(me.Send("/guild/create", new Dictionary<string, object> { { "name", "Lanterns" }, { "symbol", "1" }, { "type", "PUBLIC" } })["cur_guild_uid"]);
+                basic.guildRole = "master";
+                basic.guildSymbol = "1";
+                basic.guildTroopTakeTime = JWWW.instance.serverTimestamp.GetCurrentServerTimestamp();
+                ((Dictionary<string, object>)village.Server.GetPlayer(JWWW.instance.uid).state["basicData"])["GUILD_TROOP_TAKE_TIME"] = basic.guildTroopTakeTime;
+
+                JobsHost.MenuHud().gameObject.SendMessage("OnClickDonationButton");
+                DonationWindow donation = WindowManager.instance.GetWindow<DonationWindow>();
+                donation.gameObject.SendMessage("OnClickTransferTabButton");
+                Assert.True(JobsHost.StepUntil(() => donation.finishNowButtonGo.activeSelf && donation.finishNowGemLabel.text != ""));
+                int gems = basic.gem;
+                donation.gameObject.SendMessage("OnClickFinishNowButton");
+                donation.gameObject.SendMessage("OnClickFinishNowButton");
+                Assert.True(JobsHost.StepUntil(() => basic.gem < gems && !donation.finishNowButtonGo.activeSelf));
+                JobsHost.StepUntil(() => false, 60);
+                Assert.Single(village.Server.Requests(), r => r.path == "/guild/camp/complete/cooltime");
+            }
+        }
     }
 
     /// <summary>
