@@ -169,6 +169,29 @@ namespace Game.Tests
                 Assert.Equal(mine.id, JobsVillage.Data(logs.Single(l => JobsVillage.Code(l) == 4102))["BG_UID"]);
             }
         }
+
+        // Screenshot mode taken while the undeployable area still fades out after the zoom-in, and left:
+        // the area fades out again instead of staying over the village.
+        [Fact]
+        public void Build_ScreenshotModeDuringTheDeployAreaFade_AreaFadesOutAfterComeback()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                BuildingMenuUi menu = JobsVillage.GiveBuildHuds();
+                // The frame the screenshot HUD's prefab holds, which the mode shows.
+                Transform shutter = new GameObject("Shutter").transform;
+                shutter.parent = NguiController.instance.transform.Find("Screenshot");
+                new GameObject("Frame").transform.parent = shutter;
+                GameObject area = UndeployableArea.instance.gameObject;
+                Assert.True(area.activeSelf);
+                Main.instance.buildController.OpenBgMenu(JobsVillage.MyBg.cachedBgTownHall);
+                menu.gameObject.SendMessage("OnClickScreenShotMode");
+                Assert.False(area.activeSelf);
+                menu.gameObject.SendMessage("OnClickComeback");
+                Assert.True(area.activeSelf);
+                Assert.True(JobsHost.StepUntil(() => !area.activeSelf, 90));
+            }
+        }
     }
 
     /// <summary>
