@@ -230,6 +230,20 @@ namespace Game.Tests
             }
         }
 
+        // Troops kept in the trojan horse at a level the tables don't hold are left out, as the army's are, and the
+        // start still reaches the village.
+        [Fact]
+        public void TrojanHorseTroopsOfALevelWithoutATableAreLeftOut()
+        {
+            string data = LivedInVillage(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()).Replace("\"ARCHER\":1,", "\"ARCHER\":3,")
+                .Replace("\"TROOPOBJECTS_IN_TROJANHORSE\":{}", "\"TROOPOBJECTS_IN_TROJANHORSE\":{\"ARCHER\":2}");
+            using (new Village(data))
+            {
+                Assert.True(StartScene.VillageUp);
+                Assert.All(Main.instance.myPlayerDataManager.playerData.troopData.troopObjects, t => Assert.Equal(Player.Troop.TroopType.BARBARIAN, t.troopType));
+            }
+        }
+
         // With the server unreachable the start stops at the server message: the server-error popup is up with its
         // title and the error under its text, and its button restarts, which meets the same popup again.
         [Fact]
