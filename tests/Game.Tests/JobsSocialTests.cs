@@ -286,16 +286,7 @@ namespace Game.Tests
                 JobsHost.ModeScreens();
                 Player.Bg.BgData bgData = Main.instance.myPlayerDataManager.playerData.bgData;
                 JobsSocial.AddRepairedGuildHall(village.Server);
-                JobsHost.AddWindow<GuildGuestWindow>("GUIPrefabs/Windows/GuildGuestWindow", w =>
-                {
-                    w.recommendTabButton.isChecked = true;
-                    w.guildRecommendListComponent = JobsSocial.Row<GuildListComponent>();
-                    JobsSocial.InScrollView(w.guildRecommendListGrid, w.invitationListGrid, w.guildSearchListGrid);
-                });
-                JobsHost.AddWindow<GuildJoinUserWindow>("GUIPrefabs/Windows/GuildJoinUserWindow", w =>
-                {
-                    w.guildChatListComponent = JobsSocial.Row<ChatListComponent>();
-                });
+                JobsSocial.AddGuildWindows(true);
                 int gold = bgData.totalGold;
 
                 NguiController.instance.buildHud.GetComponent<BuildHud>().OnClickGuildButton();
@@ -431,12 +422,7 @@ namespace Game.Tests
             {
                 JobsSocial.AddPopups();
                 JobsSocial.AddRepairedGuildHall(village.Server);
-                JobsHost.AddWindow<GuildGuestWindow>("GUIPrefabs/Windows/GuildGuestWindow", w =>
-                {
-                    w.recommendTabButton.isChecked = true;
-                    w.guildRecommendListComponent = JobsSocial.Row<GuildListComponent>();
-                    JobsSocial.InScrollView(w.guildRecommendListGrid, w.invitationListGrid, w.guildSearchListGrid);
-                });
+                JobsSocial.AddGuildWindows(false);
                 new OtherPlayer(village.Server, "founder").Send("/guild/create", new Dictionary<string, object> { { "name", "Plain" }, { "type", "PUBLIC" } });
                 NguiController.instance.buildHud.GetComponent<BuildHud>().OnClickGuildButton();
                 GuildGuestWindow guest = WindowManager.instance.GetWindow<GuildGuestWindow>();
@@ -452,16 +438,7 @@ namespace Game.Tests
             {
                 JobsSocial.AddPopups();
                 JobsSocial.AddRepairedGuildHall(village.Server);
-                JobsHost.AddWindow<GuildGuestWindow>("GUIPrefabs/Windows/GuildGuestWindow", w =>
-                {
-                    w.recommendTabButton.isChecked = true;
-                    w.guildRecommendListComponent = JobsSocial.Row<GuildListComponent>();
-                    JobsSocial.InScrollView(w.guildRecommendListGrid, w.invitationListGrid, w.guildSearchListGrid);
-                });
-                JobsHost.AddWindow<GuildJoinUserWindow>("GUIPrefabs/Windows/GuildJoinUserWindow", w =>
-                {
-                    w.guildChatListComponent = JobsSocial.Row<ChatListComponent>();
-                });
+                JobsSocial.AddGuildWindows(true);
                 NguiController.instance.buildHud.GetComponent<BuildHud>().OnClickGuildButton();
                 GuildGuestWindow guest = WindowManager.instance.GetWindow<GuildGuestWindow>();
                 Assert.True(JobsHost.StepUntil(() => village.Server.Requests().Exists(r => r.path == "/guild/recommend")));
@@ -786,6 +763,23 @@ namespace Game.Tests
                 NguiController.instance.DeactiveSystemMessage(message);
             }
             for (int i = 0; i < 5 && Popup() is OneButtonPopup; i++) Popup().gameObject.SendMessage("OnClickOkButton");
+        }
+
+        // The guild windows as their prefabs hold them: the guest window on its recommend tab and, with withJoinUserWindow,
+        // the member's window with its chat row.
+        public static void AddGuildWindows(bool withJoinUserWindow)
+        {
+            JobsHost.AddWindow<GuildGuestWindow>("GUIPrefabs/Windows/GuildGuestWindow", w =>
+            {
+                w.recommendTabButton.isChecked = true;
+                w.guildRecommendListComponent = Row<GuildListComponent>();
+                InScrollView(w.guildRecommendListGrid, w.invitationListGrid, w.guildSearchListGrid);
+            });
+            if (withJoinUserWindow)
+                JobsHost.AddWindow<GuildJoinUserWindow>("GUIPrefabs/Windows/GuildJoinUserWindow", w =>
+                {
+                    w.guildChatListComponent = Row<ChatListComponent>();
+                });
         }
 
         // The village's guild hall (the new player's village has none), repaired: kept in the player's village on the
