@@ -293,9 +293,9 @@ namespace RenriVo.Manager.GameService.Facebook
 				return;
 			}
 			
-			FB.API ("/me?locale=en_US",HttpMethod.GET, (result1) => {			
-				GameServiceManager.instance.lastErrorMessage = result1.Error;
-				if( result1.Error != null )
+			FB.API ("/me?locale=en_US",HttpMethod.GET, (result) => {			
+				GameServiceManager.instance.lastErrorMessage = result.Error;
+				if( result.Error != null )
 				{
 					// 처리하기
 					if( callback != null ) callback(false);
@@ -304,7 +304,7 @@ namespace RenriVo.Manager.GameService.Facebook
 				{
 					bool isLoggedIn = false;
 					
-					Dictionary<string,object> resultData = result1.ResultDictionary as Dictionary<string, object>;
+					Dictionary<string,object> resultData = result.ResultDictionary as Dictionary<string, object>;
 					if( resultData != null )
 					{							
 						if( resultData.ContainsKey("id") ) userID = resultData.GetString("id");
