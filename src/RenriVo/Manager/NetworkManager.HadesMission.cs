@@ -394,21 +394,21 @@ namespace RenriVo.Manager
                     Dictionary<string, object> dicHero = dicData.GetObject("heroes") as Dictionary<string, object>;
                     // Each entry maps a hero key to an object whose "EXP" field is the experience
                     // gained. A hero without "EXP" is still listed, with 0.
-                    foreach (KeyValuePair<string, object> item2 in dicHero)
+                    foreach (KeyValuePair<string, object> pair in dicHero)
                     {
-                        string key = item2.Key;
-                        int value = 0;
-                        Dictionary<string, object> heroData = item2.Value as Dictionary<string, object>;
+                        string heroId = pair.Key;
+                        int heroExp = 0;
+                        Dictionary<string, object> heroData = pair.Value as Dictionary<string, object>;
                         if (heroData.ContainsKey("EXP"))
                         {
-                            value = heroData.GetInt("EXP");
+                            heroExp = heroData.GetInt("EXP");
                         }
 
                         // Empty keys are dropped. The source keys are unique, so Add cannot meet a
                         // duplicate here.
-                        if (string.IsNullOrEmpty(key) == false)
+                        if (string.IsNullOrEmpty(heroId) == false)
                         {
-                            add_hero_exps.Add(key, value);
+                            add_hero_exps.Add(heroId, heroExp);
                         }
                     }
 

@@ -470,8 +470,8 @@ namespace RenriVo.Manager {
             {
                 heroObject.FinishSleepNow();
             }
-            Dictionary<string, object> dictionary = heroObject.SerializeActionLog(actionLogType);
-            this._actionLogManager.RequestActionLog(actionLogType, dictionary, Main.instance.myPlayerDataManager.playerData.heroData.version, false);
+            Dictionary<string, object> data = heroObject.SerializeActionLog(actionLogType);
+            this._actionLogManager.RequestActionLog(actionLogType, data, Main.instance.myPlayerDataManager.playerData.heroData.version, false);
         }
 
         public void RequestActionLogHeroTemplePlaced(List<BgHeroTemple> bgHeroTempleList)
