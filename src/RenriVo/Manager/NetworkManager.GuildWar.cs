@@ -236,7 +236,7 @@ namespace RenriVo.Manager
 			// must check the code before reading the result.
 			if (!CheckServerError(item))
 			{
-				((Controller.MainController.GuildAttackController.AttackResultDelegate)callbackObject)((int)item.gameServerResponseError, null);
+				((Controller.MainController.GuildAttackController.AttackResultDelegate)callbackObject)(item.gameServerResponseError, null);
 				return;
 			}
 
@@ -775,7 +775,7 @@ namespace RenriVo.Manager
 			{
 				if (callbackObject != null)
 				{
-					((JWWW.DelegateCallbackDictionary)callbackObject)((ServerErrorType)ServerErrorType.Succeed, null);
+					((JWWW.DelegateCallbackDictionary)callbackObject)(ServerErrorType.Succeed, null);
 				}
 				return;
 			}
@@ -785,7 +785,7 @@ namespace RenriVo.Manager
 			
 			if (callbackObject != null)
 			{
-				((JWWW.DelegateCallbackDictionary)callbackObject)((ServerErrorType)ServerErrorType.Succeed, responseObj);
+				((JWWW.DelegateCallbackDictionary)callbackObject)(ServerErrorType.Succeed, responseObj);
 			}
 
 			NguiController.instance.HideProgressDialog();
