@@ -283,7 +283,7 @@ namespace RenriVo.Manager {
             // progress dialog and makes this method return false.
             int gameServerResponseError = item.gameServerResponseError;
             bool showErrorPopup = false;
-            if (gameServerResponseError != 0)
+            if (gameServerResponseError != (int)ServerErrorType.NONE)
             {
                 item.Unload(true);
                 if (NguiController.instance != null)
@@ -326,7 +326,7 @@ namespace RenriVo.Manager {
                         break;
                 }
             }
-            if (gameServerResponseError != 0)
+            if (gameServerResponseError != (int)ServerErrorType.NONE)
             {
                 ServerErrorType errorType = (ServerErrorType) gameServerResponseError;
                 string errorMessage = string.Empty;
@@ -349,12 +349,12 @@ namespace RenriVo.Manager {
                     // Code 3003 shows the message with its code and quits the app when confirmed.
                     // Code 3004 replaces the title and text with the PG notice and reloads. All
                     // other codes add the restart text and the code, then reload.
-                    if (gameServerResponseError == 3003)
+                    if (gameServerResponseError == (int)ServerErrorType.OtherSession)
                     {
                         initArgument.descText = errorMessage + "\n Code : " + gameServerResponseError.ToString();
                         initArgument.buttonClickHandler = new SystemOneButtonPopup.OneButtonClickDelegate(arg => this.QuitApplication());
                     }
-                    else if (gameServerResponseError == 3004)
+                    else if (gameServerResponseError == (int)ServerErrorType.SessionExpiredPg)
                     {
                         initArgument.titleText = LocalizationTable.instance.GetString(LocalizationType.PGNotice_PopupTitle);
                         errorMessage = LocalizationTable.instance.GetString(LocalizationType.PGNotice_PopupDesc);
