@@ -66,7 +66,7 @@ namespace RenriVo.Manager
 			
 			if (callbackFunction != null)
 			{
-				((JWWW.DelegateCallbackDic<int, bool>)callbackFunction)(0, true);
+				((JWWW.DelegateCallbackDic<int, bool>)callbackFunction)((int)ServerErrorType.Succeed, true);
 			}
 
 			NguiController.instance.HideProgressDialog();
@@ -316,7 +316,7 @@ namespace RenriVo.Manager
 
 			if (callbackObject != null)
 			{
-				((Controller.MainController.GuildAttackController.AttackResultDelegate)callbackObject)(0, resultParam);
+				((Controller.MainController.GuildAttackController.AttackResultDelegate)callbackObject)((int)ServerErrorType.Succeed, resultParam);
 			}
 
 			// The replay buffer is cleared after the callback runs, so the callback can still read
@@ -475,7 +475,7 @@ namespace RenriVo.Manager
 			
 			if (callbackFunction != null)
 			{
-				((JWWW.DelegateCallbackDic<int, int, List<string>, List<string>>)callbackFunction)(0, ticket, deadHeroes, selectedHeroes);
+				((JWWW.DelegateCallbackDic<int, int, List<string>, List<string>>)callbackFunction)((int)ServerErrorType.Succeed, ticket, deadHeroes, selectedHeroes);
 			}
 			
 			NguiController.instance.HideProgressDialog();
