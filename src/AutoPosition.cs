@@ -20,11 +20,11 @@ public class AutoPosition : MonoBehaviour
 
     private void ResizeScale()
     {
-        float rhs = ((float) Screen.width) / ((float) Screen.height);
-        float num2 = this.BaseSizeX / this.BaseSizeY;
+        float screenAspect = ((float) Screen.width) / ((float) Screen.height);
+        float baseAspect = this.BaseSizeX / this.BaseSizeY;
         // Narrower screens gain height and wider ones gain width. Equal aspect takes the else
         // branch with zero offset.
-        if (rhs < num2)
+        if (screenAspect < baseAspect)
         {
             switch (this.eType)
             {
@@ -32,12 +32,12 @@ public class AutoPosition : MonoBehaviour
                 case EAutoResizeFitPosition.TOP_RIGHT:
                     // Example: at 4:3, 960/1.333 = 720 tall, so top corners move up (720-640)/2 =
                     // 40 and bottom ones down 40.
-                    base.transform.localPosition = new Vector3(this.originalPosition.x, (((this.BaseSizeX / rhs) - this.BaseSizeY) / 2f) + this.originalPosition.y, base.transform.localPosition.z);
+                    base.transform.localPosition = new Vector3(this.originalPosition.x, (((this.BaseSizeX / screenAspect) - this.BaseSizeY) / 2f) + this.originalPosition.y, base.transform.localPosition.z);
                     break;
 
                 case EAutoResizeFitPosition.BOTTOM_LEFT:
                 case EAutoResizeFitPosition.BOTTOM_RIGHT:
-                    base.transform.localPosition = new Vector3(this.originalPosition.x, ((this.BaseSizeY - (this.BaseSizeX / rhs)) / 2f) + this.originalPosition.y, base.transform.localPosition.z);
+                    base.transform.localPosition = new Vector3(this.originalPosition.x, ((this.BaseSizeY - (this.BaseSizeX / screenAspect)) / 2f) + this.originalPosition.y, base.transform.localPosition.z);
                     break;
             }
         }
@@ -49,12 +49,12 @@ public class AutoPosition : MonoBehaviour
                 case EAutoResizeFitPosition.BOTTOM_LEFT:
                     // Example: at 16:9, 640*1.778 = 1138 wide, so left corners shift by -89 and
                     // right ones by +89.
-                    base.transform.localPosition = new Vector3((((this.BaseSizeX - (this.BaseSizeY * rhs)) / 2f) + this.originalPosition.x), this.originalPosition.y, base.transform.localPosition.z);
+                    base.transform.localPosition = new Vector3((((this.BaseSizeX - (this.BaseSizeY * screenAspect)) / 2f) + this.originalPosition.x), this.originalPosition.y, base.transform.localPosition.z);
                     break;
 
                 case EAutoResizeFitPosition.TOP_RIGHT:
                 case EAutoResizeFitPosition.BOTTOM_RIGHT:
-                    base.transform.localPosition = new Vector3((((this.BaseSizeY * rhs) - this.BaseSizeX) / 2f) + this.originalPosition.x, this.originalPosition.y, base.transform.localPosition.z);
+                    base.transform.localPosition = new Vector3((((this.BaseSizeY * screenAspect) - this.BaseSizeX) / 2f) + this.originalPosition.x, this.originalPosition.y, base.transform.localPosition.z);
                     break;
             }
         }

@@ -21,16 +21,16 @@ public class AutoResizeFit : MonoBehaviour
 
     private void ResizeScale()
     {
-        float rhs = 1f * ((float)Screen.width) / (1f * ((float)Screen.height));
-        float num2 = 1f * this.BaseSizeX / (1f * this.BaseSizeY);
-        if (rhs < num2)
+        float screenAspect = 1f * ((float)Screen.width) / (1f * ((float)Screen.height));
+        float baseAspect = 1f * this.BaseSizeX / (1f * this.BaseSizeY);
+        if (screenAspect < baseAspect)
         {
             // Example: an original x scale of 1 at 4:3 gives y = 1/1.333 = 0.75.
-            base.transform.localScale = new Vector3(this.fOrginalSizeX, this.fOrginalSizeX / rhs, base.transform.localScale.z);
+            base.transform.localScale = new Vector3(this.fOrginalSizeX, this.fOrginalSizeX / screenAspect, base.transform.localScale.z);
         }
         else
         {
-            base.transform.localScale = new Vector3(this.fOrginalSizeY * rhs, this.fOrginalSizeY, base.transform.localScale.z);
+            base.transform.localScale = new Vector3(this.fOrginalSizeY * screenAspect, this.fOrginalSizeY, base.transform.localScale.z);
         }
     }
 }
