@@ -1561,10 +1561,10 @@ public class DefenseMissionController : BattleController
 									int heroTwoNeedExp = HeroTable.instance.GetHeroMaxExp(cmp2.heroProductTable.grade) - cmp2.exp;
 									
 									if( heroOneNeedExp == heroTwoNeedExp ) {
-										int obj1 = heroIndexDic[cmp1];
-										int obj2 = heroIndexDic[cmp2];
+										int indexCmp1 = heroIndexDic[cmp1];
+										int indexCmp2 = heroIndexDic[cmp2];
 										
-										return obj1.CompareTo(obj2);
+										return indexCmp1.CompareTo(indexCmp2);
 									}
 									
 									return heroOneNeedExp.CompareTo(heroTwoNeedExp);
