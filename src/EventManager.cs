@@ -1260,15 +1260,15 @@ public class EventManager : MonoBehaviour
 	public long CalcDivideThroughCeillingToInt(long dividend, int divisor)
 	{
 		
-		long value1 = (long) dividend;
-		long value2 = (long) divisor;
+		long longDividend = (long) dividend;
+		long longDivisor = (long) divisor;
 		
-		long result = value1 / value2;
-		long remain = value1 % value2;
+		long result = longDividend / longDivisor;
+		long remain = longDividend % longDivisor;
 		
 		if(remain > 0)
 		{
-			if(remain >= value2 / 2 + value2 % 2)
+			if(remain >= longDivisor / 2 + longDivisor % 2)
 			{
 				result = result + 1;
 			}
