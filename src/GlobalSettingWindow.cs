@@ -318,12 +318,12 @@ public class GlobalSettingWindow : BaseSettingWindow
                 guestArg.resourceType = BasePopup.ResourceType.NONE;
 
                 guestArg.firstButtonText = LocalizationTable.instance.GetString (LocalizationType.Popup_Confirm);
-                guestArg.firstButtonClickHandler = delegate (object arg1) {
+                guestArg.firstButtonClickHandler = delegate (object guestDelegateParam) {
                     PopupManager.instance.Dequeue ();
                     SendActionLog ();                  
                 };
                 guestArg.secondButtonText = LocalizationTable.instance.GetString (LocalizationType.Popup_Cancel);
-                guestArg.secondButtonClickHandler = delegate (object arg1) {
+                guestArg.secondButtonClickHandler = delegate (object guestDelegateParam) {
                     PopupManager.instance.Dequeue ();
                 };
 
