@@ -344,14 +344,14 @@ public class GuildWarMapWindow : BaseWindow
           this._isProtectorUpdateAllowed = true;
         }
       }
-      long durationTime1 = this.currentGuildInfo.nextGuildWarStateUpdateTime - JWWW.instance.serverTimestamp.GetCurrentServerTimestamp();
-      string remainingTimeToString = JWWW.instance.serverTimestamp.GetRemainingTimeToString(durationTime1);
+      long nextModeDurationTime = this.currentGuildInfo.nextGuildWarStateUpdateTime - JWWW.instance.serverTimestamp.GetCurrentServerTimestamp();
+      string remainingTimeToString = JWWW.instance.serverTimestamp.GetRemainingTimeToString(nextModeDurationTime);
       this.allyNextModeTimeLeftLabel.text = remainingTimeToString;
       this.enemyNextModeTimeLeftLabel.text = remainingTimeToString;
       // _isMapRefreshing makes this fire once per expiry. It stays true while the ally reload runs
       // and Init picks the tab for the new phase. It is cleared only after an enemy response, so a
       // phase that lands on the ally tab does not refresh again on the next expiry.
-      if (!this._isMapRefreshing && durationTime1 <= 0L)
+      if (!this._isMapRefreshing && nextModeDurationTime <= 0L)
       {
         this._isMapRefreshing = true;
         this.OnClickAllyGuildMapTabButton();
@@ -403,24 +403,24 @@ public class GuildWarMapWindow : BaseWindow
           case GuildMsgType.LEAVE:
           case GuildMsgType.KICKOUT:
           case GuildMsgType.DONATE:
-            ChatListComponent chatListComponent1 = this.GetChashedComponent<ChatListComponent>();
-            if ((UnityEngine.Object) chatListComponent1 == (UnityEngine.Object) null)
+            ChatListComponent chatComponent = this.GetChashedComponent<ChatListComponent>();
+            if ((UnityEngine.Object) chatComponent == (UnityEngine.Object) null)
             {
               gameObject = UnityEngine.Object.Instantiate((UnityEngine.Object) this.chatListComponentPrefab) as GameObject;
-              chatListComponent1 = gameObject.GetComponent<ChatListComponent>();
+              chatComponent = gameObject.GetComponent<ChatListComponent>();
             }
-            chatListComponent1.Init(this._guildChatList[index], new Action(this.CreateNotifyMessage));
-            chatListComponent1.transform.parent = this.guildChatListTable.transform;
-            chatListComponent1.transform.localPosition = Vector3.zero;
-            chatListComponent1.transform.localScale = Vector3.one;
-            chatListComponent1.name = string.Format("{0}_ChatListComponent", (object) index);
-            chatListComponent1.notifyButtonGo.SetActive(false);
+            chatComponent.Init(this._guildChatList[index], new Action(this.CreateNotifyMessage));
+            chatComponent.transform.parent = this.guildChatListTable.transform;
+            chatComponent.transform.localPosition = Vector3.zero;
+            chatComponent.transform.localScale = Vector3.one;
+            chatComponent.name = string.Format("{0}_ChatListComponent", (object) index);
+            chatComponent.notifyButtonGo.SetActive(false);
             if (this._guildChatList[index].type == GuildMsgType.CHAT && flag && (this._guildChatList[index].userInfo.uid == Main.instance.myPlayerDataManager.playerData.userId && Main.instance.myPlayerDataManager.playerData.basicData.isMaster))
             {
               flag = false;
               if (this._guildChatList[index].msg_oid != Main.instance.myPlayerDataManager.playerData.basicData.notifyOid)
               {
-                chatListComponent1.notifyButtonGo.SetActive(true);
+                chatComponent.notifyButtonGo.SetActive(true);
                 continue;
               }
               continue;
@@ -428,31 +428,31 @@ public class GuildWarMapWindow : BaseWindow
             else
               continue;
           case GuildMsgType.HISTORY:
-            ChatListComponent chatListComponent2 = this.GetChashedComponent<ChatListComponent>();
-            if ((UnityEngine.Object) chatListComponent2 == (UnityEngine.Object) null)
+            ChatListComponent historyComponent = this.GetChashedComponent<ChatListComponent>();
+            if ((UnityEngine.Object) historyComponent == (UnityEngine.Object) null)
             {
               gameObject = UnityEngine.Object.Instantiate((UnityEngine.Object) this.chatListComponentPrefab) as GameObject;
-              chatListComponent2 = gameObject.GetComponent<ChatListComponent>();
+              historyComponent = gameObject.GetComponent<ChatListComponent>();
             }
-            chatListComponent2.Init(this._guildChatList[index], new Action(this.CreateNotifyMessage));
-            chatListComponent2.transform.parent = this.guildChatListTable.transform;
-            chatListComponent2.transform.localPosition = Vector3.zero;
-            chatListComponent2.transform.localScale = Vector3.one;
-            chatListComponent2.name = string.Format("{0}_ChatListComponent", (object) index);
-            chatListComponent2.notifyButtonGo.SetActive(false);
+            historyComponent.Init(this._guildChatList[index], new Action(this.CreateNotifyMessage));
+            historyComponent.transform.parent = this.guildChatListTable.transform;
+            historyComponent.transform.localPosition = Vector3.zero;
+            historyComponent.transform.localScale = Vector3.one;
+            historyComponent.name = string.Format("{0}_ChatListComponent", (object) index);
+            historyComponent.notifyButtonGo.SetActive(false);
             continue;
           case GuildMsgType.BATTLELOG:
-            ReplayComponent chashedComponent = this.GetChashedComponent<ReplayComponent>();
-            if ((UnityEngine.Object) chashedComponent == (UnityEngine.Object) null)
+            ReplayComponent replayComponent = this.GetChashedComponent<ReplayComponent>();
+            if ((UnityEngine.Object) replayComponent == (UnityEngine.Object) null)
             {
               gameObject = UnityEngine.Object.Instantiate((UnityEngine.Object) this.replayChatListComponentPrefab) as GameObject;
-              chashedComponent = gameObject.GetComponent<ReplayComponent>();
+              replayComponent = gameObject.GetComponent<ReplayComponent>();
             }
-            chashedComponent.Init((BasicData.ReplayMsgInfo) this._guildChatList[index]);
-            chashedComponent.transform.parent = this.guildChatListTable.transform;
-            chashedComponent.transform.localPosition = Vector3.zero;
-            chashedComponent.transform.localScale = Vector3.one;
-            chashedComponent.name = string.Format("{0}_ChatListComponent", (object) index);
+            replayComponent.Init((BasicData.ReplayMsgInfo) this._guildChatList[index]);
+            replayComponent.transform.parent = this.guildChatListTable.transform;
+            replayComponent.transform.localPosition = Vector3.zero;
+            replayComponent.transform.localScale = Vector3.one;
+            replayComponent.name = string.Format("{0}_ChatListComponent", (object) index);
             continue;
           // HERO and unknown message types get no row.
           case GuildMsgType.HERO:
@@ -535,11 +535,11 @@ public class GuildWarMapWindow : BaseWindow
       if (duration > ConfigDataTable.instance.chatListCachingTime)
       {
         this._isChatRefreshing = true;
-        string str = PlayerPrefs.GetString("MSG_OID");
-        if (!string.IsNullOrEmpty(str))
+        string msgOid = PlayerPrefs.GetString("MSG_OID");
+        if (!string.IsNullOrEmpty(msgOid))
         {
           Dictionary<string, object> parameter = new Dictionary<string, object>();
-          parameter.Add("msg_oid", (object) str);
+          parameter.Add("msg_oid", (object) msgOid);
           parameter.Add("guild_uid", (object) Main.instance.myPlayerDataManager.playerData.basicData.guildUid);
           NetworkManager.instance.RequestChatNews(parameter, new JWWW.DelegateCallbackObjectData(this.ResponseChatNews));
         }
@@ -593,20 +593,20 @@ public class GuildWarMapWindow : BaseWindow
     this._isChatRefreshing = false;
     Main.instance.myPlayerDataManager.playerData.basicData.SetChatConnectedTime(JWWW.instance.serverTimestamp.GetCurrentServerTimestamp());
     Dictionary<string, object> dictionary = data as Dictionary<string, object>;
-    int int32 = dictionary.GetInt<string, object>("new_msg_count");
-    string str = PlayerPrefs.GetString("NOTIFY_OID");
+    int newMsgCount = dictionary.GetInt<string, object>("new_msg_count");
+    string storedNotifyOid = PlayerPrefs.GetString("NOTIFY_OID");
     // The notice from the server is applied only when no NOTIFY_OID is stored locally.
-    if (string.IsNullOrEmpty(str))
+    if (string.IsNullOrEmpty(storedNotifyOid))
     {
-      string string1 = dictionary.GetString<string, object>("notify_id");
-      if (str != string1)
+      string notifyId = dictionary.GetString<string, object>("notify_id");
+      if (storedNotifyOid != notifyId)
       {
-        string string2 = dictionary.GetString<string, object>("notify_message");
-        Main.instance.myPlayerDataManager.playerData.basicData.SetNotifyOid(string1);
-        Main.instance.myPlayerDataManager.playerData.basicData.SetNotifyMessage(string2);
+        string notifyMessage = dictionary.GetString<string, object>("notify_message");
+        Main.instance.myPlayerDataManager.playerData.basicData.SetNotifyOid(notifyId);
+        Main.instance.myPlayerDataManager.playerData.basicData.SetNotifyMessage(notifyMessage);
       }
     }
-    if (int32 <= 0)
+    if (newMsgCount <= 0)
       return;
     NetworkManager.instance.RequestGuildChatList((object) Main.instance.myPlayerDataManager.playerData.basicData.guildUid, new JWWW.DelegateCallbackObjectData(this.ResponseGuildChatList));
   }
@@ -845,8 +845,8 @@ public class GuildWarMapWindow : BaseWindow
     {
       this._curSlotButton.ChangeButtonState(false);
       this.reconButtonGo.SetActive(false);
-      GuildWarProtectorButton slotButton1 = this._curSlotButton as GuildWarProtectorButton;
-      if ((UnityEngine.Object) slotButton1 != (UnityEngine.Object) null)
+      GuildWarProtectorButton protectorButton = this._curSlotButton as GuildWarProtectorButton;
+      if ((UnityEngine.Object) protectorButton != (UnityEngine.Object) null)
         this.updateSlotGo.SetActive(false);
     }
     else
@@ -858,12 +858,11 @@ public class GuildWarMapWindow : BaseWindow
         this._curSlotButton.ChangeButtonState(true);
         if (this._curSlotButton is GuildWarProtectorButton)
         {
-          GuildWarProtectorButton slotButton1 = this._curSlotButton as GuildWarProtectorButton;
-          if ((UnityEngine.Object) slotButton1 != (UnityEngine.Object) null)
+          GuildWarProtectorButton protectorButton = this._curSlotButton as GuildWarProtectorButton;
+          if ((UnityEngine.Object) protectorButton != (UnityEngine.Object) null)
           {
-            bool flag1 = this.currentGuildInfo.guildWarStatus == GuildWarStatus.READY && this.currentGuildInfo.isGuildWarProtector && slotButton1.isMine;
-            this.updateSlotGo.SetActive(flag1);
-            this.reconButtonGo.SetActive(slotButton1.isPlaced);
+            this.updateSlotGo.SetActive(this.currentGuildInfo.guildWarStatus == GuildWarStatus.READY && this.currentGuildInfo.isGuildWarProtector && protectorButton.isMine);
+            this.reconButtonGo.SetActive(protectorButton.isPlaced);
           }
         }
         else if (this._curSlotButton is GuildWarFortButton)
@@ -1004,11 +1003,11 @@ public class GuildWarMapWindow : BaseWindow
     else
     {
       string inputString = this.guildChatInputLabel.text;
-      string str1 = BanWordsTable.instance.FilterBanMsg(inputString);
-      string str2 = str1.Replace("\n", " ");
+      string filteredMsg = BanWordsTable.instance.FilterBanMsg(inputString);
+      string chatMsg = filteredMsg.Replace("\n", " ");
       Dictionary<string, object> parameter = new Dictionary<string, object>();
       parameter.Add("guild_uid", (object) Main.instance.myPlayerDataManager.playerData.basicData.guildUid);
-      parameter.Add("msg_text", (object) str2);
+      parameter.Add("msg_text", (object) chatMsg);
       parameter.Add("msg_type", (object) GuildMsgType.CHAT.ToString().ToLower());
       NetworkManager.instance.RequestGuildChatSend(parameter, new JWWW.DelegateCallbackObjectData(this.ResponseMessageSend));
     }
