@@ -140,10 +140,10 @@ public class GuildWarMapWindow : BaseWindow
             descText = LocalizationTable.instance.GetString(LocalizationType.GuildWarMapWindow_MatchingFailDesc),
             resourceType = BasePopup.ResourceType.NONE,
             buttonText = LocalizationTable.instance.GetString(LocalizationType.Popup_Confirm),
-            buttonClickHandler = (OneButtonPopup.OneButtonClickDelegate) (param => PopupManager.instance.Dequeue()),
-            buttonArg = (object) null
+            buttonClickHandler = param => PopupManager.instance.Dequeue(),
+            buttonArg = null
           };
-          PopupManager.instance.Enqueue<OneButtonPopup>((object) initArg, BasePopup.PopupType.NORMAL);
+          PopupManager.instance.Enqueue<OneButtonPopup>(initArg, BasePopup.PopupType.NORMAL);
           this.OnClickAllyGuildMapTabButton();
           break;
         }
@@ -175,10 +175,10 @@ public class GuildWarMapWindow : BaseWindow
             descText = LocalizationTable.instance.GetString(LocalizationType.GuildWarMapWindow_MatchingFailDesc),
             resourceType = BasePopup.ResourceType.NONE,
             buttonText = LocalizationTable.instance.GetString(LocalizationType.Popup_Confirm),
-            buttonClickHandler = (OneButtonPopup.OneButtonClickDelegate) (param => PopupManager.instance.Dequeue()),
-            buttonArg = (object) null
+            buttonClickHandler = param => PopupManager.instance.Dequeue(),
+            buttonArg = null
           };
-          PopupManager.instance.Enqueue<OneButtonPopup>((object) initArg, BasePopup.PopupType.NORMAL);
+          PopupManager.instance.Enqueue<OneButtonPopup>(initArg, BasePopup.PopupType.NORMAL);
           this.OnClickAllyGuildMapTabButton();
           break;
         }
@@ -216,12 +216,12 @@ public class GuildWarMapWindow : BaseWindow
         // frame. If the symbol is missing from the table, table stays default and reading
         // logoTexture from it would fail.
         SocialTable.instance.guildLogoTables.TryGetValue(basicData.guildSymbol, out table);
-        if ((UnityEngine.Object) table.logoTexture != (UnityEngine.Object) null)
+        if (table.logoTexture != null)
         {
           this.resultWinGuildNameLabel.text = basicData.guildName;
-          this.resultWinGuildMarkTexture.mainTexture = (Texture) table.logoTexture;
+          this.resultWinGuildMarkTexture.mainTexture = table.logoTexture;
           this.resultLoseGuildNameLabel.text = basicData.guildName;
-          this.resultLoseGuildMarkTexture.mainTexture = (Texture) table.logoTexture;
+          this.resultLoseGuildMarkTexture.mainTexture = table.logoTexture;
         }
         if (guildWarGuildStatus == GuildWarGuildStatus.NONE || guildWarGuildStatus == GuildWarGuildStatus.UNMATCHED || guildWarGuildStatus == GuildWarGuildStatus.UNREGISTERED)
         {
@@ -262,8 +262,8 @@ public class GuildWarMapWindow : BaseWindow
   /// </summary>
   private void InitBattlefieldInfo(GuildInfo guildInfo)
   {
-    this._oldSlotButton = (GuildWarBaseButton) null;
-    this._curSlotButton = (GuildWarBaseButton) null;
+    this._oldSlotButton = null;
+    this._curSlotButton = null;
     this._isChatListOn = false;
     this._isLeaderboardOn = false;
     this._isNoticeOn = false;
@@ -283,7 +283,7 @@ public class GuildWarMapWindow : BaseWindow
     for (int index = 0; index < this.protectorButtonGoList.Length; ++index)
     {
       GuildWarProtectorButton component = this.protectorButtonGoList[index].GetComponent<GuildWarProtectorButton>();
-      if ((UnityEngine.Object) component != (UnityEngine.Object) null)
+      if (component != null)
         component.Init((object) null, guildInfo);
     }
     for (int index1 = 0; index1 < protectorInfoList.Count; ++index1)
@@ -291,7 +291,7 @@ public class GuildWarMapWindow : BaseWindow
       for (int index2 = 0; index2 < this.protectorButtonGoList.Length; ++index2)
       {
         GuildWarProtectorButton component = this.protectorButtonGoList[index2].GetComponent<GuildWarProtectorButton>();
-        if ((UnityEngine.Object) component != (UnityEngine.Object) null && component.slot == protectorInfoList[index1].slot)
+        if (component != null && component.slot == protectorInfoList[index1].slot)
           component.Init((object) protectorInfoList[index1], guildInfo);
       }
     }
@@ -299,7 +299,7 @@ public class GuildWarMapWindow : BaseWindow
     for (int index = 0; index < this.fortButtonGoList.Length; ++index)
     {
       GuildWarFortButton component = this.fortButtonGoList[index].GetComponent<GuildWarFortButton>();
-      if ((UnityEngine.Object) component != (UnityEngine.Object) null)
+      if (component != null)
         component.Init((object) null, guildInfo);
     }
     for (int index1 = 0; index1 < fortInfoList.Count; ++index1)
@@ -307,7 +307,7 @@ public class GuildWarMapWindow : BaseWindow
       for (int index2 = 0; index2 < this.fortButtonGoList.Length; ++index2)
       {
         GuildWarFortButton component = this.fortButtonGoList[index2].GetComponent<GuildWarFortButton>();
-        if ((UnityEngine.Object) component != (UnityEngine.Object) null && component.slot == fortInfoList[index1].type)
+        if (component != null && component.slot == fortInfoList[index1].type)
           component.Init((object) fortInfoList[index1], guildInfo);
       }
     }
@@ -392,7 +392,7 @@ public class GuildWarMapWindow : BaseWindow
       bool flag = true;
       for (int index = 0; index < this._guildChatList.Count; ++index)
       {
-        GameObject gameObject = (GameObject) null;
+        GameObject gameObject = null;
         switch (this._guildChatList[index].type)
         {
           case GuildMsgType.CHAT:
@@ -404,7 +404,7 @@ public class GuildWarMapWindow : BaseWindow
           case GuildMsgType.KICKOUT:
           case GuildMsgType.DONATE:
             ChatListComponent chatComponent = this.GetChashedComponent<ChatListComponent>();
-            if ((UnityEngine.Object) chatComponent == (UnityEngine.Object) null)
+            if (chatComponent == null)
             {
               gameObject = UnityEngine.Object.Instantiate((UnityEngine.Object) this.chatListComponentPrefab) as GameObject;
               chatComponent = gameObject.GetComponent<ChatListComponent>();
@@ -413,7 +413,7 @@ public class GuildWarMapWindow : BaseWindow
             chatComponent.transform.parent = this.guildChatListTable.transform;
             chatComponent.transform.localPosition = Vector3.zero;
             chatComponent.transform.localScale = Vector3.one;
-            chatComponent.name = string.Format("{0}_ChatListComponent", (object) index);
+            chatComponent.name = string.Format("{0}_ChatListComponent", index);
             chatComponent.notifyButtonGo.SetActive(false);
             if (this._guildChatList[index].type == GuildMsgType.CHAT && flag && (this._guildChatList[index].userInfo.uid == Main.instance.myPlayerDataManager.playerData.userId && Main.instance.myPlayerDataManager.playerData.basicData.isMaster))
             {
@@ -429,7 +429,7 @@ public class GuildWarMapWindow : BaseWindow
               continue;
           case GuildMsgType.HISTORY:
             ChatListComponent historyComponent = this.GetChashedComponent<ChatListComponent>();
-            if ((UnityEngine.Object) historyComponent == (UnityEngine.Object) null)
+            if (historyComponent == null)
             {
               gameObject = UnityEngine.Object.Instantiate((UnityEngine.Object) this.chatListComponentPrefab) as GameObject;
               historyComponent = gameObject.GetComponent<ChatListComponent>();
@@ -438,12 +438,12 @@ public class GuildWarMapWindow : BaseWindow
             historyComponent.transform.parent = this.guildChatListTable.transform;
             historyComponent.transform.localPosition = Vector3.zero;
             historyComponent.transform.localScale = Vector3.one;
-            historyComponent.name = string.Format("{0}_ChatListComponent", (object) index);
+            historyComponent.name = string.Format("{0}_ChatListComponent", index);
             historyComponent.notifyButtonGo.SetActive(false);
             continue;
           case GuildMsgType.BATTLELOG:
             ReplayComponent replayComponent = this.GetChashedComponent<ReplayComponent>();
-            if ((UnityEngine.Object) replayComponent == (UnityEngine.Object) null)
+            if (replayComponent == null)
             {
               gameObject = UnityEngine.Object.Instantiate((UnityEngine.Object) this.replayChatListComponentPrefab) as GameObject;
               replayComponent = gameObject.GetComponent<ReplayComponent>();
@@ -452,7 +452,7 @@ public class GuildWarMapWindow : BaseWindow
             replayComponent.transform.parent = this.guildChatListTable.transform;
             replayComponent.transform.localPosition = Vector3.zero;
             replayComponent.transform.localScale = Vector3.one;
-            replayComponent.name = string.Format("{0}_ChatListComponent", (object) index);
+            replayComponent.name = string.Format("{0}_ChatListComponent", index);
             continue;
           // HERO and unknown message types get no row.
           case GuildMsgType.HERO:
@@ -527,7 +527,7 @@ public class GuildWarMapWindow : BaseWindow
     if (Main.instance.myPlayerDataManager.playerData.basicData.chatListConnectedTime == 0L)
     {
       this._isChatRefreshing = true;
-      NetworkManager.instance.RequestGuildChatList((object) Main.instance.myPlayerDataManager.playerData.basicData.guildUid, new JWWW.DelegateCallbackObjectData(this.ResponseGuildChatList));
+      NetworkManager.instance.RequestGuildChatList(Main.instance.myPlayerDataManager.playerData.basicData.guildUid, new JWWW.DelegateCallbackObjectData(this.ResponseGuildChatList));
     }
     else
     {
@@ -539,8 +539,8 @@ public class GuildWarMapWindow : BaseWindow
         if (!string.IsNullOrEmpty(msgOid))
         {
           Dictionary<string, object> parameter = new Dictionary<string, object>();
-          parameter.Add("msg_oid", (object) msgOid);
-          parameter.Add("guild_uid", (object) Main.instance.myPlayerDataManager.playerData.basicData.guildUid);
+          parameter.Add("msg_oid", msgOid);
+          parameter.Add("guild_uid", Main.instance.myPlayerDataManager.playerData.basicData.guildUid);
           NetworkManager.instance.RequestChatNews(parameter, new JWWW.DelegateCallbackObjectData(this.ResponseChatNews));
         }
       }
@@ -567,7 +567,7 @@ public class GuildWarMapWindow : BaseWindow
         string holderOid = this._guildChatList[0].msg_oid;
         PlayerPrefs.SetString("MSG_OID", holderOid);
         PlayerPrefs.Save();
-        if ((UnityEngine.Object) NguiController.instance.buildHud != (UnityEngine.Object) null)
+        if (NguiController.instance.buildHud != null)
           NguiController.instance.buildHud.GetComponent<BuildHud>().CheckNewGuildMsg(0);
       }
       else
@@ -608,7 +608,7 @@ public class GuildWarMapWindow : BaseWindow
     }
     if (newMsgCount <= 0)
       return;
-    NetworkManager.instance.RequestGuildChatList((object) Main.instance.myPlayerDataManager.playerData.basicData.guildUid, new JWWW.DelegateCallbackObjectData(this.ResponseGuildChatList));
+    NetworkManager.instance.RequestGuildChatList(Main.instance.myPlayerDataManager.playerData.basicData.guildUid, new JWWW.DelegateCallbackObjectData(this.ResponseGuildChatList));
   }
 
   private void RefreshMyGuildData()
@@ -680,7 +680,7 @@ public class GuildWarMapWindow : BaseWindow
       Main.instance.myPlayerDataManager.isMyGuild = true;
       this.currentGuildInfo = guildData.myGuildInfo;
       this.guildNameLabel.text = this.currentGuildInfo.guildName;
-      this.guildMarkTexture.mainTexture = (Texture) this.currentGuildInfo.guildSymbolTexture;
+      this.guildMarkTexture.mainTexture = this.currentGuildInfo.guildSymbolTexture;
       switch (this.currentGuildInfo.guildWarStatus)
       {
         case GuildWarStatus.NONE:
@@ -744,16 +744,16 @@ public class GuildWarMapWindow : BaseWindow
       this.currentGuildInfo = guildData.enemyGuildInfo;
       GuildLogoTable table;
       SocialTable.instance.guildLogoTables.TryGetValue(basicData.guildSymbol, out table);
-      this.allyGuildMarkTexture.mainTexture = (Texture) table.logoTexture;
+      this.allyGuildMarkTexture.mainTexture = table.logoTexture;
       this.allyGuildNameLabel.text = basicData.guildName;
       // The ally side of the score header is filled only from this enemy response. It uses the own
       // guild info, which is assumed to be loaded already.
       this.allyGuildPointLabel.text = guildData.myGuildInfo.guildWarScore.ToString("#,##0");
-      this.allyMedalCountLabel.text = "x" + (object) guildData.myGuildInfo.guildWarCycle;
-      this.enemyGuildMarkTexture.mainTexture = (Texture) this.currentGuildInfo.guildSymbolTexture;
+      this.allyMedalCountLabel.text = "x" + guildData.myGuildInfo.guildWarCycle;
+      this.enemyGuildMarkTexture.mainTexture = this.currentGuildInfo.guildSymbolTexture;
       this.enemyGuildNameLabel.text = this.currentGuildInfo.guildName;
       this.enemyGuildPointLabel.text = this.currentGuildInfo.guildWarScore.ToString("#,##0");
-      this.enemyMedalCountLabel.text = "x" + (object) this.currentGuildInfo.guildWarCycle;
+      this.enemyMedalCountLabel.text = "x" + this.currentGuildInfo.guildWarCycle;
       // The score and medal panel shows only during WAR1, WAR2 and END.
       bool flag = this.currentGuildInfo.guildWarStatus == GuildWarStatus.WAR1 || this.currentGuildInfo.guildWarStatus == GuildWarStatus.WAR2 || this.currentGuildInfo.guildWarStatus == GuildWarStatus.END;
       this.enemyBattleInfo.SetActive(flag);
@@ -770,7 +770,7 @@ public class GuildWarMapWindow : BaseWindow
   /// </summary>
   private void OnClickReconButton()
   {
-    if (!((UnityEngine.Object) this._curSlotButton != (UnityEngine.Object) null) || !this._isReconAllowed)
+    if (!(this._curSlotButton != null) || !this._isReconAllowed)
       return;
     this._isReconAllowed = false;
     Main.instance.guildAttackController.guildTownType = GuildTownType.NONE;
@@ -807,8 +807,8 @@ public class GuildWarMapWindow : BaseWindow
     {
       this._enemyDataDic.Clear();
       Main.instance.buildController.SaveMyTempPlayerData();
-      this._enemyDataDic.Add("PLAYER_DATA", (object) Main.instance.buildController.tempMyPlayerDataDic);
-      this._enemyDataDic.Add("ENEMY_DATA", (object) playerDataDic);
+      this._enemyDataDic.Add("PLAYER_DATA", Main.instance.buildController.tempMyPlayerDataDic);
+      this._enemyDataDic.Add("ENEMY_DATA", playerDataDic);
       this.StartCoroutine(NguiController.instance.ActivateLoadingHud(NguiController.LoadingType.ATTACK, 0, true));
       TimerManager.instance.Clear();
       Main.instance.myPlayerDataManager.SyncActionLogData(new JWWW.DelegateCallback(this.RequestPartialReadTroopData), true, false, true);
@@ -828,7 +828,7 @@ public class GuildWarMapWindow : BaseWindow
     if (errorType != ServerErrorType.SUCCESS)
       return;
     Main.instance.buildController.ChangeMyTempPlayerData("troopData", paritialPlayerData["troopData"]);
-    Main.instance.buildController.Exit(Main.GameModeType.GUILD_ATTACK, (object) this._enemyDataDic);
+    Main.instance.buildController.Exit(Main.GameModeType.GUILD_ATTACK, this._enemyDataDic);
   }
 
   /// <summary>
@@ -841,25 +841,25 @@ public class GuildWarMapWindow : BaseWindow
     bool flag = true;
     this._oldSlotButton = this._curSlotButton;
     this._curSlotButton = slotButton;
-    if ((UnityEngine.Object) this._oldSlotButton == (UnityEngine.Object) this._curSlotButton && this._curSlotButton.isChecked)
+    if (this._oldSlotButton == this._curSlotButton && this._curSlotButton.isChecked)
     {
       this._curSlotButton.ChangeButtonState(false);
       this.reconButtonGo.SetActive(false);
       GuildWarProtectorButton protectorButton = this._curSlotButton as GuildWarProtectorButton;
-      if ((UnityEngine.Object) protectorButton != (UnityEngine.Object) null)
+      if (protectorButton != null)
         this.updateSlotGo.SetActive(false);
     }
     else
     {
-      if ((UnityEngine.Object) this._oldSlotButton != (UnityEngine.Object) null)
+      if (this._oldSlotButton != null)
         this._oldSlotButton.ChangeButtonState(false);
-      if ((UnityEngine.Object) this._curSlotButton != (UnityEngine.Object) null)
+      if (this._curSlotButton != null)
       {
         this._curSlotButton.ChangeButtonState(true);
         if (this._curSlotButton is GuildWarProtectorButton)
         {
           GuildWarProtectorButton protectorButton = this._curSlotButton as GuildWarProtectorButton;
-          if ((UnityEngine.Object) protectorButton != (UnityEngine.Object) null)
+          if (protectorButton != null)
           {
             this.updateSlotGo.SetActive(this.currentGuildInfo.guildWarStatus == GuildWarStatus.READY && this.currentGuildInfo.isGuildWarProtector && protectorButton.isMine);
             this.reconButtonGo.SetActive(protectorButton.isPlaced);
@@ -868,7 +868,7 @@ public class GuildWarMapWindow : BaseWindow
         else if (this._curSlotButton is GuildWarFortButton)
         {
           GuildWarFortButton guildWarFortButton = this._curSlotButton as GuildWarFortButton;
-          if ((UnityEngine.Object) guildWarFortButton != (UnityEngine.Object) null)
+          if (guildWarFortButton != null)
           {
             this.updateSlotGo.SetActive(false);
             // Fort recon is offered when the fort is unlocked, or on the ally tab, because flag is
@@ -883,7 +883,7 @@ public class GuildWarMapWindow : BaseWindow
   private void OnClickProtectorUpdateButton()
   {
     GuildWarProtectorButton slotButton = this._curSlotButton as GuildWarProtectorButton;
-    if (!((UnityEngine.Object) slotButton != (UnityEngine.Object) null) || !this.currentGuildInfo.isGuildWarProtector || (!slotButton.isMine || !this._isProtectorUpdateAllowed))
+    if (!(slotButton != null) || !this.currentGuildInfo.isGuildWarProtector || (!slotButton.isMine || !this._isProtectorUpdateAllowed))
       return;
     NetworkManager.instance.RequestGuildWarProtectorUpdate(new JWWW.DelegateCallbackDictionary(this.ResponseGuildWarProtectorUpdate));
   }
@@ -913,7 +913,7 @@ public class GuildWarMapWindow : BaseWindow
     if (!this._isChatListOn)
       return;
     Animator component = this.chatNoticeGo.GetComponent<Animator>();
-    if ((UnityEngine.Object) component == (UnityEngine.Object) null)
+    if (component == null)
       return;
     component.Play("off", 0, 1f);
     this.guildChatInputLabel.text = LocalizationTable.instance.GetString(LocalizationType.GuildJoinUserWindow_MessageGuide);
@@ -1006,9 +1006,9 @@ public class GuildWarMapWindow : BaseWindow
       string filteredMsg = BanWordsTable.instance.FilterBanMsg(inputString);
       string chatMsg = filteredMsg.Replace("\n", " ");
       Dictionary<string, object> parameter = new Dictionary<string, object>();
-      parameter.Add("guild_uid", (object) Main.instance.myPlayerDataManager.playerData.basicData.guildUid);
-      parameter.Add("msg_text", (object) chatMsg);
-      parameter.Add("msg_type", (object) GuildMsgType.CHAT.ToString().ToLower());
+      parameter.Add("guild_uid", Main.instance.myPlayerDataManager.playerData.basicData.guildUid);
+      parameter.Add("msg_text", chatMsg);
+      parameter.Add("msg_type", GuildMsgType.CHAT.ToString().ToLower());
       NetworkManager.instance.RequestGuildChatSend(parameter, new JWWW.DelegateCallbackObjectData(this.ResponseMessageSend));
     }
   }
@@ -1033,7 +1033,7 @@ public class GuildWarMapWindow : BaseWindow
   private void OnClickNoticeButton()
   {
     Animator component = this.chatNoticeGo.GetComponent<Animator>();
-    if ((UnityEngine.Object) component == (UnityEngine.Object) null)
+    if (component == null)
       return;
     if (this._isNoticeOn)
       component.SetTrigger("off");
@@ -1057,7 +1057,7 @@ public class GuildWarMapWindow : BaseWindow
         titleText = LocalizationTable.instance.GetString(LocalizationType.GuildNotification_PopUpTitle),
         descText = LocalizationTable.instance.GetString(LocalizationType.GuildNotification_UesGemDesc),
         firstButtonClickHandler = new TwoButtonPopup.FirstButtonClickDelegate(this.OnClickYesButton),
-        firstButtonText = string.Empty + (object) ConfigDataTable.instance.guildPushGem,
+        firstButtonText = string.Empty + ConfigDataTable.instance.guildPushGem,
         secondButtonClickHandler = new TwoButtonPopup.SecondButtonClickDelegate(this.OnClickNoButton),
         secondButtonText = LocalizationTable.instance.GetString(LocalizationType.GuildNotification_PopupNo)
       }, BasePopup.PopupType.NORMAL);
