@@ -295,13 +295,13 @@ public class TrainingHud : Hud
 
 	public void InitDeployButtons()
 	{
-		foreach (AttackDeployButton current in this.attackDeploybuttons)
+		foreach (AttackDeployButton deployButton in this.attackDeploybuttons)
 		{
-			current.Init(0, 0, false, null);
+			deployButton.Init(0, 0, false, null);
 		}
-		foreach (AttackDeployButton current2 in this.attackDeploybuttonsForPreset)
+		foreach (AttackDeployButton presetDeployButton in this.attackDeploybuttonsForPreset)
 		{
-			current2.Init(0, 0, true, null);
+			presetDeployButton.Init(0, 0, true, null);
 		}
 	}
 
