@@ -362,7 +362,7 @@ public class UnityPluginManager : MonoBehaviour {
 	{}
 
 
-	void TwoFieldPromptFinishedWithTextEvent( string text1, string text2 )
+	void TwoFieldPromptFinishedWithTextEvent( string firstFieldText, string secondFieldText )
 	{
 	}
 	
