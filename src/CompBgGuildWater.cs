@@ -80,8 +80,8 @@ public sealed class CompBgGuildWater : CompBgTileObject,
 
         if( hasUpperTile && hasRightTile )
         {
-            var tile2 = _bgObject.bgData.GetTile( _bgGuildWater.tileCoord.x + 1, _bgGuildWater.tileCoord.y - 1 );
-            if( tile2 != null && tile2.bgType == BgType.GUILDWATER )
+            var upperRightTile = _bgObject.bgData.GetTile( _bgGuildWater.tileCoord.x + 1, _bgGuildWater.tileCoord.y - 1 );
+            if( upperRightTile != null && upperRightTile.bgType == BgType.GUILDWATER )
                 hasUpperRightTile = true;
         }
 
