@@ -359,10 +359,10 @@ public class FacebookWrapper : ISocialPlatform
                     var pictureObj = oneFriend.GetObject("picture") as Dictionary<string, object>;
                     if (pictureObj != null)
                     {
-                        var pictureObj1 = pictureObj.GetObject("data") as Dictionary<string, object>;
-                        if (pictureObj1 != null)
+                        var pictureDataObj = pictureObj.GetObject("data") as Dictionary<string, object>;
+                        if (pictureDataObj != null)
                         {
-                            string picUrl = pictureObj1.GetString("url");
+                            string picUrl = pictureDataObj.GetString("url");
                             userProfile.imageUrl = picUrl;
                         }
                     }
