@@ -546,16 +546,16 @@ public class GuildLeaderBoardWindow : BaseWindow
             var topGuildRankingList = data.GetObject("top") as List<object>;
             for (int i = 0; i < topGuildRankingList.Count; ++i)
             {
-                var data2 = topGuildRankingList[i] as Dictionary<string, object>;
+                var guildRankData = topGuildRankingList[i] as Dictionary<string, object>;
                 GuildRankingListComponent.GuildRankInfo guildRankInfo;
                 guildRankInfo = new GuildRankingListComponent.GuildRankInfo();
-                if(data2.ContainsKey("name"))
+                if(guildRankData.ContainsKey("name"))
                 {
-                    guildRankInfo.guildName        = data2.GetString("name");
-                    guildRankInfo.rank             = data2.GetInt("num");
-                    guildRankInfo.guildUid         = data2.GetInt("uid");
-                    guildRankInfo.totalTrophy      = data2.GetInt("totalTrophy");
-                    guildRankInfo.guildTextureId   = data2.GetString("symbol");
+                    guildRankInfo.guildName        = guildRankData.GetString("name");
+                    guildRankInfo.rank             = guildRankData.GetInt("num");
+                    guildRankInfo.guildUid         = guildRankData.GetInt("uid");
+                    guildRankInfo.totalTrophy      = guildRankData.GetInt("totalTrophy");
+                    guildRankInfo.guildTextureId   = guildRankData.GetString("symbol");
                     _guildRankingList.Add(guildRankInfo);
                 }
             }
@@ -686,16 +686,16 @@ public class GuildLeaderBoardWindow : BaseWindow
             var topGuildRankingList = data.GetObject("top") as List<object>;
             for (int i = 0; i < topGuildRankingList.Count; ++i)
             {
-                var data2 = topGuildRankingList[i] as Dictionary<string, object>;
+                var guildRankData = topGuildRankingList[i] as Dictionary<string, object>;
                 GuildRankingListComponent.GuildRankInfo guildRankInfo;
                 guildRankInfo = new GuildRankingListComponent.GuildRankInfo();
-                if(data2.ContainsKey("name"))
+                if(guildRankData.ContainsKey("name"))
                 {
-                    guildRankInfo.guildName        = data2.GetString("name");
-                    guildRankInfo.rank             = data2.GetInt("num");
-                    guildRankInfo.guildUid         = data2.GetInt("uid");
-                    guildRankInfo.totalTrophy      = data2.GetInt("score");
-                    guildRankInfo.guildTextureId   = data2.GetString("symbol");
+                    guildRankInfo.guildName        = guildRankData.GetString("name");
+                    guildRankInfo.rank             = guildRankData.GetInt("num");
+                    guildRankInfo.guildUid         = guildRankData.GetInt("uid");
+                    guildRankInfo.totalTrophy      = guildRankData.GetInt("score");
+                    guildRankInfo.guildTextureId   = guildRankData.GetString("symbol");
                     _guildRankingList.Add(guildRankInfo);
                 }
             }
