@@ -231,7 +231,7 @@ public sealed class CompBgGuildCannon : CompBgDefense
 			}
 			
 			//0.0083을 더해줘서 반올림하기 때문에 정확히 떨어지는 값은 다음번 인덱스를 사용함을 의미한다. 즉 5.0를 곱해졌다면, 5번이 아닌 6번을 바라본다.
-			int sprite = (int)UnityEngine.Mathf.RoundToInt((normalizeAngle + 0.0083f) * 30.0f);
+			int sprite = UnityEngine.Mathf.RoundToInt((normalizeAngle + 0.0083f) * 30.0f);
 			
 			//최대치는 30이므로, 30이 되면 0으로 설정
 			if(sprite == 30)
