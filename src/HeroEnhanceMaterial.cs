@@ -164,7 +164,7 @@ public class HeroEnhanceMaterial : MonoBehaviour
 				return;
 
             _heroLevel = heroObject.heroProductTable.level;
-            _heroGrade = (int)heroObject.heroProductTable.grade;
+            _heroGrade = heroObject.heroProductTable.grade;
 
             _normalHeroFaceTexture = heroObject.heroResourceTable.heroFaceTexture;
 			_heroListComponent.mainTexture.mainTexture = _normalHeroFaceTexture;
