@@ -341,7 +341,7 @@ public class HeroMoveHandler : MonoBehaviour, Player.Component.Interface.ICompMo
             if (isCharacterOnWall)
             {
                 // 땅인지 체크한다. 땅이면 밑으로 다시 내려온다. 
-                if (Main.instance.quarterMapSubController.pathFinder.GetPenalty((int)Mathf.FloorToInt(nextPoint.x * 2), (int)-Mathf.FloorToInt(nextPoint.z * 2)) == 1)
+                if (Main.instance.quarterMapSubController.pathFinder.GetPenalty(Mathf.FloorToInt(nextPoint.x * 2), -Mathf.FloorToInt(nextPoint.z * 2)) == 1)
                 {
                     isCharacterOnWall = false;
                     // Stopping coroutines ends any running jump so two height animations never
@@ -353,7 +353,7 @@ public class HeroMoveHandler : MonoBehaviour, Player.Component.Interface.ICompMo
             else
             {
                 // 벽인지 체크한다. 벽이면 올라간다.
-                var penalty = Main.instance.quarterMapSubController.pathFinder.GetPenalty((int)Mathf.FloorToInt(nextPoint.x * 2), (int)-Mathf.FloorToInt(nextPoint.z * 2));
+                var penalty = Main.instance.quarterMapSubController.pathFinder.GetPenalty(Mathf.FloorToInt(nextPoint.x * 2), -Mathf.FloorToInt(nextPoint.z * 2));
                 if ( penalty > 1)
                 {
                     isCharacterOnWall = true;
