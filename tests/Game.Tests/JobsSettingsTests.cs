@@ -111,7 +111,7 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// Issue 15, job 15: the settings window (GlobalSettingWindow from the build HUD's settings button) keeps the
+    /// The settings window (GlobalSettingWindow from the build HUD's settings button) keeps the
     /// player's sound, language and graphics quality choices, and linking a store account answers not signed in.
     /// </summary>
     [Collection("Engine")]
@@ -288,7 +288,7 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// Issue 15, job 16 (and issue 21): a player whose tutorial is not finished goes through it to the village, or resumes it, a player whose
+    /// A player whose tutorial is not finished goes through it to the village, or resumes it, a player whose
     /// guide is not done gets the guide after the welcome notice, and one whose guide is done gets hints.
     /// </summary>
     [Collection("Engine")]
