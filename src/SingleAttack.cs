@@ -47,7 +47,7 @@ public class SingleAttack : AttackHandler {
 				// leaves from the configured height rather than the ground.
 				GameObject shotObject = JPool.instance.Spawn(_troopObject.troopProductTable.shotName, _compTroopObject.transform.localPosition + yOffsetAdder, Quaternion.identity, Vector3.zero);
 				if (shotObject != null) {
-					CompShot compShot = shotObject.GetComponent<CompShot>() as CompShot;
+					CompShot compShot = shotObject.GetComponent<CompShot>();
 					compShot.Shoot(_troopObject, _compTroopObject.targetObject);
 					// Life-steal is computed from finalDamage before the shot lands, so it heals
 					// even if the shot later misses. Example: finalDamage 40, bloodSuckRate 0.25

@@ -56,7 +56,7 @@ public class SplashAttack : AttackHandler {
 				yOffsetAdder = new Vector3(0, rt.rangeAttackYOffset, 0);
 				GameObject shotObject = JPool.instance.Spawn(_troopObject.troopProductTable.shotName, _compTroopObject.transform.localPosition + yOffsetAdder, Quaternion.identity, Vector3.zero);
 				if (shotObject != null) {
-					CompShot compShot = shotObject.GetComponent<CompShot>() as CompShot;
+					CompShot compShot = shotObject.GetComponent<CompShot>();
 					compShot.Shoot(_troopObject, _compTroopObject.targetObject);
 					if (_troopObject.canSuckBlood) {
 						// This branch heals through _troopObject.hp, while SingleAttack heals
