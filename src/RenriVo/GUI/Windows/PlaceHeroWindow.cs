@@ -186,8 +186,7 @@ namespace RenriVo.GUI.Windows
 			this._isTermHeroExpired = false;
 			this._currCheckCount = 0;
 			// Expired term heroes are checked only when the list is not a term-growth list.
-			bool flag = this._heroData.isTermGrowthHeroList();
-			if (!flag)
+			if (!this._heroData.isTermGrowthHeroList())
 			{
 				this._heroData.CheckExpiredTermHero();
 			}
@@ -269,8 +268,8 @@ namespace RenriVo.GUI.Windows
 			});
 			// Only as many button objects as the panel can show are created. The circular grid
 			// reuses them while scrolling and rebinds them through OnItemChangeHandler.
-			int num = this.heroListGrid.GetMaxObjectCountIndPanel();
-			if (this._heroObjects.Count > num)
+			int buttonCount = this.heroListGrid.GetMaxObjectCountIndPanel();
+			if (this._heroObjects.Count > buttonCount)
 			{
 				this.moveButtons.SetActive(true);
 			}
@@ -278,10 +277,10 @@ namespace RenriVo.GUI.Windows
 			{
 				// When every hero fits, one button per hero is made and the first/last jump
 				// buttons are hidden.
-				num = this._heroObjects.Count;
+				buttonCount = this._heroObjects.Count;
 				this.moveButtons.SetActive(false);
 			}
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < buttonCount; i++)
 			{
 				GameObject gameObject = UnityEngine.Object.Instantiate(heroListComponentPrefab) as GameObject;
 				PlaceListButtonMsgHandler placeListButtonMsgHandler = gameObject.AddComponent<PlaceListButtonMsgHandler>();
@@ -361,18 +360,18 @@ namespace RenriVo.GUI.Windows
 				{
 					// Remaining rental time comes from server time. It is clamped to 0 for display
 					// so the label never shows a negative value.
-					long num = JWWW.instance.serverTimestamp.GetRemainingTime(heroObjectByHeroID.term_end_ts);
+					long remainingTermTime = JWWW.instance.serverTimestamp.GetRemainingTime(heroObjectByHeroID.term_end_ts);
 					if (this.termHeroGo.activeSelf)
 					{
-						this.termHeroRemainingTimeLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.DeployHeroWindow_CheckTime), JWWW.instance.serverTimestamp.GetRemainingTimeToShortString(Math.Max(0L, num), false));
+						this.termHeroRemainingTimeLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.DeployHeroWindow_CheckTime), JWWW.instance.serverTimestamp.GetRemainingTimeToShortString(Math.Max(0L, remainingTermTime), false));
 					}
 					else
 					{
-						this.termGrowthHeroRemainingTimeLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.DeployHeroWindow_CheckTime), JWWW.instance.serverTimestamp.GetRemainingTimeToShortString(Math.Max(0L, num), false));
+						this.termGrowthHeroRemainingTimeLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.DeployHeroWindow_CheckTime), JWWW.instance.serverTimestamp.GetRemainingTimeToShortString(Math.Max(0L, remainingTermTime), false));
 					}
 					// On expiry the hero is unselected and ChangeHero runs with selectedHero null,
 					// which strips the temple link and destroys the old model.
-					if (num <= 0L)
+					if (remainingTermTime <= 0L)
 					{
 						this._isTermHeroExpired = true;
 						this.prevHero = this.selectedHero;
@@ -437,7 +436,7 @@ namespace RenriVo.GUI.Windows
 			{
 				// Scroll target: the selected index minus one (the first item stays at 0), divided
 				// by the hero count. For index 5 of 20 heroes this gives 4/20 = 0.2.
-				float num = 0f;
+				float scrollIndex = 0f;
 				for (int i = 0; i < this._heroObjects.Count; i++)
 				{
 					HeroObject heroObject = this._heroObjects[i];
@@ -456,12 +455,12 @@ namespace RenriVo.GUI.Windows
 						this.heroCommentLabel.text = LocalizationTable.instance.GetString(heroTypeInfoTable.heroCommentList.ElementAt(0));
 						this._heroChanged = true;
 						this._heroCommentTimer = 0f;
-						num = (float)i;
-						if (num > 0f)
+						scrollIndex = (float)i;
+						if (scrollIndex > 0f)
 						{
-							num -= 1f;
+							scrollIndex -= 1f;
 						}
-						this._selectHeroPosX = num / (float)this._heroObjects.Count;
+						this._selectHeroPosX = scrollIndex / (float)this._heroObjects.Count;
 						this._selectHeroPosX = Mathf.Clamp(this._selectHeroPosX, 0f, 1f);
 						break;
 					}
@@ -583,8 +582,7 @@ namespace RenriVo.GUI.Windows
 		{
 			// Gems are checked before any are spent. If there are too few, nothing changes and the
 			// buy-gems popup opens.
-			bool flag = Main.instance.myPlayerDataManager.playerData.basicData.gem >= this._currentFinishCost;
-			if (flag)
+			if (Main.instance.myPlayerDataManager.playerData.basicData.gem >= this._currentFinishCost)
 			{
 				Main.instance.myPlayerDataManager.playerData.basicData.UseGem(this._currentFinishCost);
 				FiveRocksManager.instance.TrackUseGem(FiveRocksManager.GEM_USE_TYPE.HERO_COOLTIME_FINISH_NOW, this._currentFinishCost, null);
@@ -627,33 +625,33 @@ namespace RenriVo.GUI.Windows
 
 		private void SetMiniInfoSkills()
 		{
-			List<SkillCommonTable> list = new List<SkillCommonTable>();
+			List<SkillCommonTable> skillList = new List<SkillCommonTable>();
 			// The list is new, so Clear has no effect.
-			list.Clear();
+			skillList.Clear();
 			HeroTypeInfoTable heroTypeInfoTable = HeroTable.instance.GetHeroTypeInfoTable(this.selectedHero.heroProductTable.heroType);
 			if (heroTypeInfoTable != null)
 			{
-				foreach (string current in heroTypeInfoTable.passiveSkillList)
+				foreach (string passiveSkillId in heroTypeInfoTable.passiveSkillList)
 				{
-					if (SkillTable.instance.skillTableList.ContainsKey(current))
+					if (SkillTable.instance.skillTableList.ContainsKey(passiveSkillId))
 					{
-						SkillCommonTable item = SkillTable.instance.skillTableList[current];
-						list.Add(item);
+						SkillCommonTable passiveSkill = SkillTable.instance.skillTableList[passiveSkillId];
+						skillList.Add(passiveSkill);
 					}
 				}
-				foreach (string current2 in heroTypeInfoTable.activeSkillList)
+				foreach (string activeSkillId in heroTypeInfoTable.activeSkillList)
 				{
-					if (SkillTable.instance.skillTableList.ContainsKey(current2))
+					if (SkillTable.instance.skillTableList.ContainsKey(activeSkillId))
 					{
-						SkillCommonTable item2 = SkillTable.instance.skillTableList[current2];
-						list.Add(item2);
+						SkillCommonTable activeSkill = SkillTable.instance.skillTableList[activeSkillId];
+						skillList.Add(activeSkill);
 					}
 				}
-				string text = heroTypeInfoTable.defenseSkill;
-				if (!string.IsNullOrEmpty(text) && SkillTable.instance.skillTableList.ContainsKey(text))
+				string defenseSkillId = heroTypeInfoTable.defenseSkill;
+				if (!string.IsNullOrEmpty(defenseSkillId) && SkillTable.instance.skillTableList.ContainsKey(defenseSkillId))
 				{
-					SkillCommonTable item3 = SkillTable.instance.skillTableList[text];
-					list.Add(item3);
+					SkillCommonTable defenseSkill = SkillTable.instance.skillTableList[defenseSkillId];
+					skillList.Add(defenseSkill);
 				}
 			}
 			this.passiveSkillIcon.transform.parent.gameObject.SetActive(false);
@@ -661,9 +659,9 @@ namespace RenriVo.GUI.Windows
 			this.defenseSkillIcon.transform.parent.gameObject.SetActive(false);
 			// Each skill only turns on the slot for its category. Icons come from the hero's
 			// current skill tables, not from the list entries.
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < skillList.Count; i++)
 			{
-				SkillCategoryType skillCategory = list[i].skillCategory;
+				SkillCategoryType skillCategory = skillList[i].skillCategory;
 				switch (skillCategory)
 				{
 				case SkillCategoryType.PASSIVE:
@@ -686,33 +684,33 @@ namespace RenriVo.GUI.Windows
 		{
 			HeroProductTable heroProductTable = currentHeroObject.heroProductTable;
 			// Attack range up to 1 counts as melee; anything longer counts as ranged.
-			string text = (heroProductTable.attackRange <= 1f) ? LocalizationTable.instance.GetString(LocalizationType.TroopInfo_AttackType_Melee) : LocalizationTable.instance.GetString(LocalizationType.TroopInfo_AttackType_Range);
+			string attackRangeText = (heroProductTable.attackRange <= 1f) ? LocalizationTable.instance.GetString(LocalizationType.TroopInfo_AttackType_Melee) : LocalizationTable.instance.GetString(LocalizationType.TroopInfo_AttackType_Range);
 			// Only a splash range of exactly 0 counts as single-target.
-			string text2 = (heroProductTable.splashDamageRange == 0f) ? LocalizationTable.instance.GetString(LocalizationType.InfoWindow_TypeSingle) : LocalizationTable.instance.GetString(LocalizationType.InfoWindow_TypeSplash);
-			this.heroAttackType.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.HeroManageWindow_HeroAttackType), text, text2);
+			string attackTargetText = (heroProductTable.splashDamageRange == 0f) ? LocalizationTable.instance.GetString(LocalizationType.InfoWindow_TypeSingle) : LocalizationTable.instance.GetString(LocalizationType.InfoWindow_TypeSplash);
+			this.heroAttackType.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.HeroManageWindow_HeroAttackType), attackRangeText, attackTargetText);
 			this.heroHp.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.HeroManageWindow_HeroHp), heroProductTable.hp);
 			this.heroDamage.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.HeroManageWindow_HeroDamage), heroProductTable.attackDamage);
 			this.heroSpeed.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.HeroManageWindow_HeroSpeed), heroProductTable.movementSpeed);
 			// Must run before the differences below. Those compare the computed totals with the
 			// table base values, so only the bonus part is shown.
 			currentHeroObject.CalculateHpDamageSpeed();
-			int num = currentHeroObject.attackDamage - heroProductTable.attackDamage;
-			int num2 = currentHeroObject.hp - heroProductTable.hp;
-			float num3 = currentHeroObject.speed - heroProductTable.movementSpeed;
-			if (num > 0)
+			int damageBonus = currentHeroObject.attackDamage - heroProductTable.attackDamage;
+			int hpBonus = currentHeroObject.hp - heroProductTable.hp;
+			float speedBonus = currentHeroObject.speed - heroProductTable.movementSpeed;
+			if (damageBonus > 0)
 			{
 				// NGUI colour markup: the bonus is drawn in red and [-] restores the previous
 				// colour. Zero or negative bonuses are not shown.
-				this.heroDamage.text += string.Format(" [FF0000]+{0}[-]", num.ToString());
+				this.heroDamage.text += string.Format(" [FF0000]+{0}[-]", damageBonus.ToString());
 			}
-			if (num2 > 0)
+			if (hpBonus > 0)
 			{
-				this.heroHp.text += string.Format(" [FF0000]+{0}[-]", num2.ToString());
+				this.heroHp.text += string.Format(" [FF0000]+{0}[-]", hpBonus.ToString());
 			}
-			if (num3 > 0f)
+			if (speedBonus > 0f)
 			{
 				// Speed bonus has one decimal, e.g. 0.25 shows as +0.3.
-				this.heroSpeed.text += string.Format(" [FF0000]+{0}[-]", num3.ToString("N1"));
+				this.heroSpeed.text += string.Format(" [FF0000]+{0}[-]", speedBonus.ToString("N1"));
 			}
 		}
 
@@ -751,28 +749,28 @@ namespace RenriVo.GUI.Windows
 			if (this.selectedHero.currentHeroActiveSkillTable != null)
 			{
 				SkillCommonTable currentHeroActiveSkillTable = this.selectedHero.currentHeroActiveSkillTable;
-				int num = 0;
-				int num2 = 0;
-				string text = null;
+				int nextSkillLevel = 0;
+				int requiredHeroLevel = 0;
+				string skillLevelText = null;
 				// Skill levels below 4 show the next level and the hero level it unlocks at. The
 				// list is indexed by the current level, so at level 1 entry 1 gives the
 				// requirement for level 2.
 				if (currentHeroActiveSkillTable.level < 4)
 				{
-					num = currentHeroActiveSkillTable.level + 1;
-					num2 = ConfigDataTable.instance.changeActiveSkillByHeroLevelList[currentHeroActiveSkillTable.level];
-					text = string.Format(LocalizationTable.instance.GetString(LocalizationType.Skill_NextLevel), num, num2);
+					nextSkillLevel = currentHeroActiveSkillTable.level + 1;
+					requiredHeroLevel = ConfigDataTable.instance.changeActiveSkillByHeroLevelList[currentHeroActiveSkillTable.level];
+					skillLevelText = string.Format(LocalizationTable.instance.GetString(LocalizationType.Skill_NextLevel), nextSkillLevel, requiredHeroLevel);
 				}
 				else
 				{
-					text = string.Format(LocalizationTable.instance.GetString(LocalizationType.Skill_LastLevel), currentHeroActiveSkillTable.level);
+					skillLevelText = string.Format(LocalizationTable.instance.GetString(LocalizationType.Skill_LastLevel), currentHeroActiveSkillTable.level);
 				}
 				this.ShowTooltip(string.Format("{0} (Lv{1})\n{2}\n{3}", new object[]
 				{
 					currentHeroActiveSkillTable.name,
 					currentHeroActiveSkillTable.level,
 					currentHeroActiveSkillTable.desc,
-					text
+					skillLevelText
 				}));
 			}
 		}
@@ -792,14 +790,14 @@ namespace RenriVo.GUI.Windows
 		{
 			if (this._weaponProductTable != null)
 			{
-				string text = LocalizationTable.instance.GetString("Equip_Lv" + this._weaponProductTable.grade.ToString());
-				string arg = string.Format(LocalizationTable.instance.GetString(LocalizationType.ItemInfoWindow_Damage), this._weaponProductTable.attackDamage);
+				string gradeText = LocalizationTable.instance.GetString("Equip_Lv" + this._weaponProductTable.grade.ToString());
+				string statText = string.Format(LocalizationTable.instance.GetString(LocalizationType.ItemInfoWindow_Damage), this._weaponProductTable.attackDamage);
 				// Only the part of the name before the first backslash is shown.
-				string text2 = string.Format("{0} ({1})\n{2}", this._weaponProductTable.name.Split(new char[]
+				string tooltipText = string.Format("{0} ({1})\n{2}", this._weaponProductTable.name.Split(new char[]
 				{
 					'\\'
-				})[0], text, arg);
-				this.ShowTooltip(string.Format("{0}", text2));
+				})[0], gradeText, statText);
+				this.ShowTooltip(string.Format("{0}", tooltipText));
 			}
 		}
 
@@ -808,13 +806,13 @@ namespace RenriVo.GUI.Windows
 		{
 			if (this._firstArmorProductTable != null)
 			{
-				string text = LocalizationTable.instance.GetString("Equip_Lv" + this._firstArmorProductTable.grade.ToString());
-				string arg = string.Format(LocalizationTable.instance.GetString(LocalizationType.ItemInfoWindow_Hp), this._firstArmorProductTable.hp);
-				string text2 = string.Format("{0} ({1})\n{2}", this._firstArmorProductTable.name.Split(new char[]
+				string gradeText = LocalizationTable.instance.GetString("Equip_Lv" + this._firstArmorProductTable.grade.ToString());
+				string statText = string.Format(LocalizationTable.instance.GetString(LocalizationType.ItemInfoWindow_Hp), this._firstArmorProductTable.hp);
+				string tooltipText = string.Format("{0} ({1})\n{2}", this._firstArmorProductTable.name.Split(new char[]
 				{
 					'\\'
-				})[0], text, arg);
-				this.ShowTooltip(string.Format("{0}", text2));
+				})[0], gradeText, statText);
+				this.ShowTooltip(string.Format("{0}", tooltipText));
 			}
 		}
 
@@ -823,13 +821,13 @@ namespace RenriVo.GUI.Windows
 		{
 			if (this._secondArmorProductTable != null)
 			{
-				string text = LocalizationTable.instance.GetString("Equip_Lv" + this._secondArmorProductTable.grade.ToString());
-				string arg = string.Format(LocalizationTable.instance.GetString(LocalizationType.ItemInfoWindow_Hp), this._secondArmorProductTable.hp);
-				string text2 = string.Format("{0} ({1})\n{2}", this._secondArmorProductTable.name.Split(new char[]
+				string gradeText = LocalizationTable.instance.GetString("Equip_Lv" + this._secondArmorProductTable.grade.ToString());
+				string statText = string.Format(LocalizationTable.instance.GetString(LocalizationType.ItemInfoWindow_Hp), this._secondArmorProductTable.hp);
+				string tooltipText = string.Format("{0} ({1})\n{2}", this._secondArmorProductTable.name.Split(new char[]
 				{
 					'\\'
-				})[0], text, arg);
-				this.ShowTooltip(string.Format("{0}", text2));
+				})[0], gradeText, statText);
+				this.ShowTooltip(string.Format("{0}", tooltipText));
 			}
 		}
 
@@ -838,13 +836,13 @@ namespace RenriVo.GUI.Windows
 		{
 			if (this._thirdArmorProductTable != null)
 			{
-				string text = LocalizationTable.instance.GetString("Equip_Lv" + this._thirdArmorProductTable.grade.ToString());
-				string arg = string.Format(LocalizationTable.instance.GetString(LocalizationType.ItemInfoWindow_Hp), this._thirdArmorProductTable.hp);
-				string text2 = string.Format("{0} ({1})\n{2}", this._thirdArmorProductTable.name.Split(new char[]
+				string gradeText = LocalizationTable.instance.GetString("Equip_Lv" + this._thirdArmorProductTable.grade.ToString());
+				string statText = string.Format(LocalizationTable.instance.GetString(LocalizationType.ItemInfoWindow_Hp), this._thirdArmorProductTable.hp);
+				string tooltipText = string.Format("{0} ({1})\n{2}", this._thirdArmorProductTable.name.Split(new char[]
 				{
 					'\\'
-				})[0], text, arg);
-				this.ShowTooltip(string.Format("{0}", text2));
+				})[0], gradeText, statText);
+				this.ShowTooltip(string.Format("{0}", tooltipText));
 			}
 		}
 
@@ -911,8 +909,8 @@ namespace RenriVo.GUI.Windows
 		{
 			if (this.selectedHero != null && this.selectedHero.isOnlyTermGrowthHeroType)
 			{
-				long num = JWWW.instance.serverTimestamp.GetRemainingTime(this.selectedHero.term_end_ts);
-				if (num <= 0L)
+				long remainingTermTime = JWWW.instance.serverTimestamp.GetRemainingTime(this.selectedHero.term_end_ts);
+				if (remainingTermTime <= 0L)
 				{
 					NguiController.instance.SystemMessage(LocalizationTable.instance.GetString(LocalizationType.SystemMessage_ExpireHero), 5f);
 					return;
