@@ -76,17 +76,17 @@ namespace RenriVo.GUI.Windows
 				currentBgObject = (windowInitArg as BgObject);
 				if (currentBgObject is IBgRepairable)
 				{
-					nextLevelProductTable = ((currentBgObject as IBgRepairable).nextRepairableBgProductTable as BgProductTable);
+					nextLevelProductTable = (currentBgObject as IBgRepairable).nextRepairableBgProductTable;
 					if (nextLevelProductTable != null)
 					{
 						SetRepairGrid();
 						windowTitle.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.RepairWindow_Title), nextLevelProductTable.name);
 						// An upgradeTime of 0 or less shows the localized no-time text instead of
 						// a countdown.
-						long num = nextLevelProductTable.upgradeTime;
-						if (num > 0)
+						long repairTime = nextLevelProductTable.upgradeTime;
+						if (repairTime > 0)
 						{
-							repairTimeLabel.text = JWWW.instance.serverTimestamp.GetRemainingTimeToString(num, false);
+							repairTimeLabel.text = JWWW.instance.serverTimestamp.GetRemainingTimeToString(repairTime, false);
 						}
 						else
 						{
@@ -137,18 +137,18 @@ namespace RenriVo.GUI.Windows
 						}
 						if (cannotRepairGo.activeSelf)
 						{
-							string text = string.Empty;
+							string requirementFormat = string.Empty;
 							// Both guild modes use the guild-town wording. All other modes use the
 							// town hall wording.
 							if (RenriVo.Controller.Main.instance.gameMode == RenriVo.Controller.Main.GameModeType.GUILD || RenriVo.Controller.Main.instance.gameMode == RenriVo.Controller.Main.GameModeType.GUILD_FORT)
 							{
-								text = LocalizationTable.instance.GetString(LocalizationType.UpgradeWindow_NeedGuildTownLevel);
+								requirementFormat = LocalizationTable.instance.GetString(LocalizationType.UpgradeWindow_NeedGuildTownLevel);
 							}
 							else
 							{
-								text = LocalizationTable.instance.GetString(LocalizationType.UpgradeWindow_NeedTownHall);
+								requirementFormat = LocalizationTable.instance.GetString(LocalizationType.UpgradeWindow_NeedTownHall);
 							}
-							cannotRepairLabel.text = string.Format(text, nextLevelProductTable.townhallLevel);
+							cannotRepairLabel.text = string.Format(requirementFormat, nextLevelProductTable.townhallLevel);
 						}
 					}
 				}
@@ -166,12 +166,12 @@ namespace RenriVo.GUI.Windows
 			// last entry of the list, so an empty list fails there too.
 			infoTables = BgTable.instance.bgInfoTables;
 			bgInfoTable = infoTables[nextLevelProductTable.bgType];
-			List<BgProductTable> list = new List<BgProductTable>(BgTable.instance.bgProductTablesForSearch[nextLevelProductTable.bgType]);
+			List<BgProductTable> bgProductTables = new List<BgProductTable>(BgTable.instance.bgProductTablesForSearch[nextLevelProductTable.bgType]);
 			// The list is sorted by level so the last entry is the top level. Its hp and capacity
 			// become the bar maximum, for example 1200 out of a top of 3000.
-			list.Sort((BgProductTable cmp1, BgProductTable cmp2) => cmp1.level.CompareTo(cmp2.level));
-			_maxHp = list[list.Count - 1].hp;
-			_maxCapacity = list[list.Count - 1].capacity;
+			bgProductTables.Sort((BgProductTable cmp1, BgProductTable cmp2) => cmp1.level.CompareTo(cmp2.level));
+			_maxHp = bgProductTables[bgProductTables.Count - 1].hp;
+			_maxCapacity = bgProductTables[bgProductTables.Count - 1].capacity;
 			hitpointsGo.SetActive(bgInfoTable.showHitpoints);
 			if (bgInfoTable.showHitpoints)
 			{
@@ -223,15 +223,15 @@ namespace RenriVo.GUI.Windows
 			if (bgInfoTable.showDamageIncreaseRate && nextLevelGuildBuffTable.damage > 0)
 			{
 				damageIncreaseRateGo.SetActive(true);
-				int num = 0;
-				foreach (GuildBuffTable item in buffTablesFromTroopType)
+				int maxDamage = 0;
+				foreach (GuildBuffTable buffTable in buffTablesFromTroopType)
 				{
-					if (item.damage > num)
+					if (buffTable.damage > maxDamage)
 					{
-						num = item.damage;
+						maxDamage = buffTable.damage;
 					}
 				}
-				damageIncreaseRateGo.GetComponent<InfoGridSetting>().SetInfoGridComponent(nextLevelGuildBuffTable.damage, num);
+				damageIncreaseRateGo.GetComponent<InfoGridSetting>().SetInfoGridComponent(nextLevelGuildBuffTable.damage, maxDamage);
 			}
 			else
 			{
@@ -240,15 +240,15 @@ namespace RenriVo.GUI.Windows
 			if (bgInfoTable.showAttackSpeedIncreaseRate && nextLevelGuildBuffTable.attackSpeed > 0)
 			{
 				attackSpeedIncreaseRateGo.SetActive(true);
-				int num2 = 0;
-				foreach (GuildBuffTable item2 in buffTablesFromTroopType)
+				int maxAttackSpeed = 0;
+				foreach (GuildBuffTable buffTable in buffTablesFromTroopType)
 				{
-					if (item2.attackSpeed > num2)
+					if (buffTable.attackSpeed > maxAttackSpeed)
 					{
-						num2 = item2.attackSpeed;
+						maxAttackSpeed = buffTable.attackSpeed;
 					}
 				}
-				attackSpeedIncreaseRateGo.GetComponent<InfoGridSetting>().SetInfoGridComponent(nextLevelGuildBuffTable.attackSpeed, num2);
+				attackSpeedIncreaseRateGo.GetComponent<InfoGridSetting>().SetInfoGridComponent(nextLevelGuildBuffTable.attackSpeed, maxAttackSpeed);
 			}
 			else
 			{
@@ -257,15 +257,15 @@ namespace RenriVo.GUI.Windows
 			if (bgInfoTable.showHPIncreaseRate && nextLevelGuildBuffTable.hp > 0)
 			{
 				hpIncreaseRateGo.SetActive(true);
-				int num3 = 0;
-				foreach (GuildBuffTable item3 in buffTablesFromTroopType)
+				int maxHp = 0;
+				foreach (GuildBuffTable buffTable in buffTablesFromTroopType)
 				{
-					if (item3.hp > num3)
+					if (buffTable.hp > maxHp)
 					{
-						num3 = item3.hp;
+						maxHp = buffTable.hp;
 					}
 				}
-				hpIncreaseRateGo.GetComponent<InfoGridSetting>().SetInfoGridComponent(nextLevelGuildBuffTable.hp, num3);
+				hpIncreaseRateGo.GetComponent<InfoGridSetting>().SetInfoGridComponent(nextLevelGuildBuffTable.hp, maxHp);
 			}
 			else
 			{
@@ -274,15 +274,15 @@ namespace RenriVo.GUI.Windows
 			if (bgInfoTable.showMoveIncreaseRate && nextLevelGuildBuffTable.move > 0)
 			{
 				moveIncreaseRateGo.SetActive(true);
-				int num4 = 0;
-				foreach (GuildBuffTable item4 in buffTablesFromTroopType)
+				int maxMove = 0;
+				foreach (GuildBuffTable buffTable in buffTablesFromTroopType)
 				{
-					if (item4.move > num4)
+					if (buffTable.move > maxMove)
 					{
-						num4 = item4.move;
+						maxMove = buffTable.move;
 					}
 				}
-				moveIncreaseRateGo.GetComponent<InfoGridSetting>().SetInfoGridComponent(nextLevelGuildBuffTable.move, num4);
+				moveIncreaseRateGo.GetComponent<InfoGridSetting>().SetInfoGridComponent(nextLevelGuildBuffTable.move, maxMove);
 			}
 			else
 			{
@@ -421,9 +421,9 @@ namespace RenriVo.GUI.Windows
 			}
 			else
 			{
-				string text = string.Empty;
-				text = ((RenriVo.Controller.Main.instance.gameMode != RenriVo.Controller.Main.GameModeType.GUILD && RenriVo.Controller.Main.instance.gameMode != RenriVo.Controller.Main.GameModeType.GUILD_FORT) ? LocalizationTable.instance.GetString(LocalizationType.SystemMessage_NeedTownHallLevelforRepair) : LocalizationTable.instance.GetString(LocalizationType.SystemMessage_NeedGuildTownHallLevelforRepair));
-				NguiController.instance.SystemMessage(string.Format(text, currentBgObject.bgData.GetNextTownhallLevelWithIncreasedMaxBgCount(currentBgObject.bgType)), 5f);
+				string messageFormat = string.Empty;
+				messageFormat = ((RenriVo.Controller.Main.instance.gameMode != RenriVo.Controller.Main.GameModeType.GUILD && RenriVo.Controller.Main.instance.gameMode != RenriVo.Controller.Main.GameModeType.GUILD_FORT) ? LocalizationTable.instance.GetString(LocalizationType.SystemMessage_NeedTownHallLevelforRepair) : LocalizationTable.instance.GetString(LocalizationType.SystemMessage_NeedGuildTownHallLevelforRepair));
+				NguiController.instance.SystemMessage(string.Format(messageFormat, currentBgObject.bgData.GetNextTownhallLevelWithIncreasedMaxBgCount(currentBgObject.bgType)), 5f);
 			}
 		}
 
