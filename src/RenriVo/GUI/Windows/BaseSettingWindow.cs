@@ -67,27 +67,27 @@ namespace RenriVo.GUI.Windows
 			string curVersion = AssistantSystem.J.JWWW.instance.serverMessage.curVersion;
 			// The split is capped at 5 parts, so anything past the fourth dot stays in the last
 			// element and the else-if branch below always catches arrays of four or more parts.
-			string[] array = curVersion.Split(new char[] { '.' }, 5);
-			string text = string.Empty;
+			string[] versionParts = curVersion.Split(new char[] { '.' }, 5);
+			string versionText = string.Empty;
 			// Versions of three or fewer parts are shown as "curVersion (resourceVersion)" inside
 			// the localized Version_Current format.
-			if (array.Length <= 3)
+			if (versionParts.Length <= 3)
 			{
 				string version = $"{AssistantSystem.J.JWWW.instance.serverMessage.curVersion} ({AssistantSystem.AssetBundleSystem.ResourceVersionDescriptor.LoadResourceVersion()})";
-				text = string.Format(LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.Version_Current), version);
+				versionText = string.Format(LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.Version_Current), version);
 			}
-			else if (array.Length <= 5)
+			else if (versionParts.Length <= 5)
 			{
-				string text2 = AssistantSystem.AssetBundleSystem.ResourceVersionDescriptor.LoadResourceVersion().ToString();
+				string resourceVersion = AssistantSystem.AssetBundleSystem.ResourceVersionDescriptor.LoadResourceVersion().ToString();
 				// Substring throws if the resource version has fewer than three characters.
-				string text3 = Convert.ToInt32(text2.Substring(text2.Length - 3)).ToString();
-				array[array.Length - 1] = text3;
-				for (int i = 0; i < array.Length; i++)
+				string shortResourceVersion = Convert.ToInt32(resourceVersion.Substring(resourceVersion.Length - 3)).ToString();
+				versionParts[versionParts.Length - 1] = shortResourceVersion;
+				for (int i = 0; i < versionParts.Length; i++)
 				{
-					text = ((i == array.Length - 1) ? (text + array[i]) : (text + array[i] + "."));
+					versionText = ((i == versionParts.Length - 1) ? (versionText + versionParts[i]) : (versionText + versionParts[i] + "."));
 				}
 			}
-			return text;
+			return versionText;
 		}
 
 		public override void Close()
@@ -206,8 +206,8 @@ namespace RenriVo.GUI.Windows
 
 		private void OnClickSubmitButton(object arg)
 		{
-			string text = (string)arg;
-			if (!string.IsNullOrEmpty(text))
+			string nickname = (string)arg;
+			if (!string.IsNullOrEmpty(nickname))
 			{
 			}
 		}
