@@ -461,7 +461,7 @@ namespace RenriVo.GUI.Windows
 			if (Main.instance.myPlayerDataManager.playerData.basicData.chatListConnectedTime == 0)
 			{
 				this._isRefreshingChat = true;
-				NetworkManager.instance.RequestGuildChatList((object)Main.instance.myPlayerDataManager.playerData.basicData.guildUid, DidOnChatList);
+				NetworkManager.instance.RequestGuildChatList(Main.instance.myPlayerDataManager.playerData.basicData.guildUid, DidOnChatList);
 
 			}
 			else
@@ -487,7 +487,7 @@ namespace RenriVo.GUI.Windows
 					}
 					else
 					{
-						NetworkManager.instance.RequestGuildChatList((object)Main.instance.myPlayerDataManager.playerData.basicData.guildUid, DidOnChatList);
+						NetworkManager.instance.RequestGuildChatList(Main.instance.myPlayerDataManager.playerData.basicData.guildUid, DidOnChatList);
 					}
 				}
 			}
@@ -700,7 +700,7 @@ namespace RenriVo.GUI.Windows
 
 			if (messageCount > 0 || this.guildChatListTable.transform.childCount == 0)
 			{
-				NetworkManager.instance.RequestGuildChatList((object)Main.instance.myPlayerDataManager.playerData.basicData.guildUid, DidOnChatList);
+				NetworkManager.instance.RequestGuildChatList(Main.instance.myPlayerDataManager.playerData.basicData.guildUid, DidOnChatList);
 			}
 		}
 
@@ -948,14 +948,14 @@ namespace RenriVo.GUI.Windows
 		{
 			if (Main.instance.myPlayerDataManager.playerData.basicData.guildInfoConnectedTime == 0L)
 			{
-				NetworkManager.instance.RequestGuildInfo((long)Main.instance.myPlayerDataManager.playerData.basicData.guildUid, DidOnRequestGuildInfo);
+				NetworkManager.instance.RequestGuildInfo(Main.instance.myPlayerDataManager.playerData.basicData.guildUid, DidOnRequestGuildInfo);
 			}
 			else
 			{
 				var duration = JWWW.instance.serverTimestamp.GetDuration(Main.instance.myPlayerDataManager.playerData.basicData.guildInfoConnectedTime);
 				if (duration > ConfigDataTable.instance.guildInfoCachingTime)
 				{
-					NetworkManager.instance.RequestGuildInfo((long)Main.instance.myPlayerDataManager.playerData.basicData.guildUid, DidOnRequestGuildInfo);
+					NetworkManager.instance.RequestGuildInfo(Main.instance.myPlayerDataManager.playerData.basicData.guildUid, DidOnRequestGuildInfo);
 				}
 				else
 				{
@@ -1180,7 +1180,7 @@ namespace RenriVo.GUI.Windows
 		public void RequestLeaveGuild(object arg)
 		{
 			PopupManager.instance.Dequeue();
-			NetworkManager.instance.RequestGuildLeave((object)Main.instance.guildDataManager.myGuildData.guildUid, DidOnRequestGuildLeave);
+			NetworkManager.instance.RequestGuildLeave(Main.instance.guildDataManager.myGuildData.guildUid, DidOnRequestGuildLeave);
 		}
 
 		/// <summary>
@@ -1286,14 +1286,14 @@ namespace RenriVo.GUI.Windows
 		{
 			if (Main.instance.myPlayerDataManager.playerData.basicData.guildInfoTownConnectedTime == 0L)
 			{
-				NetworkManager.instance.RequestGuildInfo((long)Main.instance.myPlayerDataManager.playerData.basicData.guildUid, DidOnRequestGuildTownInfo);
+				NetworkManager.instance.RequestGuildInfo(Main.instance.myPlayerDataManager.playerData.basicData.guildUid, DidOnRequestGuildTownInfo);
 			}
 			else
 			{
 				var duration = JWWW.instance.serverTimestamp.GetDuration(Main.instance.myPlayerDataManager.playerData.basicData.guildInfoTownConnectedTime);
 				if (duration > ConfigDataTable.instance.guildInfoCachingTime)
 				{
-					NetworkManager.instance.RequestGuildInfo((long)Main.instance.myPlayerDataManager.playerData.basicData.guildUid, DidOnRequestGuildTownInfo);
+					NetworkManager.instance.RequestGuildInfo(Main.instance.myPlayerDataManager.playerData.basicData.guildUid, DidOnRequestGuildTownInfo);
 				}
 				else
 				{

@@ -62,19 +62,19 @@ namespace RenriVo.GUI.Windows
                     FindResearchGo.SetActive(false);
 					troopResearchCheckbox.isChecked = true;
 					multisearchResearchCheckbox.isChecked = false;
-                    troopResearchInfo.Init((object)_bgObject);
+                    troopResearchInfo.Init(_bgObject);
                     break;
                 case 2:
                     TroopResearchGo.SetActive(false);
                     FindResearchGo.SetActive(true);
-                    multiSearchResearchInfo.Init((object)_bgObject);
+                    multiSearchResearchInfo.Init(_bgObject);
                     troopResearchCheckbox.isChecked = false;
 					multisearchResearchCheckbox.isChecked = true;
                     break;
                 default:
                     TroopResearchGo.SetActive(true);
                     FindResearchGo.SetActive(false);
-                    troopResearchInfo.Init((object)_bgObject);
+                    troopResearchInfo.Init(_bgObject);
                     troopResearchCheckbox.isChecked = true;
 					multisearchResearchCheckbox.isChecked = false;
                     break;
@@ -109,7 +109,7 @@ namespace RenriVo.GUI.Windows
                 FindResearchGo.SetActive(false);
                 troopResearchCheckbox.isChecked = true;
                 multisearchResearchCheckbox.isChecked = false;
-                troopResearchInfo.Init((object)_bgObject);
+                troopResearchInfo.Init(_bgObject);
             }
         }
 
@@ -122,7 +122,7 @@ namespace RenriVo.GUI.Windows
                 TroopResearchGo.SetActive(false);
                 troopResearchCheckbox.isChecked = false;
                 multisearchResearchCheckbox.isChecked = true;
-                multiSearchResearchInfo.Init((object)_bgObject);
+                multiSearchResearchInfo.Init(_bgObject);
             }
         }
         #endregion USER INTERFACE
