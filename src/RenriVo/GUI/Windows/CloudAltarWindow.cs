@@ -173,7 +173,7 @@ namespace RenriVo.GUI.Windows
                 }
 
                 go = GameObject.Instantiate(cloudAltarItemComponentPrefab);
-                component = go.GetComponent<CloudAltarItemComponent>() as CloudAltarItemComponent;
+                component = go.GetComponent<CloudAltarItemComponent>();
 
                 component.Init(itemTable);
                 component.transform.parent = cloudAltarGrid.gameObject.transform;

@@ -159,7 +159,7 @@ namespace RenriVo.GUI.Windows
                 createGo.transform.parent = grid.transform;
                 createGo.transform.localScale = Vector3.one;
                 createGo.transform.localPosition = Vector3.zero;
-                WinningStreakComponent winningStreakComponent = createGo.GetComponent<WinningStreakComponent>() as WinningStreakComponent;
+                WinningStreakComponent winningStreakComponent = createGo.GetComponent<WinningStreakComponent>();
                 winningStreakComponent.Init(winningStreakRewardTableList[i], _winningStreakLeagueTable, _currentLeagueTable);
             }
 
