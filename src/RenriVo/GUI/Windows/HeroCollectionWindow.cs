@@ -311,7 +311,7 @@ namespace RenriVo.GUI.Windows
                 SetEmptyInfo();
                 selectHeroLabel.gameObject.SetActive(true);
                 rewardButton.SetActive(false);
-                heroCardImage.mainTexture = (Texture2D)ResourceManager.instance.LoadResource<Texture2D>("GUIImages/Hero/HeroCard_gold");
+                heroCardImage.mainTexture = ResourceManager.instance.LoadResource<Texture2D>("GUIImages/Hero/HeroCard_gold");
                 return;
             }
             rewardButton.SetActive(true);
@@ -362,16 +362,16 @@ namespace RenriVo.GUI.Windows
             {
                 case 6:
                 case 7:
-                    heroCardImage.mainTexture = (Texture2D)ResourceManager.instance.LoadResource<Texture2D>("GUIImages/Hero/HeroCard_gold");
+                    heroCardImage.mainTexture = ResourceManager.instance.LoadResource<Texture2D>("GUIImages/Hero/HeroCard_gold");
                     break;
                 case 5:
-                    heroCardImage.mainTexture = (Texture2D)ResourceManager.instance.LoadResource<Texture2D>("GUIImages/Hero/HeroCard_silver");
+                    heroCardImage.mainTexture = ResourceManager.instance.LoadResource<Texture2D>("GUIImages/Hero/HeroCard_silver");
                     break;
                 case 4:
-                    heroCardImage.mainTexture = (Texture2D)ResourceManager.instance.LoadResource<Texture2D>("GUIImages/Hero/HeroCard_copper");
+                    heroCardImage.mainTexture = ResourceManager.instance.LoadResource<Texture2D>("GUIImages/Hero/HeroCard_copper");
                     break;
                 default:
-                    heroCardImage.mainTexture = (Texture2D)ResourceManager.instance.LoadResource<Texture2D>("GUIImages/Hero/HeroCard_normal");
+                    heroCardImage.mainTexture = ResourceManager.instance.LoadResource<Texture2D>("GUIImages/Hero/HeroCard_normal");
                     break;
             }
         }

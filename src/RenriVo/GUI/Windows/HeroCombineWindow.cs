@@ -452,7 +452,7 @@ namespace RenriVo.GUI.Windows
 
             ShowMaterialHeroModel(heroObject);
 
-            HeroObject targetHero = (HeroObject)_targetHero;
+            HeroObject targetHero = _targetHero;
             if (targetHero != null)
             {
                 string heroType = targetHero.heroProductTable.heroType;

@@ -178,12 +178,12 @@ namespace RenriVo.GUI.Windows
 			_materialHeroObjectList = new List<IHeroEnhanceMaterial>();
 			
 			#region make material list (expStone, hero)
-			ExpStones.ExpStonesData expStonesData = Controller.Main.instance.myPlayerDataManager.playerData.expStonesData as ExpStones.ExpStonesData;		
+			ExpStones.ExpStonesData expStonesData = Controller.Main.instance.myPlayerDataManager.playerData.expStonesData;		
 			// incicates count of NORMAL_EXP_STONE, SILVER_EXP_STONE, GOLD_EXP_STONE
 			foreach (KeyValuePair<string, int> expStone in expStonesData.expStones)
 			{
 				int gradeStone = Convert.ToInt32(expStone.Key);
-				int stoneCount = (int)expStone.Value;
+				int stoneCount = expStone.Value;
 				
 				// Every grade is recorded here, even at zero, because recycled cells read this
 				// dictionary directly by grade.
@@ -197,7 +197,7 @@ namespace RenriVo.GUI.Windows
 			}
 			#endregion	
 			
-			Hero.HeroData heroData = Controller.Main.instance.myPlayerDataManager.playerData.heroData as Hero.HeroData;
+			Hero.HeroData heroData = Controller.Main.instance.myPlayerDataManager.playerData.heroData;
 			Hero.HeroObject targetHeroObject = heroData.GetHeroObjectByHeroID(_initArgs.targetHeroObjectId);
 			if (targetHeroObject == null)
 			{
@@ -492,7 +492,7 @@ namespace RenriVo.GUI.Windows
 		/// </summary>
 		public bool isEnhance()
 		{
-			Hero.HeroData heroData = Controller.Main.instance.myPlayerDataManager.playerData.heroData as Hero.HeroData;
+			Hero.HeroData heroData = Controller.Main.instance.myPlayerDataManager.playerData.heroData;
 			Hero.HeroObject targetCurrentObject = heroData.GetHeroObjectByHeroID(_targetHero.id);
 			
 			if (targetCurrentObject == null)
@@ -534,7 +534,7 @@ namespace RenriVo.GUI.Windows
 		// UI updater after dequeuing the hero enhance list
 		public void UpdateEnhanceWindowUI(string targetHeroObjectId)
 		{
-			Hero.HeroData heroData = Controller.Main.instance.myPlayerDataManager.playerData.heroData as Hero.HeroData;
+			Hero.HeroData heroData = Controller.Main.instance.myPlayerDataManager.playerData.heroData;
 			Hero.HeroObject targetCurrentObject = heroData.GetHeroObjectByHeroID(targetHeroObjectId);
 			
 			if (targetCurrentObject == null)
@@ -881,7 +881,7 @@ namespace RenriVo.GUI.Windows
 				beforeSelectionFrameGo.SetActive(false);
 				afterSelectionFrameGo.SetActive(true);
 
-				var vipData = Controller.Main.instance.myPlayerDataManager.playerData.vipData as Vip.VipData;
+				var vipData = Controller.Main.instance.myPlayerDataManager.playerData.vipData;
 				var vipRewardTable = Vip.VipTable.instance.GetVipRewardTable(vipData.grade);
 				
 				vipPremiumButtonLabel.gameObject.SetActive(
@@ -938,7 +938,7 @@ namespace RenriVo.GUI.Windows
 				beforeSelectionFrameGo.SetActive(false);
 				afterSelectionFrameGo.SetActive(true);
 
-				var vipData = Controller.Main.instance.myPlayerDataManager.playerData.vipData as Vip.VipData;
+				var vipData = Controller.Main.instance.myPlayerDataManager.playerData.vipData;
 				var vipRewardTable = Vip.VipTable.instance.GetVipRewardTable(vipData.grade);
 				
 				vipPremiumButtonLabel.gameObject.SetActive(
@@ -1302,8 +1302,8 @@ namespace RenriVo.GUI.Windows
 					else if (cmp1 is HeroObject
 					         && cmp2 is HeroObject)
 					{
-						HeroProductTable heroProduct1 = (cmp1 as HeroObject).heroProductTable as HeroProductTable;
-						HeroProductTable heroProduct2 = (cmp2 as HeroObject).heroProductTable as HeroProductTable;
+						HeroProductTable heroProduct1 = (cmp1 as HeroObject).heroProductTable;
+						HeroProductTable heroProduct2 = (cmp2 as HeroObject).heroProductTable;
 
 						if (heroProduct1.grade == heroProduct2.grade)
 						{

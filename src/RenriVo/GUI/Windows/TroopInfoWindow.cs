@@ -106,7 +106,7 @@ namespace RenriVo.GUI.Windows
 
             // A troop with any nectar cost is shown as nectar; only a nectar cost of zero selects
             // aether.
-            NguiController.CostType costType = (NguiController.CostType)(currentTroopProductTable.trainNectar > 0 ?
+            NguiController.CostType costType = (currentTroopProductTable.trainNectar > 0 ?
                 NguiController.CostType.NECTAR : NguiController.CostType.AETHER);
             if (costType == NguiController.CostType.NECTAR)
 			{
