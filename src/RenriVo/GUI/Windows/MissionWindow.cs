@@ -444,7 +444,7 @@ namespace RenriVo.GUI.Windows
 			// available mission on a newly opened difficulty, that difficulty button plays its
 			// unlock. The difficulty value is used directly as a list index, so the list must be
 			// ordered by difficulty.
-			if (_lastChapter == 9 &&
+			if (_lastChapter == MAX_CHAPTER &&
 				_lastDifficulty != missionData.availableDifficulty &&
 				missionData.GetNextMissionId(_doneMissionId) == missionData.nextAvailableMissionId)
 			{
