@@ -360,14 +360,14 @@ namespace RenriVo.GUI.Windows
             // normal frame.
             switch (_cachedHeroCollectionObject.heroCollectionTable.heroMaxLevelProductTable.grade)
             {
-                case 6:
-                case 7:
+                case (int)HeroGrade.LEGEND:
+                case (int)HeroGrade.MYTHOLODY:
                     heroCardImage.mainTexture = ResourceManager.instance.LoadResource<Texture2D>("GUIImages/Hero/HeroCard_gold");
                     break;
-                case 5:
+                case (int)HeroGrade.ELITE:
                     heroCardImage.mainTexture = ResourceManager.instance.LoadResource<Texture2D>("GUIImages/Hero/HeroCard_silver");
                     break;
-                case 4:
+                case (int)HeroGrade.NORMAL2:
                     heroCardImage.mainTexture = ResourceManager.instance.LoadResource<Texture2D>("GUIImages/Hero/HeroCard_copper");
                     break;
                 default:

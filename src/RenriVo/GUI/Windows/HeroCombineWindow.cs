@@ -91,18 +91,18 @@ namespace RenriVo.GUI.Windows
 
             switch (_targetHero.heroProductTable.grade)
             {
-                case 6:
-                case 7:
+                case (int)HeroGrade.LEGEND:
+                case (int)HeroGrade.MYTHOLODY:
                     selectedHeroCardImage.mainTexture = Manager.ResourceManager.instance.LoadResource<Texture2D>("GUIImages/Hero/HeroCard_gold");
                     materialHeroCardImage.mainTexture = Manager.ResourceManager.instance.LoadResource<Texture2D>("GUIImages/Hero/HeroCard_gold");
                     resultHeroCardImage.mainTexture = Manager.ResourceManager.instance.LoadResource<Texture2D>("GUIImages/Hero/HeroCard_gold");
                     break;
-                case 5:
+                case (int)HeroGrade.ELITE:
                     selectedHeroCardImage.mainTexture = Manager.ResourceManager.instance.LoadResource<Texture2D>("GUIImages/Hero/HeroCard_silver");
                     materialHeroCardImage.mainTexture = Manager.ResourceManager.instance.LoadResource<Texture2D>("GUIImages/Hero/HeroCard_silver");
                     resultHeroCardImage.mainTexture = Manager.ResourceManager.instance.LoadResource<Texture2D>("GUIImages/Hero/HeroCard_gold");
                     break;
-                case 4:
+                case (int)HeroGrade.NORMAL2:
                     selectedHeroCardImage.mainTexture = Manager.ResourceManager.instance.LoadResource<Texture2D>("GUIImages/Hero/HeroCard_copper");
                     materialHeroCardImage.mainTexture = Manager.ResourceManager.instance.LoadResource<Texture2D>("GUIImages/Hero/HeroCard_copper");
                     resultHeroCardImage.mainTexture = Manager.ResourceManager.instance.LoadResource<Texture2D>("GUIImages/Hero/HeroCard_silver");
