@@ -216,12 +216,12 @@ namespace RenriVo.GUI.Windows
 
         private void InitWakePanel()
         {
-            // If flag is true, the wake panel is shown and the lock is hidden; otherwise the lock
+            // If canWake is true, the wake panel is shown and the lock is hidden; otherwise the lock
             // is shown. This mirrors the check in OnClickWakeDragonButton.
-            bool flag = isMaxProgress && !string.IsNullOrEmpty(initArgs.sacrificingHeroUID);
+            bool canWake = isMaxProgress && !string.IsNullOrEmpty(initArgs.sacrificingHeroUID);
 
-            wakeLockGo.SetActive(!flag);
-            wakePanelGo.SetActive(flag);
+            wakeLockGo.SetActive(!canWake);
+            wakePanelGo.SetActive(canWake);
         }
 
         private void InitSacrificingHero()
