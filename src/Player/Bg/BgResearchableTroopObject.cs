@@ -73,15 +73,15 @@ namespace Player.Bg {
                 // remaining time is 0, so that slot is picked. If neither timer has time left,
                 // "0s" is returned.
                 if ((this.mainResearchTime != 0L) && ((this.subRemainingResearchTime == 0L) || (this.mainRemainingResearchTime < this.subRemainingResearchTime))) {
-                    long num = TimerManager.instance.GetRemainingTime(this.GetMainTimerID());
-                    if (num > 0L) {
-                        return JWWW.instance.serverTimestamp.GetRemainingTimeToString(num, false);
+                    long remainingTime = TimerManager.instance.GetRemainingTime(this.GetMainTimerID());
+                    if (remainingTime > 0L) {
+                        return JWWW.instance.serverTimestamp.GetRemainingTimeToString(remainingTime, false);
                     }
                 }
                 if ((this.subResearchTime != 0L) && ((this.mainRemainingResearchTime == 0L) || (this.mainRemainingResearchTime > this.subRemainingResearchTime))) {
-                    long num2 = TimerManager.instance.GetRemainingTime(this.GetSubTimerID());
-                    if (num2 > 0L) {
-                        return JWWW.instance.serverTimestamp.GetRemainingTimeToString(num2, false);
+                    long remainingTime = TimerManager.instance.GetRemainingTime(this.GetSubTimerID());
+                    if (remainingTime > 0L) {
+                        return JWWW.instance.serverTimestamp.GetRemainingTimeToString(remainingTime, false);
                     }
                 }
                 return "0s";
@@ -99,9 +99,9 @@ namespace Player.Bg {
                     return ((upgradeTime - remainingTime) / ((float) upgradeTime));
                 }
                 if ((this.subResearchTime != 0L) && ((this.mainRemainingResearchTime == 0L) || (this.mainRemainingResearchTime > this.subRemainingResearchTime))) {
-                    long num3 = TimerManager.instance.GetRemainingTime(this.GetSubTimerID());
-                    long num4 = this.troopData.GetNextUpgradeTroopProductTable(this.subResearchingItemType).upgradeTime;
-                    return ((num4 - num3) / ((float) num4));
+                    long remainingTime = TimerManager.instance.GetRemainingTime(this.GetSubTimerID());
+                    long upgradeTime = this.troopData.GetNextUpgradeTroopProductTable(this.subResearchingItemType).upgradeTime;
+                    return ((upgradeTime - remainingTime) / ((float) upgradeTime));
                 }
                 return 0f;
             }
@@ -323,8 +323,8 @@ namespace Player.Bg {
             TroopProductTable table = this.troopData.GetCurrentLevelTroopProductTable(this.mainResearchingItemType);
             List<TroopObject> list = this.troopData.GetTroopObjectsByTroopType(this.mainResearchingItemType);
             if (list != null) {
-                foreach (TroopObject obj2 in list) {
-                    obj2.ChangeTroopResource(table.troopResourceTable);
+                foreach (TroopObject troopObject in list) {
+                    troopObject.ChangeTroopResource(table.troopResourceTable);
                 }
             }
             // The item type is cleared last, because every step above indexes by it.
@@ -339,8 +339,8 @@ namespace Player.Bg {
             TroopProductTable table = this.troopData.GetCurrentLevelTroopProductTable(this.subResearchingItemType);
             List<TroopObject> list = this.troopData.GetTroopObjectsByTroopType(this.subResearchingItemType);
             if (list != null) {
-                foreach (TroopObject obj2 in list) {
-                    obj2.ChangeTroopResource(table.troopResourceTable);
+                foreach (TroopObject troopObject in list) {
+                    troopObject.ChangeTroopResource(table.troopResourceTable);
                 }
             }
             this.subResearchingItemType = TroopType.NONE;
@@ -383,24 +383,24 @@ namespace Player.Bg {
             Dictionary<string, object> dictionary = new Dictionary<string, object>();
             dictionary.Add("SLOT", this.researchSlot);
             Dictionary<string, object> serializingValue = new Dictionary<string, object>();
-            Dictionary<string, object> dictionary3 = new Dictionary<string, object>();
+            Dictionary<string, object> mainSlotValue = new Dictionary<string, object>();
             if (this.mainResearchTime != 0L) {
-                dictionary3.Add("TYPE", this.mainResearchingItemType.ToString());
-                dictionary3.Add("START_TS", this.mainResearchTime);
+                mainSlotValue.Add("TYPE", this.mainResearchingItemType.ToString());
+                mainSlotValue.Add("START_TS", this.mainResearchTime);
             } else {
-                dictionary3.Add("TYPE", null);
-                dictionary3.Add("START_TS", null);
+                mainSlotValue.Add("TYPE", null);
+                mainSlotValue.Add("START_TS", null);
             }
-            serializingValue.Add("1", dictionary3);
-            Dictionary<string, object> dictionary4 = new Dictionary<string, object>();
+            serializingValue.Add("1", mainSlotValue);
+            Dictionary<string, object> subSlotValue = new Dictionary<string, object>();
             if (this.subResearchTime != 0L) {
-                dictionary4.Add("TYPE", this.subResearchingItemType.ToString());
-                dictionary4.Add("START_TS", this.subResearchTime);
+                subSlotValue.Add("TYPE", this.subResearchingItemType.ToString());
+                subSlotValue.Add("START_TS", this.subResearchTime);
             } else {
-                dictionary4.Add("TYPE", null);
-                dictionary4.Add("START_TS", null);
+                subSlotValue.Add("TYPE", null);
+                subSlotValue.Add("START_TS", null);
             }
-            serializingValue.Add("2", dictionary4);
+            serializingValue.Add("2", subSlotValue);
             dictionary.Add("LIST", serializingValue);
             return dictionary;
         }
@@ -416,26 +416,26 @@ namespace Player.Bg {
                 Dictionary<string, object> dictionary = bgObjectInfo["LIST"] as Dictionary<string, object>;
                 string troopTypeText;
                 if (dictionary.ContainsKey("1")) {
-                    Dictionary<string, object> dictionary2 = dictionary["1"] as Dictionary<string, object>;
-                    troopTypeText = dictionary2.GetString("TYPE");
+                    Dictionary<string, object> mainSlotValue = dictionary["1"] as Dictionary<string, object>;
+                    troopTypeText = mainSlotValue.GetString("TYPE");
                     // Null or empty TYPE values, as written for idle slots, leave that slot's
                     // current fields untouched.
                     if (!string.IsNullOrEmpty(troopTypeText)) {
                         this.mainResearchingItemType = (TroopType) Enum.Parse(typeof(TroopType), troopTypeText);
                         // The type is assigned before the timestamp, because the timestamp setter
                         // uses the type to find the upgrade time and may level it up.
-                        this.mainResearchTime = dictionary2.GetLong("START_TS");
+                        this.mainResearchTime = mainSlotValue.GetLong("START_TS");
                     }
                 } else {
                     this.mainResearchTime = 0L;
                     this.mainResearchingItemType = TroopType.NONE;
                 }
                 if (dictionary.ContainsKey("2")) {
-                    Dictionary<string, object> dictionary3 = dictionary["2"] as Dictionary<string, object>;
-                    troopTypeText = dictionary3.GetString("TYPE");
+                    Dictionary<string, object> subSlotValue = dictionary["2"] as Dictionary<string, object>;
+                    troopTypeText = subSlotValue.GetString("TYPE");
                     if (!string.IsNullOrEmpty(troopTypeText)) {
                         this.subResearchingItemType = (TroopType) Enum.Parse(typeof(TroopType), troopTypeText);
-                        this.subResearchTime = dictionary3.GetLong("START_TS");
+                        this.subResearchTime = subSlotValue.GetLong("START_TS");
                     }
                 } else {
                     this.subResearchTime = 0L;
