@@ -74,11 +74,10 @@ public sealed class CompBgBigBomb : CompBgTrap
 		IDestructible result = null;
 		// No living deployed troops when deployed count does not exceed dead count, so the search
 		// is skipped.
-		bool flag = enemyPlayerData.troopData.deployedTroopObjectCount <= enemyPlayerData.troopData.deadTroopObjectCount;
-		IDestructible result2;
-		if (flag)
+		IDestructible target;
+		if (enemyPlayerData.troopData.deployedTroopObjectCount <= enemyPlayerData.troopData.deadTroopObjectCount)
 		{
-			result2 = null;
+			target = null;
 		}
 		else
 		{
@@ -92,8 +91,8 @@ public sealed class CompBgBigBomb : CompBgTrap
 				if (destructible != null)
 				{
 					result = destructible;
-					result2 = result;
-					return result2;
+					target = result;
+					return target;
 				}
 			}
 			TroopObject troopObject = null;
@@ -120,19 +119,18 @@ public sealed class CompBgBigBomb : CompBgTrap
 			{
 				result = troopObject.compTroopObject;
 			}
-			result2 = result;
+			target = result;
 		}
-		return result2;
+		return target;
 	}
 
 	private IDestructible FindHeroTarget()
 	{
 		IDestructible result = null;
-		bool flag = this._playerData.enemyPlayerData.heroData.deployedHeroObjectCount <= this._playerData.enemyPlayerData.heroData.deadHeroObjectCount;
-		IDestructible result2;
-		if (flag)
+		IDestructible target;
+		if (this._playerData.enemyPlayerData.heroData.deployedHeroObjectCount <= this._playerData.enemyPlayerData.heroData.deadHeroObjectCount)
 		{
-			result2 = null;
+			target = null;
 		}
 		else
 		{
@@ -145,18 +143,18 @@ public sealed class CompBgBigBomb : CompBgTrap
 				BaseHeroObject aliveDeployedBaseHeroObjectOrderByDistance = this._playerData.enemyPlayerData.heroData.GetAliveDeployedBaseHeroObjectOrderByDistance(attackStartPosition, 1000f);
 				if (aliveDeployedBaseHeroObjectOrderByDistance != null)
 				{
-					float num = Vector3.Distance(aliveDeployedBaseHeroObjectOrderByDistance.position, this.centerPoint);
+					float distance = Vector3.Distance(aliveDeployedBaseHeroObjectOrderByDistance.position, this.centerPoint);
 					// Assumes the bg object is a BgDefense; any other type makes this cast null
 					// and throws.
-					if (num < (this._bgObject as BgDefense).attackRange)
+					if (distance < (this._bgObject as BgDefense).attackRange)
 					{
 						result = aliveDeployedBaseHeroObjectOrderByDistance.compHeroObject;
 					}
 				}
 			}
-			result2 = result;
+			target = result;
 		}
-		return result2;
+		return target;
 	}
 
 	private IDestructible FindAttackableTrojanHorse()
@@ -179,8 +177,8 @@ public sealed class CompBgBigBomb : CompBgTrap
 		}
 		// Explosion effect scaled to twice the inner tile size, e.g. size 1.5 gives a scale of 3
 		// on every axis.
-		float num = this._bgObject.bgResourceTable.innerTileSize * 2f;
-		RenriVo.AssistantSystem.J.JEffect.instance.Play(this._bgObject.bgProductTable.explosionEffect, this.centerPoint, Quaternion.identity, new Vector3(num, num, num));
+		float effectScale = this._bgObject.bgResourceTable.innerTileSize * 2f;
+		RenriVo.AssistantSystem.J.JEffect.instance.Play(this._bgObject.bgProductTable.explosionEffect, this.centerPoint, Quaternion.identity, new Vector3(effectScale, effectScale, effectScale));
 		this.DisarmTrap();
 	}
 

@@ -38,11 +38,10 @@ public sealed class CompBgBomb : CompBgTrap
 		PlayerData enemyPlayerData = this._playerData.enemyPlayerData;
 		IDestructible result = null;
 		// Skips the search when every deployed enemy troop is dead.
-		bool flag = enemyPlayerData.troopData.deployedTroopObjectCount <= enemyPlayerData.troopData.deadTroopObjectCount;
-		IDestructible result2;
-		if (flag)
+		IDestructible target;
+		if (enemyPlayerData.troopData.deployedTroopObjectCount <= enemyPlayerData.troopData.deadTroopObjectCount)
 		{
-			result2 = null;
+			target = null;
 		}
 		else
 		{
@@ -56,8 +55,8 @@ public sealed class CompBgBomb : CompBgTrap
 				if (destructible != null)
 				{
 					result = destructible;
-					result2 = result;
-					return result2;
+					target = result;
+					return target;
 				}
 			}
 			TroopObject troopObject = null;
@@ -84,19 +83,18 @@ public sealed class CompBgBomb : CompBgTrap
 			{
 				result = troopObject.compTroopObject;
 			}
-			result2 = result;
+			target = result;
 		}
-		return result2;
+		return target;
 	}
 
 	private IDestructible FindHeroTarget()
 	{
 		IDestructible result = null;
-		bool flag = this._playerData.enemyPlayerData.heroData.deployedHeroObjectCount <= this._playerData.enemyPlayerData.heroData.deadHeroObjectCount;
-		IDestructible result2;
-		if (flag)
+		IDestructible target;
+		if (this._playerData.enemyPlayerData.heroData.deployedHeroObjectCount <= this._playerData.enemyPlayerData.heroData.deadHeroObjectCount)
 		{
-			result2 = null;
+			target = null;
 		}
 		else
 		{
@@ -109,16 +107,16 @@ public sealed class CompBgBomb : CompBgTrap
 				BaseHeroObject aliveDeployedBaseHeroObjectOrderByDistance = this._playerData.enemyPlayerData.heroData.GetAliveDeployedBaseHeroObjectOrderByDistance(attackStartPosition, 1000f);
 				if (aliveDeployedBaseHeroObjectOrderByDistance != null)
 				{
-					float num = Vector3.Distance(aliveDeployedBaseHeroObjectOrderByDistance.position, this.centerPoint);
-					if (num < this._bgObject.attackRange)
+					float distance = Vector3.Distance(aliveDeployedBaseHeroObjectOrderByDistance.position, this.centerPoint);
+					if (distance < this._bgObject.attackRange)
 					{
 						result = aliveDeployedBaseHeroObjectOrderByDistance.compHeroObject;
 					}
 				}
 			}
-			result2 = result;
+			target = result;
 		}
-		return result2;
+		return target;
 	}
 
 	private IDestructible FindAttackableTrojanHorse()
@@ -140,8 +138,8 @@ public sealed class CompBgBomb : CompBgTrap
 			AudioController.Play("BgExplosion");
 		}
 		// Effect scale is twice the inner tile size on all axes, e.g. 2 gives 4.
-		float num = this._bgObject.bgResourceTable.innerTileSize * 2f;
-		RenriVo.AssistantSystem.J.JEffect.instance.Play(this._bgObject.bgProductTable.explosionEffect, this.centerPoint, Quaternion.identity, new Vector3(num, num, num));
+		float effectScale = this._bgObject.bgResourceTable.innerTileSize * 2f;
+		RenriVo.AssistantSystem.J.JEffect.instance.Play(this._bgObject.bgProductTable.explosionEffect, this.centerPoint, Quaternion.identity, new Vector3(effectScale, effectScale, effectScale));
 		this.DisarmTrap();
 	}
 
