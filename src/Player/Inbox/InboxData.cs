@@ -362,27 +362,27 @@ namespace Player.Inbox
             {
                 return InboxItemType.NONE;
             }
-            string value2 = value.ToUpper();
-            if (!Enum.IsDefined(typeof(InboxItemType), value2))
+            string upperValue = value.ToUpper();
+            if (!Enum.IsDefined(typeof(InboxItemType), upperValue))
             {
                 return InboxItemType.NONE;
             }
-            return (InboxItemType)(int)Enum.Parse(typeof(InboxItemType), value2);
+            return (InboxItemType)(int)Enum.Parse(typeof(InboxItemType), upperValue);
         }
 
         public override Dictionary<string, object> Serialize()
         {
             Dictionary<string, object> dictionary = new Dictionary<string, object>();
-            Dictionary<string, object> dictionary2 = new Dictionary<string, object>();
+            Dictionary<string, object> inboxItemsData = new Dictionary<string, object>();
             foreach (KeyValuePair<string, InboxItem> inboxItem in _inboxItems)
             {
                 // Server items are left out; they come back from the server on the next read.
                 if (!inboxItem.Value.isServerInboxItem)
                 {
-                    dictionary2.Add(inboxItem.Value.id, inboxItem.Value.Serialize());
+                    inboxItemsData.Add(inboxItem.Value.id, inboxItem.Value.Serialize());
                 }
             }
-            dictionary.Add("INBOX_ITEMS", dictionary2);
+            dictionary.Add("INBOX_ITEMS", inboxItemsData);
             dictionary.Add("VER", version);
             dictionary.Add("CNT", count);
             return dictionary;
@@ -405,23 +405,23 @@ namespace Player.Inbox
                 }
                 foreach (KeyValuePair<string, object> item in dictionary)
                 {
-                    Dictionary<string, object> dictionary2 = item.Value as Dictionary<string, object>;
-                    // An entry whose value is not a dictionary makes dictionary2 null, and this
+                    Dictionary<string, object> inboxItemData = item.Value as Dictionary<string, object>;
+                    // An entry whose value is not a dictionary makes inboxItemData null, and this
                     // call is then made on null.
-                    string @string = dictionary2.GetString("ID");
+                    string inboxItemId = inboxItemData.GetString("ID");
                     InboxItem inboxItem = null;
-                    if (dictionary2.ContainsKey("ITEM"))
+                    if (inboxItemData.ContainsKey("ITEM"))
                     {
-                        Dictionary<string, object> dictionary3 = dictionary2["ITEM"] as Dictionary<string, object>;
-                        if (dictionary3 != null && dictionary3.ContainsKey("TYPE"))
+                        Dictionary<string, object> itemData = inboxItemData["ITEM"] as Dictionary<string, object>;
+                        if (itemData != null && itemData.ContainsKey("TYPE"))
                         {
-                            string text = dictionary3.GetString("TYPE").ToUpper();
-                            if (Enum.IsDefined(typeof(InboxItemType), text))
+                            string typeText = itemData.GetString("TYPE").ToUpper();
+                            if (Enum.IsDefined(typeof(InboxItemType), typeText))
                             {
-                                InboxItemType type = (InboxItemType)(int)Enum.Parse(typeof(InboxItemType), text, true);
+                                InboxItemType type = (InboxItemType)(int)Enum.Parse(typeof(InboxItemType), typeText, true);
                                 // Items are created without a GUI update. Invalid entries are then
                                 // removed by InboxItem.Deserialize.
-                                inboxItem = CreateInboxItem(@string, type, _isDeserializingServerInboxData, false);
+                                inboxItem = CreateInboxItem(inboxItemId, type, _isDeserializingServerInboxData, false);
                             }
                         }
                     }
@@ -429,7 +429,7 @@ namespace Player.Inbox
                     // skipped.
                     if (inboxItem != null)
                     {
-                        inboxItem.Deserialize(dictionary2);
+                        inboxItem.Deserialize(inboxItemData);
                     }
                 }
             }

@@ -90,10 +90,10 @@ namespace Player.Inbox
         public override Dictionary<string, object> Serialize()
         {
             Dictionary<string, object> dictionary = base.Serialize();
-            Dictionary<string, object> dictionary2 = new Dictionary<string, object>();
-            dictionary2.Add("TYPE", type);
-            dictionary2.Add("CNT", count);
-            dictionary.Add("ITEM", dictionary2);
+            Dictionary<string, object> itemData = new Dictionary<string, object>();
+            itemData.Add("TYPE", type);
+            itemData.Add("CNT", count);
+            dictionary.Add("ITEM", itemData);
             return dictionary;
         }
 
