@@ -171,27 +171,27 @@ namespace Player.Component
         private int GetDirectionNumber()
         {
             // This scales degrees to turns, about 1/360. For example, y=90 gives 0.25.
-            float num = _topParentTransform.eulerAngles.y * 0.00277777f;
-            if (num < 0f)
+            float turn = _topParentTransform.eulerAngles.y * 0.00277777f;
+            if (turn < 0f)
             {
                 // These branches wrap the value into the 0..1 turn range.
-                num = Mathf.Ceil(Mathf.Abs(num)) + num;
+                turn = Mathf.Ceil(Mathf.Abs(turn)) + turn;
             }
-            else if (num > 1f)
+            else if (turn > 1f)
             {
-                num = Mathf.Abs(Mathf.Floor(num) - num);
+                turn = Mathf.Abs(Mathf.Floor(turn) - turn);
             }
             // Shifting by 1/24 turn centres the six sectors. For example, y=90 gives
             // (0.25-0.0417)*6=1.25, which rounds to 1.
-            int num2 = Mathf.RoundToInt((num - 0.041667f) * 6f);
+            int directionNumber = Mathf.RoundToInt((turn - 0.041667f) * 6f);
             // Near a full turn, for example y=350, the value rounds to 6, which wraps back to
             // sector 0.
-            if (num2 == 6)
+            if (directionNumber == 6)
             {
-                num2 = 0;
+                directionNumber = 0;
             }
             // The modulo keeps the index inside the ten-entry name arrays.
-            return num2 % 10;
+            return directionNumber % 10;
         }
 
         public void SetAnimationSpeed(float speed)
