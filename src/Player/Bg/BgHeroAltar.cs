@@ -34,7 +34,7 @@ namespace Player.Bg
 			CompBgObject ret = bgGo.GetComponent<CompBgHeroAltar>();
 			// Reuses a component already on the object so a second call never adds a duplicate.
 			if (null == ret)
-				return bgGo.AddComponent<CompBgHeroAltar>() as CompBgHeroAltar;
+				return bgGo.AddComponent<CompBgHeroAltar>();
 			return ret;
 		}
 

@@ -40,7 +40,7 @@ namespace Player.Bg
 			//check if component exists
 			CompBgObject ret = bgGo.GetComponent<CompBgHeroHighAltar>();
 			if (null == ret)
-				return bgGo.AddComponent<CompBgHeroHighAltar>() as CompBgHeroHighAltar;
+				return bgGo.AddComponent<CompBgHeroHighAltar>();
 			return ret;
 		}
 

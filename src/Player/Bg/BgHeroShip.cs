@@ -105,7 +105,7 @@ namespace Player.Bg
 			//check if component exists
 			CompBgObject ret = bgGo.GetComponent<CompBgHeroShip>();
 			if (null == ret)
-				return bgGo.AddComponent<CompBgHeroShip>() as CompBgHeroShip;
+				return bgGo.AddComponent<CompBgHeroShip>();
 			return ret;
 		}
 

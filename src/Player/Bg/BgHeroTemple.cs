@@ -43,7 +43,7 @@ namespace Player.Bg
 			//check if component exists
 			CompBgObject ret = bgGo.GetComponent<CompBgHeroTemple>();
 			if (null == ret)
-				return bgGo.AddComponent<CompBgHeroTemple>() as CompBgHeroTemple;
+				return bgGo.AddComponent<CompBgHeroTemple>();
 			return ret;
 		}
 

@@ -268,7 +268,7 @@ namespace Player.Bg
 			//check if component exists
 			CompBgObject ret = bgGo.GetComponent<CompBgLaboratory>();
 			if (null == ret)
-				return bgGo.AddComponent<CompBgLaboratory>() as CompBgLaboratory;
+				return bgGo.AddComponent<CompBgLaboratory>();
 			return ret;
 		}
 

@@ -49,7 +49,7 @@ namespace Player.Bg
 			//check if component exists
 			CompBgObject ret = bgGo.GetComponent<CompBgMissionWall>();
 			if (null == ret)
-				return bgGo.AddComponent<CompBgMissionWall>() as CompBgMissionWall;
+				return bgGo.AddComponent<CompBgMissionWall>();
 			return ret;
 		}
 		public override bool isJumpAllowed

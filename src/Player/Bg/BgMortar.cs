@@ -33,7 +33,7 @@ namespace Player.Bg
 			//check if component exists
 			CompBgObject ret = bgGo.GetComponent<CompBgMortar>();
 			if (null == ret)
-				return bgGo.AddComponent<CompBgMortar>() as CompBgMortar;
+				return bgGo.AddComponent<CompBgMortar>();
 			return ret;
 		}
 

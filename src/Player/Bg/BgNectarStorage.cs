@@ -66,7 +66,7 @@ namespace Player.Bg
 			//check if component exists
 			CompBgObject ret = bgGo.GetComponent<CompBgNectarStorage>();
 			if (null == ret)
-				return bgGo.AddComponent<CompBgNectarStorage>() as CompBgNectarStorage;
+				return bgGo.AddComponent<CompBgNectarStorage>();
 			return ret;
 		}
 

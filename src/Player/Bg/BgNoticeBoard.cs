@@ -51,7 +51,7 @@ namespace Player.Bg
 			//check if component exists
 			CompBgObject ret = bgGo.GetComponent<CompBgNoticeBoard>();
 			if (null == ret)
-				return bgGo.AddComponent<CompBgNoticeBoard>() as CompBgNoticeBoard;
+				return bgGo.AddComponent<CompBgNoticeBoard>();
 			return ret;
 		}
 

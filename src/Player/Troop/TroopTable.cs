@@ -16,7 +16,7 @@ namespace Player.Troop
             {
                 if (_instance == null)
                 {
-                    _instance = TableManager.instance.GetTable<TroopTable>() as TroopTable;
+                    _instance = TableManager.instance.GetTable<TroopTable>();
                 }
                 return _instance;
             }
