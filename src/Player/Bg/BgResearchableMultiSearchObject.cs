@@ -209,7 +209,7 @@ namespace Player.Bg
 						{
 							if (!TimerManager.instance.IsTimerExist(this.GetMainTimerID()))
 							{
-								TimerManager.instance.AddTimerItem(TimerManager.TimerType.ServerTime, GetMainTimerID(), this.ResearchMainSlotCompleteCallback, (object)ResearchType.MULTISEARCH, remainingTime);
+								TimerManager.instance.AddTimerItem(TimerManager.TimerType.ServerTime, GetMainTimerID(), this.ResearchMainSlotCompleteCallback, ResearchType.MULTISEARCH, remainingTime);
 							}
 						}
 					}
@@ -282,7 +282,7 @@ namespace Player.Bg
 						{
 							if (!TimerManager.instance.IsTimerExist(this.GetSubTimerID()))
 							{
-								TimerManager.instance.AddTimerItem(TimerManager.TimerType.ServerTime, GetSubTimerID(), this.ResearchSubSlotCompleteCallback, (object)ResearchType.MULTISEARCH, remainingTime);
+								TimerManager.instance.AddTimerItem(TimerManager.TimerType.ServerTime, GetSubTimerID(), this.ResearchSubSlotCompleteCallback, ResearchType.MULTISEARCH, remainingTime);
 							}
 						}
 					}

@@ -397,7 +397,7 @@ namespace Player.Bg
 
 					if (this._bgProductTable != null)
 					{
-						destructible.Damage(this._bgProductTable.attackDamage, this.transform.forward, (BgObject)this._bgObject);
+						destructible.Damage(this._bgProductTable.attackDamage, this.transform.forward, this._bgObject);
 					}
 				}
 			}

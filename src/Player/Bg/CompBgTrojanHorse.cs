@@ -31,8 +31,8 @@ namespace Player.Bg
 
 			// Both models are set from saved state so a half-rebuilt horse loads with the right
 			// model.
-			SetRebuildHorseVisible(((IBgRebuildable)this._bgTrojanHorse).isRebuilding);
-			SetHorseVisible(((IBgRebuildable)this._bgTrojanHorse).isRebuilt);
+			SetRebuildHorseVisible(this._bgTrojanHorse.isRebuilding);
+			SetHorseVisible(this._bgTrojanHorse.isRebuilt);
 		}
 
 		public void Rebuild()
