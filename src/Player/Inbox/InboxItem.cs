@@ -232,27 +232,27 @@ namespace Player.Inbox
         private void ApplyOpen(ServerErrorType errorType, object p_object = null)
         {
             NguiController.instance.HideProgressDialog(false);
-            // A non-zero value is any error; each server error is turned into an inbox open error
+            // Anything but NONE is an error; each server error is turned into an inbox open error
             // for the callback.
-            if (errorType != 0)
+            if (errorType != ServerErrorType.NONE)
             {
-                InboxItemOpenError errorType2 = InboxItemOpenError.NONE;
+                InboxItemOpenError openError = InboxItemOpenError.NONE;
                 switch (errorType)
                 {
                     case ServerErrorType.InboxObjectNotFound:
-                        errorType2 = InboxItemOpenError.INVALID_INBOX_ITEM;
+                        openError = InboxItemOpenError.INVALID_INBOX_ITEM;
                         break;
                     case ServerErrorType.InboxObjectExpired:
-                        errorType2 = InboxItemOpenError.EXPIRED;
+                        openError = InboxItemOpenError.EXPIRED;
                         break;
                     case ServerErrorType.SpecialMissionTicketFull:
-                        errorType2 = InboxItemOpenError.INSUFFICIENT_SPMISSION_KEY;
+                        openError = InboxItemOpenError.INSUFFICIENT_SPMISSION_KEY;
                         break;
                     default:
-                        errorType2 = InboxItemOpenError.UNKNOWN;
+                        openError = InboxItemOpenError.UNKNOWN;
                         break;
                 }
-                OnApplyInboxReward(false, errorType2);
+                OnApplyInboxReward(false, openError);
             }
             else
             {
