@@ -126,20 +126,20 @@ namespace Player.Bg {
                         this.isResearching = false;
                     }
                 } else {
-                    long num = JWWW.instance.serverTimestamp.GetDuration(this._mainResearchTime);
+                    long duration = JWWW.instance.serverTimestamp.GetDuration(this._mainResearchTime);
                     TroopProductTable table = this.troopData.GetNextUpgradeTroopProductTable(this.mainResearchingItemType);
                     // Remaining time is the upgrade time minus the time elapsed since the start.
                     // For example, 600 minus 650 elapsed gives -50, which means the research is
                     // finished. When there is no next-level table, the remaining time is treated
                     // as 0 and the slot is cleared without a level-up.
-                    long key = (table != null) ? (table.upgradeTime - num) : 0L;
-                    this.isResearching = (key > 0L) ? true : false;
+                    long remainingTime = (table != null) ? (table.upgradeTime - duration) : 0L;
+                    this.isResearching = (remainingTime > 0L) ? true : false;
                     if (this.isResearching) {
                         // Timers are only registered in BUILD mode and never duplicated. The
                         // duplicate check matters because StopResearch and RestartResearch re-set
                         // this value after removing the timer.
                         if ((Main.instance.gameMode == Main.GameModeType.BUILD) && !TimerManager.instance.IsTimerExist(this.GetMainTimerID())) {
-                            TimerManager.instance.AddTimerItem(TimerManager.TimerType.ServerTime, this.GetMainTimerID(), new TimerManager.InvokeDelegate(this.ResearchMainSlotCompleteCallback), Player.ResearchType.TROOP, key);
+                            TimerManager.instance.AddTimerItem(TimerManager.TimerType.ServerTime, this.GetMainTimerID(), new TimerManager.InvokeDelegate(this.ResearchMainSlotCompleteCallback), Player.ResearchType.TROOP, remainingTime);
                         }
                     } else {
                         // When the research finished while no timer was running, the level is
@@ -179,13 +179,13 @@ namespace Player.Bg {
                     }
                 } else {
                     // Mirrors mainResearchTime for the second slot.
-                    long num = JWWW.instance.serverTimestamp.GetDuration(this._subResearchTime);
+                    long duration = JWWW.instance.serverTimestamp.GetDuration(this._subResearchTime);
                     TroopProductTable table = this.troopData.GetNextUpgradeTroopProductTable(this.subResearchingItemType);
-                    long key = (table != null) ? (table.upgradeTime - num) : 0L;
-                    this.isResearching = (key > 0L) ? true : false;
+                    long remainingTime = (table != null) ? (table.upgradeTime - duration) : 0L;
+                    this.isResearching = (remainingTime > 0L) ? true : false;
                     if (this.isResearching) {
                         if ((Main.instance.gameMode == Main.GameModeType.BUILD) && !TimerManager.instance.IsTimerExist(this.GetSubTimerID())) {
-                            TimerManager.instance.AddTimerItem(TimerManager.TimerType.ServerTime, this.GetSubTimerID(), new TimerManager.InvokeDelegate(this.ResearchSubSlotCompleteCallback), Player.ResearchType.TROOP, key);
+                            TimerManager.instance.AddTimerItem(TimerManager.TimerType.ServerTime, this.GetSubTimerID(), new TimerManager.InvokeDelegate(this.ResearchSubSlotCompleteCallback), Player.ResearchType.TROOP, remainingTime);
                         }
                     } else {
                         this._subResearchTime = 0L;
