@@ -62,8 +62,7 @@ public sealed class CompBgCampfire : CompBgTrap
 	protected override void FindTarget()
 	{
 		PlayerData enemyPlayerData = this._playerData.enemyPlayerData;
-		bool flag = enemyPlayerData.troopData.deployedTroopObjectCount <= enemyPlayerData.troopData.deadTroopObjectCount;
-		if (flag)
+		if (enemyPlayerData.troopData.deployedTroopObjectCount <= enemyPlayerData.troopData.deadTroopObjectCount)
 		{
 			this._targetObject = null;
 		}
@@ -124,8 +123,8 @@ public sealed class CompBgCampfire : CompBgTrap
 		{
 			AudioController.Play("BgExplosion");
 		}
-		float num = this._bgObject.bgResourceTable.innerTileSize * 2f;
-		RenriVo.AssistantSystem.J.JEffect.instance.Play(this._bgObject.bgProductTable.explosionEffect, this.centerPoint, Quaternion.identity, new Vector3(num, num, num));
+		float effectScale = this._bgObject.bgResourceTable.innerTileSize * 2f;
+		RenriVo.AssistantSystem.J.JEffect.instance.Play(this._bgObject.bgProductTable.explosionEffect, this.centerPoint, Quaternion.identity, new Vector3(effectScale, effectScale, effectScale));
 		this.DisarmTrap();
 	}
 
