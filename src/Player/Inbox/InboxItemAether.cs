@@ -67,15 +67,15 @@ namespace Player.Inbox
                 {
                     try
                     {
-                        int @int = dictionary.GetInt("CNT");
-                        if (@int < 0)
+                        int tmpCount = dictionary.GetInt("CNT");
+                        if (tmpCount < 0)
                         {
                             isValid = false;
                         }
                     }
                     catch (Exception)
                     {
-                        string @string = dictionary.GetString("CNT");
+                        string tmpCount = dictionary.GetString("CNT");
                         isValid = false;
                     }
                 }

@@ -65,10 +65,10 @@ namespace Player.Inbox
                 // table, makes it invalid.
                 if (dictionary != null && dictionary.ContainsKey("TID"))
                 {
-                    string @string = dictionary.GetString("TID");
-                    if (!string.IsNullOrEmpty(@string))
+                    string tmpTid = dictionary.GetString("TID");
+                    if (!string.IsNullOrEmpty(tmpTid))
                     {
-                        if (HeroTable.instance.GetHeroEquipmentVoucherTable(@string) == null)
+                        if (HeroTable.instance.GetHeroEquipmentVoucherTable(tmpTid) == null)
                         {
                             isValid = false;
                         }
