@@ -149,41 +149,40 @@ namespace RenriVo.GUI.Components.ListComponent
 						inboxItemTexture.mainTexture = heroExpStoneTable.thumbnail;
 					}
 					inboxItemBackgroundSprite.spriteName = "TicketBaseBig_Resource";
-					string text2 = null;
-					// Only grades 1 to 6 have a name. Any other grade leaves text2 null, and
+					string expStoneGradeName = null;
+					// Only grades 1 to 6 have a name. Any other grade leaves expStoneGradeName null, and
 					// string.Format then inserts an empty string.
-					int num = Convert.ToInt32(inboxItemExpStone.grade);
-					switch (num)
+					switch (Convert.ToInt32(inboxItemExpStone.grade))
 					{
 					case 1:
-						text2 = LocalizationTable.instance.GetString(LocalizationType.HudResource_ExpStoneGrade1);
+						expStoneGradeName = LocalizationTable.instance.GetString(LocalizationType.HudResource_ExpStoneGrade1);
 						break;
 					case 2:
-						text2 = LocalizationTable.instance.GetString(LocalizationType.HudResource_ExpStoneGrade2);
+						expStoneGradeName = LocalizationTable.instance.GetString(LocalizationType.HudResource_ExpStoneGrade2);
 						break;
 					case 3:
-						text2 = LocalizationTable.instance.GetString(LocalizationType.HudResource_ExpStoneGrade3);
+						expStoneGradeName = LocalizationTable.instance.GetString(LocalizationType.HudResource_ExpStoneGrade3);
 						break;
 					case 4:
-						text2 = LocalizationTable.instance.GetString(LocalizationType.HudResource_ExpStoneGrade4);
+						expStoneGradeName = LocalizationTable.instance.GetString(LocalizationType.HudResource_ExpStoneGrade4);
 						break;
 					case 5:
-						text2 = LocalizationTable.instance.GetString(LocalizationType.HudResource_ExpStoneGrade5);
+						expStoneGradeName = LocalizationTable.instance.GetString(LocalizationType.HudResource_ExpStoneGrade5);
 						break;
 					case 6:
-						text2 = LocalizationTable.instance.GetString(LocalizationType.HudResource_ExpStoneGrade6);
+						expStoneGradeName = LocalizationTable.instance.GetString(LocalizationType.HudResource_ExpStoneGrade6);
 						break;
 					}
 					if (inboxItem.hasCustomMessage)
 					{
 						// Unlike the resource cases, the custom message here is formatted the same
 						// two-pass way, so it must carry the name and count placeholders.
-						text = string.Format(inboxItem.message, text2);
+						text = string.Format(inboxItem.message, expStoneGradeName);
 						text = string.Format(text, inboxItemExpStone.count);
 					}
 					else
 					{
-						text = string.Format(inboxItem.message, text2);
+						text = string.Format(inboxItem.message, expStoneGradeName);
 						text = string.Format(text, inboxItemExpStone.count);
 					}
 					break;
@@ -269,14 +268,14 @@ namespace RenriVo.GUI.Components.ListComponent
 						return false;
 					}
 					SetEquipmentVoucherThumbnail(inboxItemArmorVoucher.tid);
-					HeroEquipmentVoucherTable heroEquipmentVoucherTable2 = HeroTable.instance.GetHeroEquipmentVoucherTable(inboxItemArmorVoucher.tid);
+					HeroEquipmentVoucherTable armorVoucherTable = HeroTable.instance.GetHeroEquipmentVoucherTable(inboxItemArmorVoucher.tid);
 					if (inboxItem.hasCustomMessage)
 					{
 						text = inboxItem.message;
 					}
 					else
 					{
-						text = string.Format(inboxItem.message, heroEquipmentVoucherTable2.inboxName);
+						text = string.Format(inboxItem.message, armorVoucherTable.inboxName);
 					}
 					break;
 				}
@@ -323,12 +322,12 @@ namespace RenriVo.GUI.Components.ListComponent
 						// icon.
 						break;
 					}
-					HeroSummonVoucherTable heroSummonVoucherTable2 = HeroTable.instance.GetHeroSummonVoucherTable(inboxItemTermHeroVoucher.tid);
-					if (heroSummonVoucherTable2 == null)
+					HeroSummonVoucherTable termHeroVoucherTable = HeroTable.instance.GetHeroSummonVoucherTable(inboxItemTermHeroVoucher.tid);
+					if (termHeroVoucherTable == null)
 					{
 						break;
 					}
-					inboxItemTexture.mainTexture = heroSummonVoucherTable2.thumbnail;
+					inboxItemTexture.mainTexture = termHeroVoucherTable.thumbnail;
 					inboxItemBackgroundSprite.spriteName = "TicketBaseBig_Resource";
 					if (inboxItem.hasCustomMessage)
 					{
@@ -338,7 +337,7 @@ namespace RenriVo.GUI.Components.ListComponent
 					{
 						// The table's inboxName is the format string here, not the item message.
 						// Its {0} receives the remaining period.
-						text = string.Format(heroSummonVoucherTable2.inboxName, JWWW.instance.serverTimestamp.GetRemainingTimeToOneString(inboxItemTermHeroVoucher.period, true));
+						text = string.Format(termHeroVoucherTable.inboxName, JWWW.instance.serverTimestamp.GetRemainingTimeToOneString(inboxItemTermHeroVoucher.period, true));
 					}
 					break;
 				}
@@ -400,15 +399,15 @@ namespace RenriVo.GUI.Components.ListComponent
 					}
 					// Example: a transcend name "Knight" at level 5 gives "Knight(Lv.5)". That is
 					// then passed as the second argument after the grade.
-					string text3 = string.Format("{0}(Lv.{1})", heroProductTable.GetTranscendName(inboxItemHeroGift.transcend), heroProductTable.level);
-					string text4 = string.Format(LocalizationTable.instance.GetString(LocalizationType.SpecialHero_Voucher), heroProductTable.grade, text3);
+					string heroNameWithLevel = string.Format("{0}(Lv.{1})", heroProductTable.GetTranscendName(inboxItemHeroGift.transcend), heroProductTable.level);
+					string voucherDesc = string.Format(LocalizationTable.instance.GetString(LocalizationType.SpecialHero_Voucher), heroProductTable.grade, heroNameWithLevel);
 					if (inboxItem.hasCustomMessage)
 					{
 						text = inboxItem.message;
 					}
 					else
 					{
-						text = string.Format(inboxItem.message, text4);
+						text = string.Format(inboxItem.message, voucherDesc);
 					}
 					break;
 				}
@@ -459,14 +458,14 @@ namespace RenriVo.GUI.Components.ListComponent
 					{
 						inboxItemTexture.mainTexture = heroProductTableFromTypeAndLevel.heroResourceTable.heroFaceTexture;
 					}
-					string arg = string.Format(LocalizationTable.instance.GetString(LocalizationType.TimeLimitHero_InboxDesc), heroProductTableFromTypeAndLevel.grade, heroProductTableFromTypeAndLevel.GetTranscendName(inboxItemTermHero.transcend), JWWW.instance.serverTimestamp.GetRemainingTimeToOneString(inboxItemTermHero.period, false));
+					string termHeroDesc = string.Format(LocalizationTable.instance.GetString(LocalizationType.TimeLimitHero_InboxDesc), heroProductTableFromTypeAndLevel.grade, heroProductTableFromTypeAndLevel.GetTranscendName(inboxItemTermHero.transcend), JWWW.instance.serverTimestamp.GetRemainingTimeToOneString(inboxItemTermHero.period, false));
 					if (inboxItem.hasCustomMessage)
 					{
 						text = inboxItem.message;
 					}
 					else
 					{
-						text = string.Format(inboxItem.message, arg);
+						text = string.Format(inboxItem.message, termHeroDesc);
 					}
 					break;
 				}
@@ -477,30 +476,30 @@ namespace RenriVo.GUI.Components.ListComponent
 					{
 						return false;
 					}
-					HeroTypeInfoTable heroTypeInfoTable2 = null;
-					heroTypeInfoTable2 = HeroTable.instance.GetHeroTypeInfoTable(inboxItemTermGrowthHero.tid);
-					if (heroTypeInfoTable2 == null)
+					HeroTypeInfoTable termGrowthHeroTypeInfoTable = null;
+					termGrowthHeroTypeInfoTable = HeroTable.instance.GetHeroTypeInfoTable(inboxItemTermGrowthHero.tid);
+					if (termGrowthHeroTypeInfoTable == null)
 					{
 						return false;
 					}
-					HeroProductTable heroProductTableFromTypeAndLevel2 = HeroTable.instance.GetHeroProductTableFromTypeAndLevel(heroTypeInfoTable2.heroType, heroTypeInfoTable2.grade);
-					if (heroProductTableFromTypeAndLevel2 == null)
+					HeroProductTable termGrowthHeroProductTable = HeroTable.instance.GetHeroProductTableFromTypeAndLevel(termGrowthHeroTypeInfoTable.heroType, termGrowthHeroTypeInfoTable.grade);
+					if (termGrowthHeroProductTable == null)
 					{
 						return false;
 					}
 					inboxItemBackgroundSprite.spriteName = "TicketBaseBig_Resource";
-					if (heroProductTableFromTypeAndLevel2.heroResourceTable != null && heroProductTableFromTypeAndLevel2.heroResourceTable.heroFaceTexture != null)
+					if (termGrowthHeroProductTable.heroResourceTable != null && termGrowthHeroProductTable.heroResourceTable.heroFaceTexture != null)
 					{
-						inboxItemTexture.mainTexture = heroProductTableFromTypeAndLevel2.heroResourceTable.heroFaceTexture;
+						inboxItemTexture.mainTexture = termGrowthHeroProductTable.heroResourceTable.heroFaceTexture;
 					}
-					string arg2 = string.Format(LocalizationTable.instance.GetString(LocalizationType.TermGrowthHero_InboxDesc), heroProductTableFromTypeAndLevel2.grade, heroProductTableFromTypeAndLevel2.GetTranscendName(inboxItemTermGrowthHero.transcend), JWWW.instance.serverTimestamp.GetRemainingTimeToOneString(inboxItemTermGrowthHero.period, false), inboxItemTermGrowthHero.getLevel);
+					string termGrowthHeroDesc = string.Format(LocalizationTable.instance.GetString(LocalizationType.TermGrowthHero_InboxDesc), termGrowthHeroProductTable.grade, termGrowthHeroProductTable.GetTranscendName(inboxItemTermGrowthHero.transcend), JWWW.instance.serverTimestamp.GetRemainingTimeToOneString(inboxItemTermGrowthHero.period, false), inboxItemTermGrowthHero.getLevel);
 					if (inboxItem.hasCustomMessage)
 					{
 						text = inboxItem.message;
 					}
 					else
 					{
-						text = string.Format(inboxItem.message, arg2);
+						text = string.Format(inboxItem.message, termGrowthHeroDesc);
 					}
 					break;
 				}
@@ -564,14 +563,14 @@ namespace RenriVo.GUI.Components.ListComponent
 						return false;
 					}
 					SetEquipmentThumbnail(inboxItemWing.tid);
-					HeroEquipmentProductTable heroEquipmentProductTable2 = HeroTable.instance.GetHeroEquipmentProductTable(inboxItemWing.tid);
+					HeroEquipmentProductTable wingProductTable = HeroTable.instance.GetHeroEquipmentProductTable(inboxItemWing.tid);
 					if (inboxItem.hasCustomMessage)
 					{
 						text = inboxItem.message;
 					}
 					else
 					{
-						text = string.Format(inboxItem.message, heroEquipmentProductTable2.inboxName);
+						text = string.Format(inboxItem.message, wingProductTable.inboxName);
 					}
 					break;
 				}
@@ -587,14 +586,14 @@ namespace RenriVo.GUI.Components.ListComponent
 						return false;
 					}
 					SetEquipmentVoucherThumbnail(inboxItemWingVoucher.tid);
-					HeroEquipmentVoucherTable heroEquipmentVoucherTable3 = HeroTable.instance.GetHeroEquipmentVoucherTable(inboxItemWingVoucher.tid);
+					HeroEquipmentVoucherTable wingVoucherTable = HeroTable.instance.GetHeroEquipmentVoucherTable(inboxItemWingVoucher.tid);
 					if (inboxItem.hasCustomMessage)
 					{
 						text = inboxItem.message;
 					}
 					else
 					{
-						text = string.Format(inboxItem.message, heroEquipmentVoucherTable3.inboxName);
+						text = string.Format(inboxItem.message, wingVoucherTable.inboxName);
 					}
 					break;
 				}
@@ -783,8 +782,8 @@ namespace RenriVo.GUI.Components.ListComponent
 			{
 				// Uses the expiration copied in Init, in the same units as the server timestamp.
 				// For example, an expiration of 5000 at server time 3800 leaves 1200 to format.
-				long num = _expirationTime - JWWW.instance.serverTimestamp.GetCurrentServerTimestamp();
-				timeLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.InboxWindow_TimeLeft), JWWW.instance.serverTimestamp.GetRemainingTimeToShortString(num, false));
+				long remainingTime = _expirationTime - JWWW.instance.serverTimestamp.GetCurrentServerTimestamp();
+				timeLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.InboxWindow_TimeLeft), JWWW.instance.serverTimestamp.GetRemainingTimeToShortString(remainingTime, false));
 			}
 		}
 	}
