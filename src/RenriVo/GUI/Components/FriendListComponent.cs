@@ -40,14 +40,14 @@ namespace RenriVo.GUI.Components
 		public void Init(FriendInfo info)
 		{
 			this.friendInfo = info;
-			string text = this.friendInfo.nick;
+			string nickname = this.friendInfo.nick;
 			// Names of 8 or more characters are cut to 8 plus "...", so an exactly 8-letter name
 			// still gets the dots.
-			if (text.Length >= 8)
+			if (nickname.Length >= 8)
 			{
-				text = this.friendInfo.nick.Substring(0, 8) + "...";
+				nickname = this.friendInfo.nick.Substring(0, 8) + "...";
 			}
-			this.nicknameLabel.text = text;
+			this.nicknameLabel.text = nickname;
 			this.levelLabel.text = this.friendInfo.level.ToString();
 			this.trophyLabel.text = this.friendInfo.trophy.ToString();
 			this._boostingTime = this.friendInfo.boostingTime;
@@ -68,13 +68,13 @@ namespace RenriVo.GUI.Components
 			}
 			if (this.friendInfo.guildUid > 0L)
 			{
-				string text2 = this.friendInfo.guildName;
+				string guildName = this.friendInfo.guildName;
 				// Guild names are cut only above 12 characters.
-				if (text2.Length > 12)
+				if (guildName.Length > 12)
 				{
-					text2 = text2.Substring(0, 12) + "...";
+					guildName = guildName.Substring(0, 12) + "...";
 				}
-				this.guildnameLabel.text = text2;
+				this.guildnameLabel.text = guildName;
 				RenriVo.Controller.Main.instance.myPlayerDataManager.playerData.basicData.OutGuildTextureImage(this.guildSymbol, this.friendInfo.guildTextureId);
 			}
 			else
@@ -84,16 +84,16 @@ namespace RenriVo.GUI.Components
 			this.lastInteractionLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.FriendWindow_LastInteraction), JWWW.instance.serverTimestamp.GetRemainingTimeToShortString(JWWW.instance.serverTimestamp.GetDuration(this.friendInfo.relationTime), false));
 			// Puts the info button just right of the name, using the label's scaled width plus the
 			// button's own scaled width.
-			float num = this.infoButton.transform.localScale.x * this.infoButton.transform.GetChild(0).localScale.x;
-			float x = this.nicknameLabel.transform.localPosition.x + num + this.nicknameLabel.transform.localScale.x * this.nicknameLabel.relativeSize.x;
+			float infoButtonScaledWidth = this.infoButton.transform.localScale.x * this.infoButton.transform.GetChild(0).localScale.x;
+			float x = this.nicknameLabel.transform.localPosition.x + infoButtonScaledWidth + this.nicknameLabel.transform.localScale.x * this.nicknameLabel.relativeSize.x;
 			this.infoButton.transform.localPosition = new UnityEngine.Vector3(x, this.infoButton.transform.localPosition.y, this.infoButton.transform.localPosition.z);
 			this._totalBoostingData = RenriVo.Controller.Main.instance.myPlayerDataManager.playerData.socialData.GetTotalBoostingDataByUid(this.friendInfo.uid);
 			// A boost is complete once its elapsed time reaches boostingLimitTime.
 			for (int i = 0; i < this._totalBoostingData.Count; i++)
 			{
 				long duration = JWWW.instance.serverTimestamp.GetDuration(this._totalBoostingData[i].boostingTime);
-				long num2 = RenriVo.Base.ConfigDataTable.instance.boostingLimitTime - duration;
-				if (num2 > 0L)
+				long remainingTime = RenriVo.Base.ConfigDataTable.instance.boostingLimitTime - duration;
+				if (remainingTime > 0L)
 				{
 					this._totalBoostingData[i].complete = false;
 				}
@@ -131,7 +131,7 @@ namespace RenriVo.GUI.Components
 				for (int i = 0; i < this._totalBoostingData.Count; i++)
 				{
 					long duration = JWWW.instance.serverTimestamp.GetDuration(this._totalBoostingData[i].boostingTime);
-					long num = RenriVo.Base.ConfigDataTable.instance.boostingLimitTime - duration;
+					long remainingTime = RenriVo.Base.ConfigDataTable.instance.boostingLimitTime - duration;
 					// Only the first boost drives the labels and the progress bar; later ones only
 					// trigger a refresh when they finish.
 					if (i == 0)
@@ -141,9 +141,9 @@ namespace RenriVo.GUI.Components
 							this._resourceValue = this._totalBoostingData[i].resourceValue;
 							this.resourceValueLabel.text = this._resourceValue.ToString("#,0");
 						}
-						if (num > 0L)
+						if (remainingTime > 0L)
 						{
-							this.remainedTimeLabel.text = JWWW.instance.serverTimestamp.GetRemainingTimeToString(num, false);
+							this.remainedTimeLabel.text = JWWW.instance.serverTimestamp.GetRemainingTimeToString(remainingTime, false);
 							// Progress is elapsed over limit: 30 of 120 minutes gives 0.25,
 							// clamped to 0 to 1.
 							this.progressBar.sliderValue = UnityEngine.Mathf.Clamp((float)duration / (float)RenriVo.Base.ConfigDataTable.instance.boostingLimitTime, 0f, 1f);
@@ -158,7 +158,7 @@ namespace RenriVo.GUI.Components
 							base.CancelInvoke("CheckTime");
 						}
 					}
-					else if (num <= 0L)
+					else if (remainingTime <= 0L)
 					{
 						WindowManager.instance.GetWindow<FriendsWindow>().RefreshCompletedResources();
 					}
@@ -185,10 +185,10 @@ namespace RenriVo.GUI.Components
 		[Beebyte.Obfuscator.SkipRenameAttribute]
 		private void OnClickInfoButton()
 		{
-			UserInfoPopup.InitArguments item = new UserInfoPopup.InitArguments();
-			item.visitUserButtonClickHandler = new UserInfoPopup.VisitUserDelegate(this.OnClickVisitButtonInPopup);
-			item.visitButtonArg = this.friendInfo.uid;
-			PopupManager.instance.Enqueue<UserInfoPopup>(item, BasePopup.PopupType.NORMAL);
+			UserInfoPopup.InitArguments initArguments = new UserInfoPopup.InitArguments();
+			initArguments.visitUserButtonClickHandler = new UserInfoPopup.VisitUserDelegate(this.OnClickVisitButtonInPopup);
+			initArguments.visitButtonArg = this.friendInfo.uid;
+			PopupManager.instance.Enqueue<UserInfoPopup>(initArguments, BasePopup.PopupType.NORMAL);
 		}
 
 		/// <summary>
