@@ -241,10 +241,10 @@ namespace RenriVo.GUI.Hud
 				{
 					NguiController.instance.SetGuideHintUIPanelAlpha(1f);
 				}
-				TweenPosition[] array = this.tweenPositionList2;
-				for (int i = 0; i < array.Length; i++)
+				TweenPosition[] partialTweens = this.tweenPositionList2;
+				for (int i = 0; i < partialTweens.Length; i++)
 				{
-					TweenPosition tweenPosition = array[i];
+					TweenPosition tweenPosition = partialTweens[i];
 					// Play(true) runs the tween forward and Play(false) runs it in reverse, so
 					// this bool picks hide or show.
 					tweenPosition.Play(value);
@@ -260,19 +260,19 @@ namespace RenriVo.GUI.Hud
 		{
 			set
 			{
-				TweenPosition[] array = this.tweenPositionList1;
-				for (int i = 0; i < array.Length; i++)
+				TweenPosition[] fullTweens = this.tweenPositionList1;
+				for (int i = 0; i < fullTweens.Length; i++)
 				{
-					TweenPosition tweenPosition = array[i];
+					TweenPosition tweenPosition = fullTweens[i];
 					tweenPosition.Play(value);
 				}
 				if (!this._hideHudpartial)
 				{
-					TweenPosition[] array2 = this.tweenPositionList2;
-					for (int j = 0; j < array2.Length; j++)
+					TweenPosition[] partialTweens = this.tweenPositionList2;
+					for (int j = 0; j < partialTweens.Length; j++)
 					{
-						TweenPosition tweenPosition2 = array2[j];
-						tweenPosition2.Play(value);
+						TweenPosition partialTween = partialTweens[j];
+						partialTween.Play(value);
 					}
 				}
 			}
@@ -524,12 +524,12 @@ namespace RenriVo.GUI.Hud
 			{
 				// closeTime ends the visible countdown and effect. endTime, checked below, removes
 				// the icon and the event. The icon stays with no timer in between.
-				long remainingTime2 = JWWW.instance.serverTimestamp.GetRemainingTime(this._missionDefenseEvent.closeTime);
-				if (remainingTime2 > 0L)
+				long missionDefenseRemainingTime = JWWW.instance.serverTimestamp.GetRemainingTime(this._missionDefenseEvent.closeTime);
+				if (missionDefenseRemainingTime > 0L)
 				{
-					if (this._oldSpecialDefenseRemainingTime != remainingTime2)
+					if (this._oldSpecialDefenseRemainingTime != missionDefenseRemainingTime)
 					{
-						this._oldSpecialDefenseRemainingTime = remainingTime2;
+						this._oldSpecialDefenseRemainingTime = missionDefenseRemainingTime;
 						if (this.specialDefenseRemainingLabel != null)
 						{
 							this.specialDefenseRemainingLabel.text = JWWW.instance.serverTimestamp.GetRemainingTimeToShortString(this._oldSpecialDefenseRemainingTime, false);
@@ -549,8 +549,8 @@ namespace RenriVo.GUI.Hud
 				{
 					// Checked even while the countdown is still running, so an endTime earlier
 					// than closeTime still removes the icon.
-					remainingTime2 = JWWW.instance.serverTimestamp.GetRemainingTime(this._missionDefenseEvent.endTime);
-					if (remainingTime2 <= 0L)
+					missionDefenseRemainingTime = JWWW.instance.serverTimestamp.GetRemainingTime(this._missionDefenseEvent.endTime);
+					if (missionDefenseRemainingTime <= 0L)
 					{
 						if (this.specialDefenseGo != null)
 						{
@@ -572,8 +572,8 @@ namespace RenriVo.GUI.Hud
 				// Number of deductions left before downgrade, computed in integer math before
 				// FloorToInt. Example: points 1500, downgrade 1000, deduct 100 gives 5. The
 				// warning shows when this is at or below vipWarningDay.
-				int num = Mathf.FloorToInt((float)((vipData.vipPoint - vipPointTableByGrade.downgradePoint) / vipPointTableByGrade.deductPoint));
-				if (num <= ConfigDataTable.instance.vipWarningDay)
+				int deductionsBeforeDowngrade = Mathf.FloorToInt((float)((vipData.vipPoint - vipPointTableByGrade.downgradePoint) / vipPointTableByGrade.deductPoint));
+				if (deductionsBeforeDowngrade <= ConfigDataTable.instance.vipWarningDay)
 				{
 					this.vipWarnGo.SetActive(true);
 				}
@@ -586,8 +586,8 @@ namespace RenriVo.GUI.Hud
 			// card has lapsed, the icon is hidden.
 			if (Main.instance.myPlayerDataManager.playerData.basicData.monthlyCardEndTime > 0L)
 			{
-				long remainingTime3 = JWWW.instance.serverTimestamp.GetRemainingTime(Main.instance.myPlayerDataManager.playerData.basicData.monthlyCardEndTime);
-				if (remainingTime3 > 0L)
+				long monthlyCardRemainingTime = JWWW.instance.serverTimestamp.GetRemainingTime(Main.instance.myPlayerDataManager.playerData.basicData.monthlyCardEndTime);
+				if (monthlyCardRemainingTime > 0L)
 				{
 					this.monthlyCardIcon.SetActive(true);
 				}
@@ -602,8 +602,8 @@ namespace RenriVo.GUI.Hud
 				{
 					// Seconds until the next guild-war phase change. Status is requested only once
 					// it is due, and only one request is in flight at a time.
-					long num2 = Main.instance.guildDataManager.guildWarNextTimestamp - JWWW.instance.serverTimestamp.GetCurrentServerTimestamp();
-					if (num2 <= 0L && !this._isGuildWarStatusReceiving)
+					long guildWarPhaseRemainingTime = Main.instance.guildDataManager.guildWarNextTimestamp - JWWW.instance.serverTimestamp.GetCurrentServerTimestamp();
+					if (guildWarPhaseRemainingTime <= 0L && !this._isGuildWarStatusReceiving)
 					{
 						NetworkManager.instance.RequestGuildWarStatus(new JWWW.DelegateCallbackDictionary(this.ResponseGuildWarStatus));
 						this._isGuildWarStatusReceiving = true;
@@ -771,12 +771,12 @@ namespace RenriVo.GUI.Hud
 				}
 				if (Main.instance.myPlayerDataManager.playerData.basicData.guildUid > 0L)
 				{
-					GuildJoinUserWindow.InitArguments initArguments2 = new GuildJoinUserWindow.InitArguments
+					GuildJoinUserWindow.InitArguments initArguments = new GuildJoinUserWindow.InitArguments
 					{
 						isNew = false,
 						setFirstTab = false
 					};
-					WindowManager.instance.PushWindow<GuildJoinUserWindow>(initArguments2, true);
+					WindowManager.instance.PushWindow<GuildJoinUserWindow>(initArguments, true);
 				}
 				else
 				{
@@ -816,16 +816,16 @@ namespace RenriVo.GUI.Hud
 			Dictionary<string, object> dictionary = data as Dictionary<string, object>;
 			if (dictionary != null)
 			{
-				int num = 0;
+				int requestCount = 0;
 				if (dictionary.ContainsKey("request"))
 				{
-					num = dictionary.GetInt("request");
+					requestCount = dictionary.GetInt("request");
 				}
 				// Pending join requests during registration take priority: a popup is queued and
 				// the guild window does not open.
-				if (Main.instance.guildDataManager.guildWarStatus == GuildWarStatus.REGISTER && num > 0)
+				if (Main.instance.guildDataManager.guildWarStatus == GuildWarStatus.REGISTER && requestCount > 0)
 				{
-					PopupManager.instance.Enqueue<GuildWarJoinRequestPopup>(num, BasePopup.PopupType.NORMAL);
+					PopupManager.instance.Enqueue<GuildWarJoinRequestPopup>(requestCount, BasePopup.PopupType.NORMAL);
 				}
 				else
 				{
@@ -839,12 +839,12 @@ namespace RenriVo.GUI.Hud
 					}
 					if (Main.instance.myPlayerDataManager.playerData.basicData.guildUid > 0L)
 					{
-						GuildJoinUserWindow.InitArguments initArguments2 = new GuildJoinUserWindow.InitArguments
+						GuildJoinUserWindow.InitArguments initArguments = new GuildJoinUserWindow.InitArguments
 						{
 							isNew = false,
 							setFirstTab = false
 						};
-						WindowManager.instance.PushWindow<GuildJoinUserWindow>(initArguments2, true);
+						WindowManager.instance.PushWindow<GuildJoinUserWindow>(initArguments, true);
 					}
 					else
 					{
@@ -1274,18 +1274,18 @@ namespace RenriVo.GUI.Hud
 				BgType bgType = BgTable.instance.bgProductTables[keyValuePair.Value.productId].bgType;
 				// Cap minus owned. Example: cap 4, own 1 gives 3. A negative result is not
 				// filtered out, so it lowers the totals.
-				int num = bgCountTable.bgCount[(int)bgType] - bgData.GetBgTypeCount(bgType);
-				if (num != 0)
+				int buyableCount = bgCountTable.bgCount[(int)bgType] - bgData.GetBgTypeCount(bgType);
+				if (buyableCount != 0)
 				{
 					if (this.buyableBgTypes.ContainsKey(category))
 					{
-						this.buyableBgTypes[category] += num;
-						this._newBgObjectCount += num;
+						this.buyableBgTypes[category] += buyableCount;
+						this._newBgObjectCount += buyableCount;
 					}
 					else
 					{
-						this.buyableBgTypes.Add(category, num);
-						this._newBgObjectCount += num;
+						this.buyableBgTypes.Add(category, buyableCount);
+						this._newBgObjectCount += buyableCount;
 					}
 				}
 			}
@@ -1318,43 +1318,43 @@ namespace RenriVo.GUI.Hud
 		{
 			// The offer button shows only while an offer exists whose "buy" flag is false.
 			this.specialOfferButton.SetActive(EventManager.instance.mySpecialOffer != null && EventManager.instance.mySpecialOffer.ContainsKey("buy") && !Convert.ToBoolean(EventManager.instance.mySpecialOffer["buy"]));
-			bool active = false;
+			bool hasShopEvent = false;
 			// Active shop events light the shop icon. Repurchase monthly card events never count,
 			// and first monthly card events count only for players who have never had a card.
-			using (Dictionary<string, RenriVo.Base.Event.BaseEvent>.Enumerator enumerator = EventManager.instance.shopEvent.GetEnumerator())
+			using (Dictionary<string, RenriVo.Base.Event.BaseEvent>.Enumerator shopEventEnumerator = EventManager.instance.shopEvent.GetEnumerator())
 			{
-				while (enumerator.MoveNext())
+				while (shopEventEnumerator.MoveNext())
 				{
-					KeyValuePair<string, RenriVo.Base.Event.BaseEvent> keyValuePair = enumerator.Current;
-					if (keyValuePair.Value.startTime < JWWW.instance.serverTimestamp.GetCurrentServerTimestamp() && keyValuePair.Value.endTime > JWWW.instance.serverTimestamp.GetCurrentServerTimestamp())
+					KeyValuePair<string, RenriVo.Base.Event.BaseEvent> shopEventPair = shopEventEnumerator.Current;
+					if (shopEventPair.Value.startTime < JWWW.instance.serverTimestamp.GetCurrentServerTimestamp() && shopEventPair.Value.endTime > JWWW.instance.serverTimestamp.GetCurrentServerTimestamp())
 					{
-						RenriVo.Base.Event.BaseEvent.EventType eventType = keyValuePair.Value.eventType;
+						RenriVo.Base.Event.BaseEvent.EventType eventType = shopEventPair.Value.eventType;
 						if (eventType != RenriVo.Base.Event.BaseEvent.EventType.MONTHLYCARD_MONTHLYCARDREPURCHASE)
 						{
 							if (eventType != RenriVo.Base.Event.BaseEvent.EventType.MONTHLYCARD_MONTHLYCARDFIRST || Main.instance.myPlayerDataManager.playerData.basicData.monthlyCardEndTime <= 0L)
 							{
-								active = true;
+								hasShopEvent = true;
 								break;
 							}
 						}
 					}
 				}
 			}
-			bool flag = false;
+			bool hasMonthlyCardFirstProduct = false;
 			// Having a MONTHLY_CARD_FIRST product in the shop table alone lights the shop icon.
-			using (Dictionary<string, ShopTable.ShopItem>.Enumerator enumerator2 = ShopTable.instance.shopItems.GetEnumerator())
+			using (Dictionary<string, ShopTable.ShopItem>.Enumerator shopItemEnumerator = ShopTable.instance.shopItems.GetEnumerator())
 			{
-				while (enumerator2.MoveNext())
+				while (shopItemEnumerator.MoveNext())
 				{
-					KeyValuePair<string, ShopTable.ShopItem> keyValuePair2 = enumerator2.Current;
-					if (keyValuePair2.Value.productType == ShopTable.ProductType.MONTHLYCARD_FIRST)
+					KeyValuePair<string, ShopTable.ShopItem> shopItemPair = shopItemEnumerator.Current;
+					if (shopItemPair.Value.productType == ShopTable.ProductType.MONTHLYCARD_FIRST)
 					{
-						flag = true;
+						hasMonthlyCardFirstProduct = true;
 						break;
 					}
 				}
 			}
-			if (active || flag)
+			if (hasShopEvent || hasMonthlyCardFirstProduct)
 			{
 				this.shopEventIcon.SetActive(true);
 			}
@@ -1363,24 +1363,24 @@ namespace RenriVo.GUI.Hud
 				this.shopEventIcon.SetActive(false);
 			}
 			// The battle and hero icons are only ever turned on here, since Init hides them first.
-			using (Dictionary<string, RenriVo.Base.Event.BaseEvent>.Enumerator enumerator3 = EventManager.instance.battleEvent.GetEnumerator())
+			using (Dictionary<string, RenriVo.Base.Event.BaseEvent>.Enumerator battleEventEnumerator = EventManager.instance.battleEvent.GetEnumerator())
 			{
-				while (enumerator3.MoveNext())
+				while (battleEventEnumerator.MoveNext())
 				{
-					KeyValuePair<string, RenriVo.Base.Event.BaseEvent> keyValuePair3 = enumerator3.Current;
-					if (keyValuePair3.Value.startTime < JWWW.instance.serverTimestamp.GetCurrentServerTimestamp() && keyValuePair3.Value.endTime > JWWW.instance.serverTimestamp.GetCurrentServerTimestamp())
+					KeyValuePair<string, RenriVo.Base.Event.BaseEvent> battleEventPair = battleEventEnumerator.Current;
+					if (battleEventPair.Value.startTime < JWWW.instance.serverTimestamp.GetCurrentServerTimestamp() && battleEventPair.Value.endTime > JWWW.instance.serverTimestamp.GetCurrentServerTimestamp())
 					{
 						this.battleEventIcon.SetActive(true);
 						break;
 					}
 				}
 			}
-			using (Dictionary<string, RenriVo.Base.Event.BaseEvent>.Enumerator enumerator4 = EventManager.instance.heroEvent.GetEnumerator())
+			using (Dictionary<string, RenriVo.Base.Event.BaseEvent>.Enumerator heroEventEnumerator = EventManager.instance.heroEvent.GetEnumerator())
 			{
-				while (enumerator4.MoveNext())
+				while (heroEventEnumerator.MoveNext())
 				{
-					KeyValuePair<string, RenriVo.Base.Event.BaseEvent> keyValuePair4 = enumerator4.Current;
-					if (keyValuePair4.Value.eventType != RenriVo.Base.Event.BaseEvent.EventType.BONUS_HEROENCHANTBONUS && keyValuePair4.Value.startTime < JWWW.instance.serverTimestamp.GetCurrentServerTimestamp() && keyValuePair4.Value.endTime > JWWW.instance.serverTimestamp.GetCurrentServerTimestamp())
+					KeyValuePair<string, RenriVo.Base.Event.BaseEvent> heroEventPair = heroEventEnumerator.Current;
+					if (heroEventPair.Value.eventType != RenriVo.Base.Event.BaseEvent.EventType.BONUS_HEROENCHANTBONUS && heroEventPair.Value.startTime < JWWW.instance.serverTimestamp.GetCurrentServerTimestamp() && heroEventPair.Value.endTime > JWWW.instance.serverTimestamp.GetCurrentServerTimestamp())
 					{
 						this.heroEventIcon.SetActive(true);
 						break;
@@ -1398,17 +1398,17 @@ namespace RenriVo.GUI.Hud
 			}
 			if (this.shopEventIcon.activeSelf)
 			{
-				using (Dictionary<string, RenriVo.Base.Event.BaseEvent>.Enumerator enumerator5 = EventManager.instance.shopEvent.GetEnumerator())
+				using (Dictionary<string, RenriVo.Base.Event.BaseEvent>.Enumerator shopEventEnumerator = EventManager.instance.shopEvent.GetEnumerator())
 				{
-					while (enumerator5.MoveNext())
+					while (shopEventEnumerator.MoveNext())
 					{
-						KeyValuePair<string, RenriVo.Base.Event.BaseEvent> keyValuePair5 = enumerator5.Current;
-						if (keyValuePair5.Value.startTime < JWWW.instance.serverTimestamp.GetCurrentServerTimestamp() && keyValuePair5.Value.endTime > JWWW.instance.serverTimestamp.GetCurrentServerTimestamp())
+						KeyValuePair<string, RenriVo.Base.Event.BaseEvent> shopEventPair = shopEventEnumerator.Current;
+						if (shopEventPair.Value.startTime < JWWW.instance.serverTimestamp.GetCurrentServerTimestamp() && shopEventPair.Value.endTime > JWWW.instance.serverTimestamp.GetCurrentServerTimestamp())
 						{
 							// The first active treasure event shows the gem icon and stops the search.
-							bool active2 = keyValuePair5.Value.eventType == RenriVo.Base.Event.BaseEvent.EventType.BONUS_TREASURE || keyValuePair5.Value.eventType == RenriVo.Base.Event.BaseEvent.EventType.FIRSTBONUS_TREASURE;
-							this.gemEventIcon.SetActive(active2);
-							if (active2)
+							bool isTreasureEvent = shopEventPair.Value.eventType == RenriVo.Base.Event.BaseEvent.EventType.BONUS_TREASURE || shopEventPair.Value.eventType == RenriVo.Base.Event.BaseEvent.EventType.FIRSTBONUS_TREASURE;
+							this.gemEventIcon.SetActive(isTreasureEvent);
+							if (isTreasureEvent)
 							{
 								break;
 							}
@@ -1418,30 +1418,30 @@ namespace RenriVo.GUI.Hud
 			}
 			if (this.battleEventIcon.activeSelf)
 			{
-				using (Dictionary<string, RenriVo.Base.Event.BaseEvent>.Enumerator enumerator6 = EventManager.instance.battleEvent.GetEnumerator())
+				using (Dictionary<string, RenriVo.Base.Event.BaseEvent>.Enumerator battleEventEnumerator = EventManager.instance.battleEvent.GetEnumerator())
 				{
-					while (enumerator6.MoveNext())
+					while (battleEventEnumerator.MoveNext())
 					{
-						KeyValuePair<string, RenriVo.Base.Event.BaseEvent> keyValuePair6 = enumerator6.Current;
-						if (keyValuePair6.Value.startTime < JWWW.instance.serverTimestamp.GetCurrentServerTimestamp() && keyValuePair6.Value.endTime > JWWW.instance.serverTimestamp.GetCurrentServerTimestamp())
+						KeyValuePair<string, RenriVo.Base.Event.BaseEvent> battleEventPair = battleEventEnumerator.Current;
+						if (battleEventPair.Value.startTime < JWWW.instance.serverTimestamp.GetCurrentServerTimestamp() && battleEventPair.Value.endTime > JWWW.instance.serverTimestamp.GetCurrentServerTimestamp())
 						{
-							if (keyValuePair6.Value.eventType == RenriVo.Base.Event.BaseEvent.EventType.BONUS_ATTACK)
+							if (battleEventPair.Value.eventType == RenriVo.Base.Event.BaseEvent.EventType.BONUS_ATTACK)
 							{
-								RenriVo.Base.Event.BonusAttack bonusAttack = keyValuePair6.Value as RenriVo.Base.Event.BonusAttack;
+								RenriVo.Base.Event.BonusAttack bonusAttack = battleEventPair.Value as RenriVo.Base.Event.BonusAttack;
 								// The label shows the highest of the gold, nectar and aether
 								// rates. Example: 20, 50 and 30 give 50.
 								if (bonusAttack.products.ContainsKey("GOLD") || bonusAttack.products.ContainsKey("NECTAR") || bonusAttack.products.ContainsKey("AETHER"))
 								{
-									int rate = EventManager.instance.GetAppliedEvent(RenriVo.Base.Event.BaseEvent.EventType.BONUS_ATTACK, false, "GOLD", 1).rate;
-									int rate2 = EventManager.instance.GetAppliedEvent(RenriVo.Base.Event.BaseEvent.EventType.BONUS_ATTACK, false, "NECTAR", 1).rate;
-									int rate3 = EventManager.instance.GetAppliedEvent(RenriVo.Base.Event.BaseEvent.EventType.BONUS_ATTACK, false, "AETHER", 1).rate;
-									int rate4 = Mathf.Max(new int[]
+									int goldRate = EventManager.instance.GetAppliedEvent(RenriVo.Base.Event.BaseEvent.EventType.BONUS_ATTACK, false, "GOLD", 1).rate;
+									int nectarRate = EventManager.instance.GetAppliedEvent(RenriVo.Base.Event.BaseEvent.EventType.BONUS_ATTACK, false, "NECTAR", 1).rate;
+									int aetherRate = EventManager.instance.GetAppliedEvent(RenriVo.Base.Event.BaseEvent.EventType.BONUS_ATTACK, false, "AETHER", 1).rate;
+									int maxRate = Mathf.Max(new int[]
 									{
-										rate,
-										rate2,
-										rate3
+										goldRate,
+										nectarRate,
+										aetherRate
 									});
-									this.battleEventLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.AttackEvent_GoldNectarBonus), rate4);
+									this.battleEventLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.AttackEvent_GoldNectarBonus), maxRate);
 								}
 								else if (bonusAttack.products.ContainsKey("HEROEXP"))
 								{
@@ -1451,14 +1451,14 @@ namespace RenriVo.GUI.Hud
 								// going, so a later active event can overwrite their text.
 								break;
 							}
-							if (keyValuePair6.Value.eventType == RenriVo.Base.Event.BaseEvent.EventType.DISCOUNT_INSTANTATTACK)
+							if (battleEventPair.Value.eventType == RenriVo.Base.Event.BaseEvent.EventType.DISCOUNT_INSTANTATTACK)
 							{
-								RenriVo.Base.Event.DiscountInstantAttack discountInstantAttack = keyValuePair6.Value as RenriVo.Base.Event.DiscountInstantAttack;
+								RenriVo.Base.Event.DiscountInstantAttack discountInstantAttack = battleEventPair.Value as RenriVo.Base.Event.DiscountInstantAttack;
 								this.battleEventLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.BattleResultWindow_instantCompleteDiscount), discountInstantAttack.rate);
 							}
-							else if (keyValuePair6.Value.eventType == RenriVo.Base.Event.BaseEvent.EventType.DISCOUNT_WINNINGSTREAKRETRY)
+							else if (battleEventPair.Value.eventType == RenriVo.Base.Event.BaseEvent.EventType.DISCOUNT_WINNINGSTREAKRETRY)
 							{
-								RenriVo.Base.Event.DiscountWinningStreakRetry discountWinningStreakRetry = keyValuePair6.Value as RenriVo.Base.Event.DiscountWinningStreakRetry;
+								RenriVo.Base.Event.DiscountWinningStreakRetry discountWinningStreakRetry = battleEventPair.Value as RenriVo.Base.Event.DiscountWinningStreakRetry;
 								this.battleEventLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.BattleWindow_WinningStreakDiscount), discountWinningStreakRetry.rate);
 							}
 						}
