@@ -337,16 +337,16 @@ namespace RenriVo.GUI.Hud
 		/// </summary>
 		public void StartBattleTime()
 		{
-			long num = ConfigDataTable.instance.hadesMissionTime;
+			long countdownTime = ConfigDataTable.instance.hadesMissionTime;
 			if (currentRemainingTime > 0)
 			{
-				num = currentRemainingTime;
+				countdownTime = currentRemainingTime;
 			}
 			// An existing timer is kept, so calling this twice does not restart the countdown.
 			if (!TimerManager.instance.IsTimerExist(attackEndTimerKey))
 			{
 				// TimeOver on the mission controller runs when the countdown reaches zero.
-				TimerManager.instance.AddTimerItem(TimerManager.TimerType.LocalGameTime, attackEndTimerKey, Main.instance.hadesMissionController.TimeOver, null, num);
+				TimerManager.instance.AddTimerItem(TimerManager.TimerType.LocalGameTime, attackEndTimerKey, Main.instance.hadesMissionController.TimeOver, null, countdownTime);
 			}
 			remainTimeGo.gameObject.SetActive(true);
 		}
@@ -498,8 +498,7 @@ namespace RenriVo.GUI.Hud
 			{
 				_attackDeploybuttons.Clear();
 				AttackDeployButton[] componentsInChildren = deploybuttonsUiGrid.GetComponentsInChildren<AttackDeployButton>();
-				AttackDeployButton[] array = componentsInChildren;
-				foreach (AttackDeployButton attackDeployButton in array)
+				foreach (AttackDeployButton attackDeployButton in componentsInChildren)
 				{
 					if (attackDeployButton.gameObject.activeSelf)
 					{
@@ -564,9 +563,9 @@ namespace RenriVo.GUI.Hud
 			destroyedRateBar.sliderValue = 0f;
 			InitSkillButton();
 			InitSkillEffect();
-			bool flag = Main.instance.hadesMissionController.IsFeverMode();
-			feverEffectGo.SetActive(flag);
-			if (flag)
+			bool isFeverMode = Main.instance.hadesMissionController.IsFeverMode();
+			feverEffectGo.SetActive(isFeverMode);
+			if (isFeverMode)
 			{
 				StartCoroutine(UpdateFeverMode());
 			}
@@ -609,8 +608,7 @@ namespace RenriVo.GUI.Hud
 		public long GetTotalPlayTime()
 		{
 			long hadesMissionTime = ConfigDataTable.instance.hadesMissionTime;
-			long num = currentRemainingTime;
-			return hadesMissionTime - num;
+			return hadesMissionTime - currentRemainingTime;
 		}
 
 		private void UpdateProgressUI()
@@ -871,21 +869,21 @@ namespace RenriVo.GUI.Hud
 		public void ChangeActiveSkillButton(HeroObject heroObject)
 		{
 			// Falls back to slot 0 when the hero is not in the temple list.
-			int num = 0;
+			int slotIndex = 0;
 			List<HeroObject> heroObjectsInHeroTemple = Main.instance.currentBattleController.heroObjectsInHeroTemple;
 			for (int i = 0; i < heroObjectsInHeroTemple.Count; i++)
 			{
 				if (heroObject.id == heroObjectsInHeroTemple[i].id)
 				{
-					num = i;
+					slotIndex = i;
 					break;
 				}
 			}
-			if (skillIconSprite[num] != null)
+			if (skillIconSprite[slotIndex] != null)
 			{
-				skillIconSprite[num].mainTexture = heroObject.currentHeroActiveSkillTable.iconTexture;
-				skillIconSprite[num].transform.localPosition = new Vector3(0f, 0f, -1f);
-				skillIconSprite[num].MakePixelPerfect();
+				skillIconSprite[slotIndex].mainTexture = heroObject.currentHeroActiveSkillTable.iconTexture;
+				skillIconSprite[slotIndex].transform.localPosition = new Vector3(0f, 0f, -1f);
+				skillIconSprite[slotIndex].MakePixelPerfect();
 			}
 		}
 
@@ -1380,13 +1378,13 @@ namespace RenriVo.GUI.Hud
 			{
 				if (skillCooltimeImage[i].gameObject.activeSelf && Main.instance.currentBattleController.heroObjectsInHeroTemple[i].isAlive)
 				{
-					long num = (long)Main.instance.currentBattleController.heroObjectsInHeroTemple[i].currentHeroActiveSkillTable.coolTime * 1000;
+					long skillCoolTime = (long)Main.instance.currentBattleController.heroObjectsInHeroTemple[i].currentHeroActiveSkillTable.coolTime * 1000;
 					long remainingTime = TimerManager.instance.GetRemainingTime(GetSkillTimerKey(Main.instance.currentBattleController.heroObjectsInHeroTemple[i].id));
 					if (remainingTime > 0)
 					{
 						// Fill shrinks from 1 to 0. Example: 3000 ms left of a 12 s cooldown gives
 						// 0.25.
-						skillCooltimeImage[i].fillAmount = (float)remainingTime / (float)num;
+						skillCooltimeImage[i].fillAmount = (float)remainingTime / (float)skillCoolTime;
 						skillCooltimeLabels[i].gameObject.SetActive(true);
 						skillCooltimeLabels[i].text = AssistantSystem.J.JWWW.instance.serverTimestamp.GetRemainingTimeToShortString(remainingTime, false);
 						continue;
@@ -1405,28 +1403,28 @@ namespace RenriVo.GUI.Hud
 		{
 			if (TimerManager.instance.IsTimerExist(GetReviveNectarTroopCoolTimerkey()))
 			{
-				long num = 0L;
-				long num2 = 0L;
-				num = ConfigDataTable.instance.hadesMissionTroopReviveCoolTime * 1000;
-				num2 = TimerManager.instance.GetRemainingTime(GetReviveNectarTroopCoolTimerkey());
+				long nectarCoolTime = 0L;
+				long nectarRemainingTime = 0L;
+				nectarCoolTime = ConfigDataTable.instance.hadesMissionTroopReviveCoolTime * 1000;
+				nectarRemainingTime = TimerManager.instance.GetRemainingTime(GetReviveNectarTroopCoolTimerkey());
 				// After the timer ends the fill is left as is; the cooldown callback clears it,
 				// while the 5000 ms lock timer has none.
-				if (num2 > 0)
+				if (nectarRemainingTime > 0)
 				{
-					reviveTroopSprite[0].fillAmount = (float)num2 / (float)num;
+					reviveTroopSprite[0].fillAmount = (float)nectarRemainingTime / (float)nectarCoolTime;
 				}
 			}
 			if (!TimerManager.instance.IsTimerExist(GetReviveAetherTroopCoolTimerkey()))
 			{
 				return;
 			}
-			long num3 = 0L;
-			long num4 = 0L;
-			num3 = ConfigDataTable.instance.hadesMissionTroopReviveCoolTime * 1000;
-			num4 = TimerManager.instance.GetRemainingTime(GetReviveAetherTroopCoolTimerkey());
-			if (num4 > 0)
+			long aetherCoolTime = 0L;
+			long aetherRemainingTime = 0L;
+			aetherCoolTime = ConfigDataTable.instance.hadesMissionTroopReviveCoolTime * 1000;
+			aetherRemainingTime = TimerManager.instance.GetRemainingTime(GetReviveAetherTroopCoolTimerkey());
+			if (aetherRemainingTime > 0)
 			{
-				reviveTroopSprite[1].fillAmount = (float)num4 / (float)num3;
+				reviveTroopSprite[1].fillAmount = (float)aetherRemainingTime / (float)aetherCoolTime;
 			}
 		}
 
