@@ -550,18 +550,18 @@ namespace RenriVo.GUI.Components
         /// </summary>
         public void SetColor(GameObject go, Color color)
         {
-            UISprite[] componentsInChildren = go.GetComponentsInChildren<UISprite>(true);
-            foreach (UISprite uisprite in componentsInChildren)
+            UISprite[] sprites = go.GetComponentsInChildren<UISprite>(true);
+            foreach (UISprite uisprite in sprites)
             {
                 uisprite.color = color;
             }
-            UILabel[] componentsInChildren2 = go.GetComponentsInChildren<UILabel>(true);
-            foreach (UILabel uilabel in componentsInChildren2)
+            UILabel[] labels = go.GetComponentsInChildren<UILabel>(true);
+            foreach (UILabel uilabel in labels)
             {
                 uilabel.color = color;
             }
-            UITexture[] componentsInChildren3 = go.GetComponentsInChildren<UITexture>(true);
-            foreach (UITexture uitexture in componentsInChildren3)
+            UITexture[] textures = go.GetComponentsInChildren<UITexture>(true);
+            foreach (UITexture uitexture in textures)
             {
                 uitexture.color = color;
             }
@@ -917,28 +917,28 @@ namespace RenriVo.GUI.Components
             // upgrade popup directly until they reach max level.
             if (this._heroEquipmentObject.isWing)
             {
-                HeroEquipmentUnequipPopup.InitArguments initArguments = new HeroEquipmentUnequipPopup.InitArguments();
-                initArguments.heroEquipmentObject = this._heroEquipmentObject;
-                initArguments.isWeapon = false;
-                initArguments.heroId = this._heroObject.id;
-                HeroEquipmentUpgradePopup.InitArguments initArguments2 = new HeroEquipmentUpgradePopup.InitArguments();
-                initArguments2.heroEquipmentObject = this._heroEquipmentObject;
-                initArguments2.itemId = this._itemId;
-                initArguments2.heroId = this._heroObject.id;
-                HeroEquipmentManagePopup.InitArguments initArguments3 = new HeroEquipmentManagePopup.InitArguments();
-                initArguments3.disarmInitArgs = initArguments;
-                initArguments3.upgradeInitArgs = initArguments2;
-                initArguments3.buttonLayout = HeroEquipmentManagePopup.ButtonLayout.WingTwoButtons;
-                initArguments3.inventoryId = this._itemId;
-                PopupManager.instance.Enqueue<HeroEquipmentManagePopup>(initArguments3, BasePopup.PopupType.NORMAL);
+                HeroEquipmentUnequipPopup.InitArguments unequipInitArgs = new HeroEquipmentUnequipPopup.InitArguments();
+                unequipInitArgs.heroEquipmentObject = this._heroEquipmentObject;
+                unequipInitArgs.isWeapon = false;
+                unequipInitArgs.heroId = this._heroObject.id;
+                HeroEquipmentUpgradePopup.InitArguments upgradeInitArgs = new HeroEquipmentUpgradePopup.InitArguments();
+                upgradeInitArgs.heroEquipmentObject = this._heroEquipmentObject;
+                upgradeInitArgs.itemId = this._itemId;
+                upgradeInitArgs.heroId = this._heroObject.id;
+                HeroEquipmentManagePopup.InitArguments manageInitArgs = new HeroEquipmentManagePopup.InitArguments();
+                manageInitArgs.disarmInitArgs = unequipInitArgs;
+                manageInitArgs.upgradeInitArgs = upgradeInitArgs;
+                manageInitArgs.buttonLayout = HeroEquipmentManagePopup.ButtonLayout.WingTwoButtons;
+                manageInitArgs.inventoryId = this._itemId;
+                PopupManager.instance.Enqueue<HeroEquipmentManagePopup>(manageInitArgs, BasePopup.PopupType.NORMAL);
                 return;
             }
             if (!this._heroEquipmentObject.isMaxUpgradeLevel)
             {
-                HeroEquipmentUpgradePopup.InitArguments initArguments4 = new HeroEquipmentUpgradePopup.InitArguments();
-                initArguments4.heroEquipmentObject = this._heroEquipmentObject;
-                initArguments4.itemId = this._itemId;
-                PopupManager.instance.Enqueue<HeroEquipmentUpgradePopup>(initArguments4, BasePopup.PopupType.NORMAL);
+                HeroEquipmentUpgradePopup.InitArguments upgradeInitArgs = new HeroEquipmentUpgradePopup.InitArguments();
+                upgradeInitArgs.heroEquipmentObject = this._heroEquipmentObject;
+                upgradeInitArgs.itemId = this._itemId;
+                PopupManager.instance.Enqueue<HeroEquipmentUpgradePopup>(upgradeInitArgs, BasePopup.PopupType.NORMAL);
                 return;
             }
             NguiController.instance.SystemMessage(LocalizationTable.instance.GetString(LocalizationType.Item_NoMoreUpgrade), 5f);
