@@ -231,8 +231,7 @@ namespace RenriVo.GUI
 			remainingTimeLabel.text = AssistantSystem.J.JWWW.instance.serverTimestamp.GetRemainingTimeToString(remainTime);
 			// The finish price is recalculated from the remaining time on every label refresh, so
 			// it drops as the countdown runs.
-			int num = Main.instance.myPlayerDataManager.playerData.basicData.CalculateGemByTime(remainTime);
-			finishCostLabel.text = num.ToString();
+			finishCostLabel.text = Main.instance.myPlayerDataManager.playerData.basicData.CalculateGemByTime(remainTime).ToString();
 		}
 
 		/// <summary>
@@ -359,10 +358,10 @@ namespace RenriVo.GUI
 			// no finish is sent.
 			if (_bgResearchableMultiSearchObject.isResearching)
 			{
-				int num = (int)arg;
+				int slotNum = (int)arg;
 				// The immediate-finish action is logged before the slot is finished locally.
-				NetworkManager.instance.RequestActionLogMultiSearchResearchImmediate(num);
-				if (num == 1)
+				NetworkManager.instance.RequestActionLogMultiSearchResearchImmediate(slotNum);
+				if (slotNum == 1)
 				{
 					_bgLaboratory.FinishMainSlotResearch(ResearchType.MULTISEARCH);
 				}

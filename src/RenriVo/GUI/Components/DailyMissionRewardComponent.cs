@@ -47,31 +47,31 @@ namespace RenriVo.GUI.Components
 			{
 				// An empty path means an unknown productId, and the texture then keeps whatever
 				// the component showed before.
-				string text = string.Empty;
+				string texturePath = string.Empty;
 				switch (reward.productId)
 				{
 				case "1":
-					text = "GUIImages/HeroExpStone/heroexpstone_lv1";
+					texturePath = "GUIImages/HeroExpStone/heroexpstone_lv1";
 					break;
 				case "2":
-					text = "GUIImages/HeroExpStone/heroexpstone_lv2";
+					texturePath = "GUIImages/HeroExpStone/heroexpstone_lv2";
 					break;
 				case "3":
-					text = "GUIImages/HeroExpStone/heroexpstone_lv3";
+					texturePath = "GUIImages/HeroExpStone/heroexpstone_lv3";
 					break;
 				case "4":
-					text = "GUIImages/HeroExpStone/heroexpstone_lv4";
+					texturePath = "GUIImages/HeroExpStone/heroexpstone_lv4";
 					break;
 				case "5":
-					text = "GUIImages/HeroExpStone/heroexpstone_lv5";
+					texturePath = "GUIImages/HeroExpStone/heroexpstone_lv5";
 					break;
 				case "6":
-					text = "GUIImages/HeroExpStone/heroexpstone_lv6";
+					texturePath = "GUIImages/HeroExpStone/heroexpstone_lv6";
 					break;
 				}
-				if (!string.IsNullOrEmpty(text))
+				if (!string.IsNullOrEmpty(texturePath))
 				{
-					this.rewardTexture.mainTexture = ResourceManager.instance.LoadResource<Texture2D>(text);
+					this.rewardTexture.mainTexture = ResourceManager.instance.LoadResource<Texture2D>(texturePath);
 				}
 				this.backgroundSprite.gameObject.SetActive(false);
 				break;
