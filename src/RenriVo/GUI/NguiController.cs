@@ -675,10 +675,10 @@ namespace RenriVo.GUI
 			{
 				if( _hadesMissionHud == null )
 				{
-					Transform hadesMissionHud2 = _hud.Find("hadesMission Hud");
-					if( hadesMissionHud2 != null )
+					Transform hadesMissionHudTransform = _hud.Find("hadesMission Hud");
+					if( hadesMissionHudTransform != null )
 					{
-						_hadesMissionHud = hadesMissionHud2.gameObject;
+						_hadesMissionHud = hadesMissionHudTransform.gameObject;
 					}
 					else
 					{

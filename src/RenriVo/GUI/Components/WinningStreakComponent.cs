@@ -252,12 +252,12 @@ namespace RenriVo.GUI.Components
 				rewardLabel.text  = string.Format(heroEquipmentVoucherTableWing.inboxName, _winningStreakRewardTable.resourceAmount.ToString("#,0"));
 				break;
 			case InboxItemType.HERO_VOUCHER:
-				HeroSummonVoucherTable heroSummonVoucherTable2 = HeroTable.instance.GetHeroSummonVoucherTable(_winningStreakRewardTable.resourceId);
-				if (heroSummonVoucherTable2 == null)
+				HeroSummonVoucherTable heroVoucherTable = HeroTable.instance.GetHeroSummonVoucherTable(_winningStreakRewardTable.resourceId);
+				if (heroVoucherTable == null)
 					return;
-				rewardTexture.mainTexture = heroSummonVoucherTable2.thumbnail;
+				rewardTexture.mainTexture = heroVoucherTable.thumbnail;
 				rewardGradeSprite.spriteName = "TicketBaseBig_Resource";
-				rewardLabel.text = heroSummonVoucherTable2.inboxName;
+				rewardLabel.text = heroVoucherTable.inboxName;
 				break;
 			}
 		}
