@@ -1264,14 +1264,14 @@ namespace RenriVo.GUI.Hud
 			this._newBgObjectCount = 0;
 			this.buyableBgTypes = new Dictionary<ShopTable.ShopCategory, int>();
 			Dictionary<string, ShopTable.ShopItem> shopItems = ShopTable.instance.shopItems;
-			foreach (KeyValuePair<string, ShopTable.ShopItem> keyValuePair in shopItems)
+			foreach (KeyValuePair<string, ShopTable.ShopItem> shopItemPair in shopItems)
 			{
-				ShopTable.ShopCategory category = keyValuePair.Value.category;
-				if (keyValuePair.Value.productType != ShopTable.ProductType.BG || category == ShopTable.ShopCategory.MISSION || category == ShopTable.ShopCategory.DECORATION || keyValuePair.Value.shopCode != 1)
+				ShopTable.ShopCategory category = shopItemPair.Value.category;
+				if (shopItemPair.Value.productType != ShopTable.ProductType.BG || category == ShopTable.ShopCategory.MISSION || category == ShopTable.ShopCategory.DECORATION || shopItemPair.Value.shopCode != 1)
 				{
 					continue;
 				}
-				BgType bgType = BgTable.instance.bgProductTables[keyValuePair.Value.productId].bgType;
+				BgType bgType = BgTable.instance.bgProductTables[shopItemPair.Value.productId].bgType;
 				// Cap minus owned. Example: cap 4, own 1 gives 3. A negative result is not
 				// filtered out, so it lowers the totals.
 				int buyableCount = bgCountTable.bgCount[(int)bgType] - bgData.GetBgTypeCount(bgType);
@@ -1535,23 +1535,23 @@ namespace RenriVo.GUI.Hud
 		/// </summary>
 		public void SetSpecialMissionIcon()
 		{
-			using (Dictionary<string, RenriVo.Base.Event.BaseEvent>.Enumerator enumerator = EventManager.instance.buildModeEvent.GetEnumerator())
+			using (Dictionary<string, RenriVo.Base.Event.BaseEvent>.Enumerator buildModeEventEnumerator = EventManager.instance.buildModeEvent.GetEnumerator())
 			{
-				while (enumerator.MoveNext())
+				while (buildModeEventEnumerator.MoveNext())
 				{
-					KeyValuePair<string, RenriVo.Base.Event.BaseEvent> keyValuePair = enumerator.Current;
-					if (keyValuePair.Value.eventType == RenriVo.Base.Event.BaseEvent.EventType.MISSION_DEFENSE)
+					KeyValuePair<string, RenriVo.Base.Event.BaseEvent> buildModeEventPair = buildModeEventEnumerator.Current;
+					if (buildModeEventPair.Value.eventType == RenriVo.Base.Event.BaseEvent.EventType.MISSION_DEFENSE)
 					{
-						string missionEventId = (keyValuePair.Value as RenriVo.Base.Event.MissionDefense).missionEventId;
+						string missionEventId = (buildModeEventPair.Value as RenriVo.Base.Event.MissionDefense).missionEventId;
 						if (Player.Mission.MissionTable.instance.IsSpecialMissionExistsForMissionEventId(missionEventId))
 						{
-							if (keyValuePair.Value.startTime < JWWW.instance.serverTimestamp.GetCurrentServerTimestamp() && keyValuePair.Value.endTime > JWWW.instance.serverTimestamp.GetCurrentServerTimestamp())
+							if (buildModeEventPair.Value.startTime < JWWW.instance.serverTimestamp.GetCurrentServerTimestamp() && buildModeEventPair.Value.endTime > JWWW.instance.serverTimestamp.GetCurrentServerTimestamp())
 							{
 								this.specialDefenseGo.SetActive(true);
 								this.specialDefenseEffect.SetActive(true);
 								this.specialDefenseRemainingLabel.enabled = true;
 								this.specialDefenseLabel.enabled = true;
-								this._missionDefenseEvent = (keyValuePair.Value as RenriVo.Base.Event.MissionDefense);
+								this._missionDefenseEvent = (buildModeEventPair.Value as RenriVo.Base.Event.MissionDefense);
 								break;
 							}
 						}
