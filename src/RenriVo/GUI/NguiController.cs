@@ -2902,13 +2902,13 @@ namespace RenriVo.GUI
 			// frame.
 			switch( equipmentProduct.grade )
 			{
-			case 1:
+			case HeroEquipmentData.EquipmentGrade.BAD:
 				itemBackgroundSprite.spriteName = "TicketBaseBig_Bad";
 				break;
-			case 2:
+			case HeroEquipmentData.EquipmentGrade.GOOD:
 				itemBackgroundSprite.spriteName = "TicketBaseBig_Good";
 				break;
-			case 3:
+			case HeroEquipmentData.EquipmentGrade.BEST:
 				itemBackgroundSprite.spriteName = "TicketBaseBig_Best";
 				break;
 			default:
@@ -2932,13 +2932,13 @@ namespace RenriVo.GUI
 			itemTexture.mainTexture = equipmentVoucher.thumbnail;
 			switch( equipmentVoucher.equipmentGrade )
 			{
-			case 1:
+			case HeroEquipmentData.EquipmentGrade.BAD:
 				itemBackgroundSprite.spriteName = "TicketBaseBig_Bad";
 				break;
-			case 2:
+			case HeroEquipmentData.EquipmentGrade.GOOD:
 				itemBackgroundSprite.spriteName = "TicketBaseBig_Good";
 				break;
-			case 3:
+			case HeroEquipmentData.EquipmentGrade.BEST:
 				itemBackgroundSprite.spriteName = "TicketBaseBig_Best";
 				break;
 			default:

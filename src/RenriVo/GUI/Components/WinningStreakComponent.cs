@@ -195,13 +195,13 @@ namespace RenriVo.GUI.Components
 					int grade = heroEquipmentVoucherTable.equipmentGrade;
 					switch(grade)
 					{
-					case 1:
+					case HeroEquipmentData.EquipmentGrade.BAD:
 						rewardGradeSprite.spriteName = "TicketBaseBig_Bad";
 						break;
-					case 2:
+					case HeroEquipmentData.EquipmentGrade.GOOD:
 						rewardGradeSprite.spriteName = "TicketBaseBig_Good";
 						break;
-					case 3:
+					case HeroEquipmentData.EquipmentGrade.BEST:
 						rewardGradeSprite.spriteName = "TicketBaseBig_Best";
 						break;
 					default:
@@ -272,13 +272,13 @@ namespace RenriVo.GUI.Components
 				
 				switch(equipmentVoucherTable.equipmentGrade)
 				{
-				case 1:
+				case HeroEquipmentData.EquipmentGrade.BAD:
 					itemBackgroundSprite.spriteName = "TicketBaseBig_Bad";
 					break;
-				case 2:
+				case HeroEquipmentData.EquipmentGrade.GOOD:
 					itemBackgroundSprite.spriteName = "TicketBaseBig_Good";
 					break;
-				case 3:
+				case HeroEquipmentData.EquipmentGrade.BEST:
 					itemBackgroundSprite.spriteName = "TicketBaseBig_Best";
 					break;
 				default:

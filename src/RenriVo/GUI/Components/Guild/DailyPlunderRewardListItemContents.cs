@@ -131,9 +131,9 @@ namespace RenriVo.GUI.Components.Guild {
 
             switch (voucherTable.equipmentGrade)
             {
-                case 1: csItemSprite.spriteName = "TicketBaseBig_Bad"; break;
-                case 2: csItemSprite.spriteName = "TicketBaseBig_Good"; break;
-                case 3: csItemSprite.spriteName = "TicketBaseBig_Best"; break;
+                case Player.Hero.HeroEquipmentData.EquipmentGrade.BAD: csItemSprite.spriteName = "TicketBaseBig_Bad"; break;
+                case Player.Hero.HeroEquipmentData.EquipmentGrade.GOOD: csItemSprite.spriteName = "TicketBaseBig_Good"; break;
+                case Player.Hero.HeroEquipmentData.EquipmentGrade.BEST: csItemSprite.spriteName = "TicketBaseBig_Best"; break;
             }
         }
         #endregion

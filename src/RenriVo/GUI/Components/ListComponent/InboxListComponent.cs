@@ -670,13 +670,13 @@ namespace RenriVo.GUI.Components.ListComponent
 			inboxItemTexture.mainTexture = heroEquipmentProductTable.thumbnail;
 			switch (heroEquipmentProductTable.grade)
 			{
-			case 1:
+			case HeroEquipmentData.EquipmentGrade.BAD:
 				inboxItemBackgroundSprite.spriteName = "TicketBaseBig_Bad";
 				break;
-			case 2:
+			case HeroEquipmentData.EquipmentGrade.GOOD:
 				inboxItemBackgroundSprite.spriteName = "TicketBaseBig_Good";
 				break;
-			case 3:
+			case HeroEquipmentData.EquipmentGrade.BEST:
 				inboxItemBackgroundSprite.spriteName = "TicketBaseBig_Best";
 				break;
 			default:
@@ -699,13 +699,13 @@ namespace RenriVo.GUI.Components.ListComponent
 			inboxItemTexture.mainTexture = heroEquipmentVoucherTable.thumbnail;
 			switch (heroEquipmentVoucherTable.equipmentGrade)
 			{
-			case 1:
+			case HeroEquipmentData.EquipmentGrade.BAD:
 				inboxItemBackgroundSprite.spriteName = "TicketBaseBig_Bad";
 				break;
-			case 2:
+			case HeroEquipmentData.EquipmentGrade.GOOD:
 				inboxItemBackgroundSprite.spriteName = "TicketBaseBig_Good";
 				break;
-			case 3:
+			case HeroEquipmentData.EquipmentGrade.BEST:
 				inboxItemBackgroundSprite.spriteName = "TicketBaseBig_Best";
 				break;
 			default:

@@ -88,13 +88,13 @@ namespace RenriVo.GUI.Components.Shop
 			// plain stroke base.
 			switch(productTable.grade)
 			{
-			case 1:
+			case HeroEquipmentData.EquipmentGrade.BAD:
 				resourceName = "TicketBaseBig_Bad";
 				break;
-			case 2:
+			case HeroEquipmentData.EquipmentGrade.GOOD:
 				resourceName = "TicketBaseBig_Good";
 				break;
-			case 3:
+			case HeroEquipmentData.EquipmentGrade.BEST:
 				resourceName = "TicketBaseBig_Best";
 				break;
 			default:
