@@ -856,7 +856,7 @@ namespace RenriVo.GUI
 			
 			if( _systemMessagePool.Count > 0 )
 			{
-				systemMessage = (SystemMessage)_systemMessagePool[0];
+				systemMessage = _systemMessagePool[0];
 				_systemMessagePool.Remove(systemMessage);
 				_activedSystemMessages.Add(systemMessage);
 			}
@@ -865,7 +865,7 @@ namespace RenriVo.GUI
 				// The pool is empty, so the oldest active message is taken back.
 				// DeactiveSystemMessage puts it in the pool, so it is removed from the pool again
 				// and added at the end of the active list, where it becomes the newest.
-				systemMessage = (SystemMessage)_activedSystemMessages[0];
+				systemMessage = _activedSystemMessages[0];
 				DeactiveSystemMessage(systemMessage);
 				_systemMessagePool.Remove(systemMessage);
 				_activedSystemMessages.Add(systemMessage);

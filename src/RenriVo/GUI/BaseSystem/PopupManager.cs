@@ -551,7 +551,7 @@ namespace RenriVo.GUI.BaseSystem
 
                 // Passing true includes inactive children, so hidden popups are registered too.
                 // When two popups share a type name, the first one found keeps the key.
-                BasePopup[] popupInChildren = transform.GetComponentsInChildren<BasePopup>(true) as BasePopup[];
+                BasePopup[] popupInChildren = transform.GetComponentsInChildren<BasePopup>(true);
                 foreach (BasePopup popup in popupInChildren)
                 {
                     if (!_windows.ContainsKey(popup.GetType().Name))

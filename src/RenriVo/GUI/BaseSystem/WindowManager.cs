@@ -170,7 +170,7 @@ namespace RenriVo.GUI.BaseSystem
             {
                 WindowContainer windowContainer = this._windowStack.ElementAt<WindowContainer>((this._windowStack.Count - 1));
                 BaseWindow window = GetWindowByType(windowContainer.windowType.Name) as BaseWindow;
-                BaseWindow target = (BaseWindow) this.GetWindow<T>();
+                BaseWindow target = this.GetWindow<T>();
                 // Pushing the window that is already on top changes nothing: the stored argument
                 // and Init are skipped and the caller gets null.
                 if (window == target)
@@ -196,7 +196,7 @@ namespace RenriVo.GUI.BaseSystem
                     }
                 }
             }
-            BaseWindow instance = (BaseWindow) this.GetWindow<T>();
+            BaseWindow instance = this.GetWindow<T>();
             instance.gameObject.SetActive(true);
             instance.Init(windowInitArg);
             instance.GetComponent<UIPanel>().Refresh();

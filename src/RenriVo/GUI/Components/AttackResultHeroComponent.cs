@@ -189,7 +189,7 @@ namespace RenriVo.GUI.Components
 				{
 					if (earnExpLabel != null)
 					{
-						earnExpLabel.text		= string.Format(_expLabelText, ((int)_expTweenTo).ToString("#,0"));
+						earnExpLabel.text		= string.Format(_expLabelText, _expTweenTo.ToString("#,0"));
 					}
 				}
 			}

@@ -250,16 +250,16 @@ namespace RenriVo.GUI.Components {
 			var history = _chatInfo.msg;
 			
 			if(history.Equals("join") == true) {
-				messageLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.GuildJoinUserWindow_JoinOnlyPresident), (string)_chatInfo.userInfo.nickName);
+				messageLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.GuildJoinUserWindow_JoinOnlyPresident), _chatInfo.userInfo.nickName);
 			}
 			else if(history.Equals("leave") == true) {
-				messageLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.GuildJoinUserWindow_LeaveOnlyPresident), (string)_chatInfo.userInfo.nickName);
+				messageLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.GuildJoinUserWindow_LeaveOnlyPresident), _chatInfo.userInfo.nickName);
 			}
 			else if(history.Equals("create") == true) {
 				messageLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.GuildJoinUserWindow_CreateOnlyPresident));
 			}
 			else if(history.Equals("kickout") == true) {
-				messageLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.GuildJoinUserWindow_KickoutOnlyPresident), (string)_chatInfo.userInfo.nickName);
+				messageLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.GuildJoinUserWindow_KickoutOnlyPresident), _chatInfo.userInfo.nickName);
 			}
 		}
 		
@@ -307,13 +307,13 @@ namespace RenriVo.GUI.Components {
 					messageLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.GuildJoinUserWindow_CreateOnlyPresident));
 					break;
 				case GuildMsgType.JOIN:
-					messageLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.GuildJoinUserWindow_JoinOnlyPresident), (string)_chatInfo.userInfo.nickName);
+					messageLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.GuildJoinUserWindow_JoinOnlyPresident), _chatInfo.userInfo.nickName);
 					break;
 				case GuildMsgType.LEAVE:
-					messageLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.GuildJoinUserWindow_LeaveOnlyPresident), (string)_chatInfo.userInfo.nickName);
+					messageLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.GuildJoinUserWindow_LeaveOnlyPresident), _chatInfo.userInfo.nickName);
 					break;
 				case GuildMsgType.KICKOUT:
-					messageLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.GuildJoinUserWindow_KickoutOnlyPresident), (string)_chatInfo.userInfo.nickName);
+					messageLabel.text = string.Format(LocalizationTable.instance.GetString(LocalizationType.GuildJoinUserWindow_KickoutOnlyPresident), _chatInfo.userInfo.nickName);
 					break;
 				case GuildMsgType.DONATE:
 					// Only one or two donation entries produce text; an empty list or three or

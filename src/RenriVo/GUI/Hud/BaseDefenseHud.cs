@@ -238,7 +238,7 @@ namespace RenriVo.GUI.Hud
                         // 12000 ms cool time gives 0.25.
                         skillCooltimeImage[i].fillAmount = (float) remainingTime/(float) coolTime;
                         skillCooltimeLabels[i].gameObject.SetActive(true);
-                        skillCooltimeLabels[i].text = JWWW.instance.serverTimestamp.GetRemainingTimeToShortString((long)remainingTime,false);
+                        skillCooltimeLabels[i].text = JWWW.instance.serverTimestamp.GetRemainingTimeToShortString(remainingTime,false);
                     }
                     else
                     {

@@ -88,7 +88,7 @@ namespace RenriVo.GUI.Components.ListComponent
                 case DailyLoginRewardType.HERO_VOUCHER: {
                         HeroSummonVoucherTable vacherTable = HeroTable.instance.GetHeroSummonVoucherTable(rewardTable.resourceId);
                         if( vacherTable != null ) {
-                            customTexture = (Texture2D)vacherTable.thumbnail;
+                            customTexture = vacherTable.thumbnail;
                             _tooltipText = vacherTable.inboxName;
                         }
                         break;
@@ -96,7 +96,7 @@ namespace RenriVo.GUI.Components.ListComponent
                 case DailyLoginRewardType.HERO_GIFT: {
                         HeroProductTable voucherProductTable = HeroTable.instance.GetHeroProductTableFromId(rewardTable.resourceId);
                         if (voucherProductTable != null) {
-                            customTexture = (Texture2D)voucherProductTable.heroResourceTable.heroFaceTexture;
+                            customTexture = voucherProductTable.heroResourceTable.heroFaceTexture;
                             dailyRewardItemBackgroundSpriteName = "TicketBaseBig_Resource";
                             _tooltipText = voucherProductTable.name;
 
@@ -107,7 +107,7 @@ namespace RenriVo.GUI.Components.ListComponent
                 case DailyLoginRewardType.ARMOR_VOUCHER: {
                         HeroEquipmentVoucherTable voucherEquipmentTable = HeroTable.instance.GetHeroEquipmentVoucherTable(rewardTable.resourceId);
                         if (voucherEquipmentTable != null && voucherEquipmentTable.thumbnail != null) {
-                            customTexture = (Texture2D)voucherEquipmentTable.thumbnail;
+                            customTexture = voucherEquipmentTable.thumbnail;
                             _tooltipText = voucherEquipmentTable.inboxName;
                         }
                         // A missing voucher table counts as grade 0; any grade other than BAD,
