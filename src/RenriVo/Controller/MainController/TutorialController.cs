@@ -141,7 +141,7 @@ namespace RenriVo.Controller.MainController
 				{
 					list.Add(componentsInChildren[i].gameObject.name);
 				}
-				List<TutorialConfiguration> list2 = new List<TutorialConfiguration>();
+				List<TutorialConfiguration> tableOrderedConfigs = new List<TutorialConfiguration>();
 				// Steps are queued in the table's enumeration order, not scene hierarchy order.
 				// Names in the table that have no TutorialConfiguration child in the scene are
 				// ignored.
@@ -149,38 +149,38 @@ namespace RenriVo.Controller.MainController
 				{
 					if (list.Contains(TutorialTable.instance.tutorialControlTable.ElementAt(j).Key))
 					{
-						Transform transform2 = this._tutorialSceneGo.transform.FindChild(TutorialTable.instance.tutorialControlTable.ElementAt(j).Key);
-						if (transform2 != null && transform2.GetComponent<TutorialConfiguration>() != null)
+						Transform configTransform = this._tutorialSceneGo.transform.FindChild(TutorialTable.instance.tutorialControlTable.ElementAt(j).Key);
+						if (configTransform != null && configTransform.GetComponent<TutorialConfiguration>() != null)
 						{
-							list2.Add(transform2.GetComponent<TutorialConfiguration>());
+							tableOrderedConfigs.Add(configTransform.GetComponent<TutorialConfiguration>());
 						}
 					}
 				}
-				string text = string.Empty;
+				string savedStepName = string.Empty;
 				if (this.IsTutorialInProgress())
 				{
 					this.isShowContinueTutorialPopup = true;
-					text = PlayerPrefs.GetString("TUTORIAL_PROGRESS");
+					savedStepName = PlayerPrefs.GetString("TUTORIAL_PROGRESS");
 				}
-				// Once the saved checkpoint step is found, flag stays true and every later step is
+				// Once the saved checkpoint step is found, checkpointFound stays true and every later step is
 				// queued normally; steps before it are switched off and dropped.
-				bool flag = false;
-				foreach (TutorialConfiguration tutorialConfiguration in list2)
+				bool checkpointFound = false;
+				foreach (TutorialConfiguration tutorialConfiguration in tableOrderedConfigs)
 				{
 					// On resume, the first queued entry is a synthetic action that waits for BUILD
 					// mode, followed by the checkpoint step itself. It therefore resumes at the
 					// step where the progress was saved, not the one after it.
-					if (!string.IsNullOrEmpty(text) && !flag)
+					if (!string.IsNullOrEmpty(savedStepName) && !checkpointFound)
 					{
 						// If the saved name matches no configured step, every step is skipped and
 						// the list stays empty. The first ActivateNextTutorial then goes straight
 						// to the nickname window.
-						if (!string.Equals(tutorialConfiguration.gameObject.name, text))
+						if (!string.Equals(tutorialConfiguration.gameObject.name, savedStepName))
 						{
 							tutorialConfiguration.gameObject.SetActive(false);
 							continue;
 						}
-						flag = true;
+						checkpointFound = true;
 						TutorialController.TutorialInfo item = default(TutorialController.TutorialInfo);
 						GameObject gameObject = new GameObject();
 						gameObject.AddComponent<TutorialActionOnEnterMode>();
@@ -199,9 +199,9 @@ namespace RenriVo.Controller.MainController
 					}
 					else
 					{
-						TutorialController.TutorialInfo item2 = default(TutorialController.TutorialInfo);
-						item2.tutorialAction = tutorialConfiguration.GetComponent<TutorialAction>();
-						this._tutorialInfoList.Add(item2);
+						TutorialController.TutorialInfo stepInfo = default(TutorialController.TutorialInfo);
+						stepInfo.tutorialAction = tutorialConfiguration.GetComponent<TutorialAction>();
+						this._tutorialInfoList.Add(stepInfo);
 						tutorialConfiguration.gameObject.SetActive(false);
 					}
 				}
@@ -209,10 +209,10 @@ namespace RenriVo.Controller.MainController
 				// any active object named in the table.
 				foreach (KeyValuePair<string, bool> keyValuePair in TutorialTable.instance.tutorialControlTable)
 				{
-					Transform transform3 = base.gameObject.transform.FindChild(keyValuePair.Key);
-					if (transform3 != null && transform3.gameObject.activeSelf)
+					Transform namedChild = base.gameObject.transform.FindChild(keyValuePair.Key);
+					if (namedChild != null && namedChild.gameObject.activeSelf)
 					{
-						transform3.gameObject.SetActive(false);
+						namedChild.gameObject.SetActive(false);
 					}
 				}
 			}
@@ -238,8 +238,7 @@ namespace RenriVo.Controller.MainController
 			Main.instance.myPlayerDataManager.playerData = this.myPlayerData;
 			if (this.IsTutorialInProgress())
 			{
-				Dictionary<string, object> dictionary2 = this.LoadPresetInProgress();
-				dictionary = dictionary2;
+				dictionary = this.LoadPresetInProgress();
 			}
 			this.myPlayerData.Deserialize(dictionary);
 			this.myPlayerData.ArrangeData();
@@ -538,45 +537,45 @@ namespace RenriVo.Controller.MainController
 				return;
 			}
 			Dictionary<string, object> dictionary = arg as Dictionary<string, object>;
-			string @string = dictionary.GetString("nickname");
-			bool @bool = dictionary.GetBool("useDefaultNickname");
+			string nickname = dictionary.GetString("nickname");
+			bool useDefaultNickname = dictionary.GetBool("useDefaultNickname");
 			// When useDefaultNickname is set, an empty name is allowed to reach the ban-word
 			// check, but a name of length 1 or longer than 16 is rejected. Otherwise the length
 			// must be 2 to 16.
-			if (@bool)
+			if (useDefaultNickname)
 			{
-				if (!string.IsNullOrEmpty(@string) && @string.Length < 2)
+				if (!string.IsNullOrEmpty(nickname) && nickname.Length < 2)
 				{
 					this._nicknameAskWindow.OpenNicknameErrorPopup(ServerErrorType.NIcknameOutofRange, null);
 					return;
 				}
-				if (@string.Length > 16)
+				if (nickname.Length > 16)
 				{
 					this._nicknameAskWindow.OpenNicknameErrorPopup(ServerErrorType.NIcknameOutofRange, null);
 					return;
 				}
 			}
-			else if (string.IsNullOrEmpty(@string) || @string.Length < 2 || @string.Length > 16)
+			else if (string.IsNullOrEmpty(nickname) || nickname.Length < 2 || nickname.Length > 16)
 			{
 				this._nicknameAskWindow.OpenNicknameErrorPopup(ServerErrorType.NIcknameOutofRange, null);
 				return;
 			}
 			string errorMsgLocKey = string.Empty;
-			if (!BanWordsTable.instance.IsValidNickname(@string, out errorMsgLocKey))
+			if (!BanWordsTable.instance.IsValidNickname(nickname, out errorMsgLocKey))
 			{
 				this._nicknameAskWindow.OpenNicknameErrorPopup(ServerErrorType.NicknameBannedWord, errorMsgLocKey);
 				return;
 			}
-			NetworkManager.instance.RequestTutorialEnd(@string, new TutorialController.TutorialEndResultDelegate(this.ResponseTutorialEnd));
+			NetworkManager.instance.RequestTutorialEnd(nickname, new TutorialController.TutorialEndResultDelegate(this.ResponseTutorialEnd));
 		}
 
 		private void ResponseTutorialEnd(object pData)
 		{
 			Dictionary<string, object> dictionary = pData as Dictionary<string, object>;
-			bool @bool = dictionary.GetBool("isSuccess");
+			bool isSuccess = dictionary.GetBool("isSuccess");
 			if (this._nicknameAskWindow != null)
 			{
-				if (@bool)
+				if (isSuccess)
 				{
 					this._nicknameAskWindow.OpenNicknameConfirmPopup(new NicknameAskWindow.ConfirmButtonClickedDelegate(this.OnClickNicknameConfirmed));
 					// The checkpoint is cleared only after the server accepts the nickname, so a
@@ -590,12 +589,12 @@ namespace RenriVo.Controller.MainController
 				else
 				{
 					// If the response has no errorcode, code 0 is passed to the error popup.
-					int num = 0;
+					int errorCode = 0;
 					if (dictionary.ContainsKey("errorcode"))
 					{
-						num = dictionary.GetInt("errorcode");
+						errorCode = dictionary.GetInt("errorcode");
 					}
-					this._nicknameAskWindow.OpenNicknameErrorPopup((ServerErrorType)num, null);
+					this._nicknameAskWindow.OpenNicknameErrorPopup((ServerErrorType)errorCode, null);
 				}
 			}
 		}
@@ -622,18 +621,18 @@ namespace RenriVo.Controller.MainController
 				// The user id is copied into the read-all data before it is passed on through the
 				// build mode exit.
 				data["uid"] = this.myPlayerData.userId;
-				Dictionary<string, object> dictionary = new Dictionary<string, object>();
-				dictionary.Add("PLAYER_DATA", data);
-				dictionary.Add("IS_ZOOM", false);
-				Main.instance.buildController.Exit(Main.GameModeType.BUILD, dictionary);
+				Dictionary<string, object> paramDic = new Dictionary<string, object>();
+				paramDic.Add("PLAYER_DATA", data);
+				paramDic.Add("IS_ZOOM", false);
+				Main.instance.buildController.Exit(Main.GameModeType.BUILD, paramDic);
 			}
 			else if (Main.instance.gameMode == Main.GameModeType.ATTACK_MISSION)
 			{
 				Main.instance.buildController.useWhiteInOutEffect = false;
-				Dictionary<string, object> dictionary2 = new Dictionary<string, object>();
-				dictionary2.Add("PLAYER_DATA", data);
-				dictionary2.Add("IS_ZOOM", false);
-				Main.instance.attackController.Exit(dictionary2);
+				Dictionary<string, object> paramDic = new Dictionary<string, object>();
+				paramDic.Add("PLAYER_DATA", data);
+				paramDic.Add("IS_ZOOM", false);
+				Main.instance.attackController.Exit(paramDic);
 			}
 			// Arms Update to finish teardown once build mode has loaded and zoomed.
 			this._checkBuildModeEnter = true;
@@ -691,17 +690,17 @@ namespace RenriVo.Controller.MainController
 		{
 			if (PlayerPrefs.HasKey("TUTORIAL_PROGRESS"))
 			{
-				string @string = PlayerPrefs.GetString("TUTORIAL_PROGRESS");
-				if (string.IsNullOrEmpty(@string))
+				string savedStepName = PlayerPrefs.GetString("TUTORIAL_PROGRESS");
+				if (string.IsNullOrEmpty(savedStepName))
 				{
 					return null;
 				}
 				string path = null;
-				if (@string == this.tutorialNameForPreset1)
+				if (savedStepName == this.tutorialNameForPreset1)
 				{
 					path = this.presetPath1;
 				}
-				else if (@string == this.tutorialNameForPreset2)
+				else if (savedStepName == this.tutorialNameForPreset2)
 				{
 					path = this.presetPath2;
 				}
@@ -744,12 +743,12 @@ namespace RenriVo.Controller.MainController
 		public HeroProductTable GetInitialHeroProductTableByCountry()
 		{
 			HeroProductTable heroProductTableFromId = null;
-			string text = UnityPluginManager.instance.GetMarketRegion();
-			bool flag = false;
+			string marketRegion = UnityPluginManager.instance.GetMarketRegion();
+			bool useGlobalRow = false;
 			HeroRegionTutorialTable heroRegionTutorialTable = null;
-			if (!string.IsNullOrEmpty(text))
+			if (!string.IsNullOrEmpty(marketRegion))
 			{
-				heroRegionTutorialTable = HeroTable.instance.GetHeroRegionTutorialTableFromId(text.ToLower());
+				heroRegionTutorialTable = HeroTable.instance.GetHeroRegionTutorialTableFromId(marketRegion.ToLower());
 				if (heroRegionTutorialTable != null)
 				{
 					if (!string.IsNullOrEmpty(heroRegionTutorialTable.heroProductId))
@@ -759,16 +758,16 @@ namespace RenriVo.Controller.MainController
 				}
 				else
 				{
-					flag = true;
+					useGlobalRow = true;
 				}
 			}
 			else
 			{
-				flag = true;
+				useGlobalRow = true;
 			}
 			// Falls back to the "global" row when the region is empty or has no row. A region row
 			// with an empty product id returns null and does not fall back.
-			if (flag)
+			if (useGlobalRow)
 			{
 				heroRegionTutorialTable = HeroTable.instance.GetHeroRegionTutorialTableFromId("global");
 				if (heroRegionTutorialTable != null)
@@ -782,12 +781,12 @@ namespace RenriVo.Controller.MainController
 		public HeroProductTable GetPowerHeroProductTableByCountry()
 		{
 			HeroProductTable heroProductTableFromId = null;
-			string text = UnityPluginManager.instance.GetMarketRegion();
-			bool flag = false;
+			string marketRegion = UnityPluginManager.instance.GetMarketRegion();
+			bool useGlobalRow = false;
 			HeroRegionTutorialTable heroRegionTutorialTable = null;
-			if (!string.IsNullOrEmpty(text))
+			if (!string.IsNullOrEmpty(marketRegion))
 			{
-				heroRegionTutorialTable = HeroTable.instance.GetHeroRegionTutorialTableFromId(text.ToLower());
+				heroRegionTutorialTable = HeroTable.instance.GetHeroRegionTutorialTableFromId(marketRegion.ToLower());
 				if (heroRegionTutorialTable != null)
 				{
 					// The check is on heroProductId, but the lookup uses powerHeroProductId.
@@ -798,14 +797,14 @@ namespace RenriVo.Controller.MainController
 				}
 				else
 				{
-					flag = true;
+					useGlobalRow = true;
 				}
 			}
 			else
 			{
-				flag = true;
+				useGlobalRow = true;
 			}
-			if (flag)
+			if (useGlobalRow)
 			{
 				heroRegionTutorialTable = HeroTable.instance.GetHeroRegionTutorialTableFromId("global");
 				if (heroRegionTutorialTable != null)
@@ -917,12 +916,12 @@ namespace RenriVo.Controller.MainController
 				if (!string.IsNullOrEmpty(text))
 				{
 					UILabel[] componentsInChildren = gameObject.GetComponentsInChildren<UILabel>(true);
-					UILabel[] array = componentsInChildren;
+					UILabel[] labels = componentsInChildren;
 					int i = 0;
-					while (i < array.Length)
+					while (i < labels.Length)
 					{
-						UILabel uilabel = array[i];
-						uilabel.text = text;
+						UILabel firstLabel = labels[i];
+						firstLabel.text = text;
 						break;
 					}
 				}
@@ -940,12 +939,12 @@ namespace RenriVo.Controller.MainController
 						}
 					}
 					UILabel[] componentsInChildren3 = gameObject.GetComponentsInChildren<UILabel>(true);
-					UILabel[] array2 = componentsInChildren3;
+					UILabel[] labels = componentsInChildren3;
 					int j = 0;
-					while (j < array2.Length)
+					while (j < labels.Length)
 					{
-						UILabel uilabel2 = array2[j];
-						uilabel2.text = string.Empty;
+						UILabel firstLabel = labels[j];
+						firstLabel.text = string.Empty;
 						break;
 					}
 				}
