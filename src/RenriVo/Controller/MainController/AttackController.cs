@@ -45,7 +45,7 @@ namespace RenriVo.Controller.MainController
             _presetHeroObjects = new List<HeroObject>();
             newTombsCreated = new List<BgObject>();
             _receivedRewardListForMission = new List<MissionReward>();
-            _revengeBattleId = -1;
+            _revengeBattleId = DEFAULT_BATTLE_LOG_ID;
             _myTrojanHorseId = string.Empty;
         }
 
@@ -205,9 +205,9 @@ namespace RenriVo.Controller.MainController
                 Main.instance.backButtonAction = null;
                 if (Main.instance.gameMode == Main.GameModeType.ATTACK)
                 {
-                    // A revenge battle (_revengeBattleId other than -1) always exits to the base,
+                    // A revenge battle (_revengeBattleId other than DEFAULT_BATTLE_LOG_ID) always exits to the base,
                     // even during a multi-search session.
-                    if(Main.instance.myPlayerDataManager.isMultiSearchAttack && _revengeBattleId == -1)
+                    if(Main.instance.myPlayerDataManager.isMultiSearchAttack && _revengeBattleId == DEFAULT_BATTLE_LOG_ID)
                     {
                         NetworkManager.instance.RequestMatchingEnd(MoveToMultiSearch, myPlayerData.enemyPlayerData.userId, _revengeBattleId);
                     }
@@ -623,7 +623,7 @@ namespace RenriVo.Controller.MainController
 
             // Multi-search and revenge battles use the plain attack-result request. Every other
             // PvP attack goes through the winning-streak result request.
-            if (Main.instance.myPlayerDataManager.isMultiSearchAttack || _revengeBattleId != -1)
+            if (Main.instance.myPlayerDataManager.isMultiSearchAttack || _revengeBattleId != DEFAULT_BATTLE_LOG_ID)
             {
                 NetworkManager.instance.RequestAttackResult(callback, revengeBattleId, eventId);
             }
@@ -714,7 +714,7 @@ namespace RenriVo.Controller.MainController
             myPlayerData.enemyPlayerData.troopData.EvacuateBuilders();
 
             // 복수전일 경우 리벤지 시작 API 호출
-            if (_revengeBattleId != -1)
+            if (_revengeBattleId != DEFAULT_BATTLE_LOG_ID)
             {
                 NetworkManager.instance.RequestRevengeStart(ResponseRevengeStart, _revengeBattleId);
             }
@@ -1101,7 +1101,7 @@ namespace RenriVo.Controller.MainController
 
         /// <summary>
         /// Per-battle state is reset here. _isSceneChangeAllowed goes back to true so Retreat and
-        /// Refresh work again, and _revengeBattleId returns to -1, which means not a revenge
+        /// Refresh work again, and _revengeBattleId returns to DEFAULT_BATTLE_LOG_ID, which means not a revenge
         /// battle.
         /// </summary>
         public override void Init()
@@ -1130,7 +1130,7 @@ namespace RenriVo.Controller.MainController
             _winBattle = false;
             isEndImmediately = false;
 
-            _revengeBattleId = -1;
+            _revengeBattleId = DEFAULT_BATTLE_LOG_ID;
 
             _isAcquiredStarRequestSent = false;
         }
@@ -3117,7 +3117,7 @@ namespace RenriVo.Controller.MainController
                 initArgs.destroyedRate = myPlayerData.enemyPlayerData.bgData.destroyedRate;
                 initArgs.starCount = myPlayerData.enemyPlayerData.bgData.starsFromBattle;
 
-                initArgs.isRevengeBattle = _revengeBattleId != -1 ? true : false;
+                initArgs.isRevengeBattle = _revengeBattleId != DEFAULT_BATTLE_LOG_ID ? true : false;
 
 #endregion
 

@@ -778,8 +778,8 @@ namespace RenriVo.Controller.MainController
 					if (paramDic.ContainsKey("MISSION_INFO_TABLE"))
 						missionInfoTableForTraining = (paramDic.GetObject("MISSION_INFO_TABLE") as MissionInfoTable);
 					
-					// -1 means the battle is not a revenge.
-					int revengeBattleLogId = -1;
+					// DEFAULT_BATTLE_LOG_ID means the battle is not a revenge.
+					int revengeBattleLogId = BattleController.DEFAULT_BATTLE_LOG_ID;
 					if (paramDic.ContainsKey("REVENGE_BATTLE_ID"))
 						revengeBattleLogId = (int)paramDic.GetInt("REVENGE_BATTLE_ID");
 					
@@ -810,7 +810,7 @@ namespace RenriVo.Controller.MainController
 					if(paramDicForAttack.ContainsKey("MISSION_INFO_TABLE"))
 						missionInfoTable = (paramDicForAttack.GetObject("MISSION_INFO_TABLE") as MissionInfoTable);
 					
-					int revengeAttackId = -1;
+					int revengeAttackId = BattleController.DEFAULT_BATTLE_LOG_ID;
 					if (paramDicForAttack.ContainsKey("REVENGE_BATTLE_ID"))
 						revengeAttackId = (int)paramDicForAttack.GetInt("REVENGE_BATTLE_ID");
 					
@@ -1869,7 +1869,7 @@ namespace RenriVo.Controller.MainController
 			if (remainingTime > 0)
 			{
 				// An active shield loses one hour (3,600,000 ms) when the search succeeds.
-				Main.instance.myPlayerDataManager.playerData.basicData.shieldEndTime -= 60 * 60 * 1000; // 1시간을 빼아버리 기
+				Main.instance.myPlayerDataManager.playerData.basicData.shieldEndTime -= JWWW.TIME_VALUE_MILLISECOND_HOUR; // 1시간을 빼아버리 기
 			}
 			
 			List<MultiSearchUserInfo> multiSearchPlayerDataDic = p_object as List<MultiSearchUserInfo>;
