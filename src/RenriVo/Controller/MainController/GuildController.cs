@@ -395,8 +395,8 @@ namespace RenriVo.Controller.MainController
 			// straight away so the screen never stays locked.
 			if (_isEnterByZoomingIn == true)
 			{
-				float orthographicSize = 28.0f;
-				Main.instance.quarterMapSubController.TweenZoom(Main.instance.quarterMapSubController.quarterMapCameraParentGo.transform.position, orthographicSize, Main.instance.quarterMapSubController.quarterMapCameraParentGo.transform.position, 10f, 1.3f, OnTweenZoomComplete);
+				float orthographicSize = QuarterMapSubController.ORTHOGRAPHIC_GUILDMAP_SIZE;
+				Main.instance.quarterMapSubController.TweenZoom(Main.instance.quarterMapSubController.quarterMapCameraParentGo.transform.position, orthographicSize, Main.instance.quarterMapSubController.quarterMapCameraParentGo.transform.position, QuarterMapSubController.ORTHOGRAPHIC_DEFAULT_SIZE, 1.3f, OnTweenZoomComplete);
 			}
 			else
 			{
