@@ -43,7 +43,7 @@ namespace RenriVo.Base
 				long c = System.Convert.ToInt64(table.GetValue(u, cooldownIndex));
                 // The table gives the cooldown in days, and it is stored in milliseconds. Example:
                 // 7 becomes 604800000.
-                data.cooldown = c * 86400000; // 1일
+                data.cooldown = c * JWWW.TIME_VALUE_MILLISECOND_DAY; // 1일
                 // The localized description receives the cooldown in days as {0}.
                 data.desc = string.Format(LocalizationSystem.LocalizationTable.instance.GetString(table.GetValue(u, descIndex)), c);
                 

@@ -412,7 +412,7 @@ namespace RenriVo.Base
 		{
 			// Fires one hour (3600000 ms) before the trap auto-refill ends. Less than an hour left
 			// schedules nothing.
-			long trapAutoRefillRemainTimeDuration = Main.instance.myPlayerDataManager.playerData.basicData.GetTrapAutoRefillRemainTime() - 3600000;
+			long trapAutoRefillRemainTimeDuration = Main.instance.myPlayerDataManager.playerData.basicData.GetTrapAutoRefillRemainTime() - JWWW.TIME_VALUE_MILLISECOND_HOUR;
 			if(trapAutoRefillRemainTimeDuration > 0)
 			{
 				ScheduleNotificationWithRemind("localbuild4", trapAutoRefillRemainTimeDuration/1000);
