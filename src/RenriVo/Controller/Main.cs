@@ -1100,7 +1100,7 @@ namespace RenriVo.Controller
 				});
 			}
 			
-			if(errorType != 0)
+			if(errorType != ServerErrorType.Succeed)
 			{
 				return;
 			}
@@ -1599,7 +1599,7 @@ namespace RenriVo.Controller
 		{
 			// Any server error leaves the download flag set and shows nothing here, so start-up
 			// stays in DownloadAssetBundle.
-			if(errorType != 0)
+			if(errorType != ServerErrorType.Succeed)
 			{
 				return;
 			}
@@ -2052,7 +2052,7 @@ namespace RenriVo.Controller
 					{
 						int blockType = dic.GetInt("blockType");
 						
-						if(blockType == 1)
+						if(blockType == (int)BlockType.BLOCK_TYPE_BEING_ATTACKED)
 						{
 							if(dic.ContainsKey("availableTime"))
 							{
@@ -2070,7 +2070,7 @@ namespace RenriVo.Controller
 								}
 							}
 						}
-						else if(blockType == 2)
+						else if(blockType == (int)BlockType.BLOCK_TYPE_BLOCKED)
 						{
 							NguiController.instance.HideProgressDialog(true);
 
@@ -2268,7 +2268,7 @@ namespace RenriVo.Controller
 		public void ResponseReadAll(ServerErrorType errorType, Dictionary<string, object> dicData)
 		{
 			// On error, _userInfoStepCompleted stays false and InitStepGetUserInfo keeps waiting.
-			if(errorType != 0)
+			if(errorType != ServerErrorType.Succeed)
 			{
 				return;
 			}
@@ -2329,7 +2329,7 @@ namespace RenriVo.Controller
 		
 		private void ResponseReadAllAfterTutorial(ServerErrorType errorType, Dictionary<string, object> data)
 		{
-			if(errorType != 0)
+			if(errorType != ServerErrorType.Succeed)
 			{
 				return;
 			}
