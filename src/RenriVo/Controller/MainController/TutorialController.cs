@@ -115,31 +115,31 @@ namespace RenriVo.Controller.MainController
 					// The scene is instantiated only once and reused on later setups, such as a
 					// restart. Destroy clears it.
 					this._tutorialSceneGo = (UnityEngine.Object.Instantiate(ResourceManager.instance.LoadResource<GameObject>(this.tutorialScenePrefab), Vector3.zero, Quaternion.identity) as GameObject);
-					Transform transform = NguiController.instance.tutorialHudParent;
-					if (transform != null)
+					Transform tutorialHudParent = NguiController.instance.tutorialHudParent;
+					if (tutorialHudParent != null)
 					{
-						this._tutorialSceneGo.transform.parent = transform;
+						this._tutorialSceneGo.transform.parent = tutorialHudParent;
 						this._tutorialSceneGo.name = "TutorialScene";
 						this._tutorialSceneGo.transform.localScale = Vector3.one;
 						// The z of -12 places the tutorial scene in front of the rest of the HUD.
 						// Guide arrows on UI also use -12 in their offset.
 						this._tutorialSceneGo.transform.localPosition = new Vector3(0f, 0f, -12f);
-						UIAnchor[] componentsInChildren2 = this._tutorialSceneGo.GetComponentsInChildren<UIAnchor>(true);
-						foreach (UIAnchor componentInChildren2 in componentsInChildren2)
+						UIAnchor[] anchors = this._tutorialSceneGo.GetComponentsInChildren<UIAnchor>(true);
+						foreach (UIAnchor anchor in anchors)
 						{
 							// Anchors in instantiated prefabs must point at the live UI camera, or
 							// they position themselves against the wrong camera.
-							componentInChildren2.uiCamera = UICamera.mainCamera;
+							anchor.uiCamera = UICamera.mainCamera;
 						}
 					}
 				}
 				this._tutorialSceneUIPanel = this._tutorialSceneGo.GetComponent<UIPanel>();
 				this._tutorialSceneGo.SetActive(true);
-				TutorialConfiguration[] componentsInChildren = this._tutorialSceneGo.transform.GetComponentsInChildren<TutorialConfiguration>(true);
-				List<string> list = new List<string>();
-				for (int i = 0; i < componentsInChildren.Count<TutorialConfiguration>(); i++)
+				TutorialConfiguration[] sceneConfigs = this._tutorialSceneGo.transform.GetComponentsInChildren<TutorialConfiguration>(true);
+				List<string> sceneConfigNames = new List<string>();
+				for (int i = 0; i < sceneConfigs.Count<TutorialConfiguration>(); i++)
 				{
-					list.Add(componentsInChildren[i].gameObject.name);
+					sceneConfigNames.Add(sceneConfigs[i].gameObject.name);
 				}
 				List<TutorialConfiguration> tableOrderedConfigs = new List<TutorialConfiguration>();
 				// Steps are queued in the table's enumeration order, not scene hierarchy order.
@@ -147,7 +147,7 @@ namespace RenriVo.Controller.MainController
 				// ignored.
 				for (int j = 0; j < TutorialTable.instance.tutorialControlTable.Count; j++)
 				{
-					if (list.Contains(TutorialTable.instance.tutorialControlTable.ElementAt(j).Key))
+					if (sceneConfigNames.Contains(TutorialTable.instance.tutorialControlTable.ElementAt(j).Key))
 					{
 						Transform configTransform = this._tutorialSceneGo.transform.FindChild(TutorialTable.instance.tutorialControlTable.ElementAt(j).Key);
 						if (configTransform != null && configTransform.GetComponent<TutorialConfiguration>() != null)
@@ -182,11 +182,11 @@ namespace RenriVo.Controller.MainController
 						}
 						checkpointFound = true;
 						TutorialController.TutorialInfo item = default(TutorialController.TutorialInfo);
-						GameObject gameObject = new GameObject();
-						gameObject.AddComponent<TutorialActionOnEnterMode>();
-						TutorialActionOnEnterMode component = gameObject.GetComponent<TutorialActionOnEnterMode>();
-						component.mode = "BUILD";
-						item.tutorialAction = component;
+						GameObject enterModeGo = new GameObject();
+						enterModeGo.AddComponent<TutorialActionOnEnterMode>();
+						TutorialActionOnEnterMode enterModeAction = enterModeGo.GetComponent<TutorialActionOnEnterMode>();
+						enterModeAction.mode = "BUILD";
+						item.tutorialAction = enterModeAction;
 						this._tutorialInfoList.Add(item);
 						tutorialConfiguration.gameObject.SetActive(false);
 					}
@@ -233,14 +233,14 @@ namespace RenriVo.Controller.MainController
 				this._nguiCameraLayerMaskBackup = uiCamera.eventReceiverMask;
 			}
 			NguiController.instance.buildHud.SetActive(false);
-			Dictionary<string, object> dictionary = myPlayerDataDic;
+			Dictionary<string, object> playerDataDic = myPlayerDataDic;
 			this.myPlayerData = new Player.PlayerData(Main.instance.myPlayerDataManager.userId, true);
 			Main.instance.myPlayerDataManager.playerData = this.myPlayerData;
 			if (this.IsTutorialInProgress())
 			{
-				dictionary = this.LoadPresetInProgress();
+				playerDataDic = this.LoadPresetInProgress();
 			}
-			this.myPlayerData.Deserialize(dictionary);
+			this.myPlayerData.Deserialize(playerDataDic);
 			this.myPlayerData.ArrangeData();
 			// The tutorial always plays as incomplete, whatever the loaded data says.
 			this.myPlayerData.tutorialData.isTutorialComplete = false;
@@ -251,7 +251,7 @@ namespace RenriVo.Controller.MainController
 			{
 				guildData = new GuildData(this.myPlayerData);
 				Main.instance.guildDataManager.myGuildData = guildData;
-				guildData.Deserialize(dictionary);
+				guildData.Deserialize(playerDataDic);
 				guildData.ArrangeData();
 			}
 			this.myPlayerData.SetGuildData(guildData);
@@ -270,7 +270,7 @@ namespace RenriVo.Controller.MainController
 			// entering build mode to the steps.
 			if (this.IsTutorialInProgress())
 			{
-				Main.instance.buildController.Activate(dictionary, true);
+				Main.instance.buildController.Activate(playerDataDic, true);
 			}
 			Application.targetFrameRate = Kernel.instance.targetFrameRate;
 		}
@@ -284,10 +284,10 @@ namespace RenriVo.Controller.MainController
 			this._guideArrowList.Clear();
 			if (this._tutorialSceneGo == null)
 			{
-				Transform transform = NguiController.instance.transform.FindChild("Hud/TutorialScene");
-				if (transform != null)
+				Transform sceneTransform = NguiController.instance.transform.FindChild("Hud/TutorialScene");
+				if (sceneTransform != null)
 				{
-					this._tutorialSceneGo = transform.gameObject;
+					this._tutorialSceneGo = sceneTransform.gameObject;
 				}
 			}
 			if (this._tutorialSceneGo != null)
@@ -326,8 +326,8 @@ namespace RenriVo.Controller.MainController
 		{
 			foreach (TutorialController.GuideArrowInfo info in this._guideArrowList)
 			{
-				GameObject gameObject = info.gameObject;
-				if (gameObject == null)
+				GameObject arrowGo = info.gameObject;
+				if (arrowGo == null)
 				{
 					continue;
 				}
@@ -335,28 +335,28 @@ namespace RenriVo.Controller.MainController
 				// follow their target and appear or hide with it.
 				if (info.updatePos)
 				{
-					NguiController.instance.TransformWorldToNGUI(gameObject.transform, info.pos);
+					NguiController.instance.TransformWorldToNGUI(arrowGo.transform, info.pos);
 					// Forces z to 1 before adding the offset, so world arrows end at z 0 given
 					// their default -1 offset.
-					gameObject.transform.localPosition = new Vector3(gameObject.transform.localPosition.x, gameObject.transform.localPosition.y, 1f);
-					gameObject.transform.localPosition += info.offset;
+					arrowGo.transform.localPosition = new Vector3(arrowGo.transform.localPosition.x, arrowGo.transform.localPosition.y, 1f);
+					arrowGo.transform.localPosition += info.offset;
 				}
 				else if (info.guideTarget != null)
 				{
 					if (info.guideTarget.activeInHierarchy)
 					{
-						if (!gameObject.activeSelf)
+						if (!arrowGo.activeSelf)
 						{
-							gameObject.SetActive(true);
+							arrowGo.SetActive(true);
 						}
-						gameObject.transform.parent = NguiController.instance.transform;
-						gameObject.transform.position = info.guideTarget.transform.position;
-						gameObject.transform.localPosition += info.offset;
-						gameObject.transform.localScale = Vector3.one;
+						arrowGo.transform.parent = NguiController.instance.transform;
+						arrowGo.transform.position = info.guideTarget.transform.position;
+						arrowGo.transform.localPosition += info.offset;
+						arrowGo.transform.localScale = Vector3.one;
 					}
-					else if (gameObject.activeSelf)
+					else if (arrowGo.activeSelf)
 					{
-						gameObject.SetActive(false);
+						arrowGo.SetActive(false);
 					}
 				}
 			}
@@ -454,10 +454,10 @@ namespace RenriVo.Controller.MainController
 					this._timeScaleBackup = Time.timeScale;
 					TimerManager.instance.speed = 0f;
 				}
-				TutorialConfiguration component = this._tutorialInfoList[this._currentTutorialIndex].tutorialAction.gameObject.GetComponent<Player.Tutorial.TutorialConfiguration>();
-				if (component != null)
+				TutorialConfiguration configuration = this._tutorialInfoList[this._currentTutorialIndex].tutorialAction.gameObject.GetComponent<Player.Tutorial.TutorialConfiguration>();
+				if (configuration != null)
 				{
-					component.TutorialStart();
+					configuration.TutorialStart();
 				}
 				FiveRocksManager.instance.TrackTutorialStep(this._currentTutorialIndex, this._tutorialInfoList[this._currentTutorialIndex].tutorialAction.gameObject.name);
 				FiveRocksManager.instance.TrackTutorialStepAndName(this._currentTutorialIndex, this._tutorialInfoList[this._currentTutorialIndex].tutorialAction.gameObject.name);
@@ -484,9 +484,9 @@ namespace RenriVo.Controller.MainController
 					info.tutorialAction.TutorialEnd();
 				}
 			}
-			foreach (TutorialController.GuideArrowInfo info2 in this._guideArrowList)
+			foreach (TutorialController.GuideArrowInfo arrowInfo in this._guideArrowList)
 			{
-				UnityEngine.Object.Destroy(info2.gameObject);
+				UnityEngine.Object.Destroy(arrowInfo.gameObject);
 			}
 			this._guideArrowList.Clear();
 			JGUI.instance.isGameInputAllowed = true;
@@ -502,13 +502,13 @@ namespace RenriVo.Controller.MainController
 				{
 					// Only the Tutorial and Super layers receive UI events while touch is
 					// disabled.
-					int mask = LayerMask.NameToLayer("Tutorial");
-					int mask2 = LayerMask.NameToLayer("Super");
-					int eventReceiverMask = 1 << mask | 1 << mask2;
+					int tutorialLayer = LayerMask.NameToLayer("Tutorial");
+					int superLayer = LayerMask.NameToLayer("Super");
+					int eventReceiverMask = 1 << tutorialLayer | 1 << superLayer;
 					uiCamera.eventReceiverMask = eventReceiverMask;
 				}
 			}
-			else if ((int)this._nguiCameraLayerMaskBackup != -2147483648)
+			else if ((int)this._nguiCameraLayerMaskBackup != int.MinValue)
 			{
 				NguiController.instance.uiCamera.eventReceiverMask = this._nguiCameraLayerMaskBackup;
 			}
@@ -536,9 +536,9 @@ namespace RenriVo.Controller.MainController
 			{
 				return;
 			}
-			Dictionary<string, object> dictionary = arg as Dictionary<string, object>;
-			string nickname = dictionary.GetString("nickname");
-			bool useDefaultNickname = dictionary.GetBool("useDefaultNickname");
+			Dictionary<string, object> argDic = arg as Dictionary<string, object>;
+			string nickname = argDic.GetString("nickname");
+			bool useDefaultNickname = argDic.GetBool("useDefaultNickname");
 			// When useDefaultNickname is set, an empty name is allowed to reach the ban-word
 			// check, but a name of length 1 or longer than 16 is rejected. Otherwise the length
 			// must be 2 to 16.
@@ -571,8 +571,8 @@ namespace RenriVo.Controller.MainController
 
 		private void ResponseTutorialEnd(object pData)
 		{
-			Dictionary<string, object> dictionary = pData as Dictionary<string, object>;
-			bool isSuccess = dictionary.GetBool("isSuccess");
+			Dictionary<string, object> resultDic = pData as Dictionary<string, object>;
+			bool isSuccess = resultDic.GetBool("isSuccess");
 			if (this._nicknameAskWindow != null)
 			{
 				if (isSuccess)
@@ -590,9 +590,9 @@ namespace RenriVo.Controller.MainController
 				{
 					// If the response has no errorcode, code 0 is passed to the error popup.
 					int errorCode = 0;
-					if (dictionary.ContainsKey("errorcode"))
+					if (resultDic.ContainsKey("errorcode"))
 					{
-						errorCode = dictionary.GetInt("errorcode");
+						errorCode = resultDic.GetInt("errorcode");
 					}
 					this._nicknameAskWindow.OpenNicknameErrorPopup((ServerErrorType)errorCode, null);
 				}
@@ -711,9 +711,9 @@ namespace RenriVo.Controller.MainController
 					{
 						// Loaded presets get the current user's uid, so the deserialized player
 						// belongs to this account.
-						Dictionary<string, object> dictionary = Json.Deserialize(textAsset.text) as Dictionary<string, object>;
-						dictionary["uid"] = Main.instance.myPlayerDataManager.userId;
-						return dictionary;
+						Dictionary<string, object> presetDic = Json.Deserialize(textAsset.text) as Dictionary<string, object>;
+						presetDic["uid"] = Main.instance.myPlayerDataManager.userId;
+						return presetDic;
 					}
 				}
 			}
@@ -835,10 +835,10 @@ namespace RenriVo.Controller.MainController
 				TextAsset textAsset = ResourceManager.instance.LoadResource<TextAsset>(this.initialPresetPath);
 				if (textAsset != null)
 				{
-					Dictionary<string, object> dictionary = Json.Deserialize(textAsset.text) as Dictionary<string, object>;
-					dictionary["uid"] = Main.instance.myPlayerDataManager.userId;
+					Dictionary<string, object> presetDic = Json.Deserialize(textAsset.text) as Dictionary<string, object>;
+					presetDic["uid"] = Main.instance.myPlayerDataManager.userId;
 					Main.instance.buildController.Exit(Main.GameModeType.LOADING, null);
-					this.Activate(dictionary);
+					this.Activate(presetDic);
 				}
 			}
 		}
@@ -858,65 +858,63 @@ namespace RenriVo.Controller.MainController
 
 		public GameObject CreateGuideArrowAtPosition(Vector3 worldPos, string text, TutorialController.ArrowType arrowType, bool isTrack = true)
 		{
-			GameObject gameObject = null;
+			GameObject arrowGo = null;
 			if (arrowType == TutorialController.ArrowType.UP)
 			{
-				gameObject = (UnityEngine.Object.Instantiate(ResourceManager.instance.LoadResource<GameObject>(this.tutorialUpArrowPrefab), Vector3.zero, Quaternion.identity) as GameObject);
+				arrowGo = (UnityEngine.Object.Instantiate(ResourceManager.instance.LoadResource<GameObject>(this.tutorialUpArrowPrefab), Vector3.zero, Quaternion.identity) as GameObject);
 			}
 			else if (arrowType == TutorialController.ArrowType.DOWN)
 			{
-				gameObject = (UnityEngine.Object.Instantiate(ResourceManager.instance.LoadResource<GameObject>(this.tutorialDownArrowPrefab), Vector3.zero, Quaternion.identity) as GameObject);
+				arrowGo = (UnityEngine.Object.Instantiate(ResourceManager.instance.LoadResource<GameObject>(this.tutorialDownArrowPrefab), Vector3.zero, Quaternion.identity) as GameObject);
 			}
 			else if (arrowType == TutorialController.ArrowType.LEFT)
 			{
-				gameObject = (UnityEngine.Object.Instantiate(ResourceManager.instance.LoadResource<GameObject>(this.tutorialLeftArrwPrefab), Vector3.zero, Quaternion.identity) as GameObject);
+				arrowGo = (UnityEngine.Object.Instantiate(ResourceManager.instance.LoadResource<GameObject>(this.tutorialLeftArrwPrefab), Vector3.zero, Quaternion.identity) as GameObject);
 			}
-			if (gameObject != null)
+			if (arrowGo != null)
 			{
-				gameObject.transform.parent = NguiController.instance.informationUiParent;
-				NguiController.instance.TransformWorldToNGUI(gameObject.transform, worldPos);
-				UILabel[] componentsInChildren = gameObject.GetComponentsInChildren<UILabel>(true);
-				UILabel[] array = componentsInChildren;
+				arrowGo.transform.parent = NguiController.instance.informationUiParent;
+				NguiController.instance.TransformWorldToNGUI(arrowGo.transform, worldPos);
+				UILabel[] labels = arrowGo.GetComponentsInChildren<UILabel>(true);
 				int i = 0;
 				// Only the first label receives the text; the loop body breaks after one pass.
-				while (i < array.Length)
+				while (i < labels.Length)
 				{
-					UILabel uilabel = array[i];
-					uilabel.text = text;
+					UILabel firstLabel = labels[i];
+					firstLabel.text = text;
 					break;
 				}
 				TutorialController.GuideArrowInfo item = default(TutorialController.GuideArrowInfo);
-				item.gameObject = gameObject;
+				item.gameObject = arrowGo;
 				item.pos = worldPos;
 				item.offset = new Vector3(0f, 0f, -1f);
 				item.updatePos = isTrack;
 				item.guideTarget = null;
 				this._guideArrowList.Add(item);
 			}
-			return gameObject;
+			return arrowGo;
 		}
 
 		public GameObject CreateGuideArrowOnUI(GameObject parentObject, string text, TutorialController.ArrowType arrowType, Vector3 offset)
 		{
-			GameObject gameObject = null;
+			GameObject arrowGo = null;
 			if (arrowType == TutorialController.ArrowType.UP)
 			{
-				gameObject = (UnityEngine.Object.Instantiate(ResourceManager.instance.LoadResource<GameObject>(this.tutorialUpArrowPrefab), Vector3.zero, Quaternion.identity) as GameObject);
+				arrowGo = (UnityEngine.Object.Instantiate(ResourceManager.instance.LoadResource<GameObject>(this.tutorialUpArrowPrefab), Vector3.zero, Quaternion.identity) as GameObject);
 			}
 			else if (arrowType == TutorialController.ArrowType.DOWN)
 			{
-				gameObject = (UnityEngine.Object.Instantiate(ResourceManager.instance.LoadResource<GameObject>(this.tutorialDownArrowPrefab), Vector3.zero, Quaternion.identity) as GameObject);
+				arrowGo = (UnityEngine.Object.Instantiate(ResourceManager.instance.LoadResource<GameObject>(this.tutorialDownArrowPrefab), Vector3.zero, Quaternion.identity) as GameObject);
 			}
 			else if (arrowType == TutorialController.ArrowType.LEFT)
 			{
-				gameObject = (UnityEngine.Object.Instantiate(ResourceManager.instance.LoadResource<GameObject>(this.tutorialLeftArrwPrefab), Vector3.zero, Quaternion.identity) as GameObject);
+				arrowGo = (UnityEngine.Object.Instantiate(ResourceManager.instance.LoadResource<GameObject>(this.tutorialLeftArrwPrefab), Vector3.zero, Quaternion.identity) as GameObject);
 			}
-			if (gameObject != null)
+			if (arrowGo != null)
 			{
 				if (!string.IsNullOrEmpty(text))
 				{
-					UILabel[] componentsInChildren = gameObject.GetComponentsInChildren<UILabel>(true);
-					UILabel[] labels = componentsInChildren;
+					UILabel[] labels = arrowGo.GetComponentsInChildren<UILabel>(true);
 					int i = 0;
 					while (i < labels.Length)
 					{
@@ -929,8 +927,8 @@ namespace RenriVo.Controller.MainController
 				{
 					// With no text, the "backbase" background is hidden and the first label is
 					// blanked.
-					MeshRenderer[] componentsInChildren2 = gameObject.GetComponentsInChildren<MeshRenderer>(true);
-					foreach (MeshRenderer meshRenderer in componentsInChildren2)
+					MeshRenderer[] meshRenderers = arrowGo.GetComponentsInChildren<MeshRenderer>(true);
+					foreach (MeshRenderer meshRenderer in meshRenderers)
 					{
 						if (meshRenderer.gameObject.name == "backbase")
 						{
@@ -938,8 +936,7 @@ namespace RenriVo.Controller.MainController
 							break;
 						}
 					}
-					UILabel[] componentsInChildren3 = gameObject.GetComponentsInChildren<UILabel>(true);
-					UILabel[] labels = componentsInChildren3;
+					UILabel[] labels = arrowGo.GetComponentsInChildren<UILabel>(true);
 					int j = 0;
 					while (j < labels.Length)
 					{
@@ -949,7 +946,7 @@ namespace RenriVo.Controller.MainController
 					}
 				}
 				TutorialController.GuideArrowInfo item = default(TutorialController.GuideArrowInfo);
-				item.gameObject = gameObject;
+				item.gameObject = arrowGo;
 				item.pos = Vector3.zero;
 				item.updatePos = false;
 				item.offset = offset + new Vector3(0f, 0f, -12f);
@@ -962,7 +959,7 @@ namespace RenriVo.Controller.MainController
 				}
 				this._guideArrowList.Add(item);
 			}
-			return gameObject;
+			return arrowGo;
 		}
 
 		public void RemoveGuideArrow(GameObject arrow)
