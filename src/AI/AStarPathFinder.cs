@@ -728,7 +728,7 @@ namespace AI
 					
 					// With checkPenalty set, any penalty other than 1 fails the line, the same as
 					// an unwalkable tile.
-					if(!_grid[cx, cy].walkable || (checkPenalty && _grid[cx, cy].penalty != 1))
+					if(!_grid[cx, cy].walkable || (checkPenalty && _grid[cx, cy].penalty != PathNode.DEFAULT_PENALTY))
 					{
 						return false;
 					}
@@ -750,7 +750,7 @@ namespace AI
 						p += c1;			
 					}
 					
-					if(!_grid[cx, cy].walkable || (checkPenalty && _grid[cx, cy].penalty != 1))
+					if(!_grid[cx, cy].walkable || (checkPenalty && _grid[cx, cy].penalty != PathNode.DEFAULT_PENALTY))
 					{
 						return false;
 					}

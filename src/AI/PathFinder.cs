@@ -170,7 +170,7 @@ namespace AI
                         // Any penalty other than the default of 1 is marked white. It is drawn
                         // after red, so on a cell that is both, the white cube overwrites the red
                         // one.
-                        if (GetPenalty(x, y) != 1)
+                        if (GetPenalty(x, y) != PathNode.DEFAULT_PENALTY)
                         {
                             Gizmos.color = Color.white;
                             Gizmos.DrawCube(new Vector3(x * tileSizeX + offsetX, 0.0f, -y * tileSizeY - offsetY),
@@ -230,7 +230,7 @@ namespace AI
                 {
                     for (int x = 0; x < gridWidth; x++)
                     {
-                        _astarPathFinder.SetPathNode(x, y, true, 1);
+                        _astarPathFinder.SetPathNode(x, y, true, PathNode.DEFAULT_PENALTY);
                     }
                 }
             }

@@ -641,7 +641,7 @@ namespace RenriVo.AssistantSystem.PathFinder
 					AStarPathFinder.points.Add(new Point2(x, y));
 
 					// With checkPenalty, any cell whose penalty differs from 1 counts as blocking.
-					if(!_grid[x, y].walkable || (checkPenalty && _grid[x, y].penalty != 1))
+					if(!_grid[x, y].walkable || (checkPenalty && _grid[x, y].penalty != PathNode.DEFAULT_PENALTY))
 					return false;
 				}
 			}
@@ -663,7 +663,7 @@ namespace RenriVo.AssistantSystem.PathFinder
 					
 					AStarPathFinder.points.Add(new Point2(x, y));
 
-					if(!_grid[x, y].walkable || (checkPenalty && _grid[x, y].penalty != 1))
+					if(!_grid[x, y].walkable || (checkPenalty && _grid[x, y].penalty != PathNode.DEFAULT_PENALTY))
 						return false;
 				
 				}
