@@ -4,8 +4,8 @@ namespace RenriVo.AssistantSystem.J
     {
         /// <summary>
         /// The "error" code of a game server reply (see JWWW), as this client and its server number them.
-        /// 0 is success; NetworkManager.CheckServerError treats 3003 (the session is open elsewhere:
-        /// quit) and 3004 (the PG notice: reload) by number. A code not listed gets the Unknown message.
+        /// 0 is success; NetworkManager.CheckServerError treats OtherSession (the session is open elsewhere:
+        /// quit) and SessionExpiredPg (the PG notice: reload) apart. A code not listed gets the Unknown message.
         /// </summary>
         public enum ServerErrorType
         {
