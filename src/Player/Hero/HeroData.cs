@@ -230,13 +230,13 @@ namespace Player.Hero
 					{
 						return 0;
 					}
-					long num = normalSummonRechargeTimeFromTable - this.playerData.vipData.normalHeroSummonCooltimeReduce;
+					long rechargeTime = normalSummonRechargeTimeFromTable - this.playerData.vipData.normalHeroSummonCooltimeReduce;
 					// Counts the whole recharge intervals since summonBaseTime and clamps the
 					// result between zero and the max count plus the VIP bonus. The VIP reduction
-					// must stay smaller than the table time, or num becomes zero or negative and
+					// must stay smaller than the table time, or rechargeTime becomes zero or negative and
 					// the division breaks.
-					int num2 = (int)(RenriVo.AssistantSystem.J.JWWW.instance.serverTimestamp.GetDuration(this.summonBaseTime) / num);
-					return Mathf.Clamp(num2, 0, ConfigDataTable.instance.summonMaxCount + this.playerData.vipData.normalHeroSummonCardBonus);
+					int summonCount = (int)(RenriVo.AssistantSystem.J.JWWW.instance.serverTimestamp.GetDuration(this.summonBaseTime) / rechargeTime);
+					return Mathf.Clamp(summonCount, 0, ConfigDataTable.instance.summonMaxCount + this.playerData.vipData.normalHeroSummonCardBonus);
 				}
 				else
 				{
@@ -358,7 +358,7 @@ namespace Player.Hero
 		{
 			Dictionary<HeroObject, bool> dictionary = new Dictionary<HeroObject, bool>();
 			List<HeroObject> list = new List<HeroObject>(this.heroObjects);
-			List<string> list2 = new List<string>(this.guildAttackDeadHeroList);
+			List<string> deadHeroIds = new List<string>(this.guildAttackDeadHeroList);
 			list.Sort(delegate(HeroObject cmp1, HeroObject cmp2)
 			{
 				if (cmp2.heroProductTable.grade == cmp1.heroProductTable.grade)
@@ -372,28 +372,28 @@ namespace Player.Hero
 				while (enumerator.MoveNext())
 				{
 					HeroObject heroObject = enumerator.Current;
-					bool flag = false;
+					bool isDead = false;
 					if (heroObject.state == HeroState.HERO_SHIP || heroObject.state == HeroState.EXPIRED_HERO)
 					{
 						continue;
 					}
-					using (List<string>.Enumerator enumerator2 = list2.GetEnumerator())
+					using (List<string>.Enumerator deadHeroIdEnumerator = deadHeroIds.GetEnumerator())
 					{
-						while (enumerator2.MoveNext())
+						while (deadHeroIdEnumerator.MoveNext())
 						{
-							string text = enumerator2.Current;
-							if (!(heroObject.id != text))
+							string deadHeroId = deadHeroIdEnumerator.Current;
+							if (!(heroObject.id != deadHeroId))
 							{
 								dictionary.Add(heroObject, false);
 								// The match is removed from the copy so each dead entry can mark
 								// only one hero.
-								list2.Remove(text);
-								flag = true;
+								deadHeroIds.Remove(deadHeroId);
+								isDead = true;
 								break;
 							}
 						}
 					}
-					if (!flag)
+					if (!isDead)
 					{
 						dictionary.Add(heroObject, true);
 					}
@@ -406,7 +406,7 @@ namespace Player.Hero
 		{
 			Dictionary<HeroObject, bool> dictionary = new Dictionary<HeroObject, bool>();
 			List<HeroObject> list = new List<HeroObject>(this.heroObjects);
-			List<string> list2 = new List<string>(this.playerData.battleData.winningStreakDeadHeroList);
+			List<string> deadHeroIds = new List<string>(this.playerData.battleData.winningStreakDeadHeroList);
 			list.Sort(delegate(HeroObject cmp1, HeroObject cmp2)
 			{
 				if (cmp2.heroProductTable.grade == cmp1.heroProductTable.grade)
@@ -420,26 +420,26 @@ namespace Player.Hero
 				while (enumerator.MoveNext())
 				{
 					HeroObject heroObject = enumerator.Current;
-					bool flag = false;
+					bool isDead = false;
 					if (heroObject.state == HeroState.HERO_SHIP || heroObject.state == HeroState.EXPIRED_HERO)
 					{
 						continue;
 					}
-					using (List<string>.Enumerator enumerator2 = list2.GetEnumerator())
+					using (List<string>.Enumerator deadHeroIdEnumerator = deadHeroIds.GetEnumerator())
 					{
-						while (enumerator2.MoveNext())
+						while (deadHeroIdEnumerator.MoveNext())
 						{
-							string text = enumerator2.Current;
-							if (!(heroObject.id != text))
+							string deadHeroId = deadHeroIdEnumerator.Current;
+							if (!(heroObject.id != deadHeroId))
 							{
 								dictionary.Add(heroObject, false);
-								list2.Remove(text);
-								flag = true;
+								deadHeroIds.Remove(deadHeroId);
+								isDead = true;
 								break;
 							}
 						}
 					}
-					if (!flag)
+					if (!isDead)
 					{
 						dictionary.Add(heroObject, true);
 					}
@@ -800,9 +800,9 @@ namespace Player.Hero
 			List<BaseHeroObject> list = new List<BaseHeroObject>(dictionary.Values);
 			list.Sort(delegate(BaseHeroObject cmp1, BaseHeroObject cmp2)
 			{
-				float num = Vector3.Distance(position, cmp1.position);
-				float num2 = Vector3.Distance(position, cmp2.position);
-				return num.CompareTo(num2);
+				float cmp1Distance = Vector3.Distance(position, cmp1.position);
+				float cmp2Distance = Vector3.Distance(position, cmp2.position);
+				return cmp1Distance.CompareTo(cmp2Distance);
 			});
 			return list;
 		}
@@ -889,7 +889,7 @@ namespace Player.Hero
 
 		public BaseHeroObject GetAliveDeployedBaseHeroObjectOrderByDistance(Vector3 position, float distance = 1000f)
 		{
-			float num = 3.40282347E+38f;
+			float nearestDistance = 3.40282347E+38f;
 			BaseHeroObject result = null;
 			for (int i = 0; i < this._deployedHeroObjects.Count; i++)
 			{
@@ -898,10 +898,10 @@ namespace Player.Hero
 				{
 					// These distance checks use the local position of the transform, while the
 					// list version uses the hero's position.
-					float num2 = Vector3.Distance(position, baseHeroObject.compHeroObject.transform.localPosition);
-					if (baseHeroObject.isAlive && baseHeroObject.isTargetable && num2 <= distance && num2 < num)
+					float heroDistance = Vector3.Distance(position, baseHeroObject.compHeroObject.transform.localPosition);
+					if (baseHeroObject.isAlive && baseHeroObject.isTargetable && heroDistance <= distance && heroDistance < nearestDistance)
 					{
-						num = num2;
+						nearestDistance = heroDistance;
 						result = baseHeroObject;
 					}
 				}
@@ -911,17 +911,17 @@ namespace Player.Hero
 
 		public BaseHeroObject GetAliveDeployedGroundBaseHeroObjectOrderByDistance(Vector3 position, float distance = 1000f)
 		{
-			float num = 3.40282347E+38f;
+			float nearestDistance = 3.40282347E+38f;
 			BaseHeroObject result = null;
 			for (int i = 0; i < this._deployedHeroObjects.Count; i++)
 			{
 				BaseHeroObject baseHeroObject = this._deployedHeroObjects[i];
 				if (baseHeroObject != null && !(baseHeroObject.compHeroObject == null) && baseHeroObject.heroProductTable.isGroundHero)
 				{
-					float num2 = Vector3.Distance(position, baseHeroObject.compHeroObject.transform.localPosition);
-					if (baseHeroObject.isAlive && baseHeroObject.isTargetable && num2 <= distance && num2 < num)
+					float heroDistance = Vector3.Distance(position, baseHeroObject.compHeroObject.transform.localPosition);
+					if (baseHeroObject.isAlive && baseHeroObject.isTargetable && heroDistance <= distance && heroDistance < nearestDistance)
 					{
-						num = num2;
+						nearestDistance = heroDistance;
 						result = baseHeroObject;
 					}
 				}
@@ -937,8 +937,8 @@ namespace Player.Hero
 				BaseHeroObject baseHeroObject = this._deployedHeroObjects[i];
 				if (baseHeroObject != null && !(baseHeroObject.compHeroObject == null) && baseHeroObject.heroProductTable.isGroundHero)
 				{
-					float num = Vector3.Distance(position, baseHeroObject.compHeroObject.transform.localPosition);
-					if (baseHeroObject.isAlive && baseHeroObject.isTargetable && num <= distance)
+					float heroDistance = Vector3.Distance(position, baseHeroObject.compHeroObject.transform.localPosition);
+					if (baseHeroObject.isAlive && baseHeroObject.isTargetable && heroDistance <= distance)
 					{
 						list.Add(baseHeroObject);
 					}
@@ -949,17 +949,17 @@ namespace Player.Hero
 
 		public BaseHeroObject GetAliveDeployedAirBaseHeroObjectOrderByDistance(Vector3 position, float distance = 1000f)
 		{
-			float num = 3.40282347E+38f;
+			float nearestDistance = 3.40282347E+38f;
 			BaseHeroObject result = null;
 			for (int i = 0; i < this._deployedHeroObjects.Count; i++)
 			{
 				BaseHeroObject baseHeroObject = this._deployedHeroObjects[i];
 				if (baseHeroObject != null && !(baseHeroObject.compHeroObject == null) && !baseHeroObject.heroProductTable.isGroundHero)
 				{
-					float num2 = Vector3.Distance(position, baseHeroObject.compHeroObject.transform.localPosition);
-					if (baseHeroObject.isAlive && baseHeroObject.isTargetable && num2 <= distance && num2 < num)
+					float heroDistance = Vector3.Distance(position, baseHeroObject.compHeroObject.transform.localPosition);
+					if (baseHeroObject.isAlive && baseHeroObject.isTargetable && heroDistance <= distance && heroDistance < nearestDistance)
 					{
-						num = num2;
+						nearestDistance = heroDistance;
 						result = baseHeroObject;
 					}
 				}
@@ -975,8 +975,8 @@ namespace Player.Hero
 				BaseHeroObject baseHeroObject = this._deployedHeroObjects[i];
 				if (baseHeroObject != null && !(baseHeroObject.compHeroObject == null) && !baseHeroObject.heroProductTable.isGroundHero)
 				{
-					float num = Vector3.Distance(position, baseHeroObject.compHeroObject.transform.localPosition);
-					if (baseHeroObject.isAlive && baseHeroObject.isTargetable && num <= distance)
+					float heroDistance = Vector3.Distance(position, baseHeroObject.compHeroObject.transform.localPosition);
+					if (baseHeroObject.isAlive && baseHeroObject.isTargetable && heroDistance <= distance)
 					{
 						list.Add(baseHeroObject);
 					}
@@ -1018,27 +1018,27 @@ namespace Player.Hero
 			{
 				return 0;
 			}
-			int num = selectedHero.exp;
+			int expectedExp = selectedHero.exp;
 			if (materialHero == null)
 			{
-				return num;
+				return expectedExp;
 			}
 			int grade = selectedHero.heroProductTable.grade;
-			int grade2 = materialHero.heroProductTable.grade;
-			int heroLevelUpRatioFromGrade = HeroTable.instance.getHeroLevelUpRatioFromGrade(grade, grade2);
-			int num2 = 0;
+			int materialGrade = materialHero.heroProductTable.grade;
+			int heroLevelUpRatioFromGrade = HeroTable.instance.getHeroLevelUpRatioFromGrade(grade, materialGrade);
+			int equipmentExp = 0;
 			Dictionary<HeroEquipSlotType, HeroEquipmentObject> slotEquipmentList = materialHero.slotEquipmentList;
 			if (slotEquipmentList != null)
 			{
 				foreach (KeyValuePair<HeroEquipSlotType, HeroEquipmentObject> current in slotEquipmentList)
 				{
-					num2 += current.Value.heroEquipmentProductTable.exp;
+					equipmentExp += current.Value.heroEquipmentProductTable.exp;
 				}
 			}
 			// The material gives its exp scaled by the grade ratio in percent, plus the exp of its
 			// equipped items. Example: 500 exp at ratio 80 plus 20 from equipment gives 420. The
 			// result does not include the target's own exp.
-			return num = materialHero.exp * heroLevelUpRatioFromGrade / 100 + num2;
+			return materialHero.exp * heroLevelUpRatioFromGrade / 100 + equipmentExp;
 		}
 
 		public float GetHeroCombineProbility(int targetHeroLevel, int materialHeroLevel)
@@ -1406,32 +1406,32 @@ namespace Player.Hero
 				}
 			}
 			List<string> list = new List<string>();
-			using (List<IHeroEnhanceMaterial>.Enumerator enumerator2 = materialList.GetEnumerator())
+			using (List<IHeroEnhanceMaterial>.Enumerator materialEnumerator = materialList.GetEnumerator())
 			{
-				while (enumerator2.MoveNext())
+				while (materialEnumerator.MoveNext())
 				{
-					IHeroEnhanceMaterial current2 = enumerator2.Current;
-					if (current2 is HeroObject)
+					IHeroEnhanceMaterial material = materialEnumerator.Current;
+					if (material is HeroObject)
 					{
-						list.Add((current2 as HeroObject).id);
+						list.Add((material as HeroObject).id);
 					}
 				}
 			}
 			this._enhanceExpFromHero = 0;
 			this._enhanceExpFromStone = 0;
-			using (List<IHeroEnhanceMaterial>.Enumerator enumerator3 = materialList.GetEnumerator())
+			using (List<IHeroEnhanceMaterial>.Enumerator expMaterialEnumerator = materialList.GetEnumerator())
 			{
-				while (enumerator3.MoveNext())
+				while (expMaterialEnumerator.MoveNext())
 				{
-					IHeroEnhanceMaterial current3 = enumerator3.Current;
-					if (current3 is ExpStone)
+					IHeroEnhanceMaterial expMaterial = expMaterialEnumerator.Current;
+					if (expMaterial is ExpStone)
 					{
-						ExpStone expStone2 = current3 as ExpStone;
-						this._enhanceExpFromStone += expStone2.GetHeroEnhanceMaterialValue(heroObjectByHeroID.heroProductTable.grade);
+						ExpStone materialStone = expMaterial as ExpStone;
+						this._enhanceExpFromStone += materialStone.GetHeroEnhanceMaterialValue(heroObjectByHeroID.heroProductTable.grade);
 					}
-					else if (current3 is HeroObject)
+					else if (expMaterial is HeroObject)
 					{
-						HeroObject heroObject = current3 as HeroObject;
+						HeroObject heroObject = expMaterial as HeroObject;
 						this._enhanceExpFromHero += heroObject.GetHeroEnhanceMaterialValue(heroObjectByHeroID.heroProductTable.grade);
 					}
 				}
@@ -1451,7 +1451,7 @@ namespace Player.Hero
 		{
 			gemCost = 0;
 			resourceCost = 0;
-			float num = 0f;
+			float costRate = 0f;
 			if (targetHeroObject == null)
 			{
 				return;
@@ -1463,22 +1463,22 @@ namespace Player.Hero
 				{
 					// The last cost row whose grade matches wins. Transcended heroes use the
 					// aether rate and all others the nectar rate.
-					num = ((!targetHeroObject.isTranscended) ? value.nectarRate : value.aetherRate);
+					costRate = ((!targetHeroObject.isTranscended) ? value.nectarRate : value.aetherRate);
 				}
 			}
 			// With no matching row, or a rate of zero, both costs stay zero.
-			if (num <= 0f)
+			if (costRate <= 0f)
 			{
 				return;
 			}
-			double num2 = (double)((float)heroEnhanceExp * num);
-			int num3 = (int)Math.Ceiling(num2);
-			int num4 = (!targetHeroObject.isTranscended) ? ConfigDataTable.instance.expStoneNectarRatio : ConfigDataTable.instance.expStoneAetherRatio;
+			double heroExpCost = (double)((float)heroEnhanceExp * costRate);
+			int heroResourceCost = (int)Math.Ceiling(heroExpCost);
+			int stoneCostRatio = (!targetHeroObject.isTranscended) ? ConfigDataTable.instance.expStoneNectarRatio : ConfigDataTable.instance.expStoneAetherRatio;
 			NguiController.CostType costType = (!targetHeroObject.isTranscended) ? NguiController.CostType.NECTAR : NguiController.CostType.AETHER;
 			// The stone part is rounded up on its own, then scaled by the config ratio in percent.
 			// Example: rate 1.5, 10 stone exp and ratio 50 give ceil(15) = 15, scaled to 7 after
 			// the int cast.
-			resourceCost = num3 + (int)((float)num4 / 100f * (float)((int)Mathf.Ceil((float)stoneEnhanceExp * num)));
+			resourceCost = heroResourceCost + (int)((float)stoneCostRatio / 100f * (float)((int)Mathf.Ceil((float)stoneEnhanceExp * costRate)));
 			gemCost = Main.instance.myPlayerDataManager.playerData.basicData.CalcResourceToGem(resourceCost, costType);
 		}
 
