@@ -1838,10 +1838,10 @@ namespace Player.Hero
 			{
 				return;
 			}
-			int num = 0;
+			int gemCost = 0;
 			string productId = null;
 			string heroId = null;
-			int num2 = 0;
+			int premiumSummonCountFromServer = 0;
 			if (dicData != null)
 			{
 				if (dicData.ContainsKey("hero_uid"))
@@ -1854,11 +1854,11 @@ namespace Player.Hero
 				}
 				if (dicData.ContainsKey("gem_cost"))
 				{
-					num = Convert.ToInt32(dicData["gem_cost"]);
+					gemCost = Convert.ToInt32(dicData["gem_cost"]);
 				}
 				if (dicData.ContainsKey("premium_summon_count"))
 				{
-					num2 = Convert.ToInt32(dicData["premium_summon_count"]);
+					premiumSummonCountFromServer = Convert.ToInt32(dicData["premium_summon_count"]);
 				}
 				if (dicData.ContainsKey("grade_5_fixed_summon_point"))
 				{
@@ -1871,10 +1871,10 @@ namespace Player.Hero
 			}
 			// Gems are charged and the premium count updated only when the server reports a
 			// positive cost. A free summon leaves premiumSummonCount unchanged.
-			if (num > 0)
+			if (gemCost > 0)
 			{
-				this.premiumSummonCount = num2;
-				this.playerData.basicData.UseGem(num);
+				this.premiumSummonCount = premiumSummonCountFromServer;
+				this.playerData.basicData.UseGem(gemCost);
 				RenriVo.Manager.EventManager.appliedEventInfo appliedEvent = EventManager.instance.GetAppliedEvent(RenriVo.Base.Event.BaseEvent.EventType.DISCOUNT_HEROSUMMON, false, null, 1);
 				// If there is no discount event, the probability event is used as the tracking tag
 				// instead.
@@ -1882,8 +1882,8 @@ namespace Player.Hero
 				{
 					appliedEvent = EventManager.instance.GetAppliedEvent(RenriVo.Base.Event.BaseEvent.EventType.PROBABILITY_SUMMON, false, null, 1);
 				}
-				FiveRocksManager.instance.TrackUseGem(FiveRocksManager.GEM_USE_TYPE.HERO_PREMIUM_SUMMON, num, appliedEvent.eventId);
-				FiveRocksManager.instance.TrackSummonHeroGemCost(num);
+				FiveRocksManager.instance.TrackUseGem(FiveRocksManager.GEM_USE_TYPE.HERO_PREMIUM_SUMMON, gemCost, appliedEvent.eventId);
+				FiveRocksManager.instance.TrackSummonHeroGemCost(gemCost);
 			}
 			HeroObject heroObject = null;
 			if (!string.IsNullOrEmpty(productId))
@@ -1911,72 +1911,72 @@ namespace Player.Hero
 			{
 				return;
 			}
-			int num = 0;
-			bool flag = false;
+			int gemCost = 0;
+			bool hasInvalidEntry = false;
 			List<HeroObject> list = new List<HeroObject>();
-			List<Dictionary<string, string>> list2 = new List<Dictionary<string, string>>();
+			List<Dictionary<string, string>> summonedHeroInfos = new List<Dictionary<string, string>>();
 			Dictionary<string, string> item = new Dictionary<string, string>();
 			if (dicData != null)
 			{
 				if (dicData.ContainsKey("summoned_list"))
 				{
 					Dictionary<string, string> dictionary = new Dictionary<string, string>();
-					List<object> list3 = new List<object>();
-					list3 = (dicData["summoned_list"] as List<object>);
-					using (List<object>.Enumerator enumerator = list3.GetEnumerator())
+					List<object> summonedList = new List<object>();
+					summonedList = (dicData["summoned_list"] as List<object>);
+					using (List<object>.Enumerator enumerator = summonedList.GetEnumerator())
 					{
 						while (enumerator.MoveNext())
 						{
 							object current = enumerator.Current;
-							Dictionary<string, object> dictionary2 = current as Dictionary<string, object>;
+							Dictionary<string, object> summonedDic = current as Dictionary<string, object>;
 							dictionary = new Dictionary<string, string>();
 							// Any entry that lacks UID or PID, or has a product ID not in the
 							// table, aborts the whole result after parsing. When that happens no
 							// gems are charged and no heroes are added.
-							if (dictionary2.ContainsKey("UID") && dictionary2.ContainsKey("PID"))
+							if (summonedDic.ContainsKey("UID") && summonedDic.ContainsKey("PID"))
 							{
-								if (!HeroTable.instance.heroProductTables.ContainsKey(dictionary2.GetString("PID")))
+								if (!HeroTable.instance.heroProductTables.ContainsKey(summonedDic.GetString("PID")))
 								{
-									flag = true;
+									hasInvalidEntry = true;
 								}
 								else
 								{
-									dictionary.Add("UID", dictionary2.GetString("UID"));
-									dictionary.Add("PID", dictionary2.GetString("PID"));
+									dictionary.Add("UID", summonedDic.GetString("UID"));
+									dictionary.Add("PID", summonedDic.GetString("PID"));
 									// A missing IS_FIXED counts as false. The flag is stored as a
 									// bool string and read back with GetBool when the hero is
 									// created.
-									bool @bool = (!dictionary2.ContainsKey("IS_FIXED")) ? false : dictionary2.GetBool("IS_FIXED");
+									bool @bool = (!summonedDic.ContainsKey("IS_FIXED")) ? false : summonedDic.GetBool("IS_FIXED");
 									dictionary.Add("IS_FIXED", @bool.ToString());
-									list2.Add(dictionary);
+									summonedHeroInfos.Add(dictionary);
 								}
 							}
 							else
 							{
-								flag = true;
+								hasInvalidEntry = true;
 							}
 						}
 					}
 					if (dicData.ContainsKey("gem_cost"))
 					{
-						num = Convert.ToInt32(dicData["gem_cost"]);
+						gemCost = Convert.ToInt32(dicData["gem_cost"]);
 					}
 				}
 				if (dicData.ContainsKey("bonus_hero"))
 				{
-					Dictionary<string, object> dictionary3 = dicData["bonus_hero"] as Dictionary<string, object>;
+					Dictionary<string, object> bonusHeroDic = dicData["bonus_hero"] as Dictionary<string, object>;
 					item = new Dictionary<string, string>();
-					item.Add("UID", dictionary3.GetString("UID"));
-					item.Add("PID", dictionary3.GetString("PID"));
-					bool bool2 = (!dictionary3.ContainsKey("IS_FIXED")) ? false : dictionary3.GetBool("IS_FIXED");
-					item.Add("IS_FIXED", bool2.ToString());
-					list2.Add(item);
+					item.Add("UID", bonusHeroDic.GetString("UID"));
+					item.Add("PID", bonusHeroDic.GetString("PID"));
+					bool isBonusHeroFixed = (!bonusHeroDic.ContainsKey("IS_FIXED")) ? false : bonusHeroDic.GetBool("IS_FIXED");
+					item.Add("IS_FIXED", isBonusHeroFixed.ToString());
+					summonedHeroInfos.Add(item);
 				}
 				// This overrides the gem_cost read inside the summoned_list branch, so the
 				// top-level value always wins.
 				if (dicData.ContainsKey("gem_cost"))
 				{
-					num = dicData.GetInt("gem_cost");
+					gemCost = dicData.GetInt("gem_cost");
 				}
 				if (dicData.ContainsKey("grade_5_fixed_summon_point"))
 				{
@@ -1987,41 +1987,41 @@ namespace Player.Hero
 					this.grade_6_fixed_summon_point = Convert.ToInt32(dicData["grade_6_fixed_summon_point"]);
 				}
 			}
-			int num2 = 0;
-			int num3 = 0;
-			if (flag)
+			int grade6Count = 0;
+			int grade5Count = 0;
+			if (hasInvalidEntry)
 			{
 				return;
 			}
-			if (num > 0)
+			if (gemCost > 0)
 			{
-				this.playerData.basicData.UseGem(num);
+				this.playerData.basicData.UseGem(gemCost);
 				RenriVo.Manager.EventManager.appliedEventInfo appliedEvent = EventManager.instance.GetAppliedEvent(RenriVo.Base.Event.BaseEvent.EventType.DISCOUNT_HEROSUMMON, false, null, 1);
-				FiveRocksManager.instance.TrackUseGem(FiveRocksManager.GEM_USE_TYPE.TEN_PREMIUM_SUMMON, num, appliedEvent.eventId);
-				FiveRocksManager.instance.TrackSummonHeroGemCost(num);
+				FiveRocksManager.instance.TrackUseGem(FiveRocksManager.GEM_USE_TYPE.TEN_PREMIUM_SUMMON, gemCost, appliedEvent.eventId);
+				FiveRocksManager.instance.TrackSummonHeroGemCost(gemCost);
 			}
-			foreach (Dictionary<string, string> current2 in list2)
+			foreach (Dictionary<string, string> summonedHeroInfo in summonedHeroInfos)
 			{
 				HeroObject heroObject = null;
-				string key = current2["PID"];
-				string heroId = current2["UID"];
+				string key = summonedHeroInfo["PID"];
+				string heroId = summonedHeroInfo["UID"];
 				if (!string.IsNullOrEmpty(key))
 				{
 					HeroProductTable heroProductTableFromId = HeroTable.instance.GetHeroProductTableFromId(key);
 					if (heroProductTableFromId != null)
 					{
-						if (heroProductTableFromId.grade == 6)
+						if (heroProductTableFromId.grade == (int)HeroGrade.LEGEND)
 						{
-							num2++;
+							grade6Count++;
 						}
-						else if (heroProductTableFromId.grade == 5)
+						else if (heroProductTableFromId.grade == (int)HeroGrade.ELITE)
 						{
-							num3++;
+							grade5Count++;
 						}
 					}
 					heroProductTableFromId = null;
 					heroObject = this.CreateNewHeroById(heroId, key);
-					heroObject.isFixedHero = current2.GetBool("IS_FIXED");
+					heroObject.isFixedHero = summonedHeroInfo.GetBool("IS_FIXED");
 					list.Add(heroObject);
 					key = null;
 					Main.instance.myPlayerDataManager.playerData.basicData.ResetHeroRankingListConnectedTime();
@@ -2029,7 +2029,7 @@ namespace Player.Hero
 			}
 			// The daily mission is counted as 11 summons no matter how many heroes were created.
 			Main.instance.myPlayerDataManager.playerData.dailyMissionData.AddDailyMissionCount(DailyMissionType.SUMMONHERO, 11);
-			FiveRocksManager.instance.Track10PremiumSummon(num2, num3, num);
+			FiveRocksManager.instance.Track10PremiumSummon(grade6Count, grade5Count, gemCost);
 			if (this.summonMultiHeroResultCallback != null)
 			{
 				this.summonMultiHeroResultCallback(list);
@@ -2113,10 +2113,10 @@ namespace Player.Hero
 			}
 			string productId = null;
 			string heroId = null;
-			bool flag = false;
-			bool flag2 = false;
-			int num = 0;
-			Dictionary<HeroEquipSlotType, HeroEquipmentObject> dictionary = new Dictionary<HeroEquipSlotType, HeroEquipmentObject>();
+			bool isLimitedHero = false;
+			bool isTermHero = false;
+			int heroTranscendStep = 0;
+			Dictionary<HeroEquipSlotType, HeroEquipmentObject> slotEquipmentList = new Dictionary<HeroEquipSlotType, HeroEquipmentObject>();
 			if (dicData != null)
 			{
 				if (dicData.ContainsKey("hero_uid"))
@@ -2129,54 +2129,54 @@ namespace Player.Hero
 				}
 				if (dicData.ContainsKey("transcend"))
 				{
-					num = dicData.GetInt("transcend");
+					heroTranscendStep = dicData.GetInt("transcend");
 				}
 				if (dicData.ContainsKey("equipments"))
 				{
-					Dictionary<string, object> dictionary2 = dicData.GetObject("equipments") as Dictionary<string, object>;
-					foreach (KeyValuePair<string, object> current in dictionary2)
+					Dictionary<string, object> slotDic = dicData.GetObject("equipments") as Dictionary<string, object>;
+					foreach (KeyValuePair<string, object> slot in slotDic)
 					{
-						HeroEquipSlotType key = (HeroEquipSlotType)((int)Enum.Parse(typeof(HeroEquipSlotType), current.Key.ToUpper()));
-						Dictionary<string, object> dictionary3 = current.Value as Dictionary<string, object>;
-						if (dictionary3 != null)
+						HeroEquipSlotType slotType = (HeroEquipSlotType)((int)Enum.Parse(typeof(HeroEquipSlotType), slot.Key.ToUpper()));
+						Dictionary<string, object> equipmentDic = slot.Value as Dictionary<string, object>;
+						if (equipmentDic != null)
 						{
 							HeroEquipmentObject heroEquipmentObject = new HeroEquipmentObject();
-							if (dictionary3.ContainsKey("PID"))
+							if (equipmentDic.ContainsKey("PID"))
 							{
-								string key2 = dictionary3.GetString("PID");
-								HeroEquipmentProductTable heroEquipmentProductTable = HeroTable.instance.heroEquipmentProductTables[key2];
+								string equipmentProductId = equipmentDic.GetString("PID");
+								HeroEquipmentProductTable heroEquipmentProductTable = HeroTable.instance.heroEquipmentProductTables[equipmentProductId];
 								if (heroEquipmentProductTable != null)
 								{
 									heroEquipmentObject.heroEquipmentProductTable = heroEquipmentProductTable;
 								}
 							}
-							if (dictionary3.ContainsKey("UP_LV"))
+							if (equipmentDic.ContainsKey("UP_LV"))
 							{
-								heroEquipmentObject.upgradeLevel = dictionary3.GetInt("UP_LV");
+								heroEquipmentObject.upgradeLevel = equipmentDic.GetInt("UP_LV");
 							}
-							if (dictionary3.ContainsKey("SPEED"))
+							if (equipmentDic.ContainsKey("SPEED"))
 							{
-								heroEquipmentObject.wingSpeedBase = dictionary3.GetFloat("SPEED");
+								heroEquipmentObject.wingSpeedBase = equipmentDic.GetFloat("SPEED");
 							}
-							if (dictionary3.ContainsKey("HP"))
+							if (equipmentDic.ContainsKey("HP"))
 							{
-								heroEquipmentObject.wingHpBase = dictionary3.GetInt("HP");
+								heroEquipmentObject.wingHpBase = equipmentDic.GetInt("HP");
 							}
-							if (dictionary3.ContainsKey("DAMAGE"))
+							if (equipmentDic.ContainsKey("DAMAGE"))
 							{
-								heroEquipmentObject.wingDamageBase = dictionary3.GetInt("DAMAGE");
+								heroEquipmentObject.wingDamageBase = equipmentDic.GetInt("DAMAGE");
 							}
-							dictionary.Add(key, heroEquipmentObject);
+							slotEquipmentList.Add(slotType, heroEquipmentObject);
 						}
 					}
 				}
 				if (dicData.ContainsKey("is_limited"))
 				{
-					flag = dicData.GetBool("is_limited");
+					isLimitedHero = dicData.GetBool("is_limited");
 				}
 				if (dicData.ContainsKey("term"))
 				{
-					flag2 = dicData.GetBool("term");
+					isTermHero = dicData.GetBool("term");
 				}
 			}
 			HeroObject heroObject = null;
@@ -2184,10 +2184,10 @@ namespace Player.Hero
 			{
 				heroObject = this.CreateNewHeroById(heroId, productId);
 				// Init runs again with the equipment map parsed from the reply.
-				heroObject.Init(heroId, this, heroObject.heroProductTable, dictionary, string.Empty);
-				heroObject.isLimited = flag;
-				heroObject.transcendStep = num;
-				if (flag2)
+				heroObject.Init(heroId, this, heroObject.heroProductTable, slotEquipmentList, string.Empty);
+				heroObject.isLimited = isLimitedHero;
+				heroObject.transcendStep = heroTranscendStep;
+				if (isTermHero)
 				{
 					heroObject.termHeroType = TermHeroType.TERM;
 				}
@@ -2210,16 +2210,16 @@ namespace Player.Hero
 			}
 			// A term hero of the same hero type already owned lets the request pass even when the
 			// inventory is full, because renewing it takes no new slot.
-			bool flag = false;
+			bool hasSameTypeTermHero = false;
 			foreach (KeyValuePair<string, HeroObject> current in this._heroObjects)
 			{
 				if (current.Value.heroProductTable.heroType == termHero.tid && current.Value.isTermHeroType)
 				{
-					flag = true;
+					hasSameTypeTermHero = true;
 					break;
 				}
 			}
-			if (this.isFull && !flag)
+			if (this.isFull && !hasSameTypeTermHero)
 			{
 				return false;
 			}
@@ -2236,17 +2236,17 @@ namespace Player.Hero
 				return;
 			}
 			string productId = null;
-			string text = null;
+			string heroId = null;
 			long term_start_ts = 0L;
 			long term_end_ts = 0L;
-			bool flag = false;
-			int num = 0;
-			Dictionary<HeroEquipSlotType, HeroEquipmentObject> dictionary = new Dictionary<HeroEquipSlotType, HeroEquipmentObject>();
+			bool isRenewal = false;
+			int heroTranscendStep = 0;
+			Dictionary<HeroEquipSlotType, HeroEquipmentObject> slotEquipmentList = new Dictionary<HeroEquipSlotType, HeroEquipmentObject>();
 			if (dicData != null)
 			{
 				if (dicData.ContainsKey("hero_uid"))
 				{
-					text = Convert.ToString(dicData["hero_uid"]);
+					heroId = Convert.ToString(dicData["hero_uid"]);
 				}
 				if (dicData.ContainsKey("hero_producttable_id"))
 				{
@@ -2254,7 +2254,7 @@ namespace Player.Hero
 				}
 				if (dicData.ContainsKey("transcend"))
 				{
-					num = dicData.GetInt("transcend");
+					heroTranscendStep = dicData.GetInt("transcend");
 				}
 				using (Dictionary<string, HeroObject>.Enumerator enumerator = this._heroObjects.GetEnumerator())
 				{
@@ -2264,49 +2264,49 @@ namespace Player.Hero
 						// A term hero with the same UID and transcend step already owned counts as
 						// a renewal. No new hero is made, and only its term times and transcend
 						// step are updated.
-						if (current.Value.isTermHeroType && current.Value.termHeroType == TermHeroType.TERM && current.Value.id == text && current.Value.transcendStep == num)
+						if (current.Value.isTermHeroType && current.Value.termHeroType == TermHeroType.TERM && current.Value.id == heroId && current.Value.transcendStep == heroTranscendStep)
 						{
-							flag = true;
+							isRenewal = true;
 							break;
 						}
 					}
 				}
-				if (!flag && dicData.ContainsKey("equipments"))
+				if (!isRenewal && dicData.ContainsKey("equipments"))
 				{
-					Dictionary<string, object> dictionary2 = dicData.GetObject("equipments") as Dictionary<string, object>;
-					foreach (KeyValuePair<string, object> current2 in dictionary2)
+					Dictionary<string, object> slotDic = dicData.GetObject("equipments") as Dictionary<string, object>;
+					foreach (KeyValuePair<string, object> slot in slotDic)
 					{
-						HeroEquipSlotType key = (HeroEquipSlotType)((int)Enum.Parse(typeof(HeroEquipSlotType), current2.Key.ToUpper()));
-						Dictionary<string, object> dictionary3 = current2.Value as Dictionary<string, object>;
-						if (dictionary3 != null)
+						HeroEquipSlotType slotType = (HeroEquipSlotType)((int)Enum.Parse(typeof(HeroEquipSlotType), slot.Key.ToUpper()));
+						Dictionary<string, object> equipmentDic = slot.Value as Dictionary<string, object>;
+						if (equipmentDic != null)
 						{
 							HeroEquipmentObject heroEquipmentObject = new HeroEquipmentObject();
-							if (dictionary3.ContainsKey("PID"))
+							if (equipmentDic.ContainsKey("PID"))
 							{
-								string key2 = dictionary3.GetString("PID");
-								HeroEquipmentProductTable heroEquipmentProductTable = HeroTable.instance.heroEquipmentProductTables[key2];
+								string equipmentProductId = equipmentDic.GetString("PID");
+								HeroEquipmentProductTable heroEquipmentProductTable = HeroTable.instance.heroEquipmentProductTables[equipmentProductId];
 								if (heroEquipmentProductTable != null)
 								{
 									heroEquipmentObject.heroEquipmentProductTable = heroEquipmentProductTable;
 								}
 							}
-							if (dictionary3.ContainsKey("UP_LV"))
+							if (equipmentDic.ContainsKey("UP_LV"))
 							{
-								heroEquipmentObject.upgradeLevel = dictionary3.GetInt("UP_LV");
+								heroEquipmentObject.upgradeLevel = equipmentDic.GetInt("UP_LV");
 							}
-							if (dictionary3.ContainsKey("SPEED"))
+							if (equipmentDic.ContainsKey("SPEED"))
 							{
-								heroEquipmentObject.wingSpeedBase = dictionary3.GetFloat("SPEED");
+								heroEquipmentObject.wingSpeedBase = equipmentDic.GetFloat("SPEED");
 							}
-							if (dictionary3.ContainsKey("HP"))
+							if (equipmentDic.ContainsKey("HP"))
 							{
-								heroEquipmentObject.wingHpBase = dictionary3.GetInt("HP");
+								heroEquipmentObject.wingHpBase = equipmentDic.GetInt("HP");
 							}
-							if (dictionary3.ContainsKey("DAMAGE"))
+							if (equipmentDic.ContainsKey("DAMAGE"))
 							{
-								heroEquipmentObject.wingDamageBase = dictionary3.GetInt("DAMAGE");
+								heroEquipmentObject.wingDamageBase = equipmentDic.GetInt("DAMAGE");
 							}
-							dictionary.Add(key, heroEquipmentObject);
+							slotEquipmentList.Add(slotType, heroEquipmentObject);
 						}
 					}
 				}
@@ -2320,38 +2320,38 @@ namespace Player.Hero
 				}
 			}
 			HeroObject heroObject = null;
-			if (!string.IsNullOrEmpty(productId) && !flag)
+			if (!string.IsNullOrEmpty(productId) && !isRenewal)
 			{
-				heroObject = this.CreateNewHeroById(text, productId);
-				heroObject.Init(text, this, heroObject.heroProductTable, dictionary, string.Empty);
+				heroObject = this.CreateNewHeroById(heroId, productId);
+				heroObject.Init(heroId, this, heroObject.heroProductTable, slotEquipmentList, string.Empty);
 				heroObject.term_start_ts = term_start_ts;
 				heroObject.term_end_ts = term_end_ts;
 				heroObject.termHeroType = TermHeroType.TERM;
-				heroObject.transcendStep = num;
+				heroObject.transcendStep = heroTranscendStep;
 				productId = null;
 			}
 			else
 			{
 				// On renewal the hero must already exist under the returned UID.
-				heroObject = this.GetHeroObjectByHeroID(text);
+				heroObject = this.GetHeroObjectByHeroID(heroId);
 				heroObject.term_start_ts = term_start_ts;
 				heroObject.term_end_ts = term_end_ts;
-				heroObject.transcendStep = num;
+				heroObject.transcendStep = heroTranscendStep;
 			}
 			// Renewing or creating a term hero cancels the old expiry timer and brings an expired
 			// hero back to idle with the new term window.
-			if (this._heroObjects.ContainsKey(text))
+			if (this._heroObjects.ContainsKey(heroId))
 			{
-				if (TimerManager.instance.IsTimerExist(this._heroObjects[text].GetTermTimerId()))
+				if (TimerManager.instance.IsTimerExist(this._heroObjects[heroId].GetTermTimerId()))
 				{
-					TimerManager.instance.RemoveTimerItem(this._heroObjects[text].GetTermTimerId());
+					TimerManager.instance.RemoveTimerItem(this._heroObjects[heroId].GetTermTimerId());
 				}
-				if (this._heroObjects[text].state == HeroState.EXPIRED_HERO)
+				if (this._heroObjects[heroId].state == HeroState.EXPIRED_HERO)
 				{
-					this._heroObjects[text].state = HeroState.IDLE;
+					this._heroObjects[heroId].state = HeroState.IDLE;
 				}
-				this._heroObjects[text].term_start_ts = term_start_ts;
-				this._heroObjects[text].term_end_ts = term_end_ts;
+				this._heroObjects[heroId].term_start_ts = term_start_ts;
+				this._heroObjects[heroId].term_end_ts = term_end_ts;
 			}
 			this.playerData.inboxData.RemoveInboxItem(this._inboxItemTermHero, true);
 			this._inboxItemTermHero = null;
@@ -2385,16 +2385,16 @@ namespace Player.Hero
 				return;
 			}
 			string productId = null;
-			string text = null;
+			string heroId = null;
 			long term_start_ts = 0L;
 			long term_end_ts = 0L;
-			string text2 = null;
-			Dictionary<HeroEquipSlotType, HeroEquipmentObject> dictionary = new Dictionary<HeroEquipSlotType, HeroEquipmentObject>();
+			string ownedTermHeroId = null;
+			Dictionary<HeroEquipSlotType, HeroEquipmentObject> slotEquipmentList = new Dictionary<HeroEquipSlotType, HeroEquipmentObject>();
 			if (dicData != null)
 			{
 				if (dicData.ContainsKey("hero_uid"))
 				{
-					text = Convert.ToString(dicData["hero_uid"]);
+					heroId = Convert.ToString(dicData["hero_uid"]);
 				}
 				if (dicData.ContainsKey("hero_producttable_id"))
 				{
@@ -2409,11 +2409,11 @@ namespace Player.Hero
 						// one. In that case equipment is ignored and only the term times are read.
 						if (productId == current.Value.heroProductTable.id && current.Value.isTermHeroType)
 						{
-							text2 = current.Key;
+							ownedTermHeroId = current.Key;
 						}
 					}
 				}
-				if (text2 != null)
+				if (ownedTermHeroId != null)
 				{
 					if (dicData.ContainsKey("term_start_ts"))
 					{
@@ -2428,40 +2428,40 @@ namespace Player.Hero
 				{
 					if (dicData.ContainsKey("equipments"))
 					{
-						Dictionary<string, object> dictionary2 = dicData.GetObject("equipments") as Dictionary<string, object>;
-						foreach (KeyValuePair<string, object> current2 in dictionary2)
+						Dictionary<string, object> slotDic = dicData.GetObject("equipments") as Dictionary<string, object>;
+						foreach (KeyValuePair<string, object> slot in slotDic)
 						{
-							HeroEquipSlotType key = (HeroEquipSlotType)((int)Enum.Parse(typeof(HeroEquipSlotType), current2.Key.ToUpper()));
-							Dictionary<string, object> dictionary3 = current2.Value as Dictionary<string, object>;
-							if (dictionary3 != null)
+							HeroEquipSlotType slotType = (HeroEquipSlotType)((int)Enum.Parse(typeof(HeroEquipSlotType), slot.Key.ToUpper()));
+							Dictionary<string, object> equipmentDic = slot.Value as Dictionary<string, object>;
+							if (equipmentDic != null)
 							{
 								HeroEquipmentObject heroEquipmentObject = new HeroEquipmentObject();
-								if (dictionary3.ContainsKey("PID"))
+								if (equipmentDic.ContainsKey("PID"))
 								{
-									string key2 = dictionary3.GetString("PID");
-									HeroEquipmentProductTable heroEquipmentProductTable = HeroTable.instance.heroEquipmentProductTables[key2];
+									string equipmentProductId = equipmentDic.GetString("PID");
+									HeroEquipmentProductTable heroEquipmentProductTable = HeroTable.instance.heroEquipmentProductTables[equipmentProductId];
 									if (heroEquipmentProductTable != null)
 									{
 										heroEquipmentObject.heroEquipmentProductTable = heroEquipmentProductTable;
 									}
 								}
-								if (dictionary3.ContainsKey("UP_LV"))
+								if (equipmentDic.ContainsKey("UP_LV"))
 								{
-									heroEquipmentObject.upgradeLevel = dictionary3.GetInt("UP_LV");
+									heroEquipmentObject.upgradeLevel = equipmentDic.GetInt("UP_LV");
 								}
-								if (dictionary3.ContainsKey("SPEED"))
+								if (equipmentDic.ContainsKey("SPEED"))
 								{
-									heroEquipmentObject.wingSpeedBase = dictionary3.GetFloat("SPEED");
+									heroEquipmentObject.wingSpeedBase = equipmentDic.GetFloat("SPEED");
 								}
-								if (dictionary3.ContainsKey("HP"))
+								if (equipmentDic.ContainsKey("HP"))
 								{
-									heroEquipmentObject.wingHpBase = dictionary3.GetInt("HP");
+									heroEquipmentObject.wingHpBase = equipmentDic.GetInt("HP");
 								}
-								if (dictionary3.ContainsKey("DAMAGE"))
+								if (equipmentDic.ContainsKey("DAMAGE"))
 								{
-									heroEquipmentObject.wingDamageBase = dictionary3.GetInt("DAMAGE");
+									heroEquipmentObject.wingDamageBase = equipmentDic.GetInt("DAMAGE");
 								}
-								dictionary.Add(key, heroEquipmentObject);
+								slotEquipmentList.Add(slotType, heroEquipmentObject);
 							}
 						}
 					}
@@ -2478,10 +2478,10 @@ namespace Player.Hero
 			HeroObject heroObject = null;
 			// When a matching term hero exists, the hero is looked up by the UID the server
 			// returned rather than the matched key.
-			if (!string.IsNullOrEmpty(productId) && text2 == null)
+			if (!string.IsNullOrEmpty(productId) && ownedTermHeroId == null)
 			{
-				heroObject = this.CreateNewHeroById(text, productId);
-				heroObject.Init(text, this, heroObject.heroProductTable, dictionary, string.Empty);
+				heroObject = this.CreateNewHeroById(heroId, productId);
+				heroObject.Init(heroId, this, heroObject.heroProductTable, slotEquipmentList, string.Empty);
 				heroObject.term_start_ts = term_start_ts;
 				heroObject.term_end_ts = term_end_ts;
 				heroObject.termHeroType = TermHeroType.TERM;
@@ -2489,20 +2489,20 @@ namespace Player.Hero
 			}
 			else
 			{
-				heroObject = this.GetHeroObjectByHeroID(text);
+				heroObject = this.GetHeroObjectByHeroID(heroId);
 			}
-			if (this._heroObjects.ContainsKey(text))
+			if (this._heroObjects.ContainsKey(heroId))
 			{
-				if (TimerManager.instance.IsTimerExist(this._heroObjects[text].GetTermTimerId()))
+				if (TimerManager.instance.IsTimerExist(this._heroObjects[heroId].GetTermTimerId()))
 				{
-					TimerManager.instance.RemoveTimerItem(this._heroObjects[text].GetTermTimerId());
+					TimerManager.instance.RemoveTimerItem(this._heroObjects[heroId].GetTermTimerId());
 				}
-				if (this._heroObjects[text].state == HeroState.EXPIRED_HERO)
+				if (this._heroObjects[heroId].state == HeroState.EXPIRED_HERO)
 				{
-					this._heroObjects[text].state = HeroState.IDLE;
+					this._heroObjects[heroId].state = HeroState.IDLE;
 				}
-				this._heroObjects[text].term_start_ts = term_start_ts;
-				this._heroObjects[text].term_end_ts = term_end_ts;
+				this._heroObjects[heroId].term_start_ts = term_start_ts;
+				this._heroObjects[heroId].term_end_ts = term_end_ts;
 			}
 			this.playerData.inboxData.RemoveInboxItem(this._inboxItemTermHeroVoucher, true);
 			this._inboxItemTermHeroVoucher = null;
@@ -2519,16 +2519,16 @@ namespace Player.Hero
 			{
 				return false;
 			}
-			bool flag = false;
+			bool hasSameTypeTermHero = false;
 			foreach (KeyValuePair<string, HeroObject> current in this._heroObjects)
 			{
 				if (current.Value.heroProductTable.heroType == termHero.tid && current.Value.isTermHeroType)
 				{
-					flag = true;
+					hasSameTypeTermHero = true;
 					break;
 				}
 			}
-			if (this.isFull && !flag)
+			if (this.isFull && !hasSameTypeTermHero)
 			{
 				return false;
 			}
@@ -2545,20 +2545,20 @@ namespace Player.Hero
 				return;
 			}
 			string productId = null;
-			string text = null;
+			string heroId = null;
 			long term_start_ts = 0L;
 			long term_end_ts = 0L;
-			bool flag = false;
+			bool isRenewal = false;
 			// If the server sends no need_level, the hero must reach level 30 before it stops
 			// being a growth-term hero.
 			int getHeroLevel = 30;
-			int num = 0;
-			Dictionary<HeroEquipSlotType, HeroEquipmentObject> dictionary = new Dictionary<HeroEquipSlotType, HeroEquipmentObject>();
+			int heroTranscendStep = 0;
+			Dictionary<HeroEquipSlotType, HeroEquipmentObject> slotEquipmentList = new Dictionary<HeroEquipSlotType, HeroEquipmentObject>();
 			if (dicData != null)
 			{
 				if (dicData.ContainsKey("hero_uid"))
 				{
-					text = Convert.ToString(dicData["hero_uid"]);
+					heroId = Convert.ToString(dicData["hero_uid"]);
 				}
 				if (dicData.ContainsKey("hero_producttable_id"))
 				{
@@ -2566,16 +2566,16 @@ namespace Player.Hero
 				}
 				if (dicData.ContainsKey("transcend"))
 				{
-					num = dicData.GetInt("transcend");
+					heroTranscendStep = dicData.GetInt("transcend");
 				}
 				using (Dictionary<string, HeroObject>.Enumerator enumerator = this._heroObjects.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
 						KeyValuePair<string, HeroObject> current = enumerator.Current;
-						if (current.Value.isTermHeroType && current.Value.termHeroType == TermHeroType.TERM_GROWTH && current.Value.id == text && current.Value.transcendStep == num)
+						if (current.Value.isTermHeroType && current.Value.termHeroType == TermHeroType.TERM_GROWTH && current.Value.id == heroId && current.Value.transcendStep == heroTranscendStep)
 						{
-							flag = true;
+							isRenewal = true;
 							break;
 						}
 					}
@@ -2592,76 +2592,76 @@ namespace Player.Hero
 				{
 					term_end_ts = dicData.GetLong("term_end_ts");
 				}
-				if (!flag && dicData.ContainsKey("equipments"))
+				if (!isRenewal && dicData.ContainsKey("equipments"))
 				{
-					Dictionary<string, object> dictionary2 = dicData.GetObject("equipments") as Dictionary<string, object>;
-					foreach (KeyValuePair<string, object> current2 in dictionary2)
+					Dictionary<string, object> slotDic = dicData.GetObject("equipments") as Dictionary<string, object>;
+					foreach (KeyValuePair<string, object> slot in slotDic)
 					{
-						HeroEquipSlotType key = (HeroEquipSlotType)((int)Enum.Parse(typeof(HeroEquipSlotType), current2.Key.ToUpper()));
-						Dictionary<string, object> dictionary3 = current2.Value as Dictionary<string, object>;
-						if (dictionary3 != null)
+						HeroEquipSlotType slotType = (HeroEquipSlotType)((int)Enum.Parse(typeof(HeroEquipSlotType), slot.Key.ToUpper()));
+						Dictionary<string, object> equipmentDic = slot.Value as Dictionary<string, object>;
+						if (equipmentDic != null)
 						{
 							HeroEquipmentObject heroEquipmentObject = new HeroEquipmentObject();
-							if (dictionary3.ContainsKey("PID"))
+							if (equipmentDic.ContainsKey("PID"))
 							{
-								string key2 = dictionary3.GetString("PID");
-								HeroEquipmentProductTable heroEquipmentProductTable = HeroTable.instance.heroEquipmentProductTables[key2];
+								string equipmentProductId = equipmentDic.GetString("PID");
+								HeroEquipmentProductTable heroEquipmentProductTable = HeroTable.instance.heroEquipmentProductTables[equipmentProductId];
 								if (heroEquipmentProductTable != null)
 								{
 									heroEquipmentObject.heroEquipmentProductTable = heroEquipmentProductTable;
 								}
 							}
-							if (dictionary3.ContainsKey("UP_LV"))
+							if (equipmentDic.ContainsKey("UP_LV"))
 							{
-								heroEquipmentObject.upgradeLevel = dictionary3.GetInt("UP_LV");
+								heroEquipmentObject.upgradeLevel = equipmentDic.GetInt("UP_LV");
 							}
-							if (dictionary3.ContainsKey("SPEED"))
+							if (equipmentDic.ContainsKey("SPEED"))
 							{
-								heroEquipmentObject.wingSpeedBase = dictionary3.GetFloat("SPEED");
+								heroEquipmentObject.wingSpeedBase = equipmentDic.GetFloat("SPEED");
 							}
-							if (dictionary3.ContainsKey("HP"))
+							if (equipmentDic.ContainsKey("HP"))
 							{
-								heroEquipmentObject.wingHpBase = dictionary3.GetInt("HP");
+								heroEquipmentObject.wingHpBase = equipmentDic.GetInt("HP");
 							}
-							if (dictionary3.ContainsKey("DAMAGE"))
+							if (equipmentDic.ContainsKey("DAMAGE"))
 							{
-								heroEquipmentObject.wingDamageBase = dictionary3.GetInt("DAMAGE");
+								heroEquipmentObject.wingDamageBase = equipmentDic.GetInt("DAMAGE");
 							}
-							dictionary.Add(key, heroEquipmentObject);
+							slotEquipmentList.Add(slotType, heroEquipmentObject);
 						}
 					}
 				}
 			}
 			HeroObject heroObject = null;
-			if (!string.IsNullOrEmpty(productId) && !flag)
+			if (!string.IsNullOrEmpty(productId) && !isRenewal)
 			{
-				heroObject = this.CreateNewHeroById(text, productId);
-				heroObject.Init(text, this, heroObject.heroProductTable, dictionary, string.Empty);
+				heroObject = this.CreateNewHeroById(heroId, productId);
+				heroObject.Init(heroId, this, heroObject.heroProductTable, slotEquipmentList, string.Empty);
 				heroObject.term_start_ts = term_start_ts;
 				heroObject.term_end_ts = term_end_ts;
 				heroObject.termHeroType = TermHeroType.TERM_GROWTH;
 				heroObject.getHeroLevel = getHeroLevel;
-				heroObject.transcendStep = num;
+				heroObject.transcendStep = heroTranscendStep;
 				productId = null;
 			}
 			else
 			{
-				heroObject = this.GetHeroObjectByHeroID(text);
+				heroObject = this.GetHeroObjectByHeroID(heroId);
 				heroObject.term_start_ts = term_start_ts;
 				heroObject.term_end_ts = term_end_ts;
 			}
-			if (this._heroObjects.ContainsKey(text))
+			if (this._heroObjects.ContainsKey(heroId))
 			{
-				if (TimerManager.instance.IsTimerExist(this._heroObjects[text].GetTermTimerId()))
+				if (TimerManager.instance.IsTimerExist(this._heroObjects[heroId].GetTermTimerId()))
 				{
-					TimerManager.instance.RemoveTimerItem(this._heroObjects[text].GetTermTimerId());
+					TimerManager.instance.RemoveTimerItem(this._heroObjects[heroId].GetTermTimerId());
 				}
-				if (this._heroObjects[text].state == HeroState.EXPIRED_HERO)
+				if (this._heroObjects[heroId].state == HeroState.EXPIRED_HERO)
 				{
-					this._heroObjects[text].state = HeroState.IDLE;
+					this._heroObjects[heroId].state = HeroState.IDLE;
 				}
-				this._heroObjects[text].term_start_ts = term_start_ts;
-				this._heroObjects[text].term_end_ts = term_end_ts;
+				this._heroObjects[heroId].term_start_ts = term_start_ts;
+				this._heroObjects[heroId].term_end_ts = term_end_ts;
 			}
 			this.playerData.inboxData.RemoveInboxItem(this._inboxItemTermHero, true);
 			this._inboxItemTermHero = null;
