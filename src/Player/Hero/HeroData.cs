@@ -2791,14 +2791,14 @@ namespace Player.Hero
 			}
 			List<HeroObject> list = new List<HeroObject>();
 			Dictionary<HeroObject, int> heroIndexDic = new Dictionary<HeroObject, int>();
-			int num = 0;
+			int heroIndex = 0;
 			using (List<HeroObject>.Enumerator enumerator = heroList.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					HeroObject heroObject = enumerator.Current;
-					heroIndexDic.Add(heroObject, num);
-					num++;
+					heroIndexDic.Add(heroObject, heroIndex);
+					heroIndex++;
 					if (!heroObject.isMaxLevel)
 					{
 						list.Add(heroObject);
@@ -2810,18 +2810,18 @@ namespace Player.Hero
 			// index map.
 			list.Sort(delegate(HeroObject cmp1, HeroObject cmp2)
 			{
-				int num3 = HeroTable.instance.GetHeroMaxExp(cmp1.heroProductTable.grade) - cmp1.exp;
-				int num4 = HeroTable.instance.GetHeroMaxExp(cmp2.heroProductTable.grade) - cmp2.exp;
-				if (num3 == num4)
+				int cmp1ExpGap = HeroTable.instance.GetHeroMaxExp(cmp1.heroProductTable.grade) - cmp1.exp;
+				int cmp2ExpGap = HeroTable.instance.GetHeroMaxExp(cmp2.heroProductTable.grade) - cmp2.exp;
+				if (cmp1ExpGap == cmp2ExpGap)
 				{
-					int value = heroIndexDic[cmp1];
-					int value2 = heroIndexDic[cmp2];
-					return value.CompareTo(value2);
+					int cmp1Index = heroIndexDic[cmp1];
+					int cmp2Index = heroIndexDic[cmp2];
+					return cmp1Index.CompareTo(cmp2Index);
 				}
-				return num3.CompareTo(num4);
+				return cmp1ExpGap.CompareTo(cmp2ExpGap);
 			});
-			int expToDistribute2 = expToDistribute;
-			int num5 = 0;
+			int remainingExp = expToDistribute;
+			int distributedExp = 0;
 			// The loop tests the caller's expToDistribute, which never changes, so only the
 			// emptying of the list stops it; every pass removes one hero.
 			while (expToDistribute > 0)
@@ -2831,105 +2831,105 @@ namespace Player.Hero
 				{
 					break;
 				}
-				HeroObject heroObject3 = list.ElementAt(0);
+				HeroObject nextHero = list.ElementAt(0);
 				// Each pass splits what is left evenly over the heroes still waiting. Example: 100
 				// exp over 3 heroes gives the first 33; if it takes only 10, the next two split
 				// the remaining 90 as 45 each.
-				int num6 = expToDistribute2 / count;
-				int num7 = HeroTable.instance.GetHeroMaxExp(heroObject3.heroProductTable.grade) - heroObject3.exp;
-				if (num6 > num7)
+				int expShare = remainingExp / count;
+				int expGap = HeroTable.instance.GetHeroMaxExp(nextHero.heroProductTable.grade) - nextHero.exp;
+				if (expShare > expGap)
 				{
-					heroObject3.exp += num7;
-					expToDistribute2 -= num7;
-					num5 += num7;
+					nextHero.exp += expGap;
+					remainingExp -= expGap;
+					distributedExp += expGap;
 				}
 				else
 				{
-					heroObject3.exp += num6;
-					expToDistribute2 -= num6;
-					num5 += num6;
+					nextHero.exp += expShare;
+					remainingExp -= expShare;
+					distributedExp += expShare;
 				}
 				list.RemoveAt(0);
 			}
-			return num5;
+			return distributedExp;
 		}
 
 		public virtual Dictionary<string, object> SerializeReplay()
 		{
 			Dictionary<string, object> dictionary = new Dictionary<string, object>();
-			Dictionary<string, object> dictionary2 = new Dictionary<string, object>();
+			Dictionary<string, object> heroInfoDic = new Dictionary<string, object>();
 			using (IEnumerator<HeroObject> enumerator = this.heroObjects.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
-					HeroObject current = enumerator.Current;
-					Dictionary<string, object> dictionary3 = new Dictionary<string, object>();
-					dictionary3.Add(OptimizationKeyTable.instance.GetReplaceKey("HERO_ID"), current.id);
-					dictionary3.Add(OptimizationKeyTable.instance.GetReplaceKey("HERO_EXP"), current.exp);
-					dictionary3.Add(OptimizationKeyTable.instance.GetReplaceKey("HERO_PRODUCTTABLE_ID"), current.heroProductTable.id);
-					dictionary3.Add("HERO_OWNER_ID", current.ownerID);
-					if (current.currentBgHeroTempleId != null)
+					HeroObject hero = enumerator.Current;
+					Dictionary<string, object> heroDic = new Dictionary<string, object>();
+					heroDic.Add(OptimizationKeyTable.instance.GetReplaceKey("HERO_ID"), hero.id);
+					heroDic.Add(OptimizationKeyTable.instance.GetReplaceKey("HERO_EXP"), hero.exp);
+					heroDic.Add(OptimizationKeyTable.instance.GetReplaceKey("HERO_PRODUCTTABLE_ID"), hero.heroProductTable.id);
+					heroDic.Add("HERO_OWNER_ID", hero.ownerID);
+					if (hero.currentBgHeroTempleId != null)
 					{
-						dictionary3.Add(OptimizationKeyTable.instance.GetReplaceKey("MY_BGHEROTEMPLE_ID"), current.currentBgHeroTempleId);
+						heroDic.Add(OptimizationKeyTable.instance.GetReplaceKey("MY_BGHEROTEMPLE_ID"), hero.currentBgHeroTempleId);
 					}
-					if (current.sleepStartTime != 0L)
+					if (hero.sleepStartTime != 0L)
 					{
-						dictionary3.Add("SLEEP_START_TIME", current.sleepStartTime);
+						heroDic.Add("SLEEP_START_TIME", hero.sleepStartTime);
 					}
-					if (current.heroCombineCompleteTime != 0L)
+					if (hero.heroCombineCompleteTime != 0L)
 					{
-						dictionary3.Add("HERO_COMBINE_COMPLETE_TIME", current.heroCombineCompleteTime);
+						heroDic.Add("HERO_COMBINE_COMPLETE_TIME", hero.heroCombineCompleteTime);
 					}
-					Dictionary<string, object> dictionary4 = new Dictionary<string, object>();
-					Dictionary<string, object> dictionary5 = null;
-					if (current.slotEquipmentList.Count > 0)
+					Dictionary<string, object> slotDic = new Dictionary<string, object>();
+					Dictionary<string, object> equipmentDic = null;
+					if (hero.slotEquipmentList.Count > 0)
 					{
 						// Equipment slots are serialized by enum value from 0 to 21; a slot beyond
 						// that range would not be written.
-						for (int i = 0; i < 22; i++)
+						for (int i = 0; i < (int)HeroEquipSlotType.LENGTH; i++)
 						{
-							if (current.slotEquipmentList.ContainsKey((HeroEquipSlotType)i))
+							if (hero.slotEquipmentList.ContainsKey((HeroEquipSlotType)i))
 							{
-								HeroEquipmentObject heroEquipmentObject = current.slotEquipmentList[(HeroEquipSlotType)i];
+								HeroEquipmentObject heroEquipmentObject = hero.slotEquipmentList[(HeroEquipSlotType)i];
 								if (heroEquipmentObject != null)
 								{
-									dictionary5 = new Dictionary<string, object>();
-									dictionary5.Add("PID", heroEquipmentObject.heroEquipmentProductTable.id);
-									dictionary5.Add("UP_LV", heroEquipmentObject.upgradeLevel);
-									dictionary5.Add("SPEED", heroEquipmentObject.wingSpeedBase);
-									dictionary5.Add("HP", heroEquipmentObject.wingHpBase);
-									dictionary5.Add("DAMAGE", heroEquipmentObject.wingDamageBase);
-									dictionary4.Add(((HeroEquipSlotType)i).ToString(), dictionary5);
+									equipmentDic = new Dictionary<string, object>();
+									equipmentDic.Add("PID", heroEquipmentObject.heroEquipmentProductTable.id);
+									equipmentDic.Add("UP_LV", heroEquipmentObject.upgradeLevel);
+									equipmentDic.Add("SPEED", heroEquipmentObject.wingSpeedBase);
+									equipmentDic.Add("HP", heroEquipmentObject.wingHpBase);
+									equipmentDic.Add("DAMAGE", heroEquipmentObject.wingDamageBase);
+									slotDic.Add(((HeroEquipSlotType)i).ToString(), equipmentDic);
 								}
 							}
 						}
 					}
-					dictionary3.Add(OptimizationKeyTable.instance.GetReplaceKey("HERO_SLOT_EQUIPMENTS"), dictionary4);
-					dictionary3.Add(OptimizationKeyTable.instance.GetReplaceKey("IS_LIMITED"), current.isLimited);
-					dictionary3.Add("TERM", current.isTermHeroType);
-					dictionary3.Add("TRANSCEND", current.transcendStep);
-					dictionary3.Add("WING_VISIBLE", current.isWingVisible);
-					dictionary2.Add(current.id, dictionary3);
+					heroDic.Add(OptimizationKeyTable.instance.GetReplaceKey("HERO_SLOT_EQUIPMENTS"), slotDic);
+					heroDic.Add(OptimizationKeyTable.instance.GetReplaceKey("IS_LIMITED"), hero.isLimited);
+					heroDic.Add("TERM", hero.isTermHeroType);
+					heroDic.Add("TRANSCEND", hero.transcendStep);
+					heroDic.Add("WING_VISIBLE", hero.isWingVisible);
+					heroInfoDic.Add(hero.id, heroDic);
 				}
 			}
-			Dictionary<string, object> dictionary6 = new Dictionary<string, object>();
-			using (IEnumerator<GuardianHeroObject> enumerator2 = this.guardianHeroObjects.GetEnumerator())
+			Dictionary<string, object> guardianInfoDic = new Dictionary<string, object>();
+			using (IEnumerator<GuardianHeroObject> guardianEnumerator = this.guardianHeroObjects.GetEnumerator())
 			{
-				while (enumerator2.MoveNext())
+				while (guardianEnumerator.MoveNext())
 				{
-					GuardianHeroObject current2 = enumerator2.Current;
-					Dictionary<string, object> dictionary7 = new Dictionary<string, object>();
-					dictionary7.Add(OptimizationKeyTable.instance.GetReplaceKey("HERO_ID"), current2.id);
-					dictionary7.Add(OptimizationKeyTable.instance.GetReplaceKey("HERO_EXP"), current2.exp);
+					GuardianHeroObject guardian = guardianEnumerator.Current;
+					Dictionary<string, object> guardianDic = new Dictionary<string, object>();
+					guardianDic.Add(OptimizationKeyTable.instance.GetReplaceKey("HERO_ID"), guardian.id);
+					guardianDic.Add(OptimizationKeyTable.instance.GetReplaceKey("HERO_EXP"), guardian.exp);
 					// The current HP is written as PREV_HP, so a replay loaded later starts each
 					// guardian with its damage already taken.
-					dictionary7.Add("PREV_HP", current2.hp);
-					dictionary7.Add(OptimizationKeyTable.instance.GetReplaceKey("HERO_PRODUCTTABLE_ID"), current2.heroProductTable.id);
-					dictionary6.Add(current2.id, dictionary7);
+					guardianDic.Add("PREV_HP", guardian.hp);
+					guardianDic.Add(OptimizationKeyTable.instance.GetReplaceKey("HERO_PRODUCTTABLE_ID"), guardian.heroProductTable.id);
+					guardianInfoDic.Add(guardian.id, guardianDic);
 				}
 			}
-			dictionary.Add("GUARDIAN_INFO_LIST", dictionary6);
-			dictionary.Add("HERO_INFO_LIST", dictionary2);
+			dictionary.Add("GUARDIAN_INFO_LIST", guardianInfoDic);
+			dictionary.Add("HERO_INFO_LIST", heroInfoDic);
 			dictionary.Add("CREATED_HERO_COUNT", this.createdHeroCount);
 			dictionary.Add("PREMIUM_SUMMON_COUNT", this.premiumSummonCount);
 			dictionary.Add("NORMAL_SUMMON_BASETIME", this.summonBaseTime);
@@ -2946,14 +2946,14 @@ namespace Player.Hero
 			{
 				this.version = dic.GetInt("VER");
 			}
-			Dictionary<string, object> dictionary = dic.GetObject("HERO_INFO_LIST") as Dictionary<string, object>;
-			foreach (KeyValuePair<string, object> current in dictionary)
+			Dictionary<string, object> heroInfoDic = dic.GetObject("HERO_INFO_LIST") as Dictionary<string, object>;
+			foreach (KeyValuePair<string, object> heroInfo in heroInfoDic)
 			{
-				Dictionary<string, object> dictionary2 = current.Value as Dictionary<string, object>;
+				Dictionary<string, object> heroDic = heroInfo.Value as Dictionary<string, object>;
 				string bgHeroTempleId = null;
-				if (dictionary2.ContainsKey(OptimizationKeyTable.instance.GetReplaceKey("MY_BGHEROTEMPLE_ID")))
+				if (heroDic.ContainsKey(OptimizationKeyTable.instance.GetReplaceKey("MY_BGHEROTEMPLE_ID")))
 				{
-					bgHeroTempleId = dictionary2.GetString(OptimizationKeyTable.instance.GetReplaceKey("MY_BGHEROTEMPLE_ID"));
+					bgHeroTempleId = heroDic.GetString(OptimizationKeyTable.instance.GetReplaceKey("MY_BGHEROTEMPLE_ID"));
 				}
 				// In attack, guild attack and training modes, heroes of another player that have
 				// no temple are skipped, so only defenders placed in temples get loaded.
@@ -2963,124 +2963,124 @@ namespace Player.Hero
 				}
 				else
 				{
-					string heroId = dictionary2.GetString(OptimizationKeyTable.instance.GetReplaceKey("HERO_ID"));
-					string productId = dictionary2.GetString(OptimizationKeyTable.instance.GetReplaceKey("HERO_PRODUCTTABLE_ID"));
+					string heroId = heroDic.GetString(OptimizationKeyTable.instance.GetReplaceKey("HERO_ID"));
+					string productId = heroDic.GetString(OptimizationKeyTable.instance.GetReplaceKey("HERO_PRODUCTTABLE_ID"));
 					HeroProductTable heroProduct = HeroTable.instance.heroProductTables[productId];
-					string ownerId = dictionary2.GetString("HERO_OWNER_ID");
-					Dictionary<HeroEquipSlotType, HeroEquipmentObject> dictionary3 = null;
-					if (dictionary2.ContainsKey(OptimizationKeyTable.instance.GetReplaceKey("HERO_SLOT_EQUIPMENTS")))
+					string ownerId = heroDic.GetString("HERO_OWNER_ID");
+					Dictionary<HeroEquipSlotType, HeroEquipmentObject> slotEquipmentList = null;
+					if (heroDic.ContainsKey(OptimizationKeyTable.instance.GetReplaceKey("HERO_SLOT_EQUIPMENTS")))
 					{
-						dictionary3 = new Dictionary<HeroEquipSlotType, HeroEquipmentObject>();
-						object obj = dictionary2.GetObject(OptimizationKeyTable.instance.GetReplaceKey("HERO_SLOT_EQUIPMENTS"));
-						Dictionary<string, object> dictionary4 = obj as Dictionary<string, object>;
-						if (dictionary4 != null)
+						slotEquipmentList = new Dictionary<HeroEquipSlotType, HeroEquipmentObject>();
+						object slotObject = heroDic.GetObject(OptimizationKeyTable.instance.GetReplaceKey("HERO_SLOT_EQUIPMENTS"));
+						Dictionary<string, object> slotDic = slotObject as Dictionary<string, object>;
+						if (slotDic != null)
 						{
-							foreach (KeyValuePair<string, object> current2 in dictionary4)
+							foreach (KeyValuePair<string, object> slot in slotDic)
 							{
-								HeroEquipSlotType key = (HeroEquipSlotType)((int)Enum.Parse(typeof(HeroEquipSlotType), current2.Key));
-								if (current2.Value is string)
+								HeroEquipSlotType slotType = (HeroEquipSlotType)((int)Enum.Parse(typeof(HeroEquipSlotType), slot.Key));
+								if (slot.Value is string)
 								{
-									HeroEquipmentProductTable heroEquipmentProductTable = HeroTable.instance.heroEquipmentProductTables[current2.Value as string];
+									HeroEquipmentProductTable heroEquipmentProductTable = HeroTable.instance.heroEquipmentProductTables[slot.Value as string];
 									if (heroEquipmentProductTable != null)
 									{
 										HeroEquipmentObject heroEquipmentObject = new HeroEquipmentObject();
 										heroEquipmentObject.heroEquipmentProductTable = heroEquipmentProductTable;
 										heroEquipmentObject.upgradeLevel = 0;
 										heroEquipmentObject.wingSpeedBase = 0.1f;
-										dictionary3.Add(key, heroEquipmentObject);
+										slotEquipmentList.Add(slotType, heroEquipmentObject);
 									}
 								}
 								else
 								{
-									Dictionary<string, object> dictionary5 = current2.Value as Dictionary<string, object>;
-									if (dictionary5 != null)
+									Dictionary<string, object> equipmentDic = slot.Value as Dictionary<string, object>;
+									if (equipmentDic != null)
 									{
 										HeroEquipmentObject heroEquipmentObject2 = new HeroEquipmentObject();
-										if (dictionary5.ContainsKey("PID"))
+										if (equipmentDic.ContainsKey("PID"))
 										{
-											string key2 = dictionary5.GetString("PID");
-											HeroEquipmentProductTable heroEquipmentProductTable2 = HeroTable.instance.heroEquipmentProductTables[key2];
+											string equipmentProductId = equipmentDic.GetString("PID");
+											HeroEquipmentProductTable heroEquipmentProductTable2 = HeroTable.instance.heroEquipmentProductTables[equipmentProductId];
 											if (heroEquipmentProductTable2 != null)
 											{
 												heroEquipmentObject2.heroEquipmentProductTable = heroEquipmentProductTable2;
 											}
 										}
-										if (dictionary5.ContainsKey("UP_LV"))
+										if (equipmentDic.ContainsKey("UP_LV"))
 										{
-											heroEquipmentObject2.upgradeLevel = dictionary5.GetInt("UP_LV");
+											heroEquipmentObject2.upgradeLevel = equipmentDic.GetInt("UP_LV");
 										}
-										if (dictionary5.ContainsKey("SPEED"))
+										if (equipmentDic.ContainsKey("SPEED"))
 										{
-											heroEquipmentObject2.wingSpeedBase = dictionary5.GetFloat("SPEED");
+											heroEquipmentObject2.wingSpeedBase = equipmentDic.GetFloat("SPEED");
 										}
-										if (dictionary5.ContainsKey("HP"))
+										if (equipmentDic.ContainsKey("HP"))
 										{
-											heroEquipmentObject2.wingHpBase = dictionary5.GetInt("HP");
+											heroEquipmentObject2.wingHpBase = equipmentDic.GetInt("HP");
 										}
-										if (dictionary5.ContainsKey("DAMAGE"))
+										if (equipmentDic.ContainsKey("DAMAGE"))
 										{
-											heroEquipmentObject2.wingDamageBase = dictionary5.GetInt("DAMAGE");
+											heroEquipmentObject2.wingDamageBase = equipmentDic.GetInt("DAMAGE");
 										}
-										dictionary3.Add(key, heroEquipmentObject2);
+										slotEquipmentList.Add(slotType, heroEquipmentObject2);
 									}
 								}
 							}
 						}
 					}
-					HeroObject heroObject = BaseHeroObject.Create(heroId, this, heroProduct, dictionary3, ownerId) as HeroObject;
+					HeroObject heroObject = BaseHeroObject.Create(heroId, this, heroProduct, slotEquipmentList, ownerId) as HeroObject;
 					heroObject.currentBgHeroTempleId = bgHeroTempleId;
-					if (dictionary2.ContainsKey(OptimizationKeyTable.instance.GetReplaceKey("HERO_EXP")))
+					if (heroDic.ContainsKey(OptimizationKeyTable.instance.GetReplaceKey("HERO_EXP")))
 					{
-						heroObject.exp = dictionary2.GetInt(OptimizationKeyTable.instance.GetReplaceKey("HERO_EXP"));
+						heroObject.exp = heroDic.GetInt(OptimizationKeyTable.instance.GetReplaceKey("HERO_EXP"));
 					}
-					if (dictionary2.ContainsKey("SLEEP_START_TIME"))
+					if (heroDic.ContainsKey("SLEEP_START_TIME"))
 					{
-						heroObject.sleepStartTime = dictionary2.GetLong("SLEEP_START_TIME");
+						heroObject.sleepStartTime = heroDic.GetLong("SLEEP_START_TIME");
 					}
-					if (dictionary2.ContainsKey("HERO_COMBINE_COMPLETE_TIME"))
+					if (heroDic.ContainsKey("HERO_COMBINE_COMPLETE_TIME"))
 					{
-						heroObject.heroCombineCompleteTime = dictionary2.GetLong("HERO_COMBINE_COMPLETE_TIME");
+						heroObject.heroCombineCompleteTime = heroDic.GetLong("HERO_COMBINE_COMPLETE_TIME");
 					}
-					if (dictionary2.ContainsKey(OptimizationKeyTable.instance.GetReplaceKey("IS_LIMITED")))
+					if (heroDic.ContainsKey(OptimizationKeyTable.instance.GetReplaceKey("IS_LIMITED")))
 					{
-						heroObject.isLimited = dictionary2.GetBool(OptimizationKeyTable.instance.GetReplaceKey("IS_LIMITED"));
+						heroObject.isLimited = heroDic.GetBool(OptimizationKeyTable.instance.GetReplaceKey("IS_LIMITED"));
 					}
-					if (dictionary2.ContainsKey("TERM"))
+					if (heroDic.ContainsKey("TERM"))
 					{
-						bool @bool = dictionary2.GetBool("TERM");
+						bool @bool = heroDic.GetBool("TERM");
 						if (@bool)
 						{
 							heroObject.termHeroType = TermHeroType.TERM;
 						}
 					}
-					if (dictionary2.ContainsKey("TRANSCEND"))
+					if (heroDic.ContainsKey("TRANSCEND"))
 					{
-						heroObject.transcendStep = dictionary2.GetInt("TRANSCEND");
+						heroObject.transcendStep = heroDic.GetInt("TRANSCEND");
 					}
-					if (dictionary2.ContainsKey("WING_VISIBLE"))
+					if (heroDic.ContainsKey("WING_VISIBLE"))
 					{
-						heroObject.isWingVisible = dictionary2.GetBool("WING_VISIBLE");
+						heroObject.isWingVisible = heroDic.GetBool("WING_VISIBLE");
 					}
 					this._heroObjects.Add(heroId, heroObject);
 				}
 			}
 			if (dic.ContainsKey("GUARDIAN_INFO_LIST"))
 			{
-				Dictionary<string, object> dictionary6 = dic.GetObject("GUARDIAN_INFO_LIST") as Dictionary<string, object>;
-				if (dictionary6 != null)
+				Dictionary<string, object> guardianInfoDic = dic.GetObject("GUARDIAN_INFO_LIST") as Dictionary<string, object>;
+				if (guardianInfoDic != null)
 				{
-					foreach (KeyValuePair<string, object> current3 in dictionary6)
+					foreach (KeyValuePair<string, object> guardianInfo in guardianInfoDic)
 					{
-						Dictionary<string, object> dictionary7 = current3.Value as Dictionary<string, object>;
-						string heroId2 = dictionary7.GetString(OptimizationKeyTable.instance.GetReplaceKey("HERO_ID"));
-						string productId2 = dictionary7.GetString(OptimizationKeyTable.instance.GetReplaceKey("HERO_PRODUCTTABLE_ID"));
-						int @int = dictionary7.GetInt(OptimizationKeyTable.instance.GetReplaceKey("HERO_EXP"));
-						int int2 = dictionary7.GetInt("PREV_HP");
-						HeroProductTable heroProduct2 = HeroTable.instance.heroProductTables[productId2];
-						GuardianHeroObject guardianHeroObject = BaseHeroObject.Create(heroId2, this, heroProduct2, null, string.Empty) as GuardianHeroObject;
-						guardianHeroObject.exp = @int;
-						guardianHeroObject.prevHp = int2;
-						this._guardianHeroObjects.Add(heroId2, guardianHeroObject);
+						Dictionary<string, object> guardianDic = guardianInfo.Value as Dictionary<string, object>;
+						string guardianId = guardianDic.GetString(OptimizationKeyTable.instance.GetReplaceKey("HERO_ID"));
+						string guardianProductId = guardianDic.GetString(OptimizationKeyTable.instance.GetReplaceKey("HERO_PRODUCTTABLE_ID"));
+						int guardianExp = guardianDic.GetInt(OptimizationKeyTable.instance.GetReplaceKey("HERO_EXP"));
+						int guardianPrevHp = guardianDic.GetInt("PREV_HP");
+						HeroProductTable guardianProduct = HeroTable.instance.heroProductTables[guardianProductId];
+						GuardianHeroObject guardianHeroObject = BaseHeroObject.Create(guardianId, this, guardianProduct, null, string.Empty) as GuardianHeroObject;
+						guardianHeroObject.exp = guardianExp;
+						guardianHeroObject.prevHp = guardianPrevHp;
+						this._guardianHeroObjects.Add(guardianId, guardianHeroObject);
 					}
 				}
 			}
@@ -3092,35 +3092,35 @@ namespace Player.Hero
 		public override Dictionary<string, object> Serialize()
 		{
 			Dictionary<string, object> dictionary = new Dictionary<string, object>();
-			Dictionary<string, object> dictionary2 = new Dictionary<string, object>();
-			foreach (HeroObject current in this._heroObjects.Values)
+			Dictionary<string, object> heroInfoDic = new Dictionary<string, object>();
+			foreach (HeroObject hero in this._heroObjects.Values)
 			{
-				dictionary2.Add(current.id, current.Serialize());
+				heroInfoDic.Add(hero.id, hero.Serialize());
 			}
-			foreach (BossHeroObject current2 in this._bossHeroObjects.Values)
+			foreach (BossHeroObject boss in this._bossHeroObjects.Values)
 			{
-				dictionary2.Add(current2.id, current2.Serialize());
+				heroInfoDic.Add(boss.id, boss.Serialize());
 			}
-			List<object> list = new List<object>();
-			foreach (HeroCollectionObject current3 in this.heroCollectionObjects.Values)
+			List<object> historyList = new List<object>();
+			foreach (HeroCollectionObject collection in this.heroCollectionObjects.Values)
 			{
-				Dictionary<string, object> dictionary3 = new Dictionary<string, object>();
-				dictionary3.Add("TYPE", current3.heroType);
-				dictionary3.Add("GET", (int)current3.get);
-				dictionary3.Add("MLV", (int)current3.isMaxLevel);
-				dictionary3.Add("FSET", (int)current3.fullMAXLevelEquipment);
-				dictionary3.Add("ASET", (int)current3.fullEquipment);
-				dictionary3.Add("TRS1", (int)current3.transcendList[0]);
-				dictionary3.Add("TRS2", (int)current3.transcendList[1]);
-				dictionary3.Add("TRS3", (int)current3.transcendList[2]);
-				list.Add(dictionary3);
+				Dictionary<string, object> historyDic = new Dictionary<string, object>();
+				historyDic.Add("TYPE", collection.heroType);
+				historyDic.Add("GET", (int)collection.get);
+				historyDic.Add("MLV", (int)collection.isMaxLevel);
+				historyDic.Add("FSET", (int)collection.fullMAXLevelEquipment);
+				historyDic.Add("ASET", (int)collection.fullEquipment);
+				historyDic.Add("TRS1", (int)collection.transcendList[0]);
+				historyDic.Add("TRS2", (int)collection.transcendList[1]);
+				historyDic.Add("TRS3", (int)collection.transcendList[2]);
+				historyList.Add(historyDic);
 			}
-			Dictionary<string, object> dictionary4 = new Dictionary<string, object>();
-			foreach (EmblemTable current4 in HeroTable.instance.emblemTable.Values)
+			Dictionary<string, object> dragonSummonAlterDic = new Dictionary<string, object>();
+			foreach (EmblemTable emblem in HeroTable.instance.emblemTable.Values)
 			{
-				if (this._dragonSummonEmblemProgress.ContainsKey(current4.type))
+				if (this._dragonSummonEmblemProgress.ContainsKey(emblem.type))
 				{
-					dictionary4.Add(current4.id, this._dragonSummonEmblemProgress[current4.type]);
+					dragonSummonAlterDic.Add(emblem.id, this._dragonSummonEmblemProgress[emblem.type]);
 				}
 			}
 			dictionary.Add("VER", this.version);
@@ -3130,9 +3130,9 @@ namespace Player.Hero
 			dictionary.Add("LIMIT_COUNT", this.heroSlotCount);
 			dictionary.Add("grade_5_fixed_summon_point", this.grade_5_fixed_summon_point);
 			dictionary.Add("grade_6_fixed_summon_point", this.grade_6_fixed_summon_point);
-			dictionary.Add("HERO_INFO_LIST", dictionary2);
-			dictionary.Add("HISTORY", list);
-			dictionary.Add("DRAGON_SUMMON_ALTER", dictionary4);
+			dictionary.Add("HERO_INFO_LIST", heroInfoDic);
+			dictionary.Add("HISTORY", historyList);
+			dictionary.Add("DRAGON_SUMMON_ALTER", dragonSummonAlterDic);
 			dictionary.Add("DRAGON_WAKE_COUNT", this._dragonSummonCount);
 			return dictionary;
 		}
@@ -3187,14 +3187,14 @@ namespace Player.Hero
 			{
 				this.grade_6_fixed_summon_point = 0;
 			}
-			Dictionary<string, object> dictionary = dic.GetObject("HERO_INFO_LIST") as Dictionary<string, object>;
-			foreach (KeyValuePair<string, object> current in dictionary)
+			Dictionary<string, object> heroInfoDic = dic.GetObject("HERO_INFO_LIST") as Dictionary<string, object>;
+			foreach (KeyValuePair<string, object> heroInfo in heroInfoDic)
 			{
-				Dictionary<string, object> dictionary2 = current.Value as Dictionary<string, object>;
+				Dictionary<string, object> heroDic = heroInfo.Value as Dictionary<string, object>;
 				string bgHeroTempleId = null;
-				if (dictionary2.ContainsKey(OptimizationKeyTable.instance.GetReplaceKey("MY_BGHEROTEMPLE_ID")))
+				if (heroDic.ContainsKey(OptimizationKeyTable.instance.GetReplaceKey("MY_BGHEROTEMPLE_ID")))
 				{
-					bgHeroTempleId = dictionary2.GetString(OptimizationKeyTable.instance.GetReplaceKey("MY_BGHEROTEMPLE_ID"));
+					bgHeroTempleId = heroDic.GetString(OptimizationKeyTable.instance.GetReplaceKey("MY_BGHEROTEMPLE_ID"));
 				}
 				if ((Main.instance.gameMode == RenriVo.Controller.Main.GameModeType.ATTACK || Main.instance.gameMode == RenriVo.Controller.Main.GameModeType.GUILD_ATTACK || Main.instance.gameMode == RenriVo.Controller.Main.GameModeType.TRAINING) && (!this.playerData.isMine && string.IsNullOrEmpty(bgHeroTempleId)))
 				{
@@ -3202,8 +3202,8 @@ namespace Player.Hero
 				}
 				else
 				{
-					string key = dictionary2.GetString(OptimizationKeyTable.instance.GetReplaceKey("HERO_ID"));
-					string text = dictionary2.GetString(OptimizationKeyTable.instance.GetReplaceKey("HERO_PRODUCTTABLE_ID"));
+					string heroId = heroDic.GetString(OptimizationKeyTable.instance.GetReplaceKey("HERO_ID"));
+					string productId = heroDic.GetString(OptimizationKeyTable.instance.GetReplaceKey("HERO_PRODUCTTABLE_ID"));
 					// Until the tutorial is finished, the saved product ID is replaced with the
 					// tutorial's country-specific hero.
 					if (!Main.instance.myPlayerDataManager.isTutorialComplete)
@@ -3213,7 +3213,7 @@ namespace Player.Hero
 							HeroProductTable initialHeroProductTableByCountry = Main.instance.tutorialController.GetInitialHeroProductTableByCountry();
 							if (initialHeroProductTableByCountry != null)
 							{
-								text = initialHeroProductTableByCountry.id;
+								productId = initialHeroProductTableByCountry.id;
 							}
 						}
 						else
@@ -3221,98 +3221,98 @@ namespace Player.Hero
 							HeroProductTable powerHeroProductTableByCountry = Main.instance.tutorialController.GetPowerHeroProductTableByCountry();
 							if (powerHeroProductTableByCountry != null)
 							{
-								text = powerHeroProductTableByCountry.id;
+								productId = powerHeroProductTableByCountry.id;
 							}
 						}
 					}
 					HeroProductTable heroProduct = null;
-					if (HeroTable.instance.heroProductTables.ContainsKey(text))
+					if (HeroTable.instance.heroProductTables.ContainsKey(productId))
 					{
-						heroProduct = HeroTable.instance.heroProductTables[text];
+						heroProduct = HeroTable.instance.heroProductTables[productId];
 					}
 					else
 					{
 						Debug.LogError("Hero Product Id not exists !!");
 					}
-					string ownerId = dictionary2.GetString("HERO_OWNER_ID");
-					Dictionary<HeroEquipSlotType, HeroEquipmentObject> dictionary3 = null;
+					string ownerId = heroDic.GetString("HERO_OWNER_ID");
+					Dictionary<HeroEquipSlotType, HeroEquipmentObject> slotEquipmentList = null;
 					// Version 100 saves store each slot as a bare product ID string. Later
 					// versions store a dictionary holding the upgrade and wing stats.
 					if (this.version == 100)
 					{
-						if (dictionary2.ContainsKey(OptimizationKeyTable.instance.GetReplaceKey("HERO_SLOT_EQUIPMENTS")))
+						if (heroDic.ContainsKey(OptimizationKeyTable.instance.GetReplaceKey("HERO_SLOT_EQUIPMENTS")))
 						{
-							dictionary3 = new Dictionary<HeroEquipSlotType, HeroEquipmentObject>();
-							object obj = dictionary2.GetObject(OptimizationKeyTable.instance.GetReplaceKey("HERO_SLOT_EQUIPMENTS"));
-							Dictionary<string, object> dictionary4 = obj as Dictionary<string, object>;
-							if (dictionary4 != null)
+							slotEquipmentList = new Dictionary<HeroEquipSlotType, HeroEquipmentObject>();
+							object slotObject = heroDic.GetObject(OptimizationKeyTable.instance.GetReplaceKey("HERO_SLOT_EQUIPMENTS"));
+							Dictionary<string, object> slotProductIdDic = slotObject as Dictionary<string, object>;
+							if (slotProductIdDic != null)
 							{
-								foreach (KeyValuePair<string, object> current2 in dictionary4)
+								foreach (KeyValuePair<string, object> slot in slotProductIdDic)
 								{
-									HeroEquipSlotType key2 = (HeroEquipSlotType)((int)Enum.Parse(typeof(HeroEquipSlotType), current2.Key));
-									HeroEquipmentProductTable heroEquipmentProductTable = HeroTable.instance.heroEquipmentProductTables[current2.Value as string];
+									HeroEquipSlotType slotType = (HeroEquipSlotType)((int)Enum.Parse(typeof(HeroEquipSlotType), slot.Key));
+									HeroEquipmentProductTable heroEquipmentProductTable = HeroTable.instance.heroEquipmentProductTables[slot.Value as string];
 									if (heroEquipmentProductTable != null)
 									{
 										HeroEquipmentObject heroEquipmentObject = new HeroEquipmentObject();
 										heroEquipmentObject.heroEquipmentProductTable = heroEquipmentProductTable;
-										dictionary3.Add(key2, heroEquipmentObject);
+										slotEquipmentList.Add(slotType, heroEquipmentObject);
 									}
 								}
 							}
 						}
 					}
-					else if (dictionary2.ContainsKey(OptimizationKeyTable.instance.GetReplaceKey("HERO_SLOT_EQUIPMENTS")))
+					else if (heroDic.ContainsKey(OptimizationKeyTable.instance.GetReplaceKey("HERO_SLOT_EQUIPMENTS")))
 					{
-						dictionary3 = new Dictionary<HeroEquipSlotType, HeroEquipmentObject>();
-						object obj2 = dictionary2.GetObject(OptimizationKeyTable.instance.GetReplaceKey("HERO_SLOT_EQUIPMENTS"));
-						Dictionary<string, object> dictionary5 = obj2 as Dictionary<string, object>;
-						if (dictionary5 != null)
+						slotEquipmentList = new Dictionary<HeroEquipSlotType, HeroEquipmentObject>();
+						object slotObject = heroDic.GetObject(OptimizationKeyTable.instance.GetReplaceKey("HERO_SLOT_EQUIPMENTS"));
+						Dictionary<string, object> slotDic = slotObject as Dictionary<string, object>;
+						if (slotDic != null)
 						{
-							foreach (KeyValuePair<string, object> current3 in dictionary5)
+							foreach (KeyValuePair<string, object> slot in slotDic)
 							{
-								HeroEquipSlotType key3 = (HeroEquipSlotType)((int)Enum.Parse(typeof(HeroEquipSlotType), current3.Key));
-								Dictionary<string, object> dictionary6 = current3.Value as Dictionary<string, object>;
-								if (dictionary6 != null)
+								HeroEquipSlotType slotType = (HeroEquipSlotType)((int)Enum.Parse(typeof(HeroEquipSlotType), slot.Key));
+								Dictionary<string, object> equipmentDic = slot.Value as Dictionary<string, object>;
+								if (equipmentDic != null)
 								{
 									HeroEquipmentObject heroEquipmentObject2 = new HeroEquipmentObject();
-									if (dictionary6.ContainsKey("PID"))
+									if (equipmentDic.ContainsKey("PID"))
 									{
-										string key4 = dictionary6.GetString("PID");
+										string equipmentProductId = equipmentDic.GetString("PID");
 										HeroEquipmentProductTable heroEquipmentProductTable2;
-										HeroTable.instance.heroEquipmentProductTables.TryGetValue(key4, out heroEquipmentProductTable2);
+										HeroTable.instance.heroEquipmentProductTables.TryGetValue(equipmentProductId, out heroEquipmentProductTable2);
 										if (heroEquipmentProductTable2 != null)
 										{
 											heroEquipmentObject2.heroEquipmentProductTable = heroEquipmentProductTable2;
 										}
 									}
-									if (dictionary6.ContainsKey("UP_LV"))
+									if (equipmentDic.ContainsKey("UP_LV"))
 									{
-										heroEquipmentObject2.upgradeLevel = dictionary6.GetInt("UP_LV");
+										heroEquipmentObject2.upgradeLevel = equipmentDic.GetInt("UP_LV");
 									}
-									if (dictionary6.ContainsKey("SPEED"))
+									if (equipmentDic.ContainsKey("SPEED"))
 									{
-										heroEquipmentObject2.wingSpeedBase = dictionary6.GetFloat("SPEED");
+										heroEquipmentObject2.wingSpeedBase = equipmentDic.GetFloat("SPEED");
 									}
-									if (dictionary6.ContainsKey("HP"))
+									if (equipmentDic.ContainsKey("HP"))
 									{
-										heroEquipmentObject2.wingHpBase = dictionary6.GetInt("HP");
+										heroEquipmentObject2.wingHpBase = equipmentDic.GetInt("HP");
 									}
-									if (dictionary6.ContainsKey("DAMAGE"))
+									if (equipmentDic.ContainsKey("DAMAGE"))
 									{
-										heroEquipmentObject2.wingDamageBase = dictionary6.GetInt("DAMAGE");
+										heroEquipmentObject2.wingDamageBase = equipmentDic.GetInt("DAMAGE");
 									}
-									dictionary3.Add(key3, heroEquipmentObject2);
+									slotEquipmentList.Add(slotType, heroEquipmentObject2);
 								}
 							}
 						}
 					}
 					if (heroProduct != null)
 					{
-						BaseHeroObject baseHeroObject = BaseHeroObject.Create(key, this, heroProduct, dictionary3, ownerId);
-						baseHeroObject.Deserialize(dictionary2);
+						BaseHeroObject baseHeroObject = BaseHeroObject.Create(heroId, this, heroProduct, slotEquipmentList, ownerId);
+						baseHeroObject.Deserialize(heroDic);
 						if (baseHeroObject is HeroObject)
 						{
-							this._heroObjects.Add(key, baseHeroObject as HeroObject);
+							this._heroObjects.Add(heroId, baseHeroObject as HeroObject);
 							if (!(baseHeroObject as HeroObject).isTermHeroType)
 							{
 								this.playerData.achievementData.UpdateAchievementCount("count_transcendLevel", baseHeroObject.level);
@@ -3320,25 +3320,25 @@ namespace Player.Hero
 						}
 						else if (baseHeroObject is BossHeroObject)
 						{
-							this._bossHeroObjects.Add(key, baseHeroObject as BossHeroObject);
+							this._bossHeroObjects.Add(heroId, baseHeroObject as BossHeroObject);
 						}
 						// During the tutorial the attack list keeps only the last hero loaded.
 						if (!Main.instance.myPlayerDataManager.isTutorialComplete && this.playerData.isMine)
 						{
 							Main.instance.myPlayerDataManager.attackHeroList.Clear();
-							Main.instance.myPlayerDataManager.attackHeroList.Add(key);
+							Main.instance.myPlayerDataManager.attackHeroList.Add(heroId);
 						}
 					}
 				}
 			}
 			if (dic.ContainsKey("GUILDWAR_HEROS"))
 			{
-				List<object> list = dic.GetObject("GUILDWAR_HEROS") as List<object>;
-				foreach (string current4 in list)
+				List<object> guildWarHeroIds = dic.GetObject("GUILDWAR_HEROS") as List<object>;
+				foreach (string guildWarHeroId in guildWarHeroIds)
 				{
-					if (this._heroObjects.ContainsKey(current4))
+					if (this._heroObjects.ContainsKey(guildWarHeroId))
 					{
-						this.attackHeroList.Add(this._heroObjects[current4]);
+						this.attackHeroList.Add(this._heroObjects[guildWarHeroId]);
 					}
 				}
 			}
@@ -3347,49 +3347,49 @@ namespace Player.Hero
 			this.SetHeroCollectionObject();
 			if (dic.ContainsKey("HISTORY"))
 			{
-				List<object> list2 = dic.GetObject("HISTORY") as List<object>;
-				for (int j = 0; j < list2.Count; j++)
+				List<object> historyList = dic.GetObject("HISTORY") as List<object>;
+				for (int j = 0; j < historyList.Count; j++)
 				{
-					Dictionary<string, object> dictionary7 = list2[j] as Dictionary<string, object>;
-					string @string = dictionary7.GetString("TYPE");
+					Dictionary<string, object> historyDic = historyList[j] as Dictionary<string, object>;
+					string heroType = historyDic.GetString("TYPE");
 					// Transcend and ASET states default to Impossible when they are missing. GET,
 					// MLV and FSET are read without a key check.
 					HeroCollectionObject.CompensateState aset = HeroCollectionObject.CompensateState.Impossible;
-					if (dictionary7.ContainsKey("ASET"))
+					if (historyDic.ContainsKey("ASET"))
 					{
-						aset = (HeroCollectionObject.CompensateState)dictionary7.GetInt("ASET");
+						aset = (HeroCollectionObject.CompensateState)historyDic.GetInt("ASET");
 					}
 					HeroCollectionObject.CompensateState trs = HeroCollectionObject.CompensateState.Impossible;
 					HeroCollectionObject.CompensateState trs2 = HeroCollectionObject.CompensateState.Impossible;
 					HeroCollectionObject.CompensateState trs3 = HeroCollectionObject.CompensateState.Impossible;
-					if (dictionary7.ContainsKey("TRS1"))
+					if (historyDic.ContainsKey("TRS1"))
 					{
-						trs = (HeroCollectionObject.CompensateState)dictionary7.GetInt("TRS1");
+						trs = (HeroCollectionObject.CompensateState)historyDic.GetInt("TRS1");
 					}
-					if (dictionary7.ContainsKey("TRS2"))
+					if (historyDic.ContainsKey("TRS2"))
 					{
-						trs2 = (HeroCollectionObject.CompensateState)dictionary7.GetInt("TRS2");
+						trs2 = (HeroCollectionObject.CompensateState)historyDic.GetInt("TRS2");
 					}
-					if (dictionary7.ContainsKey("TRS3"))
+					if (historyDic.ContainsKey("TRS3"))
 					{
-						trs3 = (HeroCollectionObject.CompensateState)dictionary7.GetInt("TRS3");
+						trs3 = (HeroCollectionObject.CompensateState)historyDic.GetInt("TRS3");
 					}
-					if (this.heroCollectionObjects.ContainsKey(@string))
+					if (this.heroCollectionObjects.ContainsKey(heroType))
 					{
-						this.heroCollectionObjects[@string].SetRewardState((HeroCollectionObject.CompensateState)dictionary7.GetInt("GET"), (HeroCollectionObject.CompensateState)dictionary7.GetInt("MLV"), (HeroCollectionObject.CompensateState)dictionary7.GetInt("FSET"), aset, trs, trs2, trs3);
+						this.heroCollectionObjects[heroType].SetRewardState((HeroCollectionObject.CompensateState)historyDic.GetInt("GET"), (HeroCollectionObject.CompensateState)historyDic.GetInt("MLV"), (HeroCollectionObject.CompensateState)historyDic.GetInt("FSET"), aset, trs, trs2, trs3);
 					}
 				}
 			}
 			if (dic.ContainsKey("DRAGON_SUMMON_ALTER"))
 			{
-				Dictionary<string, object> dictionary8 = dic.GetObject("DRAGON_SUMMON_ALTER") as Dictionary<string, object>;
-				foreach (EmblemTable current5 in HeroTable.instance.emblemTable.Values)
+				Dictionary<string, object> dragonSummonAlterDic = dic.GetObject("DRAGON_SUMMON_ALTER") as Dictionary<string, object>;
+				foreach (EmblemTable emblem in HeroTable.instance.emblemTable.Values)
 				{
-					if (dictionary8.ContainsKey(current5.id))
+					if (dragonSummonAlterDic.ContainsKey(emblem.id))
 					{
 						// Only emblems that exist in the table are restored; any other key in the
 						// save is ignored.
-						this._dragonSummonEmblemProgress[current5.type] = dictionary8.GetInt(current5.id);
+						this._dragonSummonEmblemProgress[emblem.type] = dragonSummonAlterDic.GetInt(emblem.id);
 					}
 				}
 			}
