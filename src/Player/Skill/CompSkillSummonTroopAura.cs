@@ -171,36 +171,36 @@ namespace Player.Skill
         private void DeployTroop(Vector3 pos)
         {
             TroopData data = this.baseHeroObject.playerData.troopData;
-            int num = 0;
-            Vector3 zero = Vector3.zero;
+            int summonedCount = 0;
+            Vector3 spawnPos = Vector3.zero;
             foreach (TroopObject to in this._summonedTroopList)
             {
-                int num2 = 0;
+                int tryCount = 0;
                 while (true)
                 {
-                    zero = pos;
+                    spawnPos = pos;
                     // The same random offset is added to X and Z, so spawn points lie on a
                     // diagonal through the hero. An offset of 1.5 from (10, 0, -10) gives (11.5,
                     // 0, -8.5).
-                    float num3 = UnityEngine.Random.Range(-this._skillTable.range, this._skillTable.range);
-                    zero.x += num3;
-                    zero.z += num3;
-                    int num4 = Mathf.FloorToInt(zero.x);
-                    int num5 = Mathf.FloorToInt(-zero.z);
-                    if (((num4 >= 0) && (num4 <= BgData.MAP_WIDTH)) && ((num5 >= 0) && (num5 <= BgData.MAP_HEIGHT)))
+                    float offset = UnityEngine.Random.Range(-this._skillTable.range, this._skillTable.range);
+                    spawnPos.x += offset;
+                    spawnPos.z += offset;
+                    int tileX = Mathf.FloorToInt(spawnPos.x);
+                    int tileZ = Mathf.FloorToInt(-spawnPos.z);
+                    if (((tileX >= 0) && (tileX <= BgData.MAP_WIDTH)) && ((tileZ >= 0) && (tileZ <= BgData.MAP_HEIGHT)))
                     {
                         break;
                     }
                     if (Main.instance.gameMode == Main.GameModeType.HADES_MISSION && Main.instance.hadesMissionController != null)
                     {
-                        zero.x = Main.instance.hadesMissionController.GetClampPosX(zero.x);
-                        zero.z = Main.instance.hadesMissionController.GetClampPosZ(zero.z);
+                        spawnPos.x = Main.instance.hadesMissionController.GetClampPosX(spawnPos.x);
+                        spawnPos.z = Main.instance.hadesMissionController.GetClampPosZ(spawnPos.z);
                     }
 
                     // After 100,000 failed tries the last point is used even if it is outside the
                     // map.
-                    num2++;
-                    if (num2 > 0x186a0)
+                    tryCount++;
+                    if (tryCount > 0x186a0)
                     {
                         break;
                     }
@@ -209,7 +209,7 @@ namespace Player.Skill
                 // moved. The wave stops once summonCount troops have been placed.
                 if (!to.compTroopObject.gameObject.activeSelf)
                 {
-                    if (num == this._skillTable.summonCount)
+                    if (summonedCount == this._skillTable.summonCount)
                     {
                         break;
                     }
@@ -224,9 +224,9 @@ namespace Player.Skill
                     data.DeployExternalTroopObject(to);
                     // The counter goes up only on success, so a failed troop does not use up a
                     // slot in the wave.
-                    if (this.CreateTroopGoWithEffect(to, zero))
+                    if (this.CreateTroopGoWithEffect(to, spawnPos))
                     {
-                        num++;
+                        summonedCount++;
                     }
                 }
             }

@@ -55,16 +55,16 @@ namespace Player.Skill
             // again in this same frame if they are back in range.
             ResetTroopState();
             List<TroopObject> list = baseHeroObject.playerData.troopData.GetAliveDeployedTroopObjectsWithinDistance(baseHeroObject.position, skillTable.range);
-            foreach (TroopObject obj2 in list)
+            foreach (TroopObject troopObject in list)
             {
-                if (!IsTargetQualified(obj2))
+                if (!IsTargetQualified(troopObject))
                 {
                     continue;
                 }
                 // The Contains check keeps the bonus from stacking on a troop already in the list.
-                if (!_affectedTroopObjects.Contains(obj2))
+                if (!_affectedTroopObjects.Contains(troopObject))
                 {
-                    ApplySkill(obj2);
+                    ApplySkill(troopObject);
                 }
             }
         }
