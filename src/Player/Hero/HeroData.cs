@@ -988,28 +988,28 @@ namespace Player.Hero
 		public float GetHeroCurrentExpPercentage(BaseHeroObject heroObject)
 		{
 			int grade = heroObject.heroProductTable.grade;
-			float num = (float)heroObject.exp;
+			float heroExp = (float)heroObject.exp;
 			int level = heroObject.level;
-			float heroExpFromLevel = (float)HeroTable.instance.GetHeroExpFromLevel(grade, level);
-			float heroExpFromLevel2 = (float)HeroTable.instance.GetHeroExpFromLevel(grade, level + 1);
+			float levelExp = (float)HeroTable.instance.GetHeroExpFromLevel(grade, level);
+			float nextLevelExp = (float)HeroTable.instance.GetHeroExpFromLevel(grade, level + 1);
 			// When the next level needs no more exp than this one, as at max level, the ratio is
 			// reported as full.
-			if (heroExpFromLevel == heroExpFromLevel2)
+			if (levelExp == nextLevelExp)
 			{
 				return 1f;
 			}
-			return (num - heroExpFromLevel) / (heroExpFromLevel2 - heroExpFromLevel);
+			return (heroExp - levelExp) / (nextLevelExp - levelExp);
 		}
 
 		public float GetHeroCurrentExpPercentage(int heroGrade, int heroLevel, int exp)
 		{
-			int heroExpFromLevel = HeroTable.instance.GetHeroExpFromLevel(heroGrade, heroLevel);
-			int heroExpFromLevel2 = HeroTable.instance.GetHeroExpFromLevel(heroGrade, heroLevel + 1);
-			if (heroExpFromLevel == heroExpFromLevel2)
+			int levelExp = HeroTable.instance.GetHeroExpFromLevel(heroGrade, heroLevel);
+			int nextLevelExp = HeroTable.instance.GetHeroExpFromLevel(heroGrade, heroLevel + 1);
+			if (levelExp == nextLevelExp)
 			{
 				return 1f;
 			}
-			return (float)(exp - heroExpFromLevel) / (float)(heroExpFromLevel2 - heroExpFromLevel);
+			return (float)(exp - levelExp) / (float)(nextLevelExp - levelExp);
 		}
 
 		public int GetExpectedHeroExp(BaseHeroObject selectedHero, BaseHeroObject materialHero)
@@ -1507,16 +1507,16 @@ namespace Player.Hero
 			int num = this._enchantHeroMaterialHeroIdList.Count;
 			foreach (string current in this._enchantHeroMaterialHeroIdList)
 			{
-				HeroObject heroObjectByHeroID2 = this.GetHeroObjectByHeroID(current);
-				if (heroObjectByHeroID2 != null && heroObjectByHeroID2.currentBgHeroTemple != null)
+				HeroObject materialHeroObject = this.GetHeroObjectByHeroID(current);
+				if (materialHeroObject != null && materialHeroObject.currentBgHeroTemple != null)
 				{
-					BgHeroTemple currentBgHeroTemple = heroObjectByHeroID2.currentBgHeroTemple;
+					BgHeroTemple currentBgHeroTemple = materialHeroObject.currentBgHeroTemple;
 					currentBgHeroTemple.currentHeroId = string.Empty;
 					currentBgHeroTemple.currentHero = null;
 				}
-				if (heroObjectByHeroID2 != null && heroObjectByHeroID2.heroObjectGo != null)
+				if (materialHeroObject != null && materialHeroObject.heroObjectGo != null)
 				{
-					heroObjectByHeroID2.DestroyHeroGo();
+					materialHeroObject.DestroyHeroGo();
 				}
 				this._heroObjects.Remove(current);
 			}
@@ -2709,10 +2709,10 @@ namespace Player.Hero
 				HeroPremiumSummonCostTable heroPremiumSummonCostTable = null;
 				for (int i = 0; i < list.Count; i++)
 				{
-					HeroPremiumSummonCostTable heroPremiumSummonCostTable2 = list[i];
-					if (summonCount <= heroPremiumSummonCostTable2.count)
+					HeroPremiumSummonCostTable candidateTier = list[i];
+					if (summonCount <= candidateTier.count)
 					{
-						heroPremiumSummonCostTable = heroPremiumSummonCostTable2;
+						heroPremiumSummonCostTable = candidateTier;
 						break;
 					}
 					heroPremiumSummonCostTable = list[list.Count - 1];
