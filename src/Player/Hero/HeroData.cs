@@ -988,10 +988,10 @@ namespace Player.Hero
 		public float GetHeroCurrentExpPercentage(BaseHeroObject heroObject)
 		{
 			int grade = heroObject.heroProductTable.grade;
-			float heroExp = (float)heroObject.exp;
+			float heroExp = heroObject.exp;
 			int level = heroObject.level;
-			float levelExp = (float)HeroTable.instance.GetHeroExpFromLevel(grade, level);
-			float nextLevelExp = (float)HeroTable.instance.GetHeroExpFromLevel(grade, level + 1);
+			float levelExp = HeroTable.instance.GetHeroExpFromLevel(grade, level);
+			float nextLevelExp = HeroTable.instance.GetHeroExpFromLevel(grade, level + 1);
 			// When the next level needs no more exp than this one, as at max level, the ratio is
 			// reported as full.
 			if (levelExp == nextLevelExp)
@@ -1596,7 +1596,7 @@ namespace Player.Hero
 					heroObjectByHeroID.DestroyHeroGo();
 					heroObjectByHeroID.CreateHeroGo(localPosition, rotation, localScale, null, true, false);
 				}
-				this._enchantResultDelegate(heroObjectByHeroID, (float)heroExp, jackpotId, isPremiumEnchantHero);
+				this._enchantResultDelegate(heroObjectByHeroID, heroExp, jackpotId, isPremiumEnchantHero);
 			}
 			this.playerData.dailyMissionData.AddDailyMissionCount(DailyMissionType.ENHANCEHERO, 1);
 			NguiController.instance.HideProgressDialog(false);
