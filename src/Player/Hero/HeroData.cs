@@ -3047,8 +3047,7 @@ namespace Player.Hero
 					}
 					if (heroDic.ContainsKey("TERM"))
 					{
-						bool @bool = heroDic.GetBool("TERM");
-						if (@bool)
+						if (heroDic.GetBool("TERM"))
 						{
 							heroObject.termHeroType = TermHeroType.TERM;
 						}
