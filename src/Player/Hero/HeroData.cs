@@ -1619,8 +1619,8 @@ namespace Player.Hero
 				return false;
 			}
 			// The combined hero is one grade above the target, and grade 7 is the highest allowed.
-			int num = target.heroProductTable.grade + 1;
-			if (num > 7)
+			int combinedGrade = target.heroProductTable.grade + 1;
+			if (combinedGrade > HeroTable.HERO_MAX_GRADE)
 			{
 				return false;
 			}

@@ -781,7 +781,7 @@ namespace Player.Hero
 
                 // Any non-BACK2 item below grade 3 fails at once. Success needs every countable
                 // slot filled with grade 3.
-                if (slotEquipmentList[heroEquipSlotType].heroEquipmentProductTable.grade != 3)
+                if (slotEquipmentList[heroEquipSlotType].heroEquipmentProductTable.grade != HeroTable.EQUIPMENT_MAX_GRADE)
                 {
                     return false;
                 }

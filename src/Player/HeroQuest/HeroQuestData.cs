@@ -590,11 +590,11 @@ namespace Player.HeroQuest
 								if ( theHeroObj != null )
 								{
 									HeroProductTable		theHeroProductInfo		= theHeroObj.heroProductTable;
-									if ( theHeroProductInfo.grade == 6 )
+									if ( theHeroProductInfo.grade == (int)HeroGrade.LEGEND )
 									{
 										grade6MinimumCount++;
 									}
-									else if ( theHeroProductInfo.grade == 5 )
+									else if ( theHeroProductInfo.grade == (int)HeroGrade.ELITE )
 									{
 										grade5MinimumCount++;
 									}
