@@ -567,10 +567,10 @@ namespace Player.Hero
 
 		public HeroObject CreateNewHero(string heroProductTableId)
 		{
-			string text = this.CreateUniqueHeroId();
-			HeroObject heroObject = BaseHeroObject.Create(text, this, HeroTable.instance.heroProductTables[heroProductTableId], null, string.Empty) as HeroObject;
+			string heroId = this.CreateUniqueHeroId();
+			HeroObject heroObject = BaseHeroObject.Create(heroId, this, HeroTable.instance.heroProductTables[heroProductTableId], null, string.Empty) as HeroObject;
 			heroObject.isNewHero = true;
-			this._heroObjects.Add(text, heroObject);
+			this._heroObjects.Add(heroId, heroObject);
 			this.createdHeroCount++;
 			return heroObject;
 		}
@@ -1070,19 +1070,19 @@ namespace Player.Hero
 
 		public int GetMaxGradeInHeroObjects()
 		{
-			int num = 0;
+			int maxGrade = 0;
 			using (IEnumerator<HeroObject> enumerator = this.heroObjects.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					HeroObject current = enumerator.Current;
-					if (current.heroProductTable.grade > num)
+					if (current.heroProductTable.grade > maxGrade)
 					{
-						num = current.heroProductTable.grade;
+						maxGrade = current.heroProductTable.grade;
 					}
 				}
 			}
-			return num;
+			return maxGrade;
 		}
 
 		/// <summary>
@@ -1245,30 +1245,30 @@ namespace Player.Hero
 
 		public int GetHeroCountByGrade(int heroGrade)
 		{
-			int num = 0;
+			int heroCount = 0;
 			List<HeroObject> list = this._heroObjects.Values.ToList<HeroObject>();
 			foreach (HeroObject current in list)
 			{
 				if (current.heroProductTable.grade == heroGrade)
 				{
-					num++;
+					heroCount++;
 				}
 			}
-			return num;
+			return heroCount;
 		}
 
 		public int GetTranscendedHeroCountByGrade(int heroGrade)
 		{
-			int num = 0;
+			int heroCount = 0;
 			List<HeroObject> list = this._heroObjects.Values.ToList<HeroObject>();
 			foreach (HeroObject current in list)
 			{
 				if (current.isTranscended && current.heroProductTable.grade == heroGrade)
 				{
-					num++;
+					heroCount++;
 				}
 			}
-			return num;
+			return heroCount;
 		}
 
 		public int deployedHeroObjectCount
@@ -1504,7 +1504,7 @@ namespace Player.Hero
 			}
 			// The achievement is counted by the number of material heroes, read before the list is
 			// used.
-			int num = this._enchantHeroMaterialHeroIdList.Count;
+			int materialHeroCount = this._enchantHeroMaterialHeroIdList.Count;
 			foreach (string current in this._enchantHeroMaterialHeroIdList)
 			{
 				HeroObject materialHeroObject = this.GetHeroObjectByHeroID(current);
@@ -1564,7 +1564,7 @@ namespace Player.Hero
 					FiveRocksManager.instance.TrackEnhanceHeroWithExpStone(FiveRocksManager.PARAM_ENHANCE_HERO_TYPE.NORMAL, this._enhanceExpFromStone);
 				}
 			}
-			this.playerData.achievementData.AccumulateAchievementTargetCount("count_HeroEnhance", num);
+			this.playerData.achievementData.AccumulateAchievementTargetCount("count_HeroEnhance", materialHeroCount);
 			this.playerData.basicData.ResetHeroRankingListConnectedTime();
 			if (this._enchantResultDelegate != null)
 			{
@@ -1656,7 +1656,7 @@ namespace Player.Hero
 				return;
 			}
 			string heroId = null;
-			string text = null;
+			string productId = null;
 			HeroProductTable heroProductTable = null;
 			if (dictionary.ContainsKey("hero_uid"))
 			{
@@ -1664,10 +1664,10 @@ namespace Player.Hero
 			}
 			if (dictionary.ContainsKey("hero_producttable_id"))
 			{
-				text = Convert.ToString(dictionary["hero_producttable_id"]);
-				if (!string.IsNullOrEmpty(text))
+				productId = Convert.ToString(dictionary["hero_producttable_id"]);
+				if (!string.IsNullOrEmpty(productId))
 				{
-					heroProductTable = HeroTable.instance.heroProductTables[text];
+					heroProductTable = HeroTable.instance.heroProductTables[productId];
 					if (heroProductTable == null)
 					{
 						if (this._combineResultDelegate != null)
@@ -1679,7 +1679,7 @@ namespace Player.Hero
 				}
 			}
 			// A missing or empty product ID fails the combine even when the hero UID is present.
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(productId))
 			{
 				if (this._combineResultDelegate != null)
 				{
@@ -1687,7 +1687,7 @@ namespace Player.Hero
 				}
 				return;
 			}
-			HeroObject heroObject = this.CreateNewHeroById(heroId, text);
+			HeroObject heroObject = this.CreateNewHeroById(heroId, productId);
 			FiveRocksManager.instance.TrackGetHero(FiveRocksManager.PARAM_GET_HERO_TYPE.COMBINE, heroObject.heroProductTable.grade);
 			Main.instance.myPlayerDataManager.playerData.basicData.ResetHeroRankingListConnectedTime();
 			Main.instance.myPlayerDataManager.playerData.achievementData.AccumulateAchievementTargetCount("count_HeroCombine", 1);
@@ -1701,10 +1701,10 @@ namespace Player.Hero
 
 		public long GetRemainingTimeToNextNormalSummonCountCharge()
 		{
-			long num = this.playerData.bgData.GetNormalSummonRechargeTimeFromTable() - this.playerData.vipData.normalHeroSummonCooltimeReduce;
+			long rechargeTime = this.playerData.bgData.GetNormalSummonRechargeTimeFromTable() - this.playerData.vipData.normalHeroSummonCooltimeReduce;
 			// Gives the seconds until the next card is earned. Example: base 1000, interval 600
 			// and 2 cards earned puts the next card at 1000 + 2*600 + 600 = 2800 server time.
-			return this.summonBaseTime + (long)this.remainingSummonCount * num + num - RenriVo.AssistantSystem.J.JWWW.instance.serverTimestamp.GetCurrentServerTimestamp();
+			return this.summonBaseTime + (long)this.remainingSummonCount * rechargeTime + rechargeTime - RenriVo.AssistantSystem.J.JWWW.instance.serverTimestamp.GetCurrentServerTimestamp();
 		}
 
 		public bool SummonHero(bool isPremium, HeroData.SummonHeroResultDelegate callback, bool isResetPremiumSummonCount = false, string discountEventId = null, int discountRate = 0)
@@ -1798,7 +1798,7 @@ namespace Player.Hero
 			{
 				return;
 			}
-			string text = null;
+			string productId = null;
 			string heroId = null;
 			if (dicData != null)
 			{
@@ -1808,7 +1808,7 @@ namespace Player.Hero
 				}
 				if (dicData.ContainsKey("hero_producttable_id"))
 				{
-					text = dicData.GetString("hero_producttable_id");
+					productId = dicData.GetString("hero_producttable_id");
 				}
 				if (dicData.ContainsKey("normal_summon_basetime"))
 				{
@@ -1816,10 +1816,10 @@ namespace Player.Hero
 				}
 			}
 			HeroObject heroObject = null;
-			if (!string.IsNullOrEmpty(text))
+			if (!string.IsNullOrEmpty(productId))
 			{
-				heroObject = this.CreateNewHeroById(heroId, text);
-				text = null;
+				heroObject = this.CreateNewHeroById(heroId, productId);
+				productId = null;
 				FiveRocksManager.instance.TrackGetHero(FiveRocksManager.PARAM_GET_HERO_TYPE.NORMAL_SUMMON, heroObject.heroProductTable.grade);
 				Main.instance.myPlayerDataManager.playerData.basicData.ResetHeroRankingListConnectedTime();
 			}
