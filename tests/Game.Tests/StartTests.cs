@@ -365,6 +365,18 @@ namespace Game.Tests
             Assert.NotNull(TableManager.instance.GetTable<LocalizationTable>());
             Assert.Equal(string.Empty, LocalizationTable.instance.GetString("AccountLinkPopUp_SubDesc3"));
         }
+
+        // The start's config table gives the Hades mission's continue fee from its own column (10 in
+        // the shipped table), not from the troop death score beside it (5).
+        [Fact]
+        public void ConfigTableReadsHadesContinueCostFromItsOwnColumn()
+        {
+            Resources.UnloadAsset(Resources.Load("Table/ConfigDataTable", typeof(TextAsset)));
+            TableManager.instance.AddTable<ConfigDataTable>();
+
+            Assert.Equal(5, ConfigDataTable.instance.hadesPlayerTroopDeathScore);
+            Assert.Equal(10, ConfigDataTable.instance.hadesContinueBasicCost);
+        }
     }
 
     [Collection("Engine")]

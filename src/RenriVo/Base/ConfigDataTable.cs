@@ -1228,8 +1228,7 @@ namespace RenriVo.Base
             hadesTroopScore = Convert.ToInt32(csv.GetValue(1, "hadesTroopScore"));
             hadesHealthTotalScore = Convert.ToInt32(csv.GetValue(1, "hadesHealthTotalScore"));
             hadesPlayerTroopDeathScore = Convert.ToInt32(csv.GetValue(1, "hadesPlayerTroopDeathScore"));
-            // This reads the same column as hadesPlayerTroopDeathScore on the line above.
-            hadesContinueBasicCost = Convert.ToInt32(csv.GetValue(1, "hadesPlayerTroopDeathScore"));
+            hadesContinueBasicCost = Convert.ToInt32(csv.GetValue(1, "hadesContinueBasicCost"));
             hadesContinueMaxCost = Convert.ToInt32(csv.GetValue(1, "hadesContinueMaxCost"));
             // This property reads the hadesAttackRewardOpenCost column.
             hadesMissionRewardOpenCost = Convert.ToInt32(csv.GetValue(1, "hadesAttackRewardOpenCost"));
