@@ -324,6 +324,28 @@ namespace Game.Tests
             }
         }
 
+        // The knight's sword and the knight woman's in the inventory: the building menu's inventory
+        // button opens the inventory window, whose grid holds a cell for each, the grade-3 hero's
+        // sword first; the sort button's reverse rebuilds the cells, the knight's sword first.
+        [Fact]
+        public void Inventory_ACellForEachItemRebuiltInTheReversedOrder()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                Assert.True(StartScene.VillageUp);
+                Give(village, "inventoryData", Player.inventoryData.Deserialize, "VER", 100L, "INVENTORY_EQUIPMENT_ITEMS",
+                    Dict("i1", Dict("UID", "i1", "PID", "knight_man_sword_1", "TYPE", "EQUIPMENT"), "i2", Dict("UID", "i2", "PID", "knight_woman_sword_1", "TYPE", "EQUIPMENT")));
+                JobsHost.AddWindow<HeroInventoryWindow>("GUIPrefabs/Windows/HeroInventoryWindow", w => w.inventoryGridContentPrefab = JobsHost.Prefab<InventoryGridContent>());
+
+                JobsHost.MenuHud().gameObject.SendMessage("OnClickHeroInventory");
+                HeroInventoryWindow window = Assert.IsType<HeroInventoryWindow>(WindowManager.instance.curWindow);
+                Assert.Equal(new[] { "i2", "i1" }, Array.ConvertAll(window.inventoryGrid.GetComponentsInChildren<InventoryGridContent>(), c => c.itemData.uid));
+                window.gameObject.SendMessage("ReverseSortingType");
+                EngineLoop.Step();
+                Assert.Equal(new[] { "i1", "i2" }, Array.ConvertAll(window.inventoryGrid.GetComponentsInChildren<InventoryGridContent>(), c => c.itemData.uid));
+            }
+        }
+
         // ---- helpers (shared by the classes of this file) ----
 
         internal static Dictionary<string, object> Dict(params object[] keysAndValues)

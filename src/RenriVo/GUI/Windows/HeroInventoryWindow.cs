@@ -69,6 +69,18 @@ namespace RenriVo.GUI.Windows
             // table, are dropped.
             SetSortType();
 
+            for (int i = 0; i < itemList.Count; i++)
+            {
+                GameObject _gridObj = Instantiate(inventoryGridContentPrefab) as GameObject;
+                InventoryGridContent _gridContent = _gridObj.GetComponent<InventoryGridContent>();
+                _gridContent.transform.parent = inventoryGrid.transform;
+                _gridContent.transform.localScale = Vector3.one;
+                _gridContent.transform.localPosition = Vector3.zero;
+                _gridContent.itemData = itemList[i];
+                _gridContent.currentIndex = i;
+                _itemGridList.Add(_gridContent);
+            }
+
             inventoryGrid.repositionNow = true;
             // Scrolls back to the top after each refresh or sort change.
             inventoryPanel.SetDragAmount(0, 0, false);
