@@ -259,6 +259,33 @@ namespace Game.Tests
             Assert.Empty(read.deployedHeroObjectIds);
         }
 
+        // On a device whose culture writes a decimal comma, the recorded positions still read back.
+        [Fact]
+        public void Battle_Replay_CommaDecimalCultureKeepsTheRecordedPositions()
+        {
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            try
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                Main.instance.gameMode = Main.GameModeType.ATTACK;
+                ReplayManager replays = ReplayManager.instance;
+                replays.StartRecords("2", new PlayerData(1, true), new PlayerData(2, false));
+                var troop = new BattleUnit("T1", 3f, 4f);
+                replays.Record(ReplayCommand.DEPLOY, troop, null, new Vector3(3.5f, 0, -4.5f));
+                replays.Record(ReplayCommand.MOVE, troop, null, new List<Vector3> { new Vector3(3.5f, 0, -4.5f), new Vector3(5.5f, 0, -4.25f) });
+                replays.SaveRecords();
+
+                ReplayData read = replays.GetReplayData(replays.serializedReplayRecordingData);
+
+                Assert.Equal("3.5,4.5", read.replayCommands[0].Serialize()["meta"]);
+                Assert.Equal("3.5,4.5;5.5,4.2", read.replayCommands[1].Serialize()["meta"]);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
         [Fact]
         public void Battle_Log_LostDefenseStaysLostAfterASaveAndReload()
         {

@@ -66,7 +66,7 @@ namespace Player.Replay
         /// </summary>
         public static string SerializeVector3(Vector3 vec)
         {
-            string data = string.Format("{0},{1}", Math.Round(vec.x, 1), -Math.Round(vec.z, 1));
+            string data = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1}", Math.Round(vec.x, 1), -Math.Round(vec.z, 1));
             return data;
         }
         /// <summary>
@@ -79,8 +79,8 @@ namespace Player.Replay
             var split = vecString.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries); //split x,z
             if (split.Length == 2)
             {
-                float.TryParse(split[0], out vec3.x);
-                float.TryParse(split[1], out vec3.z);
+                float.TryParse(split[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out vec3.x);
+                float.TryParse(split[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out vec3.z);
                 vec3.y = 0;
                 vec3.z = -vec3.z;
             }
