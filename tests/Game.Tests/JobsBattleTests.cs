@@ -538,6 +538,33 @@ namespace Game.Tests
                 Assert.True(JobsHost.StepUntil(() => StartScene.VillageUp, 900), "back: " + Main.instance.gameMode + " " + Main.instance.gameModeLoadingState);
             }
         }
+
+        // A winning-streak battle in the battle log: its row shows the winning-streak marker, not the trophy one.
+        [Fact]
+        public void Replay_WinningStreakLogShowsTheWinningStreakMarker()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                Battle.ModeScreens();
+                JobsHost.AddWindow<BattlelogWindow>("GUIPrefabs/Windows/BattlelogWindow", w => w.battleLogComponentPrefab = JobsHost.Prefab<BattlelogComponent>("BattleLog", row => JobsHost.Objects(row.infoButton, "Icon", 1)));
+                Dictionary<string, object> state = village.Server.GetPlayer(JWWW.instance.uid).state;
+                state["battleLogData"] = new Dictionary<string, object> { { "BATTLELOGS", new List<object> { new Dictionary<string, object> {
+                    { "battle_id", 1 }, { "BATTLESTARTTIME", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() }, { "ENEMYUID", 9001 }, { "ENEMYLV", 1 },
+                    { "ISDEFENSELOG", false }, { "DESTROYEDRATE", 100 }, { "STARSFROMBATTLE", 3 }, { "MARBLE", 0 }, { "TROPHY", 0 }, { "MODE", "WinningStreakChallenge" },
+                    { "DEPLOY_COUNTS", new List<object>() }, { "DEPLOY_HEROINFO", new List<object>() },
+                    { "REPLAY_URL", "" }, { "EXPIRATIONTIME", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + 7 * 86400000L } } } } };
+                NetworkManager.instance.RequestReadAll((error, data) => Main.instance.buildController.Exit(Main.GameModeType.BUILD,
+                    new Dictionary<string, object> { { "PLAYER_DATA", data }, { "IS_ZOOM", false } }));
+                Assert.True(JobsHost.StepUntil(() => StartScene.VillageUp && Main.instance.myPlayerDataManager.playerData.battleLogData.Count == 1, 900));
+
+                Battle.Tap(NguiController.instance.buildHud, "OnClickBattleLogButton");
+                BattlelogWindow log = Battle.Live<BattlelogWindow>();
+                Battle.Tap(log.gameObject, "OnClickAttackLogTab");
+                BattlelogComponent entry = Assert.Single(log.attackLogGrid.GetComponentsInChildren<BattlelogComponent>(true));
+                Assert.True(entry.winningStreakGo.activeSelf);
+                Assert.False(entry.hermesTrophyGo.activeSelf);
+            }
+        }
     }
 
     /// <summary>What the battle jobs share: the HUDs and windows as their prefabs hold them, taps, and the data.</summary>

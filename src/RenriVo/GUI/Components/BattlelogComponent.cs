@@ -177,9 +177,9 @@ namespace RenriVo.GUI.Components
                 revengeButton.gameObject.SetActive(false);
             }
 
-            // The trophy marker depends only on this exact, case-sensitive mode string. Any other
-            // value, including null, shows the winning-streak marker instead.
-            if (string.Equals(_battleLog.gameMode, "WinningStreakChallenge"))
+            // The winning-streak marker depends only on this exact, case-sensitive mode string. Any
+            // other value, including null, shows the trophy marker instead.
+            if (!string.Equals(_battleLog.gameMode, "WinningStreakChallenge"))
             {
                 hermesTrophyGo.SetActive(true);
                 winningStreakGo.SetActive(false);
