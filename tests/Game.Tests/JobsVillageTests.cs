@@ -446,6 +446,52 @@ namespace Game.Tests
                 Assert.Equal(0, bg.totalNectar);
             }
         }
+
+        // A multi-search research started while its discount event runs, the second slot locked: the laboratory's
+        // multi-search tab counts the event down.
+        [Fact]
+        public void Troops_MultiSearchResearchUnderADiscount_BannerCountsDown()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                BuildingMenuUi menu = JobsVillage.GiveBuildHuds();
+                JobsHost.AddWindow<LaboratoryWindow>("GUIPrefabs/Windows/LaboratoryWindow", w =>
+                {
+                    StartScene.FillReferences(w.troopResearchInfo);
+                    w.troopResearchInfo.researchListPrefab = JobsHost.Prefab<TroopResearchListComponent>();
+                    w.troopResearchInfo.researchListPrefab.AddComponent<UIImageButton>();
+                    StartScene.FillReferences(w.multiSearchResearchInfo);
+                    w.multiSearchResearchInfo.researchListPrefab = JobsHost.Prefab<MultiSearchResearchListComponent>();
+                    w.multiSearchResearchInfo.researchListPrefab.AddComponent<UIImageButton>();
+                });
+                JobsHost.AddWindow<MultiSearchResearchWindow>("GUIPrefabs/Windows/MultiSearchResearchWindow", w => StartScene.FillReferences(w.researchButton));
+                long now = JWWW.instance.serverTimestamp.GetCurrentServerTimestamp();
+                RenriVo.Manager.EventManager.instance.SetEventList(JWWW.ServerErrorType.NONE, new Dictionary<string, object> { { "events", new List<object> {
+                    new Dictionary<string, object> { { "_id", "research" }, { "category", "discount" }, { "subCategory", "multisearchupgrade" },
+                        { "startTime", now - 3600000L }, { "endTime", now + 3600000L }, { "rate", 20 } } } } });
+                BgLaboratory lab = JobsVillage.MyBg.GetBgObjectsByBgType(BgType.LABORATORY).Cast<BgLaboratory>().Single();
+                // The shipped table holds no multi-search research: each topic's first two levels, as its rows would.
+                foreach (Player.MultiSearchResearchType type in Enumerable.Range(0, 9).Cast<Player.MultiSearchResearchType>())
+                    BgTable.instance.bgMultiSearchTable[type] = new List<BgMultiSearchTable> { new BgMultiSearchTable { type = type, level = 1, thumbnailName = "lab01" },
+                        new BgMultiSearchTable { type = type, level = 2, thumbnailName = "lab01", upgradeRequiredLaboratoryLevel = 1, upgradeNectar = 100, upgradeTime = 3600000L } };
+
+                Main.instance.buildController.OpenBgMenu(lab);
+                menu.gameObject.SendMessage("OnClickResearch");
+                LaboratoryWindow laboratory = Assert.IsType<LaboratoryWindow>(WindowManager.instance.curWindow);
+                laboratory.gameObject.SendMessage("OnClickMultiSearchResearchTabButton");
+                MultiSearchResearchInfo info = laboratory.multiSearchResearchInfo;
+                info.researchGrid.GetComponentsInChildren<MultiSearchResearchListComponent>().First().gameObject.SendMessage("OnClickResearchButton");
+                MultiSearchResearchWindow research = Assert.IsType<MultiSearchResearchWindow>(WindowManager.instance.curWindow);
+                research.gameObject.SendMessage("Research");
+                Assert.Same(laboratory, WindowManager.instance.curWindow);
+                Assert.True(info.slot_1_OnGo.activeSelf);
+                Assert.True(info.slot_2_LockGo.activeSelf);
+                Assert.True(info.discountResearchEventGo.activeSelf);
+
+                JobsVillage.Frames(2);
+                Assert.Matches(@"^59m \d+s left$", info.eventRemainingTimeLabel.text);
+            }
+        }
     }
 
     /// <summary>

@@ -129,8 +129,6 @@ namespace RenriVo.GUI
 						_oldMainTime = _remainingMainResearchTime;
 					}
 				}
-				// While researching with slot 2 idle, this returns early, so the discount
-				// countdown below is not refreshed in that case.
 				if (_bgResearchableMultiSearchObject.subResearchTime > 0)
 				{
 					_remainingSubResearchTime = TimerManager.instance.GetRemainingTime(_bgResearchableMultiSearchObject.GetSubTimerID());
@@ -139,10 +137,6 @@ namespace RenriVo.GUI
 						SetResearcingText(slot_2_RemainingTimeLabel, slot_2_FinishCostLabel, _remainingSubResearchTime);
 						_oldSubTime = _remainingSubResearchTime;
 					}
-				}
-				else
-				{
-					return;
 				}
 			}
 			if (_discountRate > 0 && discountResearchEventGo.activeSelf)
