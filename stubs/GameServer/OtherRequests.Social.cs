@@ -638,7 +638,7 @@ namespace GameServer
                     // Kept in the attacker's battle log as the other battles are, against the protector of the slot; its
                     // fallen heroes are kept. The heroes sent come back with the exp the player's data holds: score, loot
                     // and destruction are the server's to reckon, none.
-                    KeepAttackLog(player, data, ProtectorIn(GuildOf(Long(data, "guild_uid")), Long(data, "pos")));
+                    KeepAttackLog(player, data, ProtectorIn(GuildOf(Long(data, "guild_uid")), Long(data, "pos")), "GuildWar");
                     if (mine != null)
                     {
                         List<object> dead = (List<object>)Fighter(mine, player)["dead_heroes"];

@@ -304,7 +304,7 @@ namespace GameServer
                 case "/game/winning_streak/attackend":
                     // The battle as the program reports it is kept in the attacker's battle log, its replay at a file address
                     // the program downloads it from; the result itself (trophies, loot, rewards) is the server's to reckon: none.
-                    KeepAttackLog(player, data, Known(Long(data, "matching_uid"), null));
+                    KeepAttackLog(player, data, Known(Long(data, "matching_uid"), null), path == "/game/attackend" ? "Attack" : "WinningStreakChallenge");
                     return D();
                 case "/game/winning_streak/get_reward":
                 case "/mission/hades/end":
@@ -343,8 +343,8 @@ namespace GameServer
         }
 
         // An attack log with the fields the program sent (start, destruction) against enemy (null: one this server does not
-        // know) and its replay, kept for a week; the loot, stars and trophies are the server's to reckon: none.
-        static void KeepAttackLog(Player player, Dictionary<string, object> data, Player enemy)
+        // know) in the game mode named, and its replay, kept for a week; the loot, stars and trophies are the server's to reckon: none.
+        static void KeepAttackLog(Player player, Dictionary<string, object> data, Player enemy, string mode)
         {
             Dictionary<string, object> logData = Part(player.state, "battleLogData");
             List<object> logs = Get(logData, "BATTLELOGS") as List<object> ?? new List<object>();
@@ -357,7 +357,7 @@ namespace GameServer
                 "ENEMYNICK", Str(enemyBasic, "NICKNAME"), "ENEMYLV", Long(enemyBasic, "LEVEL"), "ISDEFENSELOG", false,
                 "DESTROYEDRATE", Long(data, "destruction_rate"), "GOLD", 0, "NECTAR", 0, "STARSFROMBATTLE", 0, "MARBLE", 0, "TROPHY", 0,
                 "DEPLOY_COUNTS", new List<object>(), "DEPLOY_HEROINFO", new List<object>(),
-                "REPLAY_URL", new Uri(file).AbsoluteUri, "EXPIRATIONTIME", Now() + 7 * 86400000L));
+                "REPLAY_URL", new Uri(file).AbsoluteUri, "EXPIRATIONTIME", Now() + 7 * 86400000L, "MODE", mode));
         }
 
         static Dictionary<string, object> MatchEntry(Player other)
