@@ -107,6 +107,7 @@ public class GuildLeaderBoardWindow : BaseWindow
     List<Player.Guild.GuildUserInfo> _worldRankingList = new List<Player.Guild.GuildUserInfo>();
     List<Player.Guild.GuildUserInfo> _localRankingList = new List<Player.Guild.GuildUserInfo>();
     List<GuildRankingListComponent.GuildRankInfo> _guildRankingList = new List<GuildRankingListComponent.GuildRankInfo>();
+    List<GuildRankingListComponent.GuildRankInfo> _guildWarRankingList = new List<GuildRankingListComponent.GuildRankInfo>();
     List<Player.Guild.GuildUserInfo> _heroRankingList = new List<Player.Guild.GuildUserInfo>();
     List<Player.Guild.GuildUserInfo> _userStarRankingList = new List<Player.Guild.GuildUserInfo>();
     List<Player.Guild.GuildUserInfo> _userResourceRankingList = new List<Player.Guild.GuildUserInfo>();
@@ -508,7 +509,7 @@ public class GuildLeaderBoardWindow : BaseWindow
     }
     public void callbackGuildRankingList(ServerErrorType errorType, object p_object)
     {
-        // The list is shared with the guild-war tab, so it is emptied before being refilled.
+        // The list is emptied before being refilled.
         // Entries without a "name" are dropped. The frame toggle must be set before
         // CreateGuildRankingList, because that method picks the grid from
         // frameWithMyRank.activeSelf.
@@ -619,10 +620,7 @@ public class GuildLeaderBoardWindow : BaseWindow
         starRankingTab.SetActive(false);
         resourceRankingTab.SetActive(false);
 
-        // This reads guildWarRankingConnectedTime, but it checks _guildRankingList, which the
-        // guild tab also fills. A guild-tab fetch can therefore satisfy this check, and the cached
-        // branch then draws guild entries.
-        if (Main.instance.myPlayerDataManager.playerData.basicData.guildWarRankingConnectedTime == 0 ||_guildRankingList.Count == 0)
+        if (Main.instance.myPlayerDataManager.playerData.basicData.guildWarRankingConnectedTime == 0 ||_guildWarRankingList.Count == 0)
         {
             NetworkManager.instance.RequestGuildWarLeaderBoard(callbackGuildWarRankingList);
         }
@@ -644,16 +642,16 @@ public class GuildLeaderBoardWindow : BaseWindow
     bool onItemChangeHandlerForGuildWar(GameObject obj, int index)
     {
         var comp = obj.GetComponent<GuildRankingListComponent>();
-        if (index < _guildRankingList.Count)
+        if (index < _guildWarRankingList.Count)
         {
-            comp.Init(_guildRankingList[index]);
+            comp.Init(_guildWarRankingList[index]);
             return true;
         }
         return false;         
     }
     public void callbackGuildWarRankingList(ServerErrorType errorType, object p_object)
     {
-        _guildRankingList.Clear();
+        _guildWarRankingList.Clear();
         var data = p_object as Dictionary<string, object>;
         if (Main.instance.myPlayerDataManager.playerData.basicData.guildUid > 0)
         {
@@ -696,7 +694,7 @@ public class GuildLeaderBoardWindow : BaseWindow
                     guildRankInfo.guildUid         = guildRankData.GetInt("uid");
                     guildRankInfo.totalTrophy      = guildRankData.GetInt("score");
                     guildRankInfo.guildTextureId   = guildRankData.GetString("symbol");
-                    _guildRankingList.Add(guildRankInfo);
+                    _guildWarRankingList.Add(guildRankInfo);
                 }
             }
         }
@@ -706,9 +704,7 @@ public class GuildLeaderBoardWindow : BaseWindow
             guildTournamentRemainTime.text = JWWW.instance.serverTimestamp.GetRemainingTimeToShortString(JWWW.instance.serverTimestamp.GetRemainingTime(_guildTournamentEndTime));
         }
         
-        // This callback stores the guild-ranking time, not guildWarRankingConnectedTime. The
-        // guild-war check above therefore sees a zero time until something else sets it.
-        Main.instance.myPlayerDataManager.playerData.basicData.SetGuildRankingListConnectedTime(JWWW.instance.serverTimestamp.GetCurrentServerTimestamp());
+        Main.instance.myPlayerDataManager.playerData.basicData.SetGuildWarRankingListConnectedTime(JWWW.instance.serverTimestamp.GetCurrentServerTimestamp());
         CreateGuildWarRankingList();
     }
 
@@ -721,12 +717,12 @@ public class GuildLeaderBoardWindow : BaseWindow
             guildRankingListGrid = guildWarRankingListGridWithoutMyGuild;
 
         RenriVoUtility.DeleteChildObject(guildRankingListGrid.gameObject);
-        var max = Mathf.Min(_guildRankingList.Count, 10);
+        var max = Mathf.Min(_guildWarRankingList.Count, 10);
         for (var i = 0; i < max; ++i)
         {
             var       obj  = Instantiate(guildWarRankingListComponent) as GameObject;
             var       comp = obj.GetComponent<GuildRankingListComponent>();
-            comp.Init(_guildRankingList[i]);
+            comp.Init(_guildWarRankingList[i]);
             comp.transform.parent        = guildRankingListGrid.transform;
             comp.transform.localPosition = Vector3.zero;
             comp.transform.localScale    = Vector3.one;

@@ -491,6 +491,39 @@ namespace Game.Tests
                 Assert.Single(village.Server.Requests(), r => r.path == "/guild/camp/complete/cooltime");
             }
         }
+
+        // The guild-war leaderboard is kept over a visit to the guild tab: back on its tab, its guilds are drawn again
+        // without a second fetch, and the guild tab draws its own guilds.
+        [Fact]
+        public void GuildWarLeaderBoardIsKeptOverAVisitToTheGuildTab()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                JobsSocial.AddPopups();
+                // One guild in each ranking (the stand-in server's rankings are empty).
+                village.Server.testAnswer = (r, p) => r.path != "/guild/war/ranking/guild" && r.path != "/ranking/guild" ? null
+                    : new KeyValuePair<int, Dictionary<string, object>>(0, new Dictionary<string, object> { { "top", new List<object> { new Dictionary<string, object>
+                        { { "name", r.path == "/ranking/guild" ? "Lanterns" : "Warband" }, { "num", 1L }, { "uid", 7L }, { "score", 30L }, { "totalTrophy", 30L }, { "symbol", "1" } } } } });
+                JobsHost.AddWindow<GuildLeaderBoardWindow>("GUIPrefabs/Windows/GuildLeaderBoardWindow", w =>
+                {
+                    JobsHost.Fill(w.myRankingListComponent.AddComponent<UserRankingListComponent>());
+                    w.guildRankingListComponent = JobsSocial.Row<GuildRankingListComponent>();
+                    w.guildWarRankingListComponent = JobsSocial.Row<GuildRankingListComponent>();
+                });
+                NguiController.instance.buildHud.gameObject.SendMessage("OnClickLeaderBoardButton");
+                GuildLeaderBoardWindow board = WindowManager.instance.GetWindow<GuildLeaderBoardWindow>();
+                Func<UICircularGrid, string, bool> shows = (grid, name) => grid.GetComponentsInChildren<GuildRankingListComponent>().Select(c => c.guildnameLabel.text).SequenceEqual(new[] { name });
+
+                board.OnClickGuildWarRankingTabButton();
+                Assert.True(JobsHost.StepUntil(() => shows(board.guildWarRankingListGridWithoutMyGuild, "Warband")));
+                board.OnClickGuildRankingTabButton();
+                Assert.True(JobsHost.StepUntil(() => shows(board.guildRankingListGridWithoutMyGuild, "Lanterns")));
+                board.OnClickGuildWarRankingTabButton();
+                Assert.True(JobsHost.StepUntil(() => shows(board.guildWarRankingListGridWithoutMyGuild, "Warband")));
+                JobsHost.StepUntil(() => false, 30);
+                Assert.Single(village.Server.Requests(), r => r.path == "/guild/war/ranking/guild");
+            }
+        }
     }
 
     /// <summary>

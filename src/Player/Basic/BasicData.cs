@@ -1657,6 +1657,11 @@ namespace Player.Basic
             }
         }
 
+        public void SetGuildWarRankingListConnectedTime(long lastConnectionTime)
+        {
+            _guildWarRankingConnectedTime = lastConnectionTime;
+        }
+
         private long _heroRankingConnectedTime = 0;
         public long heroRankingConnectedTime
         {

@@ -816,8 +816,7 @@ namespace RenriVo.GUI.Windows
 
 		/// <summary>
 		/// Guild-war rows read "score" where the guild tab reads "totalTrophy", but they go into
-		/// the same totalTrophy field. The timestamp written at the end is the guild one, not
-		/// guildWarRankingConnectedTime.
+		/// the same totalTrophy field.
 		/// </summary>
 		public void callbackGuildWarRankingList(ServerErrorType errorType, object p_object)
 		{
@@ -889,7 +888,7 @@ namespace RenriVo.GUI.Windows
 				}
 			}
 
-			Main.instance.myPlayerDataManager.playerData.basicData.SetGuildRankingListConnectedTime(JWWW.instance.serverTimestamp.GetCurrentServerTimestamp());
+			Main.instance.myPlayerDataManager.playerData.basicData.SetGuildWarRankingListConnectedTime(JWWW.instance.serverTimestamp.GetCurrentServerTimestamp());
 			
 			this.CreateGuildWarRankingList();
 		}
