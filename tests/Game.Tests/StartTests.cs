@@ -266,6 +266,39 @@ namespace Game.Tests
                 Assert.True(JobsHost.StepUntil(() => Main.instance != null && Main.instance != before && shown() != null, 600));
             }
         }
+
+        // A resource list (the address of the settings' assetRVDUrl) without its bundle list stops the asset step at the
+        // resource error popup, and its version is not kept as the one in use.
+        [Fact]
+        public void ResourceListWithoutItsBundlesShowsTheResourceError()
+        {
+            string list = Path.Combine(Path.GetTempPath(), "rvd-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(list, "{\"BuildType\":\"android\",\"Version\":4242}");
+            bool had = PlayerPrefs.HasKey("CURRENT_RESOURCE_VERSION");
+            int kept = PlayerPrefs.GetInt("CURRENT_RESOURCE_VERSION");
+            try
+            {
+                using (new Village())
+                {
+                    JobsHost.AddPopup<OneButtonPopup>("GUIPrefabs/Popup/OneButtonPopup");
+                    JWWW.instance.myIni.assetRVDUrl = list;
+                    // The step that follows the server's answer to /pkginfo (this server answers it to a logged-in player only).
+                    Main.instance.StartCoroutine((System.Collections.IEnumerator)typeof(Main).GetMethod("DownloadRvd", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Main.instance, new object[] { "" }));
+                    Assert.True(JobsHost.StepUntil(() => PopupManager.instance.IsPopupActive() && PopupManager.instance.curPopup is OneButtonPopup, 120));
+                    OneButtonPopup popup = (OneButtonPopup)PopupManager.instance.curPopup;
+                    Assert.Equal(LocalizationTable.instance.GetString(LocalizationType.ResourceError_Title), popup.titleLabel.text);
+                    Assert.StartsWith("[2]" + LocalizationTable.instance.GetString(LocalizationType.AssetBundleErrorMessage_InfoError), popup.descLabel.text);
+                    Assert.NotEqual(4242, RenriVo.AssistantSystem.AssetBundleSystem.ResourceVersionDescriptor.LoadResourceVersion());
+                }
+            }
+            finally
+            {
+                File.Delete(list);
+                if (had) PlayerPrefs.SetInt("CURRENT_RESOURCE_VERSION", kept);
+                else PlayerPrefs.DeleteKey("CURRENT_RESOURCE_VERSION");
+                PlayerPrefs.Save();
+            }
+        }
     }
 
     [Collection("Engine")]

@@ -77,8 +77,8 @@ namespace RenriVo.AssistantSystem.AssetBundleSystem
         }
 
         /// <summary>
-        /// Any exception is swallowed, leaving earlier fields set; a missing "AssetBundles" list
-        /// keeps the old entries.
+        /// A malformed descriptor, or one without an "AssetBundles" list, throws to the caller; the
+        /// version is saved only once the list has been read.
         /// </summary>
         public void Deserialize(Dictionary<string, object> dic)
         {
@@ -86,10 +86,6 @@ namespace RenriVo.AssistantSystem.AssetBundleSystem
             {
                 BuildType = dic.GetString("BuildType");
                 Version = dic.GetInt("Version");
-
-                // The version is persisted before the bundle list is parsed, so a bad list still
-                // advances the stored version.
-                SaveResourceVersion(Version);
 
                 var assetBundleInfoList = new List<AssetBundleInfo>();
                 var data = dic.GetObject("AssetBundles") as List<object>;
@@ -104,9 +100,11 @@ namespace RenriVo.AssistantSystem.AssetBundleSystem
                 }
 
                 AssetBundles = assetBundleInfoList;
+                SaveResourceVersion(Version);
             }
             catch (Exception e)
             {
+                throw;
             }
         }
 
