@@ -97,7 +97,7 @@ public class GlobalSettingWindow : BaseSettingWindow
 
     /// <summary>
     /// EventFunction.<br />
-    /// CloseWebview.
+    /// CloseWebView.
     /// </summary> 
     /// <param name="msg">msg.</param>
     public override void CloseWebView (string msg)
@@ -211,7 +211,7 @@ public class GlobalSettingWindow : BaseSettingWindow
     private void SetGlobalSettingUrl (string url, LocalizationType iosWebViewTitle)
     {
         // The editor opens the URL in the system browser. The Google and App Store builds open an
-        // in-app web view that reports back to this object's name through "CloseWebview". The
+        // in-app web view that reports back to this object's name through "CloseWebView". The
         // Facebook canvas build and any other market type open nothing.
         switch (JWWW.instance.myIni.marketType) {
         case JWWW.MyIni.MarketType.EDITOR:
@@ -219,11 +219,11 @@ public class GlobalSettingWindow : BaseSettingWindow
             break;
 
         case JWWW.MyIni.MarketType.GOOGLE_GLOBAL:
-            UnityPluginManager.instance.ShowWebview (url, LocalizationTable.instance.GetString (iosWebViewTitle), name, "CloseWebview");
+            UnityPluginManager.instance.ShowWebview (url, LocalizationTable.instance.GetString (iosWebViewTitle), name, "CloseWebView");
             break;
 
         case JWWW.MyIni.MarketType.APPSTORE_GLOBAL:
-            UnityPluginManager.instance.ShowWebview (url, LocalizationTable.instance.GetString (iosWebViewTitle), name, "CloseWebview");
+            UnityPluginManager.instance.ShowWebview (url, LocalizationTable.instance.GetString (iosWebViewTitle), name, "CloseWebView");
             break;
 
         case JWWW.MyIni.MarketType.FACEBOOK_CANVAS:

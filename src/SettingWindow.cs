@@ -77,7 +77,7 @@ public class SettingWindow : BaseSettingWindow
 			case JWWW.MyIni.MarketType.APPSTORE_GLOBAL:
 			case JWWW.MyIni.MarketType.GOOGLE_GLOBAL:
 				UnityPluginManager.instance.ShowWebview(cafeUrl, LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.WebView_CafeTitle),
-					this.name, "CloseWebview");
+					this.name, "CloseWebView");
 				break;
 			case JWWW.MyIni.MarketType.FACEBOOK_CANVAS:
 				break;
