@@ -207,73 +207,72 @@ public class CompSkillDotDamageOnEffect : CompSkillObject {
                         se.goInstantiated.transform.rotation = rot;
                         se.goInstantiated.SetActive(true);
                     }
+                }
 
-                    // This sits inside the effect loop, but soundPlayed makes it play at most once
-                    // per cast; a spot with no effects never plays its sound.
-                    if (spot.soundPlayed == false && deltaTime > spot.actionTime + spot.soundDelay && Settings.instance.sound && AudioController.IsValidAudioID(spot.soundName))
-                    {
-                        AudioController.Play(spot.soundName);
-                        spot.soundPlayed = true;
-                    }
+                // soundPlayed makes this play at most once per cast.
+                if (spot.soundPlayed == false && deltaTime > spot.actionTime + spot.soundDelay && Settings.instance.sound && AudioController.IsValidAudioID(spot.soundName))
+                {
+                    AudioController.Play(spot.soundName);
+                    spot.soundPlayed = true;
+                }
 
-                    // 리플레이는 처리하지 않는다.
-                    if (Main.instance.gameMode != Main.GameModeType.REPLAY)
+                // 리플레이는 처리하지 않는다.
+                if (Main.instance.gameMode != Main.GameModeType.REPLAY)
+                {
+                    // 데미지 처리는 시간 딜레이와 interval Time을 계산해서 조절 한다.
+                    if (deltaTime > spot.actionTime + spot.damageDelay)
                     {
-                        // 데미지 처리는 시간 딜레이와 interval Time을 계산해서 조절 한다.
-                        if (deltaTime > spot.actionTime + spot.damageDelay)
+                        if (_myPlayerData.enemyPlayerData.bgData.totalBgObjects > 0)
                         {
-                            if (_myPlayerData.enemyPlayerData.bgData.totalBgObjects > 0)
+                            List<Player.Bg.BgObject> bgObjects = _myPlayerData.enemyPlayerData.bgData.GetAliveBgObjectsOrderByDistance(pos, range, true);
+                            foreach (var bg in bgObjects)
                             {
-                                List<Player.Bg.BgObject> bgObjects = _myPlayerData.enemyPlayerData.bgData.GetAliveBgObjectsOrderByDistance(pos, range, true);
-                                foreach (var bg in bgObjects)
+                                if (allowMultipleDamage == false)
                                 {
-                                    if (allowMultipleDamage == false)
+                                    bool success = AddTargetToDamageList(bg as Player.Common.Interface.IDestructible);
+                                    if (success == false)
                                     {
-                                        bool success = AddTargetToDamageList(bg as Player.Common.Interface.IDestructible);
-                                        if (success == false)
-                                        {
-                                            continue;
-                                        }
+                                        continue;
                                     }
-
-                                    (bg as Player.Common.Interface.IDestructible).Damage((int)_skillTable.damage, transform.forward, heroObject);
                                 }
+
+                                (bg as Player.Common.Interface.IDestructible).Damage((int)_skillTable.damage, transform.forward, heroObject);
                             }
+                        }
 
-                            if (_myPlayerData.enemyPlayerData.troopData.deployedTroopObjectCount > 0)
+                        if (_myPlayerData.enemyPlayerData.troopData.deployedTroopObjectCount > 0)
+                        {
+                            IEnumerable<Player.Troop.TroopObject> troopObjects = _myPlayerData.enemyPlayerData.troopData.GetAliveDeployedTroopObjectsOrderByDistance(pos, range);
+                            foreach (var troop in troopObjects)
                             {
-                                IEnumerable<Player.Troop.TroopObject> troopObjects = _myPlayerData.enemyPlayerData.troopData.GetAliveDeployedTroopObjectsOrderByDistance(pos, range);
-                                foreach (var troop in troopObjects)
+                                if (allowMultipleDamage == false)
                                 {
-                                    if (allowMultipleDamage == false)
+                                    bool success = AddTargetToDamageList(troop.compTroopObject as Player.Common.Interface.IDestructible);
+                                    if (success == false)
                                     {
-                                        bool success = AddTargetToDamageList(troop.compTroopObject as Player.Common.Interface.IDestructible);
-                                        if (success == false)
-                                        {
-                                            continue;
-                                        }
+                                        continue;
                                     }
-
-                                    (troop.compTroopObject as Player.Common.Interface.IDestructible).Damage((int)_skillTable.damage, spot.trPosition.forward, heroObject);
                                 }
+
+                                (troop.compTroopObject as Player.Common.Interface.IDestructible).Damage((int)_skillTable.damage, spot.trPosition.forward, heroObject);
                             }
+                        }
 
-                            if (_myPlayerData.enemyPlayerData.heroData.deployedHeroObjectCount > 0)
+                        if (_myPlayerData.enemyPlayerData.heroData.deployedHeroObjectCount > 0)
+                        {
+                            IEnumerable<Player.Hero.HeroObject> heroObjects = _myPlayerData.enemyPlayerData.heroData.GetAliveDeployedHeroObjectsOrderByDistance(pos, range);
+                            foreach (var hero in heroObjects)
                             {
-                                IEnumerable<Player.Hero.HeroObject> heroObjects = _myPlayerData.enemyPlayerData.heroData.GetAliveDeployedHeroObjectsOrderByDistance(pos, range);
-                                foreach (var hero in heroObjects)
+                                if (allowMultipleDamage == false)
                                 {
-                                    if (allowMultipleDamage == false)
+                                    bool success = AddTargetToDamageList(hero.compHeroObject as Player.Common.Interface.IDestructible);
+                                    if (success == false)
                                     {
-                                        bool success = AddTargetToDamageList(hero.compHeroObject as Player.Common.Interface.IDestructible);
-                                        if (success == false)
-                                        {
-                                            continue;
-                                        }
+                                        continue;
                                     }
-
-                                    (hero.compHeroObject as Player.Common.Interface.IDestructible).Damage((int)_skillTable.damage, spot.trPosition.forward, heroObject);
                                 }
+
+                                (hero.compHeroObject as Player.Common.Interface.IDestructible).Damage((int)_skillTable.damage, spot.trPosition.forward, heroObject);
                             }
                         }
                     }

@@ -299,6 +299,44 @@ namespace Game.Tests
             }
         }
 
+        // A damage-over-time skill cast in an attack, its spots made as the skill's prefab holds them:
+        // one over the builder's hut with no effects, one over the town hall with two, several hits
+        // allowed. Its one tick in its life hits each building once, whatever its spot's effects.
+        [Fact]
+        public void HeroSkill_DotDamageHitsEachBuildingOncePerTickWhateverItsSpotsEffects()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                JobsAttackTests.EnterAttack(village);
+                BgObject hut = Player.enemyPlayerData.bgData.GetBgObject("2"), hall = Player.enemyPlayerData.bgData.GetBgObject("1");
+                int hutHp = ((global::Player.Common.Interface.IDestructible)hut).hp, hallHp = ((global::Player.Common.Interface.IDestructible)hall).hp;
+                GameObject go = new GameObject("skill_dot");
+                go.SetActive(false);
+                var skill = go.AddComponent<global::Player.Skill.CompSkillDotDamageOnEffect>();
+                skill.allowMultipleDamage = true;
+                skill.inheritRotation = false;
+                foreach (var (at, effects) in new[] { (hut, 0), (hall, 2) })
+                {
+                    Transform spot = new GameObject("spot").transform;
+                    spot.position = at.compBgObject.centerPoint;
+                    spot.localScale = Vector3.one * 0.5f;
+                    var spotEffects = new List<global::Player.Skill.CompSkillDotDamageOnEffect.SpotEffect>();
+                    for (int i = 0; i < effects; i++)
+                        spotEffects.Add(new global::Player.Skill.CompSkillDotDamageOnEffect.SpotEffect { goEffect = new GameObject("effect") });
+                    skill.listSpot.Add(new global::Player.Skill.CompSkillDotDamageOnEffect.Spot { trPosition = spot, actionTime = 0, spotEffect = spotEffects });
+                }
+                var table = new global::Player.Skill.SkillDotDamageOnEffectTable { skillType = global::Player.Skill.SkillType.DOTDAMAGEONEFFECT, damage = 10, interval = 0.5f, lifeTime = 0.8f };
+                skill.Init(Player.heroData.GetHeroObjectByHeroID("1"), table);
+                skill.Arrange();
+
+                skill.UseSkill(hut.compBgObject.centerPoint);
+                Assert.True(JobsHost.StepUntil(() => !go.activeSelf, 60));
+
+                Assert.Equal(hutHp - 10, ((global::Player.Common.Interface.IDestructible)hut).hp);
+                Assert.Equal(hallHp - 10, ((global::Player.Common.Interface.IDestructible)hall).hp);
+            }
+        }
+
         // Two knights to combine, the server refusing the combine (not enough gems): the combine's
         // caller (the combine window's button) is told it failed, with no hero, and both knights stay.
         [Fact]

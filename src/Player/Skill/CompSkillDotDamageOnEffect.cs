@@ -200,60 +200,57 @@ namespace Player.Skill
                             spotEffect.goInstantiated.transform.rotation = rotation;
                             spotEffect.goInstantiated.SetActive(true);
                         }
+                    }
 
-                        // Sound and damage checks sit inside the effect loop. A spot with several
-                        // effects deals damage once per effect per interval when
-                        // allowMultipleDamage is set. A spot with no effects never deals damage.
-                        if (!spot.soundPlayed && deltaTime > spot.actionTime + spot.soundDelay)
-                            if (Base.Settings.instance.sound)
-                            {
-                                AudioController.Play(spot.soundName);
-                                spot.soundPlayed = true;
-                            }
-
-                        if (Controller.Main.instance.gameMode != Controller.Main.GameModeType.REPLAY && deltaTime > spot.actionTime + spot.damageDelay)
+                    if (!spot.soundPlayed && deltaTime > spot.actionTime + spot.soundDelay)
+                        if (Base.Settings.instance.sound)
                         {
-                            if (_myPlayerData.enemyPlayerData.bgData.totalBgObjects > 0)
-                            {
-                                List<Player.Bg.BgObject> bgObjList =
-                                    _myPlayerData.enemyPlayerData.bgData.GetAliveBgObjectsOrderByDistance(position, rangeAdjustment, true);
-                                foreach (Player.Bg.BgObject v in bgObjList)
-                                {
-                                    if (!allowMultipleDamage && !AddTargetToDamageList(v as IDestructible))
-                                    {
-                                        continue;
-                                    }
-                                        
-                                    (v as IDestructible).Damage((int)_skillTable.damage, transform.forward, baseHeroObject);
-                                }
-                            }
-
-                            if (_myPlayerData.enemyPlayerData.troopData.deployedTroopObjectCount > 0)
-                            {
-                                IEnumerable<Player.Troop.TroopObject> troopObjectList =
-                                    _myPlayerData.enemyPlayerData.troopData.GetAliveDeployedTroopObjectsOrderByDistance(position, rangeAdjustment);
-                                foreach (Player.Troop.TroopObject v in troopObjectList)
-                                {
-                                    if (!allowMultipleDamage && !AddTargetToDamageList(v.compTroopObject))
-                                        continue;
-
-                                    v.compTroopObject.Damage((int)_skillTable.damage, spot.trPosition.forward, baseHeroObject);
-                                }
-                            }
-
-                            if (_myPlayerData.enemyPlayerData.heroData.deployedHeroObjectCount > 0)
-                            {
-                                List<Player.Hero.BaseHeroObject> baseHeroObjectList =
-                                    _myPlayerData.enemyPlayerData.heroData.GetAliveDeployedBaseHeroObjectsByDistance(position, rangeAdjustment);
-                                foreach (Player.Hero.BaseHeroObject v in baseHeroObjectList)
-                                {
-                                    if (!allowMultipleDamage && !AddTargetToDamageList(v.compHeroObject))
-                                        continue;
-
-                                    v.compHeroObject.Damage((int)_skillTable.damage, spot.trPosition.forward, baseHeroObject);
-                                }
-                            }                       
+                            AudioController.Play(spot.soundName);
+                            spot.soundPlayed = true;
                         }
+
+                    if (Controller.Main.instance.gameMode != Controller.Main.GameModeType.REPLAY && deltaTime > spot.actionTime + spot.damageDelay)
+                    {
+                        if (_myPlayerData.enemyPlayerData.bgData.totalBgObjects > 0)
+                        {
+                            List<Player.Bg.BgObject> bgObjList =
+                                _myPlayerData.enemyPlayerData.bgData.GetAliveBgObjectsOrderByDistance(position, rangeAdjustment, true);
+                            foreach (Player.Bg.BgObject v in bgObjList)
+                            {
+                                if (!allowMultipleDamage && !AddTargetToDamageList(v as IDestructible))
+                                {
+                                    continue;
+                                }
+                                    
+                                (v as IDestructible).Damage((int)_skillTable.damage, transform.forward, baseHeroObject);
+                            }
+                        }
+
+                        if (_myPlayerData.enemyPlayerData.troopData.deployedTroopObjectCount > 0)
+                        {
+                            IEnumerable<Player.Troop.TroopObject> troopObjectList =
+                                _myPlayerData.enemyPlayerData.troopData.GetAliveDeployedTroopObjectsOrderByDistance(position, rangeAdjustment);
+                            foreach (Player.Troop.TroopObject v in troopObjectList)
+                            {
+                                if (!allowMultipleDamage && !AddTargetToDamageList(v.compTroopObject))
+                                    continue;
+
+                                v.compTroopObject.Damage((int)_skillTable.damage, spot.trPosition.forward, baseHeroObject);
+                            }
+                        }
+
+                        if (_myPlayerData.enemyPlayerData.heroData.deployedHeroObjectCount > 0)
+                        {
+                            List<Player.Hero.BaseHeroObject> baseHeroObjectList =
+                                _myPlayerData.enemyPlayerData.heroData.GetAliveDeployedBaseHeroObjectsByDistance(position, rangeAdjustment);
+                            foreach (Player.Hero.BaseHeroObject v in baseHeroObjectList)
+                            {
+                                if (!allowMultipleDamage && !AddTargetToDamageList(v.compHeroObject))
+                                    continue;
+
+                                v.compHeroObject.Damage((int)_skillTable.damage, spot.trPosition.forward, baseHeroObject);
+                            }
+                        }                       
                     }
                 }
             }
