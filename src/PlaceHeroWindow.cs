@@ -1123,9 +1123,7 @@ public class PlaceHeroWindow : BaseWindow
 
 	public void RefreshWindow()
 	{
-		// This passes the temple itself, not InitArguments, so Init stops right after base.Init
-		// and hiding the help button.
-		this.Init(this.heroTemple);
+		this.Init(this._initArgs);
 	}
 	
 	private void InActiveParticleCompleteSleep()

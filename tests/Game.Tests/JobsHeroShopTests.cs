@@ -299,6 +299,49 @@ namespace Game.Tests
             }
         }
 
+        // The place-hero window open on the knight's temple, a hero summoned meanwhile: refreshing the
+        // window lists her first, as a new hero, with the move buttons now that the two heroes fill
+        // more rows than the list's panel shows; the knight stays the temple's chosen hero.
+        [Fact]
+        public void PlaceHero_RefreshedWindowListsAHeroSummonedWhileItIsOpen()
+        {
+            Dictionary<string, object> newPlayer = (Dictionary<string, object>)MiniJSON.Json.Deserialize(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "NewPlayer.json")));
+            Dictionary<string, object> bg = (Dictionary<string, object>)newPlayer["bgData"];
+            bg["CREATED_BGOBJECT_COUNT"] = 10L;
+            ((Dictionary<string, object>)bg["BGOBJECTS"])["10"] = Dict("UID", "10", "PID", 1101L, "TC", new List<object> { 26L, 14L });
+            newPlayer["heroData"] = Dict("CREATED_HERO_COUNT", 1L, "HERO_INFO_LIST", Dict("1", Dict("HERO_ID", "1", "HERO_PRODUCTTABLE_ID", "knight_man_1", "HERO_EXP", 0L, "MY_BGHEROTEMPLE_ID", "10")));
+            using (var village = new StartTitleTests.Village(MiniJSON.Json.Serialize(newPlayer)))
+            {
+                BuildingMenuUi menu = JobsVillage.GiveBuildHuds();
+                JobsHost.AddWindow<PlaceHeroWindow>("GUIPrefabs/Windows/PlaceHeroWindow", w =>
+                {
+                    w.heroListComponentPrefab = HeroListPrefab();
+                    w.gameObject.AddComponent<ControlModel>();
+                    HeroEquipmentListInfo slots = w.heroEquipmentListInfo;
+                    slots.equippedList = JobsHost.Objects(slots.gameObject, "Slot", 5);
+                    slots.equipmentTextureList = Array.ConvertAll(slots.equippedList, slot => slot.AddComponent<UITexture>());
+                    slots.equipmentSpriteBgList = Array.ConvertAll(slots.equippedList, slot => slot.AddComponent<UISprite>());
+                    slots.equipmentLevelList = JobsHost.Many<HeroEquipmentLevelInfo>(slots.gameObject, "Level", 5);
+                    slots.equipmentDefaultSpriteList = Array.ConvertAll(JobsHost.Objects(slots.gameObject, "Locked", 5), slot => slot.AddComponent<UISprite>());
+                });
+                Main.instance.buildController.OpenBgMenu(Player.bgData.GetBgObject("10"));
+                menu.gameObject.SendMessage("OnClickPlaceHero");
+                PlaceHeroWindow window = Assert.IsType<PlaceHeroWindow>(WindowManager.instance.curWindow);
+                Func<string[]> listed = () => Array.ConvertAll(window.heroListGrid.GetComponentsInChildren<PlaceListButtonMsgHandler>(), b => b.buttonHeroObject.id);
+                Assert.Equal(new[] { "1" }, listed());
+                Assert.False(window.moveButtons.activeSelf);
+                HeroObject summoned = null;
+                Assert.True(Player.heroData.SummonHero(true, hero => summoned = hero, true));
+                Assert.True(JobsHost.StepUntil(() => summoned != null, 300));
+
+                window.RefreshWindow();
+
+                Assert.Equal(new[] { summoned.id }, listed());
+                Assert.True(window.moveButtons.activeSelf);
+                Assert.Equal("1", window.selectedHero.id);
+            }
+        }
+
         // A damage-over-time skill cast in an attack, its spots made as the skill's prefab holds them:
         // one over the builder's hut with no effects, one over the town hall with two, several hits
         // allowed. Its one tick in its life hits each building once, whatever its spot's effects.

@@ -1074,7 +1074,7 @@ namespace RenriVo.GUI.Windows
 
 		public void RefreshWindow()
 		{
-			this.Init(this.heroTemple);
+			this.Init(_initArgs);
 		}
 
 		[Beebyte.Obfuscator.SkipRenameAttribute]
