@@ -1304,7 +1304,7 @@ public class Main : MonoBehaviour
             Dictionary<string, object> requestBody = new Dictionary<string, object>();
             requestBody.Add("uid", JWWW.instance.uid);
             requestBody.Add("sid", JWWW.instance.sid);
-            requestBody.Add("buildType", "Android");
+            requestBody.Add("buildType", JWWW.instance.myIni.marketType == JWWW.MyIni.MarketType.APPSTORE_GLOBAL ? "iOS" : "Android");
             requestBody.Add("version", JWWW.instance.myIni.bundleVersion);
 
             NetworkManager.instance.RequestResourceInfo(DidInitStepResourceInfo, requestBody);

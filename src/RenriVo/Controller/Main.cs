@@ -1583,7 +1583,7 @@ namespace RenriVo.Controller
 				Dictionary<string, object> dic = new Dictionary<string, object>();
 				dic.Add("uid", JWWW.instance.uid);
 				dic.Add("sid", JWWW.instance.sid);
-				dic.Add("buildType", "Android");
+				dic.Add("buildType", JWWW.instance.myIni.marketType == JWWW.MyIni.MarketType.APPSTORE_GLOBAL ? "iOS" : "Android");
 				dic.Add("version", JWWW.instance.myIni.bundleVersion);
 				dic.Add("market_region", UnityPluginManager.instance.GetMarketRegion());
 				
