@@ -1022,9 +1022,9 @@ public class GameServiceManager : MonoBehaviour {
             builder.Call<AndroidJavaObject>("addScope", googleApiClient.GetStatic<AndroidJavaObject>("SCOPE_PLUS_LOGIN"));
             var apiClient = builder.Call<AndroidJavaObject>("build");
             apiClient.Call("connect");
-            // Busy-waits on the calling thread in 100 ms steps with no timeout; if the client
-            // never connects this call does not return.
-            while (!apiClient.Call<bool>("isConnected")) 
+            // Waits on the calling thread in 100 ms steps for up to 30 seconds, the timeout of the
+            // Game Center verification; a client not connected by then is returned unconnected.
+            for (int waited = 0; waited < 300 && !apiClient.Call<bool>("isConnected"); waited++) 
             { 
                 System.Threading.Thread.Sleep(100); 
             }
