@@ -299,6 +299,20 @@ namespace Game.Tests
                 PlayerPrefs.Save();
             }
         }
+
+        // The asset bundles asked for are the build's own: an App Store build names iOS.
+        [Fact]
+        public void AppStoreBuildAsksForTheIosBundles()
+        {
+            using (Village village = new Village())
+            {
+                JWWW.instance.myIni.marketType = JWWW.MyIni.MarketType.APPSTORE_GLOBAL;
+                JWWW.instance.myIni.downloadAssets = true;
+                typeof(Main).GetMethod("InitStepAssetBundle", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Main.instance, null);
+                Assert.True(JobsHost.StepUntil(() => village.Server.Requests().Exists(r => r.path == "/pkginfo"), 120));
+                Assert.Equal("iOS", village.Server.Requests().Find(r => r.path == "/pkginfo").data["buildType"]);
+            }
+        }
     }
 
     [Collection("Engine")]
