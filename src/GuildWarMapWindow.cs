@@ -349,8 +349,7 @@ public class GuildWarMapWindow : BaseWindow
       this.allyNextModeTimeLeftLabel.text = remainingTimeToString;
       this.enemyNextModeTimeLeftLabel.text = remainingTimeToString;
       // _isMapRefreshing makes this fire once per expiry. It stays true while the ally reload runs
-      // and Init picks the tab for the new phase. It is cleared only after an enemy response, so a
-      // phase that lands on the ally tab does not refresh again on the next expiry.
+      // and is cleared when Init runs again for the new phase, or by an enemy-map response.
       if (!this._isMapRefreshing && nextModeDurationTime <= 0L)
       {
         this._isMapRefreshing = true;
