@@ -334,20 +334,18 @@ public class TroopResearchWindow : BaseWindow
 				else
 				{
 					// 필요한 이상의 용량을 요구하는 상황. 아예 연구 불가
-					if (needResource > Main.instance.myPlayerDataManager.playerData.bgData.totalNectarCapacity)
+					if (needResource > (isGold ? Main.instance.myPlayerDataManager.playerData.bgData.totalGoldCapacity : Main.instance.myPlayerDataManager.playerData.bgData.totalNectarCapacity))
 					{
-						// Both the capacity check and the lack amount below use nectar, even when
-						// the cost is in gold.
-						NguiController.instance.SystemMessage(LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.SystemMessage_NotEnoughNectar), 5.0f);
+						NguiController.instance.SystemMessage(LocalizationTable.instance.GetString(isGold ? LocalizationSystem.LocalizationType.SystemMessage_NotEnoughGold : LocalizationSystem.LocalizationType.SystemMessage_NotEnoughNectar), 5.0f);
 					}
 					else
 					{
 						// 부족한 경우 팝업
-						int lack = EventManager.instance.CalcDiscountedValue(nextUpgradeResult.upgradeNectar, _discountRate) - Main.instance.myPlayerDataManager.playerData.bgData.totalNectar;
+						int lack = needResource - (isGold ? Main.instance.myPlayerDataManager.playerData.bgData.totalGold : Main.instance.myPlayerDataManager.playerData.bgData.totalNectar);
 						
 						// Research is passed as the callback, so after the lack is covered the
 						// same checks run again.
-						PopupHelper.instance.NeedResourcePopup(lack, NguiController.CostType.NECTAR, Research);
+						PopupHelper.instance.NeedResourcePopup(lack, isGold ? NguiController.CostType.GOLD : NguiController.CostType.NECTAR, Research);
 					}
 				}
 			}
