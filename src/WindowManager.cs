@@ -149,8 +149,8 @@ public class WindowManager : UILoadManager {
                 c = _windowStack.ElementAt(_windowStack.Count - 1);
                 BaseWindow currentwindow = GetWindowByType(c.windowType.Name) as BaseWindow; //윈도우 가져옴
                 if (currentwindow.GetType() == targetWindowType) {
-                    currentwindow.Init(c.windowInitArg); //셋팅 다시한다
                     currentwindow.gameObject.SetActive(true); //다시 보이게 한다
+                    currentwindow.Init(c.windowInitArg); //셋팅 다시한다
                     currentwindow.GetComponent<UIPanel>().Refresh();
                     break;
                 }

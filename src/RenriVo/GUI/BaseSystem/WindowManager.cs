@@ -151,10 +151,8 @@ namespace RenriVo.GUI.BaseSystem
                             windowByType = GetWindowByType(topContainer.windowType.Name) as BaseWindow;
                             if (windowByType.GetType() == targetWindowType)
                             {
-                                // Here Init runs before the object is activated, the reverse of
-                                // the single-pop branch below.
-                                windowByType.Init(topContainer.windowInitArg);
                                 windowByType.gameObject.SetActive(true);
+                                windowByType.Init(topContainer.windowInitArg);
                                 windowByType.GetComponent<UIPanel>().Refresh();
                                 return;
                             }
