@@ -1092,10 +1092,11 @@ public class BgUpgradeWindow : BaseWindow
 				if (isInstant == true)
 				{
 					// Gems are deducted locally before the upgrade is applied. If UseGem returns
-					// false, the building is left unchanged.
+					// false, the building is left unchanged. Upgrade's last argument keeps it from
+					// taking the gems a second time.
 					if (Main.instance.myPlayerDataManager.playerData.UseGem(bgObject.bgData.GetUpgradeAndFinishCost(bgObject)) == true)
 					{
-						(bgObject as Player.Bg.Interface.IBgUpgradable).Upgrade(0, _initArg.isUpgradeOnly);
+						(bgObject as Player.Bg.Interface.IBgUpgradable).Upgrade(0, _initArg.isUpgradeOnly, true);
 						(bgObject as Player.Bg.Interface.IBgUpgradable).FinishUpgradeNow(_initArg.isUpgradeOnly);
 					}
 				}

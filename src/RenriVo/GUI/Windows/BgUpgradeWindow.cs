@@ -1122,12 +1122,13 @@ namespace RenriVo.GUI.Windows
 					if(data.ContainsKey("is_instant"))
 						isInstant = data.GetBool("is_instant");
 					// For an instant upgrade, the gem cost is taken locally, and the building is
-					// upgraded and finished only if UseGem succeeds.
+					// upgraded and finished only if UseGem succeeds. Upgrade's last argument keeps it
+					// from taking the cost a second time.
 					if(isInstant)
 					{
 						if(Controller.Main.instance.myPlayerDataManager.playerData.UseGem(bgObject.bgData.GetUpgradeAndFinishCost(bgObject)))
 						{
-							(bgObject as IBgUpgradable).Upgrade(0, _initArg.isUpgradeOnly, false);
+							(bgObject as IBgUpgradable).Upgrade(0, _initArg.isUpgradeOnly, true);
 							(bgObject as IBgUpgradable).FinishUpgradeNow(_initArg.isUpgradeOnly);			
 						}
 					}
