@@ -116,6 +116,23 @@ namespace Game.Tests
             Assert.Equal(expectedBar, player.heroData.GetHeroCurrentExpPercentage(hero));
         }
 
+        // A guardian loaded with exp past its first threshold levels up as it loads, and the level-up
+        // builds its skills again: its executor keeps one checker for each skill rule of its type.
+        [Fact]
+        public void HeroGuild_GuardianExp_LevelUpKeepsOneSkillCheckerPerRule()
+        {
+            HeroTable.instance.guardianSkillRuleTable.Add("golem_rule", new Player.Guardian.GuardianSkillRuleTable { id = "golem_rule", skillName = "knight_furyaura_1" });
+            HeroTable.instance.GetHeroTypeInfoTable("golem_giant").activeSkillList.Add("golem_rule");
+
+            player.heroData.AddGuardianHeroById("g1", "golem_giant_1", 400, 900);
+
+            GuardianHeroObject guardian = player.heroData.GetGuardianHeroObjectById("g1");
+            Assert.Equal("golem_giant_2", guardian.heroProductTable.id);
+            var checkers = (List<Player.Guardian.SkillChecker>)typeof(Player.Guardian.SkillExecutor)
+                .GetField("_skillCheckerList", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(guardian.skillExecutor);
+            Assert.Single(checkers);
+        }
+
         // A member's role, shown in the player's language, is the server's "role" (exact lower-case
         // words, anything else a member); without one, a uid in the master list is the master, and
         // a member who joined fewer than 7 days ago is a newbie. Both my own guild's data and

@@ -166,9 +166,8 @@ namespace Player.Hero
 
             if (heroTypeInfoTable != null)
             {
-                // Reuse an existing executor so checkers added earlier are kept.
-                if (skillExecutor == null)
-                    skillExecutor = new SkillExecutor(this);
+                // A new executor each time, so a level-up's Init does not add the checkers again.
+                skillExecutor = new SkillExecutor(this);
 
                 for (int i = 0; i < heroTypeInfoTable.activeSkillList.Count; i++)
                 {
