@@ -590,7 +590,7 @@ public class CompShot : MonoBehaviour
 						}
 						if(Vector3.Distance(_targetPosition, target.attackablePosition) - tileInnerSize <= splashRange)
 						{
-							target.Damage(_damage, transform.forward, _shooter);
+							target.Damage(GetFavoriteTargetDamage(target), transform.forward, _shooter);
 						}
 					}
 					else if(this.isAirAttack == true && target.isGroundType == false)
@@ -614,11 +614,25 @@ public class CompShot : MonoBehaviour
 				
 				if(targetObject != null && targetObject.isAlive)
 				{
-					targetObject.Damage(_damage, transform.forward, _shooter);
+					targetObject.Damage(GetFavoriteTargetDamage(targetObject), transform.forward, _shooter);
 				}
 			}
 		}
 
 		_targetObject = null;
+	}
+
+	/// <summary>
+	/// A building of the favourite category takes the damage times the multiplier; NONE and NORMAL
+	/// name no favourite. Example: 20 damage with multiplier 2 gives 40.
+	/// </summary>
+	int GetFavoriteTargetDamage(IDestructible target)
+	{
+		BgObject bgObject = target as BgObject;
+		if(bgObject != null && favoriteTargetCategoryType != BgTargetCategoryType.NONE && favoriteTargetCategoryType != BgTargetCategoryType.NORMAL && bgObject.bgTargetCategory == favoriteTargetCategoryType)
+		{
+			return (int)(_damage * damageMultiplier);
+		}
+		return _damage;
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Player;
 using Player.Common.Interface;
@@ -124,6 +125,36 @@ namespace Game.Tests
             // Read as a world direction (x, 0, potentialY) with world z = -y, it leads to the goal.
             Assert.True(finder.GetNode(7, 5).potentialX < 0);
             Assert.True(finder.GetNode(5, 3).potentialY < 0);
+        }
+
+        // In an attack, a troop's arrow at a building of the troop's favourite category deals the
+        // troop's damage times its favourite multiplier, as its melee hit does; the enemy's town
+        // hall stands for a resource building here.
+        [Fact]
+        public void Battle_Shot_FavouriteCategoryBuildingTakesTheMultipliedDamage()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                RenriVo.GUI.Hud.AttackHud hud = JobsAttackTests.EnterAttack(village);
+                PlayerData me = Main.instance.myPlayerDataManager.playerData;
+                hud.deploybuttonsUiGrid.GetComponentsInChildren<RenriVo.GUI.Components.AttackDeployButton>(true).First(b => b.deployTroopType == Player.Troop.TroopType.BARBARIAN).gameObject.SendMessage("Process");
+                JobsHost.TapMap(new Vector3(36.5f, 0f, -21.5f));
+                Player.Troop.TroopObject barbarian = me.troopData.deployedTroopObjects.Single();
+                IDestructible hall = (IDestructible)me.enemyPlayerData.bgData.GetBgObject("1");
+                typeof(Player.Bg.BgObject).GetProperty("bgTargetCategory").SetValue(hall, Player.Bg.BgTargetCategoryType.RESOURCE);
+                barbarian.troopProductTable.favoriteTargetBgCategory = Player.Bg.BgTargetCategoryType.RESOURCE;
+                typeof(Player.Troop.TroopProductTable).GetProperty("damageMultiplier").SetValue(barbarian.troopProductTable, 3f);
+                Player.Component.CompShot arrow = new GameObject("Arrow").AddComponent<Player.Component.CompShotArrow>();
+                arrow.speed = 100f;
+                arrow.shotYCurve = new AnimationCurve();
+                arrow.transform.position = hall.attackablePosition;
+                int hp = hall.hp;
+
+                arrow.Shoot(barbarian, hall);
+                Assert.True(JobsHost.StepUntil(() => hall.hp != hp, 5));
+
+                Assert.Equal(hp - barbarian.attackDamage * 3, hall.hp);
+            }
         }
     }
 

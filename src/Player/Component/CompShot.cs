@@ -78,7 +78,7 @@ namespace Player.Component {
         public float splashRange { get; set; }
         public BgTargetCategoryType favoriteTargetCategoryType { get; set; }
         /// <summary>
-        /// This is only stored here. No damage path in this class reads it.
+        /// A direct hit on a building of favoriteTargetCategoryType deals the damage times this.
         /// </summary>
         public float damageMultiplier { get; set; }
 
@@ -576,10 +576,23 @@ namespace Player.Component {
                 IDestructible target = SetTargetObject();
                 if (target != null && target.isAlive)
                 {
-                    target.Damage(_damage, transform.forward, _shooter);
+                    target.Damage(GetFavoriteTargetDamage(target), transform.forward, _shooter);
                 }
             }
             _targetObject = null;
+        }
+
+        /// <summary>
+        /// NONE and NORMAL name no favourite. Example: 20 damage with multiplier 2 gives 40.
+        /// </summary>
+        private int GetFavoriteTargetDamage(IDestructible target)
+        {
+            BgObject bgObject = target as BgObject;
+            if (bgObject != null && favoriteTargetCategoryType != BgTargetCategoryType.NONE && favoriteTargetCategoryType != BgTargetCategoryType.NORMAL && bgObject.bgTargetCategory == favoriteTargetCategoryType)
+            {
+                return (int)(_damage * damageMultiplier);
+            }
+            return _damage;
         }
 
         protected virtual IDestructible SetTargetObject()
