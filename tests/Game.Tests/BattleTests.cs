@@ -127,33 +127,71 @@ namespace Game.Tests
             Assert.True(finder.GetNode(5, 3).potentialY < 0);
         }
 
-        // In an attack, a troop's arrow at a building of the troop's favourite category deals the
-        // troop's damage times its favourite multiplier, as its melee hit does; the enemy's town
-        // hall stands for a resource building here.
+        // In an attack, a barbarian put down east of the enemy's builder's hut, and an arrow made at
+        // a building to be shot from it.
+        static Player.Troop.TroopObject Barbarian(StartTitleTests.Village village)
+        {
+            RenriVo.GUI.Hud.AttackHud hud = JobsAttackTests.EnterAttack(village);
+            hud.deploybuttonsUiGrid.GetComponentsInChildren<RenriVo.GUI.Components.AttackDeployButton>(true).First(b => b.deployTroopType == Player.Troop.TroopType.BARBARIAN).gameObject.SendMessage("Process");
+            JobsHost.TapMap(new Vector3(36.5f, 0f, -21.5f));
+            return Main.instance.myPlayerDataManager.playerData.troopData.deployedTroopObjects.Single();
+        }
+
+        static Player.Component.CompShot Arrow(IDestructible at)
+        {
+            Player.Component.CompShot arrow = new GameObject("Arrow").AddComponent<Player.Component.CompShotArrow>();
+            arrow.speed = 100f;
+            arrow.shotYCurve = new AnimationCurve();
+            arrow.transform.position = at.attackablePosition;
+            return arrow;
+        }
+
+        static IDestructible EnemyBuilding(string uid)
+        {
+            return (IDestructible)Main.instance.myPlayerDataManager.playerData.enemyPlayerData.bgData.GetBgObject(uid);
+        }
+
+        // A troop's arrow at a building of the troop's favourite category deals the troop's damage
+        // times its favourite multiplier, as its melee hit does; the enemy's town hall stands for a
+        // resource building here.
         [Fact]
         public void Battle_Shot_FavouriteCategoryBuildingTakesTheMultipliedDamage()
         {
             using (var village = new StartTitleTests.Village())
             {
-                RenriVo.GUI.Hud.AttackHud hud = JobsAttackTests.EnterAttack(village);
-                PlayerData me = Main.instance.myPlayerDataManager.playerData;
-                hud.deploybuttonsUiGrid.GetComponentsInChildren<RenriVo.GUI.Components.AttackDeployButton>(true).First(b => b.deployTroopType == Player.Troop.TroopType.BARBARIAN).gameObject.SendMessage("Process");
-                JobsHost.TapMap(new Vector3(36.5f, 0f, -21.5f));
-                Player.Troop.TroopObject barbarian = me.troopData.deployedTroopObjects.Single();
-                IDestructible hall = (IDestructible)me.enemyPlayerData.bgData.GetBgObject("1");
+                Player.Troop.TroopObject barbarian = Barbarian(village);
+                IDestructible hall = EnemyBuilding("1");
                 typeof(Player.Bg.BgObject).GetProperty("bgTargetCategory").SetValue(hall, Player.Bg.BgTargetCategoryType.RESOURCE);
                 barbarian.troopProductTable.favoriteTargetBgCategory = Player.Bg.BgTargetCategoryType.RESOURCE;
                 typeof(Player.Troop.TroopProductTable).GetProperty("damageMultiplier").SetValue(barbarian.troopProductTable, 3f);
-                Player.Component.CompShot arrow = new GameObject("Arrow").AddComponent<Player.Component.CompShotArrow>();
-                arrow.speed = 100f;
-                arrow.shotYCurve = new AnimationCurve();
-                arrow.transform.position = hall.attackablePosition;
+                Player.Component.CompShot arrow = Arrow(hall);
                 int hp = hall.hp;
 
                 arrow.Shoot(barbarian, hall);
                 Assert.True(JobsHost.StepUntil(() => hall.hp != hp, 5));
 
                 Assert.Equal(hp - barbarian.attackDamage * 3, hall.hp);
+            }
+        }
+
+        // A troop's splash arrow hits each building within its splash range, in world units, of
+        // where it lands: a range of 7 at the builder's hut reaches the town hall 5 units west of
+        // the hut's middle.
+        [Fact]
+        public void Battle_Shot_SplashReachesBuildingsWithinItsRangeInWorldUnits()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                Player.Troop.TroopObject barbarian = Barbarian(village);
+                IDestructible hut = EnemyBuilding("2"), hall = EnemyBuilding("1");
+                typeof(Player.Troop.TroopProductTable).GetProperty("splashDamageRange").SetValue(barbarian.troopProductTable, 7f);
+                Player.Component.CompShot arrow = Arrow(hut);
+                int hutHp = hut.hp, hallHp = hall.hp;
+
+                arrow.Shoot(barbarian, hut);
+                Assert.True(JobsHost.StepUntil(() => hut.hp != hutHp, 5));
+
+                Assert.Equal(hallHp - barbarian.attackDamage, hall.hp);
             }
         }
     }

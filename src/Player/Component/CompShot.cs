@@ -473,10 +473,10 @@ namespace Player.Component {
                     // The tracking grid has two cells per world unit and its Y axis runs opposite
                     // to world Z. World (3.2, 0, -1.7) maps to cell (6, 3).
                     IntVector2 center = new IntVector2((int)(_targetPosition.x * 2f), -(int)(_targetPosition.z * 2f));
-                    // This is the cell count of a disc of radius splashRange in cell units.
-                    // splashRange 2 gives round(12.566) = 13 cells, read from the precomputed
-                    // offsets in DeltaCache.
-                    int cellCount = Mathf.RoundToInt(splashRange * splashRange * 3.1415927f);
+                    // This is the cell count of a disc of radius splashRange world units, twice
+                    // that in cells. splashRange 2 gives round(50.265) = 50 cells, read from the
+                    // precomputed offsets in DeltaCache.
+                    int cellCount = Mathf.RoundToInt(splashRange * 2f * splashRange * 2f * 3.1415927f);
 
                     for (int cell = 0; cell < cellCount; cell++)
                     {
@@ -609,7 +609,7 @@ namespace Player.Component {
             // Draws the cells the splash search would check, using the same cell mapping as
             // ApplyDamage.
             IntVector2 center = new IntVector2((int)(_targetPosition.x * 2f), -(int)(_targetPosition.z * 2f));
-            int cellCount = Mathf.RoundToInt(splashRange * splashRange * 3.1415927f);
+            int cellCount = Mathf.RoundToInt(splashRange * 2f * splashRange * 2f * 3.1415927f);
             for (int cell = 0; cell < cellCount; cell++)
             {
                 int tileX = center.x + DeltaCache.CacheX[cell];

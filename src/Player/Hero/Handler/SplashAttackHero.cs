@@ -64,9 +64,9 @@ namespace Player.Hero.Handler
 			// Each grid cell is 0.5 units, so world positions are doubled; z is negated to map
 			// into grid rows.
 			var xzCell = new IntVector2((int)(targetPosition.x*2),-(int)(targetPosition.z*2));
-			// Cell count covers the circle area, e.g. range 2 gives round(2*2*PI) = 13 offsets
-			// from the cache.
-			var maxLen = Mathf.RoundToInt(splashRange* splashRange * Mathf.PI);			
+			// Cell count covers the circle area in cells, whose radius is twice the range, e.g.
+			// range 2 gives round(4*4*PI) = 50 offsets from the cache.
+			var maxLen = Mathf.RoundToInt(splashRange*2 * splashRange*2 * Mathf.PI);			
 			
 			for(int idx = 0; idx < maxLen ; ++idx)
 			{
