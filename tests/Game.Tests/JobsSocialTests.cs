@@ -740,6 +740,28 @@ namespace Game.Tests
             }
         }
 
+        // The troop read on the way to guild war refused: the error is shown and the village is rebuilt, the loading
+        // screen down.
+        [Fact]
+        public void GuildWar_TroopReadFails_ErrorShownAndVillageComesBack()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                JobsHost.ModeScreens();
+                JobsSocial.AddPopups();
+                village.Server.testAnswer = (r, p) => r.path == "/game/partialread"
+                    ? new KeyValuePair<int, Dictionary<string, object>>(1, null) : (KeyValuePair<int, Dictionary<string, object>>?)null;
+                NguiController.instance.buildHud.GetComponent<BuildHud>().OnClickGuildWarMap();
+                Assert.True(JobsHost.StepUntil(() => village.Server.Requests().Exists(r => r.path == "/game/partialread"), 600));
+                System.Reflection.FieldInfo loading = typeof(NguiController).GetField("_loadingType", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.BUILD
+                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE
+                    && (NguiController.LoadingType)loading.GetValue(NguiController.instance) == NguiController.LoadingType.NONE, 600));
+                Assert.Contains(NguiController.instance.systemMessageParent.GetComponentsInChildren<SystemMessage>(),
+                    m => m.label.text == NetworkManager.instance.GetErrorMessage(JWWW.ServerErrorType.Unknown));
+            }
+        }
+
         // The player's village as the server keeps it later: a hero temple holding the knight; read again and rebuilt as
         // the program does on coming back from a battle.
         static void HeroInTemple(Server server)

@@ -1069,9 +1069,13 @@ namespace RenriVo.GUI.Hud
 
 		private void ResponsePartialReadTroopData(ServerErrorType errorType, Dictionary<string, object> paritialPlayerData)
 		{
-			// On failure nothing happens here, and the loading screen stays up.
+			// On failure the error is shown and build mode is reloaded from a fresh snapshot, as
+			// on a failed troop read before an attack, which takes the loading screen down.
 			if (errorType != ServerErrorType.FINE)
 			{
+				NetworkManager.instance.ShowSystemMessageServerError(errorType, 5f);
+				Main.instance.buildController.SaveMyTempPlayerData();
+				Main.instance.buildController.Activate(Main.instance.buildController.tempMyPlayerDataDic, true);
 				return;
 			}
 			// Saves the player data first, so it can be restored, before the troop data is swapped
