@@ -342,6 +342,53 @@ namespace Game.Tests
             }
         }
 
+        // The battle window opened on the village whose temple the knight guards: the slot showing him opens the
+        // place-hero window on his temple, with him its chosen hero.
+        [Fact]
+        public void PlaceHero_BattleWindowSlotOpensTheWindowOnItsHerosTemple()
+        {
+            Dictionary<string, object> newPlayer = (Dictionary<string, object>)MiniJSON.Json.Deserialize(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "NewPlayer.json")));
+            Dictionary<string, object> bg = (Dictionary<string, object>)newPlayer["bgData"];
+            bg["CREATED_BGOBJECT_COUNT"] = 10L;
+            ((Dictionary<string, object>)bg["BGOBJECTS"])["10"] = Dict("UID", "10", "PID", 1101L, "TC", new List<object> { 26L, 14L });
+            newPlayer["heroData"] = Dict("CREATED_HERO_COUNT", 1L, "HERO_INFO_LIST", Dict("1", Dict("HERO_ID", "1", "HERO_PRODUCTTABLE_ID", "knight_man_1", "HERO_EXP", 0L, "MY_BGHEROTEMPLE_ID", "10")));
+            using (var village = new StartTitleTests.Village(MiniJSON.Json.Serialize(newPlayer)))
+            {
+                JobsHost.AddWindow<PlaceHeroWindow>("GUIPrefabs/Windows/PlaceHeroWindow", w =>
+                {
+                    w.heroListComponentPrefab = HeroListPrefab();
+                    w.gameObject.AddComponent<ControlModel>();
+                    HeroEquipmentListInfo slots = w.heroEquipmentListInfo;
+                    slots.equippedList = JobsHost.Objects(slots.gameObject, "Slot", 5);
+                    slots.equipmentTextureList = Array.ConvertAll(slots.equippedList, slot => slot.AddComponent<UITexture>());
+                    slots.equipmentSpriteBgList = Array.ConvertAll(slots.equippedList, slot => slot.AddComponent<UISprite>());
+                    slots.equipmentLevelList = JobsHost.Many<HeroEquipmentLevelInfo>(slots.gameObject, "Level", 5);
+                    slots.equipmentDefaultSpriteList = Array.ConvertAll(JobsHost.Objects(slots.gameObject, "Locked", 5), slot => slot.AddComponent<UISprite>());
+                });
+                JobsHost.AddWindow<BattleWindow>("GUIPrefabs/Windows/BattleWindow", w =>
+                {
+                    w.battleWindowHeroComponents = JobsHost.Many<BattleWindowHeroComponent>(w.gameObject, "HeroSlot", 3);
+                    foreach (BattleWindowHeroComponent slot in w.battleWindowHeroComponents)
+                    {
+                        slot.equipList = JobsHost.Objects(slot.gameObject, "Equip", 4);
+                        slot.equipUITextureList = JobsHost.Many<UITexture>(slot.gameObject, "EquipTexture", 4);
+                        slot.equipBackgroundList = JobsHost.Many<UISprite>(slot.gameObject, "EquipBackground", 4);
+                        slot.equipItemLevelList = JobsHost.Many<UILabel>(slot.gameObject, "EquipLevel", 4);
+                    }
+                    w.troopGrid.transform.SetParent(w.troopPanel.transform, false);
+                    w.troopGridContentPrefab = JobsHost.Prefab<TroopComponent>("TroopRow");
+                });
+                NguiController.instance.buildHud.SendMessage("OnClickBattleWindowButton");
+                BattleWindow battle = Assert.IsType<BattleWindow>(WindowManager.instance.curWindow);
+                Assert.Equal("1", battle.battleWindowHeroComponents[0].heroObject.id);
+
+                battle.battleWindowHeroComponents[0].gameObject.SendMessage("OnClickPlaceHeroButton");
+                PlaceHeroWindow window = Assert.IsType<PlaceHeroWindow>(WindowManager.instance.curWindow);
+                Assert.Same(Player.bgData.GetBgObject("10"), window.heroTemple);
+                Assert.Equal("1", window.selectedHero.id);
+            }
+        }
+
         // A damage-over-time skill cast in an attack, its spots made as the skill's prefab holds them:
         // one over the builder's hut with no effects, one over the town hall with two, several hits
         // allowed. Its one tick in its life hits each building once, whatever its spot's effects.

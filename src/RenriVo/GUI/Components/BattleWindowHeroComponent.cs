@@ -98,6 +98,7 @@ namespace RenriVo.GUI.Components{
             _isLocked = isLocked;
 
             _heroObject = heroObject;
+            _heroTemple = heroObject != null ? heroObject.currentBgHeroTemple : null;
 
             heroTempleInfo.Init(isLocked);
 
@@ -148,6 +149,7 @@ namespace RenriVo.GUI.Components{
             if(_isLocked) return;
 
             _heroObject = heroObject;
+            _heroTemple = heroObject != null ? heroObject.currentBgHeroTemple : null;
 
             // Here the model is built before SetTermHero, so the term label hidden by
             // DestroyHeroModel is shown again.
