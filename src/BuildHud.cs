@@ -809,8 +809,13 @@ public class BuildHud : Hud
 
     private void ResponsePartialReadTroopData(ServerErrorType errorType, Dictionary<string, object> paritialPlayerData)
     {
+        // On failure the error is shown and the town is rebuilt from a fresh snapshot, which takes
+        // the loading HUD down.
         if (errorType != ServerErrorType.OK)
         {
+            NetworkManager.instance.ShowSystemMessageServerError(errorType, 5);
+            Main.instance.buildController.SaveMyTempPlayerData();
+            Main.instance.buildController.Activate(Main.instance.buildController.tempMyPlayerDataDic);
             return;
         }
         // The current player data is saved before troopData is swapped into the temporary copy
