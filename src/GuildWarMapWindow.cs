@@ -823,9 +823,14 @@ public class GuildWarMapWindow : BaseWindow
 
   private void ResponsePartialReadTroopData(ServerErrorType errorType, Dictionary<string, object> paritialPlayerData)
   {
-    // On failure the loading HUD stays up and the mode is not switched.
+    // On failure the error is shown and the town is rebuilt from the snapshot saved with the visit
+    // data, which takes the loading HUD down; the mode is not switched.
     if (errorType != ServerErrorType.SUCCESS)
+    {
+      NetworkManager.instance.ShowSystemMessageServerError(errorType, 5f);
+      Main.instance.buildController.Activate(Main.instance.buildController.tempMyPlayerDataDic);
       return;
+    }
     Main.instance.buildController.ChangeMyTempPlayerData("troopData", paritialPlayerData["troopData"]);
     Main.instance.buildController.Exit(Main.GameModeType.GUILD_ATTACK, this._enemyDataDic);
   }
