@@ -369,6 +369,20 @@ namespace Game.Tests
                     "monsters " + enemy.troopData.deployedTroopObjects.Count);
             }
         }
+
+        // Two Hades missions whose line deploy rows both use line 1 and object 1: each mission gets its own line
+        // table, with its own troops.
+        [Fact]
+        public void Mission_HadesLineDeployTableKeepsEachMissionsLine()
+        {
+            using (var village = new StartTitleTests.Village())
+            {
+                var lines = Player.Mission.HadesMissionLineDeployTable.Parse("missionId\tobjectLineIndex\tobjectIndex\trandom\ttroopProductId\tDeployCount\n"
+                    + "H1001\t1\t1\t2\t11\t2\nH1002\t1\t1\t2\t12\t1\n");
+                Assert.Equal(11, lines["H1001"].Single().hadesMissionLineDeployList.Single().troopProductId);
+                Assert.Equal(12, lines["H1002"].Single().hadesMissionLineDeployList.Single().troopProductId);
+            }
+        }
     }
 
     /// <summary>

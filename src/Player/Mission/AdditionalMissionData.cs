@@ -49,8 +49,8 @@ namespace Player.Mission
 		/// <returns></returns>
 		public static Dictionary<string, List<HadesMissionLineDeployTable>> Parse(string tableName)
 		{
-			// Rows must be grouped by objectLineIndex. A new line table starts only when that
-			// index changes from the previous row, and the grouping never looks at missionId.
+			// Rows must be grouped by missionId and objectLineIndex. A new line table starts when
+			// either changes from the previous row.
 			RenriVo.AssistantSystem.J.JInOut.Table table = new RenriVo.AssistantSystem.J.JInOut.Table(tableName);
 			var resultList = new Dictionary<string, List<HadesMissionLineDeployTable>>(table.rowCount);
 			var stageKey = table.GetKeyIndex("missionId", true);
@@ -70,16 +70,16 @@ namespace Player.Mission
 			for (int r = 1; r < table.Rows.Count; r++)
 			{
 				int tempGroupIndex = System.Convert.ToInt32(table.GetValue(r, stageGroupKey));
-				// Whichever missionId is on the row that opens a group files the whole group under
-				// that id.
 				string stageId = table.GetValue(r, stageKey);
-				if (hadesMissionLineDeployTable == null || groupIndex != tempGroupIndex)
+				if (hadesMissionLineDeployTable == null || groupIndex != tempGroupIndex || hadesMissionLineDeployTable.missionId != stageId)
 				{
 					groupIndex = tempGroupIndex;
 
 					hadesMissionLineDeployTable = new HadesMissionLineDeployTable();
 
 					hadesMissionLineDeployTable.objectLineIndex = tempGroupIndex;
+					hadesMissionLineDeployTable.missionId = stageId;
+					hadesMissionLineDeployTroopData = null;
 
 					if (resultList.ContainsKey(stageId))
 					{
@@ -94,9 +94,9 @@ namespace Player.Mission
 				}
 
 				subStageId = System.Convert.ToInt32(table.GetValue(r, subStageIdKey));
-				// Consecutive rows that share an objectIndex reuse the same troop object. Each row
-				// overwrites that object's fields and adds it again, so the list then holds
-				// several references to one object that carries the last row's values.
+				// Consecutive rows of one line table that share an objectIndex reuse the same troop
+				// object. Each row overwrites that object's fields and adds it again, so the list
+				// then holds several references to one object that carries the last row's values.
 				if (tempTroopStageId != subStageId)
 				{
 					tempTroopStageId = subStageId;
