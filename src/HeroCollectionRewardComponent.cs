@@ -42,7 +42,7 @@ public class HeroCollectionRewardComponent : MonoBehaviour {
             break;
         }
 
-        // Only Possible shows the active accept button. Not and Disabled show grey text, and any
+        // Only Possible shows the active accept button. Impossible and Disabled show grey text, and any
         // other state, such as AlreadyGot, is shown as complete with the same light-blue
         // background as Possible.
         if (_rewardState == HeroCollectionObject.CompensateState.Possible) {
@@ -56,7 +56,7 @@ public class HeroCollectionRewardComponent : MonoBehaviour {
             rewardButtonBackGround.SetActive(false);
             rewardDisableButtonLabel.gameObject.SetActive(true);
             rewardButtonLabel.gameObject.SetActive(false);
-            if (_rewardState == HeroCollectionObject.CompensateState.Not) {
+            if (_rewardState == HeroCollectionObject.CompensateState.Impossible) {
                 rewardDisableButtonLabel.text = LocalizationSystem.LocalizationTable.instance.GetString(LocalizationSystem.LocalizationType.CollectionRewardPopup_Incomplete);
                 rewardBackGround.color = new Color(210f / 255f, 214f / 255f, 217f / 255f);
             }
