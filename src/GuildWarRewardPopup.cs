@@ -44,25 +44,14 @@ public class GuildWarRewardPopup : BasePopup
             if (component == null)
                 return;
 
-            switch (rewardRecord.rewardTarget)
-            {
-                case GuildWarRewardTableRecord.TargetType.GUILD:
-                    component.transform.parent = guildRewardGrid.transform;
-                    break;
-
-                case GuildWarRewardTableRecord.TargetType.MEMBER:
-                    component.transform.parent = memberRewardGrid.transform;
-                    break;
-
-                case GuildWarRewardTableRecord.TargetType.MASTER:
-                    break;
-            }
+            // The record names no target: every row of the table is a member reward.
+            component.transform.parent = memberRewardGrid.transform;
 
             // Setting transform.parent keeps world scale, so the local scale is reset to match the
             // grid.
             component.transform.localScale = UnityEngine.Vector3.one;
             component.transform.localPosition = new UnityEngine.Vector3(0f, 0f, -1f);
-            component.Init(rewardRecord);
+            component.Init(rewardRecord.rewardType, rewardRecord.rewardValue, rewardRecord.rewardCount, rewardRecord.rewardName);
         }
 
         // Lay out the grids only after every row has been added.
