@@ -44,8 +44,19 @@ public class GuildWarRewardPopup : BasePopup
             if (component == null)
                 return;
 
-            // The record names no target: every row of the table is a member reward.
-            component.transform.parent = memberRewardGrid.transform;
+            switch (rewardRecord.rewardTarget)
+            {
+                case GuildWarRewardTableRecord.TargetType.GUILD:
+                    component.transform.parent = guildRewardGrid.transform;
+                    break;
+
+                case GuildWarRewardTableRecord.TargetType.MEMBER:
+                    component.transform.parent = memberRewardGrid.transform;
+                    break;
+
+                case GuildWarRewardTableRecord.TargetType.MASTER:
+                    break;
+            }
 
             // Setting transform.parent keeps world scale, so the local scale is reset to match the
             // grid.
