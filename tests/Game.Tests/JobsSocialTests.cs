@@ -537,8 +537,12 @@ namespace Game.Tests
     [Collection("Engine")]
     public class JobsGuildWarTests
     {
-        [Fact]
-        public void GuildWarReadiedBetweenTwoRegisteredGuildsAndTheEnemyProtectorIsAttacked()
+        // troopReadFails: the troop read on the way back to the war map is refused, so the error is shown and the village
+        // is read again instead.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void GuildWarReadiedBetweenTwoRegisteredGuildsAndTheEnemyProtectorIsAttacked(bool troopReadFails)
         {
             using (var village = new StartTitleTests.Village())
             {
@@ -729,6 +733,18 @@ namespace Game.Tests
                 // Home: the result's return button offers the next battle, which is declined; back on the war map, its close
                 // button leads to the village.
                 result.gameObject.SendMessage("OnClickReturnHomeButton");
+                if (troopReadFails)
+                {
+                    JobsSocial.AddPopups();
+                    village.Server.testAnswer = (r, p) => r.path == "/game/partialread"
+                        ? new KeyValuePair<int, Dictionary<string, object>>(1, null) : (KeyValuePair<int, Dictionary<string, object>>?)null;
+                    WindowManager.instance.GetWindow<GuildAttackNextBattleWindow>().gameObject.SendMessage("OnClickSecondButton");
+                    Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.BUILD
+                        && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE && StartScene.TownHall != null, 3000));
+                    Assert.Contains(NguiController.instance.systemMessageParent.GetComponentsInChildren<SystemMessage>(),
+                        m => m.label.text == NetworkManager.instance.GetErrorMessage(JWWW.ServerErrorType.Unknown));
+                    return;
+                }
                 WindowManager.instance.GetWindow<GuildAttackNextBattleWindow>().gameObject.SendMessage("OnClickSecondButton");
                 Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.GUILD_WAR
                     && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE && warHud.gameObject.activeSelf, 3000));
@@ -740,8 +756,8 @@ namespace Game.Tests
             }
         }
 
-        // The troop read on the way to guild war refused: the error is shown and the village is rebuilt, the loading
-        // screen down.
+        // The troop read on the way to guild war refused, from either way there: the error is shown and the village is
+        // rebuilt, the loading screen down.
         [Fact]
         public void GuildWar_TroopReadFails_ErrorShownAndVillageComesBack()
         {
@@ -751,14 +767,27 @@ namespace Game.Tests
                 JobsSocial.AddPopups();
                 village.Server.testAnswer = (r, p) => r.path == "/game/partialread"
                     ? new KeyValuePair<int, Dictionary<string, object>>(1, null) : (KeyValuePair<int, Dictionary<string, object>>?)null;
-                NguiController.instance.buildHud.GetComponent<BuildHud>().OnClickGuildWarMap();
-                Assert.True(JobsHost.StepUntil(() => village.Server.Requests().Exists(r => r.path == "/game/partialread"), 600));
                 System.Reflection.FieldInfo loading = typeof(NguiController).GetField("_loadingType", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-                Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.BUILD
-                    && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.LOAD_COMPLETE
-                    && (NguiController.LoadingType)loading.GetValue(NguiController.instance) == NguiController.LoadingType.NONE, 600));
-                Assert.Contains(NguiController.instance.systemMessageParent.GetComponentsInChildren<SystemMessage>(),
-                    m => m.label.text == NetworkManager.instance.GetErrorMessage(JWWW.ServerErrorType.Unknown));
+                // From the village's guild war button, then from the join request popup's enter button.
+                JobsHost.AddPopup<GuildWarJoinRequestPopup>("GUIPrefabs/Popup/GuildWarJoinRequestPopup");
+                foreach (Action move in new Action[] { () => NguiController.instance.buildHud.GetComponent<BuildHud>().OnClickGuildWarMap(),
+                    () =>
+                    {
+                        // The rebuilt village's notices closed first, as the player closes them.
+                        for (int i = 0; i < 5 && JobsSocial.Popup() is OneButtonPopup; i++) JobsSocial.Popup().gameObject.SendMessage("OnClickOkButton");
+                        PopupManager.instance.Enqueue<GuildWarJoinRequestPopup>(1, BasePopup.PopupType.NORMAL);
+                        JobsSocial.Popup().gameObject.SendMessage("OnClickEnterGuildWarHudButton");
+                    } })
+                {
+                    int reads = village.Server.Requests().FindAll(r => r.path == "/game/partialread").Count;
+                    move();
+                    Assert.True(JobsHost.StepUntil(() => village.Server.Requests().FindAll(r => r.path == "/game/partialread").Count > reads, 600));
+                    Assert.True(JobsHost.StepUntil(() => Main.instance.gameMode == Main.GameModeType.BUILD
+                        && Main.instance.gameModeLoadingState == Main.GameModeLoadingState.ZOOM_COMPLETE
+                        && (NguiController.LoadingType)loading.GetValue(NguiController.instance) == NguiController.LoadingType.NONE, 600));
+                    Assert.Contains(NguiController.instance.systemMessageParent.GetComponentsInChildren<SystemMessage>(),
+                        m => m.label.text == NetworkManager.instance.GetErrorMessage(JWWW.ServerErrorType.Unknown));
+                }
             }
         }
 

@@ -676,6 +676,12 @@ namespace RenriVo.Controller.MainController
 				{
 					ShowGuildWarErrorPopup();
 				}
+				else
+				{
+					// Any other error is shown, and the full reload into build mode runs as after the error popups.
+					NetworkManager.instance.ShowSystemMessageServerError(errorType, 5f);
+					NetworkManager.instance.RequestReadAll(ResponseReadAll);
+				}
                 return;
 			}
 

@@ -111,11 +111,13 @@ namespace RenriVo.GUI.Popup
 		private void ResponsePartialReadTroopData(ServerErrorType errorType, Dictionary<string, object> paritialPlayerData)
 		{
 			// Re-enabled before the error check, so after a failed read the player can tap enter
-			// again.
+			// again: the village is rebuilt from a fresh snapshot, which takes the loading screen down.
 			_isMoveButtonAllowed = true;
 			if (errorType != ServerErrorType.NONE)
 			{
 				NetworkManager.instance.ShowSystemMessageServerError(errorType, 5.0f);
+				Main.instance.buildController.SaveMyTempPlayerData();
+				Main.instance.buildController.Activate(Main.instance.buildController.tempMyPlayerDataDic, true);
 				return;
 			}
 			
